@@ -1,0 +1,29 @@
+using Android.Nfc;
+using AldeLin.Barcode.Exceptions;
+using AldeLin.Javaext;
+using AldeLin.Utils;
+using AldeLin.Utils.Helpers;
+
+namespace AldeLin.Barcode
+{
+    /// <summary>
+    /// NFC is always reported as available; a missing adapter only shows up when the reader is
+    /// created.
+    /// </summary>
+    public class BarcodeReaderHandlerNFC : BarcodeReaderHandlerDeviceBase<object>
+    {
+        public override BarcodeReaderType Type => BarcodeReaderType.NFC;
+
+        public override string SettingsTitle => Resources.Strings.Strings.SETTINGS_BARCODE_SCANNER_MODE_NFC;
+
+        protected override BarcodeReaderAvailability CheckAvailabilityReal()
+        {
+            return BarcodeReaderAvailability.Available;
+        }
+
+        protected override BarcodeReaderBase CreateReaderReal(object settings)
+        {
+            return new BarcodeReaderNFC();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using Android.Graphics;
+using AldeLin.Style;
+
+namespace AldeLin.Converter
+{
+    public class FontFormatConverter
+    {
+        public static TypefaceStyle Convert(FontFormat fontFormat)
+        {
+            // Bold-italic is checked first; anything not bold or italic gives Normal.
+            if (fontFormat == FontFormat.BOLD_ITALIC) return TypefaceStyle.BoldItalic;
+            if (fontFormat == FontFormat.BOLD) return TypefaceStyle.Bold;
+            if (fontFormat == FontFormat.ITALIC) return TypefaceStyle.Italic;
+
+            return TypefaceStyle.Normal;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using AldeLin.Model.Configuration;
+
+namespace AldeLin.Model.Configuration
+{
+	public enum MainMenuAction 
+	{ 
+		Create, 
+		Open 
+	}
+}

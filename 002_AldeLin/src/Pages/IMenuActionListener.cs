@@ -1,0 +1,10 @@
+using AldeLin.Infrastructure;
+
+namespace AldeLin.Pages
+{
+	public interface IMenuActionListener
+	{
+		void OnMainMenuItemClicked(string menuItemID);
+		void OnCloseClicked();
+	}
+}

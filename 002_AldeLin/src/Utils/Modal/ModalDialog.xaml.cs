@@ -1,0 +1,50 @@
+using AldeLin.About;
+using AldeLin.Barcode;
+using AldeLin.Card;
+using AldeLin.Card.ModifyControl;
+using AldeLin.Card.Signature;
+using AldeLin.Close;
+using AldeLin.Controls;
+using AldeLin.Controls.CheckList;
+using AldeLin.GPSTracking;
+using AldeLin.Help;
+using AldeLin.Information;
+using AldeLin.List;
+using AldeLin.List.Filter;
+using AldeLin.List.Sort;
+using AldeLin.Lock;
+using AldeLin.Login;
+using AldeLin.Printer;
+using AldeLin.RFID;
+using AldeLin.Settings;
+using AldeLin.Settings.PrinterSettings;
+using AldeLin.Shortcut;
+using AldeLin.Utils.StringListEditor;
+using AldeLin.ViewModel;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace AldeLin.Utils.Modal
+{
+    /// <summary>
+    /// Popup page to show any C# view that is in a datatemplate on screen with a dimmed backround. Closing is down in the back button or through tapping in the dimmed background.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ModalDialog : PopupPage, ICloseableDialog
+    {
+        public ModalDialog()
+        {
+            // Loads the template resources and the _Content host from XAML; neither exists until
+            // this runs.
+            InitializeComponent();
+        }
+
+        public string GetId()
+        {
+            // Id is the Guid Xamarin.Forms gives each element instance, so every dialog gets a
+            // different string, even when two show the same template.
+            return Id.ToString();
+        }
+    }
+}

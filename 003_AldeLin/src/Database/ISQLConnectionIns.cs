@@ -1,0 +1,10 @@
+namespace AldeLin.Database
+{
+    public interface ISQLConnectionIns<T> : ISQLConnection
+    {
+        /// <summary>
+        /// The wrapped provider connection.
+        /// </summary>
+        T RealInstance { get; }
+    }
+}

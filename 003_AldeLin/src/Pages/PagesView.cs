@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using AldeLin.Utils;
+using AldeLin.Utils.Modal;
+using AldeLin.Utils.BackgroundWorkHelper;
+using AldeLin.Utils.Misc;
+
+
+
+namespace AldeLin.Pages
+{
+    /// <summary>
+    /// Shows each page as a modal dialog stacked on the previous one instead of as tabs; many
+    /// IPagesView members are empty here for that reason.
+    /// </summary>
+    class PagesView : UserControlWithProgressBase, IPagesView
+    {
+		PagesController _PagesController;
+		Action<int> _DelSelChanged;
+        List<Object> _Owners = new List<Object>();
+		bool _IsDestroyInProgress;
+
+        public PagesView()
+        {					
+			_PagesController = new PagesController(this, null, null);
+        }
+
+        #region IPagesView Members
+
+        public void AddPage(AldeLin.ViewModelController.PageControllerBase controller, bool withScroll)
+        {
+            IPageView page = (IPageView)controller.View;
+
+            page.SetTitle(controller.GetTitle());
+			page.PageImagePath = controller.GetPageImagePath();
+
+			page.SetIsOffline(_IsOffline);
+			page.SetConnectionState(ConnectionStateManager.Inst.DisplayedState);
+
+			// Index of the newest controller, used as the dialog owner slot; one owner object is
+			// added for each new stacking level and then reused.
+			int controllersIndex = _PagesController == null ? 0 : _PagesController.Controllers.Count - 1;
+            if (controllersIndex > _Owners.Count-1)
+            {
+                _Owners.Add(new object());
+            }
+
+
+			MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(
+				_Owners[controllersIndex],
+				null,
+				controller,
+				null,
+				ModalDialogSize.Huge,
+                ModalDialogStyle.Inside);
+
+			// Throws if SetSelectionChanged has not been called first.
+			_DelSelChanged(controllersIndex);
+        }
+
+        public void ResizePages(int pageWidth)
+        {
+		}
+
+		public void SetPageTitle(int index, string title)
+        {
+			((IPageView)_PagesController.Controllers[index].View).SetTitle(title);
+        }
+
+		public void ClosePage(int index)
+        {
+			// Closing page 0 tears down the whole controller; the flag makes a re-entrant close
+			// during Destroy skip this branch.
+			if (index == 0 && !_IsDestroyInProgress)
+			{
+				_IsDestroyInProgress = true;
+				_PagesController.Destroy();
+				_PagesController = null;
+				return;
+			}
+
+			// Hides from the top of the stack down to the given index, so every page above it
+			// closes too.
+			for (int i = _PagesController.Controllers.Count - 1; i >= index; i--)
+			{
+				MNPlatform.Inst.ModalDialogHandler.HideModalDialog(_PagesController.Controllers[i]);
+			}
+
+			_DelSelChanged(index - 1);
+        }
+
+        public void SelectPage(int index)
+        {
+        }
+
+		public void SetSelectionChanged(Action<int> delSelChanged)
+        {
+			_DelSelChanged = delSelChanged;
+		}
+
+        public void ModifyToolBarItem(AldeLin.MNMenuItem item)
+        {
+        }
+
+        public void SetMainMenuClicked(Action<AldeLin.ViewModelController.MNRect> func)
+        {
+		}
+
+        public void SetBackKeyClicked(Func<int, bool> backDel)
+        {
+        }
+
+        public int SelectedIndex
+        {
+            get { return 0; }
+        }
+
+        public int ItemsCount
+        {
+            get { return 1; }
+        }
+
+        public void SetOrientationChanged(Action<ViewModelController.MNOrientation> orientationChangedDel)
+        {
+        }
+
+        public int VisiblePagesCount
+        {
+            get { return 1; }
+        }
+
+        #endregion
+
+		public override void Destroy()
+		{
+			base.Destroy();
+			_DelSelChanged = null;
+		}
+	}
+}

@@ -1,0 +1,61 @@
+using Android.Runtime;
+using Java.Interop;
+using Java.Lang;
+using System;
+
+namespace Jcifs.Dcerpc.Msrpc {
+	[global::Android.Runtime.Register ("jcifs/dcerpc/msrpc/MsrpcSamrConnect4", DoNotGenerateAcw=true)]
+	public class MsrpcSamrConnect4 : global::Jcifs.Dcerpc.Msrpc.Samr.SamrConnect4 {
+		internal new static IntPtr class_ref {
+			get {
+				return _members.JniPeerType.PeerReference.Handle;
+			}
+		}
+
+		public override global::Java.Interop.JniPeerMembers JniPeerMembers {
+			get { return _members; }
+		}
+
+		protected override IntPtr ThresholdClass {
+			get { return _members.JniPeerType.PeerReference.Handle; }
+		}
+
+		protected override global::System.Type ThresholdType {
+			get { return _members.ManagedPeerType; }
+		}
+
+		protected MsrpcSamrConnect4 (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer)
+		{
+		}
+
+		[global::Android.Runtime.Register (".ctor", "(Ljava/lang/String;ILjcifs/dcerpc/msrpc/SamrPolicyHandle;)V", "")]
+		public unsafe MsrpcSamrConnect4 (string server, int access, global::Jcifs.Dcerpc.Msrpc.SamrPolicyHandle policyHandle)
+			: base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		{
+			// Skips Java construction when a handle already exists, as happens when the object is
+			// made from an existing Java reference.
+			if (Handle != IntPtr.Zero)
+				return;
+
+			var native_server = JNIEnv.NewString (server);
+			try {
+				JniArgumentValue* __args = stackalloc JniArgumentValue [3];
+				__args [0] = new JniArgumentValue (native_server);
+				__args [1] = new JniArgumentValue (access);
+				// The signature is the same as MsrpcSamrConnect2's; only the registered Java class
+				// differs.
+				__args [2] = new JniArgumentValue (policyHandle == null ? IntPtr.Zero : ((global::Java.Lang.Object) policyHandle).Handle);
+				var __r = _members.InstanceMethods.StartCreateInstance ("(Ljava/lang/String;ILjcifs/dcerpc/msrpc/SamrPolicyHandle;)V", GetType (), __args);
+				SetHandle (__r.Handle, JniHandleOwnership.TransferLocalRef);
+				_members.InstanceMethods.FinishCreateInstance ("(Ljava/lang/String;ILjcifs/dcerpc/msrpc/SamrPolicyHandle;)V", this, __args);
+			} finally {
+				// Frees the temporary server string on every path and keeps the policy handle
+				// alive until construction has finished.
+				JNIEnv.DeleteLocalRef (native_server);
+				GC.KeepAlive (policyHandle);
+			}
+		}
+
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("jcifs/dcerpc/msrpc/MsrpcSamrConnect4", typeof (MsrpcSamrConnect4));
+	}
+}

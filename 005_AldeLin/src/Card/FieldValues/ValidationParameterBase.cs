@@ -1,0 +1,9 @@
+namespace AldeLin.Card.FieldValues
+{
+    /// <summary>
+    /// Validációs paraméter
+    /// </summary>
+    public class ValidationParameterBase
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace AldeLin.Controls.NavigationBar
+{
+    public interface INavigationBarView : IViewBase
+    {
+        void ShowHidePanel(bool show);
+    }
+}

@@ -1,0 +1,12 @@
+namespace AldeLin.Database
+{
+    /// <summary>
+    /// Ways of handling spaces in values: trim only quoted ones, always trim, or remove all.
+    /// </summary>
+    public enum SpaceRemovingType
+    {
+        TrimIfApostrophed,
+        Trim,
+        ReplaceAll
+    }
+}

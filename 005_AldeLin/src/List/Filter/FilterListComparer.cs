@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using AldeLin.Card.FieldValues.Option;
+using AldeLin.Model;
+
+namespace AldeLin.List.Filter
+{
+    /// <summary>
+    /// Equality for whole filter lists; two null lists are equal, one null list never equals a
+    /// non-null one.
+    /// </summary>
+    public class FilterListComparer : IEqualityComparer<IList<FilterCriteria>>
+    {
+        public bool Equals(IList<FilterCriteria> filters1, IList<FilterCriteria> filters2)
+        {
+            if (filters1 == null || filters2 == null)
+                return filters1 == null && filters2 == null;
+
+            if (filters1 == filters2)
+                return true;
+
+            var criteriaEquals = filters1 != null && filters2 == null ||
+                                 (filters1 == null && filters2 != null) ||
+                                 filters1 != null && filters2 != null && !FilterHelper.CompareFilters(filters1, filters2);
+            if (criteriaEquals)
+                return false;
+
+            return true;
+        }
+
+        /// <summary>
+        /// Hashes only the first criterion's field name and real value, so it throws on an empty
+        /// list and lists differing only later share a hash.
+        /// </summary>
+        public int GetHashCode(IList<FilterCriteria> filters)
+        {
+            unchecked
+            {
+                var hash = (int) 23;
+                hash = hash * 37 + filters[0].Field.Name.GetHashCode();
+                hash = (hash * 37) + filters[0].FieldValue.GetReal().GetHashCode();
+                return hash;
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace AldeLin.List
+{
+    /// <summary>
+    /// Whether the toolbar supports a longer caption.
+    /// </summary>
+    public enum LongerToolbarCaption
+    {
+        Short,
+        Longer,
+        NotSupported
+    }
+}

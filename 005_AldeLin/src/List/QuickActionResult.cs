@@ -1,0 +1,12 @@
+namespace AldeLin.List
+{
+    /// <summary>
+    /// Outcome of a quick action.
+    /// </summary>
+    public enum QuickActionResult
+    {
+        NotExecuted,
+        Executed,
+        Failed
+    }
+}

@@ -1,0 +1,10 @@
+namespace AldeLin.Pages
+{
+    public enum BarcodeFocusSetResult
+    {
+        Set,
+        NotSet,
+        TurnedOff,
+        Camera
+    }
+}

@@ -1,0 +1,11 @@
+namespace AldeLin.RFID
+{
+    public enum RFIDReaderType
+    {
+        Zebra,
+        TSL,
+        DeviceSpecific,
+        File,
+        Emulation
+    }
+}

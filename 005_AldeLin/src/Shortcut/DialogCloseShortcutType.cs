@@ -1,0 +1,10 @@
+namespace AldeLin.Shortcut
+{
+    public enum DialogCloseShortcutType
+    {
+        Ok,
+        Cancel,
+        Reset,
+        None
+    }
+}

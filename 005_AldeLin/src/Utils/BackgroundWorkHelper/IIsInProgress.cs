@@ -1,0 +1,7 @@
+namespace AldeLin.Utils.BackgroundWorkHelper
+{
+    public interface IIsInProgress
+    {
+        bool IsInProgress { get; }
+    }
+}

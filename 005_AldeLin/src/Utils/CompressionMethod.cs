@@ -1,0 +1,11 @@
+namespace AldeLin.Utils
+{
+    /// <summary>
+    /// Selects the stream format used by Decompress.
+    /// </summary>
+    public enum CompressionMethod
+    {
+        GZip,
+        Zip
+    }
+}

@@ -1,0 +1,7 @@
+namespace AldeLin.Utils
+{
+    public interface IHtmlView : IViewBase
+    {
+        void Init(string html);
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace AldeLin.Utils
+{
+    public enum ImageSize
+    {
+        Normal,
+        Double,
+        Triple
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace AldeLin.Utils
+{
+    public enum JsonPathItemType
+    {
+        Array,
+        Object,
+        Value
+    }
+}

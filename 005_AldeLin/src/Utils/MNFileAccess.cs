@@ -1,0 +1,9 @@
+namespace AldeLin.Utils
+{
+    public enum MNFileAccess
+    {
+        Read,
+        WriteNew,
+        WriteAppend
+    }
+}

@@ -1,0 +1,13 @@
+namespace AldeLin.Utils
+{
+    public enum MNPlatformType
+    {
+        WinCE,
+        WP,
+        Win8,
+        Portal,
+        UWP,
+        Android,
+        iOS
+    }
+}

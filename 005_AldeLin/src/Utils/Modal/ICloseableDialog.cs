@@ -1,0 +1,7 @@
+namespace AldeLin.Utils.Modal
+{
+    public interface ICloseableDialog
+    {
+        void CloseDialog();
+    }
+}

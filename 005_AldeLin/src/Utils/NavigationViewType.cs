@@ -1,0 +1,8 @@
+namespace AldeLin.Utils
+{
+    public enum NavigationViewType
+    {
+        Pages,
+        Map
+    }
+}

@@ -1,0 +1,9 @@
+namespace AldeLin.ViewModelController
+{
+    public enum FullScreenButtonVisibility
+    {
+        NotSupported,
+        Visible,
+        Hidden
+    }
+}

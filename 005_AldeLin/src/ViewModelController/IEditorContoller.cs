@@ -1,0 +1,7 @@
+namespace AldeLin.ViewModelController
+{
+    public interface IEditorContoller
+    {
+        bool IsEditor { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AldeLin.ViewModelController
+{
+    public interface IMainMenu
+    {
+        void OnMenuCommand(MNRect rect);
+    }
+}
