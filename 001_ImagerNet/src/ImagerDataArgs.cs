@@ -27,6 +27,17 @@ namespace ImagerNet
             }
         }
 
+        /// <summary>
+        /// The scanned text; the same as Code.
+        /// </summary>
+        public string ScanData
+        {
+            get
+            {
+                return m_code;
+            }
+        }
+
         public int Status
         {
             get

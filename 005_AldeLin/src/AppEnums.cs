@@ -107,7 +107,25 @@ namespace AldeLin
         ch_img_prev,
         ch_img_next,
         make_read,
-        make_unread
+        make_unread,
+        barcode_field,
+        barcode_highlighted,
+        barcode_scan_device,
+        barcode_scanning,
+        excel,
+        excel_no_blob,
+        file,
+        file_no_blob,
+        fullscreen_appbar,
+        mark_read,
+        mark_unread,
+        normalscreen_appbar,
+        on_barcode_field,
+        pdf,
+        pdf_no_blob,
+        picture,
+        picture_no_blob,
+        update
     }
 
     public enum BackgroundSyncErrorType
@@ -117,7 +135,9 @@ namespace AldeLin
         LoginModeChanged,
         InvalidLicense,
         O365AuthFailed,
-        NoOfflineData
+        NoOfflineData,
+        InvalidDocumentNo,
+        O365AuthenticationFailed = O365AuthFailed
     }
 
     public enum ConnDisplayedState
@@ -125,7 +145,8 @@ namespace AldeLin
         Nothing,
         InProgress,
         Warning,
-        Error
+        Error,
+        AttemptToReconnect
     }
 
     /// <summary>
@@ -165,14 +186,23 @@ namespace AldeLin
         RefreshOnline,
         RefreshOffline,
         RefreshOnlineBackground,
-        RefreshOfflineBackground
+        RefreshOfflineBackground,
+        Login,
+        GetOnlineConnection,
+        GetOfflineConnection,
+        BackgroundSyncOnline,
+        BackgroundSyncOffline,
+        IsDownloadAfterLoginOnline,
+        IsDownloadAfterLoginOffline
     }
 
     public enum LoginType
     {
         Online,
         Offline,
-        Refresh
+        Refresh,
+        Login,
+        GoOnlineOrLoginOnline
     }
 
     /// <summary>
@@ -191,7 +221,8 @@ namespace AldeLin
     {
         OnlineOnly,
         OfflineOnly,
-        All
+        All,
+        ReportOnly
     }
 
     public enum SchemaFileType

@@ -70,9 +70,9 @@ namespace AldeLin
                 }
             }
 
-            // Every mode other than ONLINE counts as offline here, including the automatic mode
+            // Every mode other than Online counts as offline here, including the automatic mode
             // that is handled separately.
-            bool isOffline = connMode != CurrentConnectionMode.ONLINE;
+            bool isOffline = connMode != CurrentConnectionMode.Online;
             bool isConnModeAutoOnlineOffline = ConnectionModeHelper.IsCurrentConnectionModeAutoOnlineOffline(connMode);
 
             // Orders must parse as integers. A non-numeric value, or an empty order on a page
@@ -93,7 +93,7 @@ namespace AldeLin
         /// <param name="currentConnectionMode">The current <see cref="CurrentConnectionMode" /> type indicates if we offline.</param>
         public static bool IsPagePageIsValidForConnectionMode(Page page, CurrentConnectionMode currentConnectionMode)
         {
-            bool isOffline = currentConnectionMode != CurrentConnectionMode.ONLINE;
+            bool isOffline = currentConnectionMode != CurrentConnectionMode.Online;
             bool isConnModeAutoOnlineOffline = ConnectionModeHelper.IsCurrentConnectionModeAutoOnlineOffline(currentConnectionMode);
 
             return IsPagePageIsValidForConnectionMode(page, isOffline, isConnModeAutoOnlineOffline);

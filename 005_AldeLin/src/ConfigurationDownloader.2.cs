@@ -7,16 +7,9 @@ using AldeLin.Database;
 using AldeLin.Offline;
 using AldeLin.Synchronization;
 using Newtonsoft.Json;
-using AldeLin.Messaging;
 using AldeLin.WebService.Exceptions;
 using Trace = AldeLin.Utils.Trace;
-using AldeLin.Authentication;
-using AldeLin.Synchronization.recv;
-using AldeLin.Synchronization.GenericAddins;
 using AldeLin.Model.Configuration;
-using AldeLin.Model.Serialization;
-using Component = AldeLin.Model.Component;
-using AldeLin.Languages;
 
 namespace AldeLin
 {

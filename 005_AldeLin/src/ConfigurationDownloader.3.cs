@@ -7,7 +7,6 @@ using AldeLin.Utils;
 using AldeLin.Model;
 using AldeLin.Synchronization;
 using AldeLin.WebService.Exceptions;
-using AldeLin.MultiLanguage;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
 
@@ -16,9 +15,6 @@ namespace AldeLin
 {
     public partial class ConfigurationDownloader : ICancelable
     {
-        private IProgressView _ProgressView;
-        private BackgroundSyncCancellation _Cancellation;
-
         private static void ReplayOrAggregateChangeLog(
             IDatabaseManager dbManager, ChangeLogItem changeLogItem, ChangeLogHierarchyItem hierarchyItem, ChangeLogHierarchyItem childHierarchyItem, LoadedCards loadedCard,
             List<UnifiedCardId> replayCreatedCardIds, IList<ChangeLogItem> currentChangeLogItems, List<KeyValuePair<ChangeLogItem, IList<ChangeLogHierarchyItem>>> changeLogInfosToDb,
@@ -273,7 +269,7 @@ namespace AldeLin
                 {
                     // Compares versions parsed from the keys. This assumes CardKey is set here,
                     // which holds because a synchronized item without a key returned above.
-                    return loadedCard.ServerCard.Key.GetVersionFromKey() >= changeLogItem.CardKey.GetVersionFromKey();
+                    return NAVKeyHelper.GetVersionFromKey(loadedCard.ServerCard.Key) >= NAVKeyHelper.GetVersionFromKey(changeLogItem.CardKey);
                 }
             }
 

@@ -1,7 +1,6 @@
 using AldeLin.Card;
 using AldeLin.Card.FieldValues;
 using AldeLin.Database;
-using AldeLin.Exceptions;
 using AldeLin.List;
 using AldeLin.List.Filter;
 using AldeLin.Model;
@@ -582,12 +581,12 @@ namespace AldeLin
                 MNPlatform.Inst.SystemFileHelper.DeleteDirectory(iconsDirectory);
                 IconFactory.Instance.Clear
                 (
-                    clearDropDownStatusIcons: false,
-                    clearCachedIcons: true,
-                    clearUpdateDivergenceMissingBackUpIcons: false,
-                    clearToolTipIcons: false,
-                    clearDataLossExclamationMarkIcons: true,
-                    IFileHelper: _FileHelper
+                    logo: false,
+                    app: true,
+                    config: false,
+                    styleVersion: false,
+                    isSaveNeeded: true,
+                    fileHelper: _FileHelper
                 );
             }
 

@@ -4,7 +4,6 @@ using System.Text;
 using System.IO;
 using Newtonsoft.Json;
 using AldeLin.WebService.Caller;
-using AldeLin.Model.DataType;
 using AldeLin.Model.AldeLinConfiguration;
 using AldeLin.Model.Configuration;
 using AldeLin.Resources.Strings;
@@ -15,9 +14,7 @@ using AldeLin.WebService;
 using AldeLin.WebService.Exceptions;
 using AldeLin.Synchronization;
 using AldeLin.Model;
-using AldeLin.ServerAppSetting;
 using AldeLin.Database;
-using DateTimeConverter = AldeLin.Model.DataType.DateTimeConverter;
 using AldeLin.Utils.UI;
 
 namespace AldeLin
@@ -430,7 +427,7 @@ namespace AldeLin
                 Trace.LogInfo("ValidateLicenseInfo finished successfully");
                 SessionManager.Instance.SettingsByLogin.SaveSetting("LicLastSyncDate", DateTime.Now);
                 SessionManager.Instance.SettingsByLogin.SaveSetting("LicLastErrorDate", DateTime.MinValue);
-                ConnectionStateMonitor.Instance.Reset(permanentOffline: false);
+                ConnectionStateMonitor.Instance.Reset(forceCallConnectionStateChanged: false);
             }
             catch (Exception ex)
             {
@@ -504,6 +501,8 @@ namespace AldeLin
             return CreateEncryptedUserName(userData);
         }
 
+        private static byte[] __Key = new byte[32];
+
         private static string CreateEncryptedUserName(String userData)
         {
             while (userData.Length <= 16)
@@ -572,7 +571,7 @@ namespace AldeLin
                 GeneralSetting _GeneralSetting = loginForConfig.GeneralSettings;
                 if (!_GeneralSetting.IsConnectionModeSetByClient)
                 {
-                    if (_GeneralSetting.BackgroundSyncClientType == BackgroundSyncClientType.ByServer)
+                    if (_GeneralSetting.BackgroundSyncClientType == BackgroundSyncClientType.Off)
                     {
                         if (ConnectionModeHelper.IsConnectionModeAutoOnlineOffline(_GeneralSetting.ConnectionModeNAV.Value))
                         {
@@ -715,7 +714,7 @@ namespace AldeLin
                         _Cancellation.Check();
                     }
 
-                    SaveConfiguration(loginForConfig, saveAsUncleared: true, flowFiltersStringToUploadVersion, loginInfo.IsBgSync);
+                    SaveConfiguration(loginForConfig, uploadAlso: true, flowFiltersStringToUploadVersion, loginInfo.IsBgSync);
                     _Cancellation.Check();
                 }
 

@@ -11,6 +11,7 @@ using AldeLin.Login;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Model.AldeLinConfiguration;
+using AldeLin.Offline;
 using AldeLin.Resources.Strings;
 using AldeLin.Synchronization;
 using AldeLin.Utils;
@@ -753,7 +754,7 @@ namespace AldeLin
                         found = files.Contains(_FileHelper.GetLogoImagePath(pair.Key, pair.Value, true));
                     }
 
-                    result[pair.Key] = found ? DownloadNeeded.Unknown : DownloadNeeded.Needed;
+                    result[pair.Key] = found ? DownloadNeeded.No : DownloadNeeded.Yes;
 
                 }
             }
@@ -767,7 +768,7 @@ namespace AldeLin
 
             // Old files for this size are removed before a new version is downloaded, or when the
             // logo was dropped.
-            if ((result == DownloadNeeded.Needed) || (result == DownloadNeeded.NoFile))
+            if ((result == DownloadNeeded.Yes) || (result == DownloadNeeded.NoFile))
             {
                 foreach (var path in _FileHelper.GetLogoImagePathes(size))
                 {
@@ -775,7 +776,7 @@ namespace AldeLin
                 }
             }
 
-            if (result != DownloadNeeded.Needed)
+            if (result != DownloadNeeded.Yes)
             {
                 return false;
             }

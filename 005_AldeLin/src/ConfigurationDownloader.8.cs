@@ -1,26 +1,15 @@
-using AldeLin.Cache;
 using AldeLin.Calendar;
 using AldeLin.Card;
-using AldeLin.Contexts;
-using AldeLin.DeviceManagement;
 using AldeLin.List;
 using AldeLin.ListAndCard.ActionProcessing;
-using AldeLin.MasterDetail;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.Navigation;
 using AldeLin.Offline;
-using AldeLin.PageTable;
-using AldeLin.PrintShare;
 using AldeLin.Properties;
 using AldeLin.Resources.Strings;
-using AldeLin.Search;
 using AldeLin.Synchronization;
 using AldeLin.Utils;
 using AldeLin.Utils.UI;
-using AldeLin.Utils.Web;
-using AldeLin.Web;
-using AldeLin.WebResources;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,7 +17,6 @@ using System.Globalization;
 using System.Linq;
 using static AldeLin.ConfigurationDownloader;
 using static AldeLin.ConfigurationDownloader.InitConfigResult;
-using static AldeLin.StaticKnowledge;
 
 namespace AldeLin
 {
@@ -285,7 +273,7 @@ namespace AldeLin
       }
 
       // The large logo is never requested on Android, even when it is marked as Yes.
-      if (downloadNeededForLogoHash[LogoSize.Large] == DownloadNeeded.Yes && MNPlatform.Inst.PlatformType != PlatformType.Android)
+      if (downloadNeededForLogoHash[LogoSize.Large] == DownloadNeeded.Yes && MNPlatform.Inst.PlatformType != MNPlatformType.Android)
       {
         AddRequestedImageString(ref requestedImages, "L");
       }

@@ -2,34 +2,21 @@ using AldeLin.Barcode;
 using AldeLin.Calendar;
 using AldeLin.Card;
 using AldeLin.Card.FieldValues;
-using AldeLin.Device;
 using AldeLin.Database;
-using AldeLin.Extensibility;
-using AldeLin.GPS;
-using AldeLin.Jobs;
-using AldeLin.License;
 using AldeLin.List;
 using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.Login;
-using AldeLin.Media;
-using AldeLin.Misc;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.Model.Schema;
 using AldeLin.Offline;
 using AldeLin.Pages;
 using AldeLin.Resources.Strings;
-using AldeLin.Security;
 using AldeLin.State;
 using AldeLin.Synchronization;
-using AldeLin.UICommands;
 using AldeLin.Utils;
 using AldeLin.Utils.UI;
 using AldeLin.WebService;
 using AldeLin.WebService.Caller;
-using AldeLin.WebService.Commands;
-using AldeLin.WebService.Responses;
-using AldeLin.WebService.WebRequest;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -432,7 +419,7 @@ namespace AldeLin
             });
             PageActionResultListener resultListener = new PageActionResultListener();
             PageActionStarter starter = new PageActionStarter(new List<ViewModelController.PageControllerBase>(), resultListener, focusManager,
-                    progressView);
+                    progressView, () => { });
             starter.RestorePages(appState, true, configuration, loginInfo.CurrentConnMode,
                 pushNotificationFieldControl, SessionManager.Instance.SettingsByLogin.LoadSettingBool("SettingRFIDEnabled"), false, null, calendarOpen);
             return resultListener.Res;
@@ -508,7 +495,7 @@ namespace AldeLin
                     exBarcode = ex;
                     readyEvent.Set();
                 }
-            });
+            }, null);
 
             // Blocks until the scanner setup finishes. The event is set when setup reports ready,
             // when no message box was raised, when setup throws, or when the last raised message
@@ -523,7 +510,7 @@ namespace AldeLin
             }
             if (exBarcode != null)
             {
-                progressView.ShowError(exBarcode);
+                progressView.ShowError(exBarcode, null);
             }
         }
 

@@ -667,7 +667,7 @@ namespace AldeLin
             return false;
         }
 
-        public void OnBackgroundSyncErrorOccured(string errorText, BackgroundSyncErrorType errorType, ChangeLogItem failedChangeLogItem)
+        public void OnBackgroundSyncErrorOccured(string errorText, BackgroundSyncErrorType errorType, ChangeLogItem failedChangeLogItem = null)
         {
             GetDatabaseManager().SaveSetting("BGSyncLastError", errorText);
             GetDatabaseManager().SaveSetting("BGSyncLastErrorType", (int)errorType);

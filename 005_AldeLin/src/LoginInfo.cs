@@ -1,11 +1,7 @@
-using AldeLin.Cache;
 using AldeLin.Calendar;
 using AldeLin.Card;
-using AldeLin.ConfigDownload;
-using AldeLin.Contexts;
 using AldeLin.List;
 using AldeLin.ListAndCard.ActionProcessing;
-using AldeLin.MasterDetail;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
@@ -13,9 +9,6 @@ using AldeLin.Properties;
 using AldeLin.Resources.Strings;
 using AldeLin.Synchronization;
 using AldeLin.Utils;
-using AldeLin.Utils.Diagnostics;
-using AldeLin.Utils.Web;
-using AldeLin.Web;
 using System;
 
 namespace AldeLin

@@ -1,4 +1,3 @@
-using AldeLin.Cache;
 using AldeLin.Card;
 using AldeLin.List;
 using AldeLin.ListAndCard.ActionProcessing;

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using AldeLin.Model.Utils;
 using AldeLin.Utils;
 using AldeLin.Favorite;
 using AldeLin.List.Filter;
@@ -22,7 +21,7 @@ namespace AldeLin
     /// constructor and released together in Dispose, so a new member needing cleanup must be added
     /// to both places.
     /// </summary>
-    public class SessionManager : IDisposable
+    public class SessionManager : ISessionManager, IDisposable
     {
         /// <summary>
         /// Every access to the current session goes through this handler's Lock/Release pair, so

@@ -114,7 +114,7 @@ namespace AldeLin
                 fileOpenSaveHandler,
                 (soundType) => { _SoundHelper.PlaySound(soundType); },
                 createJSEngine,
-                new About()
+                new Common.Utils.About()
                 {
                     Platform = platformType.ToString(),
                     ClientVersion = GetApplicationVersion(),

@@ -78,7 +78,7 @@ namespace RentaLix
         #endregion Event callback  declaration
         
         #region internal variable declaraton
-        private Readers readers;
+        private Com.Zebra.Rfid.Api3.Readers readers;
         private IList<ReaderDevice> availableReaders;
         private RFIDReader readerToConnect;
         private RFIDReader connectedReader;
@@ -105,10 +105,10 @@ namespace RentaLix
         {
             // Starts on the serial service transport. RfidGetAvailableReaderList replaces this
             // with a Bluetooth instance if enumeration throws.
-            readers = new Readers(Application.Context, ENUM_TRANSPORT.ServiceSerial);
+            readers = new Com.Zebra.Rfid.Api3.Readers(Application.Context, ENUM_TRANSPORT.ServiceSerial);
             // The static Attach registers this instance for appear and disappear callbacks.
             // DeInitReader undoes it with Readers.Deattach.
-            Readers.Attach(this);
+            Com.Zebra.Rfid.Api3.Readers.Attach(this);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace RentaLix
         {
             try
             {
-                Readers.Deattach(this); //Unsubscribe For Reader Events
+                Com.Zebra.Rfid.Api3.Readers.Deattach(this); //Unsubscribe For Reader Events
                 if (readers != null)
                 {
                     readers.Dispose();
@@ -165,7 +165,7 @@ namespace RentaLix
                     System.Console.WriteLine($"Switching to ENUM_TRANSPORT.Bluetooth");
                     try
                     {
-                        readers = new Readers(Application.Context, ENUM_TRANSPORT.Bluetooth);
+                        readers = new Com.Zebra.Rfid.Api3.Readers(Application.Context, ENUM_TRANSPORT.Bluetooth);
                         availableReaders = readers.AvailableRFIDReaderList;
                     }
                     catch (Exception ex)
@@ -369,9 +369,9 @@ namespace RentaLix
         /// All configuration getters and setters below use connectedReader directly. They need a
         /// live connection and rethrow InvalidUsageException after logging it.
         /// </summary>
-        internal Antennas.SingulationControl GetSingulationConfiguration()
+        internal Com.Zebra.Rfid.Api3.Antennas.SingulationControl GetSingulationConfiguration()
         {
-            Antennas.SingulationControl singulationConfig = null;
+            Com.Zebra.Rfid.Api3.Antennas.SingulationControl singulationConfig = null;
             try
             {
                 singulationConfig = connectedReader.Config.Antennas.GetSingulationControl(DefaultAntennaId);
@@ -384,7 +384,7 @@ namespace RentaLix
             return singulationConfig;
         }
        
-        internal void SetSingulationConfiguration(Antennas.SingulationControl singulationConfig)
+        internal void SetSingulationConfiguration(Com.Zebra.Rfid.Api3.Antennas.SingulationControl singulationConfig)
         {
             try
             {
@@ -650,7 +650,7 @@ namespace RentaLix
         internal List<RegionInfo> GetSupportedRegions()
         {
             supportedRegions = new List<RegionInfo>();
-            ReaderCapabilities readerCap = null;
+            Com.Zebra.Rfid.Api3.ReaderCapabilities readerCap = null;
             try
             {
                 if (connectedReader != null)
@@ -684,7 +684,7 @@ namespace RentaLix
         /// </summary>
         internal RegionInfo GetRegionInfo(string  regionCode)
         {
-          ReaderCapabilities readerCap = null;
+          Com.Zebra.Rfid.Api3.ReaderCapabilities readerCap = null;
             RegionInfo regionInfo;
             
             RegionInfo regulatoryConfigregionInfo=null;
@@ -728,7 +728,7 @@ namespace RentaLix
         /// Hopping is always switched on, whatever the input. Only the region and the enabled
         /// channels are taken from config.
         /// </summary>
-        internal string SetRegulatoryConfig(RegulatoryConfig config)
+        internal string SetRegulatoryConfig(Com.Zebra.Rfid.Api3.RegulatoryConfig config)
         {
             OperationFailureException operationFailureException = null;
             string resp="Failure";
@@ -738,7 +738,7 @@ namespace RentaLix
                 {
                     if (connectedReader.IsConnected)
                     {
-                        RegulatoryConfig regulatoryConfig = connectedReader.Config.RegulatoryConfig;
+                        Com.Zebra.Rfid.Api3.RegulatoryConfig regulatoryConfig = connectedReader.Config.RegulatoryConfig;
                         regulatoryConfig.Region = config.Region;
                         regulatoryConfig.SetIsHoppingOn(true);
                         regulatoryConfig.SetEnabledChannels(config.GetEnabledchannels());
@@ -772,9 +772,9 @@ namespace RentaLix
         /// <summary>
         /// Returns null when no reader is connected. Exceptions are rethrown to the caller.
         /// </summary>
-        internal  RegulatoryConfig GetRegulatoryConfig()
+        internal  Com.Zebra.Rfid.Api3.RegulatoryConfig GetRegulatoryConfig()
         {
-            RegulatoryConfig regulatoryConfig = null;
+            Com.Zebra.Rfid.Api3.RegulatoryConfig regulatoryConfig = null;
             try
             {
                 if (connectedReader != null)
@@ -795,9 +795,9 @@ namespace RentaLix
             return regulatoryConfig;
         }
 
-        internal ReaderCapabilities GetReaderCapabilities()
+        internal Com.Zebra.Rfid.Api3.ReaderCapabilities GetReaderCapabilities()
         {
-            ReaderCapabilities readerCap = null;
+            Com.Zebra.Rfid.Api3.ReaderCapabilities readerCap = null;
             try
             {
                 if (connectedReader != null)

@@ -42,12 +42,12 @@ namespace RentaLix
         /// <param name="deviceMode"> device mode of the Reader like RFID / BARCODE</param>
         public void SetDeviceMode(DeviceMode deviceMode)
         {
-            // Any mode other than RFID_MODE, including values added to DeviceMode later, selects
+            // Any mode other than RFID, including values added to DeviceMode later, selects
             // the scanner value.
             SetAttribute setAttribute = new SetAttribute();
             setAttribute.Attnum = attributeModeSwitch;
             setAttribute.Atttype = attributeTypeModeSwitch;
-            if (deviceMode == DeviceMode.RFID_MODE)
+            if (deviceMode == DeviceMode.RFID)
                 setAttribute.Attvalue = rfidMode.ToString();
             else
                 setAttribute.Attvalue = scannerMode.ToString();

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using AldeLin.Barcode;
 using AldeLin.Favorite;
+using AldeLin.List;
+using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.Model.Configuration;
 using AldeLin.Pages;
 using AldeLin.Resources.Strings;
@@ -15,8 +17,8 @@ namespace AldeLin.Home
 {
     /// <summary>
     /// Start screen controller: builds the category, "all pages" and favourites groups, opens the
-    /// clicked page or favourite, and tracks keyboard focus as a group index plus a row index,
-    /// where row -1 means the group header.
+    /// clicked page or favourite, and shows the row focus that the focus manager keeps as a group
+    /// index plus an item index, where no item index means the group header.
     /// </summary>
     public class HomeController : PageControllerBase
     {
@@ -24,49 +26,111 @@ namespace AldeLin.Home
 
         IHomeView _View;
         IHomeActionListener _ActionListener;
-        IPagesView _ParentView;
         bool _IsRestored = false;
         bool _Loaded = false;
 
         /// <summary>
-        /// Null only before the first RefreshGroups; the constructor always sets it, so later code
+        /// Null only before the first ShowGroups; the constructor always sets it, so later code
         /// indexes it without a null check.
         /// </summary>
         private System.Collections.Generic.List<HomeGroupItem> _Groups = null; // Is null if not yet set
+        private System.Collections.Generic.List<HomeGroupItemRow> _Rows = new System.Collections.Generic.List<HomeGroupItemRow>();
 
-        private int _FocusedGroupIndex = 0;
+        /// <summary>
+        /// The rows write their changed properties here; emptied before a change, shown after it.
+        /// </summary>
+        private readonly Dictionary<HomeRowId, List<HomeGroupItemRowProperty>> _GroupRowChanges = new Dictionary<HomeRowId, List<HomeGroupItemRowProperty>>();
+        private readonly Dictionary<HomeRowId, List<HomeItemRowProperty>> _RowChanges = new Dictionary<HomeRowId, List<HomeItemRowProperty>>();
+
+        /// <summary>
+        /// Unread counts of the main lists by page name; online pages show theirs only while
+        /// background synchronization keeps them current.
+        /// </summary>
+        private readonly Dictionary<string, int> _UnreadCounts = new Dictionary<string, int>();
+        private bool _ShowUnreadCountsForOnlinePages;
 
         #endregion
 
         #region Public API
 
-        public HomeController(IHomeView view, IHomeActionListener actionListener,
-            IPagesView parentView, bool isRestored)
-            : base(view)
+        public HomeController(IHomeView view, IHomeActionListener actionListener, HomePageInfo homePageInfo,
+            HomeFocusInfo focusInfo, FocusManager focusManager)
+            : base(view, true, 0, focusManager, actionListener)
         {
-            Init(view, actionListener, parentView, isRestored);
+            Init(view, actionListener, homePageInfo.IsRestored);
+            _ShowUnreadCountsForOnlinePages = SessionManager.Instance.SettingsByLogin.LoadSettingBool("SettingBGSyncEnabled");
+
+            // Shows the groups straight away, so _Groups is set before the view can raise any
+            // click or focus event.
+            ShowGroups(homePageInfo.Groups);
+            UpdateFocus(focusInfo);
         }
 
-        private void Init(IHomeView view, IHomeActionListener actionListener, IPagesView parentView, bool isRestored)
+        private void Init(IHomeView view, IHomeActionListener actionListener, bool isRestored)
         {
             _View = view;
             _ActionListener = actionListener;
-            _ParentView = parentView;
             _IsRestored = isRestored;
-            _View.SetItemClicked(OnItemClicked);
-            _View.SetGroupViewOpenedClosed(OnGroupViewOpenedClosed);
-            _View.SetOnLoadedDelegate(OnLoaded);
+            _View.Init(OnItemClicked, OnGroupViewOpenedClosed, OnLoaded, ThemeManager.Instance.HomePageStyle);
 
-            // Builds the groups straight away, so _Groups is set before the view can raise any
-            // click or focus event.
-            RefreshGroups(false);
+            StartTitlebarChangeTracking();
+            _TitlebarDescriptor.SetTitle(GetSingleLineTitle(), null);
+            DisplayTitlebarChanges();
         }
 
         /// <summary>
-        /// Creates the main screen view.
+        /// Rebuilds the groups of the main screen for the current connection mode.
         /// </summary>
         /// <remarks>Must be called from within the GUI thread</remarks>
         private void RefreshGroups(bool isForShortcuts)
+        {
+            var groups = CollectGroups(SessionManager.Instance.Configuration, ConnectionStateManager.Inst.CurrentConnectionMode,
+                SessionManager.Instance.SettingsByLogin.LoadSettingBool("SettingRFIDEnabled"));
+
+            /* Copy expanded groups into the new groups */
+            if (_Groups != null)
+            {
+                // Groups are matched by title, so an expanded group stays expanded across a
+                // rebuild, such as going offline or online, as long as its title stays the
+                // same.
+                foreach (var oldExpandedItem in _Groups.Where(x => x.IsExpanded))
+                {
+                    var newExpandedGroup = groups.FirstOrDefault(x => x.Title == oldExpandedItem.Title);
+                    if (newExpandedGroup != null)
+                        newExpandedGroup.IsExpanded = true;
+                }
+            }
+
+            ShowGroups(groups);
+
+            // After a favourite is added or removed, the focus manager moves the focus itself.
+            if (isForShortcuts)
+                _FocusManager.HandleHomeFavoritesChanged();
+            else
+                _FocusManager.HandleHomeGoOnlineOfflineFinished();
+
+            // Removes the handlers before adding them again, so repeated refreshes register each
+            // handler once.
+            InitFavoritesManagerEvents();
+        }
+
+        private void ShowGroups(System.Collections.Generic.List<HomeGroupItem> groups)
+        {
+            _Groups = groups;
+            _Rows = groups.Select(g => new HomeGroupItemRow(g, _GroupRowChanges, _RowChanges)).ToList();
+            foreach (var row in _Rows.SelectMany(g => g))
+                SetUnreadCount(row);
+            _View.SetItems(_Rows);
+        }
+
+        /// <summary>
+        /// The groups of the main screen: favourites (only when there are any) first, then the
+        /// categories in the order their first page appears, then the "all" group last. RFID
+        /// pages are left out while RFID is switched off. A single group shows its entries without
+        /// a header.
+        /// </summary>
+        public static System.Collections.Generic.List<HomeGroupItem> CollectGroups(Configuration configuration,
+            CurrentConnectionMode currentConnectionMode, bool isRFIDEnabled)
         {
             // Group order in the result: favourites (only when there are any) first, then
             // categories in the order their first page appears, then the "all" group last.
@@ -75,8 +139,11 @@ namespace AldeLin.Home
 
             var allPagesGroup = new HomeGroupItem {Title = Strings.MAIN_CATEGORY_ALL};
 
-            foreach (var page in SessionManager.Instance.Configuration.GetMainPages(ConnectionStateManager.Inst.CurrentConnectionMode))
+            foreach (var page in configuration.GetMainPages(currentConnectionMode))
             {
+                if (page.IsRFIDPage && !isRFIDEnabled)
+                    continue;
+
                 var item = new HomeItem(page.Name,
                     (!page.HideMainTitleNewPrefix && (page.Type == PageType.Card || page.Type == PageType.OfflineCard))
                         ? string.Format("{0} {1}", Strings.HOME_MENU_ITEM_PREFIX_FOR_CARD, page.LocalizedName)
@@ -115,9 +182,9 @@ namespace AldeLin.Home
             {
                 var favoritesGroup = CreateFavoriteGroup();
 
-                foreach (var f in SessionManager.Instance.FavoritesManager.GetAll(ConnectionStateManager.Inst.PageOfflineType))
+                foreach (var f in SessionManager.Instance.FavoritesManager.GetAll(ConnectionStateManager.Inst.PageOfflineType, configuration))
                 {
-                    var page = SessionManager.Instance.Configuration.GetPageByName(f.PageName);
+                    var page = configuration.GetPageByName(f.PageName);
                     var item = new HomeItem(f.PageName, f.Name, SessionManager.Instance.FileHelper.GetPageImagePath(page), f.Id);
                     favoritesGroup.Add(item);
                 }
@@ -126,49 +193,34 @@ namespace AldeLin.Home
                 if (favoritesGroup.Count > 0)
                     groups.Insert(0, favoritesGroup);
             }
+
+            for (int i = 0; i < groups.Count; i++)
             {
-                /* Copy expanded groups into the new groups */
-                if (_Groups != null)
-                {
-                    // Groups are matched by title, so an expanded group stays expanded across a
-                    // rebuild, such as going offline or online, as long as its title stays the
-                    // same.
-                    foreach (var oldExpandedItem in _Groups.Where(x => x.IsExpanded))
-                    {
-                        var newExpandedGroup = groups.FirstOrDefault(x => x.Title == oldExpandedItem.Title);
-                        if (newExpandedGroup != null)
-                            newExpandedGroup.IsExpanded = true;
-                    }
-                }
-
-                _Groups = groups;
-
-                _View.IsShortcutEnabled = IsShortcutEnabled;
-
-                _View.SetItems(groups);
-
-                // After a favourite is added or removed, the view has already been updated item by
-                // item, so the focus handling below is skipped.
-                if (isForShortcuts)
-                    return;
-
-                if (IsShortcutEnabled)
-                {
-                    if (GroupItemSelectable)
-                    {
-                        // With no group expanded, focus at 0,0 moves to the first header, because
-                        // a row in a collapsed group cannot hold focus.
-                        if (_FocusedGroupIndex == 0 && _FocusedRowIndex == 0 && !_Groups[0].IsExpanded)
-                            _FocusedRowIndex = -1;
-                    }
-                    _View.SetRowFocus(_FocusedGroupIndex, _FocusedRowIndex);
-                }
-                else
-                    RemovePageFocus();
+                groups[i].RowId = new HomeRowId(i, null);
+                groups[i].IsVisible = true;
             }
-            // Removes the handlers before adding them again, so repeated refreshes register each
-            // handler once.
-            InitFavoritesManagerEvents();
+            if (groups.Count == 1)
+            {
+                groups[0].IsHiddenOnPurpose = true;
+                groups[0].IsExpanded = true;
+            }
+            return groups;
+        }
+
+        /// <summary>
+        /// Every row of the page, header first then its entries, numbered in the order shown; the
+        /// focus manager moves the row focus along these numbers.
+        /// </summary>
+        public override PageInfo GetPageInfo(int index)
+        {
+            var rowIds = new Dictionary<int, HomeRowId>();
+            foreach (var group in _Groups)
+            {
+                rowIds[rowIds.Count] = group.RowId;
+                for (int i = 0; i < group.Count; i++)
+                    rowIds[rowIds.Count] = new HomeRowId(group.RowId.GroupId, i);
+            }
+            return new HomePageInfo(GroupItemSelectable, _Groups, _IsRestored, false) { RowIds = rowIds };
         }
 
         public void InitFavoritesManagerEvents()
@@ -180,7 +232,7 @@ namespace AldeLin.Home
             SessionManager.Instance.FavoritesManager.AddFavoriteRemovedListener(OnFavoriteRemoved);
         }
 
-        public override string GetTitle()
+        public override string GetSingleLineTitle()
         {
             if (MNPlatform.Inst.PlatformBehavior.FullMenuOnPage)
                 return SessionManager.Instance.LoginConfiguration.Company;
@@ -188,24 +240,26 @@ namespace AldeLin.Home
             return Strings.HOME_TITLE;
         }
 
-        private void OnItemClicked(HomeItem item)
+        public override TitlebarDescriptor GetTitle()
         {
-            OnItemClicked(item, true);
+            return _TitlebarDescriptor;
         }
 
         /// <summary>
         /// isListRefreshNeeded is passed only to OpenList; every other target ignores it.
         /// </summary>
-        private void OnItemClicked(HomeItem item, bool isListRefreshNeeded)
+        private void OnItemClicked(HomeItemRow row, bool isListRefreshNeeded)
         {
             // Records the clicked position first, so focus goes back to this row when the screen
             // returns.
-            SetIndexOnClickedItem(item);
+            _FocusManager.HandleHomeItemClicked(row.RowId.GroupId, row.RowId.ItemIndex.Value);
 
-            _View.SelectedItem = item;
+            StartRowChangeTracking();
+            foreach (var itemRow in _Rows.SelectMany(g => g))
+                itemRow.Selected = itemRow == row;
+            ShowRowChanges(null, null);
 
-            if (IsShortcutEnabled)
-                _ActionListener.OnPageFocusSelected(0);
+            var item = row.HomeItem;
             
             // A favourite opens through its id and does not look up a page. If a listener returns
             // true from an "...Selecting" call, it has handled the item and the default open does
@@ -254,26 +308,11 @@ namespace AldeLin.Home
             }
         }
 
+        /// <summary>
+        /// The favourites group is built again with the new favourite in it.
+        /// </summary>
         private void OnFavoriteAdded(FavoriteItem favorite)
         {
-            var favoritesGroup = CreateFavoriteGroup();
-            var page = SessionManager.Instance.Configuration.GetPageByName(favorite.PageName);
-            var item = new HomeItem(favorite.PageName, favorite.Name, SessionManager.Instance.FileHelper.GetPageImagePath(page), favorite.Id);
-            favoritesGroup.Add(item);
-
-            var idx = 0;
-            foreach (var f in SessionManager.Instance.FavoritesManager.GetAll(ConnectionStateManager.Inst.PageOfflineType))
-            {
-                if (f == favorite)
-                {
-                    // idx is the position of the new favourite in the name-sorted list of the
-                    // current mode, so the view puts it in sorted order. Matching uses reference
-                    // equality with the instance the manager raised.
-                    _View.AddItem(favoritesGroup, 0, idx);
-                }
-                idx++;
-            }
-
             RefreshGroups(true);
         }
 
@@ -284,14 +323,6 @@ namespace AldeLin.Home
 
         private void RemoveFavorite(FavoriteItem favorite)
         {
-            var favoritesGroup = CreateFavoriteGroup();
-            // Only the name is given to the item to remove; the view has to find the row by that
-            // name.
-            var item = new HomeItem(favorite.Name);
-            favoritesGroup.Add(item);
-
-            _View.RemoveItem(favoritesGroup);
-
             RefreshGroups(true);
         }
 
@@ -318,7 +349,8 @@ namespace AldeLin.Home
 
             // The scanner is initialised even for a restored screen; the demo notice and sync
             // check are not.
-            BarcodeHelper.InitializeScanner();
+            BarcodeHelper.InitializeScanner((text, finished) => MNPlatform.Inst.MessageBoxHelper.ShowWarning(text, finished),
+                (ex, finished) => ErrorHelper.ShowError(ex, finished), null);
 
             if (_IsRestored)
             {
@@ -355,7 +387,7 @@ namespace AldeLin.Home
                 return;
             // With no stored answer, the user is asked; the answer is saved only when "remember"
             // is ticked. A stored yes opens sync without asking.
-            if (showSyncIfThereAreOfflineChanges == AnswerStored.NONE)
+            if (showSyncIfThereAreOfflineChanges == AnswerStored.NOT_SET)
             {
                 MNPlatform.Inst.MessageBoxHelper.ShowQuestionWithCheckbox(Strings.WARNING_TITLE, 
                     Strings.SHOW_SYNC_FORM_IF_THERE_IS_OFFLINE_CHANGES, Strings.QUESTION_DIALOG_REMEMBER, 
@@ -384,7 +416,7 @@ namespace AldeLin.Home
         public override void OnMainMenuItemClicked(string id)
         {
             if (id == "MENU_SHORTCUT")
-                ShowShortcut(ShortcutPageType.Global);
+                ShowShortcut(ShortcutPageType.Global, null);
             else
                 _ActionListener.OnMainMenuItemClicked(id);
         }
@@ -393,21 +425,113 @@ namespace AldeLin.Home
 
         #region Private Methods
 
-        private void OnGroupViewOpenedClosed(bool opened, HomeGroupItem groupItem)
+        private void OnGroupViewOpenedClosed(bool opened, HomeGroupItemRow groupRow)
         {
             // Touch platforms (Android, iOS) put focus on the header and record whether the group
             // is open; other platforms pass the open or closed state to the dialog handler.
-            _View.SelectGroupHeader(groupItem);
-            if (GroupItemSelectable)
+            if (GroupItemSelectable && groupRow != null)
             {
-                _FocusedGroupIndex = _Groups.IndexOf(groupItem);
-                _Groups[_FocusedGroupIndex].IsExpanded = opened;
-                _FocusedRowIndex = -1;
-                if (IsShortcutEnabled)
-                    _View.SetRowFocus(_FocusedGroupIndex, _FocusedRowIndex);
+                StartRowChangeTracking();
+                groupRow.IsExpanded = opened;
+                ShowRowChanges(HomeGroupItemRowAction.Expand, null);
+                _FocusManager.HandleHomeGroupOpenedClosed(groupRow.RowId.GroupId);
             }
             if (!GroupItemSelectable)
                 MNPlatform.Inst.ModalDialogHandler.ShowHideGroupView(opened);
+        }
+
+        #endregion
+
+        #region Rows
+
+        private void StartRowChangeTracking()
+        {
+            _GroupRowChanges.Clear();
+            _RowChanges.Clear();
+        }
+
+        private void ShowRowChanges(HomeGroupItemRowAction? groupAction, HomeItemRowAction? itemAction)
+        {
+            if (_View == null || (_GroupRowChanges.Count == 0 && _RowChanges.Count == 0))
+                return;
+            _View.ShowRowChanges(groupAction, _GroupRowChanges, itemAction, _RowChanges);
+        }
+
+        /// <summary>
+        /// Shows the row focus the focus manager keeps (a group header or one of its entries).
+        /// </summary>
+        public void UpdateFocus(HomeFocusInfo focusInfo)
+        {
+            StartRowChangeTracking();
+            bool hasFocus = focusInfo != null && focusInfo.HasPageFocus && ShortcutHelper.IsShortcutEnabled;
+            foreach (var groupRow in _Rows)
+            {
+                groupRow.IsFocused = hasFocus && focusInfo.RowFocusGroupIndex == groupRow.RowId.GroupId && focusInfo.RowFocusItemIndex == null;
+                foreach (var itemRow in groupRow)
+                    itemRow.IsRowFocused = hasFocus && focusInfo.RowFocusGroupIndex == itemRow.RowId.GroupId
+                        && focusInfo.RowFocusItemIndex == itemRow.RowId.ItemIndex;
+            }
+            ShowRowChanges(HomeGroupItemRowAction.SetRowFocus, HomeItemRowAction.SetRowFocus);
+            if (focusInfo != null)
+                ShowHidePageFocus(focusInfo);
+        }
+
+        public override void HandleFocusChange(FocusChangeInfo info)
+        {
+            base.HandleFocusChange(info);
+            if (info.RowFocusChangeInfos.Count > 0)
+                UpdateFocus(_FocusManager.GetHomeFocusInfo());
+        }
+
+        #endregion
+
+        #region Unread counts
+
+        private void SetUnreadCount(HomeItemRow row)
+        {
+            if (row.FavoriteId != null || row.PageName == null)
+                return;
+            int count;
+            row.UnreadCount = _UnreadCounts.TryGetValue(row.PageName, out count) ? count : (int?)null;
+            var page = SessionManager.Instance.Configuration.GetPageByName(row.PageName);
+            row.IsUnreadCountVisible = page != null && (page.IsOffline || _ShowUnreadCountsForOnlinePages);
+        }
+
+        public void UpdateUnreadCount(Page listPage, int unreadCount)
+        {
+            _UnreadCounts[listPage.Name] = unreadCount;
+            StartRowChangeTracking();
+            foreach (var row in _Rows.SelectMany(g => g).Where(r => r.PageName == listPage.Name))
+                SetUnreadCount(row);
+            ShowRowChanges(null, HomeItemRowAction.SetUnreadCount);
+        }
+
+        public void UpdateUnreadCount(Dictionary<Page, UnreadCountResult> unreadCountResultsByPage)
+        {
+            if (unreadCountResultsByPage == null)
+                return;
+            foreach (var pair in unreadCountResultsByPage)
+                UpdateUnreadCount(pair.Key, pair.Value.UnreadCount);
+        }
+
+        /// <summary>
+        /// The counts of online lists stay current only with background synchronization, so they
+        /// are shown only while it runs.
+        /// </summary>
+        public void ShowHideUnreadCountsForOnlinePages(bool show)
+        {
+            _ShowUnreadCountsForOnlinePages = show;
+            StartRowChangeTracking();
+            foreach (var row in _Rows.SelectMany(g => g))
+                SetUnreadCount(row);
+            ShowRowChanges(null, HomeItemRowAction.SetUnreadCount);
+        }
+
+        public void ShowHeaderControls(bool show)
+        {
+            StartTitlebarChangeTracking();
+            _TitlebarDescriptor.AreButtonsShown = show;
+            DisplayTitlebarChanges();
         }
 
         #endregion
@@ -422,7 +546,7 @@ namespace AldeLin.Home
 
         public override bool OnKeyDown(int key)
         {
-            if (!IsShortcutEnabled)
+            if (!ShortcutHelper.IsShortcutEnabled)
                 return false;
 
             GlobalShortcut? gs = SessionManager.Instance.ShortcutSettingsManager.GetGlobal(key);
@@ -430,12 +554,8 @@ namespace AldeLin.Home
             {
                 if (gs == GlobalShortcut.Up || gs == GlobalShortcut.Down)
                 {
-                    // On these platforms the controller tracks row focus itself; elsewhere the
-                    // view moves focus.
-                    if (MNPlatform.Inst.PlatformType == MNPlatformType.Win8 || MNPlatform.Inst.PlatformType == MNPlatformType.UWP || MNPlatform.Inst.PlatformType == MNPlatformType.Android)
-                        MoveRowFocus(gs == GlobalShortcut.Up);
-                    else
-                        _View.MoveFocus(gs == GlobalShortcut.Up);
+                    // The focus manager moves the row focus and reports the change back.
+                    _FocusManager.HandleHomeRowFocusMove(gs == GlobalShortcut.Up);
                     return true;
                 }
             }
@@ -444,7 +564,7 @@ namespace AldeLin.Home
 
         public override bool OnKeyUp(int key)
         {
-            if (!IsShortcutEnabled && !IsCloseWindowOnEnterEscEnabled)
+            if (!ShortcutHelper.IsShortcutEnabled && !ShortcutHelper.IsCloseWindowOnEnterEscEnabled)
                 return false;
             GlobalShortcut? gs = SessionManager.Instance.ShortcutSettingsManager.GetGlobal(key);
             if (gs != null)
@@ -454,21 +574,24 @@ namespace AldeLin.Home
                     _ActionListener.OnCloseClicked();
                     return true;
                 }
-                else if (IsShortcutEnabled)
+                else if (ShortcutHelper.IsShortcutEnabled)
                 {
-                    if (gs == GlobalShortcut.Enter)
+                    if (gs == GlobalShortcut.Ok)
                     {
-                        HomeItem item = _View.SelectedItem;
-                        // On the platform type with the default enum value, the view chooses the
-                        // item itself rather than using SelectedItem.
-                        if (MNPlatform.Inst.PlatformType == default(MNPlatformType))
-                            item = _View.SelectItem();
-                        // With row -1 (a header), Enter toggles that group open or closed instead
-                        // of opening an item.
-                        if (GroupItemSelectable && _FocusedRowIndex == -1)
-                            OnGroupViewOpenedClosed(!_Groups[_FocusedGroupIndex].IsExpanded, _Groups[_FocusedGroupIndex]);
-                        else if (item != null)
-                            OnItemClicked(item);
+                        int? groupIndex = _FocusManager.GetHomeGroupRowFocusedIndex();
+                        int? itemIndex = _FocusManager.GetHomeItemRowFocusedIndex();
+                        if (groupIndex == null)
+                            return true;
+                        // On a header, Enter toggles that group open or closed instead of opening
+                        // an item.
+                        var groupRow = _Rows[groupIndex.Value];
+                        if (itemIndex == null)
+                        {
+                            if (GroupItemSelectable)
+                                OnGroupViewOpenedClosed(!groupRow.IsExpanded, groupRow);
+                        }
+                        else
+                            OnItemClicked(groupRow[itemIndex.Value], true);
                         return true;
                     }
                 }
@@ -481,155 +604,17 @@ namespace AldeLin.Home
             _ActionListener.OnCloseClicked();
         }
 
-        private void SetIndexOnClickedItem(HomeItem homeItemClicked)
-        {
-            for (int i = 0; i < _Groups.Count; i++)
-            {
-                HomeGroupItem groupItem = _Groups[i];
-                for (int j = 0; j < groupItem.Count; j++)
-                {
-                    HomeItem item = groupItem[j];
-                    if (item == homeItemClicked)
-                    {
-                        _FocusedGroupIndex = i;
-                        _FocusedRowIndex = j;
-                        return;
-                    }
-                }
-            }
-        }
-
         private bool GroupItemSelectable
         {
-            get { return MNPlatform.Inst.PlatformType == MNPlatformType.Android || MNPlatform.Inst.PlatformType == MNPlatformType.iOS;  }
-        }
-
-        public void MoveRowFocus(bool up)
-        {
-            // An empty group counts as its last row. lastGroup is also true when there is just one
-            // group.
-            var lastRow = (_FocusedRowIndex == _Groups[_FocusedGroupIndex].Count - 1) || _Groups[_FocusedGroupIndex].Count == 0;
-            var lastGroup = (_FocusedGroupIndex == _Groups.Count - 1) || _Groups.Count - 1 == 0;
-            // The header (-1) counts as the first row, so moving up from it goes to the previous
-            // group.
-            var firstRow = _FocusedRowIndex == 0 || _FocusedRowIndex == -1;
-            var firstGroup = _FocusedGroupIndex == 0;
-
-            // Without header focus, focus never lands on -1; up at 0,0 stays at 0,0, and down past
-            // the last row of the last group does nothing.
-            if (!GroupItemSelectable)
-            {
-                if (up)
-                {
-                    if (firstRow)
-                    {
-                        if (firstGroup)
-                        {
-                            _FocusedGroupIndex = 0;
-                            _FocusedRowIndex = 0;
-                        }
-                        else
-                        {
-                            _FocusedGroupIndex--;
-                            _FocusedRowIndex = _Groups[_FocusedGroupIndex].Count - 1;
-                        }
-                    }
-                    else
-                        _FocusedRowIndex -= 1;
-                }
-                else
-                {
-                    if (lastRow)
-                    {
-                        if (!lastGroup)
-                        {
-                            _FocusedRowIndex = 0;
-                            _FocusedGroupIndex += 1;
-                        }
-                    }
-                    else
-                        _FocusedRowIndex += 1;
-                }
-            }
-            else
-            {
-                if (up)
-                {
-                    if (firstRow)
-                    {
-                        if (firstGroup)
-                        {
-                            _FocusedGroupIndex = 0;
-                            if (_Groups[0].IsExpanded && _FocusedRowIndex > 0)
-                                _FocusedRowIndex = 0;
-                            else
-                                _FocusedRowIndex = -1;
-                        }
-                        else
-                        {
-                            // Going up from a header moves to the previous group: its last row if
-                            // it is expanded, otherwise its header. Going up from row 0 moves to
-                            // this group's own header.
-                            if (_FocusedRowIndex == -1)
-                                _FocusedGroupIndex -= 1;
-
-                            if (_Groups[_FocusedGroupIndex].IsExpanded && _FocusedRowIndex != 0)
-                                _FocusedRowIndex = _Groups[_FocusedGroupIndex].Count - 1;
-                            else
-                                _FocusedRowIndex = -1;
-                        }
-                    }
-                    else
-                        _FocusedRowIndex -= 1;
-                }
-                else
-                {
-                    // A collapsed group is passed over as a whole, so down goes to the next
-                    // group's header.
-                    if (lastRow || !_Groups[_FocusedGroupIndex].IsExpanded)
-                    {
-                        if (!lastGroup)
-                        {
-                            _FocusedGroupIndex += 1;
-                            _FocusedRowIndex = -1;
-                        }
-                    }
-                    else
-                        _FocusedRowIndex += 1;
-                }
-            }
-            _View.SetRowFocus(_FocusedGroupIndex, _FocusedRowIndex);
-        }
-
-        public override void SetPageFocus()
-        {
-            base.SetPageFocus();
-            if (IsShortcutEnabled)
-            {
-                if (GroupItemSelectable)
-                {
-                    // A collapsed group's rows cannot keep focus, so focus returns to its header.
-                    if (!_Groups[_FocusedGroupIndex].IsExpanded)
-                        _FocusedRowIndex = -1;
-                }
-                _View.SetRowFocus(_FocusedGroupIndex, _FocusedRowIndex);
-            }
-        }
-
-        public override void RemovePageFocus()
-        {
-            base.RemovePageFocus();
-            _View.RemoveRowFocus();
+            get { return MNPlatform.Inst.PlatformBehavior.IsHomeGroupItemSelectable; }
         }
 
         #region State
 
         public HomeState GetState()
         {
-            return new HomeState
-            {
-                FocusedRowIndex = _FocusedRowIndex
-            };
+            // The row focus is kept by the focus manager, which stores it with the pages.
+            return new HomeState();
         }
 
         #endregion State
@@ -640,7 +625,6 @@ namespace AldeLin.Home
 
             _View = null;
             _ActionListener = null;
-            _ParentView = null;
             
             // Unhooks the handlers from the session's FavoritesManager; otherwise it would keep
             // this controller alive and call into a nulled view.

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using AldeLin.ViewModelController;
-using System.Diagnostics.Contracts;
-using AldeLin.DataBase.Entities;
 
 namespace AldeLin.Home
 {
@@ -16,13 +14,20 @@ namespace AldeLin.Home
         /// Built fresh on every read from IsFocused, so changing focus changes the colour on the
         /// next read.
         /// </summary>
-        public MNColor BackgroundColor { get { return new MNColor(IsFocused ? MNColorType.MainColor : MNColorType.LightBlackColor); } }
+        public MNColor BackgroundColor { get { return new MNColor(IsFocused ? MNColorType.HighlightBackground : MNColorType.WindowBackground); } }
         /// <summary>
-        /// Dark text while focused and light text otherwise, inverting the background choice.
+        /// The highlight text while focused and the window text otherwise, following the background
+        /// choice.
         /// </summary>
-        public MNColor NameColor { get { return new MNColor(IsFocused ? MNColorType.BlackColor : MNColorType.WhiteColor); } }
+        public MNColor NameColor { get { return new MNColor(IsFocused ? MNColorType.HighlightForeground : MNColorType.WindowForeground); } }
         public bool IsExpanded { get; set; }
         public bool IsFocused { get; set; }
+        public bool IsVisible { get; set; }
+        /// <summary>
+        /// A group the user chose to hide; focus skips its header.
+        /// </summary>
+        public bool IsHiddenOnPurpose { get; set; }
+        public HomeRowId RowId { get; set; }
 
         /// <summary>
         /// Equality looks only at Title and ignores the contained items and flags, so two groups

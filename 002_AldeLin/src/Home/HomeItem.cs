@@ -20,7 +20,7 @@ namespace AldeLin.Home
         {
             get
             {
-                return new MNColor(IsFocused ? MNColorType.CHome_Home_ItemBackgroundFocused : MNColorType.CHome_Home_ItemBackground);
+                return new MNColor(IsFocused ? MNColorType.HighlightBackground : MNColorType.WindowBackground);
             }
         }
 
@@ -30,7 +30,7 @@ namespace AldeLin.Home
             {
                 // When focused, the text takes the normal background colour so it stands out
                 // against the focused background.
-                return new MNColor(IsFocused ? MNColorType.CHome_Home_ItemBackground : MNColorType.CHome_Home_Text);
+                return new MNColor(IsFocused ? MNColorType.WindowBackground : MNColorType.WindowForeground);
             }
         }
 

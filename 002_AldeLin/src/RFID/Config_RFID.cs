@@ -31,7 +31,7 @@ namespace AldeLin.RFID
                 RFIDReadItem item = new RFIDReadItem(t.TagID, (int)t.TagSeenCount, t.PeakRSSI);
                 // LocationInfo is only read in locate mode. In the other modes RelativeDistance
                 // keeps its default value.
-                if (ReaderConfig.Mode == RFIDReadingMode.LocateTag)
+                if (ReaderConfig.Mode == RFIDReadingMode.TagLocate)
                 {
                     item.RelativeDistance = (int)t.LocationInfo.RelativeDistance; 
                 }
@@ -74,7 +74,7 @@ namespace AldeLin.RFID
         {
             // Switching out of locate mode clears the target tag so the helper does not keep
             // locating the previous tag.
-            if (ReaderConfig.Mode == RFIDReadingMode.LocateTag)
+            if (ReaderConfig.Mode == RFIDReadingMode.TagLocate)
             {
                 _ZebraHelper.LocateTagHexa = ReaderConfig.LocateTagId;
                 _ZebraHelper.IsLocateTageMode = true;

@@ -89,8 +89,8 @@ namespace AldeLin.Database {
                 // The base handler runs before the typed handler, so plain DataTable subscribers
                 // see the change first.
                 base.OnRowChanged(e);
-                if ((this.fp != null)) {
-                    this.fp(this, new PageRowChangeEvent(((PageRow)(e.Row)), e.Action));
+                if ((this.PageRowChanged != null)) {
+                    this.PageRowChanged(this, new PageRowChangeEvent(((PageRow)(e.Row)), e.Action));
                 }
             }
             
@@ -98,16 +98,16 @@ namespace AldeLin.Database {
             protected override void OnRowChanging(DataRowChangeEventArgs e) {
                 // Raised before the change is committed; an exception from a handler aborts it.
                 base.OnRowChanging(e);
-                if ((this.fo != null)) {
-                    this.fo(this, new PageRowChangeEvent(((PageRow)(e.Row)), e.Action));
+                if ((this.PageRowChanging != null)) {
+                    this.PageRowChanging(this, new PageRowChangeEvent(((PageRow)(e.Row)), e.Action));
                 }
             }
             
             [System.Diagnostics.DebuggerNonUserCodeAttribute()]
             protected override void OnRowDeleted(DataRowChangeEventArgs e) {
                 base.OnRowDeleted(e);
-                if ((this.fr != null)) {
-                    this.fr(this, new PageRowChangeEvent(((PageRow)(e.Row)), e.Action));
+                if ((this.PageRowDeleted != null)) {
+                    this.PageRowDeleted(this, new PageRowChangeEvent(((PageRow)(e.Row)), e.Action));
                 }
             }
             
@@ -116,8 +116,8 @@ namespace AldeLin.Database {
                 // Raised before the row is marked deleted, while its current values are still
                 // readable.
                 base.OnRowDeleting(e);
-                if ((this.fq != null)) {
-                    this.fq(this, new PageRowChangeEvent(((PageRow)(e.Row)), e.Action));
+                if ((this.PageRowDeleting != null)) {
+                    this.PageRowDeleting(this, new PageRowChangeEvent(((PageRow)(e.Row)), e.Action));
                 }
             }
             

@@ -7,7 +7,9 @@ namespace AldeLin.Barcode
     {
         Off,
         NextFieldAfterScan,
-        SmartScanning
+        SmartScanning,
+        MoveToNextField = NextFieldAfterScan,
+        KeepFocusOnCurrentField = Off
     }
 
     public enum BarcodeFocusMode
@@ -34,7 +36,8 @@ namespace AldeLin.Barcode
         Nfc,
         File,
         RFID,
-        Emulation
+        Emulation,
+        Barcode
     }
 
     public enum BarcodeScannerMode
@@ -48,6 +51,7 @@ namespace AldeLin.Barcode
         NotSet,
         LineaPro,
         File,
-        Emulation
+        Emulation,
+        NoReading = Off
     }
 }

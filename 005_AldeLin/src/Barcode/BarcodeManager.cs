@@ -1,5 +1,4 @@
 using AldeLin.Barcode.Exceptions;
-using AldeLin.Barcode.Settings;
 using AldeLin.RFID;
 using AldeLin.Resources.Strings;
 using AldeLin.Settings;

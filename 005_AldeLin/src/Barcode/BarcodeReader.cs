@@ -1,8 +1,6 @@
 using System.Linq;
-using AldeLin.Common.MobileApp;
 using AldeLin.Database;
 using AldeLin.Resources.Strings;
-using AldeLin.Shared;
 using AldeLin.Utils;
 using AldeLin.Utils.StringListEditor;
 using System;

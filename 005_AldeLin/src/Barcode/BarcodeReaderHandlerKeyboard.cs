@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AldeLin.Common.MobileApp;
 using AldeLin.Common.ViewModelController;
 using AldeLin.Database;
 using AldeLin.Resources.Strings;

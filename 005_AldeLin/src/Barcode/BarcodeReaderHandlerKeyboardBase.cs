@@ -4,7 +4,7 @@ using AldeLin.Common;
 namespace AldeLin.Barcode
 {
     public abstract class BarcodeReaderHandlerKeyboardBase<T> :
-        BarcodeReaderHandlerDeviceBase<T>
+        BarcodeReaderHandlerDeviceBase<T>, IBarcodeReaderHandlerKeyboard
         where T:class
     {
         public override BarcodeReaderType Type { get { return BarcodeReaderType.CharacterMode; } }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using AldeLin.Utils;
 using System.Linq;
-using AldeLin.Common.MobileApp;
 using AldeLin.Common.ViewModelController;
 using AldeLin.Settings;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using AldeLin.Common.ViewModelController;
-using AldeLin.Controllers;
 using AldeLin.ViewModelController;
 using AldeLin.Common;
 

@@ -12,7 +12,8 @@ namespace AldeLin.Barcode
     /// </summary>
     public enum BarcodeReaderAvailability
     {
-        NotChecked, Yes, Not, YesNow, NotNow
+        NotChecked, Yes, Not, YesNow, NotNow,
+        NotTested = NotChecked
     }
 
     /// <summary>

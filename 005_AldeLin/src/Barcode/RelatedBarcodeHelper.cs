@@ -7,7 +7,6 @@ using AldeLin.List.Filter;
 using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.ModelHandler;
 using AldeLin.Pages;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils.Modal;

@@ -1,4 +1,5 @@
 using AldeLin.List;
+using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
 using AldeLin.Utils;
-using AldeLin.Utils.CDE.Expressions;
 using AldeLin.Utils.ValueFormatter;
 using System;
 using System.Collections.Generic;

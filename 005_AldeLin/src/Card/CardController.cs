@@ -1131,7 +1131,7 @@ namespace AldeLin.Card
                 primaryPage = null;
             }
 
-            ShowFlowFiltersDialog(null, primaryPage == null ? new[] { _Card.Page } : new[] { _Card.Page, primaryPage });
+            ShowFlowFiltersDialog(null, primaryPage == null ? new[] { _Card.Page } : new[] { _Card.Page, primaryPage }, null);
         }
 
         protected override List<FilterItem> GetFlowFilterItems(Page page)
@@ -1673,7 +1673,7 @@ namespace AldeLin.Card
         /// </summary>
         private bool StartUpdateThread()
         {
-            bool startedImmediately = _ActionListener.CreatePageActionStarter().Update(_PageIndex, _EditedByBarcodeScan);
+            bool startedImmediately = _ActionListener.CreatePageActionStarter().Update(_PageIndex, _EditedByBarcodeScan, null);
             _EditedByBarcodeScan = false;
             return startedImmediately;
         }
@@ -2201,7 +2201,7 @@ namespace AldeLin.Card
             var scannedBarcodeInfo = new ScannedBarcodeInfo { Barcode = barcode, Rect = rect, ByCamera = byCamera, Field = field };
             if (_RelatedBarcodeHelper == null)
             {
-                _RelatedBarcodeHelper = new RelatedBarcodeHelper(_ProgressView);
+                _RelatedBarcodeHelper = new RelatedBarcodeHelper(_ProgressView, null, null);
             }
             bool processingFinished = HandleScannedBarcode(scannedBarcodeInfo);
             if (!processingFinished)
@@ -2584,7 +2584,7 @@ namespace AldeLin.Card
             if (!isPdfOrExcel)
             {
                 string settingId = DontAskOrRememberHelper.MakeSettingsId(DontAskOrRememberHelper.Id.FunctionButton, _Card.Page, id);
-                ExecuteFunctionWithQuestion(settingId, caption, (gps) => StartReportCreating(cardItem, gps, rect), cardItem.Field.RecordGPS);
+                ExecuteFunctionWithQuestion(settingId, caption, (gps) => StartReportCreating(cardItem, gps, rect), cardItem.Field.RecordGPS, null);
             }
             else
             {
@@ -2918,7 +2918,7 @@ namespace AldeLin.Card
                                 return;
                             }
 
-                            if (_WorkflowWizardHelper.IsDisplayOnToolbarInCurrentStage(cardItem.Field) && !cardItem.Field.RecordGPS)
+                            if (_WorkflowWizardHelper.IsDisplayOnToolbarInCurrentStage(cardItem.Field, null) && !cardItem.Field.RecordGPS)
                             {
                                 StartOnPressedScriptExecution(cardItem.Field, null);
                                 return;
@@ -2952,7 +2952,7 @@ namespace AldeLin.Card
                             _ActionListener.CreatePageActionStarter().ExecuteFunction(_PageIndex, cardItem, gps, rect);
                         };
 
-                        if (_WorkflowWizardHelper.IsDisplayOnToolbarInCurrentStage(cardItem.Field) && !cardItem.Field.RecordGPS)
+                        if (_WorkflowWizardHelper.IsDisplayOnToolbarInCurrentStage(cardItem.Field, null) && !cardItem.Field.RecordGPS)
                         {
                             action(null);
                         }
@@ -4098,7 +4098,7 @@ namespace AldeLin.Card
                     return false;
                 }
 
-                if (gs == GlobalShortcut.Select)
+                if (gs == GlobalShortcut.Ok)
                 {
                     string groupId, fieldName;
                     _FocusManager.GetCardRowFocusedInfoA(PageIndex, out groupId, out fieldName);

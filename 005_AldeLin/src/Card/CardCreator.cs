@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AldeLin.Card.FieldValues;
-using AldeLin.Common.Consts;
 using AldeLin.Database;
 using AldeLin.List;
 using AldeLin.Model;
@@ -198,7 +197,7 @@ namespace AldeLin.Card
             Card card;
             try
             {
-                card = data.CreateCard(page);
+                card = data.CreateCard(page, null);
             }
             catch (CardNotFoundException ex)
             {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using AldeLin.Card;
 using AldeLin.Database;
 using AldeLin.Model;
+using AldeLin.Model.Configuration;
 using AldeLin.Offline;
 using AldeLin.Synchronization;
 using AldeLin.WebService.Caller;

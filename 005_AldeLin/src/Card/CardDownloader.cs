@@ -293,6 +293,14 @@ namespace AldeLin.Card
 			return data.CreateCard(page, null);
 		}
 
+		/// <summary>
+		/// The records matching the filters, from the server.
+		/// </summary>
+		private Data DownloadData(Page page, IList<FilterCriteria> filters)
+		{
+			return DownloadData(page, filters, null);
+		}
+
 		public static Data DownloadData(Page page, string key, bool isCancelable)
 		{
 			return SessionManager.Instance.ServerCaller.ReadByKey(page, key, isCancelable);
@@ -322,7 +330,7 @@ namespace AldeLin.Card
 			{
 				// Images are fetched only when data came from the server and the page has
 				// cacheable blob fields.
-				if (param.Page.GetCacheableBlobFields().Count > 0 && param.DownloadCacheableImages)
+				if (param.Page.GetCacheableBlobFields().Any() && param.DownloadCacheableImages)
 				{
 					SessionManager.Instance.CacheableFileDownloader.DownloadCardFiles(param.ProgressView, theCard);
 				}

@@ -5,21 +5,28 @@ namespace AldeLin.Card
         Normal,
         Report,
         SyncFailed,
-        SyncFailedParent
+        SyncFailedParent,
+        CardView,
+        Edit,
+        View
     }
 
     public enum CardControllerUpdateType
     {
         Update,
         ReloadRows,
-        ReloadRowsAndToolbar
+        ReloadRowsAndToolbar,
+        UpdateReload = ReloadRows,
+        UpdateWithToolbar = ReloadRowsAndToolbar
     }
 
     public enum CardItemGroupRowAction
     {
         ChangeRowFocus,
         Expand,
-        Collapse
+        Collapse,
+        Expanded = Expand,
+        Collapsed = Collapse
     }
 
     /// <summary>
@@ -41,7 +48,8 @@ namespace AldeLin.Card
         Manually,
         ByOperation,
         ByFunction,
-        ByOperationButUploadResult
+        ByOperationButUploadResult,
+        ByOperationComplex = ByOperationButUploadResult
     }
 
     public enum CardItemRowAction
@@ -121,6 +129,7 @@ namespace AldeLin.Card
     {
         NoScroll,
         WithScroll,
-        WithScrollOrReplace
+        WithScrollOrReplace,
+        Add
     }
 }

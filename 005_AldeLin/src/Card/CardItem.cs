@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.Card.CustomLookup;
 using AldeLin.Card.FieldValues;
 using AldeLin.Utils;
 using AldeLin.Utils.ValueFormatter;
@@ -205,7 +204,7 @@ namespace AldeLin.Card
                 // Marks that the formatted lookup text must be cached below, so the next call for
                 // the same real value hits the cache.
                 hasVisible = true;
-                visibleValue = VisibleValueFormatter.GetLookupValue(value, this.Relation);
+                visibleValue = VisibleValueFormatter.GetLookupValue(value, this.Relation, null);
             }
 
             // Falls back to the raw value when there is no lookup text; the raw value is never

@@ -6,9 +6,8 @@ using AldeLin.Offline;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
 using AldeLin.Utils.UI;
-using AldeLin.Utils.Login;
-using AldeLin.Offline.Upload;
 using AldeLin.List;
+using AldeLin.ListAndCard;
 using AldeLin.Help;
 
 namespace AldeLin.Card

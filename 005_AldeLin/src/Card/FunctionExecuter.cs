@@ -191,7 +191,7 @@ namespace AldeLin.Card
                 PageName = changeLogItem.PageName,
                 Id = changeLogItem.CardId,
                 Key = key,
-                Type = deletion ? CLType.Blob_del : CLType.Blob_upload,
+                Type = deletion ? CLType.BlobDeletion : CLType.BlobUpload,
                 Status = uploadedState,
                 Parameters = deletion ? new[] { new ChangeLogModifiedValue { FieldName = functionField.Name } } :
                                         new[] { new ChangeLogModifiedValue

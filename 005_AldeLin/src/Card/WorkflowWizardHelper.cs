@@ -9,6 +9,7 @@ namespace AldeLin.Card
     using AldeLin.Model.Configuration;
     using AldeLin.Utils;
     using AldeLin.Card.FieldValues;
+    using AldeLinConfiguration = AldeLin.Model.AldeLinConfiguration;
 
     public class WorkflowWizardHelper
     {

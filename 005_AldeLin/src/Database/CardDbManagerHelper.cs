@@ -4,7 +4,6 @@ using AldeLin.List.Filter;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
-using AldeLin.Offline.Condition;
 using AldeLin.Utils;
 using System;
 using System.Collections.Generic;
@@ -95,11 +94,11 @@ namespace AldeLin.Database
 
         /// <summary>
         /// Escapes the LIKE wildcards _ and % with a backslash, then adds doubled % around the
-        /// criteria. For StartsWith, "a_b" becomes "a\_b%%".
+        /// criteria. For BeginMatch, "a_b" becomes "a\_b%%".
         /// </summary>
         public static string AddTextFilterPrefixesToCriteria(string criteria, FilterSearchType searchType)
         {
-            if (searchType == FilterSearchType.StartsWith)
+            if (searchType == FilterSearchType.BeginMatch)
             {
                 return string.Format("{0}%%", criteria.Replace("_", "\\_").Replace("%", "\\%"));
             } 

@@ -129,7 +129,7 @@ namespace AldeLin.Database
             ulong modifiedTime = CreateModifiedTime();
             // The attachment field row always takes index 0, and the modifications are numbered
             // from 0 as well.
-            CLType type = delete ? CLType.DeleteAttachment : CLType.UIChanges; 
+            CLType type = delete ? CLType.BlobDeletion : CLType.BlobUpload;
             int lastChangeLogId = _ChangeLogDbManager.InsertChangeLog(null, cardId, page.Name, CLStatus.NotSynchronized, type, null, CLErrorType.NoError, hierarchyId, -1, ConvertTimetoUtc(creationTime), isUploadNeeded, key,
                 modifiedTime, string.Empty, string.Empty, groupId, null, null, null, gps, rfidGroupInfo, false);
             // The field row uses the call's isUploadNeeded and not the per-value flag.
@@ -582,9 +582,9 @@ namespace AldeLin.Database
         public static string GetSelectSql(string sql, string extraCondition, UploadNeededType uploadNeededType, bool firstOnly)
         {
             StringBuilder builder = new StringBuilder();
-            // IgnoreUploadNeeded adds no UploadNeeded test. The pending-only and error-or-warning
+            // All adds no UploadNeeded test. The pending-only and error-or-warning
             // kinds also require UploadNeeded = 1 and then add their status test.
-            if (uploadNeededType != UploadNeededType.IgnoreUploadNeeded)
+            if (uploadNeededType != UploadNeededType.All)
             {
                 builder.AppendFormat(" AND {0} =", "UploadNeeded");
                 if (uploadNeededType == UploadNeededType.UploadedNeeded || uploadNeededType == UploadNeededType.UploadedNeededPendingOnly || uploadNeededType == UploadNeededType.UploadedNeededErrorOrWarning)
@@ -676,15 +676,15 @@ namespace AldeLin.Database
 
         /// <summary>
         /// sqlBase takes {0} as the new status and {1} as the condition. Local pending entries
-        /// become DismissedServer first; that status is not in the second condition, so the second
+        /// become SynchDismissed first; that status is not in the second condition, so the second
         /// statement never touches rows already changed by the first.
         /// </summary>
         public void ModifyChangesLogStateToDismissed(string sqlBase)
         {
-            string sql = string.Format(sqlBase, (int)CLStatus.DismissedServer, GetNotUploadedPendingOfflineChangesCondition());
+            string sql = string.Format(sqlBase, (int)CLStatus.SynchDismissed, GetNotUploadedPendingOfflineChangesCondition());
             _ChangeLogDbManager.ExecuteNonQuery(sql);
 
-            sql = string.Format(sqlBase, (int)CLStatus.DismissedServerApply, GetUploadedPendingOfflineChangesCondition());
+            sql = string.Format(sqlBase, (int)CLStatus.SynchDismissedServer, GetUploadedPendingOfflineChangesCondition());
             _ChangeLogDbManager.ExecuteNonQuery(sql);
         }
         /// <summary>

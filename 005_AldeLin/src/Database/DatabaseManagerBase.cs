@@ -1,12 +1,9 @@
-using AldeLin.Assisted;
 using AldeLin.Card;
 using AldeLin.GPSTracking;
 using AldeLin.List;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
-using AldeLin.Portal;
-using AldeLin.QueryCache;
 using AldeLin.Synchronization;
 using AldeLin.Utils;
 using System;
@@ -567,7 +564,7 @@ namespace AldeLin.Database
                 _CardDBManager.InsertData(page, data, useTransaction);
         }
 
-        public void InsertDataItem(DataItem dataItem, OfflineCardId cardId, Page page, bool checkCardExisting)
+        public void InsertDataItem(DataItem dataItem, OfflineCardId cardId, Page page, bool checkCardExisting = false)
         {
             // A card is built from the item only to get its column values for the duplicate check.
             // The card itself is thrown away.

@@ -3,7 +3,6 @@ using AldeLin.GPSTracking;
 using AldeLin.List;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.Navigation;
 using AldeLin.Offline;
 using AldeLin.Synchronization;
 using System;
@@ -25,7 +24,9 @@ namespace AldeLin.Database
         /// Each AcquireLock call should be matched by a ReleaseLock call, or later callers stay
         /// blocked.
         /// </summary>
+        void AcquireLock();
         void AcquireLock(bool configDownload);
+        void ReleaseLock();
         void ReleaseLock(bool configDownload);
         string DbTypePostFix { get; }
         void CopyTo(IDatabaseManager dstDatabaseManager);
@@ -61,7 +62,7 @@ namespace AldeLin.Database
         DateTime LoadSettingDateTime(string name);
         void CreateTableForCards(IEnumerable<Page> pages);
         void InsertData(Data data, Page page, bool useTransaction);
-        void InsertDataItem(DataItem dataItem, OfflineCardId cardId, Page page, bool checkCardExisting);
+        void InsertDataItem(DataItem dataItem, OfflineCardId cardId, Page page, bool checkCardExisting = false);
         bool UpdateDataItem(DataItem dataItem, Page page, bool notDeletedOnly);
         bool UpdateDataItem(DataItem dataItem, OfflineCardId cardId, Page page);
         void DeleteMarkedCards(Page page);

@@ -7,6 +7,8 @@ namespace AldeLin.Database
     {
         TrimIfApostrophed,
         Trim,
-        ReplaceAll
+        ReplaceAll,
+        None,
+        Keep = TrimIfApostrophed
     }
 }

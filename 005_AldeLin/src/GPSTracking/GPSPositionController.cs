@@ -38,7 +38,7 @@ namespace AldeLin.GPSTracking
                     if (viewModel.CurrentLocation != null)
                     {
                         MNPlatform.Inst.MessageBoxHelper.Show(Strings.DIALOG_DETAILS,
-                            new DateTimeFieldValue(viewModel.CurrentLocation.LocalDateTime).GetVisible(false) + "\n" +
+                            new DateTimeFieldValue(viewModel.CurrentLocation.LocalDateTime).GetVisible(false, false) + "\n" +
                             viewModel.CurrentLocation, () => { });
                     }
                 });

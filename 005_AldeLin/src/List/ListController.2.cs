@@ -6,49 +6,21 @@ using System.Collections.Generic;
 using System.Data;
 using System;
 using AldeLin.Card;
-using AldeLin.Card.Navigation;
-using AldeLin.Coach;
-using AldeLin.Library;
 using AldeLin.List.Filter;
 using AldeLin.Model;
 using AldeLin.Utils;
 using AldeLin.Model.Configuration;
 using AldeLin.Barcode;
-using System.Diagnostics;
 using AldeLin.Resources.Strings;
 using System.Linq;
-using AldeLin.Debugging;
-using AldeLin.Card.Events;
-using AldeLin.Card.Toolbar;
-using AldeLin.Library.Parser.Toolbar.Request;
-using AldeLin.Library.Parser.Toolbar.Response;
 using AldeLin.Card.FieldValues;
-using AldeLin.Card.CardItemModifyHelper;
-using AldeLin.ApplicationId;
-using AldeLin.Card.Columns;
-using AldeLin.Statistical;
-using AldeLin.Extensibility.UI;
-using AldeLin.Model.Roles;
+using static AldeLin.Card.CardItemModifyHelper;
 using AldeLin.State;
-using AldeLin.Model.FlowFilters;
 using AldeLin.ListAndCard;
 using AldeLin.ListAndCard.ActionProcessing;
-using AldeLin.PersonalizedStart;
-using AldeLin.Portal;
-using AldeLin.Library.Parser.Toolbar;
-using AldeLin.LinkedNavigation;
-using AldeLin.Preview;
-using AldeLin.ViewData;
-using AldeLin.User;
 using AldeLin.ViewModelController;
-using AldeLin.Navigation;
-using AldeLin.Notifications.Categories;
-using AldeLin.Library.Repository;
 using AldeLin.RFID;
-using AldeLin.Preview.Keypad;
-using AldeLin.Utils.SessionIds;
 
-using AldeLin.Coach.Pages;
 using AldeLin.Shortcut;
 using AldeLin.Pages;
 using AldeLin.Settings;
@@ -437,7 +409,7 @@ namespace AldeLin.List
                         {
                             DisplayRowFocus(info.RowFocusChangeInfoSet.ListItemId, info.RowFocusChangeInfoRemove.ListItemId);
                             // Focus is changed on paged list.
-                            _View.ScrollToItem( info.RowFocusChangeInfoSet.ListItemId.VisibleIndex.Value );
+                            _View.ScrollToItem( info.RowFocusChangeInfoSet.ListItemId.VisibleIndex.Value, false );
                         }
                     }
                 }
@@ -523,11 +495,11 @@ namespace AldeLin.List
                         _LastQuickActionItemId = null;
                         return;
                     }
-                    _View.ScrollToItem(_LastQuickActionItemId.VisibleIndex.Value);
+                    _View.ScrollToItem(_LastQuickActionItemId.VisibleIndex.Value, false);
                 }
                 else if (itemKey != null)
                 {
-                    _View.ScrollToItem(itemKey.VisibleIndex.Value);
+                    _View.ScrollToItem(itemKey.VisibleIndex.Value, false);
                 }
             }
         }

@@ -1,8 +1,8 @@
 using AldeLin.Barcode;
-using AldeLin.BroadcastReceivers;
 using AldeLin.Card;
-using AldeLin.Card.CardItemModifyHelper;
+using static AldeLin.Card.CardItemModifyHelper;
 using AldeLin.Card.FieldValues;
+using AldeLin.List.Filter;
 using AldeLin.ListAndCard;
 using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.Map;
@@ -320,7 +320,7 @@ namespace AldeLin.List
 
                 switch (global)
                 {
-                    case GlobalShortcut.Accept:
+                    case GlobalShortcut.Ok:
                         // Accept is consumed without doing anything when the list is empty, when
                         // no row has focus, or in map mode.
                         if (_Items.Count == 0 || !_FocusManager.GetListRowFocusedIndexA(PageIndex).HasValue)
@@ -442,7 +442,7 @@ namespace AldeLin.List
                     // visible.
                     if (IsFullScreenButtonVisible)
                     {
-                        _ActionListener.ChangePageFullScreenMode(TagName);
+                        _ActionListener.ChangePageFullScreenMode(TagName, null);
                     }
                     return true;
                 default:
@@ -563,7 +563,7 @@ namespace AldeLin.List
             ChangeLogHierarchyItem filterHierarchyItem = _Selectable ? _FilterHierarchyItem : _ParentHierarchyItem;
             return SessionManager.Instance.LastUsedFilterOptionManager.GetDefault(
                 Page.Name, filterHierarchyItem == null ? null : filterHierarchyItem.PageName,
-                filterHierarchyItem == null ? null : filterHierarchyItem.FieldName, _OnRelatedPage);
+                filterHierarchyItem == null ? null : filterHierarchyItem.FieldName, _OnRelatedPage, null);
         }
 
         private void SaveLastUsedFilterOptions()
@@ -801,8 +801,8 @@ namespace AldeLin.List
                 return;
             }
 
-            var listPageInfoListItemsManager = new ListItemsManager(listPageInfo, reOrderOnFirstCall: false);
-            var listPageInfoOrigListItemsManager = new ListItemsManager(Page, listPageInfo.OriginalListItems, reOrderOnFirstCall: false);
+            var listPageInfoListItemsManager = new ListItemsManager(listPageInfo, listCloningNeeded: false);
+            var listPageInfoOrigListItemsManager = new ListItemsManager(Page, listPageInfo.OriginalListItems, listCloningNeeded: false);
 
             foreach (var listItem in _Items.Where(i => i.IsModified))
             {

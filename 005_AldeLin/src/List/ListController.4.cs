@@ -1,13 +1,10 @@
 using AldeLin.Card;
 using AldeLin.Card.FieldValues;
 using AldeLin.GPSTracking;
-using AldeLin.List.ToolbarItems;
 using AldeLin.ListAndCard;
 using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.Map;
 using AldeLin.Model.Configuration;
-using AldeLin.Model.Enum;
-using AldeLin.Proxy;
 using AldeLin.Resources.Strings;
 using AldeLin.Shortcut;
 using AldeLin.Utils;
@@ -202,7 +199,7 @@ namespace AldeLin.List
                         param, OnQAFunctionExecutionFailed, gps);
                 }
             };
-            ExecuteFunctionWithQuestion(rememberId, caption, callback, field.RecordGPS);
+            ExecuteFunctionWithQuestion(rememberId, caption, callback, field.RecordGPS, null);
         }
 
 

@@ -1,5 +1,3 @@
-using Barcode;
-using AldeLin.ApplicationUpdate;
 using AldeLin.Barcode;
 using AldeLin.Card;
 using AldeLin.Controls;
@@ -11,11 +9,8 @@ using AldeLin.ListAndCard;
 using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.Model.FilterCriterias;
-using AldeLin.Model.SessionCache;
 using AldeLin.Model.Sort;
 using AldeLin.Resources.Strings;
-using AldeLin.Tracing;
 using AldeLin.Utils;
 using AldeLin.Utils.BackgroundWorkHelper;
 using AldeLin.Utils.Modal;
@@ -24,8 +19,6 @@ using AldeLin.ViewModelController;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AldeLin.ViewModelController.Options;
-using Util;
 using Encoding = System.Text.Encoding;
 
 namespace AldeLin.List

@@ -10,7 +10,6 @@ using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
-using AldeLin.Utils.Extensions;
 using AldeLin.WebService.Parser;
 using Page = AldeLin.Model.Configuration.Page;
 using Field = AldeLin.Model.Configuration.Field;

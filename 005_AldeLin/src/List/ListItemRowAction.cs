@@ -16,6 +16,7 @@ namespace AldeLin.List
         MultiSelectModeOff,
         ShowQuickAction,
         HideQuickAction,
-        ChangeIsReadState
+        ChangeIsReadState,
+        OpenAllGroups
     }
 }

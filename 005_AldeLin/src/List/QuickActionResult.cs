@@ -7,6 +7,7 @@ namespace AldeLin.List
     {
         NotExecuted,
         Executed,
-        Failed
+        Failed,
+        None
     }
 }

@@ -8,6 +8,7 @@ namespace AldeLin.List
         ShowIconOrPlace,
         ShowDisabledIconOrPlace,
         ShowPlace,
-        Hide
+        Hide,
+        ShowIcon
     }
 }

@@ -3,7 +3,6 @@ using AldeLin.Controls;
 using AldeLin.Favorite;
 using AldeLin.GPSTracking;
 using AldeLin.Help;
-using AldeLin.Language;
 using AldeLin.List;
 using AldeLin.List.Filter;
 using AldeLin.Model;
@@ -13,7 +12,6 @@ using AldeLin.Resources.Strings;
 using AldeLin.Settings;
 using AldeLin.Shortcut;
 using AldeLin.Style;
-using AldeLin.UI.Actions;
 using AldeLin.Utils;
 using AldeLin.Utils.Modal;
 using AldeLin.Utils.UI;
@@ -30,7 +28,9 @@ namespace AldeLin.ListAndCard
         {
             No,
             Add,
-            Remove
+            Remove,
+            Show = Add,
+            Hide = No
         }
 
         private IListAndCardViewBase _View;
@@ -227,7 +227,7 @@ namespace AldeLin.ListAndCard
                     {
                         // List takes precedence over report when both flags are set; if neither is
                         // set the favorite is stored as a card.
-                        _FavoriteId = SessionManager.Instance.FavoritesManager.Add(model.Value.Trim(), pageForFav, isListForFav ? FavoriteItem.FavoriteType.LIST : (isReportForFav ? FavoriteItem.FavoriteType.REPORT : FavoriteItem.FavoriteType.CARD), filterCriteriaForFav, ConnectionStateManager.Inst.PageOfflineType, isMapMode);
+                        _FavoriteId = SessionManager.Instance.FavoritesManager.Add(model.Value.Trim(), pageForFav, isListForFav ? FavoriteItem.FavoriteType.List : (isReportForFav ? FavoriteItem.FavoriteType.Report : FavoriteItem.FavoriteType.Card), filterCriteriaForFav, ConnectionStateManager.Inst.PageOfflineType, isMapMode);
                     }
                     catch (FavoriteExistsException)
                     {
@@ -436,7 +436,7 @@ namespace AldeLin.ListAndCard
                 ShortcutPageType type = ShortcutPageType.Card;
 
                 // Every help type other than List is treated as a card shortcut page.
-                if (_HelpType == PageHelpType.List)
+                if (_HelpType == HelpType.List)
                 {
                     type = ShortcutPageType.List;
                 }

@@ -149,7 +149,7 @@ namespace AldeLin.Lock
                 (bool byButton) =>
                 {
                     ActionHelper.Call(lockViewClosedAction, lockController.LockResult);
-                }, hasToShowImmediately: true);
+                }, isMessageBox: false, isPage: false, isLockView: true);
         }
 
         private float LoadLockWaitIntervalMin(ILoginSettingDatabaseManager loginSettingDb)

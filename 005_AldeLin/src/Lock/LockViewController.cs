@@ -118,7 +118,7 @@ namespace AldeLin.Lock
                         Unlock();
                         return LockResult.IsUnlocked;
                     }),
-                new ModalDialogButtonText(isLoggedIn ? Strings.LOG_OUT_TEXT : Strings.CLOSE_BUTTON_TEXT)
+                new ModalDialogButtonText(isLoggedIn ? Strings.LOG_OUT_TEXT : Strings.CLOSE_BUTTON_TEXT, ModalDialogButtonType.Cancel)
             };
         }
 

@@ -154,8 +154,8 @@ namespace AldeLin.Login
             lcController,
             lcController.GetButtons(),
             ModalDialogSize.FullHeight,
-            style: ModalDialogStyle.AldeLinBlue,
-            dialogClosedFn: (b) => {
+            modalDialogStyle: ModalDialogStyle.AldeLinBlue,
+            closedCallback: (b) => {
             
                 try
                 {
@@ -177,7 +177,7 @@ namespace AldeLin.Login
 
                             IFileHelper fileHelper = MNPlatform.Inst.CreateFileHelper(LoginConfigurationManager.Instance.Get(CurrentLoginConfigName));
                             IconFactory.Instance.ClearState();
-                            IconFactory.Instance.LoadOrCreateIcons(fileHelper);
+                            IconFactory.Instance.LoadOrCreateIcons(fileHelper, null);
                             _View.ResetEditIconPath(GetEditIconPath());
                         }
                         SetConfigurations();
@@ -187,8 +187,7 @@ namespace AldeLin.Login
                 {
                     IsConfigurationEditorShown = false;
                 }
-            },
-            showCloseButton: false);
+            });
         }
 
         void OnNewClicked()
@@ -234,7 +233,7 @@ namespace AldeLin.Login
                 }
 
                 StartImport(filePath);
-            }, OpenFileType.MNLC_Xml);
+            }, OpenFileType.MNLC_Xml, MNRect.Zero);
         }
 
         bool _ImportHasBeenStarted;

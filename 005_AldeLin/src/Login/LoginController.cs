@@ -285,7 +285,7 @@ namespace AldeLin.Login
             LoginConfiguration loginConfiguration = new LoginConfiguration(_LoginConfiguration);
             loginConfiguration.Language = string.IsNullOrEmpty(language) ? LoginConfigurationHelper.GetCurrentLanguage() : LoginConfigurationHelper.GetCurrentLanguage(language);
 
-            if (!LoginConfigurationHelper.CheckLoginConfigurationFields(loginConfiguration, false))
+            if (!LoginConfigurationHelper.CheckLoginConfigurationFields(loginConfiguration, false, this))
             {
                 return;
             }
@@ -398,12 +398,12 @@ namespace AldeLin.Login
                         {
                             // A forced offline login does no cloud authentication. It carries only
                             // the user name, with an empty token.
-                            string user = LoginConfigurationHelper.GetO365User(_LoginConfiguration);
+                            string user = LoginConfigurationHelper.GetO365User(_LoginConfiguration, null, false);
                             o365AuthResult = new O365AuthResult("", user);
                         }
                         else if (_LoginConfiguration.IsO365Auth)
                         {
-                            string user = LoginConfigurationHelper.GetO365User(_LoginConfiguration);
+                            string user = LoginConfigurationHelper.GetO365User(_LoginConfiguration, null, false);
                             IADAuthenticator authenticator = MNPlatform.Inst.CreateADAuthenticatorFunc(_LoginConfiguration);
                             try
                             {
@@ -876,7 +876,7 @@ namespace AldeLin.Login
                 _View,
                 (p) =>
                 {
-                    return ConfigurationDownloader.FinishLogin(loginInfo, null, SessionManager.Instance.Configuration, _View, loginConfig, SessionManager.Instance.FileHelper);
+                    return ConfigurationDownloader.FinishLogin(loginInfo, null, SessionManager.Instance.Configuration, _View, loginConfig, SessionManager.Instance.FileHelper, null);
                 },
                 (ex, res) =>
                 {
@@ -1062,7 +1062,7 @@ namespace AldeLin.Login
 
             StartTitlebarChanges();
 
-            _TitlebarDescriptor.SetTitle(Strings.LOGIN_TITLE);
+            _TitlebarDescriptor.SetTitle(Strings.LOGIN_TITLE, null);
             _TitlebarDescriptor.FirstLineStyle = ThemeManager.Instance.TitleFontStyle;
             _TitlebarDescriptor.ButtonSize = ThemeManager.Instance.ScaledIconSizes.TitleBarIconSize;
 
@@ -1073,7 +1073,7 @@ namespace AldeLin.Login
             // Icons are reloaded for the profile shown in the UI. The state is cleared first so
             // that icons from the previous profile are not reused.
             IconFactory.Instance.ClearState();
-            IconFactory.Instance.LoadOrCreateIcons(fileHelper);
+            IconFactory.Instance.LoadOrCreateIcons(fileHelper, null);
 
             DisplayLoginConfig(uiConfig);
 
@@ -1179,7 +1179,12 @@ namespace AldeLin.Login
             
             // The target page must exist in the schema for the last mode and must be valid in that
             // mode. Otherwise opening the record would fail after login.
-            Page page = new SchemaHandler(loginConfig).Load(lastCurrentConnectionMode).FirstOrDefault(p => p.Name == calendarOpen.PageName);
+            Version addonVersion;
+            using (IDatabaseManager dbManager = MNPlatform.Inst.CreateDatabaseManager(DatabaseType.Backup, loginConfig))
+            {
+                addonVersion = dbManager.AddonVersion;
+            }
+            Page page = new SchemaHandler(loginConfig).Load(lastCurrentConnectionMode, addonVersion).FirstOrDefault(p => p.Name == calendarOpen.PageName);
             if (page == null || !Configuration.IsPagePageIsValidForConnectionMode(page, lastCurrentConnectionMode))
             {
                 return CalendarOpenCheckResult.Error;

@@ -4,7 +4,6 @@ using AldeLin.Card;
 using AldeLin.Database;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.QueryAndData;
 
 namespace AldeLin.Offline
 {	

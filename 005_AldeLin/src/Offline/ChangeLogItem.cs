@@ -7,9 +7,7 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using AldeLin.Database;
 using System.Xml.Serialization;
-using AldeLin.ServerConfiguration;
 using AldeLin.Common;
-using static AldeLin.Common.EnumHelperMethods;
 
 namespace AldeLin.Offline
 {

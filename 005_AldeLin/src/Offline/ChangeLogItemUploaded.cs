@@ -1,4 +1,3 @@
-using AldeLin.ServerConfiguration;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -5,19 +5,14 @@ using System.IO;
 using AldeLin.Card;
 using AldeLin.Login;
 using AldeLin.Card.FieldValues;
-using AldeLin.ScriptRunner;
-using AldeLin.Metadata;
 using AldeLin.Utils;
 using AldeLin.Model.Configuration;
-using AldeLin.Utils.Extension;
-using AldeLin.Utils.Logging;
 using System.Web;
 using System.Text;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils.MessageBox;
 using AldeLin.Utils.Modal;
 using AldeLin.Settings;
-using ErrorEventArgs = AldeLin.ScriptRunner.ErrorEventArgs;
 
 namespace AldeLin.Offline
 {

@@ -135,7 +135,7 @@ namespace AldeLin.Offline
 
             // The pattern also matches ids sharing the same prefix followed by an underscore,
             // never other ids like "420".
-            string[] pictureFileNames = MNPlatform.Inst.SystemFileHelper.GetFiles(_Dir, fileName_FileNameOnly + "_*");
+            List<string> pictureFileNames = MNPlatform.Inst.SystemFileHelper.GetFiles(_Dir, fileName_FileNameOnly + "_*");
 
             foreach (string resizedPictureFileName in pictureFileNames)
             {

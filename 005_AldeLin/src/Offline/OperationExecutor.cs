@@ -340,7 +340,7 @@ namespace AldeLin.Offline
                 CardItem item = card.Items[field.Index];
 
                 string value;
-                if (operation.FilterType == OperationFilterType.SourceField)
+                if (operation.FilterType == FilterType.Field)
                 {
                     // The parent card is loaded at most once, and only when some operation reads a
                     // parent field.
@@ -461,7 +461,7 @@ namespace AldeLin.Offline
                         value = null;
                     }
                 }
-                else if (operation.FilterType == OperationFilterType.SourceField)
+                else if (operation.FilterType == FilterType.Field)
                 {
                     Field destField = relatedPage.GetFieldByName(operation.DestField.Name );
                     value = relatedCard.Items[destField.Index].ValueModified.GetRealNullable();
@@ -845,7 +845,7 @@ namespace AldeLin.Offline
                 {
                     foreach (Operation thisOperation in thisRelation.GetOperationsByType(OperationType.TransferFieldsLookup))
                     {
-                        if (thisOperation.FilterType == OperationFilterType.SourceField && thisOperation.SourceField.Name == sourceField.Name)
+                        if (thisOperation.FilterType == FilterType.Field && thisOperation.SourceField.Name == sourceField.Name)
                         {
                             currentRelation = thisRelation;
                             currentOperation = thisOperation;
@@ -863,7 +863,7 @@ namespace AldeLin.Offline
             {
                 foreach (Operation thisOperation in card.Page.GetPageOperations(new List<OperationType>() { OperationType.TransferFieldsLookup}))
                 {
-                    if (thisOperation.FilterType == OperationFilterType.SourceField && thisOperation.SourceField.Name == sourceField.Name)
+                    if (thisOperation.FilterType == FilterType.Field && thisOperation.SourceField.Name == sourceField.Name)
                     {
                         currentOperation = thisOperation;
                         break;
@@ -1556,7 +1556,7 @@ namespace AldeLin.Offline
 
         private string GetRelatedStringValue(Operation operation, Card.Card relatedCard)
         {
-            if (operation.FilterType == OperationFilterType.SourceField)
+            if (operation.FilterType == FilterType.Field)
             {
                 if (relatedCard == null)
                 {
@@ -1675,7 +1675,7 @@ namespace AldeLin.Offline
             foreach (Operation operation in operations)
             {
                 CardItem sourceItem = card.GetCardItemByField(operation.SourceField.Name);
-                if (operation.FilterType == OperationFilterType.SourceField )
+                if (operation.FilterType == FilterType.Field )
                 {
                     CardItem destItem = card.GetCardItemByField(operation.DestField.Name);
                     sourceItem.SetTextReal(destItem.ValueModified.GetRealNullable());

@@ -8,10 +8,8 @@ using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.State;
 using AldeLin.Model.Configuration;
 using AldeLin.Settings;
-using AldeLin.Summary;
 using AldeLin.Utils;
 using AldeLin.Card;
-using AldeLin.Theming;
 
 namespace AldeLin.Pages
 {
@@ -232,7 +230,7 @@ namespace AldeLin.Pages
                 // Only Card and Report cards can take focus, and only when at least one field is
                 // barcodable.
                 return (cardPageInfo.BarcodableFields.Count() > 0) &&
-                    ((cardPageInfo.Type == CardControllerType.Card) ||
+                    ((cardPageInfo.Type == CardControllerType.Normal) ||
                     (cardPageInfo.Type == CardControllerType.Report));
             }
 

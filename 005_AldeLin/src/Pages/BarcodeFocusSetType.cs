@@ -16,6 +16,7 @@ namespace AldeLin.Pages
         PageSelect,
         HideField,
         CardDelayedCreationFinished,
-        SetToList
+        SetToList,
+        FocusMove
     }
 }

@@ -1,7 +1,5 @@
 using AldeLin.Common;
 using AldeLin.ListAndCard.ActionProcessing;
-using AldeLin.ListAndCard.Models;
-using AldeLin.ListAndCard.PageCaptionManagement;
 using AldeLin.Model.Configuration;
 using AldeLin.State;
 using System;

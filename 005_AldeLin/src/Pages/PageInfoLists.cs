@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using AldeLin.Common;
 using AldeLin.ListAndCard.ActionProcessing;
-using AldeLin.ListAndCard.Models;
-using AldeLin.ListAndCard.PageCaptionManagement;
 using AldeLin.Model.Configuration;
 using AldeLin.State;
 

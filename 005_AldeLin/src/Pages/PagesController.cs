@@ -1786,7 +1786,7 @@ namespace AldeLin.Pages
         /// </summary>
         private void OnConnectionStateChanged(bool online, bool isReconnectingByUserInProgress)
         {
-            if (online && !isReconnectingByUserInProgress && ConnectionStateManager.Inst.IsAutoOnlineOfflineMode && ConnectionStateManager.Inst.OfflineChangeStatus != OfflineChangeStatusType.NOTHING)
+            if (online && !isReconnectingByUserInProgress && ConnectionStateManager.Inst.IsAutoOnlineOfflineMode && ConnectionStateManager.Inst.OfflineChangeStatus != OfflineChangeLogStatus.Synchronized)
             {
                 BackgroundSynchronizer.Instance.StartNow();
             }

@@ -9,7 +9,8 @@ namespace AldeLin.RFID
         TSL,
         DeviceSpecific,
         File,
-        Emulation
+        Emulation,
+        Off
     }
 
     /// <summary>

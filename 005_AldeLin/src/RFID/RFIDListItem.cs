@@ -144,7 +144,7 @@ namespace AldeLin.RFID
         protected RFIDListItem(int index, string key, IList<ListItemField> values, OfflineCardId offlineCardId,
             string firstLine, string secondLine, string[,] gridTexts, List<ListItemFieldVisibility> valueVisibilities,
             FieldsControl fieldControl, bool isManuallyAdded, RFIDFieldIndices rfidFieldIndices)
-                : base(index, key, values, offlineCardId, firstLine, secondLine, gridTexts, valueVisibilities, fieldControl, isManuallyAdded)
+                : base(index, key, values, offlineCardId, firstLine, secondLine, gridTexts, valueVisibilities, fieldControl, isManuallyAdded, null)
         {
             RFIDFieldIndices = rfidFieldIndices;
         }
@@ -160,6 +160,7 @@ namespace AldeLin.RFID
                 FirstLine, SecondLine, GridTexts, ValueVisibilities, FieldControl, IsManuallyAdded, RFIDFieldIndices);
 
             clone._NotPersistedFailedReason = _NotPersistedFailedReason;
+            clone.IsRead = IsRead;
             clone._NotPersistedHexa = _NotPersistedHexa;
             clone._NotPersistedText = _NotPersistedText;
 

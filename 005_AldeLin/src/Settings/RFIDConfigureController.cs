@@ -284,7 +284,7 @@ namespace AldeLin.Settings
                     if (finishedAction != null)
                         finishedAction();
                 }
-            });
+            }, false);
         }
     }
 }

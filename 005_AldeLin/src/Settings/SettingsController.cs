@@ -481,7 +481,7 @@ namespace AldeLin.Settings
                     }
                 }
 
-                SessionManager.Instance.DatabaseManager.UpdateFlowFilters(flowFilterItem);
+                SessionManager.Instance.DatabaseManager.UpdateFlowFilters(new List<FlowFilterItem> { flowFilterItem });
             }
         }
 

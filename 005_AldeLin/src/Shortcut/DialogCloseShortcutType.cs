@@ -5,6 +5,7 @@ namespace AldeLin.Shortcut
         Ok,
         Cancel,
         Reset,
-        None
+        None,
+        OK = Ok
     }
 }

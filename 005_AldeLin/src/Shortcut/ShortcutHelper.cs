@@ -72,7 +72,7 @@ namespace AldeLin.Shortcut
             {
                 return DialogCloseShortcutType.None;
             }
-            else if(gSc == GlobalShortcut.OkOrYes )
+            else if(gSc == GlobalShortcut.Ok )
             {
                 return DialogCloseShortcutType.Ok;
             }

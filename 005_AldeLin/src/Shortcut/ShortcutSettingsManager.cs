@@ -300,7 +300,7 @@ namespace AldeLin.Shortcut
                 !BarcodeManager.DeviceReaderInstance.IsScanButtonConfigurable())
                 shortcutsDict.Remove(GlobalShortcut.StartScan.ToString());
 
-            if (MNPlatform.Inst.PlatformType == PlatformType.iOS)
+            if (MNPlatform.Inst.PlatformType == MNPlatformType.iOS)
             {
                 shortcutsDict.Remove(GlobalShortcut.Left.ToString());
                 shortcutsDict.Remove(GlobalShortcut.Right.ToString());

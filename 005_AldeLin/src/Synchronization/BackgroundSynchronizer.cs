@@ -1,4 +1,3 @@
-using AldeLin.Actions;
 using AldeLin.Common;
 using AldeLin.Database;
 using AldeLin.Common.ViewModelController;
@@ -6,13 +5,8 @@ using AldeLin.List;
 using AldeLin.Login;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.Model.Login;
-using AldeLin.NavXmlService;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
-using AldeLin.Utils.Exceptions;
-using AldeLin.Utils.Helpers;
-using AldeLin.Utils.HttpConnection;
 using AldeLin.Utils.Modal;
 using AldeLin.WebService.Caller;
 using AldeLin.WebService.Exceptions;

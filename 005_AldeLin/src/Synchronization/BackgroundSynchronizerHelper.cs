@@ -26,7 +26,7 @@ namespace AldeLin.Synchronization
             // Start.
             int interval = 0;
             BackgroundSyncClientType backgroundSyncClient = SessionManager.Instance.GeneralSetting.BackgroundSyncClientType;
-            if (backgroundSyncClient == BackgroundSyncClientType.OnByAutoOnlineOffline || (backgroundSyncClient == BackgroundSyncClientType.ByUser && SessionManager.Instance.SettingsByLogin.LoadSettingBool("BGSyncEnabled", false)))
+            if (backgroundSyncClient == BackgroundSyncClientType.OnByAutoOnlineOffline || (backgroundSyncClient == BackgroundSyncClientType.ByClient && SessionManager.Instance.SettingsByLogin.LoadSettingBool("BGSyncEnabled", false)))
             {
                 // User-enabled sync uses the per-login interval, defaulting to 5 when none is
                 // saved.
@@ -70,7 +70,7 @@ namespace AldeLin.Synchronization
                     case BackgroundSyncClientType.OnByAutoOnlineOffline:
                         return true;
                 }
-                return backgroundSyncClient == BackgroundSyncClientType.ByUser && SessionManager.Instance.SettingsByLogin.LoadSettingBool("BGSyncEnabled", false);
+                return backgroundSyncClient == BackgroundSyncClientType.ByClient && SessionManager.Instance.SettingsByLogin.LoadSettingBool("BGSyncEnabled", false);
             }
         }
     }

@@ -126,7 +126,7 @@ namespace AldeLin.Synchronization
                 {
                     CardDownloader cardDownloader = new CardDownloader();
                     CardLoadParam param = new CardLoadParam(page, visibleChangeLogItem.CardId);
-                    CardLoadResult result = cardDownloader.Load(param);
+                    ModificationResult result = cardDownloader.Load(param);
                     siblingCard = result.Current.Card;
                     if (cards != null)
                     {

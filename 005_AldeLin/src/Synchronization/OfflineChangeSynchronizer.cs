@@ -1,5 +1,4 @@
 using AldeLin.Database;
-using AldeLin.Utils.WaitAndCancellation;
 using AldeLin.WebService.Caller;
 using System;
 using System.Collections.Generic;
@@ -14,8 +13,6 @@ using AldeLin.Offline;
 using AldeLin.Utils;
 using AldeLin.Utils.BackgroundWorkHelper;
 using AldeLin.Common;
-using AldeLin.License;
-using AldeLin.Card.FieldValueVisitors;
 using AldeLin.WebService;
 using AldeLin.WebService.Exceptions;
 using AldeLin.WebService.Parser;
@@ -454,7 +451,7 @@ namespace AldeLin.Synchronization
 				}
 			}
 			string currentKey = GetCurrentKey(onlineKey, changeLogItem, card, clientCard);
-			new FunctionExecuter().ExecuteBlob(page, fieldByName, currentKey, resCard.GetFilters(), flag ? FunctionExecuter.BlobFunctionMode.Delete : FunctionExecuter.BlobFunctionMode.Upload, text, text2, null, changeLogItem.GPSPosition, false);
+			new FunctionExecuter().ExecuteBlob(page, fieldByName, currentKey, resCard.GetFilters(), flag ? FunctionExecuter.BlobFunctionMode.DEL : FunctionExecuter.BlobFunctionMode.IMP, text, text2, null, changeLogItem.GPSPosition, false);
 			// Cacheable blobs keep their offline copy, which is moved to the online cache after a
 			// successful upload.
 			if (fieldByName.IsCacheableBlob && !flag)

@@ -9,12 +9,10 @@ using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
 using AldeLin.Properties;
-using AldeLin.ProgressUI;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
 using AldeLin.WebService;
 using AldeLin.WebService.Caller;
-using AldeLin.WebService.Conversion;
 using AldeLin.WebService.Exceptions;
 
 namespace AldeLin.Synchronization

@@ -280,7 +280,7 @@ namespace AldeLin.Synchronization
             string rfidErrorText;
             CalculateRFIDGroupStatus(currentRFIDGroupItems, out rfidStatus, out rfidErrorText);
 
-            string rfidText = item.RFIDGroupInfo.Type == RFIDActivityType.Scan ? Strings.CHANGE_LOG_ITEM_RFID_SCAN : Strings.CHANGE_LOG_ITEM_RFID_RESET;
+            string rfidText = item.RFIDGroupInfo.Type == RFIDGroupType.Read ? Strings.CHANGE_LOG_ITEM_RFID_SCAN : Strings.CHANGE_LOG_ITEM_RFID_RESET;
             var rfidRow = new VisibleChangeLogItemRow(_Rows.Count, item.Id, rfidText, string.Empty,
                             rfidErrorText, rfidStatus, ChangeLogItem.IsErrorOrWarningStatus(rfidStatus), ChangeLogItem.IsForRevertStatus(rfidStatus), _RowChanges, _StatusImagePathes);
             _Rows.Add(rfidRow);
@@ -644,7 +644,7 @@ namespace AldeLin.Synchronization
             // do not fit the message window.
             int maxCharacterNumber = 150;
             /*Long errorMessages infinitely doesn't fit to the message window on Android devices - so need to truncate it*/
-            if (MNPlatform.Inst.PlatformType == PlatformType.Android && changeLogItem.ErrorText.Length > maxCharacterNumber)
+            if (MNPlatform.Inst.PlatformType == MNPlatformType.Android && changeLogItem.ErrorText.Length > maxCharacterNumber)
             {
                 errorMessage = StringHelper.Truncate(changeLogItem.ErrorText, maxCharacterNumber) + "...";
             }
@@ -1311,7 +1311,7 @@ namespace AldeLin.Synchronization
             // No question when background sync is already enabled locally or set by the general
             // setting, or when the user asked not to be asked again.
             if (settings.LoadSettingBool("BGSyncEnabled", false) ||
-                SessionManager.Instance.GeneralSetting.BackgroundSyncClientType != BackgroundSyncClientType.None)
+                SessionManager.Instance.GeneralSetting.BackgroundSyncClientType != BackgroundSyncClientType.Off)
             {
                 return;
             }
@@ -1349,7 +1349,7 @@ namespace AldeLin.Synchronization
             var lastErrorType = SessionManager.Instance.DatabaseManager.LoadSettingInt("BGSyncLastErrorType");
             // A ConfigChanged error shows the logout question and never calls finished, so the
             // background sync question is not asked in that case.
-            if (lastErrorType == (int)BackgroundSynchError.ConfigChanged)
+            if (lastErrorType == (int)BackgroundSyncErrorType.ConfigChanged)
             {
                 MNPlatform.Inst.MessageBoxHelper.ShowYesNoQuestion(Strings.WARNING_TITLE, Strings.ERROR_LOGIN_MODE_CHANGED,
                     y =>

@@ -14,12 +14,10 @@ using AldeLin.Favorite;
 using AldeLin.List;
 using AldeLin.Map;
 using AldeLin.Model;
-using AldeLin.Model.Headers;
 using AldeLin.Model.Configuration;
 using AldeLin.Utils;
 using AldeLin.Printer;
 using AldeLin.Shortcut;
-using AldeLin.Navigation;
 using AldeLin.Utils.Modal;
 using AldeLin.ViewModelController;
 using AldeLin.Resources.Strings;
@@ -318,6 +316,11 @@ namespace AldeLin.Utils
                 false);
         }
 
+        public static void ShowError(Exception ex)
+        {
+            ShowError(ex, null);
+        }
+
         public static void ShowError(Exception ex, Action finishedAction)
         {
             ShowError(ex, finishedAction, null);
@@ -326,6 +329,11 @@ namespace AldeLin.Utils
         public static void ShowError(Exception ex, Action finishedAction, Object owner)
         {
             ShowError(ex, false, finishedAction, owner, true);
+        }
+
+        public static void ShowError(Exception ex, Boolean full, Action finishedAction, Object owner)
+        {
+            ShowError(ex, full, finishedAction, owner, true);
         }
 
         public static void ShowError(Exception ex, Boolean full, Action finishedAction, Object owner, Boolean playSound)

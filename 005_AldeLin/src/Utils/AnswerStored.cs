@@ -7,6 +7,9 @@ namespace AldeLin.Utils
     {
         NOT_SET,
         NO,
-        YES
+        YES,
+        ASK = NOT_SET,
+        YES_OR_NO = NOT_SET,
+        NONE = NOT_SET
     }
 }

@@ -55,7 +55,7 @@ namespace AldeLin.Utils
 			if (SessionManager.Instance != null)
 			{
 				BSState bsState;
-				var stopEvent = BackgroundSynchronizerHelper.Stop(stopTimer: false, out bsState);					
+				var stopEvent = BackgroundSynchronizerHelper.Stop(logoutNeeded: false, out bsState);					
 				ConnectionStateMonitor.Instance.Stop();
 				stopEvent.WaitOne();
 			}

@@ -10,9 +10,11 @@ namespace AldeLin.Utils
     /// </summary>
     public interface IMessageBoxHelper
     {
+        void ShowError(string error);
         void ShowError(string error, System.Action finishedAction);
         void ShowError(string error, System.Action finishedAction, object owner);
 
+        void ShowWarning(string warning);
         void ShowWarning(string warning, System.Action finishedAction);
         void ShowWarning(string warning, System.Action finishedAction, object owner);
         /// <summary>
@@ -25,6 +27,7 @@ namespace AldeLin.Utils
         void ShowWarningWithCheckBox(string warning, string checkBoxText, System.Action<bool> finishedAction);
         void ShowWarningWithCheckBox(string warning, string checkBoxText, System.Action<bool> finishedAction, object owner);
         
+        void Show(string title, string text);
         void Show(string title, string text, System.Action finishedAction);
         void Show(string title, string text, System.Action finishedAction, object owner);
 

@@ -26,6 +26,8 @@ using AldeLin.Printer;
 
 namespace AldeLin.Utils
 {
+    using About = AldeLin.Common.Utils.About;
+
     /// <summary>
     /// Process-wide registry of platform services. Each platform host builds it once through
     /// Create, and shared code reaches it through Inst.

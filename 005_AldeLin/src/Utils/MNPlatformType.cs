@@ -8,6 +8,9 @@ namespace AldeLin.Utils
         Portal,
         UWP,
         Android,
-        iOS
+        iOS,
+        WinMobile,
+        Phone,
+        Desktop
     }
 }

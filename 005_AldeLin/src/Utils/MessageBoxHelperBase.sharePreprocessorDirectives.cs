@@ -34,6 +34,11 @@ namespace AldeLin.Utils
         public virtual void CloseMessageBox()
         { }
 
+        public void ShowError(string error)
+        {
+            this.ShowError(error, null);
+        }
+
         public void ShowError(string error, Action finishedAction)
         {
             this.ShowError(error, finishedAction, true);
@@ -54,6 +59,11 @@ namespace AldeLin.Utils
             // Errors play the Error sound, while every other public path can only choose Message
             // or None.
             this.Show(AldeLin.Resources.Strings.Strings.ERROR_TITLE, error, finishedAction, owner, playSound ? PlaySound.Error : PlaySound.None);
+        }
+
+        public void ShowWarning(string warning)
+        {
+            this.ShowWarning(warning, null);
         }
 
         public void ShowWarning(string warning, Action finishedAction)
@@ -113,6 +123,11 @@ namespace AldeLin.Utils
                 if (finishedAction != null)
                     finishedAction(check);
             }, owner, checkBoxText, playSound);
+        }
+
+        public void Show(string title, string text)
+        {
+            this.Show(title, text, null);
         }
 
         public void Show(string title, string text, Action finishedAction)

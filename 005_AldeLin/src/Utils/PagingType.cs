@@ -9,6 +9,8 @@ namespace AldeLin.Utils
 	{
         MultiOneVisible,
         MultiMoreVisible,
-        Single
+        Single,
+        Flat,
+        Floor
 	}
 }

@@ -5,7 +5,6 @@ using AldeLin.Utils.Modal;
 using AldeLin.WebService;
 using AldeLin.WebService.Caller;
 using AldeLin.WebService.Parser;
-using AldeLin.WebService.Soap;
 using System;
 using System.Linq;
 using System.Text;

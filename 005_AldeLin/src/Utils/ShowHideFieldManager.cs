@@ -1,6 +1,4 @@
 using AldeLin.Database;
-using AldeLin.Device;
-using AldeLin.Menu;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using System;

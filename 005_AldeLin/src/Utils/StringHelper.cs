@@ -70,18 +70,18 @@ namespace AldeLin.Utils
             return res;
         }
 
-        public static String RemoveNewLine(String value)
+        public static String RemoveNewLine(this String value)
         {
             // CRLF goes first so it turns into one space, not two.
             return value.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
         }
 
-        public static String ReplaceNewLineWithEscaped(String value)
+        public static String ReplaceNewLineWithEscaped(this String value)
         {
             return value.Replace("\r", "\\r").Replace("\n", "\\n");
         }
 
-        public static String ReplaceDoubleQuoteWithDoubleEscaped(String value)
+        public static String ReplaceDoubleQuoteWithDoubleEscaped(this String value)
         {
             return value.Replace("\"", "\\\"");
         }
@@ -96,7 +96,7 @@ namespace AldeLin.Utils
             return value.Replace("'", "''");
         }
 
-        public static String ReplaceBackslashWithDoubleEscaped(String value)
+        public static String ReplaceBackslashWithDoubleEscaped(this String value)
         {
             return value.Replace(@"\", @"\\");
         }

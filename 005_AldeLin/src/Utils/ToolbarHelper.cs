@@ -1,6 +1,5 @@
 using AldeLin.ViewModelController;
 using AldeLin.Utils.UI;
-using AldeLin.ViewModelController.UI;
 using System.Collections.Generic;
 using System.Linq;
 using System;

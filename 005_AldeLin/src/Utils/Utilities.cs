@@ -1,4 +1,3 @@
-using AldeLin.LocalDatabase;
 using AldeLin.Settings;
 
 namespace AldeLin.Utils

@@ -1,7 +1,6 @@
 using AldeLin.Card;
 using AldeLin.Model;
 using AldeLin.Utils;
-using AldeLin.Utils.Fields;
 
 namespace AldeLin.ViewModelController
 {

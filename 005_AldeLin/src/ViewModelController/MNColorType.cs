@@ -30,7 +30,13 @@ namespace AldeLin.ViewModelController
         TitleToolbarBackground,
         TitleToolbarForeground,
         PageForeground,
-        ExtraActionColor
+        ExtraActionColor,
+        Primary,
+        PrimaryDark,
+        PrimaryText,
+        MainText,
+        FunctionbarFont,
+        FunctionbarFontDisabled
     }
 
     public enum MNInputScope

@@ -1,5 +1,4 @@
 using AldeLin.Card;
-using AldeLin.Lib.Interfaces;
 using AldeLin.PushNotification;
 using AldeLin.Utils;
 using System;
@@ -40,7 +39,7 @@ namespace AldeLin.Database
             _CalendarDBManager = new CalendarDBManager(_Connection);
 
             List<string> dbCreate = new List<string>();
-            dbCreate.AddRange(_SettingDBManager.GetCreateSQLs());
+            dbCreate.AddRange(_SettingDBManager.GetCreateSQLs(null));
             // Location and hub managers return a single statement, settings and calendar return
             // several, hence Add versus AddRange.
             dbCreate.Add(_LocationDBManager.GetCreateSQLs());

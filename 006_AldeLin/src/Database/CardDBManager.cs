@@ -2,7 +2,6 @@ using AldeLin.Card;
 using AldeLin.Card.FieldValues;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.Model.FieldTypes;
 using AldeLin.Offline;
 using AldeLin.Utils;
 using SQLite;
@@ -813,7 +812,7 @@ namespace AldeLin.Database
 					insertedValues.Add(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, dataItem.Values[i])));
 				}
 			}
-			BindFields(insertedValues, insertStatement, 3, BindFieldType.ForInsertOrUpdate);
+			BindFields(insertedValues, insertStatement, 3, BindFieldType.NoFiltering);
 			BindParentRelation(parentInfo, insertStatement, 3 + insertedValues.Count);
 		}
 
@@ -847,7 +846,7 @@ namespace AldeLin.Database
 					}
 				}
 			}
-			BindFields(insertedValues, insertStatement, 3, BindFieldType.ForInsertOrUpdate);
+			BindFields(insertedValues, insertStatement, 3, BindFieldType.NoFiltering);
 			BindParentRelation(parentInfo, insertStatement, 3 + insertedValues.Count);
 		}
 
@@ -882,7 +881,7 @@ namespace AldeLin.Database
 					updatedValues.Add(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, dataItem.Values[i])));
 				}
 			}
-			BindFields(updatedValues, updateStatement, 2, BindFieldType.ForInsertOrUpdate);
+			BindFields(updatedValues, updateStatement, 2, BindFieldType.NoFiltering);
 			int lastPlaceholder = 1 + updatedValues.Count;
 			return lastPlaceholder;
 		}
@@ -899,7 +898,7 @@ namespace AldeLin.Database
 			var helper = new CardDbManagerHelper();
 			helper.CollectFilterValues(page, predefinedFilters, configuredFilters, out filterValues);
 
-			BindFields(filterValues, selectStatement, startColIndex, BindFieldType.ForFilter);
+			BindFields(filterValues, selectStatement, startColIndex, BindFieldType.Filtering);
 		}
 
 		private void BindDataItemSelectByFilter(Page page, IList<FilterCriteria> predefinedFilters, sqlite3_stmt selectStatement, int startColIndex)
@@ -913,7 +912,7 @@ namespace AldeLin.Database
 			var helper = new CardDbManagerHelper();
 			helper.CollectFilterValues(page, predefinedFilters, null, out filterValues);
 
-			BindFields(filterValues, selectStatement, startColIndex, BindFieldType.ForFilter);
+			BindFields(filterValues, selectStatement, startColIndex, BindFieldType.Filtering);
 		}
 
 		/// <summary>
@@ -931,7 +930,7 @@ namespace AldeLin.Database
 					updatedValues.Add(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, dataItem.Values[i])));
 				}
 			}
-			BindFields(updatedValues, statement, startColIndex, BindFieldType.ForKeyOfKeyValue);
+			BindFields(updatedValues, statement, startColIndex, BindFieldType.KeysFiltering);
 		}
 
 		/// <summary>
@@ -946,7 +945,7 @@ namespace AldeLin.Database
 			{
 				ChangeLogModifiedValue thisModification = modifications.First(mod => mod.FieldName == kf.Name);
 				if (BindField(new BindableValue(kf, FieldValueFactory.CreateWithRealValue(kf, thisModification.NewValue)),
-					statement, startColIndex + index, BindFieldType.ForInsertOrUpdate))
+					statement, startColIndex + index, BindFieldType.NoFiltering))
 				{
 					index++;
 				}
@@ -957,7 +956,7 @@ namespace AldeLin.Database
 		{
 			List<BindableValue> bindableValues;
 			CardDbManagerHelper.CollectDeletionKeysForBinding(page, keyFilters, out bindableValues);
-			BindFields(bindableValues, statement, 1, BindFieldType.ForInsertOrUpdate);
+			BindFields(bindableValues, statement, 1, BindFieldType.NoFiltering);
 		}
 
 		private void BindCardId(OfflineCardId cardId, sqlite3_stmt statement, int colIndex)
@@ -976,7 +975,7 @@ namespace AldeLin.Database
 					updatedValues.Add(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, cv.NewValue)));
 				}
 			}
-			BindFields(updatedValues, updateStatement, startColIndex, BindFieldType.ForInsertOrUpdate);
+			BindFields(updatedValues, updateStatement, startColIndex, BindFieldType.NoFiltering);
 			// This is the last index used, not the next free one. Starting at 2 with 3 values
 			// returns 4. It counts every column value, even one that BindField skipped.
 			return startColIndex + updatedValues.Count - 1;
@@ -1004,7 +1003,7 @@ namespace AldeLin.Database
 				fieldvalues.Add(new BindableValue(field, f));
 			}
 
-			BindFields(fieldvalues, updateStatement, nextColIndex, BindFieldType.ForInsertOrUpdate);
+			BindFields(fieldvalues, updateStatement, nextColIndex, BindFieldType.NoFiltering);
 			BindCardId(cardId, updateStatement, nextColIndex + fieldvalues.Count);
 		}
 
@@ -1016,7 +1015,7 @@ namespace AldeLin.Database
 				Field field = page.GetFieldByName(f.Field.Name);
 				fieldvalues.Add(new BindableValue(field, f));
 			}
-			BindFields(fieldvalues, statement, 1, BindFieldType.ForKeyOfKeyValue);
+			BindFields(fieldvalues, statement, 1, BindFieldType.KeysFiltering);
 		}
 
 		/// <summary>
@@ -1052,7 +1051,7 @@ namespace AldeLin.Database
 				//   stored value is null, or if it is not null, so we can't use "=" especially in that case
 				// In these cases (INSERT, UPDATE, DELETE for non-key fields) the SQL script doesn't contain any reference to these fields, so binding is also irrelevant.
 				// For filters (selection by filter), check method "GenerateSqlForNullOrEmptyFilter" in ExpressionParser
-				if (type == BindFieldType.ForKeyOfKeyValue)
+				if (type == BindFieldType.KeysFiltering)
 				{
 					if (bindableValue.Field.IsText || bindableValue.Field.IsCode)
 					{
@@ -1063,7 +1062,7 @@ namespace AldeLin.Database
 				return true;
 			}
 
-			bool forFiltering = type == BindFieldType.ForFilter;
+			bool forFiltering = type == BindFieldType.Filtering;
 			if (bindableValue.Field.IsOption)
 			{
 				RunBindingWithCheck(() => SQLite3.BindText(statement, colIndex, DbValueFormatter.OptionFieldValueToDbString(bindableValue.Value, forFiltering), -1, new IntPtr(0)));

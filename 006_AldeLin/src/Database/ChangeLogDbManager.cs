@@ -3,7 +3,6 @@ using AldeLin.GPSTracking;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
-using AldeLin.System.Threading;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -1129,7 +1128,7 @@ namespace AldeLin.Database
         public bool ArePendingOfflineChanges()
         {
             String sql = ChangeLogDbManagerHelper.GetSelectSql("SELECT Id FROM ChangeLog WHERE 1=1 {0}", 
-                null, UploadNeededType.Pending, true);
+                null, UploadNeededType.UploadedNeededPendingOnly, true);
             return _Connection.CreateCommand(sql).
                 ExecuteQuery<ChangeLogModifiedValueRow>().Count() > 0;
         }
@@ -1141,7 +1140,7 @@ namespace AldeLin.Database
         public ChangeLogItem GetErrorOrWarningChangeLog()
         {
             String sql = ChangeLogDbManagerHelper.GetSelectSql("SELECT * FROM ChangeLog WHERE 1=1 {0}", 
-                null, UploadNeededType.Failed, true);
+                null, UploadNeededType.UploadedNeededErrorOrWarning, true);
             IEnumerable<ChangeLogRow> rows = _Connection.CreateCommand(sql).
                 ExecuteQuery<ChangeLogRow>();
             if (rows.Count() == 0)
@@ -1159,7 +1158,7 @@ namespace AldeLin.Database
         {
             String sql = ChangeLogDbManagerHelper.GetSelectSql("SELECT Id FROM ChangeLog WHERE 1=1 {0}", 
                 ChangeLogDbManagerHelper.GetNotUploadedPendingOfflineChangesWhere(),
-                UploadNeededType.NotUploaded, true);
+                UploadNeededType.UploadedNeeded, true);
             return _Connection.CreateCommand(sql).
                 ExecuteQuery<ChangeLogModifiedValueRow>().Count() > 0;
         }

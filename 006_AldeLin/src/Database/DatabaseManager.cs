@@ -395,14 +395,14 @@ namespace AldeLin.Database
         public override void CreateGeneralTables(object transaction)
         {
             var allSqls = new List<string>();
-            allSqls.AddRange(_SettingDBManager.GetCreateSQLs());
-            allSqls.AddRange(_UserInfoDBManager.GetCreateSQLs());
-            allSqls.AddRange(_ExchangeRateDBManager.GetCreateSQLs());
-            allSqls.AddRange(_UserKeySelectionDBManager.GetCreateSQLs());
-            allSqls.AddRange(_ChangeLogDbManager.GetCreateSQLs());
-            allSqls.AddRange(_GPSTrackingDbManager.GetCreateSQLs());
-            allSqls.AddRange(_NoSeriesDBManager.GetCreateSQLs());
-            allSqls.AddRange(_FlowFilterDBManager.GetCreateSQLs());
+            allSqls.AddRange(_SettingDBManager.GetCreateSQLs(null));
+            allSqls.AddRange(_UserInfoDBManager.GetCreateSQLs(null));
+            allSqls.AddRange(_ExchangeRateDBManager.GetCreateSQLs(null));
+            allSqls.AddRange(_UserKeySelectionDBManager.GetCreateSQLs(null));
+            allSqls.AddRange(_ChangeLogDbManager.GetCreateSQLs(null));
+            allSqls.AddRange(_GPSTrackingDbManager.GetCreateSQLs(null));
+            allSqls.AddRange(_NoSeriesDBManager.GetCreateSQLs(null));
+            allSqls.AddRange(_FlowFilterDBManager.GetCreateSQLs(null));
             // All managers and this helper share the one connection opened by OpenConnection.
             var dbHelper = new DatabaseHelper(_Connection);
             dbHelper.CreateTables(allSqls.ToArray());

@@ -1,11 +1,8 @@
 using SQLite;
 
-using AldeLin.Data;
 using AldeLin.Card;
 using AldeLin.Utils;
 using AldeLin.Card.FieldValues;
-using AldeLin.Model.MetaData;
-using static AldeLin.Card.CardPageBase;
 
 namespace AldeLin.Database
 {

@@ -1,7 +1,6 @@
 using SQLite;
 using System.Collections.Generic;
 using System.Linq;
-using AldeLin.Data;
 using AldeLin.Model.Configuration;
 
 namespace AldeLin.Database

@@ -706,7 +706,7 @@ namespace AldeLin.Database
 
 		protected override void AppendEqualOperatorNoCaseString(StringBuilder sql, FilterSearchType filterSearchType)
         {
-            if (filterSearchType == FilterSearchType.NoCaseString)
+            if (filterSearchType == FilterSearchType.Equal)
             {
                 // SQLite's NOCASE folds only ASCII letters, so non-ASCII text still compares
                 // case-sensitively.

@@ -63,10 +63,10 @@ namespace AldeLin.Database
 			if (!dbHelper.CheckColumnExists(TableName, nameof(UserKeySelectionRow.ModifiedTime)))
 			{
 				dbHelper.RunSql($"ALTER TABLE {TableName} ADD COLUMN {nameof(UserKeySelectionRow.ModifiedTime)} INT64 NULL;");
-				// Rows that already carried unsynchronized Deleted or Updated changes before the
+				// Rows that already carried unsynchronized New or Modified changes before the
 				// column existed get ModifiedTime 1, so they are not left NULL next to rows
 				// modified later.
-				dbHelper.RunSql($"UPDATE {TableName} SET {nameof(UserKeySelectionRow.ModifiedTime)} = 1 WHERE {nameof(UserKeySelectionRow.ModifiedTime)} IS NULL AND ({nameof(UserKeySelectionRow.Status)} = {(int)UserKeySelection.State.Deleted} OR {nameof(UserKeySelectionRow.Status)} = {(int)UserKeySelection.State.Updated});");
+				dbHelper.RunSql($"UPDATE {TableName} SET {nameof(UserKeySelectionRow.ModifiedTime)} = 1 WHERE {nameof(UserKeySelectionRow.ModifiedTime)} IS NULL AND ({nameof(UserKeySelectionRow.Status)} = {(int)UserKeySelection.State.New} OR {nameof(UserKeySelectionRow.Status)} = {(int)UserKeySelection.State.Modified});");
 			}
 		}
 
@@ -108,7 +108,7 @@ namespace AldeLin.Database
 		{
 			// Selections are not stored per customer, so the customerNo argument is ignored and
 			// only this filter type returns nothing.
-			if (filterType == CustomerNoFiltering.ShowWithoutCustomerNo)
+			if (filterType == CustomerNoFiltering.NoFilter)
 			{
 				return Array.Empty<UserKeySelection>();
 			}
@@ -131,8 +131,8 @@ namespace AldeLin.Database
 		/// <inheritdoc />
 		public IList<UserKeySelection> GetModified()
 		{
-			// Every state other than Synchronized, including Deleted, counts as pending change.
-			return Get().Where(uks => uks.Status != UserKeySelection.State.Synchronized).ToList();
+			// Every state other than NotModified counts as pending change.
+			return Get().Where(uks => uks.Status != UserKeySelection.State.NotModified).ToList();
 		}
 
 		/// <inheritdoc />

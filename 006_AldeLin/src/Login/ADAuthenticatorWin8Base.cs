@@ -59,6 +59,14 @@ namespace AldeLin.Login
                 .ExecuteAsync());
         }
 
+        /// <summary>
+        /// The same "/.default" scope as the interactive sign-in asks for.
+        /// </summary>
+        private static string[] GetScope(string o365AppIDUri)
+        {
+            return new string[] { o365AppIDUri + "/.default" };
+        }
+
         private IPublicClientApplication CreateClientBuilder()
         {
             // The second argument to WithAuthority turns on authority validation against the

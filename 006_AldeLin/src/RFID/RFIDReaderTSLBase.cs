@@ -159,7 +159,7 @@ namespace AldeLin.RFID
             {
                 // The RSSI is parsed from text into Int16; a null Rssi throws.
                 var item = new RFIDReadItem(transponder.Epc, 0, Int16.Parse(transponder.Rssi.Value.ToString()));
-                if (ReaderConfig.Mode == RFIDReadingMode.Locate)
+                if (ReaderConfig.Mode == RFIDReadingMode.TagLocate)
                 {
                     item.RelativeDistance = transponder.RssiPercent.Value;
                 }
@@ -170,7 +170,7 @@ namespace AldeLin.RFID
 
         public override void SetConfiguration()
         {
-            if (ReaderConfig.Mode == RFIDReadingMode.Locate)
+            if (ReaderConfig.Mode == RFIDReadingMode.TagLocate)
             {
                 _Helper.LocateTagHexa = ReaderConfig.LocateTagId;
                 _Helper.PerformLocate();

@@ -3,7 +3,6 @@ using AldeLin.Settings;
 using AldeLin.Database;
 using AldeLin.Utils;
 using AldeLin.Utils.Modal;
-using AldeLin.Utils.MacroKeyboardAction;
 using AldeLin.Barcode;
 using System.Collections.Generic;
 using System;
@@ -30,7 +29,7 @@ namespace AldeLin.RFID
         {
             get
             {
-                return RFIDReaderType.Datalogic;
+                return RFIDReaderType.TSL;
             }
         }
 
@@ -78,7 +77,7 @@ namespace AldeLin.RFID
             var isOkCliced = false;
 
             var buttons = new List<ModalDialogButton>() {
-                new ModalDialogButtonRound(ModalDialogButtonType.Ok, null, rect =>
+                new ModalDialogButtonRound(ModalDialogButtonType.OK, null, rect =>
                 {
                     DestroyReader(configReader);
                     // Only staged here; SetAndSaveConfiguredSettings applies and persists it.
@@ -94,7 +93,7 @@ namespace AldeLin.RFID
                     _NewDeviceAppeared -= configurationController.SetNewDeviceAppeared;
                 })
             };
-            MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(owner, SettingsTitle, configurationController, buttons, ModalDialogSize.Large, ModalDialogStyle.VerticalCentred, (x) =>
+            MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(owner, SettingsTitle, configurationController, buttons, ModalDialogSize.FullHeight, ModalDialogStyle.AldeLinBlue, (x) =>
             {
                 // Runs on every close; isOkCliced tells the caller whether Ok was pressed.
                 onSettingsSet?.Invoke(isOkCliced);

@@ -109,7 +109,7 @@ namespace AldeLin.RFID
             if (!Devices.Contains(e.Transport))
             {
                 Devices.Add(e.Transport);
-                OnDevicesChanged.Call();
+                OnDevicesChanged?.Invoke();
             }
         }
 
@@ -327,7 +327,7 @@ namespace AldeLin.RFID
 
             }).Wait();
             if (connectStatus != null)
-                OnDeviceStatusChanged.Call(connectStatus);
+                OnDeviceStatusChanged?.Invoke(connectStatus);
         }
 
         public void DisconnectReader()

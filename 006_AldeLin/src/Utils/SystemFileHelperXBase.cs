@@ -309,11 +309,11 @@ namespace AldeLin.Utils
             {
                 case MNFileAccess.Read:
                     return new FileStream(fullPath, FileMode.Open);
-                case MNFileAccess.Write:
+                case MNFileAccess.WriteNew:
                     // Create truncates an existing file, while Append positions at the end and
                     // creates the file if it is missing.
                     return new FileStream(fullPath, FileMode.Create);
-                case MNFileAccess.Append:
+                case MNFileAccess.WriteAppend:
                     return new FileStream(fullPath, FileMode.Append);
                 default:
                     //should never reach here

@@ -81,7 +81,7 @@ namespace AldeLin.Utils
         {
             switch (level)
             {
-                case MNLogLevel.Fatal:
+                case MNLogLevel.Critical:
                     _Logger.Fatal(message);
                     break;
                 case MNLogLevel.Error:
@@ -106,18 +106,18 @@ namespace AldeLin.Utils
         {
             switch (mnLogLevel)
             {
-                case MNLogLevel.Fatal:
-                    return LogLevel.Fatal;
+                case MNLogLevel.Critical:
+                    return NLog.LogLevel.Fatal;
                 case MNLogLevel.Error:
-                    return LogLevel.Error;
+                    return NLog.LogLevel.Error;
                 case MNLogLevel.Warning:
-                    return LogLevel.Warn;
+                    return NLog.LogLevel.Warn;
                 case MNLogLevel.Info:
-                    return LogLevel.Info;
+                    return NLog.LogLevel.Info;
                 case MNLogLevel.Debug:
-                    return LogLevel.Debug;
+                    return NLog.LogLevel.Debug;
                 default:
-                    return LogLevel.Trace;
+                    return NLog.LogLevel.Trace;
             }
         }
 
@@ -129,8 +129,8 @@ namespace AldeLin.Utils
             {
                 // Both calls include nLogLevel at the boundary; enabling second wins, so the
                 // chosen level stays logged and only the levels below it are turned off.
-                loggingRule.DisableLoggingForLevels(LogLevel.Trace, nLogLevel);
-                loggingRule.EnableLoggingForLevels(nLogLevel, LogLevel.Fatal);
+                loggingRule.DisableLoggingForLevels(NLog.LogLevel.Trace, nLogLevel);
+                loggingRule.EnableLoggingForLevels(nLogLevel, NLog.LogLevel.Fatal);
                 foreach (var target in loggingRule.Targets)
                 {
                     if (target is FileTarget target1)

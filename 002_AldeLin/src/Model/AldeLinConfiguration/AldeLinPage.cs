@@ -34,8 +34,12 @@ namespace AldeLin.Model.AldeLinConfiguration
         public bool? DefaultKeyAscending { get; set; }
         public bool? TabletsOnlyDrillDown { get; set; }
         public bool? AutoRefreshOnOpen { get; set; }
+        public bool? AutoRefreshCardOnChildUpdate { get; set; }
+        public bool? AutoRefreshListOnChildUpdate { get; set; }
+        public bool? AutoRefreshListOnUpdate { get; set; }
         public string OnOpenFunctionName { get; set; }
         public string OnCloseFunctionName { get; set; }
+        public bool? SkipOnCloseIfDeleted { get; set; }
         public int? TemplateVersion { get; set; }
         public bool? UploadInsertionOperation { get; set; }
         public bool? UploadDeletionOperation { get; set; }
@@ -61,6 +65,11 @@ namespace AldeLin.Model.AldeLinConfiguration
         public bool? HideListRefresh { get; set; }
         public bool? HideListFilter { get; set; }
         public bool? HideListFlowFilters { get; set; }
+        public bool? HideMultiSelect { get; set; }
+        public bool? HideListShowHideFilters { get; set; }
+        public bool? HideListFullScreen { get; set; }
+        public bool? HideCardDrillDown { get; set; }
+        public bool? HideLongerCaptionButton { get; set; }
 
         public bool? HideMainTitleNewPrefix { get; set; }
         public bool? HideCardTitlePrefix { get; set; }
@@ -71,6 +80,7 @@ namespace AldeLin.Model.AldeLinConfiguration
         public string WorkflowStageTitles { get; set; }
         public string WorkflowStageCodes { get; set; }
         public string WorkflowRestartFromStageCode { get; set; }
+        public string WorkflowStagingBehavior { get; set; }
         /// <summary>
         /// ChunkSize is nullable; null means the server sent no value.
         /// </summary>
@@ -78,6 +88,19 @@ namespace AldeLin.Model.AldeLinConfiguration
         public bool? ShowSourceFieldName { get; set; }
 
         public string MainMenuActionName { get; set; }
-       
+        public string ReportServiceName { get; set; }
+        public int? ListDisplayLimit { get; set; }
+        public string StyleId { get; set; }
+        public bool? IsReadStateTrackingEnabled { get; set; }
+
+        /// <summary>
+        /// Formats of the list row grid cells, null for an unused cell.
+        /// </summary>
+        public string TopLeftGridTextFormat { get; set; }
+        public string TopRightGridTextFormat { get; set; }
+        public string MiddleLeftGridTextFormat { get; set; }
+        public string MiddleRightGridTextFormat { get; set; }
+        public string BottomLeftGridTextFormat { get; set; }
+        public string BottomRightGridTextFormat { get; set; }
     }
 }

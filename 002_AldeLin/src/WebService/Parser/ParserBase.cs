@@ -6,6 +6,8 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using AldeLin.WebService.Exceptions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace AldeLin.WebService.Parser
 {
@@ -16,6 +18,8 @@ namespace AldeLin.WebService.Parser
     public static class ParserBase
     {
         private const string ENVELOPE_NAMESPACE = "http://schemas.xmlsoap.org/soap/envelope/";
+
+        public const string TAG_ALDELIN_FILTER = "AldeLinFilter";
         
         public static XElement ParseBody(string soap)
         {
@@ -133,5 +137,119 @@ namespace AldeLin.WebService.Parser
             string pageNameToLower = pageName.ToLower(CultureInfo.InvariantCulture);
             return "urn:microsoft-dynamics-schemas/page/" + pageNameToLower;
         }
+
+        /// <summary>
+        /// The records of a CreateMultiple reply are the grandchildren of its result element, as
+        /// for ReadMultiple.
+        /// </summary>
+        public static IEnumerable<XElement> GetMultipleCreateResultElements(string pageName, XElement body)
+        {
+            XElement result = body.Element(XName.Get("CreateMultiple_Result", GetPageXMLNamespace(pageName)));
+            return result == null ? Enumerable.Empty<XElement>() : result.Elements().First().Elements();
+        }
+
+        #region OData (JSON)
+
+        /// <summary>
+        /// The JSON counterpart of ParseBody: an "error" object in the reply is raised as
+        /// WebException with its message. Dates stay text, as the server sent them.
+        /// </summary>
+        public static JToken ParseJson(string json)
+        {
+            return ParseJson(new StringReader(json));
+        }
+
+        public static JToken ParseJson(TextReader reader)
+        {
+            using (var jsonReader = new JsonTextReader(reader) { DateParseHandling = DateParseHandling.None })
+            {
+                return HandleJsonError(JToken.ReadFrom(jsonReader));
+            }
+        }
+
+        private static JToken HandleJsonError(JToken root)
+        {
+            var error = root.Type == JTokenType.Object ? root["error"] : null;
+            if (error != null)
+            {
+                throw new System.Net.WebException((string)error["message"]);
+            }
+            return root;
+        }
+
+        /// <summary>
+        /// Reads a $batch reply. The first failed response is raised as WebException with its
+        /// error message.
+        /// </summary>
+        public static void ParseBatchResultJson(TextReader reader)
+        {
+            ParseBatchResultJson<object>(reader, null).ToList();
+        }
+
+        /// <summary>
+        /// Returns one item per successful response, made by parseBody from the response's "body"
+        /// property.
+        /// </summary>
+        public static IEnumerable<T> ParseBatchResultJson<T>(TextReader reader, Func<JProperty, T> parseBody)
+        {
+            var results = new List<T>();
+            var responses = ParseJson(reader)["responses"];
+            if (responses == null)
+            {
+                return results;
+            }
+
+            foreach (JToken response in responses.Children())
+            {
+                var body = response.Children<JProperty>().FirstOrDefault(p => p.Name == "body");
+                var status = (int?)response["status"];
+                if (status >= 400)
+                {
+                    var error = body == null ? null : body.Value["error"];
+                    throw new System.Net.WebException(error == null ? "HTTP " + status : (string)error["message"]);
+                }
+                if (parseBody != null && body != null)
+                {
+                    results.Add(parseBody(body));
+                }
+            }
+            return results;
+        }
+
+        /// <summary>
+        /// The message of an OData error reply, or null when the text is no such reply.
+        /// </summary>
+        public static string ParseJsonError(string responseText)
+        {
+            string code;
+            var exception = ParseJsonError(responseText, out code);
+            return exception == null ? null : exception.Message;
+        }
+
+        /// <summary>
+        /// The error of an OData error reply as an AldeLinException, with its code; null when the
+        /// text is no such reply.
+        /// </summary>
+        public static Exception ParseJsonError(string responseText, out string errorCode)
+        {
+            errorCode = null;
+            try
+            {
+                var root = JToken.Parse(responseText);
+                var error = root.Type == JTokenType.Object ? root["error"] : null;
+                if (error == null)
+                {
+                    return null;
+                }
+                errorCode = (string)error["code"];
+                return new AldeLinException((string)error["message"]);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        #endregion
     }
 }

@@ -7,16 +7,17 @@ namespace AldeLin.WebService.Parser
         #region public members
 
         /// <summary>
-        /// Pairs the parsed items with an opaque SaveInfo object; both are fixed at construction.
+        /// Pairs the parsed items with the SaveInfo that writes them to a file; both are fixed at
+        /// construction.
         /// </summary>
-        public SchemaItems(IList<T> items, object saveInfo)
+        public SchemaItems(IList<T> items, ISchemaItemSave saveInfo)
         {
             Items = items;
             SaveInfo = saveInfo;
         }
 
         public IList<T> Items { get; private set; }
-        public object SaveInfo { get; private set; }
+        public ISchemaItemSave SaveInfo { get; private set; }
 
         #endregion
     }

@@ -12,7 +12,7 @@ namespace AldeLin.Barcode.BarcodeReaderDevice
         /// One SDK reader and one reused result buffer. m_isEnabled tracks whether a read request
         /// is meant to be outstanding.
         /// </summary>
-        private Reader m_barCode;
+        private Symbol.Barcode.Reader m_barCode;
         private ReaderData m_bcData;
         private bool m_isEnabled;
         /// <summary>
@@ -23,7 +23,7 @@ namespace AldeLin.Barcode.BarcodeReaderDevice
             try
             {
                 // Create new reader
-                m_barCode = new Reader();
+                m_barCode = new Symbol.Barcode.Reader();
 
                 // Text results up to the maximum label length; this same buffer is passed to every
                 // Read and CancelRead.

@@ -268,7 +268,7 @@ namespace AldeLin.Card.FieldValues
         /// <summary>
         /// Egy NAV-ból kapott string értékből kinyeri az valós értéket és beállítja a fieldvalue-nak
         /// </summary>
-        public void SetReal(string realValue, bool isFilter)
+        public void SetReal(string realValue, bool isFilter = false)
         {
             SetRealObject(realValue, isFilter, RealToObject, CreateByReal);
         }

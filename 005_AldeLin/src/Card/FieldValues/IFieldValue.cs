@@ -33,7 +33,9 @@ namespace AldeLin.Card.FieldValues
     public enum DateOrTimeRealObjectType
     {
         Value,
-        Now
+        Now,
+        None,
+        Date
     }
 
 	/// <summary>
@@ -106,7 +108,7 @@ namespace AldeLin.Card.FieldValues
         /// <summary>
         /// isFilter lets the value be parsed as a filter expression.
         /// </summary>
-        void SetReal(string realValue, bool isFilter);
+        void SetReal(string realValue, bool isFilter = false);
 
         void SetServerFilter(string serverFilterValue, bool isOData);
 

@@ -3,7 +3,6 @@ using AldeLin.Model.Configuration;
 using AldeLin.Shortcut;
 using AldeLin.Utils;
 using AldeLin.ViewModelController;
-using AldeLin.ViewModelController.Menu;
 
 namespace AldeLin.Card.ModifyControl
 {

@@ -169,7 +169,7 @@ namespace AldeLin.Controls.CheckList
             {
                 switch (globalShortcutToExecute.Value)
                 {
-                    case GlobalShortcut.Escape:
+                    case GlobalShortcut.Cancel:
                         // With nothing focused, Escape reports handled only while the callback has
                         // not yet run.
                         bool canClose = _ItemSelectedAction != null;

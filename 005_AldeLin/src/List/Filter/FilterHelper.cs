@@ -4,7 +4,6 @@ using System.Linq;
 using AldeLin.Barcode;
 using AldeLin.Card;
 using AldeLin.Card.FieldValues;
-using AldeLin.List.Search;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Utils;
@@ -204,7 +203,7 @@ namespace AldeLin.List.Filter
                     {
                         // Both forms are computed, but which one decides whether the value changed
                         // depends on the add-on version check below.
-                        var realValue = filter.FieldValue.GetServerFilter(false, true);
+                        var realValue = filter.FieldValue.GetServerFilter(false, true, IsOData);
                         var visibleValue = filter.FieldValue.GetEditable();
                         if (fi == null)
                         {
@@ -404,7 +403,7 @@ namespace AldeLin.List.Filter
                         }
                         else
                         {
-                            newFieldValue = FieldValueFactory.CreateWithEditableValue(sourceField, flowFilterItem.VisibleValue);
+                            newFieldValue = FieldValueFactory.CreateWithEditableValue(sourceField, flowFilterItem.VisibleValue, true);
                         }
                     }
                     else if (!(fieldValuesByFieldName != null && fieldValuesByFieldName.TryGetValue(sourceField.Name, out newFieldValue)) && filtersByFieldName != null)

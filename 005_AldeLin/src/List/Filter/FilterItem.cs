@@ -46,7 +46,7 @@ namespace AldeLin.List.Filter
 
         public IList<MNMenuItem> LookupMenuItems { get; set; }
 
-        public FilterItem(Page page, Field field, FilterCriteria filter, bool isBarcodingEnabled, IList<BarcodeFieldInfo> barcodeFieldInfos, IList<FilterCriteria> relPagePredefinedFilters)
+        public FilterItem(Page page, Field field, FilterCriteria filter, bool isBarcodingEnabled, IList<BarcodeFieldInfo> barcodeFieldInfos, IList<FilterCriteria> relPagePredefinedFilters = null)
         {
             Page = page;
             Field = field;

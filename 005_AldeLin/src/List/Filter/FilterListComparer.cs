@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AldeLin.Card.FieldValues.Option;
 using AldeLin.Model;
 
 namespace AldeLin.List.Filter

@@ -1,18 +1,12 @@
 using System.Linq;
 using System.Collections.Generic;
 using AldeLin.Card.FieldValues;
-using AldeLin.Card.FieldValues.Bool;
-using AldeLin.Card.FieldValues.Date;
-using AldeLin.Card.FieldValues.DateTime;
-using AldeLin.Card.FieldValues.Option;
-using AldeLin.Card.FieldValues.Time;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
 using AldeLin.Utils.Modal;
 using AldeLin.Utils.UI;
-using AldeLin.Utils.UI.Layout;
 using AldeLin.ViewModelController;
 using AldeLin.Card;
 

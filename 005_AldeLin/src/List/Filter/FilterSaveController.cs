@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using AldeLin.Card.FieldValues;
-using AldeLin.Cards.Link;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
-using AldeLin.Utils.Common.Extensions;
 using AldeLin.Utils.Modal;
 using AldeLin.Utils.UI;
-using AldeLin.Utils.UI.Layout;
 
 using AldeLin.ViewModelController;
 

@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using AldeLin.Card.FieldValues;
-using AldeLin.Card.FieldValues.Code;
-using AldeLin.Card.FieldValues.Date;
-using AldeLin.Card.FieldValues.Option;
-using AldeLin.Cards.Link;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Utils;
-using AldeLin.List.Actions.Grouped;
 
 namespace AldeLin.List.Filter
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using AldeLin.Card.FieldValues;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.Model.Filter;
 using AldeLin.Utils;
 
 namespace AldeLin.List.Filter

@@ -41,6 +41,11 @@ namespace AldeLin.List.Filter
             IsPagePredefined = isPagePredefined;
         }
 
+        public ListFilterCriteria(Field field, IFieldValue value, FilterSearchType searchType, ListFilterType type, bool isOwn)
+            : this(field, value, searchType, type, isOwn, false)
+        {
+        }
+
         public ListFilterCriteria(Field field, IFieldValue value, FilterSearchType searchType, ListFilterType type, 
             bool isOwn, bool isPagePredefined)
             : base(field, value, searchType)

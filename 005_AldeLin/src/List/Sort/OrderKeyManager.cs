@@ -35,7 +35,7 @@ namespace AldeLin.List.Sort
                     // Offline, only the current page's own fields are searched.
                     if (page.IsOffline)
                     {
-                        var fieldItem = page.GetFieldByNo(field);
+                        var fieldItem = page.GetFieldByNo(int.Parse(field));
                         if (fieldItem != null)
                         {
                             navKeys.Add(new AldeLinKey(fieldItem.No, fieldItem.LocalizedName));
@@ -48,7 +48,7 @@ namespace AldeLin.List.Sort
                         var pages = SessionManager.Instance.Configuration.GetPagesByTableNo(page);
                         foreach (var pagee in pages)
                         {
-                            var fieldItem = pagee.GetFieldByNo(field);
+                            var fieldItem = pagee.GetFieldByNo(int.Parse(field));
                             if (fieldItem != null)
                             {
                                 navKeys.Add(new AldeLinKey(fieldItem.No, fieldItem.LocalizedName));

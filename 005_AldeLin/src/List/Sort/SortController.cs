@@ -5,7 +5,6 @@ using AldeLin.Controls.CheckList;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Model.Sort;
-using AldeLin.Resource;
 using AldeLin.Utils;
 using AldeLin.ViewModelController;
 

@@ -9,7 +9,9 @@ namespace AldeLin.ListAndCard.ActionProcessing
         NotModified,
         Modified,
         Added,
-        Closed
+        Closed,
+        ModifiedAndMaterialized,
+        Unmodified = NotModified
     }
 
     public enum ListRefreshType
@@ -95,7 +97,8 @@ namespace AldeLin.ListAndCard.ActionProcessing
         DownloadAndView,
         DownloadAndSave,
         UploadAndDelete,
-        Send
+        Send,
+        Default
     }
 
     /// <summary>
@@ -121,7 +124,8 @@ namespace AldeLin.ListAndCard.ActionProcessing
         Excel,
         Html,
         Picture,
-        Send
+        Send,
+        PDF = Pdf
     }
 
     public enum StageManipulationType
@@ -140,6 +144,11 @@ namespace AldeLin.ListAndCard.ActionProcessing
         ParsingProblemInvalidPage,
         ParsingProblemOther,
         NoValidCommand,
-        OtherActionRunning
+        OtherActionRunning,
+        FunctionNotApplicable,
+        LinkIsNotReachable,
+        PageNotFound,
+        UnkownError,
+        Proceed = Ok
     }
 }

@@ -18,6 +18,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
         MessageBox,
         CloseParent,
         CloseAndOpen,
-        CloseChild
+        CloseChild,
+        CloseAndOpenLast
     }
 }

@@ -4,6 +4,7 @@ using AldeLin.Card;
 using AldeLin.List;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
+using AldeLin.RFID;
 
 namespace AldeLin.ListAndCard.ActionProcessing
 {
@@ -46,7 +47,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
         /// </summary>
         /// <param name="page"></param>
         /// <param name="items"><see cref="IList{T}" /> of the managed <see cref="ListItem"/></param>
-        public ListItemsManager(Page page, IList<ListItem> items, bool listCloningNeeded)
+        public ListItemsManager(Page page, IList<ListItem> items, bool listCloningNeeded = false)
         {
             // With cloning, changes here leave the caller's list untouched. Without it, every
             // change is made directly on the passed list.

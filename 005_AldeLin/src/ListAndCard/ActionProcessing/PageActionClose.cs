@@ -186,8 +186,8 @@ namespace AldeLin.ListAndCard.ActionProcessing
 						ThrowExIfOpenedByListItem(parameters.ErrorMessage);
 					}
             	}
-                else if (InitParams.ProgressView.ShowQuestionWithCheckbox(Strings.ERROR_TITLE,
-                    string.Format(Strings.ERROR_ON_CLOSE_FUNCTION, cardPageInfo.Title ?? CardTitleHelper.GetTitle(cardPageInfo.Card), ex.Message)))
+                else if (InitParams.ProgressView.ShowYesNoQuestion(Strings.ERROR_TITLE,
+                    string.Format(Strings.ERROR_ON_CLOSE_FUNCTION, cardPageInfo.Title ?? CardTitleHelper.GetTitle(cardPageInfo.Card, true), ex.Message)))
                 {
 					error = true;
                 }

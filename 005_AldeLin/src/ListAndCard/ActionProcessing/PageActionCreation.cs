@@ -130,7 +130,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
             }
 
 
-            new PageActionFlowFieldOpen(InitParams).OpenDefaultDrillDown(newChildCardPage, false);
+            new PageActionFlowFieldOpen(InitParams).OpenDefaultDrillDown(newChildCardPage, false, null);
                 
             if (initial)
             {

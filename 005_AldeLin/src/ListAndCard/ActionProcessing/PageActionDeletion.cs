@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AldeLin.Card;
-using AldeLin.Foundation;
 using AldeLin.List;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
@@ -13,7 +12,6 @@ using AldeLin.WebService.Exceptions;
 using Exception = System.Exception;
 using AldeLin.Calendar;
 using AldeLin.Favorite;
-using AldeLin.UserSettingsBase;
 
 namespace AldeLin.ListAndCard.ActionProcessing
 {

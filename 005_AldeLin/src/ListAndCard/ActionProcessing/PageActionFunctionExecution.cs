@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using AldeLin.Card;
 using AldeLin.Database;
-using AldeLin.Dispatch;
-using AldeLin.FieldControl;
-using AldeLin.Gallery.CaptureProcessor;
 using AldeLin.GPSTracking;
 using AldeLin.List;
 using AldeLin.Model;

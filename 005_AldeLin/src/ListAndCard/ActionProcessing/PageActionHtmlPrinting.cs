@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AldeLin.Card;
-using AldeLin.Dispatch;
 using AldeLin.List;
 using AldeLin.Model.Configuration;
 using AldeLin.Utils;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AldeLin.Card;
-using AldeLin.Dispatch;
 using AldeLin.GPSTracking;
 using AldeLin.List;
 using AldeLin.Model;

@@ -126,7 +126,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
                     if (listItemField.IsModified) {
                         // String formatting is kept as it is because the value comes from the list
                         // already formatted.
-                        cardItem.SetRestoredModifiedValue(listItemField.Value, undoStringFormatting: false);
+                        cardItem.SetRestoredModifiedValue(listItemField.Value, false);
                     }
                 }
             }
@@ -646,7 +646,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
                 try {
                     bool refreshExecuted = false;
                     if (functionOrOnPressed) {
-                        new FunctionExecuter().Execute(cardPageInfo.Card.Page, cardItem.Field.Name, cardItem.Field.FunctionName, cardPageInfo.Card.Key, cardPageInfo.Card.GetFilters());
+                        new FunctionExecuter().Execute(cardPageInfo.Card.Page, cardItem.Field.Name, cardItem.Field.FunctionName, cardPageInfo.Card.Key, cardPageInfo.Card.GetFilters(), null);
                         // Refresh-type functions mark the card for reloading instead of reloading
                         // it here.
                         if (cardItem.Field.MobileType == MobileType.Refresh) {
@@ -654,7 +654,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
                             refreshExecuted = true;
                         }
                     } else if (isOnPressedExecute) {
-                        var modificationResultDetail = new PageActionFunctionExecution(InitParams).ExecuteOnPressedScriptOrOperation(cardPageInfo, cardItem.Field, false, false);
+                        var modificationResultDetail = new PageActionFunctionExecution(InitParams).ExecuteOnPressedScriptOrOperation(cardPageInfo, cardItem.Field, false, false, null);
                         HandleRefreshedCurrentCard(cardPageInfo, modificationResultDetail);
                         refreshExecuted = true;
                     }
@@ -988,7 +988,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
 
                 var selectedListItem = originalListItems[key.Key];
                 var selectedListItemIdentifier = selectedListItem.Identifier;
-                var listItemsManager = new ListItemsManager(null, listItems, useOwn: false);
+                var listItemsManager = new ListItemsManager(null, listItems, listCloningNeeded: false);
                 var listItem = listItemsManager.FindListItemByIdentifier(selectedListItemIdentifier);
 
                 if (listItem != null) {

@@ -1,13 +1,7 @@
-using AldeLin.Adapter;
-using AldeLin.API.Vocabulary;
 using AldeLin.Barcode;
 using AldeLin.Card;
 using AldeLin.Card.FieldValues;
-using AldeLin.CheckingInformation;
-using AldeLin.Cleaning;
-using AldeLin.ExternalPlatform;
 using AldeLin.Favorite;
-using AldeLin.Helpers;
 using AldeLin.Home;
 using AldeLin.List;
 using AldeLin.List.Filter;
@@ -15,13 +9,12 @@ using AldeLin.Login;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
-using AldeLin.ProgressView;
 using AldeLin.Resources.Strings;
 using AldeLin.Settings;
 using AldeLin.State;
 using AldeLin.Synchronization;
-using AldeLin.UnitTest;
 using AldeLin.Utils;
+using AldeLin.ViewModelController;
 using AldeLin.WebService.Parser;
 using System;
 using System.Collections.Generic;
@@ -347,7 +340,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
 					List<FilterCriteria> filters = new List<FilterCriteria>();
 					foreach (Field field in page.RelatedPage.KeyFields)
 					{
-						IFieldValue fieldValue = FieldValueFactory.CreateWithRealValue(field, listItemId.KeyValues[page.RelatedPage.KeyFields.IndexOf(field)]);
+						IFieldValue fieldValue = FieldValueFactory.CreateWithRealValue(field, listItemId.KeyValues[page.RelatedPage.KeyFields.ToList().IndexOf(field)]);
 						filters.Add(new FilterCriteria(field, fieldValue));
 					}
 					card = downloader.LoadOrDownload(new CardDownloadParam(page.RelatedPage)
@@ -629,7 +622,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
 					if (offlineCardId == null)
 					{
 						card = new CardCreator().Create(page, listPage, detailRelatedCards, filters, card2ParentHierarchyItem,
-							ProgressView, IsConnectedOffline: false, IsCreationCanceled: out isCreationCanceled).Current.Card;
+							ProgressView, out isCreationCanceled).Current.Card;
 					}
 					else
 					{
@@ -654,7 +647,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
 					if (String.IsNullOrEmpty(state.Key))
 					{
 						card = new CardCreator().Create(page, listPage, detailRelatedCards, filters, card2ParentHierarchyItem,
-							ProgressView, IsConnectedOffline: false, IsCreationCanceled: out isCreationCanceled).Current.Card;
+							ProgressView, out isCreationCanceled).Current.Card;
 					}
 					else
 					{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AldeLin.List;
-using AldeLin.List.Offline;
 using AldeLin.Model.Configuration;
 
 #pragma warning disable 1591

@@ -6,7 +6,6 @@ using AldeLin.Resources.Strings;
 using AldeLin.Synchronization;
 using AldeLin.ViewModelController;
 using AldeLin.Model.Configuration;
-using AldeLin.Utils.MoreLinq;
 
 namespace AldeLin.ListAndCard.ActionProcessing
 {

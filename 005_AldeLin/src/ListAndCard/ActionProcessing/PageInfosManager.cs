@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AldeLin.Card;
-using AldeLin.Utils.MoreLinq;
 using AldeLin.ViewModelController;
 
 namespace AldeLin.ListAndCard.ActionProcessing

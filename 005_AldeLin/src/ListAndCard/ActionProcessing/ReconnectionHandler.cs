@@ -7,7 +7,6 @@ using System.Linq;
 using AldeLin.Database;
 using AldeLin.Localization;
 using AldeLin.Resources.Strings;
-using AldeLin.Utils.MoreLinq;
 
 namespace AldeLin.ListAndCard.ActionProcessing
 {
@@ -87,8 +86,8 @@ namespace AldeLin.ListAndCard.ActionProcessing
             var visibleChangeLogItems = new ChangeLogItemLoader().LoadChangeLogItems(UploadNeededType.UploadedNeededPendingOnly).ToList();
             var synchResultListener = new SynchResultListenerBase();
             var uploadResultListener = new UploadResultListenerBase();
-            var offlineChangeUploader = new OfflineChangeUploader(uploadResultListener, progressView, isReconnecting: true);
-            var offlineChangeSynchronizer = new OfflineChangeSynchronizer(synchResultListener, progressView, offlineChangeUploader, isReconnecting: true);
+            var offlineChangeUploader = new OfflineChangeUploader(uploadResultListener, progressView, isSynchronous: true);
+            var offlineChangeSynchronizer = new OfflineChangeSynchronizer(synchResultListener, progressView, offlineChangeUploader, isSynchronous: true);
             offlineChangeSynchronizer.SetChangeLogItems(visibleChangeLogItems);
             offlineChangeSynchronizer.SynchChangeLogItems(false, true);
 

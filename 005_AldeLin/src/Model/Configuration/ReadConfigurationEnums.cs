@@ -10,7 +10,8 @@ namespace AldeLin.Model.Configuration
         Card,
         Report,
         Offline,
-        OfflineCard
+        OfflineCard,
+        None
     }
 
     /// <summary>
@@ -86,7 +87,8 @@ namespace AldeLin.Model.Configuration
         DateTime,
         Time,
         None,
-        Guid
+        Guid,
+        DateOrTime
     }
 
     /// <summary>
@@ -162,7 +164,8 @@ namespace AldeLin.Model.Configuration
         TransferFieldsAvg,
         TransferFieldsSum,
         TransferFieldsCount,
-        Modification
+        Modification,
+        Subtraction
     }
 
     public enum WFFieldVisibility
@@ -187,13 +190,15 @@ namespace AldeLin.Model.Configuration
         MandatoryWithChangeConfirm,
         ScanOrManualEntry,
         ScanOrManualEntryWithChangeConfirm,
-        ScanOrManualEntryToValidate
+        ScanOrManualEntryToValidate,
+        NotSpecified
     }
 
     public enum WFStagingBehavior
     {
         Always,
-        CreationOnly
+        CreationOnly,
+        Standard
     }
 
     public enum StageActionType
@@ -219,7 +224,8 @@ namespace AldeLin.Model.Configuration
         InvalidCommand,
         InvalidPage,
         InvalidField,
-        InvalidFilter
+        InvalidFilter,
+        OK = Ok
     }
 
     public enum BackgroundSyncClientType

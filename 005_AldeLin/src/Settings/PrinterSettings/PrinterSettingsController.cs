@@ -114,7 +114,7 @@ namespace AldeLin.Settings.PrinterSettings
             }
 
             // Only iOS addresses are reformatted into MAC form.
-            if (MNPlatform.Inst.PlatformType != PlatformType.iOS)
+            if (MNPlatform.Inst.PlatformType != MNPlatformType.iOS)
             {
                 return;
             }
@@ -184,13 +184,13 @@ namespace AldeLin.Settings.PrinterSettings
 
             if (deviceSettings.Type == PrinterSetting.PrinterType.Bluetooth)
             {
-                if (MNPlatform.Inst.PlatformType != PlatformType.iOS && string.IsNullOrEmpty(deviceSettings.PortName))
+                if (MNPlatform.Inst.PlatformType != MNPlatformType.iOS && string.IsNullOrEmpty(deviceSettings.PortName))
                 {
                     MNPlatform.Inst.MessageBoxHelper.ShowError(Strings.PRINT_NO_SELECTED_DEVICE, null, this);
                     return false;
                 }
 
-                if (MNPlatform.Inst.PlatformType == PlatformType.iOS)
+                if (MNPlatform.Inst.PlatformType == MNPlatformType.iOS)
                 {
                     if (!PrinterBase.IsValidMacAddress(deviceSettings.PortName))
                     {

@@ -23,6 +23,7 @@ namespace AldeLin.Utils.Modal
         FullHeight,
         FullWidth,
         FullScreen,
+        NormalHighForward
     }
 
     public enum ModalDialogStyle

@@ -54,6 +54,35 @@ namespace AldeLin.Utils.Modal
                 true, false);
         }
 
+        /// <summary>
+        /// The shorter forms open a normal-sized, blue dialog with no owner and no close callback
+        /// unless given.
+        /// </summary>
+        public ICloseableDialog ShowModalDialog(string title, ControllerBase controller, List<ModalDialogButton> buttons)
+        {
+            return ShowModalDialog(title, controller, buttons, ModalDialogSize.Normal);
+        }
+
+        public ICloseableDialog ShowModalDialog(string title, ControllerBase controller, List<ModalDialogButton> buttons, ModalDialogSize modalDialogSize)
+        {
+            return ShowModalDialog(null, title, controller, buttons, modalDialogSize);
+        }
+
+        public ICloseableDialog ShowModalDialog(object owner, string title, ControllerBase controller, List<ModalDialogButton> buttons, ModalDialogSize modalDialogSize)
+        {
+            return ShowModalDialog(owner, title, controller, buttons, modalDialogSize, ModalDialogStyle.AldeLinBlue);
+        }
+
+        public ICloseableDialog ShowModalDialog(object owner, string title, ControllerBase controller, List<ModalDialogButton> buttons, ModalDialogSize modalDialogSize, ModalDialogStyle modalDialogStyle)
+        {
+            return ShowModalDialog(owner, title, controller, buttons, modalDialogSize, modalDialogStyle, null);
+        }
+
+        public ICloseableDialog ShowModalDialog(object owner, string title, ControllerBase controller, List<ModalDialogButton> buttons, ModalDialogSize modalDialogSize, ModalDialogStyle modalDialogStyle, Action<bool> closedCallback)
+        {
+            return ShowModalDialog(owner, title, controller, buttons, modalDialogSize, modalDialogStyle, closedCallback, false);
+        }
+
         public ICloseableDialog ShowModalDialog(string title, ControllerBase controller,
             System.Collections.Generic.List<ModalDialogButton> buttons, ModalDialogSize modalDialogSize,
             ModalDialogStyle modalDialogStyle, Action<bool> closedCallback, bool isMessageBox)

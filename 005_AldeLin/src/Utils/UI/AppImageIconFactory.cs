@@ -57,7 +57,7 @@ namespace AldeLin.Utils.UI
                 }
                 
                 // No id is possible as the icon path is not neccessariliy a valid image path (i.e it could be an URL for download)
-                InitIconInfo(iconInfo, storage, conversionInfos[appImageType], (size, r, g, b) => fileHelper.GetAppImagePath(appImageTypeText, size, r, g, b));
+                InitIconInfo(iconInfo, storage, conversionInfos[appImageType], (size, r, g, b) => fileHelper.GetAppImagePath(appImageTypeText, size, r, g, b, false), null);
             }
 
             return retval;

@@ -20,7 +20,8 @@ namespace AldeLin.Utils.UI
         LargeLogo,
         HomeGroupNormal,
         ContextMenu,
-        FocusedContent
+        FocusedContent,
+        Default
     }
 
     /// <summary>

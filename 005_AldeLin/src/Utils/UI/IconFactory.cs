@@ -1,6 +1,4 @@
 using AldeLin.Model.Configuration;
-using AldeLin.MSI.Threading;
-using AldeLin.MSIPORTABLE;
 
 namespace AldeLin.Utils.UI
 {

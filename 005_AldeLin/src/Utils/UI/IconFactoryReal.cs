@@ -1,10 +1,4 @@
-using AldeLin.Controls.Shared.WorkLayerClient;
 using AldeLin.Model.Configuration;
-using AldeLin.MSI.Threading;
-using AldeLin.MSIPORTABLE;
-using AldeLin.Themes;
-using AldeLin.Utils.Connection;
-using AldeLin.Utils.TwoWay;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

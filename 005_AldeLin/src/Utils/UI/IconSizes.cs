@@ -1,4 +1,3 @@
-using AldeLin.Utils.UI.Icons;
 using System.Collections.Generic;
 
 namespace AldeLin.Utils.UI

@@ -867,6 +867,32 @@ namespace AldeLin.WebService.Caller
         }
 
         /// <summary>
+        /// Over SOAP a record is read by key in two calls: key to record id, then record id to
+        /// data.
+        /// </summary>
+        public Data ReadByKey(Page page, String key, ServerCallType callType)
+        {
+            return ReadByRecordId(page, GetRecordIdFromKey(page, key, callType), callType);
+        }
+
+        /// <summary>
+        /// Metadata and company ids exist only on OData servers; a SOAP server has none.
+        /// </summary>
+        MetadataInfo INAVProtocolCaller.GetMetadataInfo(ServerCallType callType)
+        {
+            return null;
+        }
+
+        void INAVProtocolCaller.SetMetadataInfo(MetadataInfo metadataInfo)
+        {
+        }
+
+        IDictionary<string, string> INAVProtocolCaller.GetCompanyIds(ServerCallType callType)
+        {
+            return null;
+        }
+
+        /// <summary>
         /// The uploaded values are cast down to the base ChangeLogModifiedValue, so every item must
         /// be of that type or derive from it.
         /// </summary>

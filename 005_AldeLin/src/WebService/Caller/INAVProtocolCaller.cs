@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using AldeLin.Card;
-using AldeLin.Card.FunctionExecuter;
+using static AldeLin.Card.FunctionExecuter;
 using AldeLin.GPSTracking;
 using AldeLin.List.Filter;
 using AldeLin.Model;

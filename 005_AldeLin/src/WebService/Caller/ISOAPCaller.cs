@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
-using AldeLin.Metadata;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Utils;
-using AldeLin.Language;
 using AldeLin.Localization;
 using AldeLin.Model.AldeLinConfiguration;
 using AldeLin.WebService.Parser;
 using AldeLin.GPSTracking;
 using AldeLin.Card;
 using AldeLin.Offline;
-using AldeLin.WebService.Parser.Configuration;
 
 namespace AldeLin.WebService.Caller
 {
@@ -52,7 +49,7 @@ namespace AldeLin.WebService.Caller
         SchemaItems<AldeLinCondition> GetConditions(string queryId, ServerCallType callType);
         SchemaItems<AldeLinOperation> GetOperations(string queryId, ServerCallType callType);
         SchemaItems<AldeLinFilter> GetFilters(string queryId, ServerCallType callType);
-        SchemaItems<AldeLinAdditonalCodeField> GetAdditionalCodeFields(string queryId, ServerCallType callType);
+        SchemaItems<AldeLinAdditionalCodeField> GetAdditionalCodeFields(string queryId, ServerCallType callType);
 
         string GetUserId(int timeout, string o365AuthToken, bool tokenRefresh, ServerCallType callType);
 

@@ -1,6 +1,6 @@
 using AldeLin.Card;
 using AldeLin.Card.FieldValues;
-using AldeLin.Card.FunctionExecuter;
+using static AldeLin.Card.FunctionExecuter;
 using AldeLin.Login;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;

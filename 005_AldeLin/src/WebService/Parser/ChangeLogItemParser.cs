@@ -88,10 +88,10 @@ namespace AldeLin.WebService.Parser
                                 (string)statusElement.Element(XName.Get(TAG_NAME_ERROR_TYPE, NAMESPACE)), true),
                 ErrorText = (string)statusElement.Element(XName.Get(TAG_NAME_ERROR_MESSAGE, NAMESPACE)),
                 LastModifiedTime =
-                    Card.FieldValues.DateTimeFieldValue.RealValueToDate(
+                    AldeLin.Card.FieldValues.DateTimeFieldValue.RealValueToDate(
                                 (string)statusElement.Element(XName.Get(TAG_NAME_LAST_MODIFIED_TIME, NAMESPACE))),
                 CreationTime =
-                    Card.FieldValues.DateTimeFieldValue.RealValueToDate(
+                    AldeLin.Card.FieldValues.DateTimeFieldValue.RealValueToDate(
                                 (string)statusElement.Element(XName.Get(TAG_NAME_CREATION_TIME, NAMESPACE))).Value,
                 Key = (string)statusElement.Element(XName.Get("Key", NAMESPACE)),
                 ModifiedValues = ParseModifiedValues(statusElement, false)

@@ -1,6 +1,5 @@
 using AldeLin.Properties;
 using AldeLin.WebService.Exceptions;
-using AldeLin.WebService.Connector;
 using System;
 using System.IO;
 using System.Linq;
@@ -12,7 +11,6 @@ using AldeLin.Utils;
 using AldeLin.Card;
 using AldeLin.Card.Exceptions;
 using AldeLin.Model.Configuration;
-using AldeLin.Card.Constant;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 

@@ -1,9 +1,6 @@
 using AldeLin.Card.FieldValues;
-using AldeLin.Card.View;
 using AldeLin.Model.Configuration;
-using AldeLin.Model.Initialization;
 using AldeLin.Utils;
-using AldeLin.WebService.Connector;
 using AldeLin.WebService.Exceptions;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using AldeLin.Properties;
 using AldeLin.WebService.Exceptions;
-using AldeLin.WebService.Connector;
 using System;
 using System.Linq;
 using System.Net.Http;

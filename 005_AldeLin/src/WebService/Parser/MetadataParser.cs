@@ -1,4 +1,3 @@
-using AldeLin.UI;
 using AldeLin.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using AldeLin.Card.View;
 using AldeLin.Model.Configuration;
 using AldeLin.WebService.Exceptions;
 using System;

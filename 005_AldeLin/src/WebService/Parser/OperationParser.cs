@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Newtonsoft.Json;
 
 using AldeLin.Model.AldeLinConfiguration;
-using AldeLin.Model.JSON;
 using AldeLin.WebService.Exceptions;
 
 namespace AldeLin.WebService.Parser

@@ -7,7 +7,6 @@ using System.Xml.Schema;
 using Newtonsoft.Json;
 
 using AldeLin.Model.AldeLinConfiguration;
-using AldeLin.Model.JSON;
 using AldeLin.WebService.Exceptions;
 using AldeLin.Utils;
 

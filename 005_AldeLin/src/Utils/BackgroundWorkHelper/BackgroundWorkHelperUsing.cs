@@ -1,0 +1,3 @@
+// Callers in every namespace write BackgroundWorkHelper.BackgroundWorkStarter; this names the
+// namespace for the whole core.
+global using BackgroundWorkHelper = AldeLin.Utils.BackgroundWorkHelper;

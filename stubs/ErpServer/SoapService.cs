@@ -1,0 +1,476 @@
+// Stand-in for the ERP server's web services: reads the SOAP envelope the client posts, dispatches
+// on the method element of the body (the SOAPAction of page calls always says ReadMultiple) and
+// answers in the envelope shapes the client's parsers read.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+
+namespace ErpServer
+{
+    public class ServiceResult
+    {
+        public int Status;
+        public string ContentType = "text/xml; charset=utf-8";
+        public string Body;
+        public string Method;
+    }
+
+    public class SoapService
+    {
+        private static readonly XNamespace SOAP = "http://schemas.xmlsoap.org/soap/envelope/";
+        private const string CODEUNIT_NS = "urn:microsoft-dynamics-schemas/codeunit/";
+        private const string PAGE_NS = "urn:microsoft-dynamics-schemas/page/";
+        private const string LICENSE_NS = "urn:microsoft-dynamics-nav/xmlports/AldeLinLicenseInfo";
+        private const string FUNCTIONS_CODEUNIT = "AldeLinFunctions";
+
+        private readonly DataStore _Store;
+
+        public SoapService(DataStore store)
+        {
+            _Store = store;
+        }
+
+        public ServiceResult Handle(string httpMethod, string path, string body, string user)
+        {
+            var segments = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
+            if (segments.Length != 5 || segments[1] != "WS" || (segments[3] != "Page" && segments[3] != "Codeunit")
+                || !string.Equals(segments[0], _Store.Instance, StringComparison.OrdinalIgnoreCase))
+            {
+                return new ServiceResult { Status = 404, ContentType = "text/plain", Body = "Not Found" };
+            }
+            var company = segments[2];
+            var isPage = segments[3] == "Page";
+            var service = segments[4];
+
+            if (!string.Equals(company, _Store.Company, StringComparison.OrdinalIgnoreCase))
+            {
+                return FaultResult(string.Format("Cannot open company '{0}'. The service {1} is not available in it.", company, service), null);
+            }
+            if (httpMethod != "POST")
+            {
+                return new ServiceResult { Status = 405, ContentType = "text/plain", Body = "Method Not Allowed" };
+            }
+
+            Table pageTable = null;
+            if (isPage)
+            {
+                lock (_Store.Lock)
+                {
+                    pageTable = _Store.GetTableOfPage(service);
+                }
+            }
+            if (isPage && pageTable == null)
+            {
+                return new ServiceResult { Status = 404, ContentType = "text/plain", Body = "Not Found" };
+            }
+
+            XElement method;
+            try
+            {
+                method = XDocument.Parse(body).Element(SOAP + "Envelope").Element(SOAP + "Body").Elements().First();
+            }
+            catch (Exception ex)
+            {
+                return FaultResult("The request is not a SOAP envelope: " + ex.Message, null);
+            }
+
+            try
+            {
+                XElement result;
+                lock (_Store.Lock)
+                {
+                    if (isPage)
+                    {
+                        result = HandlePage(service, pageTable, method);
+                    }
+                    else if (service == FUNCTIONS_CODEUNIT)
+                    {
+                        result = HandleFunction(method, user);
+                    }
+                    else
+                    {
+                        throw new ServerException(string.Format("Method {0} is invalid!", method.Name.LocalName));
+                    }
+                }
+                return new ServiceResult { Status = 200, Body = Envelope(result), Method = method.Name.LocalName };
+            }
+            catch (ServerException ex)
+            {
+                return FaultResult(ex.Message, method.Name.LocalName);
+            }
+        }
+
+        #region Envelopes
+
+        private static string Envelope(XElement content)
+        {
+            var doc = new XDocument(new XDeclaration("1.0", "utf-8", null),
+                new XElement(SOAP + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", SOAP.NamespaceName),
+                    new XElement(SOAP + "Body", content)));
+            return doc.Declaration + doc.ToString(SaveOptions.DisableFormatting);
+        }
+
+        public static string Fault(string message)
+        {
+            return Envelope(new XElement(SOAP + "Fault",
+                new XElement("faultcode", "soap:Server"),
+                new XElement("faultstring", new XAttribute(XNamespace.Xml + "lang", "en-US"), message),
+                new XElement("detail", new XElement("string", message))));
+        }
+
+        private static ServiceResult FaultResult(string message, string method)
+        {
+            return new ServiceResult { Status = 500, Body = Fault(message), Method = method };
+        }
+
+        private static XElement FunctionResult(string function, params object[] content)
+        {
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            return new XElement(ns + (function + "_Result"), content);
+        }
+
+        private static XElement ReturnValue(string function, string value)
+        {
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            return FunctionResult(function, new XElement(ns + "return_value", value));
+        }
+
+        #endregion
+
+        #region Codeunit AldeLinFunctions
+
+        private XElement HandleFunction(XElement method, string user)
+        {
+            var function = method.Name.LocalName;
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            switch (function)
+            {
+                case "GetSchemaID":
+                    return ReturnValue(function, (string)_Store.Config.Attribute("SchemaID"));
+                case "InitializeConfiguration3":
+                case "InitializeConfiguration4":
+                case "InitializeConfiguration5":
+                    SaveFlowFilters(user, (string)Param(method, "_SaveFlowFilters"));
+                    return FunctionResult(function, BuildInitConfig(user));
+                case "CheckConfiguration":
+                    return ReturnValue(function, _Store.QueryId);
+                case "GetLicenseInfo":
+                    XNamespace licenseNs = LICENSE_NS;
+                    return FunctionResult(function, new XElement(ns + "licenseXML",
+                        _Store.Config.Element("License").Elements().Select(e => new XElement(licenseNs + e.Name.LocalName, e.Value))));
+                case "Logout":
+                    return FunctionResult(function);
+                case "SaveUserKeySelection":
+                    SaveKeySelection(user, (string)Param(method, "page_No"), (string)Param(method, "key_No"), (string)Param(method, "ascending"));
+                    return FunctionResult(function);
+                case "SaveFlowFilter":
+                    SaveFlowFilter(user, (string)Param(method, "pageName"), (string)Param(method, "fieldName"), (string)Param(method, "filterText"));
+                    return FunctionResult(function);
+                case "GetConfigBlobs":
+                case "GetJSTemplates":
+                case "GetAppImages":
+                    // The stand-in ships no pictures, script templates or printing templates.
+                    return FunctionResult(function, new XElement(ns + "files"));
+                default:
+                    throw new ServerException(string.Format("Method {0} is invalid!", function));
+            }
+        }
+
+        private static XElement Param(XElement method, string name)
+        {
+            return method.Elements().FirstOrDefault(e => e.Name.LocalName == name);
+        }
+
+        /// <summary>
+        /// The configuration reply: ConfigInfo with the current query id and server time, the
+        /// user's info, key selections and flow filters, the offline pages with the time their
+        /// table last changed, and the rest of the InitConfig section of config.xml as it stands.
+        /// </summary>
+        private XElement BuildInitConfig(string userName)
+        {
+            XNamespace ic = DataStore.INIT_CONFIG_NS;
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            var template = _Store.Config.Element(ic + "InitConfig");
+            var user = _Store.FindUser(userName);
+
+            var configInfo = new XElement(template.Element(ic + "ConfigInfo"));
+            configInfo.SetElementValue(ic + "ActQueryID", _Store.QueryId);
+            configInfo.SetElementValue(ic + "ServerDateTime", XmlConvert.ToString(DateTime.UtcNow, XmlDateTimeSerializationMode.Utc));
+
+            var userInfo = new XElement(ic + "UserInfo",
+                user.Element("UserInfo")?.Elements().Select(e => new XElement(ic + e.Name.LocalName, e.Value)));
+            var keySelections = new XElement(ic + "KeySelections",
+                user.Elements("KeySelection").Select(k => new XElement(ic + "KeySelection",
+                    new XElement(ic + "PageNo", (string)k.Attribute("PageNo")),
+                    new XElement(ic + "KeyNo", (string)k.Attribute("KeyNo")),
+                    new XElement(ic + "Ascending", (string)k.Attribute("Ascending")))));
+            var flowFilters = new XElement(ic + "FlowFilters",
+                user.Elements("FlowFilter").Select(f => new XElement(ic + "FlowFilter",
+                    new XElement(ic + "PageName", (string)f.Attribute("PageName")),
+                    new XElement(ic + "FieldName", (string)f.Attribute("FieldName")),
+                    new XElement(ic + "FilterText", (string)f.Attribute("FilterText")))));
+
+            var offlinePages = new XElement(ic + "OfflinePages");
+            foreach (var page in _Store.GetConfigPages().Where(p => (string)p.Element("Query_ID") == _Store.QueryId))
+            {
+                var type = (string)page.Element("Page_Type");
+                if (type != "Offline" && type != "OfflineCard")
+                    continue;
+                var name = (string)page.Element("Name");
+                var table = _Store.GetTableOfPage(name);
+                if (table == null)
+                    continue;
+                offlinePages.Add(new XElement(ic + "OfflinePage",
+                    new XElement(ic + "PageName", name),
+                    new XElement(ic + "LastModDateTime", XmlConvert.ToString(_Store.GetLastWriteTimeUtc(table), XmlDateTimeSerializationMode.Utc)),
+                    new XElement(ic + "PageLevelSync", "true"),
+                    new XElement(ic + "RecordCount", table.Records.Count())));
+            }
+
+            var root = new XElement(ns + "initConfigXML", configInfo, userInfo, keySelections, offlinePages);
+            foreach (var section in template.Elements().Where(e => e.Name != ic + "ConfigInfo"))
+                root.Add(new XElement(section));
+            root.Add(flowFilters);
+            return root;
+        }
+
+        private void SaveKeySelection(string userName, string pageNo, string keyNo, string ascending)
+        {
+            var user = _Store.FindUser(userName);
+            user.Elements("KeySelection").Where(k => (string)k.Attribute("PageNo") == pageNo).Remove();
+            user.Add(new XElement("KeySelection", new XAttribute("PageNo", pageNo), new XAttribute("KeyNo", keyNo),
+                new XAttribute("Ascending", ascending == "1" || ascending == "true" ? "true" : "false")));
+            _Store.SaveUsers();
+        }
+
+        /// <summary>
+        /// The flow filters a login uploads: one "page TAB field TAB value TAB visible value" line
+        /// each, all filters of every page named, so they replace what the user had on those pages.
+        /// </summary>
+        private void SaveFlowFilters(string userName, string lines)
+        {
+            if (string.IsNullOrEmpty(lines))
+                return;
+            var items = lines.Split('\n').Select(l => l.TrimEnd('\r').Split('\t')).Where(p => p.Length >= 3).ToList();
+            var user = _Store.FindUser(userName);
+            foreach (var pageName in items.Select(p => p[0]).Distinct())
+                user.Elements("FlowFilter").Where(f => (string)f.Attribute("PageName") == pageName).Remove();
+            foreach (var item in items.Where(p => p[2].Length > 0))
+            {
+                user.Add(new XElement("FlowFilter", new XAttribute("PageName", item[0]), new XAttribute("FieldName", item[1]),
+                    new XAttribute("FilterText", item[2])));
+            }
+            _Store.SaveUsers();
+        }
+
+        private void SaveFlowFilter(string userName, string pageName, string fieldName, string filterText)
+        {
+            var user = _Store.FindUser(userName);
+            user.Elements("FlowFilter").Where(f => (string)f.Attribute("PageName") == pageName && (string)f.Attribute("FieldName") == fieldName).Remove();
+            if (!string.IsNullOrEmpty(filterText))
+            {
+                user.Add(new XElement("FlowFilter", new XAttribute("PageName", pageName), new XAttribute("FieldName", fieldName),
+                    new XAttribute("FilterText", filterText)));
+            }
+            _Store.SaveUsers();
+        }
+
+        #endregion
+
+        #region Pages
+
+        private XElement HandlePage(string pageName, Table table, XElement method)
+        {
+            XNamespace ns = PAGE_NS + pageName.ToLowerInvariant();
+            var fields = _Store.GetFieldsOfPage(pageName);
+            var op = method.Name.LocalName;
+            switch (op)
+            {
+                case "ReadMultiple":
+                    return new XElement(ns + "ReadMultiple_Result", new XElement(ns + "ReadMultiple_Result",
+                        ReadMultiple(pageName, table, fields, method, ns).Select(r => ToPageRecord(pageName, table, r, fields, ns))));
+                case "Create":
+                    return new XElement(ns + "Create_Result",
+                        Create(table, fields, method.Element(ns + pageName), pageName).Select(r => ToPageRecord(pageName, table, r, fields, ns)));
+                case "CreateMultiple":
+                    return new XElement(ns + "CreateMultiple_Result", new XElement(ns + (pageName + "_List"),
+                        method.Descendants(ns + pageName).ToList().SelectMany(e => Create(table, fields, e, pageName))
+                            .ToList().Select(r => ToPageRecord(pageName, table, r, fields, ns))));
+                case "Update":
+                    return new XElement(ns + "Update_Result",
+                        ToPageRecord(pageName, table, Update(table, fields, method.Element(ns + pageName), pageName, ns), fields, ns));
+                case "UpdateMultiple":
+                    return new XElement(ns + "UpdateMultiple_Result", new XElement(ns + (pageName + "_List"),
+                        method.Descendants(ns + pageName).ToList().Select(e => Update(table, fields, e, pageName, ns))
+                            .ToList().Select(r => ToPageRecord(pageName, table, r, fields, ns))));
+                case "Delete":
+                    var deleted = FindByKey(table, (string)method.Element(ns + "Key"), pageName, true);
+                    _Store.Delete(table, deleted);
+                    return new XElement(ns + "Delete_Result", new XElement(ns + "Delete_Result", "true"));
+                case "GetRecIdFromKey":
+                    var keyed = FindByKey(table, (string)method.Element(ns + "Key"), pageName, false);
+                    return new XElement(ns + "GetRecIdFromKey_Result", new XElement(ns + "GetRecIdFromKey_Result", RecordIdText(table, keyed)));
+                case "ReadByRecId":
+                    var recId = (string)method.Element(ns + "recId");
+                    var byRecId = table.Records.FirstOrDefault(r => RecordIdText(table, r) == recId);
+                    return new XElement(ns + "ReadByRecId_Result",
+                        byRecId == null ? null : ToPageRecord(pageName, table, byRecId, fields, ns));
+                default:
+                    throw new ServerException(string.Format("Method {0} is invalid!", op));
+            }
+        }
+
+        /// <summary>
+        /// The records that pass every filter, after the bookmarked record when a bookmark is
+        /// given, at most setSize of them (0 = all).
+        /// </summary>
+        private IEnumerable<XElement> ReadMultiple(string pageName, Table table, List<FieldDef> fields, XElement method, XNamespace ns)
+        {
+            var filters = method.Elements(ns + "filter")
+                .Select(f => new { Field = (string)f.Element(ns + "Field"), Criteria = (string)f.Element(ns + "Criteria") ?? string.Empty })
+                .ToList();
+            int setSize = (int?)method.Element(ns + "setSize") ?? 0;
+            var bookmark = (string)method.Element(ns + "bookmarkKey");
+
+            var records = table.Records.ToList();
+            int start = 0;
+            if (!string.IsNullOrEmpty(bookmark))
+            {
+                string id;
+                int version;
+                if (!DataStore.TryParseKey(bookmark, out id, out version))
+                    throw new ServerException("The bookmark key is not valid: " + bookmark);
+                start = records.FindIndex(r => _Store.GetRecordId(table, r) == id) + 1;
+                if (start == 0)
+                    throw new ServerException(string.Format("The {0} of the bookmark does not exist. Identification fields and values: {1}", pageName, _Store.DescribeId(table, id)));
+            }
+
+            var selected = records.Skip(start).Where(r => filters.All(f =>
+            {
+                var field = DataStore.GetFilterField(table, fields, f.Field);
+                try
+                {
+                    return NavFilter.Matches(f.Criteria, (string)r.Element(f.Field), field);
+                }
+                catch (FormatException)
+                {
+                    throw new ServerException(string.Format("The filter '{0}' is not valid for the {1} field.", f.Criteria, f.Field));
+                }
+            }));
+            return setSize > 0 ? selected.Take(setSize).ToList() : selected.ToList();
+        }
+
+        private IEnumerable<XElement> Create(Table table, List<FieldDef> fields, XElement pageRecord, string pageName)
+        {
+            if (pageRecord == null)
+                throw new ServerException(string.Format("The {0} element is missing.", pageName));
+            var record = new XElement("Record");
+            foreach (var value in pageRecord.Elements().Where(e => e.Name.LocalName != "Key"))
+            {
+                CheckField(fields, value.Name.LocalName, pageName);
+                record.Add(StripNamespace(value));
+            }
+            _Store.Insert(table, record);
+            return new[] { record };
+        }
+
+        private XElement Update(Table table, List<FieldDef> fields, XElement pageRecord, string pageName, XNamespace ns)
+        {
+            if (pageRecord == null)
+                throw new ServerException(string.Format("The {0} element is missing.", pageName));
+            var record = FindByKey(table, (string)pageRecord.Element(ns + "Key"), pageName, true);
+            // The changes go to a copy first, so that a refused update leaves the record as it was.
+            var updated = new XElement(record);
+            foreach (var value in pageRecord.Elements().Where(e => e.Name.LocalName != "Key"))
+            {
+                CheckField(fields, value.Name.LocalName, pageName);
+                var existing = updated.Element(value.Name.LocalName);
+                if (existing != null)
+                    existing.ReplaceWith(StripNamespace(value));
+                else
+                    updated.Add(StripNamespace(value));
+            }
+            var newId = _Store.GetRecordId(table, updated);
+            if (newId != _Store.GetRecordId(table, record) && table.Records.Any(r => r != record && _Store.GetRecordId(table, r) == newId))
+            {
+                throw new ServerException(string.Format("The record in table {0} already exists. Identification fields and values: {1}",
+                    table.Name, _Store.DescribeKey(table, updated)));
+            }
+            record.ReplaceWith(updated);
+            _Store.Modify(table, updated);
+            return updated;
+        }
+
+        /// <summary>
+        /// The record the key names. A key of an older version of the record is refused the way
+        /// the server refuses it ("Other user has modified ..."), when checkVersion is set.
+        /// </summary>
+        private XElement FindByKey(Table table, string key, string pageName, bool checkVersion)
+        {
+            string id;
+            int version;
+            if (!DataStore.TryParseKey(key, out id, out version))
+                throw new ServerException(string.Format("The key '{0}' is not valid for the {1} page.", key, pageName));
+            var record = _Store.FindById(table, id);
+            if (record == null)
+                throw new ServerException(string.Format("The {0} does not exist. Identification fields and values: {1}", pageName, _Store.DescribeId(table, id)));
+            if (checkVersion && DataStore.GetVersion(record) != version)
+                throw new ServerException(string.Format("Other user has modified \"{0}\" \"{1}\" after you read it. Read the record again.", pageName, _Store.DescribeKey(table, record)));
+            return record;
+        }
+
+        private static void CheckField(List<FieldDef> fields, string name, string pageName)
+        {
+            if (fields.Count > 0 && !fields.Any(f => f.Name == name))
+                throw new ServerException(string.Format("The field {0} is not on the {1} page.", name, pageName));
+        }
+
+        private string RecordIdText(Table table, XElement record)
+        {
+            if (table.KeyFields.Length == 0)
+                return string.Format("{0}: {1}", table.Name, (string)record.Attribute("Id"));
+            return string.Format("{0}: {1}", table.Name, string.Join(",", table.KeyFields.Select(f => (string)record.Element(f))));
+        }
+
+        /// <summary>
+        /// The record as the page shows it: its key first, then the page's fields that the record
+        /// holds (every element of the record for pages the configuration does not describe).
+        /// </summary>
+        private XElement ToPageRecord(string pageName, Table table, XElement record, List<FieldDef> fields, XNamespace ns)
+        {
+            var result = new XElement(ns + pageName, new XElement(ns + "Key", _Store.GetKey(table, record)));
+            if (fields.Count > 0)
+            {
+                foreach (var field in fields)
+                {
+                    var value = record.Element(field.Name);
+                    if (value != null)
+                        result.Add(WithNamespace(value, ns));
+                }
+            }
+            else
+            {
+                foreach (var value in record.Elements())
+                    result.Add(WithNamespace(value, ns));
+            }
+            return result;
+        }
+
+        private static XElement StripNamespace(XElement element)
+        {
+            return new XElement(element.Name.LocalName,
+                element.HasElements ? (object)element.Elements().Select(StripNamespace) : element.Value);
+        }
+
+        private static XElement WithNamespace(XElement element, XNamespace ns)
+        {
+            return new XElement(ns + element.Name.LocalName,
+                element.HasElements ? (object)element.Elements().Select(e => WithNamespace(e, ns)) : element.Value);
+        }
+
+        #endregion
+    }
+}
