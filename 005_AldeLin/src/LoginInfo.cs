@@ -5,7 +5,6 @@ using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
-using AldeLin.Properties;
 using AldeLin.Resources.Strings;
 using AldeLin.Synchronization;
 using AldeLin.Utils;

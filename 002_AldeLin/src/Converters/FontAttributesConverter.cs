@@ -20,7 +20,7 @@ namespace AldeLin.Converters
                 case FontFormat.Italic:
                     return FontAttributes.Italic;
 
-                case FontFormat.Underline:
+                case FontFormat.BoldItalic:
                     return FontAttributes.Bold | FontAttributes.Italic;
 
                 // Any value not listed above renders bold rather than plain.

@@ -9,28 +9,28 @@ namespace AldeLin.Converters
     {
         public static double Convert(FontSize fontSize)
         {
-            // Every size is scaled by this; at 1, Good yields 13.
+            // Every size is scaled by this; at 1, Small yields 13.
             const double factor = 1;
 
             switch (fontSize)
             {
-                case FontSize.Small:
+                case FontSize.ExtraSmall:
                     return 9 * factor;
-                case FontSize.Normal:
+                case FontSize.VerySmall:
                     return 11 * factor;
-                case FontSize.Good:
+                case FontSize.Small:
                     return 13 * factor;
-                case FontSize.Great:
+                case FontSize.Normal:
                     return 15 * factor;
-                case FontSize.Awesome:
+                case FontSize.Large:
                     return 20 * factor;
-                case FontSize.SuperAwesome:
+                case FontSize.VeryLarge:
                     return 22 * factor;
-                case FontSize.Mega:
+                case FontSize.ExtraLarge:
                     return 25 * factor;
             }
 
-            // Unlisted values fall back to 15, the same as Great.
+            // Unlisted values fall back to 15, the same as Normal.
             return 15 * factor;
         }
 

@@ -10,6 +10,7 @@ using AldeLin.Pages;
 using AldeLin.Resources.Strings;
 using AldeLin.Shortcut;
 using AldeLin.State;
+using AldeLin.Synchronization;
 using AldeLin.Utils;
 using AldeLin.ViewModelController;
 
@@ -58,7 +59,7 @@ namespace AldeLin.Home
             : base(view, true, 0, focusManager, actionListener)
         {
             Init(view, actionListener, homePageInfo.IsRestored);
-            _ShowUnreadCountsForOnlinePages = SessionManager.Instance.SettingsByLogin.LoadSettingBool("SettingBGSyncEnabled");
+            _ShowUnreadCountsForOnlinePages = BackgroundSynchronizerHelper.IsBackgroundSyncTurnedOn;
 
             // Shows the groups straight away, so _Groups is set before the view can raise any
             // click or focus event.
@@ -510,8 +511,8 @@ namespace AldeLin.Home
         {
             if (unreadCountResultsByPage == null)
                 return;
-            foreach (var pair in unreadCountResultsByPage)
-                UpdateUnreadCount(pair.Key, pair.Value.UnreadCount);
+            foreach (var pair in unreadCountResultsByPage.Where(p => p.Value.UnreadCount.HasValue))
+                UpdateUnreadCount(pair.Key, pair.Value.UnreadCount.Value);
         }
 
         /// <summary>

@@ -133,6 +133,53 @@ namespace AldeLin.Card
         bool? _IsRead;
 
         /// <summary>
+        /// A card page of the pages frame. A card opened with a failed synchronization gets the
+        /// synchronization page as syncRepairActionListener, which repairs or reverts it.
+        /// </summary>
+        public CardController(ICardView view, object frame, IProgressView progressView, CardPageInfo cardPageInfo,
+            CardFocusInfo focusInfo, ICardActionListener actionListener, FocusManager focusManager,
+            ISyncRepairActionListener syncRepairActionListener)
+            : base(view, cardPageInfo.HasFavoriteMenu, cardPageInfo.FavoriteId, cardPageInfo.Page, cardPageInfo.TagName,
+                  cardPageInfo.Index, actionListener, cardPageInfo.HierarchyItem, cardPageInfo.IsDefaultDrillDown,
+                  cardPageInfo.IsVisible, focusManager)
+        {
+            _View = view;
+            _Frame = frame;
+            _ProgressView = progressView;
+            _ActionListener = actionListener;
+            _SyncRepairActionListener = syncRepairActionListener;
+            Type = cardPageInfo.Type;
+            _HelpType = Type == CardControllerType.Report ? HelpType.Report : HelpType.Card;
+
+            _RowChanges = new Dictionary<int, List<CardItemRowPropertyChangeInfo>>();
+            _GroupRowChanges = new Dictionary<string, List<CardItemGroupRowProperty>>();
+            _BarcodeQueue = new List<ScannedBarcodeInfo>();
+            _QuantityChangeInProgressFields = new List<Field>();
+
+            _NavigationEnabled = cardPageInfo.IsNavigationEnabled;
+            if (!_NavigationEnabled)
+                _NavigationPanelSetting = NavigationPanelSetting.NotPossible;
+            else
+                _NavigationPanelSetting = SessionManager.Instance.NavPanelVisibilityManager.IsVisible(cardPageInfo.Page.Name)
+                    ? NavigationPanelSetting.Visible : NavigationPanelSetting.Hidden;
+
+            BarcodeFromList barcodeFromList = cardPageInfo.BarcodeFromList;
+            _View.Init(OnItemClicked, OnExtraActionClicked, OnIncreaseDecreaseClicked, OnPrevNextCacheableImageClicked,
+                OnBooleanValueChanged, () => OnLoaded(barcodeFromList), OnGroupHeaderClicked, RefreshCard,
+                IconFactory.Instance.GetAppImagePath(AppImageType.barcode_field, IconViewType.ExtraAction),
+                IconFactory.Instance.GetAppImagePath(AppImageType.on_barcode_field, IconViewType.ExtraAction),
+                ShortcutHelper.IsShortcutEnabled, PageStyle);
+            _View.SetNavigationToolBarClicked(OnNavigationPanelClicked);
+
+            CalculateFullScreenButtonVisibility();
+            Replace(cardPageInfo, focusInfo, null);
+
+            _View.SetNavigationBarItems(_NavigationPanelSetting == NavigationPanelSetting.Visible, CreateNavigationPanelItems());
+            _View.ShowHideNavigationBar(_NavigationPanelSetting == NavigationPanelSetting.Visible && !_Card.IsInDelayedCreationPhase());
+            HandleFullScreenButton();
+        }
+
+        /// <summary>
         /// Runs only once. A barcode passed from the list is applied first, and then any
         /// field-control edit requested before loading finished.
         /// </summary>
@@ -1110,7 +1157,7 @@ namespace AldeLin.Card
             }
 
             ICheckListView checkListView = MNPlatform.Inst.ViewFactory.CreateCheckListView();
-            var controller = new CheckListController(checkListView, true, datasource);
+            var controller = new CheckListController(checkListView, true, datasource, false, true);
             var modalDialogButtonAction = new Action<MNRect>((rect) =>
             {
                 OnHiddenFieldsSet(controller.AllItems);

@@ -169,7 +169,7 @@ namespace AldeLin.List
             UpdateTitle();
             StartRowChangeTracking();
             _View.ShowRowChanges(ListItemRowAction.MultiSelectModeOff, _RowChanges);
-            UpdateList(listPageInfo.ListItems, listPageInfo.MapPoints, reINit: true, listPageInfo.ItemsIdsWithDisplayedGeocodingWarning, listPageInfo.SelectionInfo.SelectedListItemInfos, focusInfo);
+            UpdateList(listPageInfo.ListItems, listPageInfo.MapPoints, reINit: true, listPageInfo.ItemsIdsWithDisplayedGeocodingWarning, listPageInfo.SelectionInfo?.SelectedListItemInfos, focusInfo);
             ShowNoItemLabel(listPageInfo.ListItems);
             _ParentActionToolbarItem = ListToolbarItemCollector.CreateParentActionToolbarItem(parentActionToolbarItems);
             // toolbarItesm already collected and filled self.ToolbarItems:

@@ -7,7 +7,6 @@ using AldeLin.Card.FieldValues;
 using AldeLin.Database;
 using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.List.Filter;
-using AldeLin.Localization;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Resources.Strings;

@@ -5,7 +5,6 @@ using System.Text;
 using AldeLin.Card;
 using AldeLin.Card.FieldValues;
 using AldeLin.ListAndCard.ActionProcessing;
-using AldeLin.Localization;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Resources.Strings;

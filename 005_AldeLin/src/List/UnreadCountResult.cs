@@ -5,6 +5,6 @@ namespace AldeLin.List
     /// </summary>
     public class UnreadCountResult
     {
-        public int UnreadCount { get; set; }
+        public int? UnreadCount { get; set; }
     }
 }

@@ -10,7 +10,6 @@ using AldeLin.Model.Configuration;
 using System.Web;
 using System.Text;
 using AldeLin.Resources.Strings;
-using AldeLin.Utils.MessageBox;
 using AldeLin.Utils.Modal;
 using AldeLin.Settings;
 

@@ -439,7 +439,7 @@ namespace AldeLin.Pages
             var listAndCardPageInfo = currentPageInfo as ListAndCardPageInfo;
             // A list or card opened as a new page does not take the selection; any other visible
             // page, including home and sync, does.
-            if (listAndCardPageInfo == null || listAndCardPageInfo.OpenType != PageViewOpenType.NewPage)
+            if (listAndCardPageInfo == null || listAndCardPageInfo.OpenType != AldeLin.Card.FlowFieldListOpenType.Add)
             {
                 _SelectionHandler.SelectPageA(currentPageInfo.Index, pageInfoListsWithoutClosed);
                 return true;

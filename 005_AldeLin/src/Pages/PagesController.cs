@@ -725,7 +725,7 @@ namespace AldeLin.Pages
 
             if (_View.ItemsCount > 1 && _View.SelectedIndex != 0)
             {
-                CreatePageActionStarter().Close(index);
+                CreatePageActionStarter().Close(index, false, null);
                 return true;
             }
 
@@ -735,7 +735,7 @@ namespace AldeLin.Pages
 
         private void OnCloseClicked()
         {
-            MNPlatform.Inst.MessageBoxHelper.ShowQuestionWithButtons(Strings.LOG_OUT_MESSAGE_TITLE, Strings.LOG_OUT_MESSAGE, new ModalDialogButtonText(Strings.LOG_OUT_TEXT, ModalDialogButtonType.Apply), new ModalDialogButtonText(ModalDialogButtonType.Cancel), (index, isChecked) =>
+            MNPlatform.Inst.MessageBoxHelper.ShowQuestionWithButtons(Strings.LOG_OUT_MESSAGE_TITLE, Strings.LOG_OUT_MESSAGE, new ModalDialogButton[] { new ModalDialogButtonText(Strings.LOG_OUT_TEXT, ModalDialogButtonType.Apply), new ModalDialogButtonText(ModalDialogButtonType.Cancel) }, (index, isChecked) =>
             {
                 // Button 0 is the "log out" button; any other choice keeps the session.
                 if (index != 0)
@@ -846,7 +846,7 @@ namespace AldeLin.Pages
 
         void IListAndCardActionListener.StartPageClosing(int indexA)
         {
-            CreatePageActionStarter().Close(GetClosePageIndex(indexA));
+            CreatePageActionStarter().Close(GetClosePageIndex(indexA), false, null);
         }
 
         private int GetClosePageIndex(int indexA)
@@ -2356,7 +2356,7 @@ namespace AldeLin.Pages
                 }
 
                 // Nothing runs while a modal dialog is already showing.
-                if (!MNPlatform.Inst.ModalDialogHandler.IsAlreadyShowing())
+                if (!MNPlatform.Inst.ModalDialogHandler.IsModalDialogShowing)
                 {
                     var fileToDisplay = actionItem as FileToDisplayResultItem;
                     if (fileToDisplay != null)
@@ -2498,10 +2498,10 @@ namespace AldeLin.Pages
                                                 return;
                                             }
 
-                                            MNPlatform.Inst.MessageBoxHelper.ShowQuestionWithButtons(fcMsgBoxResult.FCMsgBox.GetMessageBoxId(), fcMsgBoxResult.FCMsgBox.Caption, fcMsgBoxResult.FCMsgBox.Text, fcMsgBoxResult.Buttons.ToArray(), (buttonIndex, selected) =>
+                                            MNPlatform.Inst.MessageBoxHelper.ShowQuestionWithButtons(FieldsControlParser.GetMessageBoxId(fcMsgBoxResult.FCMsgBox), fcMsgBoxResult.FCMsgBox.Caption, fcMsgBoxResult.FCMsgBox.Text, fcMsgBoxResult.Buttons.ToArray(), (buttonIndex, selected) =>
                                             {
                                                 var buttonType = PageActionFieldControl.GetButtonType(fcMsgBoxResult.Buttons[buttonIndex]);
-                                                ((CardController) _ControllersA[fcMsgBoxResult.CardPageInfo.Index]).OnCardItemEditedByFCMessageBox(fcMsgBoxResult.FCMsgBox.GetMessageBoxId(), buttonType.GetMessageBoxButtonId());
+                                                ((CardController) _ControllersA[fcMsgBoxResult.CardPageInfo.Index]).OnCardItemEditedByFCMessageBox(FieldsControlParser.GetMessageBoxId(fcMsgBoxResult.FCMsgBox), FieldsControlParser.GetMessageBoxButtonId(buttonType));
                                             });
                                         }
                                         else
@@ -2766,7 +2766,7 @@ namespace AldeLin.Pages
 
         RFIDReaderConfig IBarcodeListener.GetRFIDReaderConfig()
         {
-            return new RFIDReaderConfig(RFIDReadingMode.Inventory);
+            return new RFIDReaderConfig(RFIDReadingMode.Inventory, null);
         }
 
         private bool RFIDListControllerFocusedExecute(Action<ListController> action)

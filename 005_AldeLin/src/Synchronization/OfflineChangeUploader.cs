@@ -8,7 +8,6 @@ using AldeLin.List.Filter;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
-using AldeLin.Properties;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
 using AldeLin.WebService;

@@ -1,5 +1,4 @@
 using System;
-using AldeLin.Localization;
 using AldeLin.Login;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;

@@ -139,11 +139,11 @@ namespace AldeLin.List.Filter
                 {
                     if (isRealFlowFilterValueSupported)
                     {
-                        filterItem.Filter.FieldValue = FieldValueFactory.CreateWithServerFilterValue(filterItem.Field, flowFilter.RealValue);
+                        filterItem.Filter.FieldValue = FieldValueFactory.CreateWithServerFilterValue(filterItem.Field, flowFilter.RealValue, IsOData);
                     }
                     else
                     {
-                        filterItem.Filter.FieldValue = FieldValueFactory.CreateWithEditableValue(filterItem.Field, flowFilter.VisibleValue);
+                        filterItem.Filter.FieldValue = FieldValueFactory.CreateWithEditableValue(filterItem.Field, flowFilter.VisibleValue, true);
                     }
                 }
             }

@@ -428,9 +428,9 @@ namespace AldeLin.ListAndCard.ActionProcessing
                     cardItemVisibilityHelper.WorkflowWizardHelper = cardPageInfo.WorkflowWizardHelper;
                 }
 
-                // Document cards start their workflow and apply stage changes; other card types
+                // Normal cards start their workflow and apply stage changes; other card types
                 // finish the workflow straight away.
-                if (cardPageInfo.Type == CardPageType.Document)
+                if (cardPageInfo.Type == CardControllerType.Normal)
                 {
                     cardPageInfo.WorkflowWizardHelper.Start();
                     CardController.HandleStageManipulation(cardPageInfo.Card, cardPageInfo.FieldControl, cardPageInfo.WorkflowWizardHelper, fieldsToValidateFromPageAction);

@@ -904,7 +904,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
 
 			PageActionFieldControl pa = new PageActionFieldControl(this.InitParams);
 			FieldsControl fieldsControl = null;
-			if (pa.ExecutePushNotificationCommandInit(command, currentConnectionMode, out fieldsControl).Key != KeyValuesType.Ok)
+			if (pa.ExecutePushNotificationCommandInit(command, currentConnectionMode, out fieldsControl).Key != PushNotificationCommandResult.Ok)
 			{
                 this.Result.Items.Add(new ToastResultItem(null, Strings.PUSH_NOTIFICATION_CAN_NOT_EXECUTED));
 				return;

@@ -465,11 +465,11 @@ namespace AldeLin.ListAndCard.ActionProcessing
                     return false;
             }
 
-            // Final identity is the offline card id plus the card keys, both compared as not
-            // grouped, so two Card instances of the same record count as equal even when they are
+            // Final identity is the offline card id plus the card keys, both built with index 0,
+            // so two Card instances of the same record count as equal even when they are
             // different objects.
-            return new ListItemIdentifier(Card.OfflineCardId, Card.GetKeys(), GroupLength.NotGrouped) ==
-                new ListItemIdentifier(other.Card.OfflineCardId, other.Card.GetKeys(), GroupLength.NotGrouped);
+            return new ListItemIdentifier(Card.OfflineCardId, Card.GetKeys(), 0) ==
+                new ListItemIdentifier(other.Card.OfflineCardId, other.Card.GetKeys(), 0);
         }
     }
 

@@ -2,7 +2,6 @@ using AldeLin.Calendar;
 using AldeLin.Card;
 using AldeLin.Database;
 using AldeLin.List;
-using AldeLin.Localization;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
 using AldeLin.Resources.Strings;
@@ -296,7 +295,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
         {
           MergeModifiedCard(cardPageInfo, modRes.Current.Card, editedByBarcodeScan, out oldStringey, out newPageKey);            // It throws CardModifiedException if the card is modified on the server
 
-          if (cardPageInfo.Type == ListAndCardPageInfoType.Card)
+          if (cardPageInfo.Type == CardControllerType.Normal)
           {
             if (cardPageInfo.Card.KeyFilled && (cardPageInfo.HasFavoriteMenu == 0))
             {

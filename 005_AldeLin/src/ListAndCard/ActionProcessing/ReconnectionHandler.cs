@@ -5,7 +5,6 @@ using AldeLin.WebService.Caller;
 using System;
 using System.Linq;
 using AldeLin.Database;
-using AldeLin.Localization;
 using AldeLin.Resources.Strings;
 
 namespace AldeLin.ListAndCard.ActionProcessing

@@ -259,6 +259,14 @@ namespace AldeLin.Model.Configuration
             return Fields.FirstOrDefault(f => f.No == no);
         }
 
+        /// <summary>
+        /// The field number as text, as the key pages list them.
+        /// </summary>
+        public Field GetFieldByNo(string no)
+        {
+            return GetFieldByNo(int.Parse(no));
+        }
+
         public Field GetFieldByMobileType(MobileType mobileType)
         {
             return Fields.FirstOrDefault(f => f.MobileType == mobileType);
@@ -374,9 +382,9 @@ namespace AldeLin.Model.Configuration
             return Fields.Where(f => f.IsCacheableImage);
         }
 
-        public IEnumerable<Field> GetCacheableBlobFields()
+        public IList<Field> GetCacheableBlobFields()
         {
-            return Fields.Where(f => f.IsCacheableBlob);
+            return Fields.Where(f => f.IsCacheableBlob).ToList();
         }
 
         /// <summary>

@@ -51,14 +51,23 @@ namespace AldeLin.Resources.Strings
         /// <summary>More information</summary>
         public static string ABOUT_MORE_INFO { get { return ResourceManager.GetString("ABOUT_MORE_INFO", Culture); } }
 
+        /// <summary>Object ID</summary>
+        public static string ABOUT_OBJECT_ID { get { return ResourceManager.GetString("ABOUT_OBJECT_ID", Culture); } }
+
         /// <summary>All rights reserved.</summary>
         public static string ABOUT_RIGHTS { get { return ResourceManager.GetString("ABOUT_RIGHTS", Culture); } }
 
         /// <summary>Schema version</summary>
         public static string ABOUT_SCHEMA_VERSION { get { return ResourceManager.GetString("ABOUT_SCHEMA_VERSION", Culture); } }
 
+        /// <summary>Service name</summary>
+        public static string ABOUT_SERVICENAME { get { return ResourceManager.GetString("ABOUT_SERVICENAME", Culture); } }
+
         /// <summary>About this page</summary>
         public static string ABOUT_THIS_PAGE { get { return ResourceManager.GetString("ABOUT_THIS_PAGE", Culture); } }
+
+        /// <summary>Web service URL</summary>
+        public static string ABOUT_WEBSERVICE_URL { get { return ResourceManager.GetString("ABOUT_WEBSERVICE_URL", Culture); } }
 
         /// <summary>Apply</summary>
         public static string APPLY_BUTTON_TEXT { get { return ResourceManager.GetString("APPLY_BUTTON_TEXT", Culture); } }
@@ -117,8 +126,14 @@ namespace AldeLin.Resources.Strings
         /// <summary>The configuration has changed on the server. Please log in again.</summary>
         public static string BACKGROUND_SYNC_CONFIG_CHANGED { get { return ResourceManager.GetString("BACKGROUND_SYNC_CONFIG_CHANGED", Culture); } }
 
+        /// <summary>Background synchronization</summary>
+        public static string BACKGROUND_SYNC_ENABLED { get { return ResourceManager.GetString("BACKGROUND_SYNC_ENABLED", Culture); } }
+
         /// <summary>Background synchronization failed.</summary>
         public static string BACKGROUND_SYNC_ERROR { get { return ResourceManager.GetString("BACKGROUND_SYNC_ERROR", Culture); } }
+
+        /// <summary>Background synchronization interval (sec):</summary>
+        public static string BACKGROUND_SYNC_INTERVAL { get { return ResourceManager.GetString("BACKGROUND_SYNC_INTERVAL", Culture); } }
 
         /// <summary>Background synchronization is in progress.</summary>
         public static string BACKGROUND_SYNC_IN_PROGRESS { get { return ResourceManager.GetString("BACKGROUND_SYNC_IN_PROGRESS", Culture); } }
@@ -201,6 +216,9 @@ namespace AldeLin.Resources.Strings
         /// <summary>The card will be refreshed.</summary>
         public static string CARD_WILL_BE_REFRESHED { get { return ResourceManager.GetString("CARD_WILL_BE_REFRESHED", Culture); } }
 
+        /// <summary>Change log clean-up interval (days):</summary>
+        public static string CHANGELOG_CLEANUP_INTERVAL { get { return ResourceManager.GetString("CHANGELOG_CLEANUP_INTERVAL", Culture); } }
+
         /// <summary>New {0}</summary>
         public static string CHANGE_LOG_ITEM_CREATE_SECOND_LINE { get { return ResourceManager.GetString("CHANGE_LOG_ITEM_CREATE_SECOND_LINE", Culture); } }
 
@@ -221,6 +239,12 @@ namespace AldeLin.Resources.Strings
 
         /// <summary>Close</summary>
         public static string CLOSE_BUTTON_TEXT { get { return ResourceManager.GetString("CLOSE_BUTTON_TEXT", Culture); } }
+
+        /// <summary>Automatic online/offline</summary>
+        public static string CONNECTION_MODE_AUTO_ONLINE_OFFLINE { get { return ResourceManager.GetString("CONNECTION_MODE_AUTO_ONLINE_OFFLINE", Culture); } }
+
+        /// <summary>Connection monitoring interval:</summary>
+        public static string CONN_MONITORING_INTERVAL { get { return ResourceManager.GetString("CONN_MONITORING_INTERVAL", Culture); } }
 
         /// <summary>Never</summary>
         public static string CONN_MONITORING_INTERVAL_NEVER { get { return ResourceManager.GetString("CONN_MONITORING_INTERVAL_NEVER", Culture); } }
@@ -249,8 +273,14 @@ namespace AldeLin.Resources.Strings
         /// <summary>Use</summary>
         public static string CURRENT_GPS_USE { get { return ResourceManager.GetString("CURRENT_GPS_USE", Culture); } }
 
+        /// <summary>Delete downloaded files</summary>
+        public static string DELETE_CACHEABLE_FILES { get { return ResourceManager.GetString("DELETE_CACHEABLE_FILES", Culture); } }
+
         /// <summary>The record has been deleted.</summary>
         public static string DELETE_COMPLETED { get { return ResourceManager.GetString("DELETE_COMPLETED", Culture); } }
+
+        /// <summary>Delete flow filters</summary>
+        public static string DELETE_FLOW_FILTERS { get { return ResourceManager.GetString("DELETE_FLOW_FILTERS", Culture); } }
 
         /// <summary>Are you sure you want to delete it?</summary>
         public static string DELETE_QUESTION { get { return ResourceManager.GetString("DELETE_QUESTION", Culture); } }
@@ -525,6 +555,9 @@ namespace AldeLin.Resources.Strings
         /// <summary>Keep the existing filter</summary>
         public static string FILTER_SAVE_KEEP_EXISTING { get { return ResourceManager.GetString("FILTER_SAVE_KEEP_EXISTING", Culture); } }
 
+        /// <summary>Default filter:</summary>
+        public static string FILTER_SAVING_DEFAULT { get { return ResourceManager.GetString("FILTER_SAVING_DEFAULT", Culture); } }
+
         /// <summary>Save the current filter under a name.</summary>
         public static string FILTER_SAVING_DESCRIPTION { get { return ResourceManager.GetString("FILTER_SAVING_DESCRIPTION", Culture); } }
 
@@ -555,17 +588,320 @@ namespace AldeLin.Resources.Strings
         /// <summary>You are here</summary>
         public static string GPS_YOU_ARE_HERE { get { return ResourceManager.GetString("GPS_YOU_ARE_HERE", Culture); } }
 
+        /// <summary>fill in by scanning a barcode</summary>
+        public static string HELP_DETAILS_BARCODE { get { return ResourceManager.GetString("HELP_DETAILS_BARCODE", Culture); } }
+
+        /// <summary>Creation:</summary>
+        public static string HELP_DETAILS_CREATION_TITLE { get { return ResourceManager.GetString("HELP_DETAILS_CREATION_TITLE", Culture); } }
+
+        /// <summary>unsaved changes</summary>
+        public static string HELP_DETAILS_EDIT { get { return ResourceManager.GetString("HELP_DETAILS_EDIT", Culture); } }
+
+        /// <summary>Edit: short click</summary>
+        public static string HELP_DETAILS_EDIT_TITLE { get { return ResourceManager.GetString("HELP_DETAILS_EDIT_TITLE", Culture); } }
+
+        /// <summary>call the number</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_CALL { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_CALL", Culture); } }
+
+        /// <summary>open the Excel document</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_EXCEL { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_EXCEL", Culture); } }
+
+        /// <summary>open the link</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_HYPERLINK { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_HYPERLINK", Culture); } }
+
+        /// <summary>show the image</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_IMAGE { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_IMAGE", Culture); } }
+
+        /// <summary>send an e-mail</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_MAIL { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_MAIL", Culture); } }
+
+        /// <summary>show the address on the map</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_MAP { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_MAP", Culture); } }
+
+        /// <summary>open the related record or list</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_OTHER { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_OTHER", Culture); } }
+
+        /// <summary>Other</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_OTHER_ICONS { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_OTHER_ICONS", Culture); } }
+
+        /// <summary>open the PDF document</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_PDF { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_PDF", Culture); } }
+
+        /// <summary>Extra functions: click the icon</summary>
+        public static string HELP_DETAILS_EXTRA_ACTION_TITLE { get { return ResourceManager.GetString("HELP_DETAILS_EXTRA_ACTION_TITLE", Culture); } }
+
+        /// <summary>The card can be added to or removed from the favorites.</summary>
+        public static string HELP_DETAILS_FAVORITE_DETAIL_CARD { get { return ResourceManager.GetString("HELP_DETAILS_FAVORITE_DETAIL_CARD", Culture); } }
+
+        /// <summary>Favorites:</summary>
+        public static string HELP_DETAILS_FAVORITE_TEXT { get { return ResourceManager.GetString("HELP_DETAILS_FAVORITE_TEXT", Culture); } }
+
+        /// <summary>fill in the field by scanning; the scan goes to the field that has the barcode focus</summary>
+        public static string HELP_DETAILS_FILL_FIELD_BY_BARCODE { get { return ResourceManager.GetString("HELP_DETAILS_FILL_FIELD_BY_BARCODE", Culture); } }
+
+        /// <summary>increase or decrease the value</summary>
+        public static string HELP_DETAILS_INCREASE_DECREASE { get { return ResourceManager.GetString("HELP_DETAILS_INCREASE_DECREASE", Culture); } }
+
+        /// <summary>delete the record</summary>
+        public static string HELP_DETAILS_MENU_DELETE { get { return ResourceManager.GetString("HELP_DETAILS_MENU_DELETE", Culture); } }
+
+        /// <summary>create or open an Excel document (e.g. an order preview)</summary>
+        public static string HELP_DETAILS_MENU_EXCEL { get { return ResourceManager.GetString("HELP_DETAILS_MENU_EXCEL", Culture); } }
+
+        /// <summary>export to the contacts</summary>
+        public static string HELP_DETAILS_MENU_EXPORT { get { return ResourceManager.GetString("HELP_DETAILS_MENU_EXPORT", Culture); } }
+
+        /// <summary>run a function (e.g. create an order from a quote)</summary>
+        public static string HELP_DETAILS_MENU_FUNCTION { get { return ResourceManager.GetString("HELP_DETAILS_MENU_FUNCTION", Culture); } }
+
+        /// <summary>handle an image attachment (e.g. sign an order)</summary>
+        public static string HELP_DETAILS_MENU_IMAGE { get { return ResourceManager.GetString("HELP_DETAILS_MENU_IMAGE", Culture); } }
+
+        /// <summary>import from the contacts</summary>
+        public static string HELP_DETAILS_MENU_IMPORT { get { return ResourceManager.GetString("HELP_DETAILS_MENU_IMPORT", Culture); } }
+
+        /// <summary>show the related records in a separate list</summary>
+        public static string HELP_DETAILS_MENU_LIST { get { return ResourceManager.GetString("HELP_DETAILS_MENU_LIST", Culture); } }
+
+        /// <summary>create or open a PDF document (e.g. an order preview)</summary>
+        public static string HELP_DETAILS_MENU_PDF { get { return ResourceManager.GetString("HELP_DETAILS_MENU_PDF", Culture); } }
+
+        /// <summary>reload the record</summary>
+        public static string HELP_DETAILS_MENU_REFRESH { get { return ResourceManager.GetString("HELP_DETAILS_MENU_REFRESH", Culture); } }
+
+        /// <summary>show or hide fields</summary>
+        public static string HELP_DETAILS_MENU_SHOWHIDEFIELDS { get { return ResourceManager.GetString("HELP_DETAILS_MENU_SHOWHIDEFIELDS", Culture); } }
+
         /// <summary>Details</summary>
         public static string HELP_DETAILS_MENU_TITLE { get { return ResourceManager.GetString("HELP_DETAILS_MENU_TITLE", Culture); } }
 
+        /// <summary>open the first record</summary>
+        public static string HELP_DETAILS_NAVIGATION_FIRST { get { return ResourceManager.GetString("HELP_DETAILS_NAVIGATION_FIRST", Culture); } }
+
+        /// <summary>open the last record</summary>
+        public static string HELP_DETAILS_NAVIGATION_LAST { get { return ResourceManager.GetString("HELP_DETAILS_NAVIGATION_LAST", Culture); } }
+
+        /// <summary>open the next record</summary>
+        public static string HELP_DETAILS_NAVIGATION_NEXT { get { return ResourceManager.GetString("HELP_DETAILS_NAVIGATION_NEXT", Culture); } }
+
+        /// <summary>open the previous record</summary>
+        public static string HELP_DETAILS_NAVIGATION_PREVIOUS { get { return ResourceManager.GetString("HELP_DETAILS_NAVIGATION_PREVIOUS", Culture); } }
+
+        /// <summary>Navigation toolbar:</summary>
+        public static string HELP_DETAILS_NAVIGATION_TOOLBAR { get { return ResourceManager.GetString("HELP_DETAILS_NAVIGATION_TOOLBAR", Culture); } }
+
+        /// <summary>The navigation toolbar steps through the records of the parent list.</summary>
+        public static string HELP_DETAILS_NAVIGATION_TOOLBAR_TEXT { get { return ResourceManager.GetString("HELP_DETAILS_NAVIGATION_TOOLBAR_TEXT", Culture); } }
+
+        /// <summary>the field is being changed</summary>
+        public static string HELP_DETAILS_PROGRESSBAR { get { return ResourceManager.GetString("HELP_DETAILS_PROGRESSBAR", Culture); } }
+
+        /// <summary>Fields with red labels must be filled in before the record is created.</summary>
+        public static string HELP_DETAILS_REQUIREINSERT_DETAIL { get { return ResourceManager.GetString("HELP_DETAILS_REQUIREINSERT_DETAIL", Culture); } }
+
+        /// <summary>red labels</summary>
+        public static string HELP_DETAILS_REQUIREINSERT_LABEL_TEXT { get { return ResourceManager.GetString("HELP_DETAILS_REQUIREINSERT_LABEL_TEXT", Culture); } }
+
+        /// <summary>show or hide the navigation toolbar</summary>
+        public static string HELP_DETAILS_SHOW_HIDE_NAVIGATION_TOOLBAR { get { return ResourceManager.GetString("HELP_DETAILS_SHOW_HIDE_NAVIGATION_TOOLBAR", Culture); } }
+
+        /// <summary>The list can be added to or removed from the favorites together with its filters.</summary>
+        public static string HELP_FAVORITE_LIST { get { return ResourceManager.GetString("HELP_FAVORITE_LIST", Culture); } }
+
+        /// <summary>The report can be added to or removed from the favorites.</summary>
+        public static string HELP_FAVORITE_REPORT { get { return ResourceManager.GetString("HELP_FAVORITE_REPORT", Culture); } }
+
+        /// <summary>match any part of the field</summary>
+        public static string HELP_FILTER_ANY_MATCH { get { return ResourceManager.GetString("HELP_FILTER_ANY_MATCH", Culture); } }
+
+        /// <summary>fill in by scanning a barcode</summary>
+        public static string HELP_FILTER_BARCODE { get { return ResourceManager.GetString("HELP_FILTER_BARCODE", Culture); } }
+
+        /// <summary>match the beginning of the field</summary>
+        public static string HELP_FILTER_BEGIN_MATCH { get { return ResourceManager.GetString("HELP_FILTER_BEGIN_MATCH", Culture); } }
+
+        /// <summary>turn the filter on or off</summary>
+        public static string HELP_FILTER_ENABLE_DISABLE { get { return ResourceManager.GetString("HELP_FILTER_ENABLE_DISABLE", Culture); } }
+
+        /// <summary>match the whole field</summary>
+        public static string HELP_FILTER_FULL_MATCH { get { return ResourceManager.GetString("HELP_FILTER_FULL_MATCH", Culture); } }
+
+        /// <summary>pick a value (date, option and so on)</summary>
+        public static string HELP_FILTER_POP_UP { get { return ResourceManager.GetString("HELP_FILTER_POP_UP", Culture); } }
+
+        /// <summary>Filter options:</summary>
+        public static string HELP_FILTER_SPEC { get { return ResourceManager.GetString("HELP_FILTER_SPEC", Culture); } }
+
+        /// <summary>Filters can use the special characters of the ERP filters (for example .. &gt; &lt; = | &amp; * ?).</summary>
+        public static string HELP_FILTER_TEXT { get { return ResourceManager.GetString("HELP_FILTER_TEXT", Culture); } }
+
+        /// <summary>create a new record</summary>
+        public static string HELP_LIST_ADD { get { return ResourceManager.GetString("HELP_LIST_ADD", Culture); } }
+
+        /// <summary>filter by barcode; the scanned barcode goes to the field that has the barcode focus</summary>
+        public static string HELP_LIST_ADD_FILTER_BY_BARCODE { get { return ResourceManager.GetString("HELP_LIST_ADD_FILTER_BY_BARCODE", Culture); } }
+
+        /// <summary>set up filters</summary>
+        public static string HELP_LIST_FILTER { get { return ResourceManager.GetString("HELP_LIST_FILTER", Culture); } }
+
+        /// <summary>show only your own records by salesperson code (on/off)</summary>
+        public static string HELP_LIST_SALESPERSON { get { return ResourceManager.GetString("HELP_LIST_SALESPERSON", Culture); } }
+
+        /// <summary>refresh</summary>
+        public static string HELP_LIST_SEARCH { get { return ResourceManager.GetString("HELP_LIST_SEARCH", Culture); } }
+
+        /// <summary>set the sorting</summary>
+        public static string HELP_LIST_SORT { get { return ResourceManager.GetString("HELP_LIST_SORT", Culture); } }
+
+        /// <summary>List options:</summary>
+        public static string HELP_LIST_SPEC { get { return ResourceManager.GetString("HELP_LIST_SPEC", Culture); } }
+
+        /// <summary>The company in the ERP system.</summary>
+        public static string HELP_LOGIN_COMPANY { get { return ResourceManager.GetString("HELP_LOGIN_COMPANY", Culture); } }
+
+        /// <summary>The name of this login configuration.</summary>
+        public static string HELP_LOGIN_CONFIG_NAME { get { return ResourceManager.GetString("HELP_LOGIN_CONFIG_NAME", Culture); } }
+
+        /// <summary>The Windows domain of the user, if needed.</summary>
+        public static string HELP_LOGIN_DOMAIN { get { return ResourceManager.GetString("HELP_LOGIN_DOMAIN", Culture); } }
+
+        /// <summary>The name of the ERP server instance.</summary>
+        public static string HELP_LOGIN_INSTANCE { get { return ResourceManager.GetString("HELP_LOGIN_INSTANCE", Culture); } }
+
+        /// <summary>The password of the user.</summary>
+        public static string HELP_LOGIN_PASSWORD { get { return ResourceManager.GetString("HELP_LOGIN_PASSWORD", Culture); } }
+
+        /// <summary>Keep the password on the device.</summary>
+        public static string HELP_LOGIN_SAVE_PASSWORD { get { return ResourceManager.GetString("HELP_LOGIN_SAVE_PASSWORD", Culture); } }
+
+        /// <summary>The address of the ERP server, with the port if needed.</summary>
+        public static string HELP_LOGIN_SERVER { get { return ResourceManager.GetString("HELP_LOGIN_SERVER", Culture); } }
+
+        /// <summary>Connect through a secure (HTTPS) connection.</summary>
+        public static string HELP_LOGIN_SSL { get { return ResourceManager.GetString("HELP_LOGIN_SSL", Culture); } }
+
+        /// <summary>The tenant on a multi-tenant server.</summary>
+        public static string HELP_LOGIN_TENANT { get { return ResourceManager.GetString("HELP_LOGIN_TENANT", Culture); } }
+
+        /// <summary>The user name in the ERP system.</summary>
+        public static string HELP_LOGIN_USERNAME { get { return ResourceManager.GetString("HELP_LOGIN_USERNAME", Culture); } }
+
+        /// <summary>changed filter</summary>
+        public static string HELP_REPORT_FILTER_EDIT { get { return ResourceManager.GetString("HELP_REPORT_FILTER_EDIT", Culture); } }
+
+        /// <summary>Edit filter: short click</summary>
+        public static string HELP_REPORT_FILTER_TITLE { get { return ResourceManager.GetString("HELP_REPORT_FILTER_TITLE", Culture); } }
+
+        /// <summary>create the report as an Excel document with the set parameters and filters</summary>
+        public static string HELP_REPORT_MENU_EXCEL { get { return ResourceManager.GetString("HELP_REPORT_MENU_EXCEL", Culture); } }
+
+        /// <summary>create the report as a PDF document with the set parameters and filters</summary>
+        public static string HELP_REPORT_MENU_PDF { get { return ResourceManager.GetString("HELP_REPORT_MENU_PDF", Culture); } }
+
+        /// <summary>changed parameter</summary>
+        public static string HELP_REPORT_PARAM_EDIT { get { return ResourceManager.GetString("HELP_REPORT_PARAM_EDIT", Culture); } }
+
+        /// <summary>Edit parameter: short click</summary>
+        public static string HELP_REPORT_PARAM_TITLE { get { return ResourceManager.GetString("HELP_REPORT_PARAM_TITLE", Culture); } }
+
+        /// <summary>Set the parameters and filters of the report, then create it.</summary>
+        public static string HELP_REPORT_TEXT { get { return ResourceManager.GetString("HELP_REPORT_TEXT", Culture); } }
+
+        /// <summary>Scan the barcodes shown on the configuration pages one after the other.</summary>
+        public static string HELP_SETTINGS_CONFIGURE_CHAR_MODE_TEXT_1 { get { return ResourceManager.GetString("HELP_SETTINGS_CONFIGURE_CHAR_MODE_TEXT_1", Culture); } }
+
+        /// <summary>The application learns from them how the scanner types each character.</summary>
+        public static string HELP_SETTINGS_CONFIGURE_CHAR_MODE_TEXT_2 { get { return ResourceManager.GetString("HELP_SETTINGS_CONFIGURE_CHAR_MODE_TEXT_2", Culture); } }
+
+        /// <summary>Configure character mode:</summary>
+        public static string HELP_SETTINGS_CONFIGURE_CHAR_MODE_TITLE { get { return ResourceManager.GetString("HELP_SETTINGS_CONFIGURE_CHAR_MODE_TITLE", Culture); } }
+
+        /// <summary>The key that moves the barcode focus.</summary>
+        public static string HELP_SETTINGS_NEXT_BACODE_FIELD_TEXT { get { return ResourceManager.GetString("HELP_SETTINGS_NEXT_BACODE_FIELD_TEXT", Culture); } }
+
+        /// <summary>Next barcode field:</summary>
+        public static string HELP_SETTINGS_NEXT_BACODE_FIELD_TITLE { get { return ResourceManager.GetString("HELP_SETTINGS_NEXT_BACODE_FIELD_TITLE", Culture); } }
+
+        /// <summary>After a successful scan on a card, the barcode focus moves to the next field.</summary>
+        public static string HELP_SETTINGS_NEXT_FIELD_AFTER_SCAN_TEXT { get { return ResourceManager.GetString("HELP_SETTINGS_NEXT_FIELD_AFTER_SCAN_TEXT", Culture); } }
+
+        /// <summary>Next field after scan:</summary>
+        public static string HELP_SETTINGS_NEXT_FIELD_AFTER_SCAN_TITLE { get { return ResourceManager.GetString("HELP_SETTINGS_NEXT_FIELD_AFTER_SCAN_TITLE", Culture); } }
+
+        /// <summary>use this mode when the scanner of the device types like a keyboard.</summary>
+        public static string HELP_SETTINGS_SCANNERMODE_CHARACTER_TEXT { get { return ResourceManager.GetString("HELP_SETTINGS_SCANNERMODE_CHARACTER_TEXT", Culture); } }
+
+        /// <summary>Character mode:</summary>
+        public static string HELP_SETTINGS_SCANNERMODE_CHARACTER_TITLE { get { return ResourceManager.GetString("HELP_SETTINGS_SCANNERMODE_CHARACTER_TITLE", Culture); } }
+
+        /// <summary>the built-in scanner of the device is used. Some devices are not supported.</summary>
+        public static string HELP_SETTINGS_SCANNERMODE_DEVICE_SPECIFIC_TEXT { get { return ResourceManager.GetString("HELP_SETTINGS_SCANNERMODE_DEVICE_SPECIFIC_TEXT", Culture); } }
+
         /// <summary>Device specific scanner mode</summary>
         public static string HELP_SETTINGS_SCANNERMODE_DEVICE_SPECIFIC_TITLE { get { return ResourceManager.GetString("HELP_SETTINGS_SCANNERMODE_DEVICE_SPECIFIC_TITLE", Culture); } }
+
+        /// <summary>no barcode scanner is used.</summary>
+        public static string HELP_SETTINGS_SCANNERMODE_OFF_TEXT { get { return ResourceManager.GetString("HELP_SETTINGS_SCANNERMODE_OFF_TEXT", Culture); } }
+
+        /// <summary>Off:</summary>
+        public static string HELP_SETTINGS_SCANNERMODE_OFF_TITLE { get { return ResourceManager.GetString("HELP_SETTINGS_SCANNERMODE_OFF_TITLE", Culture); } }
+
+        /// <summary>Barcode scanner mode:</summary>
+        public static string HELP_SETTINGS_SCANNERMODE_TITLE { get { return ResourceManager.GetString("HELP_SETTINGS_SCANNERMODE_TITLE", Culture); } }
+
+        /// <summary>Some devices need a key that starts scanning.</summary>
+        public static string HELP_SETTINGS_START_SCAN_TEXT { get { return ResourceManager.GetString("HELP_SETTINGS_START_SCAN_TEXT", Culture); } }
+
+        /// <summary>Start scan:</summary>
+        public static string HELP_SETTINGS_START_SCAN_TITLE { get { return ResourceManager.GetString("HELP_SETTINGS_START_SCAN_TITLE", Culture); } }
+
+        /// <summary>Synchronization states:</summary>
+        public static string HELP_SYNCH_OPERATION_STATES { get { return ResourceManager.GetString("HELP_SYNCH_OPERATION_STATES", Culture); } }
+
+        /// <summary>an error occurred</summary>
+        public static string HELP_SYNCH_OPERATION_STATE_ERROR { get { return ResourceManager.GetString("HELP_SYNCH_OPERATION_STATE_ERROR", Culture); } }
+
+        /// <summary>waiting, not uploaded yet</summary>
+        public static string HELP_SYNCH_OPERATION_STATE_PENDING { get { return ResourceManager.GetString("HELP_SYNCH_OPERATION_STATE_PENDING", Culture); } }
+
+        /// <summary>reverted change</summary>
+        public static string HELP_SYNCH_OPERATION_STATE_REVERTED { get { return ResourceManager.GetString("HELP_SYNCH_OPERATION_STATE_REVERTED", Culture); } }
+
+        /// <summary>uploaded</summary>
+        public static string HELP_SYNCH_OPERATION_STATE_SUCCEEDED { get { return ResourceManager.GetString("HELP_SYNCH_OPERATION_STATE_SUCCEEDED", Culture); } }
+
+        /// <summary>needs confirmation</summary>
+        public static string HELP_SYNCH_OPERATION_STATE_WARNING { get { return ResourceManager.GetString("HELP_SYNCH_OPERATION_STATE_WARNING", Culture); } }
+
+        /// <summary>show only the waiting changes (on/off)</summary>
+        public static string HELP_SYNCH_OPTION_PENDING_ONLY { get { return ResourceManager.GetString("HELP_SYNCH_OPTION_PENDING_ONLY", Culture); } }
+
+        /// <summary>refresh the states of the changes handled by the offline administrator</summary>
+        public static string HELP_SYNCH_OPTION_REFRESH { get { return ResourceManager.GetString("HELP_SYNCH_OPTION_REFRESH", Culture); } }
+
+        /// <summary>revert all changes</summary>
+        public static string HELP_SYNCH_OPTION_REVERT_ALL { get { return ResourceManager.GetString("HELP_SYNCH_OPTION_REVERT_ALL", Culture); } }
+
+        /// <summary>synchronize: upload the changes to the server</summary>
+        public static string HELP_SYNCH_OPTION_SYNCHRONIZE { get { return ResourceManager.GetString("HELP_SYNCH_OPTION_SYNCHRONIZE", Culture); } }
+
+        /// <summary>upload the changes for the offline administrator without checking them</summary>
+        public static string HELP_SYNCH_OPTION_UPLOAD { get { return ResourceManager.GetString("HELP_SYNCH_OPTION_UPLOAD", Culture); } }
+
+        /// <summary>Selecting a change that failed to synchronize opens its record.</summary>
+        public static string HELP_SYNCH_SELECT_ITEM { get { return ResourceManager.GetString("HELP_SYNCH_SELECT_ITEM", Culture); } }
+
+        /// <summary>Synchronization options:</summary>
+        public static string HELP_SYNCH_SYNCH_OPTIONS { get { return ResourceManager.GetString("HELP_SYNCH_SYNCH_OPTIONS", Culture); } }
 
         /// <summary>Card help</summary>
         public static string HELP_TITLE_CARD { get { return ResourceManager.GetString("HELP_TITLE_CARD", Culture); } }
 
         /// <summary>List help</summary>
         public static string HELP_TITLE_LIST { get { return ResourceManager.GetString("HELP_TITLE_LIST", Culture); } }
+
+        /// <summary>Report help</summary>
+        public static string HELP_TITLE_REPORT { get { return ResourceManager.GetString("HELP_TITLE_REPORT", Culture); } }
 
         /// <summary>Hide navigation</summary>
         public static string HIDE_NAVIGATION { get { return ResourceManager.GetString("HIDE_NAVIGATION", Culture); } }
@@ -612,6 +948,9 @@ namespace AldeLin.Resources.Strings
         /// <summary>Add</summary>
         public static string LIST_TOOLBAR_TITLE_ADD { get { return ResourceManager.GetString("LIST_TOOLBAR_TITLE_ADD", Culture); } }
 
+        /// <summary>Barcode</summary>
+        public static string LIST_TOOLBAR_TITLE_BARCODE { get { return ResourceManager.GetString("LIST_TOOLBAR_TITLE_BARCODE", Culture); } }
+
         /// <summary>Filter</summary>
         public static string LIST_TOOLBAR_TITLE_FILTER { get { return ResourceManager.GetString("LIST_TOOLBAR_TITLE_FILTER", Culture); } }
 
@@ -636,11 +975,17 @@ namespace AldeLin.Resources.Strings
         /// <summary>Log in</summary>
         public static string LOGIN_BUTTON { get { return ResourceManager.GetString("LOGIN_BUTTON", Culture); } }
 
+        /// <summary>Company:</summary>
+        public static string LOGIN_COMPANY { get { return ResourceManager.GetString("LOGIN_COMPANY", Culture); } }
+
         /// <summary>Saving the login configuration failed.</summary>
         public static string LOGIN_CONFIG_SAVE_FAILED { get { return ResourceManager.GetString("LOGIN_CONFIG_SAVE_FAILED", Culture); } }
 
         /// <summary>Login configurations</summary>
         public static string LOGIN_CONFIG_TITLE { get { return ResourceManager.GetString("LOGIN_CONFIG_TITLE", Culture); } }
+
+        /// <summary>Domain</summary>
+        public static string LOGIN_DOMAIN { get { return ResourceManager.GetString("LOGIN_DOMAIN", Culture); } }
 
         /// <summary>Downloading printing templates...</summary>
         public static string LOGIN_DOWNLOAD_PRINTING_TEMPLATES { get { return ResourceManager.GetString("LOGIN_DOWNLOAD_PRINTING_TEMPLATES", Culture); } }
@@ -651,11 +996,20 @@ namespace AldeLin.Resources.Strings
         /// <summary>Downloading script templates...</summary>
         public static string LOGIN_DOWNLOAD_SCRIPT_TEMPLATES { get { return ResourceManager.GetString("LOGIN_DOWNLOAD_SCRIPT_TEMPLATES", Culture); } }
 
+        /// <summary>Instance:</summary>
+        public static string LOGIN_INSTANCE { get { return ResourceManager.GetString("LOGIN_INSTANCE", Culture); } }
+
         /// <summary>Loading...</summary>
         public static string LOGIN_LOAD { get { return ResourceManager.GetString("LOGIN_LOAD", Culture); } }
 
         /// <summary>The login parameters have changed. Do you want to save them?</summary>
         public static string LOGIN_PARAMETERS_CHANGED { get { return ResourceManager.GetString("LOGIN_PARAMETERS_CHANGED", Culture); } }
+
+        /// <summary>Password:</summary>
+        public static string LOGIN_PASSWORD { get { return ResourceManager.GetString("LOGIN_PASSWORD", Culture); } }
+
+        /// <summary>Remember password:</summary>
+        public static string LOGIN_REMEMBER_PASSWORD { get { return ResourceManager.GetString("LOGIN_REMEMBER_PASSWORD", Culture); } }
 
         /// <summary>Saving...</summary>
         public static string LOGIN_SAVE { get { return ResourceManager.GetString("LOGIN_SAVE", Culture); } }
@@ -665,6 +1019,15 @@ namespace AldeLin.Resources.Strings
 
         /// <summary>Saving pictures...</summary>
         public static string LOGIN_SAVEPICTURES { get { return ResourceManager.GetString("LOGIN_SAVEPICTURES", Culture); } }
+
+        /// <summary>Server:</summary>
+        public static string LOGIN_SERVER { get { return ResourceManager.GetString("LOGIN_SERVER", Culture); } }
+
+        /// <summary>SSL:</summary>
+        public static string LOGIN_SSL { get { return ResourceManager.GetString("LOGIN_SSL", Culture); } }
+
+        /// <summary>Tenant:</summary>
+        public static string LOGIN_TENANT { get { return ResourceManager.GetString("LOGIN_TENANT", Culture); } }
 
         /// <summary>Login</summary>
         public static string LOGIN_TITLE { get { return ResourceManager.GetString("LOGIN_TITLE", Culture); } }
@@ -993,11 +1356,20 @@ namespace AldeLin.Resources.Strings
         /// <summary>Add printer</summary>
         public static string PRINT_ADD_PRINTER { get { return ResourceManager.GetString("PRINT_ADD_PRINTER", Culture); } }
 
+        /// <summary>Available devices:</summary>
+        public static string PRINT_AVAILABLE_DEVICES { get { return ResourceManager.GetString("PRINT_AVAILABLE_DEVICES", Culture); } }
+
         /// <summary>Bluetooth</summary>
         public static string PRINT_BLUETOOTH { get { return ResourceManager.GetString("PRINT_BLUETOOTH", Culture); } }
 
         /// <summary>The MAC address is not valid.</summary>
         public static string PRINT_INVALID_MAC_ADDRESS { get { return ResourceManager.GetString("PRINT_INVALID_MAC_ADDRESS", Culture); } }
+
+        /// <summary>IP address:</summary>
+        public static string PRINT_IP { get { return ResourceManager.GetString("PRINT_IP", Culture); } }
+
+        /// <summary>Name:</summary>
+        public static string PRINT_NAME { get { return ResourceManager.GetString("PRINT_NAME", Culture); } }
 
         /// <summary>A printer with this name already exists.</summary>
         public static string PRINT_NAME_ALREADY_EXISTS { get { return ResourceManager.GetString("PRINT_NAME_ALREADY_EXISTS", Culture); } }
@@ -1020,6 +1392,9 @@ namespace AldeLin.Resources.Strings
         /// <summary>No device is selected.</summary>
         public static string PRINT_NO_SELECTED_DEVICE { get { return ResourceManager.GetString("PRINT_NO_SELECTED_DEVICE", Culture); } }
 
+        /// <summary>Port:</summary>
+        public static string PRINT_PORT { get { return ResourceManager.GetString("PRINT_PORT", Culture); } }
+
         /// <summary>The port cannot be empty.</summary>
         public static string PRINT_PORT_CANNOT_BE_EMPTY { get { return ResourceManager.GetString("PRINT_PORT_CANNOT_BE_EMPTY", Culture); } }
 
@@ -1034,6 +1409,9 @@ namespace AldeLin.Resources.Strings
 
         /// <summary>Printer settings</summary>
         public static string PRINT_PRINTER_SETTINGS { get { return ResourceManager.GetString("PRINT_PRINTER_SETTINGS", Culture); } }
+
+        /// <summary>Search</summary>
+        public static string PRINT_SEARCH { get { return ResourceManager.GetString("PRINT_SEARCH", Culture); } }
 
         /// <summary>This printing template is not supported.</summary>
         public static string PRINT_TEMPLATE_NOT_SUPPORTED { get { return ResourceManager.GetString("PRINT_TEMPLATE_NOT_SUPPORTED", Culture); } }
@@ -1079,6 +1457,9 @@ namespace AldeLin.Resources.Strings
 
         /// <summary>Remember my answer</summary>
         public static string QUESTION_DIALOG_REMEMBER { get { return ResourceManager.GetString("QUESTION_DIALOG_REMEMBER", Culture); } }
+
+        /// <summary>Delete stored answers</summary>
+        public static string QUESTION_DIALOG_RESET { get { return ResourceManager.GetString("QUESTION_DIALOG_RESET", Culture); } }
 
         /// <summary>Do you want to enable background synchronization?</summary>
         public static string QUESTION_ENABLING_BACKGROUND_SYNC { get { return ResourceManager.GetString("QUESTION_ENABLING_BACKGROUND_SYNC", Culture); } }
@@ -1161,8 +1542,20 @@ namespace AldeLin.Resources.Strings
         /// <summary>Actions</summary>
         public static string SETTINGS_ACTIONS { get { return ResourceManager.GetString("SETTINGS_ACTIONS", Culture); } }
 
+        /// <summary>Next field after scan</summary>
+        public static string SETTINGS_AUTO_NEXT_BARCODE_FIELD { get { return ResourceManager.GetString("SETTINGS_AUTO_NEXT_BARCODE_FIELD", Culture); } }
+
+        /// <summary>Scanning focus behaviour:</summary>
+        public static string SETTINGS_BARCODE_BEHAVIOR_MODE { get { return ResourceManager.GetString("SETTINGS_BARCODE_BEHAVIOR_MODE", Culture); } }
+
+        /// <summary>Smart scanning</summary>
+        public static string SETTINGS_BARCODE_BEHAVIOR_MODE_SMART_SCANNING { get { return ResourceManager.GetString("SETTINGS_BARCODE_BEHAVIOR_MODE_SMART_SCANNING", Culture); } }
+
         /// <summary>Reset character mode</summary>
         public static string SETTINGS_BARCODE_CHARACTER_MODE_RESET { get { return ResourceManager.GetString("SETTINGS_BARCODE_CHARACTER_MODE_RESET", Culture); } }
+
+        /// <summary>Configure...</summary>
+        public static string SETTINGS_BARCODE_CONFIGURE { get { return ResourceManager.GetString("SETTINGS_BARCODE_CONFIGURE", Culture); } }
 
         /// <summary>Continue</summary>
         public static string SETTINGS_BARCODE_CONFIG_CONTINUE { get { return ResourceManager.GetString("SETTINGS_BARCODE_CONFIG_CONTINUE", Culture); } }
@@ -1191,6 +1584,9 @@ namespace AldeLin.Resources.Strings
         /// <summary>Please correct the custom characters.</summary>
         public static string SETTINGS_BARCODE_CONFIG_PLEASE_CORRECT_CUSTOM { get { return ResourceManager.GetString("SETTINGS_BARCODE_CONFIG_PLEASE_CORRECT_CUSTOM", Culture); } }
 
+        /// <summary>Please scan a barcode and press OK.</summary>
+        public static string SETTINGS_BARCODE_CONFIG_PLEASE_SCAN { get { return ResourceManager.GetString("SETTINGS_BARCODE_CONFIG_PLEASE_SCAN", Culture); } }
+
         /// <summary>Please scan the custom barcode.</summary>
         public static string SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_CUSTOM { get { return ResourceManager.GetString("SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_CUSTOM", Culture); } }
 
@@ -1218,6 +1614,9 @@ namespace AldeLin.Resources.Strings
         /// <summary>Skip</summary>
         public static string SETTINGS_BARCODE_CONFIG_SKIP { get { return ResourceManager.GetString("SETTINGS_BARCODE_CONFIG_SKIP", Culture); } }
 
+        /// <summary>Barcode scanner mode:</summary>
+        public static string SETTINGS_BARCODE_SCANNER_MODE { get { return ResourceManager.GetString("SETTINGS_BARCODE_SCANNER_MODE", Culture); } }
+
         /// <summary>Character mode</summary>
         public static string SETTINGS_BARCODE_SCANNER_MODE_CHARACTER_MODE { get { return ResourceManager.GetString("SETTINGS_BARCODE_SCANNER_MODE_CHARACTER_MODE", Culture); } }
 
@@ -1230,11 +1629,38 @@ namespace AldeLin.Resources.Strings
         /// <summary>NFC</summary>
         public static string SETTINGS_BARCODE_SCANNER_MODE_NFC { get { return ResourceManager.GetString("SETTINGS_BARCODE_SCANNER_MODE_NFC", Culture); } }
 
+        /// <summary>Off</summary>
+        public static string SETTINGS_BARCODE_SCANNER_MODE_OFF { get { return ResourceManager.GetString("SETTINGS_BARCODE_SCANNER_MODE_OFF", Culture); } }
+
+        /// <summary>Serial mode</summary>
+        public static string SETTINGS_BARCODE_SCANNER_MODE_SERIAL_MODE { get { return ResourceManager.GetString("SETTINGS_BARCODE_SCANNER_MODE_SERIAL_MODE", Culture); } }
+
         /// <summary>Start barcode</summary>
         public static string SETTINGS_BARCODE_START_BARCODE_M3 { get { return ResourceManager.GetString("SETTINGS_BARCODE_START_BARCODE_M3", Culture); } }
 
+        /// <summary>The default resolution of new pictures.</summary>
+        public static string SETTINGS_CAMERA_DESC { get { return ResourceManager.GetString("SETTINGS_CAMERA_DESC", Culture); } }
+
+        /// <summary>Picture resolution:</summary>
+        public static string SETTINGS_CAMERA_TEXT { get { return ResourceManager.GetString("SETTINGS_CAMERA_TEXT", Culture); } }
+
+        /// <summary>Disable the on-screen keyboard</summary>
+        public static string SETTINGS_DISABLE_VIRTUAL_KEYBOARD { get { return ResourceManager.GetString("SETTINGS_DISABLE_VIRTUAL_KEYBOARD", Culture); } }
+
+        /// <summary>Shortcuts</summary>
+        public static string SETTINGS_ENABLE_SHORTCUT { get { return ResourceManager.GetString("SETTINGS_ENABLE_SHORTCUT", Culture); } }
+
+        /// <summary>General</summary>
+        public static string SETTINGS_GENERAL { get { return ResourceManager.GetString("SETTINGS_GENERAL", Culture); } }
+
         /// <summary>Next barcode field</summary>
         public static string SETTINGS_NEXT_BARCODE_FIELD { get { return ResourceManager.GetString("SETTINGS_NEXT_BARCODE_FIELD", Culture); } }
+
+        /// <summary>Play a sound on changes</summary>
+        public static string SETTINGS_PLAY_SOUND_ON_MODIFICATION { get { return ResourceManager.GetString("SETTINGS_PLAY_SOUND_ON_MODIFICATION", Culture); } }
+
+        /// <summary>Show short notifications</summary>
+        public static string SETTINGS_SHOW_TOAST_MESSAGES { get { return ResourceManager.GetString("SETTINGS_SHOW_TOAST_MESSAGES", Culture); } }
 
         /// <summary>Share QR code</summary>
         public static string SHARE_QR_CODE { get { return ResourceManager.GetString("SHARE_QR_CODE", Culture); } }
@@ -1301,6 +1727,12 @@ namespace AldeLin.Resources.Strings
 
         /// <summary>Signature</summary>
         public static string SIGNATURE_VIEW_TITLE { get { return ResourceManager.GetString("SIGNATURE_VIEW_TITLE", Culture); } }
+
+        /// <summary>Ascending</summary>
+        public static string SORT_ASCENDING { get { return ResourceManager.GetString("SORT_ASCENDING", Culture); } }
+
+        /// <summary>Descending</summary>
+        public static string SORT_DESCENDING { get { return ResourceManager.GetString("SORT_DESCENDING", Culture); } }
 
         /// <summary>Stop</summary>
         public static string STOP_BUTTON_TEXT { get { return ResourceManager.GetString("STOP_BUTTON_TEXT", Culture); } }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Utils;
-using AldeLin.Localization;
 using AldeLin.Model.AldeLinConfiguration;
 using AldeLin.WebService.Parser;
 using AldeLin.GPSTracking;

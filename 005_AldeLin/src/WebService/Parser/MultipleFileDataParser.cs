@@ -1,4 +1,3 @@
-using AldeLin.Properties;
 using AldeLin.WebService.Exceptions;
 using System;
 using System.IO;

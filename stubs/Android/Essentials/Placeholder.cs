@@ -1,0 +1,1 @@
+// Stand-in for Xamarin.Essentials (see XamarinEssentials.csproj).
