@@ -90,11 +90,7 @@ namespace AldeLin.Controls
                 }
 
                 var request = child.Measure(width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request;
-                var childWidth = child.WidthRequest < 0 || double.IsInfinity(width) ? Math.Min(request.Width, width) : Math.Min(request.Width, width);
-                if (child.WidthRequest < 0 && !double.IsInfinity(width))
-                {
-                    childWidth = width;
-                }
+                var childWidth = child.WidthRequest < 0 && !double.IsInfinity(width) ? width : Math.Min(request.Width, width);
 
                 if (rowX > 0 && rowX + childWidth > width)
                 {

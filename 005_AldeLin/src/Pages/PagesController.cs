@@ -3472,7 +3472,7 @@ namespace AldeLin.Pages
                     SessionManager.Recreate((LoginConfiguration)LoginConfigurationManager.Instance.Get(SessionManager.Instance.LoginConfiguration.ConfigurationName));
                 }
 
-                if (SessionManager.Instance.DatabaseManager.LoadSettingInt("BGSyncLastErrorType") == (int)ConnectionState.BadUserNameOrPassword)
+                if (SessionManager.Instance.DatabaseManager.LoadSettingInt("BGSyncLastErrorType") == (int)BackgroundSyncErrorType.O365AuthenticationFailed)
                 {
                     if (BackgroundSynchronizerHelper.IsBackgroundSyncTurnedOn)
                     {

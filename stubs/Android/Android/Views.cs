@@ -92,7 +92,7 @@ namespace Android.Views
         public virtual int Height => LayoutParameters != null && LayoutParameters.Height > 0 ? LayoutParameters.Height : MeasuredHeight;
         public int MeasuredWidth { get; private set; }
         public int MeasuredHeight { get; private set; }
-        public Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.System;
+        public Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.System;
         public View RootView { get { View v = this; while (v.Parent is View p) v = p; return v; } }
         public bool IsShown => Visibility == ViewStates.Visible && (!(Parent is View p) || p.IsShown);
         public bool IsAttachedToWindow => RootView is Window.DecorViewGroup;
