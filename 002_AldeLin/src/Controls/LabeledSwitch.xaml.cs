@@ -22,7 +22,7 @@ namespace AldeLin.Controls
             "TextColor", typeof(Color), typeof(LabeledSwitch), Color.Black);
         
         public static readonly BindableProperty SwitchColorProperty = BindableProperty.Create(
-            "SwitchColor", typeof(Color), typeof(LabeledSwitch), ColorHelper.GetXColor(NewColorArea.Default)
+            "SwitchColor", typeof(Color), typeof(LabeledSwitch), ColorHelper.GetXColor(NewColorArea.HighlightBackground)
         );
 
         private bool _SwitchReady = false;

@@ -24,7 +24,7 @@ namespace AldeLin.Login
             resources.MergedDictionaries.Add(new MyResourceDictionary());
             var colorConverter = (IValueConverter)resources["ColorConverter"];
 
-            var borderStyle = new Style(typeof(ContentView));
+            var borderStyle = new Xamarin.Forms.Style(typeof(ContentView));
             object borderBackground;
             switch (Device.Idiom)
             {
@@ -39,10 +39,10 @@ namespace AldeLin.Login
                     break;
             }
             borderStyle.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = borderBackground });
-            borderStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(1, 1, 1, 1) });
+            borderStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(1, 1, 1, 1) });
             resources.Add("BorderStyle_1_Border_Tablet", borderStyle);
 
-            var entryStyle = new Style(typeof(Entry));
+            var entryStyle = new Xamarin.Forms.Style(typeof(Entry));
             entryStyle.Setters.Add(new Setter { Property = Entry.TextColorProperty, Value = ColorBinding(colorConverter, "CardDisabledCaption") });
             resources.Add(entryStyle);
 

@@ -160,7 +160,7 @@ namespace AldeLin.Login
         public void HandleCalendarAction(string absoluteUri)
         {
             // Call is used here rather than a direct invoke, unlike the other delegates.
-            _HandleCalendarDel.Call(absoluteUri);
+            ActionHelper.Call(_HandleCalendarDel, absoluteUri);
         }
 
         public void ShowTitlebarChanges(IList<TitlebarProperty> titlebarProperties)

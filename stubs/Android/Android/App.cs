@@ -469,6 +469,8 @@ namespace Android.App
         public readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
         public readonly Dictionary<int, Notification> Shown = new Dictionary<int, Notification>();
 
+        public static NotificationManager FromContext(Context context) => (NotificationManager)context.GetSystemService(Context.NotificationService);
+
         public void CreateNotificationChannel(NotificationChannel channel) => Channels[channel.Id] = channel;
         public void Notify(int id, Notification notification) => Shown[id] = notification;
         public void Cancel(int id) => Shown.Remove(id);

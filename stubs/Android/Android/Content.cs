@@ -387,8 +387,19 @@ namespace Android.Content
         public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
         {
             var t = Table(uri);
+            List<ContentValues> rows;
             lock (t)
-                return new Android.Database.ListCursor(projection, t.Where(v => v != null).ToList());
+                rows = t.Where(v => v != null).ToList();
+            long.TryParse(uri.LastPathSegment, out long id);
+            if (id > 0)
+                rows = id <= t.Count && t[(int)id - 1] != null ? new List<ContentValues> { t[(int)id - 1] } : new List<ContentValues>();
+            if (!string.IsNullOrEmpty(selection))
+            {
+                // "column = ?" conditions joined by AND, each taking the next selection argument
+                var conditions = selection.Split(new[] { " AND " }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Split('=')[0].Trim()).ToArray();
+                rows = rows.Where(r => conditions.Select((c, i) => r.GetAsString(c) == selectionArgs[i]).All(m => m)).ToList();
+            }
+            return new Android.Database.ListCursor(projection, rows);
         }
 
         public System.IO.Stream OpenInputStream(Android.Net.Uri uri) => System.IO.File.OpenRead(uri.Path);

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using AldeLin.Card;
+using AldeLin.Database;
+using AldeLin.Login;
+using AldeLin.Model;
+using AldeLin.Model.Configuration;
+using AldeLin.Offline;
+using AldeLin.Utils;
+using Xunit;
+
+namespace AldeLin.Tests.Core
+{
+    /// <summary>
+    /// The offline executor on an offline page without script, storing through 006's SQLite
+    /// database manager as the platform joins it.
+    /// </summary>
+    public class OfflineLogicExecutorTests : IDisposable
+    {
+        private readonly string _Dir = Path.Combine(Path.GetTempPath(), "aldelin-offline-" + Guid.NewGuid().ToString("N"));
+        private readonly Page _Page = new Page("Item") { Type = PageType.Offline };
+        private readonly IDatabaseManager _Db;
+
+        private class Session : SessionManager
+        {
+            public Session(IDatabaseManager db, Configuration configuration) { DatabaseManager = db; Configuration = configuration; }
+        }
+
+        public OfflineLogicExecutorTests()
+        {
+            Directory.CreateDirectory(_Dir);
+            Func<MethodInfo, object[], object> files = (m, a) =>
+                m.Name == "GetDbFilePath" || m.Name == "GetFullPath" ? Path.Combine(_Dir, (string)a[0]) : m.Name == "IsDirecoryExists" ? (object)true : null;
+            var create = typeof(MNPlatform).GetMethod("Create");
+            var given = new Dictionary<string, object>
+            {
+                { "platformBehavior", new MNPlatformBehavior(() => false, false, false, false, false, false, PagingType.Single, null, Barcode.BarcodeScannerMode.Off,
+                    false, false, false, false, false, false, false, false, false, false, false, false, true) },
+                { "createDatabaseManagerFunc", (Func<DatabaseType, LoginConfiguration, IDatabaseManager>)((type, login) => DatabaseManager.Create(type, login)) },
+                { "systemFileHelper", NullView.Create<ISystemFileHelper>(out _, files) },
+                { "createFileHelper", (Func<LoginConfiguration, IFileHelper>)(login => NullView.Create<IFileHelper>(out _, files)) },
+                { "createSessionManagerInstanceHandler", (Func<ISingletonInstance<SessionManager>>)(() => new SimpleSingletonInstance<SessionManager>()) }
+            };
+            create.Invoke(null, create.GetParameters().Select(p => given.ContainsKey(p.Name) ? given[p.Name]
+                : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null)).ToArray());
+
+            _Page.AddField(new Field { Name = "No", Type = FieldType.Code, IsKeyField = true, Index = 0, DataLength = 20, AllRelations = new Dictionary<int, Relation>() });
+            _Page.AddField(new Field { Name = "Description", Type = FieldType.Text, Index = 1, DataLength = 50, AllRelations = new Dictionary<int, Relation>() });
+            _Db = MNPlatform.Inst.CreateDatabaseManager(DatabaseType.Live1, new LoginConfiguration());
+            _Db.CreateTableForCards(new[] { _Page });
+            // The session singleton keeps the handler of the first platform made in this process.
+            var sessions = (ISingletonInstance<SessionManager>)typeof(SessionManager).GetField("_InstanceHandler", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            sessions.Instance = new Session(_Db, new Configuration(new List<Page> { _Page }, null));
+        }
+
+        public void Dispose()
+        {
+            _Db.CloseDb();
+            if (Directory.Exists(_Dir)) Directory.Delete(_Dir, true);
+        }
+
+        [Fact]
+        public void CreateAndUpdate_StoreTheCard_AndRecordEachChangeInTheChangeLog()
+        {
+            var newCard = CardCreator.CreateOfflineCard(_Page, new List<FilterCriteria>(), null);
+            newCard.GetCardItemByField("No").SetTextReal("1000");
+            var card = new OfflineLogicExecutor(null).Create(newCard, null, null, out _).Current.Card;
+            card.GetCardItemByField("Description").SetTextReal("Bolt M6");
+
+            var result = new OfflineLogicExecutor(null).Update(card, null, null);
+
+            Assert.Equal(new[] { CardModificationType.Update }, result.Current.Types);
+            var stored = _Db.GetCard(_Page, card.OfflineCardId, true).CreateCard(_Page, _Page);
+            Assert.Equal("Bolt M6", stored.GetCardItemByField("Description").ValueModified.GetReal());
+            var log = _Db.GetChangeLogItems(_Page.Name, card.OfflineCardId, UploadNeededType.All, true);
+            Assert.Equal(new[] { CLType.Creation, CLType.Update }, log.Select(l => l.Type));
+            Assert.Equal("Bolt M6", log[1].ModifiedValues.Single(v => v.FieldName == "Description").NewValue);
+        }
+
+        private static ChangeLogItem Update(int cardId, bool uploadNeeded, params (string field, string from, string to)[] values)
+        {
+            return new ChangeLogItem
+            {
+                PageName = "Item",
+                CardId = new OfflineCardId(cardId),
+                Type = CLType.Update,
+                Status = CLStatus.NotSynchronized,
+                ModifiedValues = values.Select(v => new ChangeLogModifiedValue { FieldName = v.field, OriginalValue = v.from, NewValue = v.to, IsUploadNeeded = uploadNeeded })
+                    .ToList<ChangeLogModifiedValue>()
+            };
+        }
+
+        [Fact]
+        public void OptimizeNotUploadNeeded_FoldsLocalUpdatesOfACardIntoTheLaterOne_AndKeepsUploadedOnes()
+        {
+            var first = Update(1, false, ("Qty", "1", "2"), ("Price", "5", "6"));
+            var other = Update(2, false, ("Qty", "7", "8"));
+            var second = Update(1, false, ("Qty", "2", "3"));
+            var uploaded = Update(1, true, ("Qty", "3", "4"));
+            var items = new List<ChangeLogItem> { first, other, second, uploaded };
+
+            OfflineLogicExecutor.OptimizeNotUploadNeeded<ChangeLogItem, ChangeLogModifiedValue>(items);
+
+            Assert.Equal(new[] { other, second, uploaded }, items);
+            var qty = second.ModifiedValues.Single(v => v.FieldName == "Qty");
+            Assert.Equal(("1", "3"), (qty.OriginalValue, qty.NewValue));
+            Assert.Equal("6", second.ModifiedValues.Single(v => v.FieldName == "Price").NewValue);
+        }
+    }
+}
