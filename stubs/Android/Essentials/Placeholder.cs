@@ -1,1 +1,0 @@
-// Stand-in for Xamarin.Essentials (see XamarinEssentials.csproj).
