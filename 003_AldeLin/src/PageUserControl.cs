@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using AldeLin.Controls;
 using AldeLin.Pages;
 using AldeLin.Resources.Strings;
+using AldeLin.ViewModelController;
 
 namespace AldeLin
 {
@@ -79,19 +80,19 @@ namespace AldeLin
 
             // Each branch sets all three flags, so at most one sync indicator shows at a time. Any
             // other state clears all three.
-            if (state == ConnDisplayedState.SyncInProgress)
+            if (state == ConnDisplayedState.InProgress)
             {
                 GetHeaderControl().IsBackgroundSyncInProgress = true;
                 GetHeaderControl().IsBackgroundSyncError = false;
                 GetHeaderControl().IsBackgroundSyncWarning = false;
             }
-            else if (state == ConnDisplayedState.SyncError)
+            else if (state == ConnDisplayedState.Error)
             {
                 GetHeaderControl().IsBackgroundSyncInProgress = false;
                 GetHeaderControl().IsBackgroundSyncError = true;
                 GetHeaderControl().IsBackgroundSyncWarning = false;
             }
-            else if (state == ConnDisplayedState.SyncWarning)
+            else if (state == ConnDisplayedState.Warning)
             {
                 GetHeaderControl().IsBackgroundSyncInProgress = false;
                 GetHeaderControl().IsBackgroundSyncError = false;
@@ -130,6 +131,41 @@ namespace AldeLin
         }
 
         public virtual string PageImagePath { get; set; }
+
+        private TitlebarDescriptor _TitlebarDescriptor;
+
+        public void SetTitlebarDescriptor(TitlebarDescriptor titlebarDescriptor)
+        {
+            _TitlebarDescriptor = titlebarDescriptor;
+            ShowTitlebarChanges(null);
+        }
+
+        /// <summary>
+        /// The header shows the title, the offline sign and the background sync state of the
+        /// descriptor, whichever of them changed.
+        /// </summary>
+        public void ShowTitlebarChanges(IList<TitlebarProperty> titleBarChanges)
+        {
+            if (_TitlebarDescriptor == null)
+            {
+                return;
+            }
+            SetTitle(_TitlebarDescriptor.FirstLine);
+            SetIsOffline(_TitlebarDescriptor.IsOffline);
+            SetConnectionState(_TitlebarDescriptor.IsBGSyncError ? ConnDisplayedState.Error
+                : _TitlebarDescriptor.IsBGSyncWarning ? ConnDisplayedState.Warning
+                : _TitlebarDescriptor.IsBGSyncInProgress ? ConnDisplayedState.InProgress
+                : ConnDisplayedState.Nothing);
+        }
+
+        public void SetPageFocus()
+        {
+            Focus();
+        }
+
+        public void RemovePageFocus()
+        {
+        }
 
         #endregion
 

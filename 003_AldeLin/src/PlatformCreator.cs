@@ -12,7 +12,9 @@ using AldeLin.Utils.Modal;
 using AldeLin.Utils.ModalMenu;
 using AldeLin.WebService;
 using AldeLin.WebService.Caller;
-using AldeLin.WebService.Session;
+using AldeLin.State;
+using AldeLin.ListAndCard.ActionProcessing;
+using AldeLin.Utils.UI;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,45 +55,55 @@ namespace AldeLin
             var systemFileHelper = new SystemFileHelper();
 
             const MNPlatformType platformType = MNPlatformType.WinCE;
+            // The SOAP action travels in the call's headers; the timeout is in seconds.
+            Func<HttpCallParams, string> soapAction = p =>
+                p.HeaderParams != null && p.HeaderParams.ContainsKey("SOAPAction") ? p.HeaderParams["SOAPAction"] : null;
             var webRequestMethod = new FunctionHttpCaller(
-                (url, action, envelope, timeout, callType) =>
+                (p, callType, isConnectionReuseDisabled) =>
                     this.CallWebRequest(
-                        url,
-                        action,
+                        p.Url,
+                        soapAction(p),
                         null,
-                        webRequest => WebRequestHelper.CallWebRequest(webRequest, envelope),
-                        "LicenseServerProxy", timeout),
-                (url, action, envelope, credential, timeout, o365Token, callType) =>
+                        webRequest => WebRequestHelper.CallWebRequest(webRequest, p.ContentText),
+                        "LicenseServerProxy", p.Timeout),
+                (p, credential, isO365Auth, o365Token, callType, isConnectionReuseDisabled) =>
                     this.CallWebRequest(
-                        url,
-                        action,
+                        p.Url,
+                        soapAction(p),
                         credential,
-                        webRequest => WebRequestHelper.CallWebRequestReader(webRequest, envelope),
-                        "NAVServerProxy", timeout));
+                        webRequest => WebRequestHelper.CallWebRequestReader(webRequest, p.ContentText),
+                        "NAVServerProxy", p.Timeout),
+                null);
 
             var platformBehavior = new MNPlatformBehavior(
-                isSimImportExportFeatureAvailable: () => ContactImportExportHelper.SimExists,
-                isNumericKeyboardByDefault: false,
-                hideHeaderContent: true,
-                hasDataLogicReader: true,
-                hasPowerOnButtonAsDefaultFunction: false,
-                canCreateGuid: false,
-                pagingType: PagingType.OnlyDataUpdatePaging,
-                sortingFieldId: "QUERY_ID",
-                scannerMode: BarcodeScannerMode.Auto,
-                isPowerStateAvailable: false,
-                isSerialNumberInputAvailable: false,
-                isAccelerometerSensorAvailable: true,
-                isGeographicalLocationAvailable: false,
-                isDotNetCefSharpAvailable: true,
-                restrictedProcessors: null,
-                isGZip: false,
-                shouldUseLegacyLocationTracking: true,
-                isPageReuseEnabled: false);
+                dialingEnabled: () => ContactImportExportHelper.SimExists,
+                showInformationAutomatically: false,
+                fullMenuOnPage: true,
+                allListToolbarItemVisible: false,
+                saveRestoreState: false,
+                reopenFailedParents: false,
+                pagingType: PagingType.Single,
+                settingNameQueryID: "QUERY_ID",
+                defaultBarcodeScannerMode: BarcodeScannerMode.DeviceSpecific,
+                multilinesOnList: false,
+                cacheableImagesEnabled: false,
+                canBrowseCustomFiles: false,
+                isJSSupported: false,
+                isBackgroundSyncEnabled: true,
+                isHomeGroupItemSelectable: false,
+                isPushNotificationSupported: false,
+                isMapViewSupported: false,
+                isRFIDViewSupported: false,
+                isQuestionaireSupported: false,
+                isLoginConfigFromQRCodeSupported: false,
+                isCalendarIntegrationSupported: false,
+                isPhone: true);
+            // Windows CE draws no SVG icons.
+            platformBehavior.IsSvgSupported = false;
 
             Func<DatabaseType, LoginConfiguration, IDatabaseManager> createDatabaseManager = 
                 (dbType, loginConfig) => DatabaseManager.Create(dbType, loginConfig);
-            Func<ISettingDBManager> createSettingDatabaseManager = () => SettingDBManager.Create(DatabaseFileType.App);
+            Func<IAppDBManager> createSettingDatabaseManager = () => SettingDBManager.Create(DatabaseFileType.App);
             Func<LoginConfiguration, ILoginSettingDatabaseManager> createLoginSettingDatabaseManager = 
                 (loginConfig) => LoginSettingDatabaseManager.Create(loginConfig);
             Func<string> getDeviceIdMethod = GetDeviceId;
@@ -100,9 +112,8 @@ namespace AldeLin
             var toastHelper = new ToastHelper();
             var modalDialogHandler = new ModalDialogHandler(formToInvoke);
             var modalMenuHandler = new ModalMenuHandler();
-            Action<object, NavigationViewType> navigateToFunctionPage =
-                (frame, type) => Navigate(frame, type);
-            Action<object> navigateToUriPage = frame =>
+            Action<object, NavigationViewType, object, Action> navigate = Navigate;
+            Action<object> goBack = frame =>
             {
             };
             var encryptionHelper = new EncryptionHelper();
@@ -128,7 +139,7 @@ namespace AldeLin
                 && Dns.GetHostEntry(Dns.GetHostName()).AddressList[0].ToString() != "127.0.0.1";
             var viewFactory = new ViewFactory();
 
-            Func<IList<BarcodeReaderHandlerBase>> getAvailableBarcodeReaders = GetAvailableBarcodeReaders;
+            Func<IList<IBarcodeReaderHandler>> getAvailableBarcodeReaders = GetAvailableBarcodeReaders;
             Action exitApplication = () => Application.Exit();
             var showSignature = new AldeLin.Card.Signature.ModalSignatureHandler();
 
@@ -136,14 +147,14 @@ namespace AldeLin
 
             Func<Type, Type, bool> isDerivedFrom = (t1, t2) => t1 == t2 || t1.IsSubclassOf(t2);
 
-            Action<Dictionary<ColorArea, MNThemeColor>> setColors = colors =>
+            Action<Dictionary<NewColorArea, MNColor>> setColors = colors =>
             {
             };
             var fileOpenSave = new FileOpenSaveHandler();
 
-            Action<bool> playSoundAction = success =>
+            Action<SoundType> playSoundAction = soundType =>
             {
-                var sp = new System.Media.SoundPlayer(MNPlatform.Inst.SystemFileHelper.GetFullPath(success ? "Resources/success_sound.wav" : "Resources/fail_sound.wav"));
+                var sp = new System.Media.SoundPlayer(MNPlatform.Inst.SystemFileHelper.GetFullPath(soundType == SoundType.Success ? "Resources/success_sound.wav" : "Resources/fail_sound.wav"));
                 sp.Play();
             };
 
@@ -177,11 +188,28 @@ namespace AldeLin
 
             Func<LoginConfiguration, IADAuthenticator> createAdAuthenticatorFunction = null;
 
-            Func<LoginConfiguration, DatabaseType, O365AuthResult, SessionManager> createSessionManager =
-                (loginConfig, activeLiveDbType, o365AuthResult) => new SessionManager(loginConfig, activeLiveDbType, o365AuthResult);
+            Func<LoginConfiguration, DatabaseType, O365AuthResult, string, SessionManager> createSessionManager =
+                (loginConfig, activeLiveDbType, o365AuthResult, serverLocaleId) => new SessionManager(loginConfig, activeLiveDbType, o365AuthResult, serverLocaleId);
             Func<ISingletonInstance<SessionManager>> getSessionManagerInstance = () => new SimpleSingletonInstance<SessionManager>();
-            Func<LoginConfiguration, LogoutHandler, ILoginSettingDatabaseManager, O365AuthResult, ServerCaller> createServerCaller =
-                        (loginConfig, logout, loginSetting, o365AuthResult) => new ServerCaller(loginConfig, logout, loginSetting, o365AuthResult);
+            Func<LoginConfiguration, LogoutHandler, ILoginSettingDatabaseManager, O365AuthResult, string, ServerCaller> createServerCaller =
+                        (loginConfig, logout, loginSetting, o365AuthResult, serverLocaleId) => new ServerCaller(loginConfig, logout, loginSetting, o365AuthResult, serverLocaleId);
+
+            // Icon sizes in pixels at scale 1; they grow with the screen scale.
+            Func<bool, IconSizeParams> getIconSizes = withDensity => new IconSizeParams
+            {
+                IconSizes = new IconSizes
+                {
+                    HomeIconSize = 32 * MNUserControl.Scale,
+                    HomeCategoryIconSize = 16 * MNUserControl.Scale,
+                    ToolbarIconSize = 16 * MNUserControl.Scale,
+                    PageTitleBarIconSize = 16 * MNUserControl.Scale,
+                    TitleBarIconSize = 16 * MNUserControl.Scale,
+                    CardExtraActionIconSize = 16 * MNUserControl.Scale,
+                    ContentIconSize = 16 * MNUserControl.Scale,
+                    LogoIconSizes = new Dictionary<LogoSize, int>()
+                },
+                GetScaleFromFont = fontSize => 1
+            };
 
             MNPlatform.Create(
                 platformType,
@@ -196,10 +224,10 @@ namespace AldeLin
                 toastHelper,
                 modalDialogHandler,
                 modalMenuHandler,
-                navigateToFunctionPage,
-                navigateToUriPage,
+                navigate,
+                goBack,
                 new MNPlatformThreadFunctions(
-                    invokeFunctionOnUiThread: a =>
+                    beginInvoke: a =>
                     {
                         // Calls from worker threads are queued onto the form's thread without
                         // waiting; calls already on the UI thread run at once and synchronously.
@@ -212,7 +240,7 @@ namespace AldeLin
                             a();
                         }
                     },
-                    invokeFunctionOnUiNavigationControl: (a, p) =>
+                    beginInvokeWithParam: (a, p) =>
                     {
                         if (formToInvoke.InvokeRequired)
                         {
@@ -223,7 +251,7 @@ namespace AldeLin
                             a(p);
                         }
                     },
-                    execAsync: func =>
+                    startThread: func =>
                     {
                         // Each asynchronous job gets its own new thread instead of the thread
                         // pool.
@@ -232,9 +260,9 @@ namespace AldeLin
                             func();
                         }).Start();
                     },
-                    sleepOnThreadPool: sleep => Thread.Sleep(sleep),
-                    waitOnEvent: (ev, timeout) => ev.WaitOne(timeout, false),
-                    currentManagedThreadId: () => Thread.CurrentThread.ManagedThreadId
+                    sleep: sleep => Thread.Sleep(sleep),
+                    waitOne: (ev, timeout) => ev.WaitOne(timeout, false),
+                    getThreadId: () => Thread.CurrentThread.ManagedThreadId
                 ),
                 encryptionHelper,
                 extraActionHelper,
@@ -266,7 +294,15 @@ namespace AldeLin
                 createAdAuthenticatorFunction,
                 createSessionManager,
                 getSessionManagerInstance,
-                createServerCaller
+                createServerCaller,
+                isLast => null,
+                address => null,
+                null,
+                null,
+                null,
+                null,
+                getIconSizes,
+                () => new IconFactoryReal()
                 );
         }
 
@@ -302,9 +338,9 @@ namespace AldeLin
             }
         }
 
-        private IList<BarcodeReaderHandlerBase> GetAvailableBarcodeReaders()
+        private IList<IBarcodeReaderHandler> GetAvailableBarcodeReaders()
         {
-            var result = new List<BarcodeReaderHandlerBase>();
+            var result = new List<IBarcodeReaderHandler>();
             var handler = BarcodeDeviceIdentifier.ReaderHandler;
             // A placeholder handler stands in for a missing device reader, so the list always
             // starts with one device-specific entry followed by the character and serial readers.
@@ -465,13 +501,14 @@ namespace AldeLin
         }
         #endregion // Device Id methods.
 
-        private static void Navigate(object frame, NavigationViewType type)
+        private static void Navigate(object frame, NavigationViewType type, object param, Action loggedOutAction)
         {
-            // Only the function view has a navigation action; other view types are ignored.
-            if (type == NavigationViewType.FunctionView)
+            // Only the pages view has a navigation action; other view types are ignored. The
+            // parameter is the state to restore or the result of a page action.
+            if (type == NavigationViewType.Pages)
             {
                 ImageHelper.Reset();
-                new PagesView();
+                new PagesView(param as AppState, param as PageActionProcessingResult, loggedOutAction);
             }
         }
 

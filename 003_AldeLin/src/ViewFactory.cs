@@ -9,7 +9,6 @@ using AldeLin.About;
 using AldeLin.Card.Signature;
 using AldeLin.List.Sort;
 using AldeLin.Card.ModifyControl;
-using AldeLin.Phone;
 
 namespace AldeLin
 {
@@ -219,9 +218,60 @@ namespace AldeLin
 
         /// <summary>
         /// Throws NotImplementedException, so a point-of-service view cannot be created on this
-        /// platform.
+        /// platform; nor can the RFID, GPS position, print quantity, string list, barcode test and
+        /// lock views below: this platform has none of them.
         /// </summary>
-        public AldeLin.Settings.IPointOfServiceView CreatePointOfServiceView()
+        public AldeLin.Settings.IReaderDevicePickerView CreatePointOfServiceView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.Printer.IPrintQuantityView CreatePrintQuantityView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.GPSTracking.IGPSPositionView CreateGPSPositionView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.Settings.IRFIDTestSettingsView CreateRFIDTestSettingsView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.RFID.IRFIDTagLocatorView CreateRFIDTagLocatorView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.Settings.IRFIDConfigureView CreateRFIDConfigureView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.RFID.IRFIDReaderConfigurationView CreateRFIDReaderConfigurationView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.Utils.StringListEditor.IStringListEditorView CreateStringListEditorView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.Utils.StringListEditor.IStringListItemEditorView CreateStringListItemEditorView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.Settings.IBarcodeTestView CreateBarcodeTestView()
+        {
+            throw new NotImplementedException();
+        }
+
+        public AldeLin.Lock.ILockView CreateLockView()
         {
             throw new NotImplementedException();
         }

@@ -9,7 +9,6 @@ using ZXing.Net.Mobile.Forms;
 namespace AldeLin.Barcode
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Barcode\\CameraBarcodeScannerView.xaml")]
     public partial class CameraBarcodeScannerView : ContentView
     {
         public CameraBarcodeScannerView()

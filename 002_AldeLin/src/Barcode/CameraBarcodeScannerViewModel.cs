@@ -22,7 +22,7 @@ namespace AldeLin.Barcode
         {
             // Call is used so a scan arriving after Destroy, when the delegate is null, does
             // nothing.
-            _ScanDeleagate.Call(text);
+            ActionHelper.Call(_ScanDeleagate, text);
         }
 
         public override void Destroy()

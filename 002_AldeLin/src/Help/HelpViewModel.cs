@@ -21,9 +21,8 @@ namespace AldeLin.Help
         public bool IsList => Type == HelpType.List;
         public bool IsCard => Type == HelpType.Card;
         public bool IsReport => Type == HelpType.Report;
-        public bool IsSync => Type == HelpType.Sync;
         public bool IsSettings => Type == HelpType.Settings;
-        public bool HasCardSpecificToolbarItems => CardSpecificToolbarItems.Count > 0;
+        public bool HasCardSpecificToolbarItems => CardSpecificToolbarItems?.Count > 0;
 
         public void Init(HelpType type, HelpImagePathes imagePathes, string cardSpecificToolbarItemsTitle, IEnumerable<HelpToolbarItem> cardSpecificToolbarItems)
         {

@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using AldeLin.ViewModelController;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -14,7 +16,11 @@ namespace AldeLin.Lock
         {
             InitializeComponent();
             BindingContextChanged += OnBindingContextChanged;
+            _Password.Completed += OnPasswordCompleted;
+            _Password.TextChanged += OnPasswordTextChanged;
         }
+
+        private LockViewModel ViewModel => (LockViewModel)BindingContext;
 
         private void OnBindingContextChanged(object sender, EventArgs e)
         {
@@ -22,13 +28,47 @@ namespace AldeLin.Lock
             BindingContextChanged -= OnBindingContextChanged;
             if (BindingContext != null)
             {
-                ((LockViewModel)BindingContext).OnDestroy += OnDestroy;
+                ViewModel.OnDestroy += OnDestroy;
+                ViewModel.SetFocus = () => _Password.Focus();
+                ViewModel.PropertyChanged += OnViewModelPropertyChanged;
+                ApplyInputScope();
             }
+        }
+
+        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(LockViewModel.InputScope))
+            {
+                ApplyInputScope();
+            }
+        }
+
+        /// <summary>
+        /// A PIN is typed on the number keyboard.
+        /// </summary>
+        private void ApplyInputScope()
+        {
+            var inputScope = ViewModel.InputScope;
+            _Password.Keyboard = inputScope == MNInputScope.NumberInteger || inputScope == MNInputScope.NumberFloat ? Keyboard.Numeric : Keyboard.Default;
+        }
+
+        private void OnPasswordCompleted(object sender, EventArgs e)
+        {
+            ViewModel?.OnEnterPressed();
+        }
+
+        private void OnPasswordTextChanged(object sender, TextChangedEventArgs e)
+        {
+            ViewModel?.OnPinChanged(e.NewTextValue);
         }
 
         private void OnDestroy()
         {
-            ((LockViewModel)BindingContext).OnDestroy -= OnDestroy;
+            ViewModel.OnDestroy -= OnDestroy;
+            ViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+            ViewModel.SetFocus = null;
+            _Password.Completed -= OnPasswordCompleted;
+            _Password.TextChanged -= OnPasswordTextChanged;
             BindingContext = null;
             Content = null;
         }

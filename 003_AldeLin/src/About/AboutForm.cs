@@ -2,10 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using AldeLin.Utils.BackgroundWorkHelper;
 
 namespace AldeLin.About
 {
-	public class AboutForm : MNUserControl, IAboutView
+	public class AboutForm : UserControlWithProgressBase, IAboutView
 	{
         /// <summary>
         /// Action which should be invoked when the Url of the author is clicked
@@ -284,7 +285,7 @@ namespace AldeLin.About
         /// <param name="schemaVersion">Schema version</param>
         /// <param name="webClicked">Delegate to invoke when the author's Url is clicked</param>
         /// <param name="emailClicked">Delegate to invoke when the author's Mail Address is clicked</param>
-        public void Init(string appVersion, string deviceID, string schemaVersion, Action webClicked, Action emailClicked, Action openSourceLicenceClicked, Action privacyClicked, bool displayWebAndEmail)
+        public void Init(string appVersion, string deviceID, string schemaVersion, Action webClicked, Action emailClicked, Action openSourceLicenceClicked, Action privacyClicked, bool displayWebAndEmail, Action licenseServerCheckAction)
         {
             this._AppVersionLabel.Text = appVersion;
             this._DeviceID.Text = deviceID;

@@ -3,7 +3,6 @@ namespace AldeLin.Barcode
 	using System;
 
 	using AldeLin.Resources.Strings;
-	using AldeLin.MNConfiguration;
 	using AldeLin.Database;
 
 	#region BarcodeReaderHandlerDeviceSpecific

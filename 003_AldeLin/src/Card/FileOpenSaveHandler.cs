@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using AldeLin.Resources.Strings;
-using AldeLin.UIComponents;
 using AldeLin.Utils;
 using System.Windows.Forms;
 using Convert = System.Convert;

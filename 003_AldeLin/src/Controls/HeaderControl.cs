@@ -10,7 +10,6 @@ using Resco.Controls.AdvancedList.Design;
 using Screen = System.Windows.Forms.Screen;
 using DefaultValueAttribute = System.ComponentModel.DefaultValueAttribute;
 
-using Logger = AldeLin.MNLogManager;
 
 namespace AldeLin.Controls
 {

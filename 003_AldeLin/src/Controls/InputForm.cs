@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using AldeLin;
-using AldeLin.Data;
-using AldeLin.Mapping;
 
 using Microsoft.WindowsCE.Forms;
 using Resco.UIElements;
@@ -51,10 +49,23 @@ namespace AldeLin.Controls
         /// </summary>
         /// <param name="value">Value</param>
         /// <param name="description">Description</param>
-        public void Init(string value, string description, bool isPassword)
+        public void Init(string value, string description, bool isPassword, string checkboxLabel, bool checkboxEditable)
         {
             _NewValue.Text = value;
             _Description.Text = description;
+        }
+
+        public void SetDescription(string description)
+        {
+            _Description.Text = description;
+        }
+
+        /// <summary>
+        /// This form has no check box, so it is never checked.
+        /// </summary>
+        public bool IsCheckboxChecked
+        {
+            get { return false; }
         }
 
         public string Value

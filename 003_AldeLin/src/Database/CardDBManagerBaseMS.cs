@@ -6,7 +6,6 @@ using AldeLin.Card.FieldValues;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 using AldeLin.Offline;
-using AldeLin.Scanning.Exceptions;
 using AldeLin.Utils;
 
 namespace AldeLin.Database

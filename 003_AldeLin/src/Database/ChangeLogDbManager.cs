@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlServerCe;
 using AldeLin.Card;
-using AldeLin.SQLInterfaces;
 using AldeLin.Offline;
 using AldeLin.Utils;
 

@@ -4,9 +4,7 @@ using System.Text;
 using AldeLin.Card;
 using AldeLin.Model.Configuration;
 using AldeLin.Model;
-using AldeLin.WebServiceClient;
 using AldeLin.Utils;
-using AldeLin.Localization;
 using AldeLin.Offline;
 
 namespace AldeLin.Database

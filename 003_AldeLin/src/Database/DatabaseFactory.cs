@@ -55,6 +55,11 @@ namespace AldeLin.Database
 
         public bool IsOpen { get; private set; }
 
+        public void Dispose()
+        {
+            _RealInstance.Dispose();
+        }
+
         public abstract ISQLDataAdapter CreateDataAdapter(ISQLCommand cmd);
 
         public abstract ISQLTransaction BeginTransaction();

@@ -8,7 +8,7 @@ namespace AldeLin.Database
 	/// <summary>
 	/// Interface as wrapper for SqlCeDataReader
 	/// </summary>
-	internal interface ISQLDataReader
+	public interface ISQLDataReader : IDisposable
 	{
 
 		/// <summary>
@@ -103,8 +103,6 @@ namespace AldeLin.Database
 		/// <value>The real instance.</value>
 		public T RealInstance
 		{
-			// The wrapper does not implement IDisposable and never closes the reader, so closing
-			// it stays with whoever created it.
 			get { return _RealInstance; }
 		}
 
@@ -237,6 +235,14 @@ namespace AldeLin.Database
 		{
 			// This is the only member that tells a NULL column apart without reading its value.
 			return RealInstance.IsDBNull( ordinal );
+		}
+
+		/// <summary>
+		/// Closes the wrapped reader.
+		/// </summary>
+		public void Dispose()
+		{
+			RealInstance.Dispose();
 		}
 
 		#endregion Public Methods

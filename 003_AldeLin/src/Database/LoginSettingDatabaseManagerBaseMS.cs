@@ -5,7 +5,6 @@ using System.Collections.Generic;
  using AldeLin.Login;
  using AldeLin.Model.Configuration;
  using AldeLin.Utils;
- using AldeLin.Utils.BackUp;
 
 namespace AldeLin.Database 
 {
@@ -191,12 +190,19 @@ namespace AldeLin.Database
             return _UserInfoDBManager.Get();
         }
 
+        private readonly object _Lock = new object();
+
         /// <summary>
-        /// The helper is created fresh on every call and given this manager.
+        /// Reentrant; each call must be matched by a ReleaseLock on the same thread.
         /// </summary>
-        public void InsertThemeColors(List<MNThemeColor> colors)
+        public void AcquireLock()
         {
-            new LoginSettingDatabaseHelper(this).InsertThemeColors(colors);
+            System.Threading.Monitor.Enter(_Lock);
+        }
+
+        public void ReleaseLock()
+        {
+            System.Threading.Monitor.Exit(_Lock);
         }
 
         public void SaveGeneralSetting(GeneralSetting generalSetting)

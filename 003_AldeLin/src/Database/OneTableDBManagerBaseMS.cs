@@ -1,4 +1,3 @@
-using AldeLin.Gps;
 using AldeLin.Utils;
 
 namespace AldeLin.Database

@@ -42,5 +42,10 @@ namespace AldeLin.Database
         public abstract void AddParameterTS(string name, object value);
 
         public abstract void ClearParameters();
+
+        public void Dispose()
+        {
+            RealInstance.Dispose();
+        }
 	}
 }

@@ -22,5 +22,10 @@ namespace AldeLin.Database
         {
             _RealInstance = commandBuilder;
         }
+
+        public void Dispose()
+        {
+            _RealInstance.Dispose();
+        }
     }
 }

@@ -31,6 +31,11 @@ namespace AldeLin.Database
         public abstract ISQLCommandBuilder CreateCommandBuilder();
 
         public abstract int Update(DataSet dataSet, string srcTable);
+
+        public void Dispose()
+        {
+            RealInstance.Dispose();
+        }
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
-using AldeLin.Dataset;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
 

@@ -33,5 +33,10 @@ namespace AldeLin.Database
 		{
 			this.RealInstance.Rollback();
 		}
+
+		public void Dispose()
+		{
+			this.RealInstance.Dispose();
+		}
 	}
 }

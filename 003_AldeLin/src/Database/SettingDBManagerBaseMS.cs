@@ -67,7 +67,15 @@ namespace AldeLin.Database
         {
             // Passing this gives the helper access to the explicit Update, Insert, RunSql and
             // Select members below.
-            _Helper = new SettingDBManagerHelper(this);
+            // The database is told apart by instance, file type and postfix.
+            _Helper = new SettingDBManagerHelper(this, aldeLinInstanceId + dbFileType + dbTypePostFix);
+        }
+
+        /// <summary>
+        /// Does nothing; the value column keeps the length it is created with.
+        /// </summary>
+        public void UpdateValueColumnLength()
+        {
         }
 
         public string LoadSetting(string name)

@@ -1,6 +1,4 @@
-using AldeLin.DataAccess.Entities;
 using System.Collections.Generic;
-using AldeLin.Diagnostics;
 using AldeLin.Properties;
 using AldeLin.State;
 using System.Globalization;

@@ -1,10 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Forms;
-using AldeLin.LSNav.Report;
-using AldeLin.Phone;
-using AldeLin.Report.Instruction;
 using AldeLin.Resources.Strings;
-using AldeLin.Common.WinCE.Properties;
 using AldeLin.Help;
 using AldeLin.Utils;
 

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using AldeLin.Card;
 using AldeLin.Controls;
 using AldeLin.Converters;
-using AldeLin.MNException;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
 using AldeLin.ViewModelController;

@@ -8,7 +8,6 @@ using System.IO;
 using AldeLin.Pages;
 using AldeLin.ViewModelController;
 using Resco.UIElements;
-using AldeLin.Utils.Notification;
 
 namespace AldeLin.ListAndCard
 {

@@ -14,7 +14,6 @@ using AldeLin.Utils;
 namespace AldeLin.Login
 {
     using UserControlWithProgressBase = Utils.BackgroundWorkHelper.UserControlWithProgressBase;
-    using DelegateTools = Utils.DelegateTools;
 
     public partial class LoginConfigurationForm : UserControlWithProgressBase, ILoginConfigurationView
     {

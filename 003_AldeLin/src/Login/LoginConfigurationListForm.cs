@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using AldeLin.Utils;
+using AldeLin.Utils.BackgroundWorkHelper;
 using Resco.Controls.AdvancedList;
 using Resco.UIElements;
 using Resco.UIElements.Controls;
 
 namespace AldeLin.Login
 {
-   public partial class LoginConfigurationListForm : MNUserControl, ILoginConfigurationListView
+   public partial class LoginConfigurationListForm : UserControlWithProgressBase, ILoginConfigurationListView
    {
       /// <summary>
       /// Column key shared by the row mapping, the designer text cells and both click handlers;
@@ -131,7 +132,7 @@ namespace AldeLin.Login
       /// is not used here.
       /// </summary>
       public void Init(Action onNewAction, Action onImportAction, Action<string> selectedAction, 
-                       Action<string> editAction, bool isImportEnabled)
+                       Action<string> editAction, bool isImportEnabled, bool isQRSupported, Action importFromQRCodeAction, string editIconPath)
       {
          _OnSelectedAction = selectedAction;
          _OnEditAction = editAction;

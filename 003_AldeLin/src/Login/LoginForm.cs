@@ -86,10 +86,22 @@ namespace AldeLin.Login
       _btnShowLoginConfigs.Image = bmp;
     }
 
-    public void Init(Action<string, string, MNRect> delLogin, Action delShowLoginConfigs, Action delShowInfo, Action<System.IO.MemoryStream> fileAction)
+    public void Init(Action<string, string, MNRect> delLogin, Action delShowLoginConfigs, Action delShowInfo, Action<System.IO.MemoryStream> fileAction,
+      Action<string> handleCalendarDel, Action onLoaded, TitlebarDescriptor titlebar, Action<string, MNRect> onEnterPressed)
     {
       _LoginClicked = delLogin;
       _ShowLoginConfigsClicked = delShowLoginConfigs;
+      // The controller is told the view is loaded once the window exists.
+      SetOnLoadedDelegate(onLoaded);
+      if (IsHandleCreated)
+        BeginInvoke(new Action(OnLoaded));
+      else
+        HandleCreated += (s, e) => BeginInvoke(new Action(OnLoaded));
+    }
+
+    public MNRect GetLoginButtonRect()
+    {
+      return new MNRect(_btnLogin.Location.X, _MainPanel.Location.Y + _btnLogin.Location.Y, _btnLogin.Layout.Size.Width, _btnLogin.Layout.Size.Height);
     }
 
     private void ApplyScale()
@@ -152,10 +164,9 @@ namespace AldeLin.Login
       _LoginClicked(_txtPassword.Text, null, null);
     }
 
-    public void SetLoginConfig(LoginConfiguration loginConfiguration, string userLabelTitle, string userValue, string appIconPath)
+    public void SetLoginConfig(LoginConfiguration loginConfiguration, string userLabelTitle, string userValue)
     {
       LoginConfiguration = loginConfiguration;
-      PageImagePath = appIconPath;
       _IsDetailsVisible = false;
       DrawDetailsLine();
     }

@@ -4,7 +4,10 @@ using System.Windows.Forms;
 using AldeLin.Utils;
 using AldeLin.Utils.Modal;
 using AldeLin.Utils.BackgroundWorkHelper;
-using AldeLin.Utils.Misc;
+using AldeLin.State;
+using AldeLin.ListAndCard.ActionProcessing;
+using AldeLin.Lock;
+using AldeLin.ViewModelController;
 
 
 
@@ -20,23 +23,30 @@ namespace AldeLin.Pages
 		Action<int> _DelSelChanged;
         List<Object> _Owners = new List<Object>();
 		bool _IsDestroyInProgress;
+		Action<Action> _OnLoadedDel;
 
-        public PagesView()
+        public PagesView(AppState appState, PageActionProcessingResult restoreProcessingRes, Action loggedOutAction)
         {					
-			_PagesController = new PagesController(this, null, null);
+			_PagesController = new PagesController(this, null, appState, restoreProcessingRes, loggedOutAction);
+			// This view itself is never shown, so it counts as loaded as soon as its controller exists.
+			_OnLoadedDel(() => { });
+        }
+
+        public void Init(TitlebarDescriptor title, Action<int> delSelChanged, Func<int, bool> backDel, Action<MNOrientation> orientationChangedDel,
+            Action<Action> onLoadedDel, Action<PageNavigationType> pageNavigationClicked, Func<string, bool> pushNotificationDel, Action<bool> viewModeChanged,
+            Action changedToNormalPageViewMode, Action<string> handleCalendarDel, Action<LockResult> handleUnlockResultDel, string logoPath)
+        {
+            _DelSelChanged = delSelChanged;
+            _OnLoadedDel = onLoadedDel;
         }
 
         #region IPagesView Members
 
         public void AddPage(AldeLin.ViewModelController.PageControllerBase controller, bool withScroll)
         {
-            IPageView page = (IPageView)controller.View;
-
-            page.SetTitle(controller.GetTitle());
+            // The title and the connection state reach the page through its controller's title bar.
+            PageUserControl page = (PageUserControl)controller.View;
 			page.PageImagePath = controller.GetPageImagePath();
-
-			page.SetIsOffline(_IsOffline);
-			page.SetConnectionState(ConnectionStateManager.Inst.DisplayedState);
 
 			// Index of the newest controller, used as the dialog owner slot; one owner object is
 			// added for each new stacking level and then reused.
@@ -65,7 +75,7 @@ namespace AldeLin.Pages
 
 		public void SetPageTitle(int index, string title)
         {
-			((IPageView)_PagesController.Controllers[index].View).SetTitle(title);
+			((PageUserControl)_PagesController.Controllers[index].View).SetTitle(title);
         }
 
 		public void ClosePage(int index)
@@ -128,6 +138,18 @@ namespace AldeLin.Pages
         public int VisiblePagesCount
         {
             get { return 1; }
+        }
+
+        public void OnViewModeChanged(bool isTablet)
+        {
+        }
+
+        public void SignPageReplaced(int index)
+        {
+        }
+
+        public void ChangePageViewMode(int indexV, bool fullscreen)
+        {
         }
 
         #endregion

@@ -146,7 +146,7 @@ namespace AldeLin.Shortcut
             ApplyTemplateScale(rowTemplate5);
         }
      
-        public void Init(string localTitle, List<ShortcutItem> globalShortcuts, List<ShortcutItem> listShortcuts, List<ShortcutItem> cardShortcuts, List<ShortcutItem> cardGlobalShortcuts, bool isCard)
+        public void Init(string localTitle, List<ShortcutItem> globalShortcuts, List<ShortcutItem> listShortcuts, List<ShortcutItem> cardShortcuts, List<ShortcutItem> cardGlobalShortcuts, bool isCard, string addImagePath, string deleteImagePath)
         {
             // When both lists are given, listShortcuts wins. When both are null, the Local tab is
             // dropped below.

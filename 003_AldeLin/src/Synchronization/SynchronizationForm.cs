@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using AldeLin.Utils;
 using Resco.Controls.AdvancedList;
 using AldeLin.Offline;
-using AldeLin.Utils.Events;
 using AldeLin.Controls;
 using Resco.UIElements.Controls;
 using Resco.UIElements;

@@ -17,7 +17,7 @@ namespace AldeLin.Utils
         /// </summary>
         public override PagesController PagesController { set { } }
 
-        protected override void ShowQuestionWithButtonsReal(string id, string title, string message, ModalDialogButton[] buttons, Action<int, bool> finishedAction, object owner, string checkBoxText)
+        protected override object ShowQuestionWithButtonsReal(string id, string title, string message, ModalDialogButton[] buttons, Action<int, bool> finishedAction, object owner, string checkBoxText, bool scrollable)
         {
             _IsDisplayed = true;
             // The owner is always dropped, so the dialog is shown with no parent form whatever the
@@ -34,6 +34,7 @@ namespace AldeLin.Utils
                 _IsDisplayed = false;
             }
             finishedAction(MessageBoxForm.ConvertDialogResultToIndex(res), checkBoxValue);
+            return null;
         }
 
         /// <summary>

@@ -35,6 +35,11 @@ namespace AldeLin.Utils
             get { return string.Empty; }
         }
 
+        protected override MNDeviceInformation MNDeviceInformation
+        {
+            get { return new MNDeviceInformation(MNPlatform.Inst.About.Platform + " " + MNPlatform.Inst.About.PlatformVersion, MNPlatform.Inst.About.DeviceInfo, MNPlatform.Inst.About.ClientVersion, MNPlatform.Inst.GetDeviceId()); }
+        }
+
         public TraceHandler()
         {
             // The config file is looked for next to the running module, not in the working

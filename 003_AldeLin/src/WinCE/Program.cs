@@ -58,7 +58,7 @@ namespace AldeLin.WinCE
             try
             {
                 var loginConfig = new LoginConfiguration { Server = "a", Instance = "b", Domain = "c", Company = "d", Password = "p", Username = "u", Language = "h" };
-                var servercaller = new ServerCaller(loginConfig, new LogoutHandler(), null, null);
+                var servercaller = new ServerCaller(loginConfig, new LogoutHandler(), null, null, null);
                 // The result is not used, and any exception is swallowed.
                 servercaller.CheckConnection(3000);
             }

@@ -50,6 +50,17 @@ namespace Android.App
         public string Name { get; set; }
     }
 
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+        public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string DataScheme { get; set; }
+        public string DataMimeType { get; set; }
+        public int Priority { get; set; }
+    }
+
     public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 
     [Register("android/app/Activity", DoNotGenerateAcw = true)]
@@ -276,7 +287,7 @@ namespace Android.App
 
         public virtual void OnCreate() { }
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
-        public abstract IBinder OnBind(Intent intent);
+        public virtual IBinder OnBind(Intent intent) => null;
         public virtual bool OnUnbind(Intent intent) => false;
         public virtual void OnDestroy() { }
 

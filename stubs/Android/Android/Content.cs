@@ -285,17 +285,6 @@ namespace Android.Content
         public string GetAction(int index) => actions[index];
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class IntentFilterAttribute : Attribute
-    {
-        public IntentFilterAttribute(string[] actions) { Actions = actions; }
-        public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public string DataMimeType { get; set; }
-        public int Priority { get; set; }
-    }
-
     [Register("android/content/BroadcastReceiver", DoNotGenerateAcw = true)]
     public abstract class BroadcastReceiver : Java.Lang.Object
     {

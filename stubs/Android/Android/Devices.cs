@@ -280,3 +280,24 @@ namespace Android.Media
         public void SaveAttributes() { lock (saved) saved[path] = new Dictionary<string, string>(attributes); }
     }
 }
+
+namespace Android.Telecom
+{
+    public class TelecomManager : Java.Lang.Object
+    {
+    }
+}
+
+namespace Android.Annotation
+{
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class TargetApiAttribute : Attribute
+    {
+        public int Value { get; set; }
+    }
+}
+
+namespace Android.Hardware
+{
+    public enum SensorType { Accelerometer = 1, Orientation = 3 }
+}

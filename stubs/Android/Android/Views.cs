@@ -224,6 +224,9 @@ namespace Android.Views
         public void Layout(int l, int t, int r, int b) { Left = l; Top = t; OnLayout(true, l, t, r, b); LayoutChange?.Invoke(this, new LayoutChangeEventArgs(l, t, r, b)); }
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
+        protected virtual void OnAttachedToWindow() { }
+        protected virtual void OnDetachedFromWindow() { }
+        protected virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
         public virtual void Draw(Canvas canvas) => OnDraw(canvas);
         protected virtual void OnDraw(Canvas canvas) { }
         protected virtual void DispatchDraw(Canvas canvas) { }

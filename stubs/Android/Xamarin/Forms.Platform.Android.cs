@@ -235,10 +235,6 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        public virtual void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
-        {
-        }
-
         protected override void Dispose(bool disposing)
         {
             if (disposing && Element != null)

@@ -5,15 +5,6 @@ using AldeLin.Utils.Exceptions;
 
 namespace AldeLin.Card.Signature
 {
-    public interface ISignatureView
-    {
-        string ClearImagePath { get; }
-        void Init(string clearImagePath);
-
-        void SaveSignature(string fileName, Action savedCallback);
-        event Action OnDestroy;
-    }
-
     /// <summary>
     /// Hosts the signature pad; the platform view plugs its save and re-show logic in through
     /// SaveCallback and ReShowCallback.

@@ -1,6 +1,5 @@
 using Calib.OBReadLibNet;
 using Microsoft.WindowsCE.Forms;
-using AldeLin.Diagnostics;
 using System;
 using System.Text;
 

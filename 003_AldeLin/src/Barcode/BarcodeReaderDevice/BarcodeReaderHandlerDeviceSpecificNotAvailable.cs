@@ -1,6 +1,5 @@
 using System;
 using AldeLin.Barcode.Exceptions;
-using AldeLin.Diagnostics;
 using AldeLin.Resources.Strings;
 
 namespace AldeLin.Barcode.BarcodeReaderDevice

@@ -73,7 +73,7 @@ namespace AldeLin.Card.Contact
 			};
 		}
 
-		public override bool IsExportPossible(Card.Card card)
+		public override bool IsExportPossible(Card card)
 		{
 			// Export also needs free space on the SIM, whereas import only needs a readable phone
 			// book.
@@ -82,7 +82,7 @@ namespace AldeLin.Card.Contact
 				&& base.IsExportPossible(card);
 		}
 
-		public override bool IsImportPossible(Card.Card card)
+		public override bool IsImportPossible(Card card)
 		{
 			return SimExists
 				&& base.IsImportPossible(card);

@@ -23,7 +23,7 @@ namespace AldeLin.Card.ModifyControl
             MNUserControl.ApplyLayout(_TextBox);
         }
 
-        public void Init(string text, bool barcodingEnabled, Field field, bool isReadOnly)
+        public void Init(string text, bool barcodingEnabled, Field field, bool isReadOnly, Func<string, bool> validate, string barcodeImagePath)
         {
             // Only Text fields keep the multiline box from the designer.
             if (field.Type != FieldType.Text)

@@ -133,6 +133,13 @@ namespace AldeLin.Card.Signature
             get { return _FirstPaintReceived; }
         }
 
+        /// <summary>
+        /// The clear button keeps the form's own image.
+        /// </summary>
+        public void Init(string clearImagePath)
+        {
+        }
+
         public SignatureForm()
         {
             InitializeComponent();

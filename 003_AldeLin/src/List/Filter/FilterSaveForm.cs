@@ -113,7 +113,7 @@ namespace AldeLin.List.Filter
 
         #endregion
 
-        public void Init(string name, bool isDefault)
+        public void Init(string name, bool isDefault, string description)
         {
             this.Name = name;
             this.IsDefault = isDefault;

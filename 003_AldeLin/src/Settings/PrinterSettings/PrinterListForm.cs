@@ -41,7 +41,7 @@ namespace AldeLin.Settings.PrinterSettings
         /// Either action may be null; the click handlers then do nothing.
         /// </summary>
         public void Init(Action<PrinterSetting> printerSelectedAction,
-                         Action<PrinterSetting, Object> printerDeletedAction)
+                         Action<PrinterSetting, Object> printerDeletedAction, string deleteImagePath)
         {
             _OnSavedPrinterSelectedAction = printerSelectedAction;
             _OnSavedPrinterDeletedAction = printerDeletedAction;

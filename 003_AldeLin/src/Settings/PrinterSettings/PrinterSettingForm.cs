@@ -104,7 +104,11 @@ namespace AldeLin.Settings.PrinterSettings
             _BluetoothDiscover.BackColor = GraphicsHelper.GetColor(ColorArea.SubItem);
         }
 
-        public void Init(Action bluetoothDiscoverClicked)
+        /// <summary>
+        /// The connection type is picked in the form's own combo box, so the command that shows a
+        /// list of types is not used here.
+        /// </summary>
+        public void Init(Action bluetoothDiscoverClicked, Action<MNRect, IList<string>> showConnectionTypeCommand)
         {
             // Port names are read once here; a port added later is not listed until Init runs
             // again, though the combo text can still be typed.
@@ -162,6 +166,12 @@ namespace AldeLin.Settings.PrinterSettings
             ApplyLayout(_TcpTextBox);
             ApplyLayout(_LblPortTcp);
             ApplyLayout(_TcpPortTextBox);
+        }
+
+        public int ConnectionTypeSelectedIndex
+        {
+            get { return _ConnectionType.SelectedIndex; }
+            set { _ConnectionType.SelectedIndex = value; }
         }
 
         public void SetConfiguration(AldeLin.Printer.PrinterSetting printerConfig)

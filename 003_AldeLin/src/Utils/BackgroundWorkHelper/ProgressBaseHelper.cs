@@ -206,6 +206,37 @@ namespace AldeLin.Utils.BackgroundWorkHelper
                }));
         }
 
+        public bool ShowYesNoQuestion(string title, string question, object owner, bool playSound)
+        {
+            return (bool)_InvokeControl.Invoke(new Func<bool>(
+                () =>
+                {
+                    bool result = false;
+                    MNPlatform.Inst.MessageBoxHelper.ShowYesNoQuestion(title, question, yes => result = yes, owner, playSound);
+                    return result;
+                }));
+        }
+
+        public void ShowError(Exception ex, object owner)
+        {
+            _InvokeControl.Invoke(new Action(
+                () => MNPlatform.Inst.MessageBoxHelper.ShowError(ErrorHelper.GetErrorMessage(ex).ToString(), null, owner)));
+        }
+
+        /// <summary>
+        /// Off the UI thread the caller waits until the dialog calls the close callback it is given.
+        /// </summary>
+        public void ShowModalDialog(Action<Action> showAction)
+        {
+            var closed = new System.Threading.ManualResetEvent(false);
+            bool wait = _InvokeControl.InvokeRequired;
+            _InvokeControl.Invoke(new Action(() => showAction(() => closed.Set())));
+            if (wait)
+            {
+                closed.WaitOne();
+            }
+        }
+
         /// <summary>
         /// Blocks the caller until MessageBoxHelper.Show returns.
         /// </summary>

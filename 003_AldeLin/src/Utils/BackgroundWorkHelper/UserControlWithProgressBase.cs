@@ -103,6 +103,33 @@ namespace AldeLin.Utils.BackgroundWorkHelper
             return _ProgressBaseHelper.ShowQuestionWithButtons(title, question, buttons, owner);
         }
 
+        /// <summary>
+        /// The progress form has no cancel button, so the flag and the action are only kept.
+        /// </summary>
+        public bool IsCancelable { get; set; }
+
+        protected Action _CancelClicked;
+
+        public void SetCancelClicked(Action cancelClicked)
+        {
+            _CancelClicked = cancelClicked;
+        }
+
+        public bool ShowYesNoQuestion(string title, string question, object owner, bool playSound)
+        {
+            return _ProgressBaseHelper.ShowYesNoQuestion(title, question, owner, playSound);
+        }
+
+        public void ShowError(Exception ex, object owner)
+        {
+            _ProgressBaseHelper.ShowError(ex, owner);
+        }
+
+        public void ShowModalDialog(Action<Action> showAction)
+        {
+            _ProgressBaseHelper.ShowModalDialog(showAction);
+        }
+
         public void Show(string title, string text)
         {
             _ProgressBaseHelper.Show(title, text);

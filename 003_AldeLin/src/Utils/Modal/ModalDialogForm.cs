@@ -116,6 +116,31 @@ namespace AldeLin.Utils.Modal
 
         }
 
+        /// <summary>
+        /// The title goes in the header, which is hidden without one; the content view fills the
+        /// panel and each button becomes a menu item.
+        /// </summary>
+        public void Init(string title, IList<ModalDialogButton> buttons, IViewBase contentView)
+        {
+            _Header.Title = title;
+            _Header.Visible = !string.IsNullOrEmpty(title);
+
+            var content = (Control)contentView;
+            content.Dock = DockStyle.Fill;
+            _ContentPanel.Controls.Add(content);
+
+            if (buttons != null)
+            {
+                foreach (var button in buttons)
+                {
+                    var item = new MenuItem { Text = button.Text };
+                    item.Click += OnButtonClicked;
+                    _Menu.MenuItems.Add(item);
+                    _ModalFormHelper.AddButton(item, button);
+                }
+            }
+        }
+
         private void OnButtonClicked(object sender, EventArgs e)
         {
             _ModalFormHelper.OnButtonClicked((System.ComponentModel.Component)sender);

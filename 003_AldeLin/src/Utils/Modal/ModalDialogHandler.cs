@@ -1,9 +1,7 @@
 using System;
-using AldeLin.Phone;
 using AldeLin.Settings;
 using AldeLin.Shortcut;
 using AldeLin.Utils;
-using AldeLin.Utils.External;
 using AldeLin.ViewModelController;
 using Resco.Controls.OutlookControls;
 using AldeLin.Barcode;
@@ -13,7 +11,6 @@ using Microsoft.WindowsCE.Forms;
 using AldeLin.Common.ViewModelController;
 using Resco.UIElements;
 using Resco.UIElements.Controls;
-using AldeLin.ScanningError;
 
 namespace AldeLin.Utils.Modal
 {
@@ -31,7 +28,7 @@ namespace AldeLin.Utils.Modal
             loginForm.Activated += OnActivated;
         }
 
-        protected override ICloseableDialog PresentModalDialog(DialogInfo dialogInfo, ModalDialogSize modalDialogSize, ModalDialogStyle modalDialogStyle, bool isMessageBox)
+        protected override ICloseableDialog PresentModalDialog(DialogInfo dialogInfo, ModalDialogSize modalDialogSize, ModalDialogStyle modalDialogStyle, bool isMessageBox, AldeLin.Style.FontStyle titleFontStyle)
         {
             // OnDialogClosed runs when the form closes and removes its entry from _Dialogs, so the
             // form must be stored in OtherInfo before it can close.

@@ -1,15 +1,12 @@
-using AldeLin.Questionnaire.ViewModelController;
 using System.Collections.Generic;
 using AldeLin.ViewModelController;
 using AldeLin.Shortcut;
 using System.Windows.Forms;
-using AldeLin.Utils.Events;
 using System;
-using AldeLin.Usage;
 
 namespace AldeLin.Utils.ModalMenu
 {
-    internal class ModalMenuHandler : IModalMenuHandler
+    internal class ModalMenuHandler : ModalMenuHandlerBase
     {
         private ModalMenu _View;
         /// <summary>
@@ -27,7 +24,7 @@ namespace AldeLin.Utils.ModalMenu
             public Action<string> MenuButtonPressed { get; set; }
         }
 
-        public void Show(IList<MNMenuItem> menuItems, Action<string> menuButtonPressed, object owner, MNRect rect)
+        protected override void ShowReal(IList<MNMenuItem> menuItems, Action<string> menuButtonPressed, object owner, MNRect rect, string title, Action canceled)
         {
             // The shortcut setting is read again at every Show. It defaults to off when there is
             // no session.
@@ -102,7 +99,7 @@ namespace AldeLin.Utils.ModalMenu
         /// <summary>
         /// Every key down is reported as handled. Shortcuts act only on key up.
         /// </summary>
-        public bool OnKeyDown(int key)
+        public override bool OnKeyDown(int key)
         {
             return true;
         }
@@ -111,7 +108,7 @@ namespace AldeLin.Utils.ModalMenu
         /// Returns false when shortcuts are off or the key maps to no menu shortcut, leaving the
         /// key unhandled.
         /// </summary>
-        public bool OnKeyUp(int key)
+        public override bool OnKeyUp(int key)
         {
             var settingsMngr = AldeLin.SessionManager.Instance;
             if (!_IsShortcutEnabled)
@@ -145,7 +142,7 @@ namespace AldeLin.Utils.ModalMenu
             return false;
         }
 
-        public void Close()
+        public override void CloseReal()
         {
             if (_View != null)
             {
