@@ -10,6 +10,7 @@ using Android.Content.PM;
 using AndroidX.AppCompat.App;
 using Android.Content.Res;
 using Plugin.CurrentActivity;
+using Permission = Android.Content.PM.Permission;
 
 namespace AldeLin
 {

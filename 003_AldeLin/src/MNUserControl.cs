@@ -144,6 +144,16 @@ namespace AldeLin
             template.Height = template.Height * MNUserControl.Scale;
         }
 
+        public static void ApplyTemplateTextCellScale(Resco.Controls.AdvancedList.TextCell textCell)
+        {
+            ApplyTemplateTextCellScale(textCell, FontStyle.Regular);
+        }
+
+        public static void ApplyTemplateCellScale(Resco.Controls.AdvancedList.ButtonCell buttonCell)
+        {
+            ApplyTemplateCellScale(buttonCell, FontStyle.Regular);
+        }
+
         public static void ApplyTemplateTextCellScale(Resco.Controls.AdvancedList.TextCell textCell, FontStyle fontStyle)
         {
             textCell.Location = GetScaledLocation(textCell.Location);

@@ -15,6 +15,8 @@ using AldeLin.WebService.Caller;
 using AldeLin.State;
 using AldeLin.ListAndCard.ActionProcessing;
 using AldeLin.Utils.UI;
+using AldeLin.ViewModelController;
+using AldeLin.Settings;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -172,12 +174,16 @@ namespace AldeLin
 
             var traceHandler = new TraceHandler();
 
-            // At scale 1 the image size depends on the DPI, with 192 DPI giving big images;
-            // otherwise the scale minus one is used as the enum value, so scale 2 maps to value 1.
+            // At scale 1 the image size depends on the screen's DPI, with 192 DPI giving double
+            // images; otherwise the scale minus one is used as the enum value, so scale 2 maps to
+            // value 1.
             Func<ImageSize> getMNScale = () =>
-                MNUserControl.Scale == 1
-                    ? (AldeLinImageManager.ImageManager.CurrentDpi.Width == 192 ? ImageSize.Big : ImageSize.Small)
-                    : (ImageSize)(MNUserControl.Scale - 1);
+            {
+                if (MNUserControl.Scale != 1)
+                    return (ImageSize)(MNUserControl.Scale - 1);
+                using (var graphics = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
+                    return graphics.DpiX == 192 ? ImageSize.Double : ImageSize.Normal;
+            };
             var compressionHelper = new CompressionHelper();
             // Masking with int.MaxValue drops the sign bit, so the wrapped tick count stays
             // non-negative; the result is time since start-up, not the wall clock.

@@ -1,6 +1,8 @@
 // Stand-in for the TSL RFID SDK's platform transports (TechnologySolutions.Rfid.AsciiProtocol.Platforms):
-// this machine has no reader, so there is one stand-in device. Its name (display name and serial number) is
-// the setting ALDELIN_TSL_DEVICE (environment variable), "TSL-STANDIN" when unset. The tags it reads are
+// this machine has no reader, so there is one stand-in device, a Bluetooth classic reader. Its name (display
+// name and serial number) is the setting ALDELIN_TSL_DEVICE (environment variable), "TSL-STANDIN" when unset;
+// its Bluetooth address, which is also its Id, is the setting ALDELIN_TSL_DEVICE_ADDRESS, "00:00:00:00:00:01"
+// when unset. The tags it reads are
 // those that the setting ALDELIN_TSL_TAGS lists ("EPC[:RSSI]" items separated by ',' or ';'), or else those
 // that the file named by ALDELIN_TSL_TAGS_FILE lists (one "EPC[:RSSI]" a line). RSSI is in dBm, -50 when
 // not given.
@@ -18,15 +20,16 @@ namespace TechnologySolutions.Rfid.AsciiProtocol.Platforms
     {
         internal event EventHandler StateChanged;
 
-        public StandInTransport(string name)
+        public StandInTransport(string name, string address)
         {
             DisplayName = name;
-            Id = name;
+            Id = address;
             State = ConnectionState.Disconnected;
         }
 
         public string Id { get; }
         public string DisplayName { get; }
+        public string DisplayInfoLine { get { return DisplayName + " " + Id; } }
         public ConnectionState State { get; private set; }
 
         /// <summary>
@@ -93,6 +96,7 @@ namespace TechnologySolutions.Rfid.AsciiProtocol.Platforms
         }
 
         public EnumerationState State { get; private set; }
+        public PhysicalTransport Physical { get { return PhysicalTransport.BluetoothClassic; } }
 
         public void Start()
         {

@@ -14,6 +14,12 @@ namespace TechnologySolutions.Rfid.AsciiProtocol.Transports
         Disconnecting
     }
 
+    public enum PhysicalTransport
+    {
+        BluetoothClassic,
+        BluetoothLE
+    }
+
     public enum EnumerationState
     {
         Idle,
@@ -25,6 +31,10 @@ namespace TechnologySolutions.Rfid.AsciiProtocol.Transports
     {
         string Id { get; }
         string DisplayName { get; }
+        /// <summary>
+        /// One line naming the reader and its address.
+        /// </summary>
+        string DisplayInfoLine { get; }
         ConnectionState State { get; }
         Task ConnectAsync();
         void Disconnect();
@@ -36,6 +46,7 @@ namespace TechnologySolutions.Rfid.AsciiProtocol.Transports
     public interface IAsciiTransportEnumerator
     {
         EnumerationState State { get; }
+        PhysicalTransport Physical { get; }
         void Start();
         void Stop();
         Task<IEnumerable<IAsciiTransport>> ListAsciiTransportsAsync();

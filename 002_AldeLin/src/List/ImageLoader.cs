@@ -42,7 +42,7 @@ namespace AldeLin.List
             }
         }
             
-        static Resources Resources
+        static Android.Content.Res.Resources Resources
         {
             get
             {

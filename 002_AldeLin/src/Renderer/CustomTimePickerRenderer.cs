@@ -39,7 +39,7 @@ namespace AldeLin.Renderer
             return _Dialog;
 		}
 
-        protected override void OnConfigurationChanged(Configuration newConfig)
+        protected override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);
 

@@ -335,12 +335,12 @@ namespace AldeLin.About
 
         private void ApplyColors()
         {
-            this.touchPanel1.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.SelectedMenuItemColor);
-            this.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.SelectedMenuItemColor);
-            this.btnWEB.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.ProcessColor);
-            this.btnWEB.ForeColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.ButtonForeColor);
-            this.button2.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.ProcessColor);
-            this.button2.ForeColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.ButtonForeColor);
+            this.touchPanel1.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
+            this.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
+            this.btnWEB.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            this.btnWEB.ForeColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleForeground);
+            this.button2.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            this.button2.ForeColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleForeground);
         }
 
         #endregion

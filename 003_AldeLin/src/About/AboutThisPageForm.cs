@@ -233,19 +233,19 @@ namespace AldeLin.About
         {
             // Every read-only text box gets the same background as the panel so it reads as plain
             // text rather than an input field.
-            this.touchPanel1.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.SelectedMenuItemColor);
+            this.touchPanel1.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
             
-             this.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.SelectedMenuItemColor);
+             this.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
            
-            _ServiceName.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.SelectedMenuItemColor);
+            _ServiceName.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
 
-            _WebServiceURLLabel.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.SelectedMenuItemColor);
+            _WebServiceURLLabel.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
 
-            _UserName.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.SelectedMenuItemColor);
+            _UserName.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
 
-            _ObjectID.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.SelectedMenuItemColor);
+            _ObjectID.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
 
-            _Domain.BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.SelectedMenuItemColor);
+            _Domain.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
         }
 
        

@@ -25,7 +25,7 @@ namespace AldeLin.Barcode
                     return false;
                 }
 
-                var setting = CurrentSetting;
+                var setting = CurrentSettings;
                 return setting.BarcodePrefix != null && setting.BarcodePrefix.Count > 0;
             }
         }

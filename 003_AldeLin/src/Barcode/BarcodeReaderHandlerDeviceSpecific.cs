@@ -7,8 +7,14 @@ namespace AldeLin.Barcode
 
 	#region BarcodeReaderHandlerDeviceSpecific
 
-	public class BarcodeReaderHandlerDeviceSpecific : BarcodeReaderHandlerDeviceBase
+	public class BarcodeReaderHandlerDeviceSpecific : BarcodeReaderHandlerDeviceBase, IBarcodeReaderHandler
 	{
+		/// <summary>
+		/// The device's reader can be tested; it has no configuration of its own.
+		/// </summary>
+		public bool IsTestable { get { return true; } }
+		public bool IsConfigurationChanged { get { return false; } }
+
 		/// <summary>
 		/// Static, so it is shared by all instances. Each constructor call replaces the type used
 		/// by every handler.
@@ -28,7 +34,7 @@ namespace AldeLin.Barcode
 
 		protected override BarcodeReaderAvailability CheckAvailabilityReal()
 		{
-			return BarcodeReaderAvailability.Available;
+			return BarcodeReaderAvailability.Yes;
 		}
 
 		protected override BarcodeReaderBase CreateReaderReal()

@@ -115,10 +115,10 @@ namespace AldeLin.Barcode
             {
                 _SerialPort = new SerialPort(_Settings.SerialSettings.PortName,
                                             _Settings.SerialSettings.BaudRate,
-                                            _Settings.SerialSettings.Parity,
+                                            (Parity)_Settings.SerialSettings.Parity,
                                             _Settings.SerialSettings.DataBits,
-                                            _Settings.SerialSettings.StopBits);
-                _SerialPort.Handshake = _Settings.SerialSettings.Handshake;
+                                            (StopBits)_Settings.SerialSettings.StopBits);
+                _SerialPort.Handshake = (Handshake)_Settings.SerialSettings.Handshake;
                 _SerialPort.DtrEnable = _Settings.SerialSettings.DtrEnable;
                 // A threshold of 1 raises DataReceived for every byte, so short scans are not held
                 // back waiting for more input.
@@ -144,11 +144,24 @@ namespace AldeLin.Barcode
         }
     }
 
-    public class BarcodeReaderHandlerSerial : BarcodeReaderHandlerDeviceBase, IBarcodeReaderHandlerWithPrefixPostfix
+    public class BarcodeReaderHandlerSerial : BarcodeReaderHandlerDeviceBase, IBarcodeReaderHandler, IBarcodeReaderHandlerWithPrefixPostfix
     {
+        public bool IsTestable
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// True while a confirmed configuration dialog has values not saved yet.
+        /// </summary>
+        public bool IsConfigurationChanged
+        {
+            get { return _ConfiguredSettings != null; }
+        }
+
         public override BarcodeReaderType Type
         {
-            get { return BarcodeReaderType.SerialPort; }
+            get { return BarcodeReaderType.Serial; }
         }
 
         public override string SettingsTitle
@@ -171,7 +184,7 @@ namespace AldeLin.Barcode
 
         protected override BarcodeReaderAvailability CheckAvailabilityReal()
         {
-            return BarcodeReaderAvailability.Available;
+            return BarcodeReaderAvailability.Yes;
         }
 
         public BarcodeReaderSettingsSerial Settings { get; private set; }
@@ -192,12 +205,12 @@ namespace AldeLin.Barcode
 
         public override BarcodeReaderDeinitializationBeforeConfig BarcodeReaderDeinitializationBeforeConfig
         {
-            get { return BarcodeReaderDeinitializationBeforeConfig.deinitializeModule; }
+            get { return BarcodeReaderDeinitializationBeforeConfig.Deinit; }
         }
 
         private BarcodeReaderSettingsSerial _ConfiguredSettings;
 
-        public override void LoadSettings(ISettingDBManager settingDb)
+        public override void LoadSettings(IAppDBManager settingDb)
         {
             Settings.BarcodePrefixSerial = settingDb.LoadSetting("SettingBarcodePrefix");
             Settings.BarcodePostfixSerial = settingDb.LoadSetting("SettingBarcodePostfix");
@@ -208,7 +221,7 @@ namespace AldeLin.Barcode
         /// Copies the pending values into the active settings, stores them, then drops the pending
         /// copy; it does nothing if no dialog was confirmed.
         /// </summary>
-        public override void SaveConfiguredSettings(ISettingDBManager settingDb)
+        public override void SaveConfiguredSettings(IAppDBManager settingDb)
         {
             if (_ConfiguredSettings == null)
                 return;
@@ -222,7 +235,7 @@ namespace AldeLin.Barcode
             _ConfiguredSettings = null;
         }
 
-        private static void SaveSettings(ISettingDBManager settingDb, BarcodeReaderSettingsSerial settings)
+        private static void SaveSettings(IAppDBManager settingDb, BarcodeReaderSettingsSerial settings)
         {
             settingDb.SaveSetting("SettingBarcodePrefix", settings.BarcodePrefixSerial);
             settingDb.SaveSetting("SettingBarcodePostfix", settings.BarcodePostfixSerial);
@@ -230,17 +243,17 @@ namespace AldeLin.Barcode
         }
 
 
-        protected override void ShowConfigurationDialogReal(object owner, Action<bool> onSettingsSet)
+        protected override void ShowConfigurationDialogReal(object owner, Action<bool> onSettingsSet, ActualSettings actualSettings, Action<int?, IProgressView, object> testClickedAction)
         {
             BarcodeConfigurationController barcodeConfigurationController;
             var barcodeConfigurationView = MNPlatform.Inst.ViewFactory.CreateBarcodeConfigurationView();
-            barcodeConfigurationController = new BarcodeConfigurationController(barcodeConfigurationView, true);
+            barcodeConfigurationController = new BarcodeConfigurationController(barcodeConfigurationView, true, SessionManager.Instance != null && SessionManager.Instance.ShortcutSettingsManager.ShortcutEnabled);
 
             // Returning false keeps the dialog open; the user must finish every configuration step
             // before OK is accepted.
             Func<MNRect, bool> okAction = delegate(MNRect rect)
             {
-                if (barcodeConfigurationController.BarcodeConfigStep != BarcodeConfigStep.Dummy)
+                if (barcodeConfigurationController.BarcodeConfigStep != BarcodeConfigStep.Finished)
                 {
                     
                     MNPlatform.Inst.MessageBoxHelper.ShowError(Strings.SETTINGS_BARCODE_CONFIG_NOT_FINISHED, null, barcodeConfigurationController);
@@ -259,12 +272,12 @@ namespace AldeLin.Barcode
 
             var buttons = new List<Utils.Modal.ModalDialogButton>();
 
-            buttons.Add(new Utils.Modal.ModalDialogButtonRound(Utils.Modal.ModalDialogButtonType.Ok, null, okAction));
+            buttons.Add(new Utils.Modal.ModalDialogButtonRound(Utils.Modal.ModalDialogButtonType.OK, null, okAction));
             buttons.Add(new Utils.Modal.ModalDialogButtonRound(Utils.Modal.ModalDialogButtonType.Cancel, delegate (MNRect rect) { onSettingsSet(false); }));
 
             MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(this, null, barcodeConfigurationController, buttons,
-                Utils.Modal.ModalDialogSize.Large,
-                Utils.Modal.ModalDialogStyle.SimpleColors);
+                Utils.Modal.ModalDialogSize.Normal,
+                Utils.Modal.ModalDialogStyle.Basic);
         }
 
 
@@ -285,7 +298,7 @@ namespace AldeLin.Barcode
         /// <summary>
         /// Setting both to null makes IsSettingsValid false until the scanner is configured again.
         /// </summary>
-        public void ClearPrefixPostFix(ISettingDBManager settingDb)
+        public void ClearPrefixPostFix(IAppDBManager settingDb)
         {
             Settings.BarcodePrefixSerial = null;
             Settings.BarcodePostfixSerial = null;

@@ -532,7 +532,7 @@ namespace AldeLin.Card
                 // and a horizontal bar, and the minus image (pic2) draws only the horizontal bar.
                 gr.FillRectangle(new SolidBrush(Color.Red), 0, 0, pic.Width, pic.Width);
                 gr.FillEllipse(new SolidBrush(
-                    GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.HEADER_BUTTON_TEXT)), (lineDim / 2), (lineDim / 2), edim - lineDim, edim - lineDim);
+                    GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarForeground)), (lineDim / 2), (lineDim / 2), edim - lineDim, edim - lineDim);
                 gr.DrawLine(new Pen(Color.White, lineDim), (edim / 2), pic.Height - 8 * scaleDiv + 1, (edim / 2), 8 * scaleDiv);
                 gr.DrawLine(new Pen(Color.White, lineDim), pic.Width - 8 * scaleDiv + 1, (edim / 2), 8 * scaleDiv, (edim / 2));
             }
@@ -542,7 +542,7 @@ namespace AldeLin.Card
             {
                 gr2.FillRectangle(new SolidBrush(Color.Red), 0, 0, pic2.Width, pic2.Width);
                 gr2.FillEllipse(new SolidBrush(
-                    GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.HEADER_BUTTON_TEXT)), (lineDim / 2), (lineDim / 2), edim - lineDim, edim - lineDim);
+                    GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarForeground)), (lineDim / 2), (lineDim / 2), edim - lineDim, edim - lineDim);
 
                 gr2.DrawLine(new Pen(Color.White, lineDim), pic2.Width - 8 * scaleDiv + 1, (edim / 2), 8 * scaleDiv, (edim / 2));
             }
@@ -880,7 +880,7 @@ namespace AldeLin.Card
 
             _List.Refresh();
 
-            if (focusScrollBehavior == BarcodeFocusScrollBehavior.ScrollIntoView)
+            if (focusScrollBehavior == BarcodeFocusScrollBehavior.ScrollToFocus)
             {
                 _List.EnsureVisible(index);
             }
@@ -944,7 +944,7 @@ namespace AldeLin.Card
                     RowTemplate shortcutRowTemplate = _RowTemplate.Clone();
 
                     shortcutRowTemplate.BackColor =
-                           GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.BACKGROUND);
+                           GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
 
                     standardRowTemplate.CellTemplates[0].ForeColor = MNColorToColorConverter.Convert(item.NameColor);
                     shortcutRowTemplate.CellTemplates[0].ForeColor = MNColorToColorConverter.Convert(item.NameColor);
@@ -1051,15 +1051,15 @@ namespace AldeLin.Card
                     valueCell.ForeColor = MNColorToColorConverter.Convert(item.ValueColor);
                     TextCell valueCellShortcut = (TextCell)shortcutRowTemplate.CellTemplates[CELL_TEMPLATE_ID_VALUE_FIELDNAME];
 
-                    valueCellShortcut.ForeColor = item.ValueColor.Type == MNColorType.PresentationText ? Color.White : MNColorToColorConverter.Convert(item.ValueColor);
+                    valueCellShortcut.ForeColor = item.ValueColor.Type == MNColorType.WindowForeground ? Color.White : MNColorToColorConverter.Convert(item.ValueColor);
 
                     // FILTERABLE Image
                     ImageCell filterImageCell = (ImageCell)standardRowTemplate.CellTemplates[CELL_TEMPLATE_ID_FILTER_FIELD];
-                    filterImageCell.Visible = item.IsFilter;
+                    filterImageCell.Visible = item.Field.IsFilter;
                     ImageCell filterImageCellShortcut = (ImageCell)shortcutRowTemplate.CellTemplates[CELL_TEMPLATE_ID_FILTER_FIELD];
-                    filterImageCellShortcut.Visible = item.IsFilter;
+                    filterImageCellShortcut.Visible = item.Field.IsFilter;
 
-                    shortcutRowTemplate.BackColor = GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.BACKGROUND);
+                    shortcutRowTemplate.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
 
 
                     _List.Templates.Add(standardRowTemplate);
@@ -1100,7 +1100,7 @@ namespace AldeLin.Card
             // action.
             resultList.AddRange(item.ExtraActions.Where(ex => ex.Id == "EXAC_ID_BARCODE"));
 
-            if (!item.IsFilter)
+            if (!item.Field.IsFilter)
             {
                 resultList.AddRange(item.ExtraActions.Where(ex => ex.Id != "EXAC_ID_BARCODE"));
             }
@@ -1110,7 +1110,7 @@ namespace AldeLin.Card
 
         public void SetRowModified(string fieldName, string visibleValue, string editableValue, bool modified)
         {
-            CardItemRow item = _Rows.Where(r => r.FieldName == fieldName).FirstOrDefault();
+            CardItemRow item = _Rows.Where(r => r.Field.Name == fieldName).FirstOrDefault();
             if (item == null)
             {
                 return;
@@ -1139,7 +1139,7 @@ namespace AldeLin.Card
 
         public void SetRow(string fieldName, string visibleValue, string editableValue)
         {
-            CardItemRow item = _Rows.Where(r => r.FieldName == fieldName).FirstOrDefault();
+            CardItemRow item = _Rows.Where(r => r.Field.Name == fieldName).FirstOrDefault();
             if (item == null)
             {
                 return;
@@ -1152,14 +1152,14 @@ namespace AldeLin.Card
 
         public void SetRowUpdateInProgress(string fieldName, bool inProgress)
         {
-            CardItemRow item = _Rows.Where(r => r.FieldName == fieldName).FirstOrDefault();
+            CardItemRow item = _Rows.Where(r => r.Field.Name == fieldName).FirstOrDefault();
             if (item == null)
             {
                 return;
             }
 
             int index = _Rows.IndexOf(item);
-            MNColor cellColor = new MNColor(MNColorType.Error);
+            MNColor cellColor = new MNColor(MNColorType.CardMandatoryCaption);
 
             // Only the template colours change here. The base colour returns to White rather than
             // to the colour SetRows gave the row.
@@ -1192,10 +1192,16 @@ namespace AldeLin.Card
             Action<CardItemRow, String, MNRect> extraActionClicked,
             Action<CardItemRow, bool> incDecClicked,
             Action<CardItemRow, bool> prevNextImageClicked,
+            Func<CardItemRow, bool> booleanActionClicked,
+            Action onLoaded,
+            Action<CardItemGroupRow> onGroupHeaderClicked,
+            Action refreshClicked,
             string barcodeImageId,
             string focusedBarcodeImageId,
-            bool isShortcutEnabled)
+            bool isShortcutEnabled,
+            AldeLin.Style.CardPageStyle pageStyle)
         {
+            SetOnLoadedDelegate(onLoaded);
             this._ItemClicked = itemClicked;
             this._ExtraActionClicked = extraActionClicked;
             this._IncDecClicked = incDecClicked;
@@ -1338,18 +1344,67 @@ namespace AldeLin.Card
 
         private void ApplyColors()
         {
-            _TextCellName.ForeColor = GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.LIST_TEXT);
-            _TextCellName.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.LIST_TEXT);
-            _TextCellNameFocused.ForeColor = GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.LIST_TEXT);
-            _TextCellNameFocused.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.LIST_TEXT);
+            _TextCellName.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
+            _TextCellName.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
+            _TextCellNameFocused.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
+            _TextCellNameFocused.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
             
             //List
-            _RowTemplateFocused.BackColor = GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.BUTTON);
+            _RowTemplateFocused.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
 
-            this.BackColor = GraphicsHelper.GetColor(AldeLin.Utils.ColorArea.BUTTON);
+            this.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
         }
 
         public void ScrollToItem(string fieldName)
+        {
+        }
+
+        /// <summary>
+        /// The card shows the rows of all its groups in one list, one group after the other.
+        /// </summary>
+        private CardItemGroupRowsContainer _Groups;
+
+        public void SetRows(CardItemGroupRowsContainer groups, bool deleteRows, bool workFlowInProgress)
+        {
+            _Groups = groups;
+            SetRows(groups.Groups.SelectMany(g => g.Rows).ToList(), deleteRows);
+        }
+
+        /// <summary>
+        /// Any change builds the rows again.
+        /// </summary>
+        public void ShowRowChanges(CardItemGroupRowAction? groupAction, Dictionary<string, List<CardItemGroupRowProperty>> groupRowChanges,
+            CardItemRowAction? rowAction, Dictionary<int, List<CardItemRowPropertyChangeInfo>> rowChanges)
+        {
+            SetRows(_Rows, false);
+        }
+
+        private int GetListIndex(int groupIndex, int rowIndex)
+        {
+            return _Groups.Groups.Take(groupIndex).Sum(g => g.Rows.Count) + rowIndex;
+        }
+
+        public MNRect GetBarcodeButtonRect(int groupIndex, int rowIndex)
+        {
+            return GetBarcodeButtonRect(GetListIndex(groupIndex, rowIndex));
+        }
+
+        public MNRect GetRowRect(int groupIndex, int rowIndex)
+        {
+            return GetRowRect(GetListIndex(groupIndex, rowIndex));
+        }
+
+        public void ScrollToItem(int groupIndex, int itemIndexInGroup, string fieldName)
+        {
+            _List.EnsureVisible(GetListIndex(groupIndex, itemIndexInGroup));
+        }
+
+        public void ScrollToGroup(int groupIndex)
+        {
+            _List.EnsureVisible(GetListIndex(groupIndex, 0));
+        }
+
+        public void ReInit(AldeLin.Style.CardPageStyle pageStyle)
         {
         }
 

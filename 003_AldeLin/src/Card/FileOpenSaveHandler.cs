@@ -27,7 +27,7 @@ namespace AldeLin.Card
             IsDialogVisible = true;
             using (var OpenDiag = new OpenFileDialog())
             {
-                if (fileType == OpenFileType.EXCEL)
+                if (fileType == OpenFileType.Excel)
                     OpenDiag.Filter = "excel (*.xls;*.xlsx)|*.xls;*.xlsx";
                 else if (fileType == OpenFileType.PDF)
                     OpenDiag.Filter = "pdf (*.pdf)|*.pdf";

@@ -153,27 +153,27 @@ namespace AldeLin.Card
 
         private void OnSmallButtonClicked(object sender, EventArgs e)
         {
-            _MenuButtonPressed(PictureSize.SMALL);
+            _MenuButtonPressed(PictureSize.Image_Small);
         }
 
         private void OnMediumButtonClicked(object sender, EventArgs e)
         {
-            _MenuButtonPressed(PictureSize.MEDIUM);
+            _MenuButtonPressed(PictureSize.Image_Medium);
         }
 
         private void OnLargeButtonClicked(object sender, EventArgs e)
         {
-            _MenuButtonPressed(PictureSize.LARGE);
+            _MenuButtonPressed(PictureSize.Image_Large);
         }
 
         private void OnOriginalButtonClicked(object sender, EventArgs e)
         {
-            _MenuButtonPressed(PictureSize.ORIGINAL);
+            _MenuButtonPressed(PictureSize.Image_Original);
         }
 
         private void ApplyColors()
         {
-            BackColor = Utils.GraphicsHelper.GetColor(Utils.ColorArea.WONormal);
+            BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
         }
 
         /// <summary>

@@ -227,7 +227,7 @@ namespace AldeLin.Controls
             UIButton button = new UIButton();
 
             button.BackColor = Color.Transparent;
-            button.ForeColor = GraphicsHelper.GetColor(ColorArea.FormNormalText);
+            button.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
             button.BackgroundImageLayout = ImageLayout.Stretch; 
 
             // The font size grows with the scale factor. Example: scale 2 gives 14 points.
@@ -427,7 +427,7 @@ namespace AldeLin.Controls
 
         private void ApplyColors()
         {
-            this._ToolbarPanel.BackColor = GraphicsHelper.GetColor(ColorArea.Form);
+            this._ToolbarPanel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
         }
 
         #endregion

@@ -200,8 +200,8 @@ namespace AldeLin.Controls
 
         public void ApplyColors()
         {
-            _UiElementPanelControl.BackColor = GraphicsHelper.GetColor( ColorArea.Masterhead );
-            _TitleLabel.ForeColor = GraphicsHelper.GetColor( ColorArea.Normal );
+            _UiElementPanelControl.BackColor = GraphicsHelper.GetColor( AldeLin.ViewModelController.MNColorType.TitleToolbarBackground );
+            _TitleLabel.ForeColor = GraphicsHelper.GetColor( AldeLin.ViewModelController.MNColorType.WindowForeground );
 
             // Whole multiples only: integer division turns a 240 px wide screen into 1 and 480
             // into 2, while 320 also gives 1. A Scale above 1 overrides the width-based value.
@@ -221,8 +221,8 @@ namespace AldeLin.Controls
                 graph.FillRectangle( new System.Drawing.SolidBrush( System.Drawing.Color.Fuchsia ), 0, 0, bitmap.Width, bitmap.Width );
                 // These two diagonals, inset by lineMargin from each corner, form the X in the
                 // theme's Normal colour.
-                graph.DrawLine( new System.Drawing.Pen( GraphicsHelper.GetColor( ColorArea.Normal ), lineMargin ), bitmap.Width - lineMargin, bitmap.Width - lineMargin, lineMargin, lineMargin );
-                graph.DrawLine( new System.Drawing.Pen( GraphicsHelper.GetColor( ColorArea.Normal ), lineMargin ), bitmap.Width - lineMargin, lineMargin, lineMargin, bitmap.Width - lineMargin );
+                graph.DrawLine( new System.Drawing.Pen( GraphicsHelper.GetColor( AldeLin.ViewModelController.MNColorType.WindowForeground ), lineMargin ), bitmap.Width - lineMargin, bitmap.Width - lineMargin, lineMargin, lineMargin );
+                graph.DrawLine( new System.Drawing.Pen( GraphicsHelper.GetColor( AldeLin.ViewModelController.MNColorType.WindowForeground ), lineMargin ), bitmap.Width - lineMargin, lineMargin, lineMargin, bitmap.Width - lineMargin );
             }
             // The Invalidate, InvalidateContent and Refresh calls below repaint the new image at
             // once. This matters when ApplyColors is called again after the control is built.

@@ -110,7 +110,7 @@ namespace AldeLin.Database
         {
             bool nullOrDefaultValue;
             // The null-or-default flag is not used when inserting.
-            newRow.SetValue(index, CardDBManagerBaseMS.GetField(value, BindFieldType.Local, out nullOrDefaultValue));
+            newRow.SetValue(index, CardDBManagerBaseMS.GetField(value, BindFieldType.NoFiltering, out nullOrDefaultValue));
         }
 
         /// <summary>

@@ -236,7 +236,7 @@ namespace AldeLin.Database
 				Field field = page.Fields[i];
 				if (SQLScriptGeneratorBase.IsColumnField(field))
 				{
-					BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, dataItem.Values[i])), cmd, BindFieldType.Insert);
+					BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, dataItem.Values[i])), cmd, BindFieldType.NoFiltering);
 				}
 			}
 
@@ -325,7 +325,7 @@ namespace AldeLin.Database
 					// Binding order must follow the column order of the generated UPDATE script.
 					if (forKeyFieldsAlso || !field.IsKeyField)
 					{
-						BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, dataItem.Values[i])), cmd, BindFieldType.Insert);
+						BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, dataItem.Values[i])), cmd, BindFieldType.NoFiltering);
 					}
 				}
 			}
@@ -397,7 +397,7 @@ namespace AldeLin.Database
 			if (bindableValue.Value.IsNull)
 			{
 				// In case of update where the NULL value should be converted to string empty value only for code or text
-				if (BindFieldType.Update == type && (bindableValue.Field.IsText || bindableValue.Field.IsCode))
+				if (BindFieldType.KeysFiltering == type && (bindableValue.Field.IsText || bindableValue.Field.IsCode))
 				{
 					addNeeded = false;
 					return null;
@@ -408,7 +408,7 @@ namespace AldeLin.Database
 
 			// Filter binding lets the formatters produce search strings instead of plain stored
 			// values.
-			bool forFilter = type == BindFieldType.Filter;
+			bool forFilter = type == BindFieldType.Filtering;
 
 			if (bindableValue.Field.IsOption)
 			{
@@ -556,7 +556,7 @@ namespace AldeLin.Database
 		public Data GetData(Page page, OfflineCardId minCardId, int limit)
 		{
 			var ret = new Data();
-			var sql = SQLScriptGenerator.Instance.GenerateSelectByByMinCardIdSql(page, limit, _AldeLinInstanceId, _DbTypePostFix);
+			var sql = SQLScriptGenerator.Instance.GenerateSelectByMinCardIdSql(page, limit, _AldeLinInstanceId, _DbTypePostFix);
 			using (var cmd = GetCommand(sql))
 			{
 				BindCardId(minCardId, cmd);
@@ -624,7 +624,7 @@ namespace AldeLin.Database
 			for (int i = 0; i < boundFilters.Count; i++)
 			{
 				// the values has to be binded in the position of column as they appeared in the sql query
-				BindField(boundFilters[i], lastColIdIndices, cmd, BindFieldType.Filter);
+				BindField(boundFilters[i], lastColIdIndices, cmd, BindFieldType.Filtering);
 			}			
 		}
 
@@ -838,8 +838,10 @@ namespace AldeLin.Database
         /// <param name="cardId"></param>
         /// <param name="key"></param>
         /// <param name="modifications"></param>
-        public void UpdateCardWithoutReturn(Page page, OfflineCardId cardId, string key, IEnumerable<ChangeLogModifiedValue> modifications)
+        public void UpdateCardWithoutReturn(Page page, OfflineCardId cardId, string key, ulong? rowVersion, IEnumerable<ChangeLogModifiedValue> modifications)
 		{
+            // The card tables of this platform keep no row version, so rowVersion is not stored
+            // here or in the key updates below.
             UpdateCardWithoutReturn(page, cardId, key, true, modifications);
 		}
 
@@ -869,7 +871,7 @@ namespace AldeLin.Database
             }
 
             // Generating sql statement
-            var sql = SQLScriptGenerator.Instance.GenerateCardUpdateSql(page, CardDbManagerHelper.ConvertModificationsToFilter(modifications), updateKey, _AldeLinInstanceId, _DbTypePostFix);
+            var sql = SQLScriptGenerator.Instance.GenerateCardUpdateSql(page, CardDbManagerHelper.ConvertModificationsToFieldAndValue(page, modifications), updateKey, false, _AldeLinInstanceId, _DbTypePostFix);
             using (var cmd = GetCommand(sql))
             {
                 // bind values
@@ -896,7 +898,7 @@ namespace AldeLin.Database
 		/// <param name="key"></param>
 		/// <param name="keyCriterias"></param>
 		/// <param name="checkCardExisting"></param>
-		public void UpdateKeysToCard(Page page, OfflineCardId cardId, string key, IList<FilterCriteria> keyCriterias, bool checkCardExisting)
+		public void UpdateKeysToCard(Page page, OfflineCardId cardId, string key, ulong? rowVersion, IList<FilterCriteria> keyCriterias, bool checkCardExisting)
 		{
 			// Checks the card existing constraint
 			if (checkCardExisting)
@@ -913,7 +915,7 @@ namespace AldeLin.Database
 			}
 
 			// Generating sql statement
-			var sql = SQLScriptGenerator.Instance.GenerateUpdateSqlForKeys(page, _AldeLinInstanceId, _DbTypePostFix);
+			var sql = SQLScriptGenerator.Instance.GenerateUpdateSqlForKeys(page, false, _AldeLinInstanceId, _DbTypePostFix);
 			using (var cmd = GetCommand(sql))
 			{
 				// bind values
@@ -934,7 +936,7 @@ namespace AldeLin.Database
 		/// <param name="page"></param>
 		/// <param name="cardId"></param>
 		/// <param name="key"></param>
-		public void UpdateKeyToCard(Page page, OfflineCardId cardId, string key)
+		public void UpdateKeyToCard(Page page, OfflineCardId cardId, string key, ulong? rowVersion)
 		{
 			// Generating sql statement
 			var sql = SQLScriptGenerator.Instance.GenerateUpdateSqlForKeyByPageAndCardId(page, _AldeLinInstanceId, _DbTypePostFix);
@@ -955,7 +957,7 @@ namespace AldeLin.Database
 		/// <param name="page"></param>
 		/// <param name="key"></param>
 		/// <param name="oldKeyWithoutVersion"></param>
-		public bool UpdateKeyToCard(Page page, string key, string oldKeyWithoutVersion)
+		public bool UpdateKeyToCard(Page page, string key, ulong? rowVersion, string oldKeyWithoutVersion)
 		{
 			// Generating sql statement
 			var sql = SQLScriptGenerator.Instance.GenerateUpdateSqlForKey(page, _AldeLinInstanceId, _DbTypePostFix);
@@ -1070,6 +1072,35 @@ namespace AldeLin.Database
 			{
 				BindDeletionKeys(page, keyFilters, cmd);
 				cmd.ExecuteNonQuery();
+			}
+		}
+
+		public void DeleteCard(Page page, OfflineCardId cardId)
+		{
+			var sql = SQLScriptGenerator.Instance.GenerateDeleteByCardIdSql(page, _AldeLinInstanceId, _DbTypePostFix);
+			using (var cmd = GetCommand(sql))
+			{
+				BindCardId(cardId, cmd);
+				cmd.ExecuteNonQuery();
+			}
+		}
+
+		public Data GetDataMarkedForDelete(Page page)
+		{
+			var sql = SQLScriptGenerator.Instance.GenerateSelectMarkedForDelete(page, _AldeLinInstanceId, _DbTypePostFix);
+			using (var cmd = GetCommand(sql))
+			{
+				return ReadDataItems(page, cmd);
+			}
+		}
+
+		public Data GetDataByKeys(Page page, DataItem dataItem)
+		{
+			var sql = SQLScriptGenerator.Instance.GenerateSelectByKeysSql(page, dataItem, _AldeLinInstanceId, _DbTypePostFix);
+			using (var cmd = GetCommand(sql))
+			{
+				BindDataItemKeys(page, dataItem, cmd);
+				return ReadDataItems(page, cmd);
 			}
 		}
 
@@ -1212,11 +1243,11 @@ namespace AldeLin.Database
 					// parameter of the insert script is present.
 					if (fc == null)
 					{
-						BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, null)), cmd, BindFieldType.Insert);
+						BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, null)), cmd, BindFieldType.NoFiltering);
 					}
 					else
 					{
-						BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, fc.NewValue)), cmd, BindFieldType.Insert);
+						BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, fc.NewValue)), cmd, BindFieldType.NoFiltering);
 					}
 				}
 			}
@@ -1235,7 +1266,7 @@ namespace AldeLin.Database
 				// SET list built from the same modifications.
 				if (SQLScriptGeneratorBase.IsColumnField(field))
 				{
-					BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, fc.NewValue)), cmd, BindFieldType.Insert);
+					BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, fc.NewValue)), cmd, BindFieldType.NoFiltering);
 				}
 			}
 		}
@@ -1246,16 +1277,16 @@ namespace AldeLin.Database
 			foreach (FilterCriteria criteria in keyCriterias)
 			{
 				Field field = page.GetFieldByName(criteria.Field.Name);
-				BindField(new BindableValue(field, criteria.FieldValue), cmd, BindFieldType.Insert);
+				BindField(new BindableValue(field, criteria.FieldValue), cmd, BindFieldType.NoFiltering);
 			}
 		}
 
 		private static void BindKeys(Page page, IEnumerable<ChangeLogModifiedValue> modifications, ISQLCommand cmd)
 		{
-			foreach (Field field in page.GetKeyFields())
+			foreach (Field field in page.KeyFields)
 			{
 				ChangeLogModifiedValue fc = modifications.First(mod => mod.FieldName == field.Name);
-				BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, fc.NewValue)), cmd, BindFieldType.Insert);
+				BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, fc.NewValue)), cmd, BindFieldType.NoFiltering);
 			}
 		}
 
@@ -1266,7 +1297,7 @@ namespace AldeLin.Database
 			for (int i = 0; i < boundFilters.Count; i++)
 			{
 				// the values has to be binded in the position of column as they appeared in the sql query
-				BindField(boundFilters[i], 1, cmd, BindFieldType.Insert);
+				BindField(boundFilters[i], 1, cmd, BindFieldType.NoFiltering);
 			}
 		}
 
@@ -1277,7 +1308,7 @@ namespace AldeLin.Database
 				Field field = page.Fields[i];
 				if (field.IsKeyField)
 				{
-					BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, keyValues[i])), cmd, BindFieldType.Insert);
+					BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, keyValues[i])), cmd, BindFieldType.NoFiltering);
 				}
 			}
 		}
@@ -1291,7 +1322,7 @@ namespace AldeLin.Database
 				{
 					// Update binding is used so that a null text or code key adds no parameter,
 					// which must match the SQL built from the same data item.
-					BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, dataItem.Values[i])), cmd, BindFieldType.Update);
+					BindField(new BindableValue(field, FieldValueFactory.CreateWithRealValue(field, dataItem.Values[i])), cmd, BindFieldType.KeysFiltering);
 				}
 			}
 		}

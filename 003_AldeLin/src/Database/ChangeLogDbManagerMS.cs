@@ -6,6 +6,7 @@ using AldeLin.Model.Configuration;
 using AldeLin.Model;
 using AldeLin.Utils;
 using AldeLin.Offline;
+using AldeLin.GPSTracking;
 
 namespace AldeLin.Database
 {
@@ -181,6 +182,32 @@ namespace AldeLin.Database
 		public const string UPDATE_SQL_LAST_CHANGELOG_ID = "UPDATE {0} SET Id = {1}";
 		public const string INSERT_SQL_LAST_CHANGELOG_ID = "INSERT INTO {0} (Id) SELECT ISNULL(MAX(Id), 0), FROM [{1}]";
 
+		private const string CREATE_SQL_LIST_REFRESH_FILTER =
+			@"CREATE TABLE {0} 
+			(
+			ChangeLogId INT NOT NULL,
+			FieldName NVARCHAR(75) NOT NULL,
+			IsPredefined BIT NOT NULL,
+			Value NTEXT NOT NULL,
+			SearchType INT NOT NULL,
+			FilterType INT NOT NULL
+			);";
+
+		private const string INSERT_SQL_LIST_REFRESH_FILTER =
+			"INSERT INTO {0} (ChangeLogId, FieldName, IsPredefined, Value, SearchType, FilterType) VALUES (@ChangeLogId, @FieldName, @IsPredefined, @Value, @SearchType, @FilterType)";
+
+		private const string UPDATE_SQL_LIST_REFRESH_FILTER =
+			"UPDATE {0} SET Value = @Value WHERE ChangeLogId = @ChangeLogId AND FieldName = @FieldName";
+
+		private const string SELECT_SQL_LIST_REFRESH_FILTER = "SELECT * FROM {0}";
+
+		/// <summary>
+		/// The columns added after the create script: the child hierarchy, the GPS position, the
+		/// RFID group and the on-close flag, written after the row is inserted.
+		/// </summary>
+		private const string UPDATE_SQL_CHANGE_LOG_ADDED_COLUMNS =
+			"UPDATE {0} SET ChildHierarchyId = @ChildHierarchyId, GPSLongitude = @GPSLongitude, GPSLatitude = @GPSLatitude, GPSAccuracy = @GPSAccuracy, GPSDateTime = @GPSDateTime, RFIDGroupId = @RFIDGroupId, RFIDGroupType = @RFIDGroupType, IsInitiatedByOnClose = @IsInitiatedByOnClose WHERE Id = @Id";
+
 		private const string CREATE_SQL_LAST_CHANGELOG_ID =
 			@"CREATE TABLE {0} 
 			(
@@ -205,6 +232,7 @@ namespace AldeLin.Database
                 string.Format(ADD_PAGE_NAME_CARD_ID_INDEX_TO_CHANGE_LOG_SQL, tableName, readOnlyTableName),
                 string.Format(ADD_PARENT_PAGE_NAME_CARD_ID_INDEX_TO_CHANGE_LOG_SQL, tableName, readOnlyTableName),
 				string.Format(CREATE_SQL_MODIFIED_VALUE, BuildTableName("ChangeLogModifiedValue", dbTypePostFix)),
+				string.Format(CREATE_SQL_LIST_REFRESH_FILTER, BuildTableName("ChangeLogListRefreshFilter", dbTypePostFix)),
 				string.Format(CREATE_SQL_LAST_CHANGELOG_ID, BuildTableName("LastChangeLogAndHierarchyId", dbTypePostFix))
 			};
 		}
@@ -215,6 +243,7 @@ namespace AldeLin.Database
 				BuildTableName("ChangeLogParentHierarchy", dbTypePostFix),
 				BuildTableName("ChangeLog", dbTypePostFix),
 				BuildTableName("ChangeLogModifiedValue", dbTypePostFix),
+				BuildTableName("ChangeLogListRefreshFilter", dbTypePostFix),
 				BuildTableName("LastChangeLogAndHierarchyId", dbTypePostFix)
 			};
 		}
@@ -228,6 +257,7 @@ namespace AldeLin.Database
                     "ChangeLogParentHierarchy",
                     "ChangeLog",
                     "ChangeLogModifiedValue",
+                    "ChangeLogListRefreshFilter",
                     "LastChangeLogAndHierarchyId"
                 };
             }
@@ -239,6 +269,8 @@ namespace AldeLin.Database
 		protected string TableNameHierarchy { get { return BuildTableName("ChangeLogParentHierarchy"); } }
 
 		protected string TableNameModifiedValue { get { return BuildTableName("ChangeLogModifiedValue"); } }
+
+		protected string TableNameListRefreshFilter { get { return BuildTableName("ChangeLogListRefreshFilter"); } }
 
 		private readonly ChangeLogDbManagerHelper _Helper;
 
@@ -352,22 +384,66 @@ namespace AldeLin.Database
             // Not needed in MS
         }
 
-        public void CreateCard(Page page, OfflineCardId cardId, IList<ChangeLogModifiedValue> modifications, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, Guid? groupId)
+        /// <summary>
+        /// Adds a column the create script does not have, unless an earlier run added it already.
+        /// </summary>
+        private bool AddColumnToChangeLog(string column, string type)
         {
-            _Helper.CreateCard(page, cardId, modifications, hierarchyItem, creationTime, uploadNeeded, key, groupId);
+            DatabaseHelperMS dbHelper = CreateDatabaseHelper(_Connection);
+            if (dbHelper.CheckColumnExists(BuildTableName("ChangeLog", _DbTypePostFix, false), column))
+            {
+                return false;
+            }
+            dbHelper.RunSql(string.Format("ALTER TABLE {0} ADD {1} {2}", TableNameChangeLog, column, type));
+            return true;
         }
 
-        public void UpdateCard(Page page, OfflineCardId cardId, IList<ChangeLogModifiedValue> modifications, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, Guid? groupId)
+        public void AddChildHierachyIdToChangeLog()
         {
-            _Helper.UpdateCard(page, cardId, modifications, hierarchyItem, creationTime, uploadNeeded, key, groupId);
+            AddColumnToChangeLog("ChildHierarchyId", "INT NULL");
         }
 
-        public void DeleteCard(Page page, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, Guid? groupId)
+        public void AddGPSTrackingToChangeLog()
         {
-            _Helper.DeleteCard(page, cardId, hierarchyItem, creationTime, uploadNeeded, key, groupId);
+            AddColumnToChangeLog("GPSLongitude", "NVARCHAR(50) NULL");
+            AddColumnToChangeLog("GPSLatitude", "NVARCHAR(50) NULL");
+            AddColumnToChangeLog("GPSAccuracy", "NVARCHAR(50) NULL");
+            AddColumnToChangeLog("GPSDateTime", "DATETIME NULL");
         }
 
-		int IChangeLogDbManagerHelper.InsertChangeLog(int? changeLogId, OfflineCardId cardId, string pageName, CLStatus status, CLType type, string errorText, CLErrorType errorType, int hierarchyId, DateTime creationTime, bool uploadNeeded, string key, ulong modifiedTime, string firstLine, string secondLine, Guid? groupId, string parentKey, OfflineCardId parentCardId, string parentPageName)
+        public bool AddRFIDGroupIdToChangeLog()
+        {
+            return AddColumnToChangeLog("RFIDGroupId", "NVARCHAR(50) NULL");
+        }
+
+        public bool AddRFIDGroupTypeToChangeLog()
+        {
+            return AddColumnToChangeLog("RFIDGroupType", "INT NULL");
+        }
+
+        public bool AddIsInitiatedByOnCloseToChangeLog()
+        {
+            return AddColumnToChangeLog("IsInitiatedByOnClose", "BIT NOT NULL DEFAULT 0");
+        }
+
+        public void CreateCard(Page page, OfflineCardId cardId, IList<ChangeLogModifiedValue> modifications, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, Guid? groupId, RFIDGroupInfo rfidGroupInfo, bool isInitiatedByOnClose)
+        {
+            _Helper.CreateCard(page, cardId, modifications, hierarchyItem, creationTime, uploadNeeded, key, groupId, rfidGroupInfo, isInitiatedByOnClose);
+        }
+
+        public void UpdateCard(Page page, OfflineCardId cardId, IList<ChangeLogModifiedValue> modifications, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, Guid? groupId, RFIDGroupInfo rfidGroupInfo, bool isInitiatedByOnClose)
+        {
+            _Helper.UpdateCard(page, cardId, modifications, hierarchyItem, creationTime, uploadNeeded, key, groupId, rfidGroupInfo, isInitiatedByOnClose);
+        }
+
+        public void DeleteCard(Page page, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, Guid? groupId, RFIDGroupInfo rfidGroupInfo, bool isInitiatedByOnClose)
+        {
+            _Helper.DeleteCard(page, cardId, hierarchyItem, creationTime, uploadNeeded, key, groupId, rfidGroupInfo, isInitiatedByOnClose);
+        }
+
+		int IChangeLogDbManagerHelper.InsertChangeLog(int? changeLogId, OfflineCardId cardId, string pageName, CLStatus status, CLType type, string errorText, CLErrorType errorType, int hierarchyId,
+			int childHierarchyId, DateTime creationTime, bool uploadNeeded, string key, ulong modifiedTime, string firstLine, string secondLine, Guid? groupId, string parentKey, OfflineCardId parentCardId, string parentPageName,
+			GPSTrackingPosition gps, RFIDGroupInfo rfidGroupInfo, bool isInitiatedByOnClose)
 		{
 			// A null id draws the next one from the counter table; a given id is inserted as is.
 			if (changeLogId == null)
@@ -380,6 +456,21 @@ namespace AldeLin.Database
 			{
                 BindChangeLogInsert(changeLogId.Value, cardId, pageName, type, status, errorText, errorType, hierarchyId, creationTime, uploadNeeded, key, firstLine, secondLine, groupId, parentKey, parentCardId, parentPageName, cmd);
 
+				cmd.ExecuteNonQuery();
+			}
+
+			using (ISQLCommand cmd = GetCommand(String.Format(UPDATE_SQL_CHANGE_LOG_ADDED_COLUMNS, TableNameChangeLog)))
+			{
+				BindId(changeLogId.Value, cmd);
+				// Like the hierarchy id, a negative child hierarchy id is written as NULL.
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("ChildHierarchyId"), childHierarchyId < 0 ? (object)DBNull.Value : childHierarchyId);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("GPSLongitude"), gps != null ? (object)gps.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) : DBNull.Value);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("GPSLatitude"), gps != null ? (object)gps.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) : DBNull.Value);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("GPSAccuracy"), gps != null ? (object)gps.Accuracy.ToString(System.Globalization.CultureInfo.InvariantCulture) : DBNull.Value);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("GPSDateTime"), gps != null ? (object)gps.Time : DBNull.Value);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("RFIDGroupId"), rfidGroupInfo != null ? (object)rfidGroupInfo.Id.ToString() : DBNull.Value);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("RFIDGroupType"), rfidGroupInfo != null ? (object)(int)rfidGroupInfo.Type : DBNull.Value);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("IsInitiatedByOnClose"), isInitiatedByOnClose);
 				cmd.ExecuteNonQuery();
 			}
 
@@ -478,15 +569,15 @@ namespace AldeLin.Database
 			return changeLogItems;
 		}
 
-		public IList<KeyValuePair<ChangeLogItem, ChangeLogHierarchyItem>> GetChangeLogItemsWithHierarchy(ulong modifiedTime, bool newerThanModifiedTime)
+		public IList<ChangeLogItemWithHierarchies> GetChangeLogItemsWithHierarchies(ulong modifiedTime, bool newerThanModifiedTime)
 		{
-			return _Helper.GetChangeLogItemsWithHierarchy(modifiedTime, newerThanModifiedTime);
+			return _Helper.GetChangeLogItemsWithHierarchies(modifiedTime, newerThanModifiedTime);
 		}
 
-		public IList<KeyValuePair<ChangeLogItem, ChangeLogHierarchyItem>> GetChangeLogItemsWithHierarchy(UploadNeededType uploadNeededType)
+		public IList<ChangeLogItemWithHierarchies> GetChangeLogItemsWithHierarchies(UploadNeededType uploadNeededType)
 		{
 			IList<ChangeLogItem> changeLogItems = GetChangeLogItems(uploadNeededType, false);
-			return _Helper.GetChangeLogItemsWithHierarchy(changeLogItems, false);
+			return _Helper.GetChangeLogItemsWithHierarchies(changeLogItems, false);
 		}
 
 		public ChangeLogItem GetChangeLogItem(int changeLogId, bool withModifiedValues)
@@ -581,21 +672,21 @@ namespace AldeLin.Database
 			if (uploadNeededType != UploadNeededType.All)
 			{
 				suffix.AppendFormat(" AND {0} =", "UploadNeeded");
-				if (uploadNeededType == UploadNeededType.MobilePushOnly || uploadNeededType == UploadNeededType.MobilePushAndMobileJobQueuePushOnly || uploadNeededType == UploadNeededType.ErrorOrWarningMobilePushOnly)
+				if (uploadNeededType == UploadNeededType.UploadedNeededPendingOnly || uploadNeededType == UploadNeededType.UploadedNeeded || uploadNeededType == UploadNeededType.UploadedNeededErrorOrWarning)
 				{
 					suffix.Append("1");
 				}
-				else if (uploadNeededType == UploadNeededType.InternalOnly)
+				else if (uploadNeededType == UploadNeededType.NotUploadNeeded)
 				{
 					suffix.Append("0");
 				}
 			}
 
-			if (uploadNeededType == UploadNeededType.MobilePushOnly)
+			if (uploadNeededType == UploadNeededType.UploadedNeededPendingOnly)
 			{
 				suffix.Append(ChangeLogDbManagerHelper.GetPendingOfflineChangesWhere());
 			}
-			else if (uploadNeededType == UploadNeededType.ErrorOrWarningMobilePushOnly)
+			else if (uploadNeededType == UploadNeededType.UploadedNeededErrorOrWarning)
 			{
 				suffix.Append(ChangeLogDbManagerHelper.GetErrorOrWarningOfflineChangesWhere());
 			}
@@ -767,24 +858,92 @@ namespace AldeLin.Database
             }
         }
 
-        public void CallFunction(Page page, Field field, string caption, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, IList<KeyValuePair<ChangeLogModifiedValue, bool>> modifications, DateTime creationTime, bool uploadNeeded, string key, Guid? groupId, CLType type)
+        public void CallFunction(Page page, Field field, string caption, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, ChangeLogHierarchyItem childHierarchyItem, IList<KeyValuePair<ChangeLogModifiedValue, bool>> modifications, DateTime creationTime, bool uploadNeeded, string key, Guid? groupId, CLType type, GPSTrackingPosition gps, RFIDGroupInfo rfidGroupInfo, bool isInitiatedByOnClose)
         {
-            _Helper.CallFunction(page, field, caption, cardId, hierarchyItem, modifications, creationTime, uploadNeeded, key, groupId, type);
+            _Helper.CallFunction(page, field, caption, cardId, hierarchyItem, childHierarchyItem, modifications, creationTime, uploadNeeded, key, groupId, type, gps, rfidGroupInfo, isInitiatedByOnClose);
         }
 
-        public int UploadBlob(Page page, Field field, string caption, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, IList<ChangeLogModifiedValue> modifications, Guid? groupId)
+        public int UploadBlob(Page page, Field field, string caption, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, IList<ChangeLogModifiedValue> modifications, Guid? groupId, GPSTrackingPosition gps, RFIDGroupInfo rfidGroupInfo)
 		{
-            return HandleBlob(page, field, caption, cardId, hierarchyItem, false, creationTime, uploadNeeded, key, modifications, groupId);
+            return HandleBlob(page, field, caption, cardId, hierarchyItem, false, creationTime, uploadNeeded, key, modifications, groupId, gps, rfidGroupInfo);
 		}
 
-		public int DeleteBlob(Page page, Field field, string caption, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, IList<ChangeLogModifiedValue> modifications, Guid? groupId)
+		public int DeleteBlob(Page page, Field field, string caption, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, bool uploadNeeded, string key, IList<ChangeLogModifiedValue> modifications, Guid? groupId, GPSTrackingPosition gps, RFIDGroupInfo rfidGroupInfo)
 		{
-			return HandleBlob(page, field, caption, cardId, hierarchyItem, true,creationTime, uploadNeeded, key, modifications, groupId);
+			return HandleBlob(page, field, caption, cardId, hierarchyItem, true,creationTime, uploadNeeded, key, modifications, groupId, gps, rfidGroupInfo);
 		}
 
-		public int HandleBlob(Page page, Field field, string caption, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, bool delete, DateTime creationTime, bool uploadNeeded, string key, IList<ChangeLogModifiedValue> modifications, Guid? groupId)
+		public int HandleBlob(Page page, Field field, string caption, OfflineCardId cardId, ChangeLogHierarchyItem hierarchyItem, bool delete, DateTime creationTime, bool uploadNeeded, string key, IList<ChangeLogModifiedValue> modifications, Guid? groupId, GPSTrackingPosition gps, RFIDGroupInfo rfidGroupInfo)
 		{
-			return _Helper.HandleBlob(page, field, caption, cardId, hierarchyItem, delete, creationTime, uploadNeeded, key, modifications, groupId);
+			return _Helper.HandleBlob(page, field, caption, cardId, hierarchyItem, delete, creationTime, uploadNeeded, key, modifications, groupId, gps, rfidGroupInfo);
+		}
+
+		public void RefreshList(Page page, IList<FilterCriteria> predefinedFilters, IList<FilterCriteria> configuredFilters, Page initiatorCardPage, OfflineCardId initiatorCardId, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, Guid? groupId, RFIDGroupInfo rfidGroupInfo, bool isInitiatedByOnClose)
+		{
+			_Helper.RefreshList(page, predefinedFilters, configuredFilters, initiatorCardPage, initiatorCardId, hierarchyItem, creationTime, groupId, rfidGroupInfo, isInitiatedByOnClose);
+		}
+
+		public void RefreshCard(Page page, OfflineCardId cardId, Page initiatorCardPage, OfflineCardId initiatorCardId, ChangeLogHierarchyItem hierarchyItem, DateTime creationTime, Guid? groupId, RFIDGroupInfo rfidGroupInfo, bool isInitiatedByOnClose)
+		{
+			_Helper.RefreshCard(page, cardId, initiatorCardPage, initiatorCardId, hierarchyItem, creationTime, groupId, rfidGroupInfo, isInitiatedByOnClose);
+		}
+
+		public void UpdateListRefreshFilter(int changeLogId, FilterCriteria filter)
+		{
+			_Helper.UpdateListRefreshFilter(changeLogId, filter);
+		}
+
+		void IChangeLogDbManagerHelper.InsertListRefreshFilter(int changeLogId, string fieldName, bool isPredefined, string value, int searchType, int filterType)
+		{
+			using (ISQLCommand cmd = GetCommand(String.Format(INSERT_SQL_LIST_REFRESH_FILTER, TableNameListRefreshFilter)))
+			{
+				BindChangeLogId(changeLogId, cmd);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("FieldName"), fieldName);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("IsPredefined"), isPredefined);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("Value"), value);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("SearchType"), searchType);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("FilterType"), filterType);
+				cmd.ExecuteNonQuery();
+			}
+		}
+
+		void IChangeLogDbManagerHelper.UpdateListRefreshFilter(int changeLogId, string fieldName, string value)
+		{
+			using (ISQLCommand cmd = GetCommand(String.Format(UPDATE_SQL_LIST_REFRESH_FILTER, TableNameListRefreshFilter)))
+			{
+				BindChangeLogId(changeLogId, cmd);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("FieldName"), fieldName);
+				cmd.AddParameter(SQLScriptGenerator.Instance.GetColumnId("Value"), value);
+				cmd.ExecuteNonQuery();
+			}
+		}
+
+		/// <summary>
+		/// All stored filters, split by their IsPredefined flag; both lists are empty without rows.
+		/// </summary>
+		void IChangeLogDbManagerHelper.GetListRefreshFilters(out IList<ChangeLogListRefreshFilter> predefinedFilters, out IList<ChangeLogListRefreshFilter> configuredFilters)
+		{
+			predefinedFilters = new List<ChangeLogListRefreshFilter>();
+			configuredFilters = new List<ChangeLogListRefreshFilter>();
+			using (ISQLCommand cmd = GetCommand(String.Format(SELECT_SQL_LIST_REFRESH_FILTER, TableNameListRefreshFilter)))
+			{
+				using (ISQLDataReader reader = cmd.ExecuteReader())
+				{
+					while (reader.Read())
+					{
+						var filter = new ChangeLogListRefreshFilter
+						{
+							ChangeLogItemId = (int)reader["ChangeLogId"],
+							FieldName = (string)reader["FieldName"],
+							IsPredefined = (bool)reader["IsPredefined"],
+							Value = (string)reader["Value"],
+							SearchType = (FilterSearchType)(int)reader["SearchType"],
+							FilterType = (CriteriaFilterType)(int)reader["FilterType"]
+						};
+						(filter.IsPredefined ? predefinedFilters : configuredFilters).Add(filter);
+					}
+				}
+			}
 		}
 
 		public void InsertChangeLog(ChangeLogItem changeLogItem, ChangeLogHierarchyItem hierarchyItem)
@@ -870,6 +1029,25 @@ namespace AldeLin.Database
 			{
                 changeLogItem.ParentCardId = new OfflineCardId(reader.GetInt32(17));
 			}
+
+			// The columns added by the schema upgrade are read by name.
+			object childHierarchyId = reader["ChildHierarchyId"];
+			changeLogItem.ChildHierarchyId = childHierarchyId == DBNull.Value ? -1 : Convert.ToInt32(childHierarchyId);
+			object latitude = reader["GPSLatitude"];
+			if (latitude != DBNull.Value)
+			{
+				changeLogItem.GPSPosition = new GPSTrackingPosition(DateTime.SpecifyKind(Convert.ToDateTime(reader["GPSDateTime"]), DateTimeKind.Utc),
+					double.Parse((string)reader["GPSLongitude"], System.Globalization.CultureInfo.InvariantCulture),
+					double.Parse((string)latitude, System.Globalization.CultureInfo.InvariantCulture),
+					double.Parse((string)reader["GPSAccuracy"], System.Globalization.CultureInfo.InvariantCulture));
+			}
+			object rfidGroupId = reader["RFIDGroupId"];
+			if (rfidGroupId != DBNull.Value)
+			{
+				object rfidGroupType = reader["RFIDGroupType"];
+				changeLogItem.RFIDGroupInfo = new RFIDGroupInfo((RFIDGroupType)(rfidGroupType == DBNull.Value ? 0 : Convert.ToInt32(rfidGroupType)), new Guid((string)rfidGroupId));
+			}
+			changeLogItem.IsInitiatedByOnClose = Convert.ToBoolean(reader["IsInitiatedByOnClose"]);
 
 			return changeLogItem;
 		}
@@ -1397,14 +1575,14 @@ namespace AldeLin.Database
 
 		public bool ArePendingOfflineChanges()
 		{
-			string sql = GetSelectSql(SELECT_SQL_CHANGE_LOG_ID, null, UploadNeededType.MobilePushOnly, true);
+			string sql = GetSelectSql(SELECT_SQL_CHANGE_LOG_ID, null, UploadNeededType.UploadedNeededPendingOnly, true);
 
 			return ContainsAnyRow(sql);
 		}
 
 		public ChangeLogItem GetErrorOrWarningChangeLog()
 		{
-			string sql = GetSelectSql(SELECT_SQL_CHANGE_LOG_ALL, null, UploadNeededType.ErrorOrWarningMobilePushOnly, true);
+			string sql = GetSelectSql(SELECT_SQL_CHANGE_LOG_ALL, null, UploadNeededType.UploadedNeededErrorOrWarning, true);
 			using (ISQLCommand cmd = GetCommand(sql))
 			{
 				using (ISQLDataReader dr = cmd.ExecuteReader())
@@ -1424,7 +1602,7 @@ namespace AldeLin.Database
 		{
 			// The id column is read as an int and must be greater than zero, so a matching row
 			// whose Id is 0 counts as no pending change, as does an empty result.
-			string sql = GetSelectSql(SELECT_SQL_CHANGE_LOG_ID, ChangeLogDbManagerHelper.GetNotUploadedPendingOfflineChangesWhere(), UploadNeededType.MobilePushAndMobileJobQueuePushOnly, true);
+			string sql = GetSelectSql(SELECT_SQL_CHANGE_LOG_ID, ChangeLogDbManagerHelper.GetNotUploadedPendingOfflineChangesWhere(), UploadNeededType.UploadedNeeded, true);
 			using (ISQLCommand cmd = GetCommand(sql))
 			{
 				object result = cmd.ExecuteScalar();

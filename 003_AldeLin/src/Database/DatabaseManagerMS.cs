@@ -75,7 +75,7 @@ namespace AldeLin.Database
             // rebuild tables based on their configuration
             IDictionary<string, IList<string>> constructionScripts = CollectGeneralTableCreateScripts();
 
-            DatabaseHelper dbhelper = new DatabaseHelper(_Connection, _AldeLinInstanceId, _DbFileType, _DbTypePostFix);
+            DatabaseHelperMS dbhelper = new DatabaseHelperMS(_Connection, _AldeLinInstanceId, _DbFileType, _DbTypePostFix);
             // With a null transaction the helper runs its scripts without one.
             if (transaction != null)
             {

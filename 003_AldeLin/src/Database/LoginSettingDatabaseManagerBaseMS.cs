@@ -74,13 +74,13 @@ namespace AldeLin.Database
             // name. GPS tables are created separately under their own table name. The cast holds
             // because the manager is always built as GPSTrackingDbManagerMS above.
             List<string> createSqls = new List<string>();
-            createSqls.AddRange(_SettingDBManager.GetCreateSQLs());
-            createSqls.AddRange(_UserInfoDBManager.GetCreateSQLs());
+            createSqls.AddRange(_SettingDBManager.GetCreateSQLs(null));
+            createSqls.AddRange(_UserInfoDBManager.GetCreateSQLs(null));
             var dbHelper = new DatabaseHelperMS(_Connection, _AldeLinInstanceId, _DbFileType, _DbTypePostFix);
             dbHelper.CreateTables(_SettingDBManager.TableName, createSqls.ToArray());
 
             createSqls.Clear();
-            createSqls.AddRange(_GPSTrackingDbManager.GetCreateSQLs());
+            createSqls.AddRange(_GPSTrackingDbManager.GetCreateSQLs(null));
             dbHelper.CreateTables(((GPSTrackingDbManagerMS)_GPSTrackingDbManager).TableName, createSqls.ToArray());
         }
 

@@ -133,7 +133,7 @@ namespace AldeLin.Database
 			
 			const string selectSQL = "SELECT * FROM {0}";
 			string sql = selectSQL;
-            if (filterType == CustomerNoFiltering.EMPTY_CUSTOMERNO)
+            if (filterType == CustomerNoFiltering.Filter)
             {
                 if (string.IsNullOrEmpty(customerNo))
                 {
@@ -146,7 +146,7 @@ namespace AldeLin.Database
                     sql += string.Format(" WHERE CustomerNo = '{0}'", customerNo.Replace("'", "''"));
                 }
             }
-            else if (filterType == CustomerNoFiltering.HAS_CUSTOMERNO)
+            else if (filterType == CustomerNoFiltering.Set)
             {
                 sql += " WHERE len(CustomerNo) > 0";
             }
@@ -176,7 +176,7 @@ namespace AldeLin.Database
         /// </summary>
         public UserKeySelection Get(Page page, string customerNo)
 		{
-			var userKeySelections = Get(customerNo, CustomerNoFiltering.EMPTY_CUSTOMERNO);
+			var userKeySelections = Get(customerNo, CustomerNoFiltering.Filter);
 			if (userKeySelections.Count == 0)
 			{
 				return null;
@@ -190,13 +190,13 @@ namespace AldeLin.Database
 		/// </summary>
 		public IList<UserKeySelection> GetModified()
 		{
-			var userKeySelections = Get((string)null, CustomerNoFiltering.EMPTY_CUSTOMERNO);
+			var userKeySelections = Get((string)null, CustomerNoFiltering.Filter);
 			if (userKeySelections.Count == 0)
 			{
 				return new List<UserKeySelection>();
 			}
 
-            return userKeySelections.Where(uks => uks.Status != UserKeySelection.State.None).ToList();
+            return userKeySelections.Where(uks => uks.Status != UserKeySelection.State.NotModified).ToList();
 		}
 
         

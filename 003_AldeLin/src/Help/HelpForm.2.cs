@@ -256,7 +256,10 @@ namespace AldeLin.Help
         /// SelectedIndex in each case assumes the designer order List, Card, Report, Sync,
         /// Settings.
         /// </summary>
-        public void Init(HelpType type)
+        /// <summary>
+        /// The pages show the form's own images, and the card page lists its own toolbar items.
+        /// </summary>
+        public void Init(HelpType type, HelpImagePathes imagePathes, string cardSpecificToolbarItemsTitle, System.Collections.Generic.IEnumerable<HelpToolbarItem> cardSpecificToolbarItems)
         {
             // Stored even when the type matches no case, so _Type can name a type whose page was
             // not moved.
@@ -285,7 +288,7 @@ namespace AldeLin.Help
                     this.tabControl1.TabPages.Insert(0, this._ReportTab);
                     this.tabControl1.SelectedIndex = 0;
                     break;
-                case HelpType.Synchronize:
+                case HelpType.Sync:
                     // Same pattern for Sync. The order becomes Sync, List, Card, Report, Settings.
                     this.tabControl1.SelectedIndex = 3;
                     this.tabControl1.TabPages.Remove(this._SyncTab);

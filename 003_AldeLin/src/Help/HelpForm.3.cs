@@ -20,7 +20,7 @@ namespace AldeLin.Help {
                 // ImageTransparentColor set below so those pixels are not drawn.
                 graphics.FillRectangle(new SolidBrush(Color.Fuchsia), new Rectangle(0, 0, bitmap.Width, bitmap.Width));
                 // Insets the disc by half the stroke. At scale 1 it starts at 2 and is 27 across.
-                graphics.FillEllipse(new SolidBrush(GraphicsHelper.GetColor(ColorArea.NoBar)), iStrikeThick / 2, iStrikeThick / 2, ballDiameter - iStrikeThick, ballDiameter - iStrikeThick);
+                graphics.FillEllipse(new SolidBrush(GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.GroupSeparator)), iStrikeThick / 2, iStrikeThick / 2, ballDiameter - iStrikeThick, ballDiameter - iStrikeThick);
                 // Vertical bar at the centre column. At scale 1 it runs from y 25 up to y 8. With
                 // the next line it forms the plus.
                 graphics.DrawLine(new Pen(Color.White, iStrikeThick), (ballDiameter / 2), bitmap.Height - (8 * monitorScale) + 1, (ballDiameter / 2), (8 * monitorScale));
@@ -30,7 +30,7 @@ namespace AldeLin.Help {
             Bitmap bitmap2 = new Bitmap(ballDiameter, ballDiameter);
             using (Graphics graphics = Graphics.FromImage(bitmap2)) {
                 graphics.FillRectangle(new SolidBrush(Color.Fuchsia), new Rectangle(0, 0, bitmap2.Width, bitmap2.Width));
-                graphics.FillEllipse(new SolidBrush(GraphicsHelper.GetColor(ColorArea.NoBar)), iStrikeThick / 2, iStrikeThick / 2, ballDiameter - iStrikeThick, ballDiameter - iStrikeThick);
+                graphics.FillEllipse(new SolidBrush(GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.GroupSeparator)), iStrikeThick / 2, iStrikeThick / 2, ballDiameter - iStrikeThick, ballDiameter - iStrikeThick);
                 // Only the horizontal bar, so this bitmap is the minus icon.
                 graphics.DrawLine(new Pen(Color.White, iStrikeThick), bitmap2.Width - (8 * monitorScale) + 1, ballDiameter / 2, (8 * monitorScale), (ballDiameter / 2));
             }
@@ -49,34 +49,34 @@ namespace AldeLin.Help {
             this.uiImage68.InvalidateContent();
             this.uiImage68.Refresh();
             // Controls
-            this._ListTab.BackColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            _ListTab.TabItem.BackColor = GraphicsHelper.GetColor(ColorArea.ExtraMain);
-            _ListTab.TabItem.FocusedColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            this._CardTab.BackColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            _CardTab.TabItem.BackColor = GraphicsHelper.GetColor(ColorArea.ExtraMain);
-            _CardTab.TabItem.FocusedColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            this._ReportTab.BackColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            _ReportTab.TabItem.BackColor = GraphicsHelper.GetColor(ColorArea.ExtraMain);
-            _ReportTab.TabItem.FocusedColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            this._SyncTab.BackColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            _SyncTab.TabItem.BackColor = GraphicsHelper.GetColor(ColorArea.ExtraMain);
-            _SyncTab.TabItem.FocusedColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            this._SettingsTab.BackColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            _SettingsTab.TabItem.BackColor = GraphicsHelper.GetColor(ColorArea.ExtraMain);
-            _SettingsTab.TabItem.FocusedColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            this.BackColor = GraphicsHelper.GetColor(ColorArea.NormalBackground);
-            this.uiImage2.BackColor = GraphicsHelper.GetColor(ColorArea.NoBar);
-            this.uiImage10.BackColor = GraphicsHelper.GetColor(ColorArea.NoBar);
-            this.uiImage11.BackColor = GraphicsHelper.GetColor(ColorArea.NoBar);
-            this.uiImage41.BackColor = GraphicsHelper.GetColor(ColorArea.NoBar);
-            this.uiImage38.BackColor = GraphicsHelper.GetColor(ColorArea.NoBar);
-            this.uiImage33.BackColor = GraphicsHelper.GetColor(ColorArea.NoBar);
-            this.uiImage10.ForeColor = GraphicsHelper.GetColor(ColorArea.NormalForeground);
-            this.uiImage38.ForeColor = GraphicsHelper.GetColor(ColorArea.NormalForeground);
-            this.uiImage41.ForeColor = GraphicsHelper.GetColor(ColorArea.NormalForeground);
-            this.uiImage2.ForeColor = GraphicsHelper.GetColor(ColorArea.NormalForeground);
-            this.uiImage11.ForeColor = GraphicsHelper.GetColor(ColorArea.NormalForeground);
-            this.uiImage33.ForeColor = GraphicsHelper.GetColor(ColorArea.NormalForeground);
+            this._ListTab.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _ListTab.TabItem.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
+            _ListTab.TabItem.FocusedColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            this._CardTab.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _CardTab.TabItem.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
+            _CardTab.TabItem.FocusedColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            this._ReportTab.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _ReportTab.TabItem.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
+            _ReportTab.TabItem.FocusedColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            this._SyncTab.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _SyncTab.TabItem.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
+            _SyncTab.TabItem.FocusedColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            this._SettingsTab.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _SettingsTab.TabItem.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
+            _SettingsTab.TabItem.FocusedColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            this.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            this.uiImage2.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.GroupSeparator);
+            this.uiImage10.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.GroupSeparator);
+            this.uiImage11.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.GroupSeparator);
+            this.uiImage41.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.GroupSeparator);
+            this.uiImage38.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.GroupSeparator);
+            this.uiImage33.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.GroupSeparator);
+            this.uiImage10.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
+            this.uiImage38.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
+            this.uiImage41.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
+            this.uiImage2.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
+            this.uiImage11.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
+            this.uiImage33.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
         }
 
         /// <summary>
@@ -87,8 +87,8 @@ namespace AldeLin.Help {
         private void TabControl1_SelectedIndexChanging(object sender, SelectionChaningEventArgs e) {
             for (int i = 0; i < tabControl1.TabPages.Count; i++) {
                 tabControl1.TabPages[i].TabItem.BackColor = (i == e.NewIndex)
-                    ? GraphicsHelper.GetColor(ColorArea.NormalBackground)
-                    : GraphicsHelper.GetColor(ColorArea.NoBar);
+                    ? GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground)
+                    : GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.GroupSeparator);
             }
         }
 

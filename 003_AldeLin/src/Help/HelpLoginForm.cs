@@ -375,7 +375,7 @@ namespace AldeLin.Help
 
         private void ApplyColors()
         {
-            this.BackColor = GraphicsHelper.GetColor(ColorArea.Background);
+            this.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
         }
 
         #endregion

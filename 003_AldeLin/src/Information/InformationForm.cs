@@ -86,11 +86,11 @@ namespace AldeLin.Information
 
         void ApplyColors()
         {
-            touchPanel1.BackColor = Utils.GraphicsHelper.GetColor(ColorArea.Page);
-            btnWEB.BackColor = Utils.GraphicsHelper.GetColor(ColorArea.ButtonBack);
-            btnWEB.ForeColor = Utils.GraphicsHelper.GetColor(ColorArea.ButtonFore);
-            button2.BackColor = Utils.GraphicsHelper.GetColor(ColorArea.ButtonBack);
-            button2.ForeColor = Utils.GraphicsHelper.GetColor(ColorArea.ButtonFore);
+            touchPanel1.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
+            btnWEB.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            btnWEB.ForeColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleForeground);
+            button2.BackColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            button2.ForeColor = Utils.GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleForeground);
         }
 
         /// <summary>

@@ -8,6 +8,8 @@ using AldeLin.Converters;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
 using AldeLin.ViewModelController;
+using AldeLin.RFID;
+using AldeLin.Map;
 using Resco.Controls.AdvancedList;
 using Resco.UIElements;
 using Resco.UIElements.Controls;
@@ -89,7 +91,7 @@ namespace AldeLin.List
 
             _InitialSearchlblPanel.Size = MNUserControl.GetScaledSize(_InitialSearchlblPanel.Size);
             MNUserControl.ApplyFont(_InitialSearchlbl, FontStyle.Bold);
-            MNUserControl.ApplyLayout(_InitialSearchlbl, isAutoLayout: true, fontStyle:FontStyle.Bold);
+            MNUserControl.ApplyLayout(_InitialSearchlbl, false, FontStyle.Bold);
 
             _Toolbar.Location = MNUserControl.GetScaledLocation(_Toolbar.Location);
             _Toolbar.Size = MNUserControl.GetScaledSize(_Toolbar.Size);
@@ -246,14 +248,14 @@ namespace AldeLin.List
 
                     // A Theme-typed first-line colour is not copied, so the focused row keeps its
                     // template's own first-line colour.
-                    if(item.FirstLineColor.Type != MNColorType.Theme)
+                    if(item.FirstLineColor.Type != MNColorType.FirstLine)
                     {
                         templateFocused.CellTemplates[0].ForeColor = MNColorToColorConverter.Convert(item.FirstLineColor);
                     }
 
                     // Black, and the FirstLineTextColor type, likewise leave the focused second
                     // line at its template colour.
-                    if(item.SecondLineColor.Type != MNColorType.FirstLineTextColor &&
+                    if(item.SecondLineColor.Type != MNColorType.FirstLine &&
                        MNColorToColorConverter.Convert(item.SecondLineColor) != Color.Black)
                     {
                         templateFocused.CellTemplates[1].ForeColor = MNColorToColorConverter.Convert(item.SecondLineColor);
@@ -318,6 +320,61 @@ namespace AldeLin.List
         protected override HeaderControl GetHeaderControl()
         {
             return _Header;
+        }
+
+        private bool _SelectableByInit;
+        private IList<ListItemRow> _Items;
+
+        /// <summary>
+        /// The item click reports the row index; this platform has no quick actions, quick edit,
+        /// refresh button or RFID filtering on its list.
+        /// </summary>
+        public void Init(bool readOnly, bool displayImage, bool selectable, Action<int> itemClicked,
+            Action<OfflineCardId> itemClickedCardId, Action<int> itemLongClicked,
+            Action<MNRect, int> quickActionClicked, Func<int, bool, bool> quickEditBoolChanged,
+            Action onLoaded, Action refreshClicked, bool isRFIDPage, Action<int> rssiValueChangedAction,
+            int rssiValue, Action<RFIDItemStatus> rfidVisibilityClicked, List<RFIDVisibilityMenuItem> rfidVisibility,
+            AldeLin.Style.ListPageStyle pageStyle, string[,] gridTextFormats)
+        {
+            _SelectableByInit = selectable;
+            SetListItemClicked((index, byTap) => itemClicked(index));
+            SetOnLoadedDelegate(onLoaded);
+        }
+
+        public void ReInit(bool readOnly, bool displayImage, bool selectable, bool isRFIDPage, int rssiValue, List<RFIDVisibilityMenuItem> rfidVisibilities, AldeLin.Style.ListPageStyle pageStyle, string[,] gridTextFormats)
+        {
+            _SelectableByInit = selectable;
+        }
+
+        public void UpdateList(IList<ListItemRow> items, bool isRowFocusPossible, List<MapPoint> mapPoint, bool isMapMode, ShowIconType showRowIconType)
+        {
+            _Items = items;
+            UpdateList(items, _SelectableByInit, null, null, _IsShortcutEnabled);
+        }
+
+        /// <summary>
+        /// Any row change builds the list again from the rows last given.
+        /// </summary>
+        public void ShowRowChanges(ListItemRowAction action, Dictionary<int, List<ListItemRowProperty>> rowChanges)
+        {
+            UpdateList(_Items, _Selectable, null, null, _IsShortcutEnabled);
+        }
+
+        public void SetSelectionInfo(bool selectable, List<int> selectedValueFieldIndexes, int? selectedVisibleValueFieldIndex, List<string> sourceFieldNames)
+        {
+        }
+
+        public MNRect GetQuickActionButtonRect(int index)
+        {
+            return new MNRect(_List.Left, _List.Top, 0, 0);
+        }
+
+        public void ShowHideRFIDVisibilitySettingPanel(RFIDFilteringPanelVisibility visibletype)
+        {
+        }
+
+        public void SetRFIDVisibilityItem(RFIDVisibilityMenuItem item)
+        {
         }
 
         public void SetEmptyListFocus()
@@ -494,17 +551,17 @@ namespace AldeLin.List
 
         private void ApplyColors()
         {
-            textCell1.ForeColor = GraphicsHelper.GetColor(ColorArea.SecondLineText);
-            textCell1.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.SecondLineText);
-            textCell3.ForeColor = GraphicsHelper.GetColor(ColorArea.SecondLineText);
-            textCell3.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.SecondLineText);
+            textCell1.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.MainText);
+            textCell1.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.MainText);
+            textCell3.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.MainText);
+            textCell3.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.MainText);
 
-            rowTemplateFocused.BackColor = GraphicsHelper.GetColor(ColorArea.FocusedBackground);
-            rowTemplateSelectableFoused.BackColor = GraphicsHelper.GetColor(ColorArea.FocusedBackground);
-            textCell9.ForeColor = GraphicsHelper.GetColor(ColorArea.SecondLineText);
-            textCell9.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.SecondLineText);
+            rowTemplateFocused.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
+            rowTemplateSelectableFoused.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
+            textCell9.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.MainText);
+            textCell9.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.MainText);
 
-            BackColor = GraphicsHelper.GetColor(ColorArea.FirstLineBackground);
+            BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace AldeLin.ListAndCard
 		/// </summary>
 		public void ShowToolbarContextMenu(IList<MNMenuItem> items, MNRect rect, object owner)
 		{
-			GetToolbar().ShowContextMenu(items, rect);
+			GetToolbar().ShowContextMenu(items, rect, null);
 		}
 
 		public void ShowContextMenu(IList<MNMenuItem> items, MNRect rect, Action<string> menuSelectedCallback, object owner)

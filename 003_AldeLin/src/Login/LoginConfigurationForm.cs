@@ -247,10 +247,10 @@ namespace AldeLin.Login
 
         public void ApplyColors()
         {
-            this.BackColor = GraphicsHelper.GetColor(ColorArea.Background);
-            _btnCopy.BackColor = GraphicsHelper.GetColor(ColorArea.Highlight);
-            this._btnHelp.BackColor = GraphicsHelper.GetColor(ColorArea.Highlight);
-            _LineLabel.BorderColor = GraphicsHelper.GetColor(ColorArea.Border);
+            this.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _btnCopy.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
+            this._btnHelp.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
+            _LineLabel.BorderColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
 
             _ProgressBaseHelper.ApplyColors();
         }

@@ -58,8 +58,8 @@ namespace AldeLin.Login
 
       private void ApplyColors()
       {
-         _ImportButton.BackColor = GraphicsHelper.GetColor(ColorArea.Primary);
-         _NewButton.BackColor = GraphicsHelper.GetColor(ColorArea.Primary);
+         _ImportButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.Primary);
+         _NewButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.Primary);
       }
 
       private void ApplyScale()
@@ -140,6 +140,13 @@ namespace AldeLin.Login
          _OnImportAction = onImportAction;
       }
 
+      /// <summary>
+      /// The edit button keeps the form's own image.
+      /// </summary>
+      public void ResetEditIconPath(string editIconPath)
+      {
+      }
+
       public void SetConfigurations(List<LoginConfigurationRow> configurations)
       {
          _List.DataRows.Clear();
@@ -154,9 +161,9 @@ namespace AldeLin.Login
          buttonCellSelected.ImagePressed = editImage;
 
          TextCell textCell = (TextCell)_NormalTemplateSelected.CellTemplates[0];         
-         textCell.ForeColor = GraphicsHelper.GetColor(ColorArea.PrimaryText);
+         textCell.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PrimaryText);
          TextCell defaultTextCell = (TextCell)_DefaultTemplateSelected.CellTemplates[0];
-         defaultTextCell.ForeColor = GraphicsHelper.GetColor(ColorArea.PrimaryText);
+         defaultTextCell.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PrimaryText);
          Mapping rowMapping = new Mapping(new[] {COL_ID_SAVED_CONFIG_LINE});
          for (int i = 0; i < configurations.Count; i++)
          {

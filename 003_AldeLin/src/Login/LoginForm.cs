@@ -77,7 +77,7 @@ namespace AldeLin.Login
       Bitmap bmp = new Bitmap(16 * coef + 5, 16 * coef);
       using (Graphics g = Graphics.FromImage(bmp))
       {
-        Color color = GraphicsHelper.GetColor(ColorArea.BUTTON_TEXT_COLOR);
+        Color color = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleForeground);
 
         g.FillRectangle(new SolidBrush(Color.Fuchsia), 0, 0, bmp.Width, bmp.Height);
         g.DrawLine(new Pen(color, reallWidth), 0, 2 * coef, 8 * coef, 14 * coef);
@@ -185,8 +185,8 @@ namespace AldeLin.Login
       using (Graphics g = Graphics.FromImage(bmp))
       {
         int top = 7*coef;
-        Pen myPen = new Pen(GraphicsHelper.GetColor(ColorArea.BUTTON_BACKGROUND_COLOR), reallWidth);
-        g.FillRectangle(new SolidBrush(GraphicsHelper.GetColor(ColorArea.PAGE_BACKGROUND_COLOR)), 0, 0, bmp.Width, bmp.Height);
+        Pen myPen = new Pen(GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground), reallWidth);
+        g.FillRectangle(new SolidBrush(GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground)), 0, 0, bmp.Width, bmp.Height);
         g.DrawLine(myPen, top, top, right - top, top);
         // A down-pointing chevron means the details are folded; an up-pointing one means they are
         // open.
@@ -473,16 +473,16 @@ namespace AldeLin.Login
 
     public void ApplyColors()
     {
-      _btnLogin.BackColor = GraphicsHelper.GetColor(ColorArea.BUTTON_BACKGROUND_COLOR);
-      _btnShowLoginConfigs.BackColor = GraphicsHelper.GetColor(ColorArea.BUTTON_BACKGROUND_COLOR);
-      BackColor = GraphicsHelper.GetColor(ColorArea.PAGE_BACKGROUND_COLOR);
-      _MainPanel.BackColor = GraphicsHelper.GetColor(ColorArea.PAGE_BACKGROUND_COLOR);
+      _btnLogin.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+      _btnShowLoginConfigs.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+      BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
+      _MainPanel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
       _ProgressBaseHelper.ApplyColors();
       _Header.ApplyColors();
       DrawDetailsLine();
       DrawDownArrow();
-      _btnShowLoginConfigs.ForeColor = GraphicsHelper.GetColor(ColorArea.BUTTON_TEXT_COLOR);
-      _btnLogin.ForeColor = GraphicsHelper.GetColor(ColorArea.BUTTON_TEXT_COLOR);
+      _btnShowLoginConfigs.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleForeground);
+      _btnLogin.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleForeground);
     }
 
     public string GetPassword()

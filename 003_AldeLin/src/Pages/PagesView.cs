@@ -62,8 +62,8 @@ namespace AldeLin.Pages
 				null,
 				controller,
 				null,
-				ModalDialogSize.Huge,
-                ModalDialogStyle.Inside);
+				ModalDialogSize.FullScreen,
+                ModalDialogStyle.Basic);
 
 			// Throws if SetSelectionChanged has not been called first.
 			_DelSelChanged(controllersIndex);

@@ -68,26 +68,20 @@ namespace AldeLin.Settings
                                         string                      buttonText,
                                         bool                        IsBarcodeTextboxReadonly)
         {
-            // Continue is hidden only for ChooseType and PleaseWait, so the user cannot advance
-            // while waiting.
-            _ContinueButton.Visible             = (step == BarcodeConfigStep.InitializeCamera ||
-                                                    step == BarcodeConfigStep.Scan ||
-                                                    step == BarcodeConfigStep.SerialConfiguring ||
-                                                    step == BarcodeConfigStep.SerialTesting ||
-                                                    step == BarcodeConfigStep.Finish);
-            _ScannedBarcodeLabel.Visible        = (step != BarcodeConfigStep.PleaseWait && 
-                                                    step != BarcodeConfigStep.InitializeCamera);
-            _ScannedBarcodeTextBox.Visible      = (step != BarcodeConfigStep.PleaseWait && 
-                                                    step != BarcodeConfigStep.InitializeCamera);
+            // Every step has a continue (or skip) text, including the port settings, which the
+            // user confirms with it.
+            _ContinueButton.Visible             = true;
+            _ScannedBarcodeLabel.Visible        = (step != BarcodeConfigStep.InitSerial);
+            _ScannedBarcodeTextBox.Visible      = (step != BarcodeConfigStep.InitSerial);
             
-            // Returning to ChooseType closes the port so settings can be changed and the port
-            // reopened with them.
-            if (step == BarcodeConfigStep.ChooseType)
+            // Returning to the port settings closes the port so settings can be changed and the
+            // port reopened with them.
+            if (step == BarcodeConfigStep.InitSerial)
             {
                 CloseSerialPort();
                 ShowSerialPanel();
             }
-            else if (step == BarcodeConfigStep.InitializeCamera)
+            else if (step == BarcodeConfigStep.ScanSerial)
             {
                 // The port is opened from the current combo and text values; it runs on the serial
                 // path, where InitSerialSettings filled those controls.
@@ -239,8 +233,8 @@ namespace AldeLin.Settings
         
         private void ApplyColors()
         {
-            _ContinueButton.BackColor = GraphicsHelper.GetColor(ColorArea.ButtonDefault);
-            _StartBtn.BackColor = GraphicsHelper.GetColor(ColorArea.ButtonDefault);
+            _ContinueButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            _StartBtn.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
         }
 
         private void ShowBarcodePanel()

@@ -111,7 +111,9 @@ namespace AldeLin.Settings
         public void Init(
             BarcodeSettingParam barcodingInfo,
             bool showToastMessages,
-            bool playSoundOnModification,
+            bool playSoundOnError,
+            bool playSoundOnSuccess,
+            bool playSoundOnMessage,
             bool useYourLocation,
             bool disableVirtualKeyboardCheckBox,
             int photoWidth,
@@ -135,8 +137,18 @@ namespace AldeLin.Settings
             Action<bool> onCacheableFilesLocationChanged,
             Action<MNRect> exportSettingsButtonClicked,
             Action<MNRect> importSettingsButtonClicked,
-            bool isSettingsImportExportEnabled)
+            bool isSettingsImportExportEnabled,
+            Action<MNRect, IList<string>> showLogLevels,
+            Action<object> deleteGeocodedAddressesCacheClicked,
+            Action<MNRect, IList<string>> showConnectionMonitorTimeoutContext,
+            Action<object> downloadCacheableImagesClicked,
+            Action resetCalendarClicked,
+            Action barcodeTestClicked,
+            bool pinButtonVisible,
+            Action pinSetupClicked)
         {
+            // One check box stands for all the sounds on this form.
+            bool playSoundOnModification = playSoundOnError || playSoundOnSuccess || playSoundOnMessage;
             ShowScanningBehaviorSetting(barcodingInfo.Settings);
             _ShowToastMessagesCheckBox.Checked = showToastMessages;
             _PlaySoundOnModificationCheckBox.Checked = playSoundOnModification;
@@ -289,7 +301,7 @@ namespace AldeLin.Settings
             // button checked at all.
             return new MNBarcodeSettings()
             {
-                FocusBehavior = _FocusBehaviorOffRadioButton.Checked ? BarcodeFocusBehavior.None :
+                FocusBehavior = _FocusBehaviorOffRadioButton.Checked ? BarcodeFocusBehavior.Off :
                                 _FocusBehaviorNextFieldAfterScanRadioButton.Checked ? BarcodeFocusBehavior.NextFieldAfterScan :
                                                                           BarcodeFocusBehavior.SmartScanning,
                 SelectedBarcodeModeIndex = _SelectedBarcodeModeRadioButtonIndex
@@ -307,7 +319,7 @@ namespace AldeLin.Settings
         /// <summary>
         /// The nfcEnabled argument is accepted and not used in this form.
         /// </summary>
-        public void SetBarcodeScannerMode(int? index, bool nfcEnabled)
+        public void SetBarcodeScannerMode(int? index, bool nfcEnabled, bool rfidEnabled)
         {
             _SelectedBarcodeModeRadioButtonIndex = index;
             ShowBarcodeModeRadioButtonsChecking();
@@ -330,21 +342,21 @@ namespace AldeLin.Settings
 
         private void ApplyColors()
         {
-            _ConfigureBarcodeModeButton1.BackColor = GraphicsHelper.GetColor(ColorArea.MainButton);
-            _ConfigureBarcodeModeButton2.BackColor = GraphicsHelper.GetColor(ColorArea.MainButton);
-            _ResetDialogPrefButton.BackColor = GraphicsHelper.GetColor(ColorArea.MainButton);
-            _DeleteCacheableFilesButton.BackColor = GraphicsHelper.GetColor(ColorArea.MainButton);
-            _ResetFlowFiltersButton.BackColor = GraphicsHelper.GetColor(ColorArea.MainButton);
+            _ConfigureBarcodeModeButton1.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            _ConfigureBarcodeModeButton2.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            _ResetDialogPrefButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            _DeleteCacheableFilesButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            _ResetFlowFiltersButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
 
-            _PanelBarcode.BackColor = GraphicsHelper.GetColor(ColorArea.SelectiveBorder);
-            _PanelOther.BackColor = GraphicsHelper.GetColor(ColorArea.SelectiveBorder);
-            _PanelCamera.BackColor = GraphicsHelper.GetColor(ColorArea.SelectiveBorder);
+            _PanelBarcode.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            _PanelOther.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            _PanelCamera.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
 
-            _ConfigureZplButton.BackColor = GraphicsHelper.GetColor(ColorArea.MainButton);
-            _ExportAppDataButton.BackColor = GraphicsHelper.GetColor(ColorArea.MainButton);
+            _ConfigureZplButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            _ExportAppDataButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
 
-            _ExportDeviceSettings.BackColor = GraphicsHelper.GetColor(ColorArea.MainButton);
-            _ImportDeviceSettings.BackColor = GraphicsHelper.GetColor(ColorArea.MainButton);
+            _ExportDeviceSettings.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            _ImportDeviceSettings.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
 
             // This paints the initial tab colours. The designer starts on index 1, the General
             // tab.
@@ -365,7 +377,7 @@ namespace AldeLin.Settings
         {
             for (int i = 0; i < _TabControl.TabPages.Count; i++)
             {
-                _TabControl.TabPages[i].TabItem.BackColor = (i == selectedIndex) ? GraphicsHelper.GetColor(ColorArea.SelectiveBorder) : GraphicsHelper.GetColor(ColorArea.MainButton);
+                _TabControl.TabPages[i].TabItem.BackColor = (i == selectedIndex) ? GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder) : GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
             }
         }
 
@@ -412,13 +424,63 @@ namespace AldeLin.Settings
             get { return _EnableBGSyncCheckBox.Checked; }
         }
 
-        public int BGSyncInterval
+        public string BGSyncInterval
         {
-            get { return Int32.Parse(_TxtBackgroundSynchInterval.Text); }
+            get { return _TxtBackgroundSynchInterval.Text; }
         }
-        public int ChangeLogCleanUpInterval
+        public string ChangeLogCleanUpInterval
         {
-            get { return Int32.Parse(_TxtCleanUpInterval.Text); }
+            get { return _TxtCleanUpInterval.Text; }
+        }
+
+        public bool PlaySoundOnError
+        {
+            get { return _PlaySoundOnModificationCheckBox.Checked; }
+        }
+
+        public bool PlaySoundOnSuccess
+        {
+            get { return _PlaySoundOnModificationCheckBox.Checked; }
+        }
+
+        public bool PlaySoundOnMessage
+        {
+            get { return _PlaySoundOnModificationCheckBox.Checked; }
+        }
+
+        /// <summary>
+        /// This form has no lists for the connection timeout and the log level, so both keep the
+        /// index they were given.
+        /// </summary>
+        public void SetConnMonitoringTimeoutListAndIndex(List<string> connectionMonitoringTimeoutTexts, int index)
+        {
+            ConnectionMonitoringTimeoutIndex = index;
+        }
+
+        public void SetLogLevelListAndIndex(List<string> logLevelTexts, int index)
+        {
+            LogLevelIndex = index;
+        }
+
+        public int ConnectionMonitoringTimeoutIndex { get; set; }
+
+        public int LogLevelIndex { get; set; }
+
+        /// <summary>
+        /// There is no calendar, barcode test or PIN setup on this form.
+        /// </summary>
+        public bool CalendarIntegrationEnabled
+        {
+            get { return false; }
+            set { }
+        }
+
+        public void EnableBarcodTestButton(bool disable)
+        {
+        }
+
+        public void SetPinSetupButtonLabel(string label)
+        {
         }
 
         private void OnResetFlowFiltersButtonClicked(object sender, UIMouseEventArgs e)
@@ -543,7 +605,7 @@ namespace AldeLin.Settings
         /// </summary>
         private void ShowScanningBehaviorSetting(MNBarcodeSettings settings)
         {
-            _FocusBehaviorOffRadioButton.Checked = settings.FocusBehavior == BarcodeFocusBehavior.None;
+            _FocusBehaviorOffRadioButton.Checked = settings.FocusBehavior == BarcodeFocusBehavior.Off;
             _FocusBehaviorNextFieldAfterScanRadioButton.Checked = settings.FocusBehavior == BarcodeFocusBehavior.NextFieldAfterScan;
             _FocusBehaviorSmartScanningRadioButton.Checked = settings.FocusBehavior == BarcodeFocusBehavior.SmartScanning;
         }
@@ -551,7 +613,7 @@ namespace AldeLin.Settings
         {
             switch (behavior)
             {
-                case BarcodeFocusBehavior.None:
+                case BarcodeFocusBehavior.Off:
                     _FocusBehaviorOffRadioButton.Enabled = enabled;
                     return;
                 case BarcodeFocusBehavior.NextFieldAfterScan:
@@ -568,7 +630,7 @@ namespace AldeLin.Settings
         {
             switch (behavior)
             {
-                case BarcodeFocusBehavior.None:
+                case BarcodeFocusBehavior.Off:
                     _FocusBehaviorOffRadioButton.Checked = true;
                     return;
                 case BarcodeFocusBehavior.NextFieldAfterScan:

@@ -61,7 +61,7 @@ namespace AldeLin.Shortcut
             // Read after ApplyScale, so the minimum is the scaled designer width (120 at Scale 1,
             // 240 at Scale 2).
             _MinTabWidth = _TabLocal.TabItem.CustomSize.Width;
-            MNColor iconBgColor = new MNColor(MNColorType.ShortcutIconBgColor);
+            MNColor iconBgColor = new MNColor(MNColorType.CardDisabledCaption);
 
             // Must follow ApplyColors and ApplyScale so the clone inherits the scaled sizes and
             // colors. This becomes global template index 2, used for non-editable rows: name
@@ -244,36 +244,36 @@ namespace AldeLin.Shortcut
 
         private void ApplyColors()
         {
-            textCell1.ForeColor = textCell1.SelectedForeColor = GraphicsHelper.GetColor(Utils.ColorArea.LocalEditShortcutColor);
-            textCell5.ForeColor = textCell5.SelectedForeColor = GraphicsHelper.GetColor(Utils.ColorArea.LocalEditShortcutColor);
+            textCell1.ForeColor = textCell1.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
+            textCell5.ForeColor = textCell5.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
 
-            textCell3.ForeColor = textCell3.SelectedForeColor = GraphicsHelper.GetColor(Utils.ColorArea.LocalEditShortcutColor);
+            textCell3.ForeColor = textCell3.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
 
-            _TabLocal.TabItem.BackColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
-            _TabLocal.TabItem.FocusedColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
+            _TabLocal.TabItem.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            _TabLocal.TabItem.FocusedColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
 
-            _ListLocal.BackColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
-            rowTemplate3.BackColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
-            buttonCell5.PressedBackColor = GraphicsHelper.GetColor(ColorArea.LocalEditShortcutColor);
+            _ListLocal.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            rowTemplate3.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            buttonCell5.PressedBackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
 
-            rowTemplate4.BackColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
-            textCell7.ForeColor = textCell7.SelectedForeColor = GraphicsHelper.GetColor(Utils.ColorArea.LocalEditShortcutColor);
-            buttonCell7.PressedBackColor = GraphicsHelper.GetColor(ColorArea.LocalEditShortcutColor);
+            rowTemplate4.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            textCell7.ForeColor = textCell7.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
+            buttonCell7.PressedBackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
 
             //Global
-            _TabGlobal.TabItem.BackColor = GraphicsHelper.GetColor(ColorArea.UnselectedTabBorderColor);
-            _TabGlobal.TabItem.FocusedColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
+            _TabGlobal.TabItem.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.Separator);
+            _TabGlobal.TabItem.FocusedColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
 
-            _ListGlobal.BackColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
-            rowTemplate1.BackColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
-            buttonCell4.PressedBackColor = GraphicsHelper.GetColor(ColorArea.LocalEditShortcutColor);
+            _ListGlobal.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            rowTemplate1.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            buttonCell4.PressedBackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
 
-            rowTemplate2.BackColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
-            buttonCell1.PressedBackColor = GraphicsHelper.GetColor(ColorArea.LocalEditShortcutColor);
-            buttonCell8.PressedBackColor = GraphicsHelper.GetColor(ColorArea.LocalEditShortcutColor);
+            rowTemplate2.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            buttonCell1.PressedBackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
+            buttonCell8.PressedBackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
             
-            rowTemplate5.BackColor = GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor);
-            textCell9.ForeColor = GraphicsHelper.GetColor(Utils.ColorArea.LocalEditShortcutColor);
+            rowTemplate5.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder);
+            textCell9.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ExtraActionColor);
         }
 
         /// <summary>
@@ -286,8 +286,8 @@ namespace AldeLin.Shortcut
             for (int i = 0; i < _Tab.TabPages.Count; ++i)
             {
                 _Tab.TabPages[i].TabItem.BackColor = i == e.NewIndex
-                    ? GraphicsHelper.GetColor(ColorArea.SelectedTabBorderColor)
-                    : GraphicsHelper.GetColor(ColorArea.UnselectedTabBorderColor);
+                    ? GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.DialogBorder)
+                    : GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.Separator);
             }
         }
 

@@ -70,8 +70,8 @@ namespace AldeLin.Sort
 
 		private void ApplyColors()
 		{
-			_GridAscending.BackColor = GraphicsHelper.GetColor(ColorArea.ListBackground);
-			BackColor = GraphicsHelper.GetColor(ColorArea.ListBackground);
+			_GridAscending.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+			BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
 		}
 
 		#endregion Private methods

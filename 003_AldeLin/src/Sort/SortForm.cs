@@ -48,6 +48,22 @@ namespace AldeLin.Sort
 			_CheckListController = new CheckListController(_List, false, checkItems, false, true);
 		}
 
+		/// <summary>
+		/// The check list the controller fills takes the place of the form's own list.
+		/// </summary>
+		public void Init(ICheckListView checkListView, bool asc)
+		{
+			_RadioAsc.Checked = asc;
+			_RadioDesc.Checked = !asc;
+
+			var list = (CheckListControl)checkListView;
+			list.Dock = _List.Dock;
+			Controls.Remove(_List);
+			Controls.Add(list);
+			list.BringToFront();
+			_List = list;
+		}
+
 		public bool Ascending
 		{
 			get { return _RadioAsc.Checked; }
@@ -70,8 +86,8 @@ namespace AldeLin.Sort
 
 		private void ApplyColors()
 		{
-			_GridAscending.BackColor = GraphicsHelper.GetColor(ColorArea.ListBackground);
-			BackColor = GraphicsHelper.GetColor(ColorArea.ListBackground);
+			_GridAscending.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+			BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
 		}
 
 		#endregion Private methods
@@ -79,8 +95,10 @@ namespace AldeLin.Sort
 		public override void Destroy()
 		{
 			base.Destroy();
-			// Assumes Init has set _CheckListController.
-			_CheckListController.Destroy();
+			// Only the list-of-keys Init creates a controller here; the check list given to the
+			// other Init belongs to the caller's controller.
+			if (_CheckListController != null)
+				_CheckListController.Destroy();
 		}
 	}
 }

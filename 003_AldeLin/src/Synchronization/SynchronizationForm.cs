@@ -23,7 +23,7 @@ namespace AldeLin.Synchronization
     /// </summary>
     public class SynchronizationForm : UserControlWithProgressBase, ISynchronizationView
     {
-        private Action<VisibleChangeLogItem> _ItemClicked = null;
+        private Action<VisibleChangeLogItemRow> _ItemClicked = null;
         private System.ComponentModel.IContainer components;
         private Resco.Controls.AdvancedList.AdvancedList _List;
         private System.Windows.Forms.ImageList _ImageList;
@@ -184,9 +184,42 @@ namespace AldeLin.Synchronization
 
         #region ISynchronizationView Members
 
-        public void SetItemClicked(Action<VisibleChangeLogItem> clicked)
+        public void Init(Action<string, MNRect, bool?> toolbarDel, Action<VisibleChangeLogItemRow> itemClicked, Action onLoaded, AldeLin.Style.SynchPageStyle synchPageStyle)
+        {
+            SetToolBarClicked(toolbarDel);
+            _ItemClicked = itemClicked;
+            SetOnLoadedDelegate(onLoaded);
+        }
+
+        public void SetItemClicked(Action<VisibleChangeLogItemRow> clicked)
         {
             _ItemClicked = clicked;
+        }
+
+        private IList<VisibleChangeLogItemRow> _Items;
+
+        public void SetChangeLogItems(IList<VisibleChangeLogItemRow> items)
+        {
+            _Items = items;
+            SetChangeLogItems(items, -1, -1);
+        }
+
+        /// <summary>
+        /// Each changed row, keyed by its index, is built again from the rows last set.
+        /// </summary>
+        public void ShowRowChanges(ChangeLogItemAction action, Dictionary<int, List<ChangeLogItemRowProperty>> rowChanges)
+        {
+            foreach (int index in rowChanges.Keys)
+            {
+                SetChangeLogItems(_Items, index, -1);
+            }
+        }
+
+        /// <summary>
+        /// The toolbar is laid out with the page, so there is nothing to do when it shows.
+        /// </summary>
+        public void HandleToolbarShow()
+        {
         }
 
         /// <summary>
@@ -195,7 +228,7 @@ namespace AldeLin.Synchronization
         /// replace rows 3, 4 and 5. A firstItemInChunk of -1 replaces only row index. Every index
         /// used must exist both in items and in _List.DataRows.
         /// </summary>
-        public void SetChangeLogItems(IList<VisibleChangeLogItem> items, int index, int firstItemInChunk)
+        public void SetChangeLogItems(IList<VisibleChangeLogItemRow> items, int index, int firstItemInChunk)
         {
             _List.BeginUpdate();
             try
@@ -252,7 +285,7 @@ namespace AldeLin.Synchronization
         /// Builds a new row and replaces row i outright, so the row's Tag always points at the
         /// current item.
         /// </summary>
-        private void UpdateChangeLogItem(VisibleChangeLogItem item, Mapping normalColMapping, Mapping errorColMapping, int i)
+        private void UpdateChangeLogItem(VisibleChangeLogItemRow item, Mapping normalColMapping, Mapping errorColMapping, int i)
         {
             int rowTemplateIndex;
             Mapping colMapping;
@@ -271,26 +304,26 @@ namespace AldeLin.Synchronization
         /// is a position in _List.Templates: 0 not synchronized, 1 dismissed, 2 error, 3
         /// synchronized, 4 warning, and 5 to 9 the same five for server entries.
         /// </summary>
-        private static void ApplyChangelogTemplate(Mapping normalColMapping, Mapping errorColMapping, VisibleChangeLogItem item, out int rowTemplateIndex, out Mapping colMapping, out string[] values)
+        private static void ApplyChangelogTemplate(Mapping normalColMapping, Mapping errorColMapping, VisibleChangeLogItemRow item, out int rowTemplateIndex, out Mapping colMapping, out string[] values)
         {
             rowTemplateIndex = 0;
             // Error and warning entries get three values, so ErrorColId is filled. Only the
             // 48-high templates (2, 4, 7, 9) have a cell bound to that column.
-            if (item.IsStatusError || item.IsStatusWarning)
+            if (item.IsErrorOrWarning)
             {
-                if (item.Status == CLStatus.SYNERROR)
+                if (item.Status == CLStatus.SynchError)
                 {
                     rowTemplateIndex = 2;
                 }
-                else if (item.Status == CLStatus.SYNWARNING)
+                else if (item.Status == CLStatus.SynchWarning)
                 {
                     rowTemplateIndex = 4;
                 }
-                else if (item.Status == CLStatus.SYNERRORFROMSVR)
+                else if (item.Status == CLStatus.SynchErrorServer)
                 {
                     rowTemplateIndex = 7;
                 }
-                else if (item.Status == CLStatus.SYNWARNINGFROMSVR)
+                else if (item.Status == CLStatus.SynchWarningServer)
                 {
                     rowTemplateIndex = 9;
                 }
@@ -300,27 +333,27 @@ namespace AldeLin.Synchronization
                 return;
             }
 
-            if (item.Status == CLStatus.SYNOK)
+            if (item.Status == CLStatus.NotSynchronized)
             {
                 rowTemplateIndex = 0;
             }
-            else if (item.Status == CLStatus.SYNDISMISSED)
+            else if (item.Status == CLStatus.SynchDismissed)
             {
                 rowTemplateIndex = 1;
             }
-            else if (item.Status == CLStatus.SYNCHRONIZED)
+            else if (item.Status == CLStatus.Synchronized)
             {
                 rowTemplateIndex = 3;
             }
-            else if (item.Status == CLStatus.SYNOKFROMSVR)
+            else if (item.Status == CLStatus.NotSynchronizedServer)
             {
                 rowTemplateIndex = 5;
             }
-            else if (item.Status == CLStatus.SYNDISMISSEDFROMSVR)
+            else if (item.Status == CLStatus.SynchDismissedServer)
             {
                 rowTemplateIndex = 6;
             }
-            else if (item.Status == CLStatus.SYNCHRONIZEDFROMSVR)
+            else if (item.Status == CLStatus.SynchronizedServer)
             {
                 rowTemplateIndex = 8;
             }
@@ -341,12 +374,12 @@ namespace AldeLin.Synchronization
         }
 
         /// <summary>
-        /// Tag holds the VisibleChangeLogItem set when the row was built. Before SetItemClicked is
+        /// Tag holds the VisibleChangeLogItemRow set when the row was built. Before SetItemClicked is
         /// called, or after Destroy, _ItemClicked is null and this call throws.
         /// </summary>
         private void OnCellClicked(object sender, CellEventArgs e)
         {
-            _ItemClicked((VisibleChangeLogItem)e.DataRow.Tag);
+            _ItemClicked((VisibleChangeLogItemRow)e.DataRow.Tag);
         }
 
         /// <summary>
@@ -356,17 +389,17 @@ namespace AldeLin.Synchronization
         /// </summary>
         private void ApplyColors()
         {
-            textCell1.ForeColor = textCell1.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
-            textCell3.ForeColor = textCell3.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
-            textCell5.ForeColor = textCell5.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
-            textCell7.ForeColor = textCell7.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
-            textCell9.ForeColor = textCell9.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
-            BackColor = GraphicsHelper.GetColor(ColorArea.Background);
-            textCell1Server.ForeColor = textCell1Server.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
-            textCell3Server.ForeColor = textCell3Server.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
-            textCell5Server.ForeColor = textCell5Server.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
-            textCell7Server.ForeColor = textCell7Server.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
-            textCell9Server.ForeColor = textCell9Server.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.TitleArea);
+            textCell1.ForeColor = textCell1.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
+            textCell3.ForeColor = textCell3.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
+            textCell5.ForeColor = textCell5.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
+            textCell7.ForeColor = textCell7.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
+            textCell9.ForeColor = textCell9.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
+            BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            textCell1Server.ForeColor = textCell1Server.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
+            textCell3Server.ForeColor = textCell3Server.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
+            textCell5Server.ForeColor = textCell5Server.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
+            textCell7Server.ForeColor = textCell7Server.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
+            textCell9Server.ForeColor = textCell9Server.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
         }
 
         #region ISynchronizationView Members

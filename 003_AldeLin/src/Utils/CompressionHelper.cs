@@ -11,7 +11,7 @@ namespace AldeLin.Utils
     {
         public void Decompress(Stream inputStream, Stream outputStream, CompressionMethod method)
         {
-            if (method == CompressionMethod.Gzip)
+            if (method == CompressionMethod.GZip)
             {
                 using (var gZipStream = new GZipStream(inputStream, CompressionMode.Decompress))
                 {

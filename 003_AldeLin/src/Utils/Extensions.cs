@@ -26,6 +26,14 @@ namespace AldeLin.Utils
         }
     }
 
+    public static class SizeExtensions
+    {
+        public static Size GetScaledSize(this Size size)
+        {
+            return MNUserControl.GetScaledSize(size);
+        }
+    }
+
     public static class TabPageExtensions
     {
         const int TAB_INNER_MARGIN = 15;
@@ -64,7 +72,7 @@ namespace AldeLin.Utils
             camera.Mode = CameraCaptureMode.Still;
             camera.StillQuality = CameraCaptureStillQuality.Low;
             // Resolution comes from settings, defaulting to 480 by 640.
-            camera.Resolution = new Size(SessionManager.Instance.AppSettings.LoadSettingInt("SettingsPhotoSizeW", 480), SessionManager.Instance.AppSettings.LoadSettingInt("SettingsPhotoSizeH", 640));
+            camera.Resolution = new Size(SessionManager.Instance.AppDataBaseManager.LoadSettingInt("SettingsPhotoSizeW", 480), SessionManager.Instance.AppDataBaseManager.LoadSettingInt("SettingsPhotoSizeH", 640));
 
             camera.InitialDirectory = MNPlatform.Inst.SystemFileHelper.GetFullPath(SessionManager.Instance.FileHelper.GetTempDirectory());
             var initialFile = "photo.jpg";

@@ -32,6 +32,26 @@ namespace AldeLin.Utils
             }
         }
 
+        /// <summary>
+        /// Opens the mail program like SendEmail, with the subject and the file attached.
+        /// </summary>
+        public void SendEmailWithAttachment(System.Collections.Generic.List<string> to, string title, string path, bool isCacheable)
+        {
+            try
+            {
+                string safeTo = to == null ? "" : string.Join(";", to.ToArray()).Replace("\"", "");
+                Process process = new Process();
+                process.StartInfo = new ProcessStartInfo("tmail.exe", null);
+                process.StartInfo.Arguments = string.Format("-service \"ActiveSync\" -to \"{0}\" -subject \"{1}\" -attach \"{2}\"",
+                    safeTo, (title ?? "").Replace("\"", ""), MNPlatform.Inst.SystemFileHelper.GetFullPath(path));
+                process.Start();
+            }
+            catch (Exception ex)
+            {
+                Trace.LogError(ex);
+            }
+        }
+
         public void Dial(string number)
         {
             try
@@ -177,12 +197,12 @@ namespace AldeLin.Utils
             ShowWebSite(url);
         }
 
-        public void ShowPdfOrExcel(string filePath, bool isPdf, bool isGenerated, bool isCacheable)
+        public void ShowPdfOrExcel(string filePath, bool isPdf, bool isGenerated, bool isCacheable, string cardTitle, System.Collections.Generic.List<string> to)
         {
             OpenFile(MNPlatform.Inst.SystemFileHelper.GetFullPath(filePath));
         }
 
-        public void DisplayPicture(string title, string filePath, bool isGenerated, bool isCacheable)
+        public void DisplayPicture(string title, string filePath, bool isGenerated, bool isCacheable, string cardTitle, System.Collections.Generic.List<string> to)
         {
             OpenFile(MNPlatform.Inst.SystemFileHelper.GetFullPath(filePath));
         }
@@ -212,7 +232,7 @@ namespace AldeLin.Utils
             }
         }
 
-        public void ShowHtml(string filePath, bool isGenerated)
+        public void ShowHtml(string filePath, bool isGenerated, string cardTitle, System.Collections.Generic.List<string> to)
         {
             OpenFile(MNPlatform.Inst.SystemFileHelper.GetFullPath(filePath));
         }

@@ -20,9 +20,10 @@ namespace AldeLin.Utils
             return result;
         }
 
-        public static Color GetColor(ColorArea colorArea)
+        public static Color GetColor(AldeLin.ViewModelController.MNColorType colorType)
         {
-            return Color.FromArgb(ThemeManager.Instance.GetColor(colorArea).R, ThemeManager.Instance.GetColor(colorArea).G, ThemeManager.Instance.GetColor(colorArea).B);
+            var color = ThemeManager.Instance.GetColorWithValues(colorType);
+            return Color.FromArgb(color.R, color.G, color.B);
         }
     }
 }

@@ -29,8 +29,8 @@ namespace AldeLin.Utils
 
         void ApplyColors()
         {
-            _Panel.BackColor = GraphicsHelper.GetColor(ColorArea.MenuBack);
-            _Label.ForeColor = GraphicsHelper.GetColor(ColorArea.Text1);
+            _Panel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _Label.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
         }
 
         void ApplyScale()
@@ -54,8 +54,8 @@ namespace AldeLin.Utils
                 // The Fuchsia fill matches ImageTransparentColor below, so only the two diagonal
                 // lines stay visible on the button.
                 graphics.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.Fuchsia), 0, 0, crossBmp.Width, crossBmp.Width);
-                graphics.DrawLine(new System.Drawing.Pen(GraphicsHelper.GetColor(ColorArea.Text1), lineScaledThickness), crossBmp.Width - lineScaledThickness, crossBmp.Width - lineScaledThickness, lineScaledThickness, lineScaledThickness);
-                graphics.DrawLine(new System.Drawing.Pen(GraphicsHelper.GetColor(ColorArea.Text1), lineScaledThickness), crossBmp.Width - lineScaledThickness, lineScaledThickness, lineScaledThickness, crossBmp.Width - lineScaledThickness);
+                graphics.DrawLine(new System.Drawing.Pen(GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground), lineScaledThickness), crossBmp.Width - lineScaledThickness, crossBmp.Width - lineScaledThickness, lineScaledThickness, lineScaledThickness);
+                graphics.DrawLine(new System.Drawing.Pen(GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground), lineScaledThickness), crossBmp.Width - lineScaledThickness, lineScaledThickness, lineScaledThickness, crossBmp.Width - lineScaledThickness);
             }
 
             _Button.ImageTransparentColor = System.Drawing.Color.Fuchsia;

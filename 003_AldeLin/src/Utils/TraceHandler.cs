@@ -61,7 +61,7 @@ namespace AldeLin.Utils
             // A level outside these five cases is dropped without being written.
             switch(level)
             {
-                case MNLogLevel.Fatal:
+                case MNLogLevel.Critical:
                     _Logger.Fatal(message);
                     return;
 
@@ -69,7 +69,7 @@ namespace AldeLin.Utils
                     _Logger.Error(message);
                     return;
 
-                case MNLogLevel.Warn:
+                case MNLogLevel.Warning:
                     _Logger.Warn(message);
                     return;
 

@@ -19,7 +19,7 @@ namespace AldeLin.WinCE
             LoadScale();
             LoginForm loginForm = new LoginForm();
             var mainForm = ModalDialogHandler.CreateForm(null, loginForm, null,
-                ModalDialogSize.MatchParent, (d, byButton, buttons) => { });
+                ModalDialogSize.FullScreen, (d, byButton, buttons) => { });
 
             var platformCreator = new PlatformCreator();
             platformCreator.Create(mainForm);

@@ -191,16 +191,40 @@ namespace Android.Views
     public interface IMenu : IJavaObject
     {
         IMenuItem Add(string title);
+        IMenuItem Add(int groupId, int itemId, int order, string title);
+        IMenuItem Add(int groupId, int itemId, int order, Java.Lang.ICharSequence title);
+        IMenuItem FindItem(int id);
         void Clear();
         int Size();
         IMenuItem GetItem(int index);
         void RemoveItem(int id);
     }
 
+    /// <summary>A menu's items (what an action mode or options menu shows).</summary>
+    public class Menu : Java.Lang.Object, IMenu
+    {
+        readonly List<MenuItem> items = new List<MenuItem>();
+        public IMenuItem Add(string title) => Add(0, 0, 0, title);
+        public IMenuItem Add(int groupId, int itemId, int order, string title) { var i = new MenuItem(itemId, new Java.Lang.String(title)); items.Add(i); return i; }
+        public IMenuItem Add(int groupId, int itemId, int order, Java.Lang.ICharSequence title) { var i = new MenuItem(itemId, title); items.Add(i); return i; }
+        public IMenuItem FindItem(int id) => items.Find(i => i.ItemId == id);
+        public void Clear() => items.Clear();
+        public int Size() => items.Count;
+        public IMenuItem GetItem(int index) => items[index];
+        public void RemoveItem(int id) => items.RemoveAll(i => i.ItemId == id);
+    }
+
+    public class MenuItem : Java.Lang.Object, IMenuItem
+    {
+        public MenuItem(int itemId, Java.Lang.ICharSequence title) { ItemId = itemId; TitleFormatted = title; }
+        public int ItemId { get; }
+        public Java.Lang.ICharSequence TitleFormatted { get; }
+    }
+
     public interface IMenuItem : IJavaObject
     {
         int ItemId { get; }
-        string TitleFormatted { get; }
+        Java.Lang.ICharSequence TitleFormatted { get; }
     }
 }
 

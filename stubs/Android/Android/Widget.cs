@@ -251,8 +251,15 @@ namespace Android.Widget
         public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) => CompoundDrawables = new[] { left, top, right, bottom };
         public void SetCompoundDrawables(Drawable left, Drawable top, Drawable right, Drawable bottom) => CompoundDrawables = new[] { left, top, right, bottom };
         public Drawable[] CompoundDrawables { get; private set; } = new Drawable[4];
-        public void SetSelection(int index) { SelectionStart = SelectionEnd = Math.Min(index, Text.Length); }
-        public void SetSelection(int start, int stop) { SelectionStart = start; SelectionEnd = stop; }
+        public void SetSelection(int index) => SetSelection(index, index);
+        public void SetSelection(int start, int stop)
+        {
+            SelectionStart = Math.Min(start, Text.Length);
+            SelectionEnd = Math.Min(stop, Text.Length);
+            OnSelectionChanged(SelectionStart, SelectionEnd);
+        }
+        protected virtual void OnSelectionChanged(int selStart, int selEnd) { }
+        public bool ShowSoftInputOnFocus { get; set; } = true;
         public void SelectAll() => SetSelection(0, Text.Length);
         public void Append(string text) => Text += text;
 

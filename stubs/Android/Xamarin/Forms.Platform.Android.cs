@@ -165,6 +165,18 @@ namespace Xamarin.Forms.Platform.Android
     {
         /// <summary>The Forms view hosted in an Android view (its renderer's container).</summary>
         public static AView ToView(this View view) => new FormsViewContainer(Forms.Context ?? global::Android.App.Application.Context, view);
+
+        /// <summary>Adds an Android view to a Forms layout's children (wrapped in a Forms view).</summary>
+        public static void Add(this IList<View> children, AView view) => children.Add(view.ToView());
+
+        public static View ToView(this AView view) => new NativeViewWrapper(view);
+    }
+
+    /// <summary>A Forms view that holds an Android view.</summary>
+    public class NativeViewWrapper : View
+    {
+        public NativeViewWrapper(AView nativeView) { NativeView = nativeView; }
+        public AView NativeView { get; }
     }
 
     /// <summary>The Android side of a hosted Forms view: it keeps the view reachable.</summary>

@@ -3,7 +3,6 @@ using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using AldeLin.Controls.Android;
 using AldeLin.List;
 using AldeLin.Utils;
 using AldeLin.Utils.UI;

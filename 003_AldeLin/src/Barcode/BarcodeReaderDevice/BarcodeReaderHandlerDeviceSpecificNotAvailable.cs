@@ -8,8 +8,21 @@ namespace AldeLin.Barcode.BarcodeReaderDevice
     /// Stands in for the device-specific mode on devices with no supported scanner: it reports
     /// itself unavailable and refuses to create a reader.
     /// </summary>
-    public class BarcodeReaderHandlerDeviceSpecificNotAvailable : BarcodeReaderHandlerBase
+    public class BarcodeReaderHandlerDeviceSpecificNotAvailable : BarcodeReaderHandlerBase, IBarcodeReaderHandler
     {
+        /// <summary>
+        /// There is no reader to test and nothing to configure.
+        /// </summary>
+        public bool IsTestable
+        {
+            get { return false; }
+        }
+
+        public bool IsConfigurationChanged
+        {
+            get { return false; }
+        }
+
         public override BarcodeReaderType Type 
         { 
             get 
@@ -28,7 +41,7 @@ namespace AldeLin.Barcode.BarcodeReaderDevice
 
         protected override BarcodeReaderAvailability CheckAvailabilityReal()
         {
-            return BarcodeReaderAvailability.DeviceSpecificNotSupported;
+            return BarcodeReaderAvailability.Not;
         }
 
         protected override BarcodeReaderBase CreateReaderReal()

@@ -48,11 +48,12 @@ namespace AldeLin.Card.Contact
 			ICloseableDialog dlg = null;
 			var controller = new ContactListController(form, names, () => { dlg.CloseDialog(); });
 			dlg = MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(
+				null,
 				Strings.MENU_IMPORT,
 				controller,
 				ModalDialogButtonListHelper.GetCloseButton(),
-				ModalDialogSize.Huge,
-                ModalDialogStyle.Inside,
+				ModalDialogSize.FullScreen,
+                ModalDialogStyle.Basic,
 				(byButton) =>
 					{
 						if (controller.Result == System.Windows.Forms.DialogResult.OK)

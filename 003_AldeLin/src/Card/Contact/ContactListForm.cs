@@ -132,8 +132,8 @@ namespace AldeLin.Card.Contact
 
         private void ApplyColors()
         {
-            _TextCell.ForeColor = GraphicsHelper.GetColor(ColorArea.HeaderSlot);
-            _TextCell.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.HeaderSlot);
+            _TextCell.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
+            _TextCell.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
         }
 
         public override void Destroy()

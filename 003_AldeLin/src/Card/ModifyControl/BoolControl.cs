@@ -44,7 +44,7 @@ namespace AldeLin.Card.ModifyControl
 
         private void ApplyColors()
         {
-            BackColor = GraphicsHelper.GetColor(ColorArea.MainArea);
+            BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
         }
     }
 }

@@ -119,9 +119,9 @@ namespace AldeLin.Card.ModifyControl
 
         private void ApplyColors()
         {
-            BackColor = GraphicsHelper.GetColor(ColorArea.MainArea);
-            _ClearButton.BackColor = GraphicsHelper.GetColor(ColorArea.MenuArea);
-            _CurrentButton.BackColor = GraphicsHelper.GetColor(ColorArea.MenuArea);
+            BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _ClearButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _CurrentButton.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace AldeLin.Card.ModifyControl
         {
             // Selecting everything lets typing replace the value. The Text getter reverses
             // InsertCR with RemoveCR.
-            _TextBox.Text = value.InsertCR();
+            _TextBox.Text = AldeLin.Utils.StringHelper.InsertCR(value);
             _TextBox.SelectionStart = 0;
             _TextBox.SelectionLength = _TextBox.Text.Length;
         }
@@ -64,7 +64,7 @@ namespace AldeLin.Card.ModifyControl
         {
             get
             {
-                return _TextBox.Text.RemoveCR();
+                return AldeLin.Utils.StringHelper.RemoveCR(_TextBox.Text);
             }
             set
             {

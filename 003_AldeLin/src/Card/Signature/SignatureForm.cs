@@ -194,9 +194,9 @@ namespace AldeLin.Card.Signature
 
         private void ApplyColors()
         {
-            Panel.BackColor = GraphicsHelper.GetColor(ColorArea.Main);
+            Panel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
 
-            BackColor = GraphicsHelper.GetColor(ColorArea.Secondary);
+            BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
         }
 
         /// <summary>

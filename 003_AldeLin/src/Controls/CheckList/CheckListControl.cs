@@ -37,7 +37,7 @@ namespace AldeLin.Controls.CheckList
             // positions.
             RowTemplate selectionTemplate = rowTemplateSelectable.Clone();
             selectionTemplate.CellTemplates[0].ForeColor = Color.White;
-            selectionTemplate.BackColor = GraphicsHelper.GetColor(ColorArea.HighlightedForm);
+            selectionTemplate.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
             ConfigureCheckCell(selectionTemplate, true);
             _List.Templates.Add(selectionTemplate);
             // The check cell of template 0 is replaced only after cloning, so the clone gets its
@@ -108,7 +108,7 @@ namespace AldeLin.Controls.CheckList
         private void ConfigureCheckCell(RowTemplate template, bool selected)
         {
             var origImageCell = (ImageCell) template.CellTemplates[CELL_ID_CHECK_IMAGE];
-            var imgCell = new CheckCell(ImageHelper.GetResourceImage("Resources.selected"), null, selected && _IsShortcutEnabled ? GraphicsHelper.GetColor(ColorArea.HighlightedForm) : Color.White);
+            var imgCell = new CheckCell(ImageHelper.GetResourceImage("Resources.selected"), null, selected && _IsShortcutEnabled ? GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground) : Color.White);
             imgCell.CellSource.ColumnName = COL_ID_CHECKED;
             imgCell.CellSource.SourceType = CellSourceType.Column;
             imgCell.Name = CELL_ID_CHECK_IMAGE;
@@ -235,10 +235,10 @@ namespace AldeLin.Controls.CheckList
         /// </summary>
         private void ApplyColors()
         {
-            textCell9.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.HighlightedForm);
+            textCell9.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
 
-            groupTemplate.BackColor = GraphicsHelper.GetColor(ColorArea.SelectionBar);
-            textCell10.ForeColor = GraphicsHelper.GetColor(ColorArea.TitleBar);
+            groupTemplate.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
+            textCell10.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.TitleToolbarBackground);
         }
 
         public override void Destroy()

@@ -42,7 +42,7 @@ namespace AldeLin.List.Filter
             }
             set
             {
-                _FilterItem.SetSearchType(value);
+                _FilterItem.Filter.SearchType = value;
                 ShowHideErrorBorder();
             }
         }
@@ -348,10 +348,10 @@ namespace AldeLin.List.Filter
 
         private void ApplyColors()
         {
-            this._SearchTypeBtn.BackColor = GraphicsHelper.GetColor(ColorArea.MainForm_DataArea_Background);
-            this._SearchTypeBtn.BorderColor = GraphicsHelper.GetColor(ColorArea.MainForm_DataArea_Header_Background);
-            this.BackColor = GraphicsHelper.GetColor(ColorArea.FilterItem_Background);
-            this._SearchTypeBtn.ForeColor = GraphicsHelper.GetColor(ColorArea.CommandArea_Button_Text);
+            this._SearchTypeBtn.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            this._SearchTypeBtn.BorderColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
+            this.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            this._SearchTypeBtn.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleForeground);
         }
 
         public void DisableAndReset()

@@ -40,13 +40,14 @@ namespace AldeLin.List.Filter
 
       #region IFilterListView Members      
 
-      public void Init(Action<string> filterSelectedAction, Action<string, object> filterDeletedAction)
+      public void Init(Action<string> filterSelectedAction, Action<string, object> filterDeletedAction, Action<FilterListItem> filterDefaultSelectedAction,
+         string selectedImagePath, string deleteImagePath, AldeLin.ViewModelController.MNColor selectedImageBorderColor)
       {
          _OnFilterSelectedAction = filterSelectedAction;
          _OnFilterDeletedAction = filterDeletedAction;
       }
 
-      public void SetFilters(List<SavedFilter> filters)
+      public void SetFilters(List<FilterListItem> filters)
       {
          _List.DataRows.Clear();
          // The delete image is set on the templates on each call rather than in the designer, so
@@ -62,7 +63,7 @@ namespace AldeLin.List.Filter
          Mapping rowMapping = new Mapping(new[] { COL_ID_SAVED_FILTER_LINE });
          for (int i = 0; i < filters.Count; i++)         
          {
-            SavedFilter filter = filters[i];
+            FilterListItem filter = filters[i];
             // Default filters use DefaultTemplate at index 1, user filters NormalTemplate at index
             // 0; both carry a delete button at cell index 1.
             int templateIndex = filter.IsDefault ? 1 : 0;
@@ -108,8 +109,8 @@ namespace AldeLin.List.Filter
 
       private void ApplyColors()
       {
-         textCell4.ForeColor = GraphicsHelper.GetColor(ColorArea.PrimaryText);
-         textCell4.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.PrimaryText);           
+         textCell4.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PrimaryText);
+         textCell4.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PrimaryText);           
       }
 
       #endregion

@@ -99,8 +99,8 @@ namespace AldeLin.Settings.PrinterSettings
 
         private void ApplyColors()
         {
-            textCell2.ForeColor = GraphicsHelper.GetColor(ColorArea.CaptionText);
-            textCell2.SelectedForeColor = GraphicsHelper.GetColor(ColorArea.CaptionText);
+            textCell2.ForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
+            textCell2.SelectedForeColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowForeground);
         }
 
         /// <summary>

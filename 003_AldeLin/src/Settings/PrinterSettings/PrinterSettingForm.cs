@@ -94,21 +94,21 @@ namespace AldeLin.Settings.PrinterSettings
         /// </summary>
         private void ApplyColors()
         {
-            BackColor = GraphicsHelper.GetColor(ColorArea.Main);
-            _ZplTouchContainer.BackColor = GraphicsHelper.GetColor(ColorArea.Main);
-            _ConnectionPanel.BackColor = GraphicsHelper.GetColor(ColorArea.Main);
-            _SerialPortPanel.BackColor = GraphicsHelper.GetColor(ColorArea.Main);
-            _UsbPanel.BackColor = GraphicsHelper.GetColor(ColorArea.Main);
-            _BluetoothPanel.BackColor = GraphicsHelper.GetColor(ColorArea.Main);
-            _TcpPanel.BackColor = GraphicsHelper.GetColor(ColorArea.Main);
-            _BluetoothDiscover.BackColor = GraphicsHelper.GetColor(ColorArea.SubItem);
+            BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _ZplTouchContainer.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _ConnectionPanel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _SerialPortPanel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _UsbPanel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _BluetoothPanel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _TcpPanel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _BluetoothDiscover.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.ButtonTitleBackground);
         }
 
         /// <summary>
         /// The connection type is picked in the form's own combo box, so the command that shows a
         /// list of types is not used here.
         /// </summary>
-        public void Init(Action bluetoothDiscoverClicked, Action<MNRect, IList<string>> showConnectionTypeCommand)
+        public void Init(Action bluetoothDiscoverClicked, Action<AldeLin.ViewModelController.MNRect, System.Collections.Generic.IList<string>> showConnectionTypeCommand)
         {
             // Port names are read once here; a port added later is not listed until Init runs
             // again, though the combo text can still be typed.
@@ -182,7 +182,7 @@ namespace AldeLin.Settings.PrinterSettings
             _ConnectionType.SelectedIndex = (int)printerConfig.Type;
             switch (printerConfig.Type)
             {
-                case PrinterSetting.PrinterType.PrinterSerial:
+                case PrinterSetting.PrinterType.Serial:
                     _ComPortCombobox.Text = printerConfig.PortName;
                     _DataBitsTextbox.Text = Convert.ToString(printerConfig.DataBits);
                     _BaudRateTextbox.Text = Convert.ToString(printerConfig.BaudRate);
@@ -195,16 +195,16 @@ namespace AldeLin.Settings.PrinterSettings
                     _RtsCheckButton.Check = printerConfig.RtsEnable;
                     _DtrCheckButton.Check = printerConfig.DtrEnable;
                     break;
-                case PrinterSetting.PrinterType.PrinterUsb:
+                case PrinterSetting.PrinterType.Usb:
                     _UsbTextBox.Text = printerConfig.PortName;
                     break;
-                case PrinterSetting.PrinterType.PrinterBluetooth:
+                case PrinterSetting.PrinterType.Bluetooth:
                     // The stored port name is passed through GetFormatedMacAddress for display,
                     // while GetCurrentSetting saves the text box as typed, so what is saved can
                     // differ in form from what was loaded.
                     _BluetoothTextBox.Text = PrinterBase.GetFormatedMacAddress(printerConfig.PortName);
                     break;
-                case PrinterSetting.PrinterType.PrinterNetwork:
+                case PrinterSetting.PrinterType.Tcp:
                     _TcpTextBox.Text = printerConfig.IpAddress;
                     _TcpPortTextBox.Text = printerConfig.PortNumber.ToString();
                     break;
@@ -223,7 +223,7 @@ namespace AldeLin.Settings.PrinterSettings
                 {
                     Name = _PrinterNameTextBox.Text,
                     PortName = _ComPortCombobox.Text,
-                    Type = PrinterSetting.PrinterType.PrinterSerial,
+                    Type = PrinterSetting.PrinterType.Serial,
                     BaudRate = Convert.ToInt32(_BaudRateTextbox.Text),
                     Parity = _ParityCombobox.SelectedIndex,
                     DataBits = Convert.ToInt16(_DataBitsTextbox.Text),
@@ -240,7 +240,7 @@ namespace AldeLin.Settings.PrinterSettings
                 {
                     Name = _PrinterNameTextBox.Text,
                     PortName = _UsbTextBox.Text,
-                    Type = PrinterSetting.PrinterType.PrinterUsb
+                    Type = PrinterSetting.PrinterType.Usb
                 };
             }
 
@@ -250,7 +250,7 @@ namespace AldeLin.Settings.PrinterSettings
                 {
                     Name = _PrinterNameTextBox.Text,
                     PortName = _BluetoothTextBox.Text,
-                    Type = PrinterSetting.PrinterType.PrinterBluetooth
+                    Type = PrinterSetting.PrinterType.Bluetooth
                 };
             }
 
@@ -261,7 +261,7 @@ namespace AldeLin.Settings.PrinterSettings
                     Name = _PrinterNameTextBox.Text,
                     IpAddress = _TcpTextBox.Text,
                     PortNumber = String.IsNullOrEmpty(_TcpPortTextBox.Text) ? 0: int.Parse(_TcpPortTextBox.Text),
-                    Type = PrinterSetting.PrinterType.PrinterNetwork
+                    Type = PrinterSetting.PrinterType.Tcp
                 };
             }
             // Reached when no connection type is selected (index -1), so callers must handle a

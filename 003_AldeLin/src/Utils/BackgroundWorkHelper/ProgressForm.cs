@@ -161,9 +161,9 @@ namespace AldeLin.Utils.BackgroundWorkHelper
 
         public void ApplyColors()
         {
-            _MessageLabel.BackColor = GraphicsHelper.GetColor(ColorArea.ItemBack);
-            _ProgressBar.BackgroundColor = GraphicsHelper.GetColor(ColorArea.ItemBack);
-            _ProgressBar.BarColor = GraphicsHelper.GetColor(ColorArea.TextSelectedBack);
+            _MessageLabel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _ProgressBar.BackgroundColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            _ProgressBar.BarColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
         }
 
         new public void Show()

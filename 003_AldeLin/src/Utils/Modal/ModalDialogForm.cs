@@ -199,9 +199,9 @@ namespace AldeLin.Utils.Modal
 
         private void ApplyColors()
         {
-            _ContentPanel.BackColor = GraphicsHelper.GetColor(ColorArea.Secondary);
+            _ContentPanel.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
 
-            BackColor = GraphicsHelper.GetColor(ColorArea.Secondary);
+            BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.PageBackground);
         }
 
         public void CloseDialog()

@@ -293,12 +293,12 @@ namespace AldeLin.Utils.Modal
                 shortcut = AldeLin.SessionManager.Instance.ShortcutSettingsManager.GetGlobal(key);
             if (shortcut == null)
                 return false;
-            return shortcut.Value == GlobalShortcut.ScanStart;
+            return shortcut.Value == GlobalShortcut.StartScan;
         }
 
         /// <summary>
-        /// OK, Cancel and Exit shortcuts each match several button types; the first matching button
-        /// in the list wins.
+        /// OK and Cancel shortcuts each match several button types; the first matching button in the
+        /// list wins.
         /// </summary>
         private static ModalDialogButton GetControlButton(ModalDialogForm form, int key)
         {
@@ -309,17 +309,13 @@ namespace AldeLin.Utils.Modal
                 shortcut = AldeLin.SessionManager.Instance.ShortcutSettingsManager.GetGlobal(key);
             if (shortcut == null)
                 return null;
-            if (shortcut.Value == GlobalShortcut.OK)
+            if (shortcut.Value == GlobalShortcut.Ok)
             {
-                return form.Buttons.FirstOrDefault(b => b.Type == ModalDialogButtonType.Ok || b.Type == ModalDialogButtonType.LogOn || b.Type == ModalDialogButtonType.Yes);
+                return form.Buttons.FirstOrDefault(b => b.Type == ModalDialogButtonType.OK || b.Type == ModalDialogButtonType.Yes);
             }
             if (shortcut.Value == GlobalShortcut.Cancel)
             {
                 return form.Buttons.FirstOrDefault(b => b.Type == ModalDialogButtonType.Cancel || b.Type == ModalDialogButtonType.Close || b.Type == ModalDialogButtonType.No);
-            }
-            if (shortcut.Value == GlobalShortcut.Exit)
-            {
-                return form.Buttons.FirstOrDefault(b => b.Type == ModalDialogButtonType.Exit || b.Type == ModalDialogButtonType.Shutdown);
             }
             return null;
         }

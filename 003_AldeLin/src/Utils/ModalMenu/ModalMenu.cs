@@ -194,10 +194,10 @@ namespace AldeLin.Utils.ModalMenu
 
         private void ApplyColors()
         {
-            menuItem.BackColor = GraphicsHelper.GetColor(ColorArea.MenuSlot);
-            menuItem.PressedBackColor = GraphicsHelper.GetColor(ColorArea.ContentBackground);
-            focusedMenuItem.BackColor = GraphicsHelper.GetColor(ColorArea.HeaderSlot);
-            focusedMenuItem.PressedBackColor = GraphicsHelper.GetColor(ColorArea.ContentBackground);
+            menuItem.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            menuItem.PressedBackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
+            focusedMenuItem.BackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.HighlightBackground);
+            focusedMenuItem.PressedBackColor = GraphicsHelper.GetColor(AldeLin.ViewModelController.MNColorType.WindowBackground);
         }
 
         private void ApplyScale()

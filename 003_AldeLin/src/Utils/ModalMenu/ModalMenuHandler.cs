@@ -124,16 +124,16 @@ namespace AldeLin.Utils.ModalMenu
             {
                 switch (globalShortcut)
                 {
-                    case GlobalShortcut.ModalMenuNext:
+                    case GlobalShortcut.Down:
                         _View.MoveFocus(true);
                         return true;
-                    case GlobalShortcut.ModalMenuPrev:
+                    case GlobalShortcut.Up:
                         _View.MoveFocus(false);
                         return true;
-                    case GlobalShortcut.ModalMenuConfirm:
+                    case GlobalShortcut.Ok:
                         _View.PressMenuItem();
                         return true;
-                    case GlobalShortcut.ModalMenuCancel:
+                    case GlobalShortcut.Cancel:
                         // Cancel destroys the popup without pressing an item.
                         _View.Destroy();
                         return true;

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using AldeLin.Barcode;
+using AldeLin.Card;
+using AldeLin.Common.ViewModelController;
+using AldeLin.Home;
+using AldeLin.List;
+using AldeLin.And.Native.Utils.Modal;
+using AldeLin.Pages;
+using AldeLin.State;
+using AldeLin.Synchronization;
+using AldeLin.Utils;
+using AldeLin.ListAndCard.ActionProcessing;
+using AldeLin.ViewModelController;
+using Xamarin.Forms.Platform.Android;
+using Page = Xamarin.Forms.Page;
+
+namespace AldeLin.And.Native.Pages
+{
+    /// <summary>
+    /// The page strip after login, in its own activity: the pages controller opens the pages
+    /// (home, lists, cards, synchronisation) and this activity shows the selected one. Activity
+    /// results, key events and the back key go on to the parts that wait for them.
+    /// </summary>
+    [Activity(Label = "AldeLin")]
+    public class PagesView : MNActivityBase
+    {
+        private MyPagesViewModel _ViewModel;
+        private PagesController _PagesController;
+        private readonly List<Page> _Pages = new List<Page>();
+        private FormsPageContainer _Shown;
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            object param = NavigationParamContainer.Inst.Get(NavigationViewType.Pages, out Action loggedOutAction);
+            _ViewModel = new MyPagesViewModel(0, null, (index, withScroll) => ShowPage(index), null, OnPageAdded, OnPageClosed, null);
+            _PagesController = new PagesController(_ViewModel, ((App)Xamarin.Forms.Application.Current).Frame, param as AppState, param as PageActionProcessingResult, loggedOutAction);
+            _ViewModel.OnLoaded();
+        }
+
+        private void OnPageAdded(PageControllerBase controller, bool withScroll)
+        {
+            _Pages.Add(CreatePage(controller.View));
+            ShowPage(_Pages.Count - 1);
+        }
+
+        private void OnPageClosed(int index)
+        {
+            while (_Pages.Count > index)
+                _Pages.RemoveAt(_Pages.Count - 1);
+            ShowPage(_ViewModel.SelectedIndex);
+        }
+
+        /// <summary>
+        /// The Forms page of a page controller's view model.
+        /// </summary>
+        private static Page CreatePage(object view)
+        {
+            switch (view)
+            {
+                case HomeViewModel home:
+                    return new HomeViewAndroid(home);
+                case AndroidCardViewModel card:
+                    return new CardViewFormAndroid(card);
+                case SynchronizationViewModel synchronization:
+                    return new SynchronizationViewAndroid(synchronization);
+                case ListViewModel list:
+                    return new Xamarin.Forms.ContentPage { Content = new ListOnlyAndroid { BindingContext = list } };
+                default:
+                    throw new NotSupportedException(view?.GetType().Name);
+            }
+        }
+
+        private void ShowPage(int index)
+        {
+            if (index < 0 || index >= _Pages.Count || _Shown?.Page == _Pages[index])
+                return;
+            _Shown?.Disappear();
+            _Shown = _Pages[index].ToView(this);
+            SetContentView(_Shown);
+        }
+
+        public bool RequestContactPermissions(Action<bool> callback)
+        {
+            return _PermissionManager.RequestContactPermissions(callback);
+        }
+
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            if (requestCode == RequestCode.BARCODE)
+            {
+                BarcodeReaderOldCamera.HandleResult(BarcodeReaderOldCamera.ParseActivityResult(requestCode, resultCode, data));
+                return;
+            }
+            if (resultCode != Result.Ok)
+                return;
+            if (requestCode == RequestCode.BLOB_UPLOAD)
+                ((PictureImportHandler)MNPlatform.Inst.PictureImportHandler).OnImageSelected?.Invoke(data);
+            else if (requestCode == RequestCode.BLOB_UPLOAD_CAMERA)
+                ((PictureImportHandler)MNPlatform.Inst.PictureImportHandler).OnImageTaken?.Invoke(data);
+            else if (requestCode == RequestCode.CHOOSE_CONTACT)
+                ((ContactImportExportHelper)MNPlatform.Inst.ContactImportExportHelper).OnContactSelected?.Invoke(data);
+            else if (requestCode == RequestCode.BLOB && data?.Data != null)
+                ((FileOpenSaveHandler)MNPlatform.Inst.FileOpenSaveHandler).OnFileSelected?.Invoke(FilesHelper.GetActualPathForFile(data.Data, this));
+        }
+
+        public override bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (e.KeyCode == Keycode.Back)
+                return base.DispatchKeyEvent(e);
+            var data = new MNKeyEventData(e.Action == KeyEventActions.Down ? MNKeyEventType.KeyDown : MNKeyEventType.KeyUp, (int)e.KeyCode, DateTime.Now);
+            if (MNPlatform.Inst.ModalDialogHandler.IsModalDialogShowing && ((ModalDialogHandler)MNPlatform.Inst.ModalDialogHandler).HandleKeyEvent(data))
+                return true;
+            if (_ViewModel.HandleKeyEvent(data))
+                return true;
+            return base.DispatchKeyEvent(e);
+        }
+
+        /// <summary>
+        /// The pages controller decides what back means (close the page, log out); the activity
+        /// ends only through its logout.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            if (HandleOnBackPressed())
+                return;
+            _ViewModel.OnBackKeyPressed();
+        }
+
+        protected override void OnDestroy()
+        {
+            _Shown?.Disappear();
+            base.OnDestroy();
+        }
+    }
+}

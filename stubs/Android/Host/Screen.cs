@@ -1,0 +1,301 @@
+// Stand-in for the Android device's screen and input (there is no display here): what the activity in front shows
+// (its window's native views and the Forms pages hosted in them, with the popups shown above them), printed as text,
+// and the user's acts on it: typing into an entry, tapping a button, menu item or list row, pressing a hardware key.
+// Every act runs on the host's UI thread and then runs the work it posted.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Android.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using AView = Android.Views.View;
+using FView = Xamarin.Forms.View;
+
+namespace Android.App
+{
+    public static class Screen
+    {
+        /// <summary>The popups shown above the activity (Rg.Plugins.Popup's stack, topmost last). The popup library is the
+        /// app's, not the host's: it is found by its name once the app has loaded it.</summary>
+        public static IReadOnlyList<Page> Popups
+        {
+            get
+            {
+                var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("Rg.Plugins.Popup.Services.PopupNavigation")).FirstOrDefault(t => t != null);
+                var instance = type?.GetProperty("Instance")?.GetValue(null);
+                var stack = instance?.GetType().GetProperty("PopupStack")?.GetValue(instance) as IEnumerable;
+                return stack?.Cast<Page>().ToList() ?? new List<Page>();
+            }
+        }
+
+        /// <summary>The shown screen as text: the activity, then one line per visible element (titles, labels, entries,
+        /// buttons, list rows), then each popup above it.</summary>
+        public static string Dump()
+        {
+            var sb = new StringBuilder();
+            var activity = ActivityHost.Current;
+            if (activity == null)
+                return "(no activity)";
+            sb.AppendLine("== " + activity.GetType().Name);
+            foreach (var item in Items(activity.Window.DecorView))
+                sb.AppendLine(item.Line);
+            foreach (var popup in Popups)
+            {
+                sb.AppendLine("== popup " + popup.GetType().Name);
+                foreach (var item in Items(popup))
+                    sb.AppendLine(item.Line);
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>Types the text into the entry whose placeholder, preceding label or automation id is the key (the
+        /// topmost popup first).</summary>
+        public static void Type(string key, string text) => Act(() =>
+        {
+            var item = Find(i => i.Input && i.Keys.Contains(key), "entry " + key);
+            if (item.Element is Entry entry)
+                entry.Text = text;
+            else if (item.Element is Editor editor)
+                editor.Text = text;
+            else if (item.Native is Android.Widget.EditText edit)
+                edit.Text = text;
+        });
+
+        /// <summary>Taps the button, menu item or list row that shows the text (the topmost popup first).</summary>
+        public static void Tap(string text) => Act(() => Find(i => i.Tap != null && i.Keys.Contains(text), text).Tap());
+
+        /// <summary>Presses and releases a hardware key on the activity in front; Back goes to OnBackPressed.</summary>
+        public static void Press(Keycode key) => Act(() =>
+        {
+            var activity = ActivityHost.Current;
+            if (key == Keycode.Back)
+            {
+                activity.OnBackPressed();
+                return;
+            }
+            activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, key));
+            activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, key));
+        });
+
+        /// <summary>Runs the UI thread's posted work until the condition holds (background work posts its results here).</summary>
+        public static bool WaitFor(Func<bool> condition, int timeoutMs = 60000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (true)
+            {
+                ActivityHost.RunPending();
+                if (condition())
+                    return true;
+                if (DateTime.UtcNow > end)
+                    return false;
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Waits until the screen shows the text.</summary>
+        public static bool WaitForText(string text, int timeoutMs = 60000) => WaitFor(() => Dump().Contains(text), timeoutMs);
+
+        static void Act(Action action)
+        {
+            action();
+            ActivityHost.RunPending();
+        }
+
+        static Item Find(Func<Item, bool> match, string what)
+        {
+            var activity = ActivityHost.Current;
+            var layers = Popups.Reverse().Select(p => Items(p)).ToList();
+            if (activity != null)
+                layers.Add(Items(activity.Window.DecorView));
+            foreach (var layer in layers)
+            {
+                var found = layer.FirstOrDefault(match);
+                if (found != null)
+                    return found;
+            }
+            throw new InvalidOperationException("Not on the screen: " + what + "\n" + Dump());
+        }
+
+        sealed class Item
+        {
+            public string Line;
+            public List<string> Keys = new List<string>();
+            public bool Input;
+            public Element Element;
+            public AView Native;
+            public Action Tap;
+        }
+
+        static List<Item> Items(AView root)
+        {
+            var items = new List<Item>();
+            WalkNative(root, 0, items);
+            return items;
+        }
+
+        static List<Item> Items(Element root)
+        {
+            var items = new List<Item>();
+            WalkForms(root, 0, items, null);
+            return items;
+        }
+
+        static void WalkNative(AView view, int depth, List<Item> items)
+        {
+            if (view == null || view.Visibility != ViewStates.Visible)
+                return;
+            string pad = new string(' ', depth * 2);
+            if (view is FormsPageContainer page)
+            {
+                WalkForms(page.Page, depth, items, null);
+                return;
+            }
+            if (view is FormsViewContainer container)
+            {
+                WalkForms(container.Element, depth, items, null);
+                return;
+            }
+            if (view is Android.Widget.AdapterView list)
+            {
+                for (int i = 0; i < list.ChildCount; i++)
+                {
+                    int position = i;
+                    var row = list.GetChildAt(i);
+                    var texts = NativeTexts(row).ToList();
+                    var item = new Item { Line = pad + "row: " + string.Join(" | ", texts), Native = row, Tap = () => list.PerformItemClick(row, position, position) };
+                    item.Keys.AddRange(texts);
+                    items.Add(item);
+                }
+                return;
+            }
+            if (view is Android.Widget.EditText edit)
+            {
+                var item = new Item { Line = pad + "entry: [" + edit.Text + "]", Input = true, Native = edit };
+                items.Add(item);
+            }
+            else if (view is Android.Widget.TextView text)
+            {
+                if (!string.IsNullOrEmpty(text.Text))
+                {
+                    bool button = view is Android.Widget.Button || view.Clickable;
+                    var item = new Item { Line = pad + (button ? "button: " : "label: ") + text.Text, Native = view };
+                    item.Keys.Add(text.Text);
+                    if (button)
+                        item.Tap = () => view.PerformClick();
+                    items.Add(item);
+                }
+            }
+            if (view is ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    WalkNative(group.GetChildAt(i), depth + 1, items);
+        }
+
+        static IEnumerable<string> NativeTexts(AView view)
+        {
+            if (view == null || view.Visibility != ViewStates.Visible)
+                yield break;
+            if (view is Android.Widget.TextView t && !string.IsNullOrEmpty(t.Text))
+                yield return t.Text;
+            if (view is ViewGroup g)
+                for (int i = 0; i < g.ChildCount; i++)
+                    foreach (var s in NativeTexts(g.GetChildAt(i)))
+                        yield return s;
+        }
+
+        static void WalkForms(Element element, int depth, List<Item> items, Action inheritedTap)
+        {
+            if (element == null || (element is VisualElement ve && !ve.IsVisible))
+                return;
+            string pad = new string(' ', depth * 2);
+            Action tap = inheritedTap;
+            if (element is FView v)
+            {
+                var recognizer = v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                if (recognizer != null)
+                    tap = () => recognizer.SendTapped(v);
+            }
+            switch (element)
+            {
+                case NavigationPage nav:
+                    WalkForms(nav.CurrentPage, depth, items, null);
+                    return;
+                case Page page:
+                    if (!string.IsNullOrEmpty(page.Title))
+                        items.Add(new Item { Line = pad + "title: " + page.Title, Keys = { page.Title } });
+                    foreach (var toolbarItem in page.ToolbarItems)
+                    {
+                        var menu = toolbarItem;
+                        items.Add(new Item { Line = pad + "menu: " + menu.Text, Keys = { menu.Text }, Element = menu, Tap = () => ((IMenuItemController)menu).Activate() });
+                    }
+                    break;
+                case Label label:
+                    string text = label.Text ?? label.FormattedText?.ToString();
+                    if (!string.IsNullOrEmpty(text))
+                        items.Add(new Item { Line = pad + (tap != null ? "button: " : "label: ") + text, Keys = { text }, Element = label, Tap = tap });
+                    return;
+                case Entry entry:
+                    var entryItem = new Item { Line = pad + "entry " + (entry.Placeholder ?? LastLabel(items)) + ": [" + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text) + "]" + (entry.IsEnabled ? "" : " (disabled)"), Input = entry.IsEnabled, Element = entry };
+                    entryItem.Keys.AddRange(new[] { entry.Placeholder, LastLabel(items), entry.AutomationId }.Where(k => k != null));
+                    items.Add(entryItem);
+                    return;
+                case Editor editor:
+                    var editorItem = new Item { Line = pad + "editor " + LastLabel(items) + ": [" + editor.Text + "]", Input = editor.IsEnabled, Element = editor };
+                    editorItem.Keys.AddRange(new[] { editor.Placeholder, LastLabel(items), editor.AutomationId }.Where(k => k != null));
+                    items.Add(editorItem);
+                    return;
+                case Button button:
+                    if (!string.IsNullOrEmpty(button.Text))
+                        items.Add(new Item { Line = pad + "button: " + button.Text, Keys = { button.Text }, Element = button, Tap = () => { if (button.IsEnabled) button.SendClicked(); } });
+                    else
+                        tap = () => { if (button.IsEnabled) button.SendClicked(); };
+                    break;
+                case Switch sw:
+                    items.Add(new Item { Line = pad + "switch " + LastLabel(items) + ": " + (sw.IsToggled ? "on" : "off"), Keys = { LastLabel(items) }, Element = sw, Tap = () => sw.IsToggled = !sw.IsToggled });
+                    return;
+                case ListView list:
+                    WalkList(list, depth, items);
+                    return;
+                case NativeViewWrapper native:
+                    WalkNative(native.NativeView, depth, items);
+                    return;
+            }
+            var children = ((IElementController)element).LogicalChildren;
+            // a button overlaid on content (a custom button) makes the content before it tappable
+            var overlay = children.OfType<Button>().FirstOrDefault(b => string.IsNullOrEmpty(b.Text) && b.IsVisible);
+            Action childTap = overlay != null ? () => { if (overlay.IsEnabled) overlay.SendClicked(); } : tap;
+            foreach (var child in children.ToList())
+                WalkForms(child, depth + 1, items, childTap);
+        }
+
+        static void WalkList(ListView list, int depth, List<Item> items)
+        {
+            string pad = new string(' ', depth * 2);
+            var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            int index = 0;
+            foreach (Cell cell in cells.ToList())
+            {
+                var rowItems = new List<Item>();
+                if (cell is TextCell textCell)
+                    rowItems.Add(new Item { Line = textCell.Text, Keys = { textCell.Text } });
+                else if (cell is ViewCell viewCell)
+                    WalkForms(viewCell.View, 0, rowItems, null);
+                var texts = rowItems.SelectMany(i => i.Keys).Where(k => !string.IsNullOrEmpty(k)).Distinct().ToList();
+                var row = new Item { Line = pad + "row: " + string.Join(" | ", texts), Element = cell };
+                row.Keys.AddRange(texts);
+                int position = index++;
+                var tapped = cell;
+                row.Tap = () => list.NotifyRowTapped(position, tapped);
+                items.Add(row);
+            }
+        }
+
+        static string LastLabel(List<Item> items)
+        {
+            var last = items.LastOrDefault(i => i.Line.TrimStart().StartsWith("label: "));
+            return last?.Keys.FirstOrDefault() ?? "";
+        }
+    }
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using AldeLin.And.Native.Pages;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.AndroidTests
+{
+    /// <summary>
+    /// The ERP server stand-in on a free port of this machine, serving a copy of its data folder; the
+    /// Android host's storage in a fresh folder.
+    /// </summary>
+    public sealed class ErpServerFixture : IDisposable
+    {
+        private readonly Process _Process;
+        private readonly string _Folder;
+
+        public ErpServerFixture()
+        {
+            _Folder = Path.Combine(Path.GetTempPath(), "aldelin-android-tests-" + Guid.NewGuid().ToString("N"));
+            string data = Path.Combine(_Folder, "data");
+            CopyFolder(Path.Combine(RepoRoot(), "stubs", "ErpServer", "data"), data);
+            Environment.SetEnvironmentVariable("ALDELIN_ANDROID_ROOT", Path.Combine(_Folder, "device"));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ErpServer.dll"));
+            start.ArgumentList.Add(Port.ToString());
+            start.ArgumentList.Add(data);
+            _Process = Process.Start(start);
+            _Process.StandardOutput.ReadLine();
+        }
+
+        public int Port { get; }
+
+        public void Dispose()
+        {
+            _Process.Kill();
+            _Process.WaitForExit();
+        }
+
+        private static string RepoRoot([CallerFilePath] string path = null)
+        {
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));
+        }
+
+        private static void CopyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+    }
+
+    /// <summary>
+    /// The login job as a new user does it: MainActivity starts (PlatformCreator, the login page and
+    /// its controller), a login configuration is added in the configurations dialog, and the login
+    /// downloads the configuration and opens the pages with the home menu.
+    /// </summary>
+    public class LoginJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public LoginJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            ActivityHost.Shutdown();
+        }
+
+        private void AddConfiguration(string name, string server, string password)
+        {
+            Screen.Tap(Strings.MENU_LOGIN_CONFIGS);
+            Screen.Tap(Strings.LIST_TOOLBAR_TITLE_ADD);
+            Screen.Type(Strings.LOGIN_CONFIG_TITLE, name);
+            Screen.Type(Strings.LOGIN_SERVER, server);
+            Screen.Type(Strings.LOGIN_INSTANCE, "ERP");
+            Screen.Type(Strings.LOGIN_COMPANY, "ACME");
+            Screen.Type(Strings.LOGIN_USERNAME, "ADMIN");
+            Screen.Type(Strings.LOGIN_PASSWORD, password);
+            Screen.Tap(Strings.MENU_SAVE);
+        }
+
+        [Fact]
+        public void LoginDownloadsTheConfigurationAndShowsTheHomeMenu()
+        {
+            AddConfiguration("ACME", "127.0.0.1:" + _Server.Port, "Admin#2026");
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.LOGIN_BUTTON);
+
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("Customers")), Screen.Dump());
+            string home = Screen.Dump();
+            // the pages the configuration puts in the menu, under their categories; the others are not there
+            Assert.Contains("Sales", home);
+            Assert.Contains("Items", home);
+            Assert.Contains("Inventory", home);
+            Assert.DoesNotContain("Salespeople", home);
+        }
+
+        [Fact]
+        public void WrongPasswordShowsTheCredentialsError()
+        {
+            AddConfiguration("ACME wrong", "127.0.0.1:" + _Server.Port, "wrong");
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.LOGIN_BUTTON);
+
+            Assert.True(Screen.WaitForText(Strings.ERROR_LOGIN_AUTHENTICATION), Screen.Dump());
+            Assert.IsNotType<PagesView>(ActivityHost.Current);
+        }
+
+        [Fact]
+        public void AnEmptyServerIsRefused()
+        {
+            AddConfiguration("ACME no server", "", "Admin#2026");
+
+            Assert.Contains(Strings.ERROR_LOGIN_SERVER_MANDATORY, Screen.Dump());
+        }
+    }
+}
