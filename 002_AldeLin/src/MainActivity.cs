@@ -92,7 +92,7 @@ namespace AldeLin
                 allListToolbarItemVisible: false,
                 saveRestoreState: true,
                 reopenFailedParents: false,
-                pagingType: PagingType.Chunk,
+                pagingType: PagingType.Flat,
                 settingNameQueryID: "QUERY_ID",
                 defaultBarcodeScannerMode: Barcode.BarcodeScannerMode.DeviceSpecific,
                 multilinesOnList: true,

@@ -212,7 +212,7 @@ namespace AldeLin
                     TitleBarIconSize = 16 * MNUserControl.Scale,
                     CardExtraActionIconSize = 16 * MNUserControl.Scale,
                     ContentIconSize = 16 * MNUserControl.Scale,
-                    LogoIconSizes = new Dictionary<LogoSize, int>()
+                    LogoIconSizes = new Dictionary<LogoSize, int> { { LogoSize.Small, 24 * MNUserControl.Scale }, { LogoSize.Medium, 32 * MNUserControl.Scale }, { LogoSize.Large, 48 * MNUserControl.Scale } }
                 },
                 GetScaleFromFont = fontSize => 1
             };

@@ -1,5 +1,6 @@
 // Stand-in for System.Data.SqlServerCe.SqlCeCommand, SqlCeParameter and SqlCeParameterCollection (SQL Server
-// Compact): each execution runs an SQLite command (Mono.Data.Sqlite) with the same text and parameters. A
+// Compact): each execution runs an SQLite command (Mono.Data.Sqlite) with the same parameters and the text
+// rewritten from SQL CE's dialect to SQLite's (SqlCeDialect). A
 // TableDirect command names a table: it reads the whole table, and its updatable result set inserts rows.
 using System.Collections;
 using System.Collections.Generic;
@@ -84,7 +85,7 @@ namespace System.Data.SqlServerCe
         /// <summary>The SQL that SQLite runs: for TableDirect, all rows of the named table.</summary>
         internal string SqlText
         {
-            get { return _commandType == CommandType.TableDirect ? "SELECT * FROM [" + CommandText + "]" : CommandText; }
+            get { return _commandType == CommandType.TableDirect ? "SELECT * FROM [" + CommandText + "]" : SqlCeDialect.ToSqlite(CommandText); }
         }
 
         internal SqliteCommand CreateInner(string sql)
@@ -116,7 +117,8 @@ namespace System.Data.SqlServerCe
         public override object ExecuteScalar()
         {
             using (SqliteCommand inner = CreateInner(SqlText))
-                return inner.ExecuteScalar();
+            using (SqliteDataReader reader = inner.ExecuteReader())
+                return reader.Read() ? SqlCeDataReader.ToSqlCe(reader.GetValue(0), reader.GetDataTypeName(0)) : null;
         }
 
         public new SqlCeDataReader ExecuteReader()

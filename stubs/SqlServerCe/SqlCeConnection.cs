@@ -67,6 +67,7 @@ namespace System.Data.SqlServerCe
             string file = DataSource;
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
                 throw new SqlCeException("The database file cannot be found. Check the path to the database. [ Data Source = " + file + " ]");
+            SqlCeDialect.Init();
             Inner.Open();
         }
 

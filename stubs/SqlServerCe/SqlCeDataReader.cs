@@ -26,8 +26,8 @@ namespace System.Data.SqlServerCe
         public override bool HasRows { get { return _inner.HasRows; } }
         public override bool IsClosed { get { return _inner.IsClosed; } }
         public override int RecordsAffected { get { return _inner.RecordsAffected; } }
-        public override object this[int ordinal] { get { return _inner[ordinal]; } }
-        public override object this[string name] { get { return _inner[name]; } }
+        public override object this[int ordinal] { get { return GetValue(ordinal); } }
+        public override object this[string name] { get { return GetValue(_inner.GetOrdinal(name)); } }
 
         public override bool Read() { return _inner.Read(); }
         public override bool NextResult() { return _inner.NextResult(); }
@@ -49,7 +49,19 @@ namespace System.Data.SqlServerCe
         public override string GetName(int ordinal) { return _inner.GetName(ordinal); }
         public override int GetOrdinal(string name) { return _inner.GetOrdinal(name); }
         public override string GetString(int ordinal) { return (string)_inner.GetValue(ordinal); }
-        public override object GetValue(int ordinal) { return _inner.GetValue(ordinal); }
+        public override object GetValue(int ordinal) { return ToSqlCe(_inner.GetValue(ordinal), _inner.GetDataTypeName(ordinal)); }
+
+        /// <summary>
+        /// SQLite gives every integer as a long; SQL CE gives an INT or INTEGER column, and a computed value such
+        /// as COUNT(*) or MAX of an int column, as an int.
+        /// </summary>
+        internal static object ToSqlCe(object value, string declaredType)
+        {
+            if (value is long && (long)value >= int.MinValue && (long)value <= int.MaxValue
+                && (string.IsNullOrEmpty(declaredType) || declaredType.Equals("INT", StringComparison.OrdinalIgnoreCase) || declaredType.Equals("INTEGER", StringComparison.OrdinalIgnoreCase)))
+                return (int)(long)value;
+            return value;
+        }
         public override int GetValues(object[] values) { return _inner.GetValues(values); }
         public override bool IsDBNull(int ordinal) { return _inner.IsDBNull(ordinal); }
         public override DataTable GetSchemaTable() { return _inner.GetSchemaTable(); }

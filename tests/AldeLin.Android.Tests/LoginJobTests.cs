@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using AldeLin.And.Native.Pages;
+using AldeLin.Utils;
 using AldeLin.Resources.Strings;
 using Android.App;
 using Xunit;
@@ -85,7 +86,8 @@ namespace AldeLin.AndroidTests
 
         private void AddConfiguration(string name, string server, string password)
         {
-            Screen.Tap(Strings.MENU_LOGIN_CONFIGS);
+            // the configuration selector of the login page shows the selected configuration; saving the new one selects it
+            Screen.Tap(SelectedConfigurationName());
             Screen.Tap(Strings.LIST_TOOLBAR_TITLE_ADD);
             Screen.Type(Strings.LOGIN_CONFIG_TITLE, name);
             Screen.Type(Strings.LOGIN_SERVER, server);
@@ -96,12 +98,22 @@ namespace AldeLin.AndroidTests
             Screen.Tap(Strings.MENU_SAVE);
         }
 
+        private static string SelectedConfigurationName()
+        {
+            using (var appDb = MNPlatform.Inst.CreateAppDBManager())
+                return appDb.LoadSetting("LoginConfigSelectedName");
+        }
+
         [Fact]
         public void LoginDownloadsTheConfigurationAndShowsTheHomeMenu()
         {
             AddConfiguration("ACME", "127.0.0.1:" + _Server.Port, "Admin#2026");
-            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
             Screen.Tap(Strings.LOGIN_BUTTON);
+
+            // the licence server cannot be reached: the check fails and the first failure starts the grace period
+            Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
+            Assert.Contains(string.Format(Strings.LICENSE_FAILED_GRACE_PERIOD, 14), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
 
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("Customers")), Screen.Dump());
             string home = Screen.Dump();
@@ -116,7 +128,6 @@ namespace AldeLin.AndroidTests
         public void WrongPasswordShowsTheCredentialsError()
         {
             AddConfiguration("ACME wrong", "127.0.0.1:" + _Server.Port, "wrong");
-            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
             Screen.Tap(Strings.LOGIN_BUTTON);
 
             Assert.True(Screen.WaitForText(Strings.ERROR_LOGIN_AUTHENTICATION), Screen.Dump());

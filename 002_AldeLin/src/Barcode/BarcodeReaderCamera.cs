@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using AldeLin.Barcode.Exceptions;
-using AldeLin.FileSync;
 using AldeLin.Resources.Strings;
 using AldeLin.Settings;
 using AldeLin.Utils;

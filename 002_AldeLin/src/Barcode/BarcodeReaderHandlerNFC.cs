@@ -1,8 +1,6 @@
 using Android.Nfc;
 using AldeLin.Barcode.Exceptions;
-using AldeLin.Javaext;
 using AldeLin.Utils;
-using AldeLin.Utils.Helpers;
 
 namespace AldeLin.Barcode
 {

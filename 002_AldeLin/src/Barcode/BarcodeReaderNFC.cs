@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Nfc;
 using Android.Nfc.Tech;
 using AldeLin.Barcode.Exceptions;
-using AldeLin.Javaext;
 using AldeLin.Utils;
 using NdefLibrary.Ndef;
 using Plugin.CurrentActivity;

@@ -39,7 +39,7 @@ namespace AldeLin.Barcode
             MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(owner, Strings.SETTINGS_BARCODE_SCANNER_MODE_DEVICE_SPECIFIC, barcodeDeviceSpecificSettingsCtrl, new List<ModalDialogButton>
             {
                 { new ModalDialogButtonRound(ModalDialogButtonType.OK, null, ModalCallbackAction) },
-                { new ModalDialogButtonRound(ModalDialogButtonType.CANCEL, (rect) => onSettingsSet(false)) },
+                { new ModalDialogButtonRound(ModalDialogButtonType.Cancel, (rect) => onSettingsSet(false)) },
             }, ModalDialogSize.MIDDLE, ModalDialogStyle.Small);
         }
     }

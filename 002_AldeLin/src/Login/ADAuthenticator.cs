@@ -1,7 +1,6 @@
 using Android.App;
 using Microsoft.Identity.Client;
 using AldeLin.Login;
-using AldeLin.X.Common.Common.O365;
 
 namespace AldeLin.Login
 {

@@ -4,7 +4,6 @@ using Android.Widget;
 using AldeLin.And.Native.Pages;
 using AldeLin.Card;
 using AldeLin.Resources.Strings;
-using AldeLin.SessionManager;
 using AldeLin.ViewModelController;
 using Plugin.CurrentActivity;
 using System;

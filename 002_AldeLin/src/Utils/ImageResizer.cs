@@ -1,9 +1,7 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Net;
-using AldeLin.SessionManager;
 using AldeLin.Card;
-using AldeLin.Utils.Picture;
 
 
 namespace AldeLin.Utils

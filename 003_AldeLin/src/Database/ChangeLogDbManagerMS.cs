@@ -933,12 +933,12 @@ namespace AldeLin.Database
 					{
 						var filter = new ChangeLogListRefreshFilter
 						{
-							ChangeLogItemId = (int)reader["ChangeLogId"],
+							ChangeLogItemId = Convert.ToInt32(reader["ChangeLogId"]),
 							FieldName = (string)reader["FieldName"],
-							IsPredefined = (bool)reader["IsPredefined"],
+							IsPredefined = Convert.ToBoolean(reader["IsPredefined"]),
 							Value = (string)reader["Value"],
-							SearchType = (FilterSearchType)(int)reader["SearchType"],
-							FilterType = (CriteriaFilterType)(int)reader["FilterType"]
+							SearchType = (FilterSearchType)Convert.ToInt32(reader["SearchType"]),
+							FilterType = (CriteriaFilterType)Convert.ToInt32(reader["FilterType"])
 						};
 						(filter.IsPredefined ? predefinedFilters : configuredFilters).Add(filter);
 					}

@@ -61,8 +61,6 @@ namespace Android.App
         public int Priority { get; set; }
     }
 
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-
     [Register("android/app/Activity", DoNotGenerateAcw = true)]
     public class Activity : ContextWrapper
     {

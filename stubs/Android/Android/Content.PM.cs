@@ -54,6 +54,8 @@ namespace Android.Content.PM
 {
     public enum Permission { Granted = 0, Denied = -1 }
 
+    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+
     public enum ScreenOrientation
     {
         Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Behind = 3, Sensor = 4, Nosensor = 5, SensorLandscape = 6, SensorPortrait = 7,
@@ -200,6 +202,7 @@ namespace Android.Content.Res
         public int Length() => length;
         public int GetColor(int index, int defValue) => defValue;
         public float GetDimension(int index, float defValue) => defValue;
+        public int GetDimensionPixelSize(int index, int defValue) => defValue;
         public int GetResourceId(int index, int defValue) => defValue;
         public bool GetBoolean(int index, bool defValue) => defValue;
         public string GetString(int index) => null;

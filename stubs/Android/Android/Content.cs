@@ -83,6 +83,8 @@ namespace Android.Content
         public virtual string GetString(int resId) => Resources.GetString(resId);
 
         public Res.TypedArray ObtainStyledAttributes(int[] attrs) => new Res.TypedArray(attrs.Length);
+        /// <summary>No attribute values come from layout XML here: each read gives its default.</summary>
+        public Res.TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs) => new Res.TypedArray(attrs.Length);
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {

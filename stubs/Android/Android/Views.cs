@@ -62,6 +62,10 @@ namespace Android.Views
         public bool IsFocused { get; private set; }
         public bool HasFocus => IsFocused;
         public bool Selected { get; set; }
+        public bool HorizontalFadingEdgeEnabled { get; set; }
+        public bool VerticalFadingEdgeEnabled { get; set; }
+        public bool HorizontalScrollBarEnabled { get; set; }
+        public bool VerticalScrollBarEnabled { get; set; }
         public bool Activated { get; set; }
         public bool Pressed { get; set; }
         public float Alpha { get; set; } = 1f;

@@ -111,8 +111,8 @@ namespace Android.Widget
         protected HorizontalScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
         public bool FullScroll(FocusSearchDirection direction) => true;
+        public bool SmoothScrollingEnabled { get; set; } = true;
         protected virtual void OnScrollChanged(int l, int t, int oldl, int oldt) { }
-        public bool HorizontalScrollBarEnabled { get; set; }
     }
 
     public class GridLayout : ViewGroup

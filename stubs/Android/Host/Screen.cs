@@ -247,7 +247,7 @@ namespace Android.App
                     items.Add(editorItem);
                     return;
                 case Button button:
-                    if (!string.IsNullOrEmpty(button.Text))
+                    if (!IsOverlay(button))
                         items.Add(new Item { Line = pad + "button: " + button.Text, Keys = { button.Text }, Element = button, Tap = () => { if (button.IsEnabled) button.SendClicked(); } });
                     else
                         tap = () => { if (button.IsEnabled) button.SendClicked(); };
@@ -263,8 +263,8 @@ namespace Android.App
                     return;
             }
             var children = ((IElementController)element).LogicalChildren;
-            // a button overlaid on content (a custom button) makes the content before it tappable
-            var overlay = children.OfType<Button>().FirstOrDefault(b => string.IsNullOrEmpty(b.Text) && b.IsVisible);
+            // a button overlaid on content (a custom button) makes the content beside it tappable
+            var overlay = children.OfType<Button>().FirstOrDefault(b => IsOverlay(b) && b.IsVisible);
             Action childTap = overlay != null ? () => { if (overlay.IsEnabled) overlay.SendClicked(); } : tap;
             foreach (var child in children.ToList())
                 WalkForms(child, depth + 1, items, childTap);
@@ -291,6 +291,9 @@ namespace Android.App
                 items.Add(row);
             }
         }
+
+        /// <summary>A button that shows no text of its own (none, or drawn transparent) over other content.</summary>
+        static bool IsOverlay(Button button) => string.IsNullOrEmpty(button.Text) || button.TextColor == Color.Transparent;
 
         static string LastLabel(List<Item> items)
         {

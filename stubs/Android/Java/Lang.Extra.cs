@@ -41,6 +41,7 @@ namespace Java.Lang
     {
         int Length();
         char CharAt(int index);
+        string SubSequence(int start, int end) => ToString().Substring(start, end - start);
     }
 
     public sealed class String : Object, ICharSequence
@@ -63,6 +64,7 @@ namespace Java.Lang
         public string SimpleName => Type.Name;
         public static Class FromType(Type type) => new Class(type);
         public Reflect.Field GetDeclaredField(string name) => new Reflect.Field(Type, name);
+        public Reflect.Method GetDeclaredMethod(string name, params Class[] parameterTypes) => new Reflect.Method(Type, name, parameterTypes);
     }
 
     public class RuntimeException : Exception
@@ -125,6 +127,28 @@ namespace Java.Lang.Reflect
         public void SetInt(Java.Lang.Object obj, int value) => field.SetValue(obj, value);
     }
 
+    /// <summary>A method of a managed class, reached by reflection (name matched without regard to case, as
+    /// Java's setFoo is C#'s SetFoo).</summary>
+    public class Method : Java.Lang.Object
+    {
+        readonly System.Reflection.MethodInfo method;
+
+        internal Method(Type type, string name, Java.Lang.Class[] parameterTypes)
+        {
+            method = Array.Find(type.GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic),
+                m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == parameterTypes.Length)
+                ?? throw new NoSuchMethodException(name);
+        }
+
+        public bool Accessible { get; set; }
+        public Java.Lang.Object Invoke(Java.Lang.Object receiver, params Java.Lang.Object[] args) => Wrap(method.Invoke(receiver, args));
+    }
+
+    public class NoSuchMethodException : Java.Lang.Exception
+    {
+        public NoSuchMethodException(string message) : base(message) { }
+    }
+
     public class NoSuchFieldException : Java.Lang.Exception
     {
         public NoSuchFieldException(string message) : base(message) { }
@@ -147,6 +171,16 @@ namespace Java.IO
         public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
         public bool IsDirectory => System.IO.Directory.Exists(Path);
         public long Length() => System.IO.File.Exists(Path) ? new System.IO.FileInfo(Path).Length : 0;
+        /// <summary>Sets the read permission (for everyone, or only the owner).</summary>
+        public bool SetReadable(bool readable, bool ownerOnly)
+        {
+            if (!Exists())
+                return false;
+            var mode = System.IO.File.GetUnixFileMode(Path);
+            var bits = ownerOnly ? System.IO.UnixFileMode.UserRead : System.IO.UnixFileMode.UserRead | System.IO.UnixFileMode.GroupRead | System.IO.UnixFileMode.OtherRead;
+            System.IO.File.SetUnixFileMode(Path, readable ? mode | bits : mode & ~bits);
+            return true;
+        }
         public bool Mkdirs() { if (IsDirectory) return false; System.IO.Directory.CreateDirectory(Path); return true; }
         public bool Delete()
         {

@@ -98,6 +98,8 @@ namespace Java.Lang
     [Register("java/lang/Throwable", DoNotGenerateAcw = true)]
     public class Throwable : System.Exception
     {
+        public void PrintStackTrace() => System.Console.Error.WriteLine(ToString());
+
         public Throwable()
         {
         }

@@ -71,7 +71,7 @@ namespace AldeLin.Utils.UI
 
 		public static Android.Graphics.Color CardMandatoryName
 		{
-			get { return GetColor(NewColorArea.CardMandatoryName); }
+			get { return GetColor(NewColorArea.CardMandatoryCaption); }
 		}
 
 		public static Android.Graphics.Color ButtonTitleForeground
@@ -81,7 +81,7 @@ namespace AldeLin.Utils.UI
 
 		public static Android.Graphics.Color CardValidatedName
 		{
-			get { return GetColor(NewColorArea.CardValidatedName); }
+			get { return GetColor(NewColorArea.CardValidatedCaption); }
 		}
 
 		public static Android.Graphics.Color CardMandatoryCaptionLight
@@ -96,7 +96,7 @@ namespace AldeLin.Utils.UI
 
 		public static Android.Graphics.Color CardDisabledName
 		{
-			get { return GetColor(NewColorArea.CardDisabledName); }
+			get { return GetColor(NewColorArea.CardDisabledCaption); }
 		}
 
 		public static Android.Graphics.Color WindowBackground
@@ -150,7 +150,7 @@ namespace AldeLin.Utils.UI
 
 		public static Android.Graphics.Color DisabledButtonForeground
 		{
-			get { return GetColor(NewColorArea.DisabledButtonForeground); }
+			get { return GetColor(NewColorArea.DisableButtonForeground); }
 		}
 
 		public static Android.Graphics.Color FirstLine
@@ -219,8 +219,8 @@ namespace AldeLin.Utils.UI
 				case MNColorType.WindowForeground: return WindowForeground;
 				case MNColorType.ButtonTitleBackground: return ButtonTitleBackground;
 				case MNColorType.ButtonTitleForeground: return ButtonTitleForeground;
-				case MNColorType.Invisible: return Android.Graphics.Color.Transparent;
-				case MNColorType.Border: return DialogBorder;
+				case MNColorType.Transparent: return Android.Graphics.Color.Transparent;
+				case MNColorType.DialogBorder: return DialogBorder;
 				case MNColorType.Separator: return Separator;
 				case MNColorType.GroupSeparator: return GroupSeparator;
 				case MNColorType.DisabledButtonBackground: return DisabledButtonBackground;
@@ -229,14 +229,14 @@ namespace AldeLin.Utils.UI
                 case MNColorType.PageForeground: return PageForeground;
 				// The "NotValidated" kinds read the "Mandatory" areas; the two names refer to the
 				// same colour.
-				case MNColorType.CardNotValidatedName: return GetColor(NewColorArea.CardMandatoryName);
-				case MNColorType.CardValidatedName: return CardValidatedName;
-				case MNColorType.CardDisabledName: return GetColor(NewColorArea.CardDisabledName);
+				case MNColorType.CardMandatoryCaption: return GetColor(NewColorArea.CardMandatoryCaption);
+				case MNColorType.CardValidatedCaption: return CardValidatedName;
+				case MNColorType.CardDisabledCaption: return GetColor(NewColorArea.CardDisabledCaption);
 
-				case MNColorType.CardNotValidatedCaptionLight: return GetColor(NewColorArea.CardMandatoryCaptionLight);
+				case MNColorType.CardMandatoryCaptionLight: return GetColor(NewColorArea.CardMandatoryCaptionLight);
                 case MNColorType.CardValidatedCaptionLight: return GetColor(NewColorArea.CardValidatedCaptionLight);
 
-				case MNColorType.DisabledButtonForeground: return GetColor(NewColorArea.DisabledButtonForeground);
+				case MNColorType.DisabledButtonForeground: return GetColor(NewColorArea.DisableButtonForeground);
                 case MNColorType.TitleToolbarBackground: return GetColor(NewColorArea.TitleToolbarBackground);
                 case MNColorType.TitleToolbarForeground: return GetColor(NewColorArea.TitleToolbarForeground);
                 case MNColorType.ExtraActionColor: return GetColor(ThemeManager.Instance.GetExtraActionColor());
@@ -273,10 +273,10 @@ namespace AldeLin.Utils.UI
 				case MNColorType.Black: return Color.Black;
 				case MNColorType.White: return Color.White;
 				case MNColorType.FirstLine: return Instance.XamarinColors[NewColorArea.FirstLine];
-				case MNColorType.CardNotValidatedName: return Instance.XamarinColors[NewColorArea.CardMandatoryName];
-				case MNColorType.CardValidatedName: return Instance.XamarinColors[NewColorArea.CardValidatedName];
-				case MNColorType.CardDisabledName: return Instance.XamarinColors[NewColorArea.CardDisabledName];
-				case MNColorType.CardNotValidatedCaptionLight: return Instance.XamarinColors[NewColorArea.CardMandatoryCaptionLight];
+				case MNColorType.CardMandatoryCaption: return Instance.XamarinColors[NewColorArea.CardMandatoryCaption];
+				case MNColorType.CardValidatedCaption: return Instance.XamarinColors[NewColorArea.CardValidatedCaption];
+				case MNColorType.CardDisabledCaption: return Instance.XamarinColors[NewColorArea.CardDisabledCaption];
+				case MNColorType.CardMandatoryCaptionLight: return Instance.XamarinColors[NewColorArea.CardMandatoryCaptionLight];
 				case MNColorType.CardValidatedCaptionLight: return Instance.XamarinColors[NewColorArea.CardValidatedCaptionLight];
 				case MNColorType.HighlightBackground: return Instance.XamarinColors[NewColorArea.HighlightBackground];
 				case MNColorType.HighlightForeground: return Instance.XamarinColors[NewColorArea.HighlightForeground];
@@ -284,14 +284,14 @@ namespace AldeLin.Utils.UI
 				case MNColorType.WindowForeground: return Instance.XamarinColors[NewColorArea.WindowForeground];
 				case MNColorType.ButtonTitleBackground: return Instance.XamarinColors[NewColorArea.ButtonTitleBackground];
 				case MNColorType.ButtonTitleForeground: return Instance.XamarinColors[NewColorArea.ButtonTitleForeground];
-				case MNColorType.Invisible: return Color.Transparent;
+				case MNColorType.Transparent: return Color.Transparent;
 				// Border has no Xamarin.Forms mapping and always throws here, although the native
 				// overload maps it to DialogBorder.
-				case MNColorType.Border: throw new Exception("Invalid color area");
+				case MNColorType.DialogBorder: throw new Exception("Invalid color area");
 				case MNColorType.Separator: return Instance.XamarinColors[NewColorArea.Separator];
 				case MNColorType.GroupSeparator: return Instance.XamarinColors[NewColorArea.GroupSeparator];
 				case MNColorType.DisabledButtonBackground: return Instance.XamarinColors[NewColorArea.DisabledButtonBackground];
-				case MNColorType.DisabledButtonForeground: return Instance.XamarinColors[NewColorArea.DisabledButtonForeground];
+				case MNColorType.DisabledButtonForeground: return Instance.XamarinColors[NewColorArea.DisableButtonForeground];
 				case MNColorType.PageBackground: return Instance.XamarinColors[NewColorArea.PageBackground];
 				case MNColorType.TitleToolbarBackground: return Instance.XamarinColors[NewColorArea.TitleToolbarBackground];
                 case MNColorType.TitleToolbarForeground: return Instance.XamarinColors[NewColorArea.TitleToolbarForeground];

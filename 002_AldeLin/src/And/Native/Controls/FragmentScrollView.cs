@@ -9,8 +9,6 @@ using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
 using AldeLin.Utils;
-using AldeLin.Framework.Kernel;
-using AldeLin.Framework.Extensions;
 using Android.Runtime;
 using Trace = AldeLin.Utils.Trace;
 

@@ -5,8 +5,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Content.Res;
 
-using AldeLin.Framework;
-using AldeLin.Framework.Kernel;
 using AldeLin.Utils;
 
 namespace AldeLin.And.Native.Controls

@@ -4,7 +4,6 @@ using Android.Widget;
 using Java.Lang;
 using AldeLin.Barcode;
 using AldeLin.Common.ViewModelController;
-using AldeLin.Screen;
 using AldeLin.Utils;
 using AldeLin.Utils.Modal;
 using AldeLin.ViewModelController;

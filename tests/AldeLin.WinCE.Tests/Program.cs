@@ -1,0 +1,348 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using AldeLin.Card;
+using AldeLin.Database;
+using AldeLin.Home;
+using AldeLin.Login;
+using AldeLin.Model;
+using AldeLin.Model.Configuration;
+using AldeLin.Offline;
+using AldeLin.Utils;
+using AldeLin.Utils.CustomMessageBox;
+using Resco.Controls.AdvancedList;
+using Resco.UIElements;
+
+namespace AldeLin.WinCE.Tests
+{
+    /// <summary>
+    /// Runs the WinCE front end's tests under Mono (and Xvfb for the window) and prints "N passed, N failed".
+    /// The login tests start the program's own Main and drive its window in-process against the ERP stand-in.
+    /// </summary>
+    static class Program
+    {
+        static int _Passed, _Failed;
+
+        static int Main()
+        {
+            string dir = Path.GetDirectoryName(typeof(AldeLin.WinCE.Program).Assembly.Location);
+            // The program keeps its files beside its executable: a run starts with none of them.
+            foreach (var f in Directory.GetFiles(dir, "*.sdf").Concat(Directory.GetFiles(dir, "LoginConfigurations*")))
+                File.Delete(f);
+            foreach (var d in Directory.GetDirectories(dir).Where(d => Path.GetFileName(d) != "Resources"))
+                Directory.Delete(d, true);
+
+            Run("SQL CE card manager stores and updates a card on SQLite", CardIsStoredAndUpdated);
+            using (var erp = ErpStandIn.Start())
+            {
+                StartProgram();
+                Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
+                Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
+            }
+            Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
+            Environment.Exit(_Failed == 0 ? 0 : 1);
+            return 0;
+        }
+
+        static void Run(string name, Action test)
+        {
+            try
+            {
+                test();
+                _Passed++;
+                Console.WriteLine("PASS " + name);
+            }
+            catch (Exception ex)
+            {
+                _Failed++;
+                Console.WriteLine("FAIL " + name + ": " + ex);
+            }
+        }
+
+        static void Check(bool condition, string what)
+        {
+            if (!condition)
+                throw new Exception("check failed: " + what);
+        }
+
+        // (a) The SQL CE database manager of a login creates a page's table, stores a card and updates it.
+        static void CardIsStoredAndUpdated()
+        {
+            using (var form = new Form())
+            {
+                new PlatformCreator().Create(form);
+                var page = new Page("Item") { Type = PageType.Offline };
+                page.AddField(new Field { Name = "No", Type = FieldType.Code, IsKeyField = true, Index = 0, DataLength = 20, AllRelations = new Dictionary<int, Relation>() });
+                page.AddField(new Field { Name = "Description", Type = FieldType.Text, Index = 1, DataLength = 50, AllRelations = new Dictionary<int, Relation>() });
+                var config = new LoginConfiguration { ConfigurationName = "cards", Server = "127.0.0.1", Instance = "ERP", Company = "ACME", Username = "ADMIN" };
+                MNPlatform.Inst.SystemFileHelper.CreateDirectory(MNPlatform.Inst.CreateFileHelper(config).GetLoginConfigDir(config.ConfigurationName));
+                var db = MNPlatform.Inst.CreateDatabaseManager(DatabaseType.Live1, config);
+                db.Initialize();
+                db.CreateTableForCards(new[] { page });
+                var item = new DataItem("Item;1000", 2, new OfflineCardId(1));
+                item.Values[0] = "1000";
+                item.Values[1] = "Bolt";
+                db.InsertDataItem(item, item.OfflineCardId, page);
+
+                var updated = db.UpdateCard(page, item.OfflineCardId, new[] { new ChangeLogModifiedValue { FieldName = "Description", NewValue = "Bolt M6" } });
+
+                Check(updated.Items.Count == 1 && updated.Items[0].Values[0] == "1000", "the stored card is read back by its id");
+                Check(updated.Items[0].Values[1] == "Bolt M6", "the update is stored");
+                db.CloseDb();
+            }
+        }
+
+        static Form _MainForm;
+
+        /// <summary>Runs the program's Main on its own thread and waits for its window.</summary>
+        static void StartProgram()
+        {
+            var main = typeof(AldeLin.WinCE.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            new Thread(() => main.Invoke(null, null)) { IsBackground = true }.Start();
+            WaitFor(() => Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null, f => _MainForm = f, false);
+            WaitFor(() => View<LoginForm>());
+        }
+
+        static LoginConfigurationForm _Config;
+
+        // (c) A new user adds a login configuration for the ERP stand-in, with a wrong password: saving it checks
+        // the login and shows the credentials error; the user does not save it anyway.
+        static void WrongPasswordShowsError(int port)
+        {
+            Click(Field<UIElement>(View<LoginForm>(), "_btnShowLoginConfigs"));
+            var list = WaitFor(() => View<LoginConfigurationListForm>());
+            Click(Field<UIElement>(list, "_NewButton"));
+            _Config = WaitFor(() => View<LoginConfigurationForm>());
+            OnUi(() =>
+            {
+                Type(_Config, "_txtName", "ERP stand-in");
+                Type(_Config, "_txtUserName", "ADMIN");
+                Type(_Config, "_txtPassword", "wrong");
+                Type(_Config, "_txtDomain", "");
+                Field<UICheckBox>(_Config, "_chkSSL").Checked = false;
+                Type(_Config, "_txtServer", "127.0.0.1:" + port);
+                Type(_Config, "_txtInstance", "ERP");
+                Type(_Config, "_txtTenant", "");
+                Type(_Config, "_txtCompany", "ACME");
+            });
+            Save();
+            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+            string message = OnUi(() => Field<UILabel>(box, "_MessageLabel").Text);
+            Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(box).Children.OfType<UIButton>().Last()));
+            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Any() ? null : "answered");
+
+            Check(message.IndexOf("password is not correct", StringComparison.OrdinalIgnoreCase) >= 0, "the error names the credentials: " + message);
+            Check(View<LoginConfigurationForm>() != null, "the configuration is not saved");
+        }
+
+        // (b) The user corrects the password and saves, then logs in: the configuration downloads and the home
+        // pages show.
+        static void LoginShowsHomePages()
+        {
+            OnUi(() => Type(_Config, "_txtPassword", "Admin#2026"));
+            Save();
+            WaitFor(() => View<LoginConfigurationForm>() == null && View<LoginConfigurationListForm>() == null ? "saved and chosen" : null);
+            var login = View<LoginForm>();
+            Check(OnUi(() => login.LoginConfiguration.ConfigurationName) == "ERP stand-in", "the new configuration is chosen on the login form");
+
+            Click(Field<UIElement>(login, "_btnLogin"));
+            var home = WaitFor(() => View<HomeForm>(), 120);
+            var titles = WaitFor(() =>
+            {
+                var rows = home.Controls.OfType<AdvancedList>().Single().DataRows.Cast<Row>().Select(r => (string)r["TitleColId"]).ToList();
+                return rows.Count > 0 ? rows : null;
+            });
+            Console.WriteLine("  home rows: " + string.Join(" | ", titles));
+            Check(titles.Count >= 2, "the home menu shows a group and its pages");
+        }
+
+        /// <summary>The first command of the configuration dialog's menu: Save.</summary>
+        static void Save()
+        {
+            OnUi(() => _Config.FindForm().Menu.MenuItems[0].PerformClick());
+        }
+
+        // ---- driving the window ----
+
+        /// <summary>The view of the given type shown in one of the program's forms, or null.</summary>
+        static T View<T>() where T : Control
+        {
+            return OnUi(() => Application.OpenForms.Cast<Form>().Select(f => Find<T>(f)).FirstOrDefault(v => v != null && v.Visible));
+        }
+
+        static T Find<T>(Control parent) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                var found = c as T ?? Find<T>(c);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        static T Field<T>(object owner, string name)
+        {
+            for (var type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        static void Type(Control view, string textBox, string text)
+        {
+            Field<UITextBox>(view, textBox).Text = text;
+        }
+
+        /// <summary>A tap on a drawn element: mouse down and up at its centre on the control that hosts it.</summary>
+        static void Click(UIElement element)
+        {
+            OnUi(() =>
+            {
+                var host = (Control)Property(Property(element, "Host"), "HostControl");
+                var bounds = (System.Drawing.Rectangle)Property(element, "HostBounds");
+                var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
+                Invoke(host, "OnMouseDown", args);
+                Invoke(host, "OnMouseUp", args);
+            });
+        }
+
+        static object Property(object owner, string name)
+        {
+            for (var type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                var property = type.GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (property != null)
+                    return property.GetValue(owner, null);
+            }
+            foreach (var itf in owner.GetType().GetInterfaces())
+            {
+                var property = itf.GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (property != null)
+                    return property.GetValue(owner, null);
+            }
+            throw new MissingMemberException(owner.GetType().Name, name);
+        }
+
+        static void Invoke(object owner, string method, params object[] args)
+        {
+            for (var type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                var m = type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null);
+                if (m != null)
+                {
+                    m.Invoke(owner, args);
+                    return;
+                }
+            }
+            throw new MissingMethodException(owner.GetType().Name, method);
+        }
+
+        static T OnUi<T>(Func<T> func)
+        {
+            return _MainForm == null || !_MainForm.InvokeRequired ? func() : (T)_MainForm.Invoke(func);
+        }
+
+        static void OnUi(Action action)
+        {
+            OnUi(() => { action(); return 0; });
+        }
+
+        static T WaitFor<T>(Func<T> probe, int seconds = 30) where T : class
+        {
+            T result = null;
+            WaitFor(probe, r => result = r, true, seconds);
+            return result;
+        }
+
+        static void WaitFor<T>(Func<T> probe, Action<T> found, bool onUi, int seconds = 30) where T : class
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < seconds)
+            {
+                T result = onUi ? OnUi(probe) : probe();
+                if (result != null)
+                {
+                    found(result);
+                    return;
+                }
+                Thread.Sleep(200);
+            }
+            throw new TimeoutException("waited " + seconds + " s in vain");
+        }
+    }
+
+    /// <summary>The ERP server stand-in (stubs/ErpServer) on a free port of this machine, over a copy of its data folder.</summary>
+    sealed class ErpStandIn : IDisposable
+    {
+        private Process _Process;
+        private string _Data;
+        public int Port { get; private set; }
+
+        public static ErpStandIn Start()
+        {
+            // The checkout is the working directory or holds the test's folder.
+            string root = Environment.CurrentDirectory;
+            if (!File.Exists(Path.Combine(root, "AldeLin.sln")))
+                root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "AldeLin.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            var erp = new ErpStandIn { _Data = Path.Combine(Path.GetTempPath(), "aldelin-wince-erp-" + Guid.NewGuid().ToString("N")) };
+            CopyDirectory(Path.Combine(root, "stubs", "ErpServer", "data"), erp._Data);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            erp.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string build = Path.Combine(Path.GetTempPath(), "aldelin-wince-erp-build");
+            using (var builder = Process.Start(new ProcessStartInfo("dotnet", string.Format("build \"{0}\" --artifacts-path \"{1}\" -v q -nologo",
+                Path.Combine(root, "stubs", "ErpServer"), build)) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                builder.StandardOutput.ReadToEnd();
+                builder.WaitForExit();
+            }
+            var info = new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} \"{2}\"",
+                Directory.GetFiles(Path.Combine(build, "bin"), "ErpServer.dll", SearchOption.AllDirectories).First(), erp.Port, erp._Data))
+            { UseShellExecute = false, RedirectStandardOutput = true };
+            erp._Process = Process.Start(info);
+            var ready = new ManualResetEvent(false);
+            erp._Process.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data == null)
+                    return;
+                Console.WriteLine("  erp: " + e.Data);
+                if (e.Data.Contains("listening"))
+                    ready.Set();
+            };
+            erp._Process.BeginOutputReadLine();
+            if (!ready.WaitOne(TimeSpan.FromMinutes(3)))
+                throw new TimeoutException("the ERP stand-in did not start");
+            return erp;
+        }
+
+        private static void CopyDirectory(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (var dir in Directory.GetDirectories(from))
+                CopyDirectory(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        public void Dispose()
+        {
+            if (!_Process.HasExited)
+                _Process.Kill();
+            Directory.Delete(_Data, true);
+        }
+    }
+}
