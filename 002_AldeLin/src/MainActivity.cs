@@ -24,7 +24,7 @@ namespace AldeLin
     /// with its controller. Activity results, intents and key events go on to the parts that
     /// handle them.
     /// </summary>
-    [Activity(Label = "AldeLin", MainLauncher = true, LaunchMode = LaunchMode.SingleTop)]
+    [Activity(Label = "AldeLin", MainLauncher = true, LaunchMode = Android.Content.PM.LaunchMode.SingleTop)]
     public class MainActivity : MNActivityBase
     {
         private LoginViewModel _LoginViewModel;

@@ -153,7 +153,21 @@ namespace AldeLin.WinCE.Tests
             Check(OnUi(() => login.LoginConfiguration.ConfigurationName) == "ERP stand-in", "the new configuration is chosen on the login form");
 
             Click(Field<UIElement>(login, "_btnLogin"));
-            var home = WaitFor(() => View<HomeForm>(), 120);
+            // The user answers yes to what the login asks (the offline data download) until the home pages show.
+            HomeForm home = null;
+            var watch = Stopwatch.StartNew();
+            while ((home = View<HomeForm>()) == null && watch.Elapsed.TotalSeconds < 120)
+            {
+                var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+                if (question != null)
+                {
+                    Console.WriteLine("  asked: " + OnUi(() => Field<UILabel>(question, "_MessageLabel").Text).Replace("\n", " "));
+                    Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().First()));
+                }
+                Thread.Sleep(500);
+            }
+            Check(home != null, "the home pages show; shown: " + OnUi(() => string.Join(", ", Application.OpenForms.Cast<Form>()
+                .Select(f => f.GetType().Name + "[" + string.Join(" ", f.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Concat(new[] { c })).Select(c => c.GetType().Name)) + "]"))));
             var titles = WaitFor(() =>
             {
                 var rows = home.Controls.OfType<AdvancedList>().Single().DataRows.Cast<Row>().Select(r => (string)r["TitleColId"]).ToList();

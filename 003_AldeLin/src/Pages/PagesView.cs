@@ -27,6 +27,9 @@ namespace AldeLin.Pages
 
         public PagesView(AppState appState, PageActionProcessingResult restoreProcessingRes, Action loggedOutAction)
         {					
+			// This view is never shown; its window handle lets its progress and dialogs be invoked on
+			// the thread that created it.
+			CreateHandle();
 			_PagesController = new PagesController(this, null, appState, restoreProcessingRes, loggedOutAction);
 			// This view itself is never shown, so it counts as loaded as soon as its controller exists.
 			_OnLoadedDel(() => { });
