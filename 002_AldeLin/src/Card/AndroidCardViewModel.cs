@@ -2,9 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 
-using AldeLin.Framework;
-using AldeLin.Framework.Kernel;
-using AldeLin.Framework.Extensions;
 using AldeLin.Utils;
 
 namespace AldeLin.Card

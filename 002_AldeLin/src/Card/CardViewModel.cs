@@ -8,7 +8,6 @@ using AldeLin.ListAndCard;
 using AldeLin.Pages;
 using AldeLin.State;
 using AldeLin.Style;
-using AldeLin.Utils.NetCore;
 using AldeLin.ViewModelController;
 
 namespace AldeLin.Card

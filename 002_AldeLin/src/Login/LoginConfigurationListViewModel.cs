@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Command;
-using AldeLin.UIComponentKit;
 using AldeLin.Utils;
 using AldeLin.ViewModelController;
 using System;

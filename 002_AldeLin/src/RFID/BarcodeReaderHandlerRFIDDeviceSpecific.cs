@@ -32,7 +32,7 @@ namespace AldeLin.RFID
         {
             get
             {
-                return RFIDReaderType.DeviceSpecificRFID;
+                return RFIDReaderType.DeviceSpecific;
             }
         }
 

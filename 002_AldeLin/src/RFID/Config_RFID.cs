@@ -129,7 +129,7 @@ namespace AldeLin.RFID
         {
             get
             {
-                return RFIDReaderType.ZebraRFID;
+                return RFIDReaderType.Zebra;
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using GalaSoft.MvvmLight;
 using System.Collections.Generic;
-using AldeLin.Res;
 using AldeLin.ViewModelController;
 using GalaSoft.MvvmLight.Command;
 

@@ -1,4 +1,3 @@
-using AldeLin.SessionManager;
 using System;
 using System.Collections.Generic;
 

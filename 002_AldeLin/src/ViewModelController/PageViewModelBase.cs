@@ -12,7 +12,7 @@ namespace AldeLin.ViewModelController
     /// </summary>
     public abstract class PageViewModelBase : ToolbarViewModelBase
     {
-        protected Action<string, AldeLin.MNRect, bool?> _DelToolBarClicked;
+        protected Action<string, MNRect, bool?> _DelToolBarClicked;
 
         Action _OnPageFocusSetAction;
 
@@ -132,7 +132,7 @@ namespace AldeLin.ViewModelController
             ToolbarViewModel.DisplayLongerCaption = longerCaptionDisplayNeeded;
         }
 
-        public void SetToolBarClicked(Action<string, AldeLin.MNRect, bool?> del)
+        public void SetToolBarClicked(Action<string, MNRect, bool?> del)
         {
             _DelToolBarClicked = del;
         }

@@ -3,15 +3,12 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using AldeLin.Barcode;
 using AldeLin.Card;
-using AldeLin.Logger;
 using AldeLin.Model.Configuration;
-using AldeLin.Model.Request;
 using AldeLin.Utils;
 using AldeLin.ViewModelController;
 using AldeLin.Utils.Modal;
 using System.Windows.Input;
 using AldeLin.Shortcut;
-using AldeLin.Splitter;
 using AldeLin.Common.ViewModelController;
 
 

@@ -1,7 +1,6 @@
 using System;
 using AldeLin.Common.ViewModelController;
 using AldeLin.Utils;
-using AldeLin.Utils.Exceptions;
 
 namespace AldeLin.Card.Signature
 {

@@ -5,8 +5,6 @@ using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using AldeLin.Common;
 using AldeLin.Common.ViewModelController;
-using AldeLin.Enums;
-using AldeLin.Extensions;
 
 namespace AldeLin.Controls.CheckList
 {

@@ -3,9 +3,7 @@ using Xamarin.Forms;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using AldeLin.ViewModelController;
-using Plugin.CrossPlatformTintedImage.Abstractions;
 using AldeLin.Style;
-using AldeLin.Messages;
 using AldeLin.Controls.ScrollText;
 
 namespace AldeLin.Controls.ScrollText

@@ -1,14 +1,11 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using AldeLin.Application;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
-using AldeLin.Resx;
 using AldeLin.State;
 using AldeLin.ViewModelController;
 using System;
 using System.Collections.Generic;
-using static AldeLin.List.ListItemViewModel;
 
 namespace AldeLin.List.Filter
 {

@@ -1,5 +1,4 @@
 using AldeLin.Common.ViewModelController;
-using AldeLin.StackNavigation;
 using AldeLin.Utils.Modal;
 using GalaSoft.MvvmLight.Command;
 using System;

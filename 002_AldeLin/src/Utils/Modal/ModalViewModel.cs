@@ -1,8 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using AldeLin.Common.Controller.Items;
 using AldeLin.Common.ViewModelController;
-using AldeLin.StackNavigation;
 using AldeLin.Resources.Strings;
 using AldeLin.Style;
 using AldeLin.Utils;

@@ -1,5 +1,4 @@
 using System;
-using AldeLin.And.Native.ViewModels;
 
 namespace AldeLin.And.Native.Pages
 {
