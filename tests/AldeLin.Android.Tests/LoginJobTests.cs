@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using AldeLin.And.Native.Pages;
 using AldeLin.Utils;
 using AldeLin.Resources.Strings;
@@ -38,7 +39,11 @@ namespace AldeLin.AndroidTests
             start.ArgumentList.Add(Port.ToString());
             start.ArgumentList.Add(data);
             _Process = Process.Start(start);
-            _Process.StandardOutput.ReadLine();
+            // it listens once it has printed its first line; what it prints later is read and dropped
+            var listening = new ManualResetEventSlim();
+            _Process.OutputDataReceived += (sender, e) => listening.Set();
+            _Process.BeginOutputReadLine();
+            listening.Wait(TimeSpan.FromSeconds(30));
         }
 
         public int Port { get; }

@@ -107,7 +107,7 @@ namespace AldeLin.Barcode
         }
 
 		// KeyValuePairs<isBarcode, result>
-		public static KeyValuePairs<bool, string> ParseActivityResult(int requestCode, Result resultCode, Intent intent)
+		public static KeyValuePairs<bool, string> ParseActivityResult(int requestCode, Android.App.Result resultCode, Intent intent)
 		{
 			// Returns null for other request codes and for result codes other than Ok and
 			// Canceled, and the caller ignores null.

@@ -130,6 +130,9 @@ namespace AldeLin.Settings
             BarcodeScannedContinueCommand = new RelayCommand(OnBarcodeScannedContinueCommand, false);
         }
 
+        // no serial port settings on Android: the wizard is never started in its serial mode here
+        public SerialSettings SerialSettings { get; private set; }
+
         public void Init(bool isSerial, Action barcodeScannedContinueClicked)
         {
             _BarcodeScannedContinueClicked = barcodeScannedContinueClicked;

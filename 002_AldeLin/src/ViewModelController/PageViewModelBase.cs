@@ -87,7 +87,7 @@ namespace AldeLin.ViewModelController
         {
             get
             {
-                return _IsPageFocused ? new MNColor(MNColorType.FocusColor) : new MNColor(MNColorType.BackColor);
+                return _IsPageFocused ? new MNColor(MNColorType.HighlightBackground) : new MNColor(MNColorType.PageBackground);
             }
         }
 

@@ -80,8 +80,7 @@ namespace AldeLin.ViewModelController
             {
                 // Status changes re-raise all eight computed side flags, because their names do
                 // not match any TitlebarProperty.
-                if (property == TitlebarProperty.BD2_MOBILITY_STATUS ||
-                    property == TitlebarProperty.BD2_LAST_SYNC_STATUS)
+                if (property == TitlebarProperty.StatusChange)
                 {
                     RaisePropertyChanged(nameof(IsOfflineLeft));
                     RaisePropertyChanged(nameof(IsBGSyncInProgressLeft));
@@ -93,7 +92,7 @@ namespace AldeLin.ViewModelController
                     RaisePropertyChanged(nameof(IsBGSyncErrorRight));
                     RaisePropertyChanged(nameof(IsBGSyncWarningRight));
                 }
-                else if (property == TitlebarProperty.BUTTONS)
+                else if (property == TitlebarProperty.AreButtonsShown)
                 {
                     RaisePropertyChanged(nameof(IsRightIconVisible));
                     RaisePropertyChanged(nameof(IsLeftIconVisible));

@@ -113,7 +113,7 @@ namespace AldeLin.ViewModelController
                 case FontSize.VeryLarge:
                     return 38;
 
-                case FontSize.DoubleLarge:
+                case FontSize.ExtraLarge:
                     return 40;
 
                 case FontSize.TripleLarge:

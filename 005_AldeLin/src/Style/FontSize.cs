@@ -12,5 +12,6 @@ namespace AldeLin.Style
         Large = 4,
         VeryLarge = 5,
         ExtraLarge = 6,
+        TripleLarge = 7,
     }
 }

@@ -65,7 +65,7 @@ namespace AldeLin.Common.ViewModelController
         public virtual bool HandleAcceptButton()
         {
             // Defaults to true when the login settings have no CloseWindowOnEnterEsc value.
-            return SessionManager.Instance.SettingsByLogin.LoadSettingBool("CloseWindowOnEnterEsc", iniDefault: true);
+            return SessionManager.Instance.SettingsByLogin.LoadSettingBool("CloseWindowOnEnterEsc", defaultValue: true);
         }
 
         public virtual InterfaceOrientationMask SupportedInterfaceOrientations
