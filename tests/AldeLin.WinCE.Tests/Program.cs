@@ -46,6 +46,7 @@ namespace AldeLin.WinCE.Tests
                 Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
             }
+            // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
             Environment.Exit(_Failed == 0 ? 0 : 1);
             return 0;

@@ -10,13 +10,13 @@ namespace AldeLin.Barcode
     /// </summary>
     public class BarcodeReaderHandlerNFC : BarcodeReaderHandlerDeviceBase<object>
     {
-        public override BarcodeReaderType Type => BarcodeReaderType.NFC;
+        public override BarcodeReaderType Type => BarcodeReaderType.Nfc;
 
         public override string SettingsTitle => Resources.Strings.Strings.SETTINGS_BARCODE_SCANNER_MODE_NFC;
 
         protected override BarcodeReaderAvailability CheckAvailabilityReal()
         {
-            return BarcodeReaderAvailability.Available;
+            return BarcodeReaderAvailability.Yes;
         }
 
         protected override BarcodeReaderBase CreateReaderReal(object settings)

@@ -40,7 +40,7 @@ namespace AldeLin.Barcode
             {
                 { new ModalDialogButtonRound(ModalDialogButtonType.OK, null, ModalCallbackAction) },
                 { new ModalDialogButtonRound(ModalDialogButtonType.Cancel, (rect) => onSettingsSet(false)) },
-            }, ModalDialogSize.MIDDLE, ModalDialogStyle.Small);
+            }, ModalDialogSize.Normal, ModalDialogStyle.Basic);
         }
     }
 }

@@ -108,7 +108,7 @@ namespace AldeLin.Card
             // Opening or closing a group only flips expansion state from the definition. No rows
             // are added or removed, so separators are recomputed and the method returns before
             // groupRowChanges or rowChanges are read.
-            if (groupAction == CardItemGroupRowAction.Close || groupAction == CardItemGroupRowAction.Open)
+            if (groupAction == CardItemGroupRowAction.Collapse || groupAction == CardItemGroupRowAction.Expand)
             {
                 foreach (var group in Items)
                 {

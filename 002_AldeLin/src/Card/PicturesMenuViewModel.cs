@@ -61,25 +61,25 @@ namespace AldeLin.Card
         public RelayCommand ResizeSmallPictureCommand { get; set; }
         private void OnSmallPictureResizeMenuButtonPressed()
         {
-            _PictureButtonPressed(PictureSize.Small);
+            _PictureButtonPressed(PictureSize.Image_Small);
         }
 
         public RelayCommand ResizeMediumPictureCommand { get; set; }
         private void OnMediumPictureResizeMenuButtonPressed()
         {
-            _PictureButtonPressed(PictureSize.Medium);
+            _PictureButtonPressed(PictureSize.Image_Medium);
         }
 
         public RelayCommand ResizeLargePictureCommand { get; set; }
         private void OnLargePictureResizeMenuButtonPressed()
         {
-            _PictureButtonPressed(PictureSize.Large);
+            _PictureButtonPressed(PictureSize.Image_Large);
         }
 
         public RelayCommand OriginalPictureCommand { get; set; }
         private void OnOriginalPictureResizeMenuButtonPressed()
         {
-            _PictureButtonPressed(PictureSize.Original);
+            _PictureButtonPressed(PictureSize.Image_Original);
         }
 
         public override void Destroy()

@@ -134,7 +134,7 @@ namespace AldeLin.Controls
 
         private void OnButton_Pressed(object sender, EventArgs e)
         {
-            ChangeBackground(ColorHelper.GetXColor(NewColorArea.PressedBackground));
+            ChangeBackground(ColorHelper.GetXColor(NewColorArea.HighlightBackground));
             var label = GetButtonLabel();
             if (label != null)
             {
@@ -142,7 +142,7 @@ namespace AldeLin.Controls
                 // does not store the pressed colour as the normal one.
                 if(_LabelColor == null)
                     _LabelColor = label.TextColor;
-                label.TextColor = ColorHelper.GetXColor(NewColorArea.PressedText);
+                label.TextColor = ColorHelper.GetXColor(NewColorArea.HighlightForeground);
             }
             // Revert after one second even if Released never fires. Returning false makes the
             // timer run only once.

@@ -82,19 +82,19 @@ namespace AldeLin.Controls
 
                 switch (((ToolbarViewModelBase)BindingContext).ToolbarFontStyle.Size)
                 {
-                    case FontSize.SUPERTINY:
+                    case FontSize.ExtraSmall:
                         return 1;
-                    case FontSize.TINY:
+                    case FontSize.VerySmall:
                         return 1.15;
-                    case FontSize.SMALL:
+                    case FontSize.Small:
                         return 1.3;
-                    case FontSize.MEDIUM:
+                    case FontSize.Normal:
                         return 1.45;
-                    case FontSize.BIG:
+                    case FontSize.Large:
                         return 1.6;
-                    case FontSize.HUGE:
+                    case FontSize.VeryLarge:
                         return 1.75;
-                    case FontSize.SUPERHUGE:
+                    case FontSize.ExtraLarge:
                         return 1.9;
                     default:
                         return 1;
@@ -113,19 +113,19 @@ namespace AldeLin.Controls
 
                 switch (((ToolbarViewModelBase)BindingContext).ToolbarFontStyle.Size)
                 {
-                    case FontSize.SUPERTINY:
+                    case FontSize.ExtraSmall:
                         return 1;
-                    case FontSize.TINY:
+                    case FontSize.VerySmall:
                         return 1.13;
-                    case FontSize.SMALL:
+                    case FontSize.Small:
                         return 1.26;
-                    case FontSize.MEDIUM:
+                    case FontSize.Normal:
                         return 1.39;
-                    case FontSize.BIG:
+                    case FontSize.Large:
                         return 1.52;
-                    case FontSize.HUGE:
+                    case FontSize.VeryLarge:
                         return 1.65;
-                    case FontSize.SUPERHUGE:
+                    case FontSize.ExtraLarge:
                         return 1.78;
                     default:
                         return 1;

@@ -22,8 +22,8 @@ namespace AldeLin.Controls
         {
             InitializeComponent();
 
-            _BackgroundColor = ColorHelper.GetXColor(NewColorArea.NavigatorFooterControlBackground).ToSKColor();
-            _BorderColor = ColorHelper.GetXColor(NewColorArea.NavigatorFooterControlBorder).ToSKColor();
+            _BackgroundColor = ColorHelper.GetXColor(NewColorArea.TitleToolbarBackground).ToSKColor();
+            _BorderColor = ColorHelper.GetXColor(NewColorArea.Separator).ToSKColor();
         }
 
         void OnPainting(object sender, SKPaintSurfaceEventArgs e)

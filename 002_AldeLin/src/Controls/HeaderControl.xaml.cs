@@ -82,7 +82,7 @@ namespace AldeLin.Controls
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Stroke,
-                Color = AldeLin.Utils.UI.ColorHelper.GetXColor(NewColorArea.TitleToolbarTint).ToSKColor(),
+                Color = AldeLin.Utils.UI.ColorHelper.GetXColor(NewColorArea.TitleToolbarForeground).ToSKColor(),
                 StrokeWidth = 4 * scale
             };
 
@@ -107,15 +107,15 @@ namespace AldeLin.Controls
         {
             switch(size)
             {
-                case AldeLin.Style.FontSize.Micro:
+                case AldeLin.Style.FontSize.ExtraSmall:
                 case AldeLin.Style.FontSize.Small:
-                case AldeLin.Style.FontSize.Middle:
+                case AldeLin.Style.FontSize.Normal:
                 case AldeLin.Style.FontSize.Large:
-                case AldeLin.Style.FontSize.Huge:
+                case AldeLin.Style.FontSize.VeryLarge:
                     return 1;
-                case AldeLin.Style.FontSize.Milestone:
+                case AldeLin.Style.FontSize.ExtraLarge:
                     return 1.15;
-                case AldeLin.Style.FontSize.Tera:
+                case AldeLin.Style.FontSize.TripleLarge:
                     return 1.3;
                 default:
                     return 1;

@@ -56,7 +56,7 @@ namespace AldeLin.Converter
                     var subDirName = stringName.Substring(0, stringName.Length - extension.Length - 1) + "_" + parameter + "." + extension;
                     if (!MNPlatform.Inst.SystemFileHelper.IsFileExists(subDirName, !locationOffline))
                     {
-                        var pictureResizeInfo = new PictureResizeInfo();
+                        var pictureResizeInfo = new PictureResizeInfo(null);
                         // The parameter must be an integer width; a non-numeric value throws and
                         // is logged, giving null.
                         var width = int.Parse(parameter.ToString());

@@ -9,9 +9,9 @@ namespace AldeLin.Converter
         public static TypefaceStyle Convert(FontFormat fontFormat)
         {
             // Bold-italic is checked first; anything not bold or italic gives Normal.
-            if (fontFormat == FontFormat.BOLD_ITALIC) return TypefaceStyle.BoldItalic;
-            if (fontFormat == FontFormat.BOLD) return TypefaceStyle.Bold;
-            if (fontFormat == FontFormat.ITALIC) return TypefaceStyle.Italic;
+            if (fontFormat == FontFormat.BoldItalic) return TypefaceStyle.BoldItalic;
+            if (fontFormat == FontFormat.Bold) return TypefaceStyle.Bold;
+            if (fontFormat == FontFormat.Italic) return TypefaceStyle.Italic;
 
             return TypefaceStyle.Normal;
         }

@@ -14,19 +14,19 @@ namespace AldeLin.Converter
         {
             switch(size)
             {
-                case FontSize.Micro:
+                case FontSize.ExtraSmall:
                     return 10;
-                case FontSize.Tiny:
+                case FontSize.VerySmall:
                     return 12;
                 case FontSize.Small:
                     return 13;
-                case FontSize.Medium:
+                case FontSize.Normal:
                     return 15;
                 case FontSize.Large:
                     return 17;
-                case FontSize.Huge:
+                case FontSize.VeryLarge:
                     return 19;
-                case FontSize.Mega:
+                case FontSize.ExtraLarge:
                     return 22;
                 default:
                     return 14;

@@ -129,7 +129,7 @@ namespace AldeLin.GPSTracking
 			int minElapsed = MapViewModel.CurrentLocation == null ? 0 : (int)(DateTime.Now - MapViewModel.CurrentLocation.LocalDateTime).TotalMinutes;
 			// Without a fix the text is empty and minutes count as 0, so the colour stays gray.
 			GPSTimeElapsed = MapViewModel.CurrentLocation == null ? "" : $"{minElapsed} {Resources.Strings.Strings.CURRENT_GPS_LAST_LOCATION_TIME_BEFORE}";
-			GPSTimeElapsedColor = minElapsed > 5 ? new MNColor(MNColorType.ERROR) : new MNColor(MNColorType.GRAY_CHECKED);
+			GPSTimeElapsedColor = minElapsed > 5 ? new MNColor(MNColorType.CardMandatoryCaption) : new MNColor(MNColorType.CardDisabledCaption);
 		}
 
 		private void OnRefreshCommand()

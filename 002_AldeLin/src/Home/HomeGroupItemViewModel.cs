@@ -272,8 +272,8 @@ namespace AldeLin.Home
                 // A background colour change also refreshes the image, its visibility and the
                 // focus state.
                 RaisePropertyChanged(HomeItemRowProperty.BackgroundColor.ToString());
-                RaisePropertyChanged(HomeItemRowProperty.IsImageVisible.ToString());
-                RaisePropertyChanged(HomeItemRowProperty.IsRowFocused.ToString());
+                RaisePropertyChanged(nameof(IsImageVisible));
+                RaisePropertyChanged(HomeItemRowProperty.IsFocused.ToString());
                 RaisePropertyChanged(nameof(ImagePath));
                 // Returning early skips the generic raise, which would only repeat
                 // BackgroundColor.

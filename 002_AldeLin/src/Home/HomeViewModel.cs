@@ -182,7 +182,7 @@ namespace AldeLin.Home
                     }
 
                     if (groupAction != null  
-                        && groupAction == HomeGroupItemRowAction.FocusChanged
+                        && groupAction == HomeGroupItemRowAction.SetRowFocus
                         && item.IsFocused)
                     {
                         // Acts only when focus moves to a different group. Clearing
@@ -205,7 +205,7 @@ namespace AldeLin.Home
 
             // This runs even when groupRowChanges is null. A focus change re-notifies only
             // SelectedItem, and anything else refreshes all of Groups.
-            if (groupAction != null && groupAction == HomeGroupItemRowAction.FocusChanged)
+            if (groupAction != null && groupAction == HomeGroupItemRowAction.SetRowFocus)
             {
                 RaisePropertyChanged(nameof(SelectedItem));
             }

@@ -292,8 +292,8 @@ namespace AldeLin.List
         {
             get
             {
-                return Row.ShowQuickAction == ShowIconType.ALWAYS ||
-                       Row.ShowQuickAction == ShowIconType.ONLY_FOR_ROW;
+                return Row.ShowQuickAction == ShowIconType.ShowIcon ||
+                       Row.ShowQuickAction == ShowIconType.ShowIconOrPlace;
             }
         }
 

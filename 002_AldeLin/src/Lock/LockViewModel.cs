@@ -252,7 +252,7 @@ namespace AldeLin.Lock
             this.PasswordVisible = true;
             this.Password = string.Empty;
             string switchButtonLabel;
-            if (authType == AuthType.Pin)
+            if (authType == AuthType.PIN)
             {
                 this.SwitchButtonLabel = Strings.PIN_USE_PASSWORD;
                 // The remaining-attempts label is shown only if SetPinLabel has already supplied
@@ -267,7 +267,7 @@ namespace AldeLin.Lock
             else
             {
                 this.PinLeftLabelVisible = false;
-                if (authType == AuthType.None)
+                if (authType == AuthType.O365)
                 {
                     // With AuthType.None there is nothing to type, so the input stays hidden and
                     // no focus is requested.

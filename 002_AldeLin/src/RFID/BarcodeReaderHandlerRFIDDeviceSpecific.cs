@@ -25,7 +25,7 @@ namespace AldeLin.RFID
 
         protected override BarcodeReaderAvailability CheckAvailabilityReal()
         {
-            return BarcodeReaderAvailability.Available;
+            return BarcodeReaderAvailability.Yes;
         }
 
         public override RFIDReaderType RFIDType

@@ -145,12 +145,12 @@ namespace AldeLin.Settings
 		/// </summary>
 		public bool BarcodeFocusBehaviorOff
 		{
-			get => _BarcodeFocusBehavior == BarcodeFocusBehavior.FocusBehaviourOff;
+			get => _BarcodeFocusBehavior == BarcodeFocusBehavior.Off;
 			set
 			{
 				if (value)
 				{
-					_BarcodeFocusBehavior = BarcodeFocusBehavior.FocusBehaviourOff;
+					_BarcodeFocusBehavior = BarcodeFocusBehavior.Off;
 					RaisePropertyChanged(nameof(BarcodeFocusBehaviorNextFieldAfterScan));
 					RaisePropertyChanged(nameof(BarcodeFocusBehaviorSmartScanning));
 				}
@@ -776,7 +776,7 @@ namespace AldeLin.Settings
 		{
 			switch (behavior)
 			{
-				case BarcodeFocusBehavior.FocusBehaviourOff:
+				case BarcodeFocusBehavior.Off:
 					BarcodeFocusBehaviorOffEnabled = enabled;
 					break;
 				case BarcodeFocusBehavior.FocusBehaviourFocusNextFieldAfterScan:
@@ -796,8 +796,8 @@ namespace AldeLin.Settings
 		{
 			switch (behavior)
 			{
-				case BarcodeFocusBehavior.FocusBehaviourOff:
-					_BarcodeFocusBehavior = BarcodeFocusBehavior.FocusBehaviourOff;
+				case BarcodeFocusBehavior.Off:
+					_BarcodeFocusBehavior = BarcodeFocusBehavior.Off;
 					break;
 				case BarcodeFocusBehavior.FocusBehaviourFocusNextFieldAfterScan:
 					_BarcodeFocusBehavior = BarcodeFocusBehavior.FocusBehaviourFocusNextFieldAfterScan;

@@ -19,7 +19,7 @@ namespace AldeLin.Utils
             }
 
             string filePath = value.ToString();
-            bool isFileAtLocalStorage = filePath.StartsWith(SessionManager.SessionManager.Instance.FileHelper.GetOfflineDir());
+            bool isFileAtLocalStorage = filePath.StartsWith(SessionManager.Instance.FileHelper.GetOfflineDir());
 
             if (MNPlatform.Inst.SystemFileHelper.IsFileExists(filePath, !isFileAtLocalStorage) == false)
             {
@@ -32,7 +32,7 @@ namespace AldeLin.Utils
 
                 // Files under the offline dir always use the Personal folder; others follow the
                 // CacheableImagesLocation setting, which defaults to true.
-                string rootDir = (isFileAtLocalStorage || SessionManager.SessionManager.Instance.SettingsByLogin.LoadSettingBool("CacheableImagesLocation", true))
+                string rootDir = (isFileAtLocalStorage || SessionManager.Instance.SettingsByLogin.LoadSettingBool("CacheableImagesLocation", true))
                     ? System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal)
                     : MNPlatform.Inst.SystemFileHelper.GetSDCardFolder();
 

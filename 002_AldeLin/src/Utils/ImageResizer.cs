@@ -23,8 +23,8 @@ namespace AldeLin.Utils
         public static string ResizeImage(string filePath, bool isListSize)
         {
             int size = GetSize(isListSize);
-            bool isFileAtLocalStorage = filePath.StartsWith(SessionManager.SessionManager.Instance.FileHelper.GetOfflineDir());
-            string rootDir = isFileAtLocalStorage || SessionManager.SessionManager.Instance.SettingsByLogin.LoadSettingBool("CacheableImagesLocation", true) ? System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) : MNPlatform.Inst.SystemFileHelper.GetSDCardFolder();
+            bool isFileAtLocalStorage = filePath.StartsWith(SessionManager.Instance.FileHelper.GetOfflineDir());
+            string rootDir = isFileAtLocalStorage || SessionManager.Instance.SettingsByLogin.LoadSettingBool("CacheableImagesLocation", true) ? System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) : MNPlatform.Inst.SystemFileHelper.GetSDCardFolder();
 
             string extension = MNPlatform.Inst.SystemFileHelper.GetFileExtension(filePath);
             // Example: "photos/a.jpg" at size 100 gives "photos/a_100.jpg"; the extension is

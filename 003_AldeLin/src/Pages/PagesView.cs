@@ -31,8 +31,9 @@ namespace AldeLin.Pages
 			// the thread that created it.
 			CreateHandle();
 			_PagesController = new PagesController(this, null, appState, restoreProcessingRes, loggedOutAction);
-			// This view itself is never shown, so it counts as loaded as soon as its controller exists.
-			_OnLoadedDel(() => { });
+			// This view itself is never shown, so it counts as loaded once the work that created it
+			// is done.
+			BeginInvoke(new Action(() => _OnLoadedDel(() => { })));
         }
 
         public void Init(TitlebarDescriptor title, Action<int> delSelChanged, Func<int, bool> backDel, Action<MNOrientation> orientationChangedDel,

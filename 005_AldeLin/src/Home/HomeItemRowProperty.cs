@@ -10,6 +10,7 @@ namespace AldeLin.Home
         BackgroundColor,
         NameColor,
         UnreadCount,
-        IsUnreadCountVisible
+        IsUnreadCountVisible,
+        Title
     }
 }

@@ -44,15 +44,17 @@ namespace AldeLin.Tests.X
                 HttpListenerContext context;
                 try { context = _Server.GetContext(); } catch (HttpListenerException) { return; }
                 var user = context.User?.Identity as HttpListenerBasicIdentity;
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                 if (user == null || user.Password != "pw")
                 {
                     context.Response.StatusCode = 401;
+                    context.Response.KeepAlive = false;
                     context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"erp\"");
                     context.Response.Close();
                     continue;
                 }
                 _ReceivedSoapAction = context.Request.Headers["SOAPAction"];
-                _ReceivedBody = new StreamReader(context.Request.InputStream).ReadToEnd();
+                _ReceivedBody = body;
                 byte[] answer = Encoding.UTF8.GetBytes("<Envelope><Body><GetSchemaID_Result><return_value>7</return_value></GetSchemaID_Result></Body></Envelope>");
                 context.Response.OutputStream.Write(answer, 0, answer.Length);
                 context.Response.Close();
@@ -64,8 +66,8 @@ namespace AldeLin.Tests.X
             var loginConfig = new LoginConfiguration { Username = "u", Password = password, Domain = "" };
             var par = new ServiceCallerParam(ServerCallType.Normal, new HttpCallParams
             {
-                UrlOri = _Url + "WS/CRONUS/Codeunit/AldeLinFunctions",
-                UrlOriWithoutTenant = _Url + "WS/CRONUS/Codeunit/AldeLinFunctions",
+                UrlOri = _Url + "WS/ACME/Codeunit/AldeLinFunctions",
+                UrlOriWithoutTenant = _Url + "WS/ACME/Codeunit/AldeLinFunctions",
                 MethodType = HttpMethodType.POST,
                 HeaderParams = new Dictionary<string, string>
                 {

@@ -167,7 +167,7 @@ namespace AldeLin.Card.ModifyControl
             // can act as accept on the others. Without shortcuts every Code field is multi-line.
             if (ShortcutHelper.IsAnyShortcutEnabled)
             {
-                IsMultiLine = (field.Type == FieldType.Code && field.MobileType == MobileType.Memo);
+                IsMultiLine = (field.Type == FieldType.Code && field.MobileType == MobileType.MultilineText);
             }
             else
             {

@@ -201,7 +201,7 @@ namespace AldeLin.List.Filter
 
             using (var innerFilterPannel = convertView.FindViewById<LinearLayout>(Resource.Id.FilterItemValueContainer))
             {
-                innerFilterPannel.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.FilterValueBackground));
+                innerFilterPannel.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.WindowBackground));
             }
         }
 

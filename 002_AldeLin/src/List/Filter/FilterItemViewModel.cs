@@ -135,7 +135,7 @@ namespace AldeLin.List.Filter
                 // The colour always follows IsFocused, and the IsFocused setter raises
                 // BackgroundColor.
                 if (IsFocused)
-                    return new MNColor(MNColorType.selectionColorForGrid);
+                    return new MNColor(MNColorType.HighlightBackground);
                 else
                     return new MNColor(MNColorType.White);
             }

@@ -112,7 +112,7 @@ namespace AldeLin.Settings.PrinterSettings
                 {
                     Name = PrinterName,
                     IpAddress = Ip,
-                    Type = PrinterSetting.PrinterType.Network,
+                    Type = PrinterSetting.PrinterType.Tcp,
                     PortNumber = Port
                 };
             }

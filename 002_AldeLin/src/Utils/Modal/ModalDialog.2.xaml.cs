@@ -48,7 +48,7 @@ namespace AldeLin.Utils.Modal
             button.SetBinding(Button.TextProperty, buttonPath + ".Text");
             button.HorizontalOptions = horizontalOptions;
             button.Margin = margin;
-            button.Style = (Style)App.Current.Resources["Button_Popup"];
+            button.Style = (Xamarin.Forms.Style)Application.Current.Resources["Button_Popup"];
             return button;
         }
     }

@@ -62,18 +62,18 @@ namespace AldeLin.Utils.Modal
             return button;
         }
 
-        private Style FindPopupButtonStyle()
+        private Xamarin.Forms.Style FindPopupButtonStyle()
         {
             // Page resources win over application resources. A non-Style value under the key
             // yields null, and a null style leaves the default button look.
             if (Resources != null && Resources.TryGetValue("Button_Popup", out object style))
             {
-                return style as Style;
+                return style as Xamarin.Forms.Style;
             }
 
             if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue("Button_Popup", out object appStyle))
             {
-                return appStyle as Style;
+                return appStyle as Xamarin.Forms.Style;
             }
 
             return null;

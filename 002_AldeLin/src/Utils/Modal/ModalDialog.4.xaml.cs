@@ -11,16 +11,8 @@ using AldeLin.Utils.Modal;
 
 namespace AldeLin.Utils.Modal
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ModalDialog : PopupPage, ICloseableDialog
     {
-        public DialogType DialogType { get; private set; }
-
-        public ModalDialog()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateButtonsTemplate()
         {
             // The factory runs once per bound item, so each row gets its own grid and buttons.
@@ -71,14 +63,14 @@ namespace AldeLin.Utils.Modal
         /// button with the default style. The style is assigned once, so later resource changes do
         /// not reach existing buttons.
         /// </summary>
-        private Style FindButtonPopupStyle()
+        private Xamarin.Forms.Style FindButtonPopupStyle()
         {
             object style;
             if (Resources != null && Resources.TryGetValue("Button_Popup", out style))
-                return style as Style;
+                return style as Xamarin.Forms.Style;
             if (Application.Current != null && Application.Current.Resources != null
                 && Application.Current.Resources.TryGetValue("Button_Popup", out style))
-                return style as Style;
+                return style as Xamarin.Forms.Style;
             return null;
         }
     }

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace AldeLin.Utils.Modal
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ModalDialog : PopupPage, ICloseableDialog
     {
         /// <summary>

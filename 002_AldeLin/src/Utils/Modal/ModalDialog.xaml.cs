@@ -3,7 +3,6 @@ using AldeLin.Barcode;
 using AldeLin.Card;
 using AldeLin.Card.ModifyControl;
 using AldeLin.Card.Signature;
-using AldeLin.Close;
 using AldeLin.Controls;
 using AldeLin.Controls.CheckList;
 using AldeLin.GPSTracking;
@@ -20,7 +19,6 @@ using AldeLin.Settings;
 using AldeLin.Settings.PrinterSettings;
 using AldeLin.Shortcut;
 using AldeLin.Utils.StringListEditor;
-using AldeLin.ViewModel;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -38,6 +36,27 @@ namespace AldeLin.Utils.Modal
             // Loads the template resources and the _Content host from XAML; neither exists until
             // this runs.
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Raised once the popup has left the popup stack, however it was closed.
+        /// </summary>
+        public event System.Action Closed;
+
+        public ModalDialog(ModalViewModel modalViewModel) : this()
+        {
+            BindingContext = modalViewModel;
+        }
+
+        public async void CloseDialog()
+        {
+            await PopupHelper.Instance.Remove(this);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            Closed?.Invoke();
         }
 
         public string GetId()

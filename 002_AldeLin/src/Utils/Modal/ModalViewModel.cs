@@ -144,7 +144,7 @@ namespace AldeLin.Utils.Modal
             BackgroundColor = backgroundColor;
             // The half-transparent backdrop replaces the given color only on a landscape iOS
             // tablet with the full menu.
-            if(MNPlatform.Inst.PlatformType == MNPlatformType.eIOS_TABLET && MNPlatform.Inst.PlatformBehavior.FullMenuOnPage && MNPlatform.Inst.PlatformBehavior.IsLandScape)
+            if(MNPlatform.Inst.PlatformType == MNPlatformType.iOS && MNPlatform.Inst.PlatformBehavior.FullMenuOnPage && MNPlatform.Inst.PlatformBehavior.IsLandScape)
             {
                 BackgroundColor = GetHalfTransparentColor();
             }
@@ -159,7 +159,7 @@ namespace AldeLin.Utils.Modal
 
             // Only on an iOS tablet does the size change; on every other platform the dialog keeps
             // 450 wide and 740 high, or the full screen for FULL.
-            if (MNPlatform.Inst.PlatformType == MNPlatformType.eIOS_TABLET)
+            if (MNPlatform.Inst.PlatformType == MNPlatformType.iOS)
             {
                 if (MNPlatform.Inst.PlatformBehavior.FullMenuOnPage)
                 {

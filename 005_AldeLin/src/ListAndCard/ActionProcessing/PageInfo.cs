@@ -327,7 +327,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
             Type = type;
             AddType = addType;
             // Any non-default add type counts as added, so the page starts as
-            // ModifiedAndMaterialized. The default value leaves it NotModified.
+            // Added. The default value leaves it NotModified.
             IsAdded = addType != default(AddType);
             // -1 means no cacheable image is selected until a caller sets one.
             SelectedCacheableImageIndex = -1;
@@ -377,7 +377,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
         public Dictionary<int, HomeRowId> RowIds { get; set; }
 
         public HomePageInfo(bool isGroupItemSelectable, List<HomeGroupItem> groups, bool isRestored, bool added)
-          : base(new PageInfoConstructorParam(0) { ModificationType = added ? PageModificationType.ModifiedAndMaterialized : PageModificationType.NotModified })
+          : base(new PageInfoConstructorParam(0) { ModificationType = added ? PageModificationType.Added : PageModificationType.NotModified })
         {
             IsGroupItemSelectable = isGroupItemSelectable;
             IsRestored = isRestored;
@@ -473,7 +473,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
             set
             {
                 if (value != null)
-                    ModificationType = value.Value ? PageModificationType.ModifiedAndMaterialized : PageModificationType.NotModified;
+                    ModificationType = value.Value ? PageModificationType.Added : PageModificationType.NotModified;
             }
         }
 
