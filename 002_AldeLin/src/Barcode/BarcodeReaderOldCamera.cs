@@ -113,7 +113,7 @@ namespace AldeLin.Barcode
 			// Canceled, and the caller ignores null.
 			if (requestCode == RequestCode.BARCODE)
 			{
-				if (resultCode == Result.Ok)
+				if (resultCode == Android.App.Result.Ok)
 				{
 					string result = intent.GetStringExtra("SCAN_RESULT");
 					string resultFormat = intent.GetStringExtra("SCAN_RESULT_FORMAT");
@@ -128,7 +128,7 @@ namespace AldeLin.Barcode
 
 					return new KeyValuePairs<bool, string>(true, result);
 				}
-				else if (resultCode == Result.Canceled)
+				else if (resultCode == Android.App.Result.Canceled)
 				{
 					return new KeyValuePairs<bool, string>(false, null);
 				}

@@ -114,7 +114,7 @@ namespace AldeLin.Card
                 {
                     if (group.UpdateIsExpandedFromDefinition())
                     {
-                        group.OnPropertyChanged(property: CardItemGroupRowProperty.IsExpanded);
+                        group.OnPropertyChanged(change: CardItemGroupRowProperty.IsExpanded);
                     }
                 }
                 CalculateSeparatorPositions();

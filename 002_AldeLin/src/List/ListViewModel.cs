@@ -267,17 +267,17 @@ namespace AldeLin.List
         {
             switch (visibility)
             {
-                case RFIDFilteringPanelVisibility.Hide:
+                case RFIDFilteringPanelVisibility.None:
                     RFIDVisibilityViewModel.ChangeVisibility(false, RFIDVisibilityViewModel.IsShown);
                     RSSISliderViewModel.ChangeVisibility(false, RSSISliderViewModel.IsShown);
                     break;
-                case RFIDFilteringPanelVisibility.Rssi:
+                case RFIDFilteringPanelVisibility.RSSI:
                     // The second argument is true only when the other panel is not shown; the
                     // other panel is then hidden with false for both arguments.
                     RSSISliderViewModel.ChangeVisibility(true, !RFIDVisibilityViewModel.IsShown);
                     RFIDVisibilityViewModel.ChangeVisibility(false, false);
                     break;
-                case RFIDFilteringPanelVisibility.Visibility:
+                case RFIDFilteringPanelVisibility.Statuses:
                     RFIDVisibilityViewModel.ChangeVisibility(true, !RSSISliderViewModel.IsShown);
                     RSSISliderViewModel.ChangeVisibility(false, false);
                     break;

@@ -32,7 +32,7 @@ namespace AldeLin.Shortcut
                     _TabHost.Children.Add(new Sharpnado.Presentation.Forms.CustomViews.Tabs.UnderlinedTabItem()
                     {
                         Label = ((ShortcutViewModel)BindingContext).LocalTitle,
-                        Style = (Style)Resources["TabStyle1"]
+                        Style = (Xamarin.Forms.Style)Resources["TabStyle1"]
                     });
                 }
 

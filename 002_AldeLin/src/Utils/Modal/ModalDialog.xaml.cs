@@ -59,6 +59,20 @@ namespace AldeLin.Utils.Modal
             Closed?.Invoke();
         }
 
+        /// <summary>
+        /// Presses the dialog's only button, as a tap on it would.
+        /// </summary>
+        public void ClickOnSingletButton()
+        {
+            var modalViewModel = (ModalViewModel)BindingContext;
+            modalViewModel.ButtonCommand.Execute(modalViewModel.Button1);
+        }
+
+        public bool HandleKeyEvent(Common.ViewModelController.MNKeyEventData data)
+        {
+            return ((ModalViewModel)BindingContext).HandleKeyEvent(data);
+        }
+
         public string GetId()
         {
             // Id is the Guid Xamarin.Forms gives each element instance, so every dialog gets a

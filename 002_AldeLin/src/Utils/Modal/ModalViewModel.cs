@@ -165,23 +165,23 @@ namespace AldeLin.Utils.Modal
                 {
                     // With the full menu shown, CONTENT becomes FULL in portrait and
                     // CONTENT_LANDSCAPE in landscape, while FULL always becomes CONTENT_LANDSCAPE.
-                    if (ModalDialogSize == ModalDialogSize.CONTENT)
+                    if (ModalDialogSize == ModalDialogSize.Normal)
                     {
-                        ModalDialogSize = ModalDialogSize.FULL;
+                        ModalDialogSize = ModalDialogSize.FullScreen;
                         if (MNPlatform.Inst.PlatformBehavior.IsLandScape)
                         {
-                            ModalDialogSize = ModalDialogSize.CONTENT_LANDSCAPE; // indicate that this is a landscape content
+                            ModalDialogSize = ModalDialogSize.FullWidth; // indicate that this is a landscape content
                         }
                     }
-                    else if (ModalDialogSize == ModalDialogSize.LANSCAPE)
+                    else if (ModalDialogSize == ModalDialogSize.FullWidth)
                     {
                         // Landscape dialogs take the whole screen width, rounded to an int, for
                         // example 1366.4 gives 1366.
                         defaultWidth = Convert.ToInt32(screenWidth);
                     }
-                    else if (ModalDialogSize == ModalDialogSize.FULL)
+                    else if (ModalDialogSize == ModalDialogSize.FullScreen)
                     {
-                        ModalDialogSize = ModalDialogSize.CONTENT_LANDSCAPE; // indicate that this is a landscape content
+                        ModalDialogSize = ModalDialogSize.FullWidth; // indicate that this is a landscape content
                     }
                 }
                 else
@@ -195,8 +195,8 @@ namespace AldeLin.Utils.Modal
             double naDouble = -1;
             // A negative value stands for "no limit" here; full size takes the whole screen,
             // landscape content is never width-capped and only plain content is height-capped.
-            MaxWidth = ModalDialogSize == ModalDialogSize.FULL ? screenWidth : ModalDialogSize == ModalDialogSize.CONTENT_LANDSCAPE ? naDouble : defaultWidth;
-            MaxHeight = ModalDialogSize == ModalDialogSize.FULL ? screenHeight : ModalDialogSize == ModalDialogSize.CONTENT ? defaultHeight : naDouble;
+            MaxWidth = ModalDialogSize == ModalDialogSize.FullScreen ? screenWidth : ModalDialogSize == ModalDialogSize.FullWidth ? naDouble : defaultWidth;
+            MaxHeight = ModalDialogSize == ModalDialogSize.FullScreen ? screenHeight : ModalDialogSize == ModalDialogSize.Normal ? defaultHeight : naDouble;
         }
 
         public void OnButtonCommand(ModalDialogButton button)
@@ -234,7 +234,7 @@ namespace AldeLin.Utils.Modal
             if (button == null)
                 return false;
             
-            if(button is ModalDialogButtonRound roundButton && roundButton.Type == ModalDialogButtonType.CANCEL)
+            if(button is ModalDialogButtonRound roundButton && roundButton.Type == ModalDialogButtonType.Cancel)
             {
                 return true;
             }

@@ -14,7 +14,8 @@ namespace AldeLin.Utils.Modal
         Close,
         Reset,
         Now,
-        Other
+        Other,
+        Hamburger
     }
 
     public enum ModalDialogSize

@@ -115,7 +115,7 @@ namespace AldeLin.And.Native.Utils.Modal
 
             // Full-screen dialogs pass 20000 for both size limits; every other size passes -1.
             modalVM = new ModalViewModel(dialogInfo.Owner == null,
-                dialogInfo.Title, dialogInfo.Controller.View, dialogInfo.Buttons,
+                dialogInfo.Title, (MNViewModelBase)dialogInfo.Controller.View, dialogInfo.Buttons,
                 (btn) => { dialogInfo.ButtonAction(btn, null); },
                 modalDialogSize,
                 modalDialogSize == ModalDialogSize.FullScreen ? 20000 : -1,
@@ -200,7 +200,7 @@ namespace AldeLin.And.Native.Utils.Modal
                 if (_Dialogs.Last().Buttons.Count == 1)
                 {
                     if (_Dialogs.Last().Buttons[0].Type == ModalDialogButtonType.Close ||
-                        _Dialogs.Last().Buttons[0].Type == ModalDialogButtonType.Undefined ||
+                        _Dialogs.Last().Buttons[0].Type == ModalDialogButtonType.Other ||
                         _Dialogs.Last().Buttons[0].Type == ModalDialogButtonType.Hamburger)
                     {
                         _ModalDialogs.Last().ClickOnSingletButton();
