@@ -526,7 +526,7 @@ namespace AldeLin.Card
         public void OnPropertyChanged(CardItemRowProperty change)
         {
             var changes = new List<string>();
-            if (change == CardItemRowProperty.Value)
+            if (change == CardItemRowProperty.VisibleValue)
             {
                 changes.Add("Value");
             }
@@ -553,7 +553,7 @@ namespace AldeLin.Card
                     changes.Add("CacheableArrowColor");
                 }
             }
-            else if (change == CardItemRowProperty.CurrentImage)
+            else if (change == CardItemRowProperty.CurrentCacheableImageIndex)
             {
                 changes.Add("CurrentImagePath");
                 changes.Add("CurrentImageTitle");

@@ -1,6 +1,4 @@
 using System;
-using AldeLin.DataTypes;
-using AldeLin.LogManager;
 using AldeLin.Utils;
 using AldeLin.ViewModelController;
 using SkiaSharp.Views.Forms;
@@ -12,7 +10,6 @@ using Point = SkiaSharp.SKPoint;
 using PaintStyle = SkiaSharp.SKPaintStyle;
 using Rect = SkiaSharp.SKRect;
 using PaintSurfaceArgs = SkiaSharp.Views.Forms.SKPaintSurfaceEventArgs;
-using Log = AldeLin.LogManager.Log;
 
 namespace AldeLin.Card
 {

@@ -190,7 +190,7 @@ namespace AldeLin.Card
 
                 // rowAction.Value throws when rowAction is null, so a caller passing rowChanges
                 // must also pass a rowAction.
-                if ((rowAction.Value == CardItemRowAction.Create) && (row.IsFocused))
+                if ((rowAction.Value == CardItemRowAction.ChangeRowFocus) && (row.IsFocused))
                 {
                     // Only assigns when the focused row differs from the current selection, so
                     // selection change notifications are not raised again for the same row.

@@ -129,7 +129,7 @@ namespace AldeLin.Home
                 // IsExpanded.
                 return;
             }
-            else if (change == HomeGroupItemRowProperty.Children)
+            else if (change == HomeGroupItemRowProperty.ItemChanged)
             {
                 // The whole collection is replaced rather than edited in place. The Items setter
                 // raises its own notification, so bindings switch to the new list.

@@ -225,7 +225,7 @@ namespace AldeLin.Home
                 {
                     row.OnPropertyChanged(property);
                 }
-                if (itemAction != null && itemAction == HomeItemRowAction.FocusChanged)
+                if (itemAction != null && itemAction == HomeItemRowAction.SetRowFocus)
                 {
                     if (row.IsFocused)
                     {

@@ -9,7 +9,6 @@ using AldeLin.Utils;
 using GalaSoft.MvvmLight.Messaging;
 
 using AldeLin.Controls;
-using AldeLin.Messages;
 
 namespace AldeLin.List
 {

@@ -505,15 +505,15 @@ namespace AldeLin.List
                     // raises notifications, and only when the selection really changes. A
                     // selection change in multi-select sets the field directly, with no scroll and
                     // no notification.
-                    if (action == ListItemRowAction.UpdateFocus && row.IsFocused ||
-                        action == ListItemRowAction.UpdateOpen && row.IsOpen)
+                    if (action == ListItemRowAction.SetRowFocus && row.IsFocused ||
+                        action == ListItemRowAction.SetOpenedFocus && row.IsOpen)
                     {
                         if (SelectedItem == null || SelectedItem.Row == null || SelectedItem.Index != row.Index)
                         {
                             SelectedItem = itemVM;
                         }
                     }
-                    else if (action == ListItemRowAction.SelectedChanged && 
+                    else if (action == ListItemRowAction.SetSelected && 
                         row.Selected && rowChangesOfRow.Value.Contains(ListItemRowProperty.Selected))
                     {
                         _SelectedItem = itemVM;
@@ -523,9 +523,9 @@ namespace AldeLin.List
 
             // Only the start and finish actions change MultiSelectMode, and ShowSelectedIcon is
             // raised with it because it depends on that flag.
-            if (action == ListItemRowAction.MultiSelectModeStarted || action == ListItemRowAction.MultiSelectModeFinished)
+            if (action == ListItemRowAction.MultiSelectModeOn || action == ListItemRowAction.MultiSelectModeOff)
             {
-                MultiSelectMode = action == ListItemRowAction.MultiSelectModeStarted;
+                MultiSelectMode = action == ListItemRowAction.MultiSelectModeOn;
                 RaisePropertyChanged("MultiSelectMode");
                 RaisePropertyChanged("ShowSelectedIcon");
             }

@@ -78,7 +78,7 @@ namespace AldeLin.Renderer
                 picker.MinValue = 0;
                 picker.SetDisplayedValues(model.Items.ToArray());
                 picker.WrapSelectorWheel = false;
-                picker.DescendantFocusability = DescendantFocusability.BlockDescendants;
+                picker.DescendantFocusability = Android.Views.DescendantFocusability.BlockDescendants;
                 // SelectedIndex is -1 when nothing is selected, which is below MinValue 0.
                 picker.Value = model.SelectedIndex;
             }

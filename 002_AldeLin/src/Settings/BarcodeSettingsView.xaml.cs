@@ -1,5 +1,4 @@
 using AldeLin.Controls;
-using AldeLin.Res;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Sharpnado.Presentation.Forms.CustomViews.Tabs;

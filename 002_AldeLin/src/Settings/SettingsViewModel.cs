@@ -159,12 +159,12 @@ namespace AldeLin.Settings
 
 		public bool BarcodeFocusBehaviorNextFieldAfterScan
 		{
-			get => _BarcodeFocusBehavior == BarcodeFocusBehavior.FocusBehaviourFocusNextFieldAfterScan;
+			get => _BarcodeFocusBehavior == BarcodeFocusBehavior.NextFieldAfterScan;
 			set
 			{
 				if (value)
 				{
-					_BarcodeFocusBehavior = BarcodeFocusBehavior.FocusBehaviourFocusNextFieldAfterScan;
+					_BarcodeFocusBehavior = BarcodeFocusBehavior.NextFieldAfterScan;
 					RaisePropertyChanged(nameof(BarcodeFocusBehaviorOff));
 					RaisePropertyChanged(nameof(BarcodeFocusBehaviorSmartScanning));
 				}
@@ -173,12 +173,12 @@ namespace AldeLin.Settings
 
 		public bool BarcodeFocusBehaviorSmartScanning
 		{
-			get => _BarcodeFocusBehavior == BarcodeFocusBehavior.FocusBehaviourSmartScanning;
+			get => _BarcodeFocusBehavior == BarcodeFocusBehavior.SmartScanning;
 			set
 			{
 				if (value)
 				{
-					_BarcodeFocusBehavior = BarcodeFocusBehavior.FocusBehaviourSmartScanning;
+					_BarcodeFocusBehavior = BarcodeFocusBehavior.SmartScanning;
 					RaisePropertyChanged(nameof(BarcodeFocusBehaviorOff));
 					RaisePropertyChanged(nameof(BarcodeFocusBehaviorNextFieldAfterScan));
 				}
@@ -779,10 +779,10 @@ namespace AldeLin.Settings
 				case BarcodeFocusBehavior.Off:
 					BarcodeFocusBehaviorOffEnabled = enabled;
 					break;
-				case BarcodeFocusBehavior.FocusBehaviourFocusNextFieldAfterScan:
+				case BarcodeFocusBehavior.NextFieldAfterScan:
 					BarcodeFocusBehaviorNextFieldAfterScanEnabled = enabled;
 					break;
-				case BarcodeFocusBehavior.FocusBehaviourSmartScanning:
+				case BarcodeFocusBehavior.SmartScanning:
 					BarcodeFocusBehaviorSmartScanningEnabled = enabled;
 					break;
 			}
@@ -799,11 +799,11 @@ namespace AldeLin.Settings
 				case BarcodeFocusBehavior.Off:
 					_BarcodeFocusBehavior = BarcodeFocusBehavior.Off;
 					break;
-				case BarcodeFocusBehavior.FocusBehaviourFocusNextFieldAfterScan:
-					_BarcodeFocusBehavior = BarcodeFocusBehavior.FocusBehaviourFocusNextFieldAfterScan;
+				case BarcodeFocusBehavior.NextFieldAfterScan:
+					_BarcodeFocusBehavior = BarcodeFocusBehavior.NextFieldAfterScan;
 					break;
-				case BarcodeFocusBehavior.FocusBehaviourSmartScanning:
-					_BarcodeFocusBehavior = BarcodeFocusBehavior.FocusBehaviourSmartScanning;
+				case BarcodeFocusBehavior.SmartScanning:
+					_BarcodeFocusBehavior = BarcodeFocusBehavior.SmartScanning;
 					break;
 			}
 			RaisePropertyChanged(nameof(BarcodeFocusBehaviorOff));

@@ -9,7 +9,6 @@ using AldeLin.Converter;
 using AldeLin.Style;
 using AldeLin.Utils;
 using AldeLin.Utils.UI;
-using AldeLin.X.Common;
 using Plugin.CurrentActivity;
 using System;
 using System.Collections.ObjectModel;
@@ -163,7 +162,7 @@ namespace AldeLin.Synchronization
 			// The top margin shows the Content background as a separator line above each row.
 			containerLayoutParams.TopMargin = _ViewModel.PageStyle.CellStyle.Separator;
 
-			convertView.ApplySelector(Resource.Id.Selector);
+			ImageLoader.ApplySelector(convertView, Resource.Id.Selector);
 
 			convertView.ContentDescription = item.FirstLine;
 			UpdateStatusIcon(convertView, item);

@@ -40,7 +40,13 @@ namespace AldeLin.Card
         NameColor,
         ValueColor,
         IsBarcodeFocused,
-        ExpandedImagePath
+        ExpandedImagePath,
+        Collapsed,
+        TitleColor,
+        GroupSeparator,
+        BarcodeImageVisible,
+        IsVisible,
+        Highlighted
     }
 
     public enum CardItemModificationType
@@ -68,7 +74,8 @@ namespace AldeLin.Card
     {
         CacheableImagePath,
         BarcodeImagePath,
-        Title
+        Title,
+        Replace
     }
 
     /// <summary>
@@ -92,7 +99,10 @@ namespace AldeLin.Card
         CacheableImages,
         IsModified,
         IsNotAvailable,
-        Separator
+        Separator,
+        BackgroundColor,
+        BooleanValue,
+        Padding
     }
 
     public enum CardItemValueType

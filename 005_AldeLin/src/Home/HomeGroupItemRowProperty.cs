@@ -12,6 +12,7 @@ namespace AldeLin.Home
         ItemChanged,
         IsVisible,
         IsHiddenOnPurpose,
-        ExpandedImagePath
+        ExpandedImagePath,
+        Title
     }
 }

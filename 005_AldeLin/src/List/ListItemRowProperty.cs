@@ -30,6 +30,10 @@ namespace AldeLin.List
         MiddleRightColor,
         BottomRightColor,
         RFIDNewIndicatorColor,
-        IsRead
+        IsRead,
+        MultiSelect,
+        BackgroundImage,
+        QuickActionBool,
+        QuickEditBoolValue
     }
 }

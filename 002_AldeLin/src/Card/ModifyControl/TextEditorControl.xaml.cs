@@ -112,10 +112,9 @@ namespace AldeLin.Card.ModifyControl
 
             switch (scope)
             {
-                // The default scope falls through and shares the numeric keyboard with
-                // NameOrPhoneNumber.
-                case MNInputScope.DefaultInputScope:
-                case MNInputScope.NameOrPhoneNumber:
+                // Both number scopes share the numeric keyboard.
+                case MNInputScope.NumberFloat:
+                case MNInputScope.NumberInteger:
                     editor.Keyboard = Keyboard.Numeric;
                     AldeLin.Controls.SelectionBindingEntry.SelectionBindingEntry theEntry = editor as AldeLin.Controls.SelectionBindingEntry.SelectionBindingEntry;
                     // Only the single-line entry has IsNumeric; the multi-line Editor casts to
@@ -128,10 +127,10 @@ namespace AldeLin.Card.ModifyControl
                 case MNInputScope.Url:
                     editor.Keyboard = Keyboard.Url;
                     break;
-                case MNInputScope.EmailNameOrAddress:
+                case MNInputScope.Email:
                     editor.Keyboard = Keyboard.Email;
                     break;
-                case MNInputScope.TelephoneNumber:
+                case MNInputScope.Telephone:
                     editor.Keyboard = Keyboard.Telephone;
                     break;
                 case MNInputScope.Text:

@@ -187,25 +187,25 @@ namespace AldeLin.Card.ModifyControl
         {
             if (fieldType == FieldType.Decimal)
             {
-                InputScope = MNInputScope.Number;
+                InputScope = MNInputScope.NumberFloat;
             }
             else if (fieldType == FieldType.Integer)
             {
-                InputScope = MNInputScope.Integer;
+                InputScope = MNInputScope.NumberInteger;
             }
             else if (fieldType == FieldType.Code)
             {
                 if (mobileType == MobileType.Alpha)
                 {
-                    InputScope = MNInputScope.Alphanumeric;
+                    InputScope = MNInputScope.Text;
                 }
-                else if (mobileType == MobileType.EMail)
+                else if (mobileType == MobileType.Email)
                 {
-                    InputScope = MNInputScope.EmailAddress;
+                    InputScope = MNInputScope.Email;
                 }
                 else if (mobileType == MobileType.PhoneNumber || mobileType == MobileType.Codebox)
                 {
-                    InputScope = MNInputScope.TelephoneNumber;
+                    InputScope = MNInputScope.Telephone;
                 }
                 else
                 {

@@ -89,7 +89,7 @@ namespace AldeLin.Card.Signature
                 // Encode with no arguments uses SkiaSharp's default format (PNG), whatever the
                 // stream's name says.
                 SKData data = image.Encode();
-                using (Stream jpgStream = MNPlatform.Inst.SystemFileHelper.OpenFile(fileName, MNFileAccess.Write))
+                using (Stream jpgStream = MNPlatform.Inst.SystemFileHelper.OpenFile(fileName, MNFileAccess.WriteNew))
                 {
                     await data.AsStream().CopyToAsync(jpgStream);
                 }

@@ -7,13 +7,10 @@ using System.Diagnostics;
 using System.IO;
 using TouchTracking;
 using TouchTracking.Forms;
-using AldeLin.Localize;
-using AldeLin.X.Common.Card.Signature;
 using SkiaSharp.Views.Forms;
 using Android.Graphics;
 using AldeLin.Utils;
 using AldeLin.ViewModelController;
-using AldeLin.X.Contracts;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using AldeLin.X.Platform.Utils;
@@ -98,7 +95,7 @@ namespace AldeLin.Card.Signature
 
         private async Task WriteableBitmapToStorageFile(string fileName)
         {
-            using (var jpgStream = MNPlatform.Inst.SystemFileHelper.OpenFile(fileName, MNFileAccess.ReadWrite))
+            using (var jpgStream = MNPlatform.Inst.SystemFileHelper.OpenFile(fileName, MNFileAccess.WriteNew))
             {
                 // The JPEG is written at quality 80. The stream is disposed only after compression
                 // completes.

@@ -1,5 +1,4 @@
 using System;
-using AldeLin.Common.ViewModelController.Enums;
 using AldeLin.Common.ViewModelController;
 using AldeLin.ViewModelController;
 using Xamarin.Essentials;

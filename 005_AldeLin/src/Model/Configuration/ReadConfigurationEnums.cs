@@ -149,7 +149,9 @@ namespace AldeLin.Model.Configuration
         RFIDHexa,
         RFIDFailedReason,
         CalendarStart,
-        CalendarEnd
+        CalendarEnd,
+        Alpha,
+        Codebox
     }
 
     public enum OperationType
