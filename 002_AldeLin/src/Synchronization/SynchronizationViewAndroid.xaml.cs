@@ -198,7 +198,7 @@ namespace AldeLin.Synchronization
 				UpdateErrorLine(item, view);
 			}
 
-			if (e.PropertyName == nameof(item.IsErrorOrWarning))
+			if (e.PropertyName == nameof(item.IsError))
 			{
 				UpdateErrorLine(item, view);
 				UpdateStatusIcon(view, item);

@@ -93,18 +93,18 @@ namespace AldeLin.Utils
 		}
 #endif
 		
-		public static void SetMargin(Android.Views.View view, int margin)
+		public static void SetMargin(this Android.Views.View view, int margin)
 		{
 			SetMargin(view, margin, margin, margin, margin);
 		}
 		
-		public static void SetMargin(Android.Views.View view, int marginLeftRight, int marginTopBottom)
+		public static void SetMargin(this Android.Views.View view, int marginLeftRight, int marginTopBottom)
 		{
 			SetMargin(view, marginLeftRight, marginTopBottom, marginLeftRight, marginTopBottom);
 		}
 
 #if __ANDROID_11__
-		public static void SetMargin(Android.Views.View view, int leftMargin, int topMargin, int rightMargin, int bottomMargin)
+		public static void SetMargin(this Android.Views.View view, int leftMargin, int topMargin, int rightMargin, int bottomMargin)
 		{
 			if (view.LayoutParameters is ViewGroup.MarginLayoutParams)
 			{
