@@ -31,7 +31,9 @@ namespace AldeLin.Tests.X
             probe.Stop();
 
             _Server.Prefixes.Add(_Url);
-            _Server.AuthenticationSchemes = AuthenticationSchemes.Basic;
+            // The listener's own Basic check answers 401 before the body is read, which leaves the
+            // body on a kept-alive connection; the header is checked here after reading it instead.
+            _Server.AuthenticationSchemes = AuthenticationSchemes.Anonymous;
             _Server.Start();
             Task.Run(Serve);
             PlatformX.Create();
@@ -43,9 +45,8 @@ namespace AldeLin.Tests.X
             {
                 HttpListenerContext context;
                 try { context = _Server.GetContext(); } catch (HttpListenerException) { return; }
-                var user = context.User?.Identity as HttpListenerBasicIdentity;
                 string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                if (user == null || user.Password != "pw")
+                if (context.Request.Headers["Authorization"] != "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("u:pw")))
                 {
                     context.Response.StatusCode = 401;
                     context.Response.KeepAlive = false;
