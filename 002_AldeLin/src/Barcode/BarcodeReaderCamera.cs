@@ -63,11 +63,11 @@ namespace AldeLin.Barcode
             var modalDlgHandler = MNPlatform.Inst.ModalDialogHandler;
             dialog = modalDlgHandler.ShowModalDialog(owner, "Camera Scanner", new CameraBarcodeScannerController(barcodeScanner), new List<ModalDialogButton>
             {
-                new ModalDialogButtonRound(ModalDialogButtonType.CLOSE, (r) =>
+                new ModalDialogButtonRound(ModalDialogButtonType.Close, (r) =>
                 {
                     dialog.CloseDialog();
                 })
-            }, ModalDialogSize.CAMERA, close: (b) =>
+            }, ModalDialogSize.FullScreen, ModalDialogStyle.AldeLinBlue, closedCallback: (b) =>
             {
                 // The close handler runs for both a scan and the Close button; barcodeScanned
                 // tells them apart, so a manual close reports a cancelled scan.

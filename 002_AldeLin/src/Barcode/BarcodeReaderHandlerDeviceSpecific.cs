@@ -29,7 +29,7 @@ namespace AldeLin.Barcode
         /// The reader is stopped before configuration so the old receiver is not left registered
         /// with outdated settings.
         /// </summary>
-        public override BarcodeReaderDeinitializationBeforeConfig BarcodeReaderDeinitializationBeforeConfig => BarcodeReaderDeinitializationBeforeConfig.OnStopScanner;
+        public override BarcodeReaderDeinitializationBeforeConfig BarcodeReaderDeinitializationBeforeConfig => BarcodeReaderDeinitializationBeforeConfig.Disable;
 
         public override void LoadSettings(IAppDBManager settingDb)
         {

@@ -4,8 +4,6 @@ using Android.App;
 using Android.Widget;
 using Java.Lang;
 using AldeLin.Utils;
-using TechnologySolutions.Rfid.AsciiProtocol.Connections.AccessPointWsa;
-using TechnologySolutions.Rfid.AsciiProtocol.Connections.AccessPointWsa.Discovery;
 
 namespace AldeLin.Barcode
 {

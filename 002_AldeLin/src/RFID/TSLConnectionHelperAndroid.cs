@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using TechnologySolutions.Rfid.AsciiProtocol.Transports;
 using TechnologySolutions.Rfid.AsciiProtocol.Extensions.BluetoothLE;
 using TechnologySolutions.Rfid.AsciiProtocol.Extensions;
-using Android.BluetoothLe.Core.Le;
-using Android.BluetoothLe.Core.Generic.Classic;
 
 using TechnologySolutions.Rfid.AsciiProtocol.Extensions.Classic;
 using Android.Content;

@@ -213,6 +213,7 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent AddCategory(string category) { categories.Add(category); return this; }
         public Intent SetPackage(string package) { Package = package; return this; }
+        public Intent SetComponent(ComponentName component) { Component = component; return this; }
         public string Package { get; private set; }
 
         public Intent PutExtra(string name, string value) { E.PutString(name, value); return this; }
