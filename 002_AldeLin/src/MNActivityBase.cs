@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Views;
+using AldeLin.Barcode;
+using AldeLin.Common.ViewModelController;
 using AldeLin.Utils;
 using System;
 using AldeLin.Utils.ModalMenu;
@@ -42,6 +45,41 @@ namespace AldeLin
             if (MNPlatform.Inst.ModalDialogHandler.IsModalDialogShowing && ((ModalDialogHandler)MNPlatform.Inst.ModalDialogHandler).CloseTopMostDialog(false))
                 return true;
             return false;
+        }
+
+        /// <summary>
+        /// Keys other than back go to the open modal dialog first, then to the activity's view model.
+        /// </summary>
+        public override bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (e.KeyCode == Keycode.Back)
+                return base.DispatchKeyEvent(e);
+            var data = new MNKeyEventData(e.Action == KeyEventActions.Down ? MNKeyEventType.KeyDown : MNKeyEventType.KeyUp, (int)e.KeyCode, DateTime.Now);
+            if (MNPlatform.Inst.ModalDialogHandler.IsModalDialogShowing && ((ModalDialogHandler)MNPlatform.Inst.ModalDialogHandler).HandleKeyEvent(data))
+                return true;
+            if (HandleKeyEvent(data))
+                return true;
+            return base.DispatchKeyEvent(e);
+        }
+
+        /// <summary>
+        /// The activity's view model handles the key.
+        /// </summary>
+        protected virtual bool HandleKeyEvent(MNKeyEventData data)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// A camera scan and a picked file answer the activity in front, whichever started them.
+        /// </summary>
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            if (requestCode == RequestCode.BARCODE)
+                OldBarcodeReaderCamera.HandleResult(OldBarcodeReaderCamera.ParseActivityResult(requestCode, resultCode, data));
+            else if (requestCode == RequestCode.BLOB && resultCode == Result.Ok && data?.Data != null)
+                ((FileOpenSaveHandler)MNPlatform.Inst.FileOpenSaveHandler).OnFileSelected?.Invoke(FilesHelper.GetActualPathForFile(data.Data, this));
         }
 
         public static bool IsLargeLayout(Context context)

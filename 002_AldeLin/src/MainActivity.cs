@@ -124,7 +124,7 @@ namespace AldeLin
                     TitleBarIconSize = (int)(24 * scale),
                     CardExtraActionIconSize = (int)(24 * scale),
                     ContentIconSize = (int)(24 * scale),
-                    LogoIconSizes = new Dictionary<LogoSize, int>()
+                    LogoIconSizes = new Dictionary<LogoSize, int> { { LogoSize.Small, (int)(24 * scale) }, { LogoSize.Medium, (int)(32 * scale) }, { LogoSize.Large, (int)(48 * scale) } }
                 },
                 GetScaleFromFont = fontSize => 1
             };
@@ -172,16 +172,9 @@ namespace AldeLin
             }
         }
 
-        public override bool DispatchKeyEvent(KeyEvent e)
+        protected override bool HandleKeyEvent(MNKeyEventData data)
         {
-            if (e.KeyCode == Keycode.Back)
-                return base.DispatchKeyEvent(e);
-            var data = new MNKeyEventData(e.Action == KeyEventActions.Down ? MNKeyEventType.KeyDown : MNKeyEventType.KeyUp, (int)e.KeyCode, DateTime.Now);
-            if (MNPlatform.Inst.ModalDialogHandler.IsModalDialogShowing && ((ModalDialogHandler)MNPlatform.Inst.ModalDialogHandler).HandleKeyEvent(data))
-                return true;
-            if (_LoginViewModel.HandleKeyEvent(data))
-                return true;
-            return base.DispatchKeyEvent(e);
+            return _LoginViewModel.HandleKeyEvent(data);
         }
 
         public override void OnBackPressed()

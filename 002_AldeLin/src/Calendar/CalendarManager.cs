@@ -175,6 +175,12 @@ namespace AldeLin.Calendar
             => (long)(date.ToUniversalTime() - _ReferenceDate).TotalMilliseconds;
 
         /// <summary>
+        /// The provider's time column (milliseconds since the Unix epoch, as text) as a UTC date.
+        /// </summary>
+        private static DateTime ConvertCalendarDateStringToDateTime(string androidMS)
+            => _ReferenceDate.AddMilliseconds(long.Parse(androidMS));
+
+        /// <summary>
         /// Consumes the pending event at most once: it is cleared even if the action throws.
         /// </summary>
         public void HandleRecivedCalendarEvent(Action<string> action)

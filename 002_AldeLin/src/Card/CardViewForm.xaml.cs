@@ -10,6 +10,8 @@ using Point = SkiaSharp.SKPoint;
 using PaintStyle = SkiaSharp.SKPaintStyle;
 using Rect = SkiaSharp.SKRect;
 using PaintSurfaceArgs = SkiaSharp.Views.Forms.SKPaintSurfaceEventArgs;
+using ListView = Xamarin.Forms.ListView;
+using ImageButton = Xamarin.Forms.ImageButton;
 
 namespace AldeLin.Card
 {
@@ -159,7 +161,7 @@ namespace AldeLin.Card
 
             canvas.Clear(SkiaSharp.SKColors.Transparent);
 
-            var color = Utils.UI.ColorHelper.GetXColor(Utils.NewColorArea.CardPlusMinusBackground);
+            var color = Utils.UI.ColorHelper.GetXColor(Utils.NewColorArea.ButtonTitleBackground);
             var paintCircle = new SkiaSharp.SKPaint
             {
                 IsAntialias = true,

@@ -26,6 +26,7 @@ using Color = Android.Graphics.Color;
 using Switch = Android.Widget.Switch;
 using RelativeLayout = Android.Widget.RelativeLayout;
 using ProgressBar = Android.Widget.ProgressBar;
+using FontSizeConverter = AldeLin.Converter.FontSizeConverter;
 
 namespace AldeLin.Card
 {
@@ -274,7 +275,7 @@ namespace AldeLin.Card
 
             using (LinearLayout llSeparator = convertView.FindViewById<LinearLayout>(Resource.Id.llSeparator))
             {
-                llSeparator.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.ListCellBackground));
+                llSeparator.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.WindowBackground));
             }
 
             if (liRowLayout != null)
@@ -436,7 +437,7 @@ namespace AldeLin.Card
                 // row is already flagged as the last item of an opened group. Such a row gets the
                 // group gap on its separator instead of on the table.
                 bool setMargin = isGroupItemVisible && isLastItemInGroup && !cardItem.IsLastItemInOpenedGroup;
-                liRowLayout.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.ListCellContentBackground));
+                liRowLayout.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.Separator));
                 using (TableLayout tlTableLayout = convertView.FindViewById<TableLayout>(Resource.Id.tableLayout))
                 {
                     tlTableLayout.Tag = cardItem.Row.Index;
@@ -460,10 +461,10 @@ namespace AldeLin.Card
 
                 if (setMargin)
                 {
-                    liRowLayout.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.ListCellBackground));
+                    liRowLayout.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.WindowBackground));
                     using (LinearLayout llSeparator = convertView.FindViewById<LinearLayout>(Resource.Id.llSeparator))
                     {
-                        llSeparator.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.ListCellContentBackground));
+                        llSeparator.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.Separator));
                         ((LinearLayout.LayoutParams) llSeparator.LayoutParameters).BottomMargin = ((PageStyle) _ViewModel.PageStyle).GroupSeparator;
                     }
                 }
@@ -471,7 +472,7 @@ namespace AldeLin.Card
                 {
                     using (LinearLayout llSeparator = convertView.FindViewById<LinearLayout>(Resource.Id.llSeparator))
                     {
-                        llSeparator.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.ListCellContentBackground));
+                        llSeparator.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.Separator));
                         ((LinearLayout.LayoutParams) llSeparator.LayoutParameters).BottomMargin = 0;
                     }
                 }

@@ -200,7 +200,7 @@ namespace AldeLin.Card
             // The method returns true when the permissions are already granted. Otherwise the
             // lambda runs after the user answers, so the camera starts exactly once on either
             // path.
-            if (Activity.RequestTakePicturePermissions(deny =>
+            if (Activity.RequestCameraPermissions(deny =>
             {
                 if (deny)
                 {

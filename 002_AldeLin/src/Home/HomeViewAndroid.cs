@@ -22,6 +22,7 @@ using static Android.Widget.AdapterView;
 using static Xamarin.Forms.Platform.Android.LayoutExtensions;
 using View = Android.Views.View;
 using ListView = Android.Widget.ListView;
+using FontSizeConverter = AldeLin.Converter.FontSizeConverter;
 using RelativeLayout = Android.Widget.RelativeLayout;
 
 namespace AldeLin.Home
@@ -317,7 +318,7 @@ namespace AldeLin.Home
                 using (var view = CrossCurrentActivity.Current.Activity.LayoutInflater.Inflate(Resource.Layout.HomeItem, null))
                 {
                     view.ContentDescription = item.Title;
-                    view.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.EvenRow));
+                    view.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.PageBackground));
                     // Each tile gets its own selector, so the pressed state is drawn per tile and
                     // not per group.
                     ImageLoader.ApplySelector(view, Resource.Id.upper);

@@ -143,10 +143,10 @@ namespace AldeLin.List
 				}
 				//Set list cell border
 				convertView.ContentDescription = itemRow.FirstLine;
-				convertView.FindViewById<LinearLayout>(Resource.Id.innerborders).SetBackgroundColor(itemRow.BorderColor.GetColor());
+				convertView.FindViewById<LinearLayout>(Resource.Id.innerborders).SetBackgroundColor(ColorHelper.GetColor(itemRow.BorderColor));
 
 				//Set List cell background
-				convertView.FindViewById<LinearLayout>(Resource.Id.innercolor).SetBackgroundColor(itemRow.BackgroundColor.GetColor());
+				convertView.FindViewById<LinearLayout>(Resource.Id.innercolor).SetBackgroundColor(ColorHelper.GetColor(itemRow.BackgroundColor));
 				// Grid cells stretch their inner layouts to the cell height. List cells draw a
 				// separator instead, with padding taken from the style.
 				if (columnNumber != null)
@@ -207,7 +207,7 @@ namespace AldeLin.List
 				{
 					if (itemRow.IsUnreadVisible)
 					{
-						multiSelectUnreadStrip.SetBackgroundColor(itemRow.UnreadStripColor.GetColor());
+						multiSelectUnreadStrip.SetBackgroundColor(ColorHelper.GetColor(itemRow.UnreadStripColor));
 						multiSelectUnreadStrip.Visibility = ViewStates.Visible;
 					}
 					else
@@ -231,7 +231,7 @@ namespace AldeLin.List
 				{
 					convertView.FindViewById<LinearLayout>(Resource.Id.multiselectcheckholder).Visibility = ViewStates.Gone;
 				}
-				convertView.FindViewById<LinearLayout>(Resource.Id.multiselectcheckholder).SetBackgroundColor(itemRow.MultiSelectBorderColor.GetColor());
+				convertView.FindViewById<LinearLayout>(Resource.Id.multiselectcheckholder).SetBackgroundColor(ColorHelper.GetColor(itemRow.MultiSelectBorderColor));
 				if (isCheckBoxVisible)
 				{
 					//MultiSelect Check
@@ -239,12 +239,12 @@ namespace AldeLin.List
 					convertView.FindViewById<ImageView>(Resource.Id.quickactionimage).Visibility = ViewStates.Gone;
 					convertView.FindViewById<Switch>(Resource.Id.quickactionbool).Visibility = ViewStates.Gone;
 
-					convertView.FindViewById<LinearLayout>(Resource.Id.multiselectinnerborder).SetBackgroundColor(itemRow.BackgroundColor.GetColor());
-					convertView.FindViewById<LinearLayout>(Resource.Id.multiselectinnercolor).SetBackgroundColor(itemRow.MultiSelectBackgroundColor.GetColor());
+					convertView.FindViewById<LinearLayout>(Resource.Id.multiselectinnerborder).SetBackgroundColor(ColorHelper.GetColor(itemRow.BackgroundColor));
+					convertView.FindViewById<LinearLayout>(Resource.Id.multiselectinnercolor).SetBackgroundColor(ColorHelper.GetColor(itemRow.MultiSelectBackgroundColor));
 				}
 				else
 				{
-					convertView.FindViewById<LinearLayout>(Resource.Id.multiselectinnerborder).SetBackgroundColor(itemRow.MultiSelectBorderColor.GetColor());
+					convertView.FindViewById<LinearLayout>(Resource.Id.multiselectinnerborder).SetBackgroundColor(ColorHelper.GetColor(itemRow.MultiSelectBorderColor));
 					convertView.FindViewById<LinearLayout>(Resource.Id.multiselectinnerborder).SetBackgroundColor(Color.Transparent);
 
 					var isQuickActionIconProvided = !string.IsNullOrEmpty(itemRow.QuickActionIcon);
@@ -293,7 +293,7 @@ namespace AldeLin.List
 						qaBoolean.Enabled = !itemRow.IsUpdateInProgress;
 						if ((int) Build.VERSION.SdkInt >= 21)
 						{
-							var newColor = itemRow.QuickEditBoolColor.GetColor();
+							var newColor = ColorHelper.GetColor(itemRow.QuickEditBoolColor);
 							// The color state lists are rebuilt only when the row's switch color
 							// differs from the cached one. Both states get the same color, so
 							// checked and unchecked use one tint.
@@ -473,7 +473,7 @@ namespace AldeLin.List
 				//Set text
 				view.SetText(text, TextView.BufferType.Normal);
 				//Set text color
-				view.SetTextColor(color.GetColor());
+				view.SetTextColor(ColorHelper.GetColor(color));
 				//Set font size
 				view.SetTextSize(ComplexUnitType.Sp, FontSizeConverter.Convert(fontStyle.Size));
 				//Allow multiline
@@ -528,7 +528,7 @@ namespace AldeLin.List
 			using (var rfidNewText = convertView.FindViewById<TextView>(Resource.Id.rfidnew))
 			{
 				rfidNewText.Visibility = itemRow.IsRFIDNewSignVisible ? ViewStates.Visible : ViewStates.Gone;
-				rfidNewText.SetTextColor(itemRow.RFIDNewIndicatorColor.GetColor());
+				rfidNewText.SetTextColor(ColorHelper.GetColor(itemRow.RFIDNewIndicatorColor));
 			}
 			using (var rfidRSSI = convertView.FindViewById<ImageView>(Resource.Id.rfidsignalstrength))
 			{
@@ -549,10 +549,10 @@ namespace AldeLin.List
 			using (var barPaint = new Paint())
 			{
 				//Rozmetka
-				barPaint.Color = itemRow.IsFocused ? itemRow.FirstLineColor.GetColor() : ColorHelper.HighlightBackground;
+				barPaint.Color = itemRow.IsFocused ? ColorHelper.GetColor(itemRow.FirstLineColor) : ColorHelper.HighlightBackground;
 				using (var barPaintInside = new Paint())
 				{
-					barPaintInside.Color = RSSIColorHelper.GetRSSIColor(power).GetColor();
+					barPaintInside.Color = ColorHelper.GetColor(RSSIColorHelper.GetRSSIColor(power));
 					// The gauge is a 64 x 64 bitmap. The outline uses the focus or highlight color
 					// and the fill uses the RSSI color.
 					using (var barImg = Bitmap.CreateBitmap(64, 64, Bitmap.Config.Argb8888))

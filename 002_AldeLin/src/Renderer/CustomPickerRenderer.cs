@@ -12,6 +12,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using static Android.Widget.NumberPicker;
+using Orientation = Android.Widget.Orientation;
 
 namespace AldeLin.Renderer
 {

@@ -177,9 +177,9 @@ namespace AldeLin.Utils
         {
             switch (fileType)
             {
-                case OpenFileType.Picture:
+                case OpenFileType.Image:
                     return new string[] { "image/*" };
-                case OpenFileType.Pdf:
+                case OpenFileType.PDF:
                     return new string[] { "application/pdf" };
                 case OpenFileType.Excel:
                     return new string[] { "application/vnd.ms-excel", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" };

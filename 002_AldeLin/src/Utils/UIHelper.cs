@@ -130,6 +130,15 @@ namespace AldeLin.Utils
 		}
 #endif
 
+#if __ANDROID_11__
+		public static void SetPadding(this Android.Views.View view, int paddingLeftRight, int paddingTopBottom)
+		{
+			int leftRight = Math.Max(0, (int)(paddingLeftRight * DeviceDisplay.MainDisplayInfo.Density));
+			int topBottom = Math.Max(0, (int)(paddingTopBottom * DeviceDisplay.MainDisplayInfo.Density));
+			view.SetPadding(leftRight, topBottom, leftRight, topBottom);
+		}
+#endif
+
 		public static float GetDensity()
 		{
 			var result = CrossCurrentActivity.Current.Activity.ApplicationContext.Resources.DisplayMetrics.Density;

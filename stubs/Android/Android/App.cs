@@ -397,6 +397,23 @@ namespace Android.App
             Dismiss();
         }
 
+        readonly Dictionary<DialogButtonType, Android.Widget.Button> buttonViews = new Dictionary<DialogButtonType, Android.Widget.Button>();
+
+        /// <summary>The view of one of the dialog's buttons (null if it has none); tapping it presses the button.</summary>
+        public Android.Widget.Button GetButton(int whichButton)
+        {
+            var which = (DialogButtonType)whichButton;
+            if (!Buttons.TryGetValue(which, out var b))
+                return null;
+            if (!buttonViews.TryGetValue(which, out var view))
+            {
+                view = new Android.Widget.Button(Context) { Text = b.Item1 };
+                view.Click += (s, e) => Click(which);
+                buttonViews[which] = view;
+            }
+            return view;
+        }
+
         public class Builder : Java.Lang.Object
         {
             readonly AlertDialog dialog;

@@ -46,6 +46,15 @@ namespace Android.Provider
         }
     }
 
+    /// <summary>The type column of a contact's phone row (Android's Phone.TYPE_* values).</summary>
+    public enum PhoneDataKind
+    {
+        Mobile = 2,
+        Work = 3,
+        CompanyMain = 10,
+        WorkMobile = 17
+    }
+
     public static class ContactsContract
     {
         public static class Contacts

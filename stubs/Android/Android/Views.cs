@@ -39,6 +39,10 @@ namespace Android.Views
     public class View : Java.Lang.Object
     {
         public const int NoId = -1;
+        static int lastGeneratedId;
+
+        /// <summary>A new id for a view made in code (Android counts up from 1, below the ids aapt gives).</summary>
+        public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref lastGeneratedId);
 
         ViewStates visibility = ViewStates.Visible;
         readonly Dictionary<int, Java.Lang.Object> tags = new Dictionary<int, Java.Lang.Object>();
@@ -75,8 +79,8 @@ namespace Android.Views
         public float TranslationX { get; set; }
         public float TranslationY { get; set; }
         public float Elevation { get; set; }
-        public float Left { get; set; }
-        public float Top { get; set; }
+        public int Left { get; set; }
+        public int Top { get; set; }
         public float GetX() => Left + TranslationX;
         public float GetY() => Top + TranslationY;
         public int ScrollX { get; set; }
@@ -295,6 +299,7 @@ namespace Android.Views
 
     public interface IViewParent : IJavaObject
     {
+        void RequestDisallowInterceptTouchEvent(bool disallowIntercept);
     }
 
     public class ViewTreeObserver : Java.Lang.Object
@@ -356,6 +361,8 @@ namespace Android.Views
         }
 
         protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+        /// <summary>A child's layout parameters as this kind of group keeps them (the inflater gives each child its parent's kind).</summary>
+        protected internal virtual LayoutParams GenerateLayoutParams(LayoutParams p) => p;
 
         public virtual void RemoveView(View view)
         {
@@ -367,6 +374,7 @@ namespace Android.Views
         }
 
         public void RemoveViewAt(int index) => RemoveView(children[index]);
+        public void RemoveViews(int start, int count) { foreach (View v in children.GetRange(start, count)) RemoveView(v); }
         public virtual void RemoveAllViews() { foreach (View v in children.ToList()) RemoveView(v); }
         public void RemoveAllViewsInLayout() => RemoveAllViews();
 
@@ -547,7 +555,10 @@ namespace Android.Views
                 ll.Orientation = orientation == "vertical" ? Android.Widget.Orientation.Vertical : Android.Widget.Orientation.Horizontal;
             if (view is ViewGroup group)
                 foreach (XElement child in element.Elements())
-                    group.AddView(Build(child));
+                {
+                    View childView = Build(child);
+                    group.AddView(childView, group.GenerateLayoutParams(childView.LayoutParameters));
+                }
             return view;
         }
 

@@ -46,6 +46,7 @@ namespace Android.Widget
         protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public bool MeasureAllChildren { get; set; }
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -67,6 +68,7 @@ namespace Android.Widget
         public float WeightSum { get; set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
         public GravityFlags Gravity { get; set; }
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -82,6 +84,7 @@ namespace Android.Widget
     {
         public RelativeLayout(Context context) : base(context) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -99,6 +102,7 @@ namespace Android.Widget
     {
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public bool FillViewport { get; set; }
         public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
         public bool FullScroll(FocusSearchDirection direction) => true;
     }
@@ -128,6 +132,7 @@ namespace Android.Widget
         public int ColumnCount { get; set; }
         public int RowCount { get; set; }
         public bool UseDefaultMargins { get; set; }
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
 
         public class Alignment : Java.Lang.Object
         {
@@ -582,6 +587,9 @@ namespace Android.Widget
         public Drawable Selector { get; private set; }
         public void SetSelector(Drawable sel) => Selector = sel;
         public void SmoothScrollToPosition(int position) => SetSelection(position);
+        public void SmoothScrollToPositionFromTop(int position, int offset) => SetSelection(position);
+        public void ScrollListBy(int y) => ScrollBy(0, y);
+        public Android.Graphics.Color CacheColorHint { get; set; }
         public int FirstVisiblePosition => 0;
         public int LastVisiblePosition => ChildCount - 1;
     }

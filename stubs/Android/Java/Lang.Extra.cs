@@ -19,6 +19,14 @@ namespace Java.Lang
             }
         }
 
+        // A managed value used where a Java object is expected (as a view's Tag) is boxed, and unboxed by a cast.
+        public static implicit operator Object(int value) => Wrap(value);
+        public static implicit operator Object(bool value) => Wrap(value);
+        public static implicit operator Object(string value) => Wrap(value);
+        public static explicit operator int(Object value) => (int)((Boxed)value).Value;
+        public static explicit operator bool(Object value) => (bool)((Boxed)value).Value;
+        public static explicit operator string(Object value) => value?.ToString();
+
         public override string ToString() => JavaVM_ToString();
 
         string JavaVM_ToString()
@@ -33,6 +41,7 @@ namespace Java.Lang
         {
             readonly object value;
             public Boxed(object value) { this.value = value; }
+            public object Value => value;
             public override string ToString() => value is byte[] ? "[B@" + value.GetHashCode().ToString("x") : value.ToString();
         }
     }

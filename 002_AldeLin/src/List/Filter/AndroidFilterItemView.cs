@@ -237,7 +237,7 @@ namespace AldeLin.List.Filter
             // looks the same view up again.
             var criteriaValueTextbox = convertView.FindViewById<Controls.FilterValueEditText>(Resource.Id.FilterItemValue);
             criteriaValueTextbox.SetFilterItem(_Item);
-            criteriaValueTextbox.SetTextColor(_Item.IsEnabled ? ColorHelper.GetColor(NewColorArea.NormalForeground) : ColorHelper.GetColor(NewColorArea.DisabledForeground));
+            criteriaValueTextbox.SetTextColor(_Item.IsEnabled ? ColorHelper.GetColor(NewColorArea.WindowForeground) : ColorHelper.GetColor(NewColorArea.CardDisabledCaption));
 
             string filterCriteria = _Item.FilterCriteria;
             // Text is written only when it differs, because SetText raises TextChanged, which

@@ -44,7 +44,7 @@ namespace AldeLin.List.Filter
             scrollView.AddView(_LinearLayout);
 
             _HostGrid.Children.Add(scrollView);
-            scrollView.ApplyCustomScrollbar();
+            AndroidLayoutHelper.ApplyCustomScrollbar(scrollView);
             // Below API level 21 the inner layout handles its own touch to stop the scroll view
             // from taking a gesture mid-drag.
             if ((int)Android.OS.Build.VERSION.SdkInt < 21)

@@ -117,7 +117,7 @@ namespace AldeLin.Utils.Modal
             // ModalButtonsSelector sees the full context, not only a button list.
             var buttonBar = new ContentControl();
             Grid.SetRow(buttonBar, 2);
-            buttonBar.SetBinding(ContentView.ContentProperty, new Binding());
+            buttonBar.SetBinding(ContentView.ContentProperty, new Binding("."));
             buttonBar.ContentTemplate = (DataTemplate)GetTemplateResource("ModalButtonsSelector");
             buttonBar.SetBinding(VisualElement.BackgroundColorProperty,
                 new Binding(".", converter: (IValueConverter)GetTemplateResource("ColorConverter"), converterParameter: "TitleToolbarBackground"));

@@ -36,6 +36,21 @@ namespace AldeLin.Utils.Modal
             // Loads the template resources and the _Content host from XAML; neither exists until
             // this runs.
             InitializeComponent();
+            // The button rows and the dialog frame are built in code (ModalDialog.2, .4, .5, .6);
+            // the content views and their ModalContentSelector come from the XAML.
+            Resources.Add("ModalButtonsSelector", new ModalButtonsSelector
+            {
+                OneTextButtonTemplate = OneButtonTemplate,
+                TwoTextButtonsTemplate = TwoButtonsTemplate,
+                ThreeTextButtonsTemplate = CreateButtonsTemplate()
+            });
+            var popupTemplate = new DataTemplate(LoadPopupTemplate);
+            _Content.ContentTemplate = new PopupContentSelector
+            {
+                PopupTemplate = popupTemplate,
+                MessageBoxTemplate = popupTemplate,
+                FullScreenTemplate = CreateModalContentTemplate()
+            };
         }
 
         /// <summary>

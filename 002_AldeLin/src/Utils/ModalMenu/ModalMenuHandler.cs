@@ -46,12 +46,12 @@ namespace AldeLin.Utils.ModalMenu
 
 			if (shortcutAction != null)
 			{
-				if (shortcutAction == GlobalShortcut.MoveUp)
+				if (shortcutAction == GlobalShortcut.Up)
 				{
 					GetModalMenuViewModelFromLastPopup.MoveFocus(true);
 					return true;
 				}
-				else if (shortcutAction == GlobalShortcut.MoveDown)
+				else if (shortcutAction == GlobalShortcut.Down)
 				{
 					GetModalMenuViewModelFromLastPopup.MoveFocus(false);
 					return true;
@@ -78,7 +78,7 @@ namespace AldeLin.Utils.ModalMenu
 					HidePopup(false);
 					return true;
 				}
-				else if (shortcutAction == GlobalShortcut.OK)
+				else if (shortcutAction == GlobalShortcut.Ok)
 				{
 					return GetModalMenuViewModelFromLastPopup.PressedMenuItem();
 				}

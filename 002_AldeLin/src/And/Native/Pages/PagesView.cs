@@ -93,11 +93,6 @@ namespace AldeLin.And.Native.Pages
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
-            if (requestCode == RequestCode.BARCODE)
-            {
-                BarcodeReaderOldCamera.HandleResult(BarcodeReaderOldCamera.ParseActivityResult(requestCode, resultCode, data));
-                return;
-            }
             if (resultCode != Result.Ok)
                 return;
             if (requestCode == RequestCode.BLOB_UPLOAD)
@@ -106,20 +101,11 @@ namespace AldeLin.And.Native.Pages
                 ((PictureImportHandler)MNPlatform.Inst.PictureImportHandler).OnImageTaken?.Invoke(data);
             else if (requestCode == RequestCode.CHOOSE_CONTACT)
                 ((ContactImportExportHelper)MNPlatform.Inst.ContactImportExportHelper).OnContactSelected?.Invoke(data);
-            else if (requestCode == RequestCode.BLOB && data?.Data != null)
-                ((FileOpenSaveHandler)MNPlatform.Inst.FileOpenSaveHandler).OnFileSelected?.Invoke(FilesHelper.GetActualPathForFile(data.Data, this));
         }
 
-        public override bool DispatchKeyEvent(KeyEvent e)
+        protected override bool HandleKeyEvent(MNKeyEventData data)
         {
-            if (e.KeyCode == Keycode.Back)
-                return base.DispatchKeyEvent(e);
-            var data = new MNKeyEventData(e.Action == KeyEventActions.Down ? MNKeyEventType.KeyDown : MNKeyEventType.KeyUp, (int)e.KeyCode, DateTime.Now);
-            if (MNPlatform.Inst.ModalDialogHandler.IsModalDialogShowing && ((ModalDialogHandler)MNPlatform.Inst.ModalDialogHandler).HandleKeyEvent(data))
-                return true;
-            if (_ViewModel.HandleKeyEvent(data))
-                return true;
-            return base.DispatchKeyEvent(e);
+            return _ViewModel.HandleKeyEvent(data);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace AldeLin.And.Native.Utils.Modal
 
         List<ModalDialog> _ModalDialogs = new List<ModalDialog>();
 
-        protected override ICloseableDialog PresentModalDialog(DialogInfo dialogInfo, ModalDialogSize modalDialogSize, ModalDialogStyle modalDialogStyle, bool isMessageBox, Style.FontStyle titleFontStyle)
+        protected override ICloseableDialog PresentModalDialog(DialogInfo dialogInfo, ModalDialogSize modalDialogSize, ModalDialogStyle modalDialogStyle, bool isMessageBox, AldeLin.Style.FontStyle titleFontStyle)
         {
 
             // While PopupHelper is re-initialising no dialog is shown and callers receive null

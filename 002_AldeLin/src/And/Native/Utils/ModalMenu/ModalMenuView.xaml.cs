@@ -11,6 +11,7 @@ using Xamarin.Forms.Xaml;
 
 namespace AldeLin.And.Native.Utils.ModalMenu
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ModalMenuView : PopupPage
     {
         /// <summary>
