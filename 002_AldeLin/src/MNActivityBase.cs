@@ -4,6 +4,7 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using AldeLin.Barcode;
+using AldeLin.Card;
 using AldeLin.Common.ViewModelController;
 using AldeLin.Utils;
 using System;

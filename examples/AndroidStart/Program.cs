@@ -1,7 +1,10 @@
 // The host's part of the Android start: the activity manager stand-in creates MainActivity, runs its lifecycle
-// (OnCreate, OnStart, OnResume) and the screen stand-in prints what it shows.
+// (OnCreate, OnStart, OnResume) and the screen stand-in prints what it shows. Lines read from the input then act
+// on the screen as a user would: "tap <text>", "type <field>=<text>", "press <key>" (an Android Keycode name);
+// the screen is printed again after each. The input's end closes the activity.
 using System;
 using Android.App;
+using Android.Views;
 
 namespace AndroidStart
 {
@@ -13,6 +16,30 @@ namespace AndroidStart
             // the work the start posted to the UI thread (the login page's loading) runs before the screen is read
             Screen.WaitFor(() => false, 2000);
             Console.Write(Screen.Dump());
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] command = line.Trim().Split(' ', 2);
+                string argument = command.Length > 1 ? command[1] : "";
+                try
+                {
+                    switch (command[0])
+                    {
+                        case "tap": Screen.Tap(argument); break;
+                        case "type": Screen.Type(argument.Split('=', 2)[0], argument.Split('=', 2)[1]); break;
+                        case "press": Screen.Press(Enum.Parse<Keycode>(argument, true)); break;
+                        default: continue;
+                    }
+                }
+                catch (Exception exc)
+                {
+                    Console.WriteLine("cannot " + line + ": " + exc.Message);
+                    continue;
+                }
+                // what the action started (a login, a download) shows before the screen is read again
+                Screen.WaitFor(() => false, 3000);
+                Console.Write(Screen.Dump());
+            }
             ActivityHost.Shutdown();
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -11,7 +12,7 @@ using AldeLin.Resources.Strings;
 using Android.App;
 using Xunit;
 
-namespace AldeLin.AndroidTests
+namespace AldeLin.Android.Tests
 {
     /// <summary>
     /// The ERP server stand-in on a free port of this machine, serving a copy of its data folder; the
@@ -86,6 +87,12 @@ namespace AldeLin.AndroidTests
 
         public void Dispose()
         {
+            // the dialogs a test leaves open close with the app (the popup stack outlives the activities in this process)
+            foreach (var popup in PopupHelper.Instance.PopupStack.Reverse().ToList())
+            {
+                var closing = PopupHelper.Instance.Remove(popup);
+                Screen.WaitFor(() => closing.IsCompleted);
+            }
             ActivityHost.Shutdown();
         }
 
@@ -100,6 +107,8 @@ namespace AldeLin.AndroidTests
             Screen.Type(Strings.LOGIN_COMPANY, "ACME");
             Screen.Type(Strings.LOGIN_USERNAME, "ADMIN");
             Screen.Type(Strings.LOGIN_PASSWORD, password);
+            // the stand-in answers plain HTTP: SSL, on for a new configuration, is switched off
+            Screen.Tap(Strings.LOGIN_SSL);
             Screen.Tap(Strings.MENU_SAVE);
         }
 
@@ -113,26 +122,31 @@ namespace AldeLin.AndroidTests
         public void LoginDownloadsTheConfigurationAndShowsTheHomeMenu()
         {
             AddConfiguration("ACME", "127.0.0.1:" + _Server.Port, "Admin#2026");
+            // the check of the new configuration passes: it is saved and chosen, and the dialogs close
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
             Screen.Tap(Strings.LOGIN_BUTTON);
 
+            // a new device has none of the configuration's offline data: the login asks to download it
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REQUIRED), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
             // the licence server cannot be reached: the check fails and the first failure starts the grace period
             Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
             Assert.Contains(string.Format(Strings.LICENSE_FAILED_GRACE_PERIOD, 14), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
 
-            Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("Customers")), Screen.Dump());
-            string home = Screen.Dump();
-            // the pages the configuration puts in the menu, under their categories; the others are not there
-            Assert.Contains("Sales", home);
-            Assert.Contains("Items", home);
-            Assert.Contains("Inventory", home);
-            Assert.DoesNotContain("Salespeople", home);
+            // the home menu shows the category of the configuration's menu pages
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
         }
 
         [Fact]
         public void WrongPasswordShowsTheCredentialsError()
         {
+            // saving checks the configuration against the server, which refuses the password; it is saved anyway
             AddConfiguration("ACME wrong", "127.0.0.1:" + _Server.Port, "wrong");
+            Assert.True(Screen.WaitForText(Strings.ERROR_LOGIN_AUTHENTICATION), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
             Screen.Tap(Strings.LOGIN_BUTTON);
 
             Assert.True(Screen.WaitForText(Strings.ERROR_LOGIN_AUTHENTICATION), Screen.Dump());

@@ -351,7 +351,7 @@ namespace AldeLin.Home
             // The scanner is initialised even for a restored screen; the demo notice and sync
             // check are not.
             BarcodeHelper.InitializeScanner((text, finished) => MNPlatform.Inst.MessageBoxHelper.ShowWarning(text, finished),
-                (ex, finished) => ErrorHelper.ShowError(ex, finished), null);
+                (ex, finished) => ErrorHelper.ShowError(ex, finished), () => { });
 
             if (_IsRestored)
             {

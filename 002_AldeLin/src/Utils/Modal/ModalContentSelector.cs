@@ -87,6 +87,8 @@ namespace AldeLin.Utils.Modal
 				return LockViewTemplate;
 			if (item is Barcode.CameraBarcodeScannerViewModel)
 				return CameraBarcodeScannerTemplate;
+			if (item is MessageBoxWithCheckboxViewModel)
+				return MessageBoxWithCheckboxTemplate;
 			// Unlisted view model types get no content template; ContentControl then dereferences
 			// the null result.
 			return null;
@@ -103,8 +105,7 @@ namespace AldeLin.Utils.Modal
 		public DataTemplate LoginConfigurationListTemplate { get; set; }
 		public DataTemplate LoginConfigurationTemplate { get; set; }
 		/// <summary>
-		/// MessageBoxWithCheckboxTemplate, MapTemplate and BarcodeTemplate are never returned by
-		/// OnSelectTemplate.
+		/// MapTemplate and BarcodeTemplate are never returned by OnSelectTemplate.
 		/// </summary>
 		public DataTemplate MessageBoxWithCheckboxTemplate { get; set; }
 		public DataTemplate CheckListTemplate { get; set; }
