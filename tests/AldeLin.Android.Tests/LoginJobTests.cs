@@ -134,8 +134,10 @@ namespace AldeLin.Android.Tests
             Assert.Contains(string.Format(Strings.LICENSE_FAILED_GRACE_PERIOD, 14), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
 
-            // the home menu shows the category of the configuration's menu pages
+            // the home menu shows the categories of the configuration's menu pages; a category opens to its pages
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            Screen.Tap("Sales");
+            Assert.True(Screen.WaitForText("row: Sales | Customers"), Screen.Dump());
         }
 
         [Fact]

@@ -121,6 +121,7 @@ namespace Android.Views
         IOnKeyListener keyListener;
 
         public void SetOnClickListener(IOnClickListener l) { clickListener = l; Clickable = true; }
+        public bool HasOnClickListeners => clickListener != null || Click != null;
         public void SetOnLongClickListener(IOnLongClickListener l) { longClickListener = l; LongClickable = true; }
         public void SetOnTouchListener(IOnTouchListener l) => touchListener = l;
         public void SetOnKeyListener(IOnKeyListener l) => keyListener = l;

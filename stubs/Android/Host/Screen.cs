@@ -40,12 +40,12 @@ namespace Android.App
             if (activity == null)
                 return "(no activity)";
             sb.AppendLine("== " + activity.GetType().Name);
-            foreach (var item in Items(activity.Window.DecorView))
+            foreach (var item in Items(activity.Window.DecorView).Where(i => i.Line != null))
                 sb.AppendLine(item.Line);
             foreach (var popup in Popups)
             {
                 sb.AppendLine("== popup " + popup.GetType().Name);
-                foreach (var item in Items(popup))
+                foreach (var item in Items(popup).Where(i => i.Line != null))
                     sb.AppendLine(item.Line);
             }
             return sb.ToString();
@@ -98,9 +98,10 @@ namespace Android.App
         /// <summary>Waits until the screen shows the text.</summary>
         public static bool WaitForText(string text, int timeoutMs = 60000) => WaitFor(() => Dump().Contains(text), timeoutMs);
 
+        /// <summary>The action runs as the UI thread's work, so what it posts runs after it, as on Android.</summary>
         static void Act(Action action)
         {
-            action();
+            ActivityHost.Post(action);
             ActivityHost.RunPending();
         }
 
@@ -165,6 +166,15 @@ namespace Android.App
                     int position = i;
                     var row = list.GetChildAt(i);
                     var texts = NativeTexts(row).ToList();
+                    // a view in the row with its own click handler (a group header, a tile) takes the tap on its text
+                    foreach (var text in TextViews(row))
+                    {
+                        AView target = text;
+                        while (target != row && !target.HasOnClickListeners && target.Parent is AView parent)
+                            target = parent;
+                        if (target.HasOnClickListeners)
+                            items.Add(new Item { Keys = { text.Text }, Native = target, Tap = () => target.PerformClick() });
+                    }
                     var item = new Item { Line = pad + "row: " + string.Join(" | ", texts), Native = row, Tap = () => list.PerformItemClick(row, position, position) };
                     item.Keys.AddRange(texts);
                     items.Add(item);
@@ -193,15 +203,17 @@ namespace Android.App
                     WalkNative(group.GetChildAt(i), depth + 1, items);
         }
 
-        static IEnumerable<string> NativeTexts(AView view)
+        static IEnumerable<string> NativeTexts(AView view) => TextViews(view).Select(t => t.Text);
+
+        static IEnumerable<Android.Widget.TextView> TextViews(AView view)
         {
             if (view == null || view.Visibility != ViewStates.Visible)
                 yield break;
             if (view is Android.Widget.TextView t && !string.IsNullOrEmpty(t.Text))
-                yield return t.Text;
+                yield return t;
             if (view is ViewGroup g)
                 for (int i = 0; i < g.ChildCount; i++)
-                    foreach (var s in NativeTexts(g.GetChildAt(i)))
+                    foreach (var s in TextViews(g.GetChildAt(i)))
                         yield return s;
         }
 
