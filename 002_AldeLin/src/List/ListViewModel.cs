@@ -193,6 +193,9 @@ namespace AldeLin.List
         private int CalculateGridLineCount(string[,] gridTextFormats)
         {
             int lineCount = 0;
+            // A page without grid texts has none (the core's TextFormats leaves the grid null).
+            if (gridTextFormats == null)
+                return 0;
             // Scans rows from the last one down, so lineCount is one more than the highest row
             // index with a non-null first or second format; blank rows beneath a used row still
             // count. Example: a 3-row array with only row 1 set gives lineCount 2.

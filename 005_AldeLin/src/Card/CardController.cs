@@ -96,7 +96,7 @@ namespace AldeLin.Card
         CardItem _SignatureItem;
         GPSTrackingPosition _GPSPostionForUpload;
         IList<MNMenuItem> _ToolbarItems;
-        List<Field> _BarcodableFields;
+        List<Field> _BarcodableFields = new List<Field>();
         List<CardItem> _PresentedCardItems; // Excluding lookup list only fields, but including filter, toolbar and menu items
         List<CardItem> _PresentedCacheableImageCardItems;
         List<CardItemRow> _Rows;

@@ -580,7 +580,7 @@ namespace AldeLin.List
                 IconFactory.Instance.GetAppImagePath(AppImageType.selected, IconViewType.PageContent),
                 IconFactory.Instance.GetAppImagePath(AppImageType.selected, IconViewType.PageContent),
                 IconFactory.Instance.GetAppImagePath(AppImageType.edit, IconViewType.PageContent),
-                null, Page.TextFormats.ListItemGridTexts);
+                ThemeManager.Instance.GetExtraActionColor(), Page.TextFormats.ListItemGridTexts);
         }
 
         /// <summary>

@@ -502,7 +502,8 @@ namespace Android.Widget
                 adapter = value;
                 if (adapter is BaseAdapter b)
                     b.DataSetChanged += Rebuild;
-                Rebuild(this, EventArgs.Empty);
+                // as on Android, the rows are laid out when the UI thread next runs, not inside the setter
+                global::Android.App.ActivityHost.Post(() => Rebuild(this, EventArgs.Empty));
             }
         }
 

@@ -106,7 +106,8 @@ namespace AldeLin.Model.Configuration
 
         /// <summary>
         /// Rows are top, middle and bottom, columns are left and right. A page with no grid cell
-        /// set has no grid.
+        /// set shows its first and second line formats top left and middle left (the rows read
+        /// their first and second lines from those cells).
         /// </summary>
         private static string[,] CreateListItemGridTexts(AldeLinPage aldeLinPage)
         {
@@ -117,7 +118,7 @@ namespace AldeLin.Model.Configuration
                 aldeLinPage.BottomLeftGridTextFormat, aldeLinPage.BottomRightGridTextFormat
             };
             if (cells.All(c => string.IsNullOrEmpty(c)))
-                return null;
+                cells = new[] { aldeLinPage.FirstLineFormat, null, aldeLinPage.SecondLineFormat, null, null, null };
 
             var grid = new string[3, 2];
             for (int i = 0; i < cells.Length; i++)
