@@ -118,10 +118,9 @@ namespace AldeLin.Android.Tests
                 return appDb.LoadSetting("LoginConfigSelectedName");
         }
 
-        [Fact]
-        public void LoginDownloadsTheConfigurationAndShowsTheHomeMenu()
+        private void LogInToTheHomeMenu(string name)
         {
-            AddConfiguration("ACME", "127.0.0.1:" + _Server.Port, "Admin#2026");
+            AddConfiguration(name, "127.0.0.1:" + _Server.Port, "Admin#2026");
             // the check of the new configuration passes: it is saved and chosen, and the dialogs close
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
             Screen.Tap(Strings.LOGIN_BUTTON);
@@ -138,6 +137,34 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
             Screen.Tap("Sales");
             Assert.True(Screen.WaitForText("row: Sales | Customers"), Screen.Dump());
+        }
+
+        [Fact]
+        public void LoginDownloadsTheConfigurationAndShowsTheHomeMenu()
+        {
+            LogInToTheHomeMenu("ACME");
+        }
+
+        /// <summary>
+        /// The list job: a menu page opens from the home menu as a list of the server's records, and a row
+        /// opens the record's card.
+        /// </summary>
+        [Fact]
+        public void CustomersListShowsTheRowsAndARowOpensItsCard()
+        {
+            LogInToTheHomeMenu("ACME list");
+
+            // the list opens with the customers the server holds, each row its first and second line
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Assert.Contains("row: C00020 Trey Research | Chicago", Screen.Dump());
+            Assert.Empty(Screen.Popups);
+
+            // a row opens its customer's card with the record's fields
+            Screen.Tap("C00020 Trey Research");
+            Assert.True(Screen.WaitForText("row: Name | Trey Research"), Screen.Dump());
+            Assert.Contains("row: City | Chicago", Screen.Dump());
+            Assert.Contains("row: Salesperson Code | Peter Saddow", Screen.Dump());
         }
 
         [Fact]
