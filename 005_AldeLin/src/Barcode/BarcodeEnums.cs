@@ -36,8 +36,7 @@ namespace AldeLin.Barcode
         Nfc,
         File,
         RFID,
-        Emulation,
-        Barcode
+        Emulation
     }
 
     public enum BarcodeScannerMode

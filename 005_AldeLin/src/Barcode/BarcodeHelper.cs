@@ -444,7 +444,7 @@ namespace AldeLin.Barcode
             {
                 return BarcodeScannerMode.Camera;
             }
-            if (readerHandler.Type == BarcodeReaderType.Barcode)
+            if (readerHandler.Type == BarcodeReaderType.DeviceSpecific)
             {
                 return BarcodeScannerMode.DeviceSpecific;
             }
