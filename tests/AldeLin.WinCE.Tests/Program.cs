@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using AldeLin.Card;
 using AldeLin.Database;
 using AldeLin.Home;
+using AldeLin.List;
 using AldeLin.Login;
 using AldeLin.Model;
 using AldeLin.Model.Configuration;
@@ -45,6 +46,7 @@ namespace AldeLin.WinCE.Tests
                 StartProgram();
                 Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
+                Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -169,13 +171,23 @@ namespace AldeLin.WinCE.Tests
             }
             Check(home != null, "the home pages show; shown: " + OnUi(() => string.Join(", ", Application.OpenForms.Cast<Form>()
                 .Select(f => f.GetType().Name + "[" + string.Join(" ", f.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Concat(new[] { c })).Select(c => c.GetType().Name)) + "]"))));
-            var titles = WaitFor(() =>
-            {
-                var rows = home.Controls.OfType<AdvancedList>().Single().DataRows.Cast<Row>().Select(r => (string)r["TitleColId"]).ToList();
-                return rows.Count > 0 ? rows : null;
-            });
+            var titles = Rows(home, "TitleColId");
             Console.WriteLine("  home rows: " + string.Join(" | ", titles));
             Check(titles.Count >= 2, "the home menu shows a group and its pages");
+        }
+
+        // (d) After the login, Customers on the home menu lists the server's customers; a row opens its card.
+        static void CustomersListShowsTheRowsAndARowOpensItsCard()
+        {
+            TapRow(View<HomeForm>(), "TitleColId", "Customers");
+            var customers = Rows(WaitFor(() => View<ListForm>()), "FirstLineColId", "SecondLineColId");
+            Console.WriteLine("  list rows: " + string.Join(" / ", customers));
+            Check(customers.Count == 5 && customers.Any(r => r.Contains("C00020") && r.Contains("Trey Research")), "the list shows the five customers");
+
+            TapRow(View<ListForm>(), "FirstLineColId", customers.First(r => r.Contains("C00020")).Split('|')[0].Trim());
+            var fields = Rows(WaitFor(() => View<CardForm>()), "FirstLineColId", "SecondLineColId");
+            Console.WriteLine("  card rows: " + string.Join(" / ", fields));
+            Check(fields.Contains("City | Chicago"), "the card shows the customer's city");
         }
 
         /// <summary>The first command of the configuration dialog's menu: Save.</summary>
@@ -222,13 +234,36 @@ namespace AldeLin.WinCE.Tests
         /// <summary>A tap on a drawn element: mouse down and up at its centre on the control that hosts it.</summary>
         static void Click(UIElement element)
         {
+            OnUi(() => Tap((Control)Property(Property(element, "Host"), "HostControl"), (System.Drawing.Rectangle)Property(element, "HostBounds")));
+        }
+
+        /// <summary>A tap on the first cell of the first row of the view's list whose column shows the text.</summary>
+        static void TapRow(Control view, string column, string text)
+        {
             OnUi(() =>
             {
-                var host = (Control)Property(Property(element, "Host"), "HostControl");
-                var bounds = (System.Drawing.Rectangle)Property(element, "HostBounds");
-                var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
-                Invoke(host, "OnMouseDown", args);
-                Invoke(host, "OnMouseUp", args);
+                var list = Find<AdvancedList>(view);
+                int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r[column] == text);
+                Check(index >= 0, "a row shows " + text);
+                list.EnsureVisible(index);
+                Tap(list, list.GetCellBounds(index, 0));
+            });
+        }
+
+        static void Tap(Control host, System.Drawing.Rectangle bounds)
+        {
+            var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
+            Invoke(host, "OnMouseDown", args);
+            Invoke(host, "OnMouseUp", args);
+        }
+
+        /// <summary>The rows of the view's list, each its columns joined by " | ", once it has any.</summary>
+        static List<string> Rows(Control view, params string[] columns)
+        {
+            return WaitFor(() =>
+            {
+                var rows = Find<AdvancedList>(view).DataRows.Cast<Row>().Select(r => string.Join(" | ", columns.Select(c => r[c]))).ToList();
+                return rows.Count > 0 ? rows : null;
             });
         }
 

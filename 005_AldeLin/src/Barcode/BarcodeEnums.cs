@@ -51,6 +51,6 @@ namespace AldeLin.Barcode
         LineaPro,
         File,
         Emulation,
-        NoReading = Off
+        NoReading = NotSet
     }
 }
