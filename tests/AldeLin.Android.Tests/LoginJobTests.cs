@@ -143,6 +143,8 @@ namespace AldeLin.Android.Tests
         public void LoginDownloadsTheConfigurationAndShowsTheHomeMenu()
         {
             LogInToTheHomeMenu("ACME");
+            // no scanner was chosen on this device: the login starts the platform's default, the broadcast scanner
+            Assert.True(Barcode.BarcodeManager.IsDeviceSpecificMode);
         }
 
         /// <summary>
