@@ -30,7 +30,7 @@ namespace AldeLin.ListAndCard
             Add,
             Remove,
             Show = Add,
-            Hide = No
+            Hide = Remove
         }
 
         private IListAndCardViewBase _View;
