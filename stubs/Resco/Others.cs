@@ -12,7 +12,7 @@ using System.Windows.Forms;
 namespace Resco.Controls
 {
     /// <summary>A list of images of one size.</summary>
-    public class ImageListEx : Component
+    public class ImageListEx : Component, ISupportInitialize
     {
         private readonly List<Image> _images = new List<Image>();
 
@@ -34,6 +34,15 @@ namespace Resco.Controls
         public List<Image> Images
         {
             get { return _images; }
+        }
+
+        /// <summary>The designer brackets the setting of the list's properties; the list needs no deferred work.</summary>
+        public void BeginInit()
+        {
+        }
+
+        public void EndInit()
+        {
         }
     }
 }

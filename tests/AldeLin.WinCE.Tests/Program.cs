@@ -182,9 +182,9 @@ namespace AldeLin.WinCE.Tests
             TapRow(View<HomeForm>(), "TitleColId", "Customers");
             var customers = Rows(WaitFor(() => View<ListForm>()), "FirstLineColId", "SecondLineColId");
             Console.WriteLine("  list rows: " + string.Join(" / ", customers));
-            Check(customers.Count == 5 && customers.Any(r => r.Contains("C00020") && r.Contains("Trey Research")), "the list shows the five customers");
+            Check(customers.Count == 5 && customers.Contains("C00020 Trey Research | Chicago"), "the list shows the five customers");
 
-            TapRow(View<ListForm>(), "FirstLineColId", customers.First(r => r.Contains("C00020")).Split('|')[0].Trim());
+            TapRow(View<ListForm>(), "FirstLineColId", "C00020 Trey Research");
             var fields = Rows(WaitFor(() => View<CardForm>()), "FirstLineColId", "SecondLineColId");
             Console.WriteLine("  card rows: " + string.Join(" / ", fields));
             Check(fields.Contains("City | Chicago"), "the card shows the customer's city");
@@ -234,10 +234,20 @@ namespace AldeLin.WinCE.Tests
         /// <summary>A tap on a drawn element: mouse down and up at its centre on the control that hosts it.</summary>
         static void Click(UIElement element)
         {
-            OnUi(() => Tap((Control)Property(Property(element, "Host"), "HostControl"), (System.Drawing.Rectangle)Property(element, "HostBounds")));
+            OnUi(() =>
+            {
+                var host = (Control)Property(Property(element, "Host"), "HostControl");
+                var bounds = (System.Drawing.Rectangle)Property(element, "HostBounds");
+                var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
+                Invoke(host, "OnMouseDown", args);
+                Invoke(host, "OnMouseUp", args);
+            });
         }
 
-        /// <summary>A tap on the first cell of the first row of the view's list whose column shows the text.</summary>
+        /// <summary>
+        /// A tap on the first cell of the first row of the view's list whose column shows the text, handed to the
+        /// list's own tap handling (the stand-in list gives auto-height rows no height to hit with the mouse).
+        /// </summary>
         static void TapRow(Control view, string column, string text)
         {
             OnUi(() =>
@@ -245,16 +255,9 @@ namespace AldeLin.WinCE.Tests
                 var list = Find<AdvancedList>(view);
                 int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r[column] == text);
                 Check(index >= 0, "a row shows " + text);
-                list.EnsureVisible(index);
-                Tap(list, list.GetCellBounds(index, 0));
+                var activate = typeof(AdvancedList).GetMethod("Activate", BindingFlags.Instance | BindingFlags.NonPublic);
+                activate.Invoke(list, new object[] { index, list.Templates[list.DataRows[index].TemplateIndex].CellTemplates[0], 0 });
             });
-        }
-
-        static void Tap(Control host, System.Drawing.Rectangle bounds)
-        {
-            var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
-            Invoke(host, "OnMouseDown", args);
-            Invoke(host, "OnMouseUp", args);
         }
 
         /// <summary>The rows of the view's list, each its columns joined by " | ", once it has any.</summary>

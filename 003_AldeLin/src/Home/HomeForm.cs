@@ -96,7 +96,7 @@ namespace AldeLin.Home
             var item = e.DataRow.Tag as HomeItemRow;
             if (item != null && _OnItemClicked != null)
             {
-                _OnItemClicked(item, false);
+                _OnItemClicked(item, true);
             }
         }
 
