@@ -1,6 +1,6 @@
 using System.Collections.Generic; using System.Linq; using System.Reflection;
 using AldeLin.Card; using AldeLin.Home; using AldeLin.List; using AldeLin.List.Filter; using AldeLin.ListAndCard;
-using AldeLin.ListAndCard.ActionProcessing; using AldeLin.Model.Configuration; using AldeLin.Pages; using AldeLin.ViewModelController; using Xunit;
+using AldeLin.ListAndCard.ActionProcessing; using AldeLin.Model.Configuration; using AldeLin.Pages; using AldeLin.State; using AldeLin.ViewModelController; using Xunit;
 namespace AldeLin.Tests.Core
 {
     /// <summary>A view or listener interface whose calls return defaults; calls can be recorded.</summary>
@@ -31,7 +31,8 @@ namespace AldeLin.Tests.Core
                 new Dictionary<string, object> { { "pagingType", AldeLin.Utils.PagingType.Single } });
             System.Func<bool, AldeLin.Utils.UI.IconSizeParams> iconSizes = d => new AldeLin.Utils.UI.IconSizeParams { IconSizes = new AldeLin.Utils.UI.IconSizes(), GetScaleFromFont = s => 1 };
             Call(typeof(AldeLin.Utils.MNPlatform).GetMethod("Create"), new Dictionary<string, object> { { "platformBehavior", behavior }, { "getIconSizes", iconSizes },
-                { "createIconFactory", (System.Func<AldeLin.Utils.UI.IIconFactory>)(() => NullView.Create<AldeLin.Utils.UI.IIconFactory>(out _)) } });
+                { "createIconFactory", (System.Func<AldeLin.Utils.UI.IIconFactory>)(() => NullView.Create<AldeLin.Utils.UI.IIconFactory>(out _)) },
+                { "createSessionManagerInstanceHandler", (System.Func<AldeLin.Utils.ISingletonInstance<SessionManager>>)(() => new AldeLin.Utils.SimpleSingletonInstance<SessionManager>()) } });
             AldeLin.Utils.ThemeManager.Instance.GenerateDefaultStyles(); AldeLin.Utils.ThemeManager.Instance.RecalculateIconSizes();
         }
     }
@@ -49,6 +50,14 @@ namespace AldeLin.Tests.Core
             public override TitlebarDescriptor GetTitle() { return null; }
             public override string GetSingleLineTitle() { return null; }
             public override string GetPageImagePath() { return null; }
+        }
+        class Session : SessionManager
+        {
+            public Session()
+            {
+                DatabaseManager = NullView.Create<AldeLin.Database.IDatabaseManager>(out _);
+                typeof(SessionManager).GetProperty("FavoritesManager").SetValue(this, new AldeLin.Favorite.FavoritesManager());
+            }
         }
         class ProcessingEvents : IPageActionProcessingEvents
         { public PageActionProcessingResult Result; public void OnPageActionProcessingStarted() { } public void OnPageActionProcessed(PageActionProcessingResult res) { Result = res; } }
@@ -69,6 +78,22 @@ namespace AldeLin.Tests.Core
             Assert.Equal(PageModificationType.Closed, events.Result.AllPageInfos[2].Last().ModificationType);
             Assert.Same(list, events.Result.AllPageInfos[1].Last());
             Assert.NotEqual(PageModificationType.Closed, list.ModificationType);
+        }
+        [Fact]
+        public void RestoringAFavouriteList_OffersToRemoveTheFavourite()
+        {
+            // The session singleton keeps the handler of the first platform made in this process.
+            var sessions = (AldeLin.Utils.ISingletonInstance<SessionManager>)typeof(SessionManager).GetField("_InstanceHandler", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            sessions.Instance = new Session();
+            var pages = new PagesState { FocusState = new FocusState() };
+            pages.Lists.Add(1, new ListState { PageName = "Customers", FavoriteId = 7, InitialRefresh = true, IsVisible = true,
+                ModifiedValues = new List<ListItemModifiedValuesState>() });
+            var events = new ProcessingEvents();
+            var starter = new PageActionStarter(new List<PageControllerBase>(), events, new FocusManager(() => new List<PageInfo>(), null), NullView.Create<IProgressView>(out _), null);
+            starter.RestorePages(new AppState { Version = AppState.CURRENT_VERSION, Pages = pages }, false, new Configuration(new List<Page> { new Page("Customers") }, null),
+                CurrentConnectionMode.Online, null, false, false, null, null);
+            Assert.Null(events.Result.Ex);
+            Assert.Equal(ListAndCardControllerBase.FavoriteMenu.Remove, ((ListPageInfo)events.Result.AllPageInfos[1].Last()).HasFavoriteMenu);
         }
     }
 }
