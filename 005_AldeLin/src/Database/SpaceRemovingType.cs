@@ -8,7 +8,7 @@ namespace AldeLin.Database
         TrimIfApostrophed,
         Trim,
         ReplaceAll,
-        None,
+        None = TrimIfApostrophed,
         Keep = TrimIfApostrophed
     }
 }

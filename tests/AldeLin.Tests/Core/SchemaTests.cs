@@ -106,6 +106,19 @@ namespace AldeLin.Tests.Core
             Assert.Throws<ConfigurationException>(() => Assemble("Vendors"));
         }
 
+        // A caption with outer spaces makes option filters keep spaces, so the filter text read back
+        // must parse again to the same options.
+        [Fact]
+        public void AnOptionFilterOnACaptionWithOuterSpaces_ReadsBackToTheSameOptions()
+        {
+            var options = new List<Option> { new Option { Value = "A", Caption = " A" }, new Option { Value = "B", Caption = "B" } };
+            var filter = new AldeLin.Card.FieldValues.OptionFieldValue(options);
+            filter.SetEditable(" A|B", true);
+            var again = new AldeLin.Card.FieldValues.OptionFieldValue(options);
+            again.SetEditable(filter.GetEditable(), true);
+            Assert.Equal("A|B", again.GetReal());
+        }
+
         [Fact]
         public void ALoginConfigurationWritten_ReadsBackEqual()
         {
