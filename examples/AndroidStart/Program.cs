@@ -26,7 +26,10 @@ namespace AndroidStart
                     switch (command[0])
                     {
                         case "tap": Screen.Tap(argument); break;
-                        case "type": Screen.Type(argument.Split('=', 2)[0], argument.Split('=', 2)[1]); break;
+                        case "type":
+                            string[] field = argument.Split('=', 2);
+                            Screen.Type(field[0], field[1]);
+                            break;
                         case "press": Screen.Press(Enum.Parse<Keycode>(argument, true)); break;
                         default: continue;
                     }

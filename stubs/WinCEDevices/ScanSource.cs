@@ -48,6 +48,18 @@ namespace WinCEDevices
             }
         }
 
+        /// <summary>Starts or stops handing codes to handler; listening remembers which, so a second start or stop does nothing.</summary>
+        public static void Listen(ref bool listening, bool on, Action<string> handler)
+        {
+            if (on == listening)
+                return;
+            listening = on;
+            if (on)
+                Scanned += handler;
+            else
+                Scanned -= handler;
+        }
+
         /// <summary>The next code, or null when the setting and the file have no more.</summary>
         public static string Next()
         {

@@ -349,13 +349,7 @@ namespace PsionTeklogix.Barcode
 
         private void Listen(bool on)
         {
-            if (on == _listening)
-                return;
-            _listening = on;
-            if (on)
-                ScanSource.Scanned += OnCode;
-            else
-                ScanSource.Scanned -= OnCode;
+            ScanSource.Listen(ref _listening, on, OnCode);
         }
 
         private void OnCode(string code)
@@ -701,13 +695,7 @@ namespace DecodeApi.net
 
         private void Listen(bool on)
         {
-            if (on == _listening)
-                return;
-            _listening = on;
-            if (on)
-                ScanSource.Scanned += OnCode;
-            else
-                ScanSource.Scanned -= OnCode;
+            ScanSource.Listen(ref _listening, on, OnCode);
         }
 
         private void OnCode(string code)

@@ -11,17 +11,11 @@ namespace AldeLin.Android.Tests
 {
     public class TSLReaderTests
     {
-        // the app's files folder of the Android file helper, with no bundled images
-        private class Files : SystemFileHelperAndIOS, ISystemFileHelper
-        {
-            protected override string ImageResPrefix => "AldeLin.Resources.drawable.";
-        }
-
         [Fact]
         public void TSLInventory_DeliversTheTagsInTheFieldToTheCore()
         {
             new PlatformCreator().Create(MNPlatformType.Android, null, "test", null, a => a(), null, null, null, null, null, null, null,
-                new Files(), null, () => { }, null, "device-1", null, null, null, null, null, null, null, "10",
+                new SystemFileHelper(), null, () => { }, null, "device-1", null, null, null, null, null, null, null, "10",
                 ImageSize.Normal, null, null, null, null, null, null);
             Environment.SetEnvironmentVariable("ALDELIN_TSL_TAGS", "E2801160600002084E2F5E1A:-45,E2801160600002084E2F5E1B:-60");
             var handler = new RFIDReaderTSLHandlerAndroid();
