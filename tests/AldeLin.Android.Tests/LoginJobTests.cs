@@ -87,6 +87,12 @@ namespace AldeLin.Android.Tests
 
         public void Dispose()
         {
+            CloseApp();
+        }
+
+        /// <summary>Closes the app as a test leaves it.</summary>
+        internal static void CloseApp()
+        {
             // the dialogs a test leaves open close with the app (the popup stack outlives the activities in this process)
             foreach (var popup in PopupHelper.Instance.PopupStack.Reverse().ToList())
             {
@@ -96,7 +102,7 @@ namespace AldeLin.Android.Tests
             ActivityHost.Shutdown();
         }
 
-        private void AddConfiguration(string name, string server, string password)
+        internal static void AddConfiguration(string name, string server, string password)
         {
             // the configuration selector of the login page shows the selected configuration; saving the new one selects it
             Screen.Tap(SelectedConfigurationName());
@@ -118,9 +124,9 @@ namespace AldeLin.Android.Tests
                 return appDb.LoadSetting("LoginConfigSelectedName");
         }
 
-        private void LogInToTheHomeMenu(string name)
+        internal static void LogInToTheHomeMenu(string name, int port)
         {
-            AddConfiguration(name, "127.0.0.1:" + _Server.Port, "Admin#2026");
+            AddConfiguration(name, "127.0.0.1:" + port, "Admin#2026");
             // the check of the new configuration passes: it is saved and chosen, and the dialogs close
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
             Screen.Tap(Strings.LOGIN_BUTTON);
@@ -142,7 +148,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void LoginDownloadsTheConfigurationAndShowsTheHomeMenu()
         {
-            LogInToTheHomeMenu("ACME");
+            LogInToTheHomeMenu("ACME", _Server.Port);
             // no scanner was chosen on this device: the login starts the platform's default, the broadcast scanner
             Assert.True(Barcode.BarcodeManager.IsDeviceSpecificMode);
         }
@@ -154,7 +160,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void CustomersListShowsTheRowsAndARowOpensItsCard()
         {
-            LogInToTheHomeMenu("ACME list");
+            LogInToTheHomeMenu("ACME list", _Server.Port);
 
             // the list opens with the customers the server holds, each row its first and second line
             Screen.Tap("Customers");

@@ -27,7 +27,7 @@ namespace AldeLin.WinCE.Tests
     /// Runs the WinCE front end's tests under Mono (and Xvfb for the window) and prints "N passed, N failed".
     /// The login tests start the program's own Main and drive its window in-process against the ERP stand-in.
     /// </summary>
-    static class Program
+    static partial class Program
     {
         static int _Passed, _Failed;
 
