@@ -156,31 +156,40 @@ namespace AldeLin.Login
             {
                 return false;
             }
-            return (!withConfigurationName || ConfigurationName == other.ConfigurationName) &&
-                   Username == other.Username &&
-                   Password == other.Password &&
+            return (!withConfigurationName || Same(ConfigurationName, other.ConfigurationName)) &&
+                   Same(Username, other.Username) &&
+                   Same(Password, other.Password) &&
                    SavePassword == other.SavePassword &&
-                   PIN == other.PIN &&
-                   Language == other.Language &&
-                   Server == other.Server &&
-                   Instance == other.Instance &&
+                   Same(PIN, other.PIN) &&
+                   Same(Language, other.Language) &&
+                   Same(Server, other.Server) &&
+                   Same(Instance, other.Instance) &&
                    SSL == other.SSL &&
-                   Domain == other.Domain &&
-                   Company == other.Company &&
-                   CompanyId == other.CompanyId &&
-                   Tenant == other.Tenant &&
+                   Same(Domain, other.Domain) &&
+                   Same(Company, other.Company) &&
+                   Same(CompanyId, other.CompanyId) &&
+                   Same(Tenant, other.Tenant) &&
                    IsO365Auth == other.IsO365Auth &&
-                   O365TenantID == other.O365TenantID &&
-                   O365AppID == other.O365AppID &&
-                   O365RedirectUri == other.O365RedirectUri &&
-                   O365AppIDUri == other.O365AppIDUri &&
-                   O365PIN == other.O365PIN &&
-                   O365UserID == other.O365UserID &&
-                   O365User == other.O365User &&
-                   O365SecretKey == other.O365SecretKey &&
+                   Same(O365TenantID, other.O365TenantID) &&
+                   Same(O365AppID, other.O365AppID) &&
+                   Same(O365RedirectUri, other.O365RedirectUri) &&
+                   Same(O365AppIDUri, other.O365AppIDUri) &&
+                   Same(O365PIN, other.O365PIN) &&
+                   Same(O365UserID, other.O365UserID) &&
+                   Same(O365User, other.O365User) &&
+                   Same(O365SecretKey, other.O365SecretKey) &&
                    IsConnectionReuseDisabled == other.IsConnectionReuseDisabled &&
                    IsOData == other.IsOData &&
                    IsODataChecked == other.IsODataChecked;
+        }
+
+        /// <summary>
+        /// A setting never given (null) is the same as an empty one: the stored file and the
+        /// server's check give one where the other gives the other.
+        /// </summary>
+        private static bool Same(string a, string b)
+        {
+            return (a ?? string.Empty) == (b ?? string.Empty);
         }
 
         public override bool Equals(object obj)

@@ -136,10 +136,10 @@ namespace AldeLin.Login
                     return;
                 }
 
-                // Equals here evidently ignores the name, because the branch below handles a
-                // changed name. When only the name changed, the profile's directory and its push
-                // hub registration move to the new name and the stored data is kept.
-                if (_OriConfig.Equals(CurrentConfig))
+                // Equals here ignores the name, because the branch below handles a changed name.
+                // When only the name changed, the profile's directory and its push hub
+                // registration move to the new name and the stored data is kept.
+                if (_OriConfig.Equals(CurrentConfig, false))
                 {
                     if (_OriConfig.ConfigurationName != CurrentConfig.ConfigurationName)
                     {

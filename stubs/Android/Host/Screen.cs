@@ -264,6 +264,11 @@ namespace Android.App
                     else
                         tap = () => { if (button.IsEnabled) button.SendClicked(); };
                     break;
+                case ImageButton image:
+                    // an image button is known by its automation id or its image's file name
+                    string name = image.AutomationId ?? System.IO.Path.GetFileNameWithoutExtension((image.Source as FileImageSource)?.File ?? "image");
+                    items.Add(new Item { Line = pad + "button: " + name, Keys = { name }, Element = image, Tap = () => { if (image.IsEnabled) ((IButtonController)image).SendClicked(); } });
+                    return;
                 case Switch sw:
                     items.Add(new Item { Line = pad + "switch " + LastLabel(items) + ": " + (sw.IsToggled ? "on" : "off"), Keys = { LastLabel(items) }, Element = sw, Tap = () => sw.IsToggled = !sw.IsToggled });
                     return;
@@ -300,6 +305,14 @@ namespace Android.App
                 int position = index++;
                 var tapped = cell;
                 row.Tap = () => list.NotifyRowTapped(position, tapped);
+                // a view of the row with its own tap (a button, a label over one) takes the tap on its text, or on
+                // "<row's first text>/<its text>" for one that every row shows (an edit icon)
+                foreach (var button in rowItems.Where(i => i.Tap != null))
+                {
+                    button.Line = null;
+                    button.Keys.AddRange(button.Keys.Select(k => texts.FirstOrDefault() + "/" + k).ToList());
+                    items.Add(button);
+                }
                 items.Add(row);
             }
         }

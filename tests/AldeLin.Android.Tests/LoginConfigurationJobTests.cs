@@ -1,0 +1,115 @@
+using System;
+using AldeLin.Login;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The login configurations job: a stored configuration is edited, copied and deleted in the configurations
+    /// dialog of the login page, and the code's name checks refuse an empty or a taken name.
+    /// </summary>
+    public class LoginConfigurationJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public LoginConfigurationJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>Adds the configuration, then opens its editor from the configurations dialog.</summary>
+        private void AddAndEdit(string name)
+        {
+            LoginJobTests.AddConfiguration(name, "127.0.0.1:" + _Server.Port, "Admin#2026");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Screen.Tap(name);
+            Screen.Tap(name + "/edit");
+            Assert.True(Screen.WaitForText("entry " + Strings.LOGIN_CONFIG_TITLE + ": [" + name + "]"), Screen.Dump());
+        }
+
+        [Fact]
+        public void ARenamedConfigurationShowsInTheListAndOnTheLoginPage()
+        {
+            AddAndEdit("ACME edit");
+            Screen.Type(Strings.LOGIN_CONFIG_TITLE, "ACME renamed");
+            Screen.Tap(Strings.MENU_SAVE);
+
+            // saving checks the login again and chooses the configuration: the dialogs close, the login page shows it
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Contains("button: ACME renamed", Screen.Dump());
+            Assert.Null(LoginConfigurationManager.Instance.Get("ACME edit"));
+            Assert.Equal("127.0.0.1:" + _Server.Port, LoginConfigurationManager.Instance.Get("ACME renamed").Server);
+            Screen.Tap("ACME renamed");
+            Assert.Contains("row: ACME renamed | edit", Screen.Dump());
+            Assert.DoesNotContain("row: ACME edit", Screen.Dump());
+        }
+
+        [Fact]
+        public void ACopyIsASecondConfigurationWithTheCopiedValues()
+        {
+            AddAndEdit("ACME original");
+            Screen.Tap(Strings.SETTINGS_ACTIONS);
+            Screen.Tap(Strings.COPY_BUTTON_TEXT);
+
+            // the copy keeps the server's values and drops the name and the credentials
+            Assert.True(Screen.WaitForText("entry " + Strings.LOGIN_CONFIG_TITLE + ": []"), Screen.Dump());
+            Assert.Contains("entry " + Strings.LOGIN_SERVER + ": [127.0.0.1:" + _Server.Port + "]", Screen.Dump());
+            Assert.Contains("entry " + Strings.LOGIN_USERNAME + ": []", Screen.Dump());
+            Screen.Type(Strings.LOGIN_CONFIG_TITLE, "ACME copy");
+            Screen.Type(Strings.LOGIN_USERNAME, "ADMIN");
+            Screen.Type(Strings.LOGIN_PASSWORD, "Admin#2026");
+            Screen.Tap(Strings.MENU_SAVE);
+
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Contains("button: ACME copy", Screen.Dump());
+            var copy = LoginConfigurationManager.Instance.Get("ACME copy");
+            Assert.Equal("127.0.0.1:" + _Server.Port, copy.Server);
+            Assert.Equal("ERP", copy.Instance);
+            Assert.NotNull(LoginConfigurationManager.Instance.Get("ACME original"));
+        }
+
+        [Fact]
+        public void DeletingAsksAndRemovesTheConfiguration()
+        {
+            AddAndEdit("ACME delete");
+            Screen.Tap(Strings.SETTINGS_ACTIONS);
+            Screen.Tap(Strings.MENU_BLOB_DELETE);
+
+            Assert.True(Screen.WaitForText(Strings.DELETE_QUESTION), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+
+            // the editor closes to the list, which no longer holds it
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: ACME delete")), Screen.Dump());
+            Assert.Contains("row: " + LoginConfigurationHelper.DemoServerLoginConfigName, Screen.Dump());
+            Assert.Null(LoginConfigurationManager.Instance.Get("ACME delete"));
+        }
+
+        [Fact]
+        public void AnEmptyNameIsRefused()
+        {
+            LoginJobTests.AddConfiguration("  ", "127.0.0.1:" + _Server.Port, "Admin#2026");
+
+            Assert.True(Screen.WaitForText(Strings.ERROR_NEW_LOGIN_CONFIG_EMPTY_NAME), Screen.Dump());
+            Assert.Equal("The login configuration name cannot be empty.", Strings.ERROR_NEW_LOGIN_CONFIG_EMPTY_NAME);
+        }
+
+        [Fact]
+        public void ATakenNameIsRefused()
+        {
+            LoginJobTests.AddConfiguration("ACME twice", "127.0.0.1:" + _Server.Port, "Admin#2026");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            LoginJobTests.AddConfiguration("acme TWICE ", "127.0.0.1:" + _Server.Port, "Admin#2026");
+
+            Assert.True(Screen.WaitForText(Strings.ERROR_NEW_LOGIN_CONFIG_ALREADY_EXISTS), Screen.Dump());
+        }
+    }
+}
