@@ -675,10 +675,42 @@ namespace Resco.Controls.AdvancedList
             Invalidate();
         }
 
+        /// <summary>A template's own height; an auto-height template (Height -1) is as high as its cells reach.</summary>
         private int RowHeight(Row row)
         {
             RowTemplate t = row.Template;
-            return t != null ? t.Height : 0;
+            if (t == null || t.Height >= 0)
+                return t != null ? t.Height : 0;
+            Rectangle rowRect = new Rectangle(0, 0, ContentWidth, 0);
+            Rectangle[] rects = CellRects(t, t.CellTemplates, rowRect);
+            int height = 0;
+            for (int i = 0; i < rects.Length; i++)
+                if (t.CellTemplates[i].Visible)
+                    height = Math.Max(height, rects[i].Bottom);
+            return height;
+        }
+
+        /// <summary>
+        /// The rectangles of the cells in a row's rectangle. In an auto-height template an AutoHeight text cell is one
+        /// line of its font high and sits below the visible AutoHeight text cell before it.
+        /// </summary>
+        private Rectangle[] CellRects(RowTemplate t, IList<Cell> cells, Rectangle rowRect)
+        {
+            Rectangle[] rects = new Rectangle[cells.Count];
+            int below = rowRect.Y;
+            for (int i = 0; i < cells.Count; i++)
+            {
+                Cell c = cells[i];
+                rects[i] = c.Place(rowRect, TemplateWidth);
+                TextCell text = c as TextCell;
+                if (t.Height < 0 && c.AutoHeight && text != null && c.Visible)
+                {
+                    rects[i].Y = below + c.Location.Y;
+                    rects[i].Height = (text.TextFont ?? SystemFonts.DefaultFont).Height;
+                    below = rects[i].Bottom;
+                }
+            }
+            return rects;
         }
 
         private int RowTop(int index)
@@ -734,7 +766,7 @@ namespace Resco.Controls.AdvancedList
             RowTemplate t = row.Template;
             if (cellIndex < 0 || t == null || cellIndex >= t.CellTemplates.Count)
                 return r;
-            return t.CellTemplates[cellIndex].Place(r, TemplateWidth);
+            return CellRects(t, t.CellTemplates, r)[cellIndex];
         }
 
         private int TemplateWidth
@@ -781,13 +813,13 @@ namespace Resco.Controls.AdvancedList
                     RowTemplate t = row.Template;
                     Rectangle rowRect = new Rectangle(0, y, ContentWidth, h);
                     Draw.Fill(g, t.BackColor, rowRect);
+                    List<Cell> cells = new List<Cell>();
                     foreach (Cell template in t.CellTemplates)
-                    {
-                        Cell cell = Customize(row, template);
-                        if (!cell.Visible)
-                            continue;
-                        cell.Render(g, cell.Place(rowRect, TemplateWidth), row, row.Selected, row == _pressedRow && cell == _pressedCell);
-                    }
+                        cells.Add(Customize(row, template));
+                    Rectangle[] rects = CellRects(t, cells, rowRect);
+                    for (int c = 0; c < cells.Count; c++)
+                        if (cells[c].Visible)
+                            cells[c].Render(g, rects[c], row, row.Selected, row == _pressedRow && t.CellTemplates[c] == _pressedCell);
                     using (Pen p = new Pen(GridColor))
                         g.DrawLine(p, 0, y + h - 1, rowRect.Right, y + h - 1);
                 }
@@ -813,10 +845,11 @@ namespace Resco.Controls.AdvancedList
             RowTemplate t = row.Template;
             if (t == null)
                 return null;
+            Rectangle[] rects = CellRects(t, t.CellTemplates, rowRect);
             for (int i = t.CellTemplates.Count - 1; i >= 0; i--)
             {
                 Cell c = t.CellTemplates[i];
-                if (c.Visible && c.Place(rowRect, TemplateWidth).Contains(p))
+                if (c.Visible && rects[i].Contains(p))
                     return c;
             }
             return null;

@@ -59,6 +59,9 @@ namespace AldeLin.WinCE.Tests
             try
             {
                 test();
+                // A box that the test's last step brought up fails it too.
+                Thread.Sleep(500);
+                NoBox();
                 _Passed++;
                 Console.WriteLine("PASS " + name);
             }
@@ -136,10 +139,10 @@ namespace AldeLin.WinCE.Tests
                 Type(_Config, "_txtCompany", "ACME");
             });
             Save();
-            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
-            string message = OnUi(() => Field<UILabel>(box, "_MessageLabel").Text);
+            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), boxAwaited: true);
+            string message = BoxText(box);
             Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(box).Children.OfType<UIButton>().Last()));
-            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Any() ? null : "answered");
+            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Any() ? null : "answered", boxAwaited: true);
 
             Check(message.IndexOf("password is not correct", StringComparison.OrdinalIgnoreCase) >= 0, "the error names the credentials: " + message);
             Check(View<LoginConfigurationForm>() != null, "the configuration is not saved");
@@ -156,7 +159,8 @@ namespace AldeLin.WinCE.Tests
             Check(OnUi(() => login.LoginConfiguration.ConfigurationName) == "ERP stand-in", "the new configuration is chosen on the login form");
 
             Click(Field<UIElement>(login, "_btnLogin"));
-            // The user answers yes to what the login asks (the offline data download) until the home pages show.
+            // The user answers yes to the offline data download and OK to the licence warning (the grace period)
+            // until the home pages show; any other box fails the login.
             HomeForm home = null;
             var watch = Stopwatch.StartNew();
             while ((home = View<HomeForm>()) == null && watch.Elapsed.TotalSeconds < 120)
@@ -164,10 +168,13 @@ namespace AldeLin.WinCE.Tests
                 var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
                 if (question != null)
                 {
-                    Console.WriteLine("  asked: " + OnUi(() => Field<UILabel>(question, "_MessageLabel").Text).Replace("\n", " "));
+                    string text = BoxText(question);
+                    Console.WriteLine("  asked: " + text);
+                    Check(text.StartsWith("The offline data has to be downloaded") || text.StartsWith("The licence check failed"), "only the expected questions are asked: " + text);
                     Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().First()));
+                    WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(question) ? null : "answered", boxAwaited: true);
                 }
-                Thread.Sleep(500);
+                Thread.Sleep(200);
             }
             Check(home != null, "the home pages show; shown: " + OnUi(() => string.Join(", ", Application.OpenForms.Cast<Form>()
                 .Select(f => f.GetType().Name + "[" + string.Join(" ", f.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Concat(new[] { c })).Select(c => c.GetType().Name)) + "]"))));
@@ -245,8 +252,8 @@ namespace AldeLin.WinCE.Tests
         }
 
         /// <summary>
-        /// A tap on the first cell of the first row of the view's list whose column shows the text, handed to the
-        /// list's own tap handling (the stand-in list gives auto-height rows no height to hit with the mouse).
+        /// A tap on the first row of the view's list whose column shows the text: mouse down and up at the middle of
+        /// that column's cell on the list, scrolled into view.
         /// </summary>
         static void TapRow(Control view, string column, string text)
         {
@@ -255,8 +262,14 @@ namespace AldeLin.WinCE.Tests
                 var list = Find<AdvancedList>(view);
                 int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r[column] == text);
                 Check(index >= 0, "a row shows " + text);
-                var activate = typeof(AdvancedList).GetMethod("Activate", BindingFlags.Instance | BindingFlags.NonPublic);
-                activate.Invoke(list, new object[] { index, list.Templates[list.DataRows[index].TemplateIndex].CellTemplates[0], 0 });
+                list.EnsureVisible(index);
+                var cells = list.DataRows[index].Template.CellTemplates;
+                var bounds = list.GetCellBounds(index, cells.IndexOf(cells.First(c => c.CellSource.ColumnName == column)));
+                var point = new System.Drawing.Point(bounds.X + Math.Min(bounds.Width, list.ClientSize.Width) / 2, bounds.Y + bounds.Height / 2);
+                Check(bounds.Height > 0 && list.ClientRectangle.Contains(point), "the row of " + text + " is on the list: " + bounds);
+                var args = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
+                Invoke(list, "OnMouseDown", args);
+                Invoke(list, "OnMouseUp", args);
             });
         }
 
@@ -311,14 +324,15 @@ namespace AldeLin.WinCE.Tests
             OnUi(() => { action(); return 0; });
         }
 
-        static T WaitFor<T>(Func<T> probe, int seconds = 30) where T : class
+        /// <summary>Waits for the probe to find something; a box shown meanwhile fails the wait unless the box is awaited.</summary>
+        static T WaitFor<T>(Func<T> probe, int seconds = 30, bool boxAwaited = false) where T : class
         {
             T result = null;
-            WaitFor(probe, r => result = r, true, seconds);
+            WaitFor(probe, r => result = r, true, seconds, boxAwaited);
             return result;
         }
 
-        static void WaitFor<T>(Func<T> probe, Action<T> found, bool onUi, int seconds = 30) where T : class
+        static void WaitFor<T>(Func<T> probe, Action<T> found, bool onUi, int seconds = 30, bool boxAwaited = false) where T : class
         {
             var watch = Stopwatch.StartNew();
             while (watch.Elapsed.TotalSeconds < seconds)
@@ -329,9 +343,24 @@ namespace AldeLin.WinCE.Tests
                     found(result);
                     return;
                 }
+                if (!boxAwaited && _MainForm != null)
+                    NoBox();
                 Thread.Sleep(200);
             }
             throw new TimeoutException("waited " + seconds + " s in vain");
+        }
+
+        /// <summary>Fails when a box is shown that the test did not await (the runner answers only the boxes it expects).</summary>
+        static void NoBox()
+        {
+            var box = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+            if (box != null)
+                throw new Exception("a box the test did not expect: " + OnUi(() => box.Text) + ": " + BoxText(box));
+        }
+
+        static string BoxText(MessageBoxForm box)
+        {
+            return OnUi(() => Field<UILabel>(box, "_MessageLabel").Text).Replace("\n", " ");
         }
     }
 

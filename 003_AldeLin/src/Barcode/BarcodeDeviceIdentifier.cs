@@ -36,13 +36,15 @@ namespace AldeLin.Barcode
 		/// </summary>
         public static BarcodeReaderHandlerDeviceSpecific ReaderHandler
         {
-            // The handler is created on first access and reused afterwards. GetReaderType can
-            // return null, and that null is passed to the handler.
+            // The handler is created on first access and reused afterwards. When GetReaderType finds
+            // no reader for the device there is no handler (null), and the platform lists the
+            // device-specific mode as not available.
             get
             {
                 if (!_Initialized)
                 {
-                    _ReaderHandler = new BarcodeReaderHandlerDeviceSpecific(GetReaderType());
+                    Type readerType = GetReaderType();
+                    _ReaderHandler = readerType != null ? new BarcodeReaderHandlerDeviceSpecific(readerType) : null;
 					_Initialized = true;
                 }
                 return _ReaderHandler;
@@ -58,7 +60,8 @@ namespace AldeLin.Barcode
         private static Type GetReaderType()
         {
             Type ret = null;
-        	string DeviceType = AppSettings.Settings["BarcodeSDKType"];
+        	// Settings is null without the program's config file (AppSettings): then the device is probed.
+        	string DeviceType = AppSettings.Settings != null ? AppSettings.Settings["BarcodeSDKType"] : null;
             if (!string.IsNullOrEmpty(DeviceType))
             {
             	switch (DeviceType)
