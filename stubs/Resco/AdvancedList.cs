@@ -24,7 +24,7 @@ namespace Resco.Controls.AdvancedList
     /// <summary>Where a cell's value comes from: the cell's constant, or the row's data (Data and Column name the same).</summary>
     public enum CellSourceType { Constant, Data, Column }
 
-    /// <summary>Where a cell takes its value from: a column of the row, by name (through the row's mapping) or by index.</summary>
+    /// <summary>Where a cell takes its value from: a column of the row, by name (through the row's mapping) or by index; with neither, the column at the cell's place in its template.</summary>
     public class CellSource
     {
         public CellSource()
@@ -123,6 +123,8 @@ namespace Resco.Controls.AdvancedList
             int index = CellSource.ColumnIndex;
             if (!string.IsNullOrEmpty(CellSource.ColumnName))
                 index = row.ColumnIndex(CellSource.ColumnName);
+            else if (index < 0 && row.Template != null)
+                index = row.Template.CellTemplates.IndexOf(this);
             return index >= 0 && index < row.Data.Length ? row.Data[index] : null;
         }
 

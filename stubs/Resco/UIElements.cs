@@ -700,7 +700,14 @@ namespace Resco.UIElements
 
         internal static void DrawImage(System.Drawing.Graphics g, Image image, Rectangle area, Alignment alignment, Color transparent)
         {
-            Rectangle place = Draw.Place(area, image.Size, alignment);
+            // An image larger than its area is drawn scaled down to fit it, in its proportions.
+            Size size = image.Size;
+            if (size.Width > area.Width || size.Height > area.Height)
+            {
+                double f = Math.Max(0, Math.Min((double)area.Width / size.Width, (double)area.Height / size.Height));
+                size = new Size((int)(size.Width * f), (int)(size.Height * f));
+            }
+            Rectangle place = Draw.Place(area, size, alignment);
             if (transparent.IsEmpty || transparent.A == 0)
             {
                 g.DrawImage(image, place);
