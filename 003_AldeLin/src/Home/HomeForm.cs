@@ -140,7 +140,8 @@ namespace AldeLin.Home
             SuspendLayout();
 
             _Header.Dock = DockStyle.Top;
-            _Header.IsButtonsVisible = false;
+            // its close button asks whether to log out (the first page's back key)
+            _Header.CloseClicked += OnCloseClicked;
             _Header.Name = "_Header";
             _Header.Size = new Size(238, 36);
 

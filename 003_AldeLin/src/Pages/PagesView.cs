@@ -24,6 +24,7 @@ namespace AldeLin.Pages
         List<Object> _Owners = new List<Object>();
 		bool _IsDestroyInProgress;
 		Action<Action> _OnLoadedDel;
+		Func<int, bool> _BackDel;
 
         public PagesView(AppState appState, PageActionProcessingResult restoreProcessingRes, Action loggedOutAction)
         {					
@@ -42,6 +43,7 @@ namespace AldeLin.Pages
         {
             _DelSelChanged = delSelChanged;
             _OnLoadedDel = onLoadedDel;
+            _BackDel = backDel;
         }
 
         #region IPagesView Members
@@ -61,13 +63,13 @@ namespace AldeLin.Pages
             }
 
 
-			MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(
-				_Owners[controllersIndex],
-				null,
-				controller,
-				null,
-				ModalDialogSize.FullScreen,
-                ModalDialogStyle.Basic);
+			// Shown as a page: its dialog keeps the controller when closed, which the pages
+			// controller destroys itself when it closes the page.
+			MNPlatform.Inst.ModalDialogHandler.ShowPage(_Owners[controllersIndex], controller);
+
+			// The page's close button is the back key of its page: it closes the page above the
+			// first one, and on the first one asks whether to log out.
+			page.SetCloseClicked(() => _BackDel(controllersIndex));
 
 			// Throws if SetSelectionChanged has not been called first.
 			_DelSelChanged(controllersIndex);
@@ -125,14 +127,17 @@ namespace AldeLin.Pages
         {
         }
 
+        /// <summary>
+        /// The page on top of the stack is the one shown.
+        /// </summary>
         public int SelectedIndex
         {
-            get { return 0; }
+            get { return ItemsCount - 1; }
         }
 
         public int ItemsCount
         {
-            get { return 1; }
+            get { return _PagesController == null ? 1 : _PagesController.Controllers.Count; }
         }
 
         public void SetOrientationChanged(Action<ViewModelController.MNOrientation> orientationChangedDel)

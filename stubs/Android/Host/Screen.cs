@@ -299,20 +299,18 @@ namespace Android.App
                     rowItems.Add(new Item { Line = textCell.Text, Keys = { textCell.Text } });
                 else if (cell is ViewCell viewCell)
                     WalkForms(viewCell.View, 0, rowItems, null);
+                // a view in the cell with its own tap (a button over the cell) takes the tap on its text, as on the native rows
+                foreach (var inner in rowItems.Where(i => i.Tap != null))
+                    items.Add(new Item { Keys = inner.Keys, Element = inner.Element, Tap = inner.Tap });
                 var texts = rowItems.SelectMany(i => i.Keys).Where(k => !string.IsNullOrEmpty(k)).Distinct().ToList();
                 var row = new Item { Line = pad + "row: " + string.Join(" | ", texts), Element = cell };
                 row.Keys.AddRange(texts);
                 int position = index++;
                 var tapped = cell;
                 row.Tap = () => list.NotifyRowTapped(position, tapped);
-                // a view of the row with its own tap (a button, a label over one) takes the tap on its text, or on
-                // "<row's first text>/<its text>" for one that every row shows (an edit icon)
-                foreach (var button in rowItems.Where(i => i.Tap != null))
-                {
-                    button.Line = null;
-                    button.Keys.AddRange(button.Keys.Select(k => texts.FirstOrDefault() + "/" + k).ToList());
-                    items.Add(button);
-                }
+                // or on "<row's first text>/<its text>", for one that every row shows (an edit icon)
+                foreach (var inner in rowItems.Where(i => i.Tap != null))
+                    items.Add(new Item { Keys = inner.Keys.Select(k => texts.FirstOrDefault() + "/" + k).ToList(), Element = inner.Element, Tap = inner.Tap });
                 items.Add(row);
             }
         }
