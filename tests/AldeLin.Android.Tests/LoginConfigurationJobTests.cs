@@ -1,7 +1,9 @@
 using System;
+using AldeLin.And.Native.Pages;
 using AldeLin.Login;
 using AldeLin.Resources.Strings;
 using Android.App;
+using Android.Views;
 using Xunit;
 
 namespace AldeLin.Android.Tests
@@ -90,6 +92,39 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: ACME delete")), Screen.Dump());
             Assert.Contains("row: " + LoginConfigurationHelper.DemoServerLoginConfigName, Screen.Dump());
             Assert.Null(LoginConfigurationManager.Instance.Get("ACME delete"));
+        }
+
+        /// <summary>
+        /// The connection modes: with the server gone the login opens the home menu from the device's copy of the
+        /// configuration, the connection monitor reports the server missing (auto online/offline), and switches back
+        /// when the server returns.
+        /// </summary>
+        [Fact]
+        public void WithoutTheServerTheLoginWorksOfflineAndTheConnectionComesBack()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME offline", _Server.Port);
+            Screen.Press(Keycode.Back);
+            Screen.Tap(Strings.LOG_OUT_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity), Screen.Dump());
+
+            _Server.Stop();
+            try
+            {
+                Screen.Tap(Strings.LOGIN_BUTTON);
+                // the data downloaded at the first login is kept: the user does not refresh it
+                Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+                Screen.Tap(Strings.NO_BUTTON_TEXT);
+                Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+                Assert.Equal(ConnectionMode.OnlineOffline, ConnectionStateManager.Inst.ConnectionMode);
+                Assert.True(Screen.WaitFor(() => !ConnectionStateManager.Inst.IsConnected), "the monitor finds the server gone");
+                Assert.Equal(ConnDisplayedState.AttemptToReconnect, ConnectionStateManager.Inst.DisplayedState);
+            }
+            finally
+            {
+                _Server.Start();
+            }
+            Assert.True(Screen.WaitFor(() => ConnectionStateManager.Inst.IsConnected), "the monitor finds the server back");
+            Assert.Equal(ConnDisplayedState.Nothing, ConnectionStateManager.Inst.DisplayedState);
         }
 
         [Fact]

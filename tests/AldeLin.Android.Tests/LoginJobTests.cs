@@ -20,7 +20,7 @@ namespace AldeLin.Android.Tests
     /// </summary>
     public sealed class ErpServerFixture : IDisposable
     {
-        private readonly Process _Process;
+        private Process _Process;
         private readonly string _Folder;
 
         public ErpServerFixture()
@@ -34,11 +34,18 @@ namespace AldeLin.Android.Tests
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            Start();
+        }
 
+        public int Port { get; }
+
+        /// <summary>Starts the stand-in on its port and data folder (again, after Stop: the server comes back).</summary>
+        public void Start()
+        {
             var start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ErpServer.dll"));
             start.ArgumentList.Add(Port.ToString());
-            start.ArgumentList.Add(data);
+            start.ArgumentList.Add(Path.Combine(_Folder, "data"));
             _Process = Process.Start(start);
             // it listens once it has printed its first line; what it prints later is read and dropped
             var listening = new ManualResetEventSlim();
@@ -47,12 +54,17 @@ namespace AldeLin.Android.Tests
             listening.Wait(TimeSpan.FromSeconds(30));
         }
 
-        public int Port { get; }
-
-        public void Dispose()
+        /// <summary>Stops the stand-in: the server goes away.</summary>
+        public void Stop()
         {
             _Process.Kill();
             _Process.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            if (!_Process.HasExited)
+                Stop();
         }
 
         private static string RepoRoot([CallerFilePath] string path = null)
