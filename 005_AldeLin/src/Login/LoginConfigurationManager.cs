@@ -201,7 +201,7 @@ namespace AldeLin.Login
             {
                 return false;
             }
-            return _Configurations.Keys.Any((n => GetDirectoryName(n) == dirName));
+            return _Configurations.Keys.Any((n => GetDirectoryName(n).ToLower() == dirName));
         }
 
         private static string CheckNameLength(string name)
