@@ -259,6 +259,7 @@ namespace AldeLin.WinCE.Tests
         {
             OnUi(() =>
             {
+                Check(view != null, "the view with the row shows");
                 var list = Find<AdvancedList>(view);
                 int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r[column] == text);
                 Check(index >= 0, "a row shows " + text);
@@ -385,7 +386,9 @@ namespace AldeLin.WinCE.Tests
             listener.Start();
             erp.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            string build = Path.Combine(Path.GetTempPath(), "aldelin-wince-erp-build");
+            // Built for this run alone: a build shared with another run (another checkout) would overwrite the
+            // stand-in under a server that still runs from it.
+            string build = erp._Data + "-build";
             using (var builder = Process.Start(new ProcessStartInfo("dotnet", string.Format("build \"{0}\" --artifacts-path \"{1}\" -v q -nologo",
                 Path.Combine(root, "stubs", "ErpServer"), build)) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
@@ -425,6 +428,7 @@ namespace AldeLin.WinCE.Tests
             if (!_Process.HasExited)
                 _Process.Kill();
             Directory.Delete(_Data, true);
+            Directory.Delete(_Data + "-build", true);
         }
     }
 }
