@@ -257,6 +257,7 @@ namespace AldeLin.WinCE.Tests
         /// </summary>
         static void TapRow(Control view, string column, string text)
         {
+            NoBox();
             OnUi(() =>
             {
                 Check(view != null, "the view with the row shows");
