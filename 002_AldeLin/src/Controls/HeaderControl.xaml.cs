@@ -152,6 +152,15 @@ namespace AldeLin.Controls
                     // the XAML binding does not see the new value. The grid height has to be
                     // pushed here directly.
                     _Grid.HeightRequest = HeaderHeight;
+
+                    // the icon buttons are named for what they do in this design (see the page controllers'
+                    // title bar clicks): the modern design's logo goes home and its right icon opens the main menu,
+                    // the classic design's logo opens the main menu and its right icon closes the page
+                    if (_LeftButton.AutomationId == null)
+                    {
+                        _LeftButton.AutomationId = ThemeManager.Instance.IsModernDesign ? "Home" : "MainMenu";
+                        _RightButton.AutomationId = ThemeManager.Instance.IsModernDesign ? "MainMenu" : "Close";
+                    }
                 }
 
                 // The view model triggers teardown through this delegate.

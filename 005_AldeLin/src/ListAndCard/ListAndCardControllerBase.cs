@@ -141,6 +141,8 @@ namespace AldeLin.ListAndCard
             : base(view, isVisible, pageIndex, focusManager, actionListener)
         {
             _View = view;
+            // the view's toolbar items come back here when tapped (each page type answers them in OnToolBarClicked)
+            _View.SetToolBarClicked(OnToolBarClicked);
             _HasFavoriteMenu = hasFavoriteMenu;
             _FavoriteId = favoriteId;
 

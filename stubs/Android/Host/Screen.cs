@@ -278,8 +278,12 @@ namespace Android.App
             // a button overlaid on content (a custom button) makes the content beside it tappable
             var overlay = children.OfType<Button>().FirstOrDefault(b => IsOverlay(b) && b.IsVisible);
             Action childTap = overlay != null ? () => { if (overlay.IsEnabled) overlay.SendClicked(); } : tap;
+            int before = items.Count;
             foreach (var child in children.ToList())
                 WalkForms(child, depth + 1, items, childTap);
+            // a button that shows only an icon (no text under it) is shown and tapped by its automation id
+            if (overlay != null && !string.IsNullOrEmpty(overlay.AutomationId) && items.Count == before)
+                items.Add(new Item { Line = pad + "button: " + overlay.AutomationId, Keys = { overlay.AutomationId }, Element = overlay, Tap = childTap });
         }
 
         static void WalkList(ListView list, int depth, List<Item> items)

@@ -67,7 +67,7 @@ namespace AldeLin.And.Native.Pages
                 case SynchronizationViewModel synchronization:
                     return new SynchronizationViewAndroid(synchronization);
                 case ListViewModel list:
-                    return new Xamarin.Forms.ContentPage { Content = new ListOnlyAndroid { BindingContext = list } };
+                    return new ListViewFormAndroid(list);
                 default:
                     throw new NotSupportedException(view?.GetType().Name);
             }
