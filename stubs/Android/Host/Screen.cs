@@ -298,6 +298,9 @@ namespace Android.App
                     rowItems.Add(new Item { Line = textCell.Text, Keys = { textCell.Text } });
                 else if (cell is ViewCell viewCell)
                     WalkForms(viewCell.View, 0, rowItems, null);
+                // a view in the cell with its own tap (a button over the cell) takes the tap on its text, as on the native rows
+                foreach (var inner in rowItems.Where(i => i.Tap != null))
+                    items.Add(new Item { Keys = inner.Keys, Element = inner.Element, Tap = inner.Tap });
                 var texts = rowItems.SelectMany(i => i.Keys).Where(k => !string.IsNullOrEmpty(k)).Distinct().ToList();
                 var row = new Item { Line = pad + "row: " + string.Join(" | ", texts), Element = cell };
                 row.Keys.AddRange(texts);
