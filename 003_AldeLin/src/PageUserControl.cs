@@ -137,6 +137,8 @@ namespace AldeLin
         public void SetTitlebarDescriptor(TitlebarDescriptor titlebarDescriptor)
         {
             _TitlebarDescriptor = titlebarDescriptor;
+            // The header's close button is the title bar's right icon: it closes the page.
+            _CloseDel = () => titlebarDescriptor.RightIconClick(null);
             ShowTitlebarChanges(null);
         }
 

@@ -51,6 +51,8 @@ namespace AldeLin.Pages
             // The title and the connection state reach the page through its controller's title bar.
             PageUserControl page = (PageUserControl)controller.View;
 			page.PageImagePath = controller.GetPageImagePath();
+			page.SetMainMenuClicked(controller.GetMainMenuItems);
+			page.SetMainMenuItemClicked(controller.OnMainMenuItemClicked);
 
 			// Index of the newest controller, used as the dialog owner slot; one owner object is
 			// added for each new stacking level and then reused.
@@ -61,13 +63,8 @@ namespace AldeLin.Pages
             }
 
 
-			MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(
-				_Owners[controllersIndex],
-				null,
-				controller,
-				null,
-				ModalDialogSize.FullScreen,
-                ModalDialogStyle.Basic);
+			// A page keeps its controller when its dialog closes: closing the page destroys it.
+			MNPlatform.Inst.ModalDialogHandler.ShowPage(_Owners[controllersIndex], controller);
 
 			// Throws if SetSelectionChanged has not been called first.
 			_DelSelChanged(controllersIndex);

@@ -139,7 +139,9 @@ namespace AldeLin.Utils.Modal
                     // The order matters here: the view is destroyed, then the button's action and
                     // the closed callback run, and only then is the entry removed and the form
                     // disposed.
-                    info.Controller.View.Destroy();
+                    // A page's view is destroyed by its controller when the page closes.
+                    if (!info.IsPage)
+                        info.Controller.View.Destroy();
                     ResetIsModalDialogShowing(info.Owner);
 
                     if(closeButton != null && closeButton.Action != null) // The user may have clicked on a button ...
