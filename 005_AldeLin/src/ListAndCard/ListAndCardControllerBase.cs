@@ -166,7 +166,6 @@ namespace AldeLin.ListAndCard
             }
 
             _View.ShowTitlebarChanges(_TitleBarChanges);
-            _View.SetToolBarClicked(OnToolBarClicked);
 
             // These fields are assigned after the view has been told about the titlebar; anything
             // run by the base constructor or LoadPageStyle still sees them as null or false.
