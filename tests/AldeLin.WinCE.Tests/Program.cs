@@ -43,8 +43,11 @@ namespace AldeLin.WinCE.Tests
             Run("SQL CE card manager stores and updates a card on SQLite", CardIsStoredAndUpdated);
             using (var erp = ErpStandIn.Start())
             {
-                StartProgram();
-                Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
+                Run("login with a wrong password shows the credentials error", () =>
+                {
+                    StartProgram();
+                    WrongPasswordShowsError(erp.Port);
+                });
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
             }
@@ -106,12 +109,24 @@ namespace AldeLin.WinCE.Tests
         }
 
         static Form _MainForm;
+        static Exception _ProgramError;
 
         /// <summary>Runs the program's Main on its own thread and waits for its window.</summary>
         static void StartProgram()
         {
             var main = typeof(AldeLin.WinCE.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            new Thread(() => main.Invoke(null, null)) { IsBackground = true }.Start();
+            // The program's failure (no display, say) fails the waits instead of ending the runner with the stand-in left running.
+            new Thread(() =>
+            {
+                try
+                {
+                    main.Invoke(null, null);
+                }
+                catch (Exception ex)
+                {
+                    _ProgramError = ex.InnerException ?? ex;
+                }
+            }) { IsBackground = true }.Start();
             WaitFor(() => Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null, f => _MainForm = f, false);
             WaitFor(() => View<LoginForm>());
         }
@@ -345,6 +360,8 @@ namespace AldeLin.WinCE.Tests
                     found(result);
                     return;
                 }
+                if (_ProgramError != null)
+                    throw new Exception("the program stopped", _ProgramError);
                 if (!boxAwaited && _MainForm != null)
                     NoBox();
                 Thread.Sleep(200);
