@@ -404,8 +404,8 @@ namespace AldeLin.WinCE.Tests
             listener.Start();
             erp.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            // Built for this run alone: a build shared with another run (another checkout) would overwrite the
-            // stand-in under a server that still runs from it.
+            // Built for this run alone: another run (another checkout, other sources) building into a shared folder
+            // at the same time would hand this run its stand-in or a half-written build.
             string build = erp._Data + "-build";
             using (var builder = Process.Start(new ProcessStartInfo("dotnet", string.Format("build \"{0}\" --artifacts-path \"{1}\" -v q -nologo",
                 Path.Combine(root, "stubs", "ErpServer"), build)) { UseShellExecute = false, RedirectStandardOutput = true }))
