@@ -95,7 +95,11 @@ namespace ErpServer
                         throw new ServerException(string.Format("Method {0} is invalid!", method.Name.LocalName));
                     }
                 }
-                return new ServiceResult { Status = 200, Body = Envelope(result), Method = method.Name.LocalName };
+                // The log line names a read's filters and bookmark too (Field=Criteria ... @bookmark).
+                var logged = string.Join(" ", new[] { method.Name.LocalName }.Concat(method.Elements().Where(e => e.Name.LocalName == "filter")
+                    .Select(f => string.Concat(f.Elements().Select(e => e.Name.LocalName == "Criteria" ? "=" + e.Value : e.Value))))
+                    .Concat(method.Elements().Where(e => e.Name.LocalName == "bookmarkKey" && e.Value.Length > 0).Select(e => "@" + e.Value)));
+                return new ServiceResult { Status = 200, Body = Envelope(result), Method = logged };
             }
             catch (ServerException ex)
             {

@@ -141,6 +141,7 @@ namespace AldeLin.ListAndCard
             : base(view, isVisible, pageIndex, focusManager, actionListener)
         {
             _View = view;
+            _View.SetToolBarClicked(OnToolBarClicked);
             _HasFavoriteMenu = hasFavoriteMenu;
             _FavoriteId = favoriteId;
 

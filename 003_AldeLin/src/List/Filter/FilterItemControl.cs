@@ -106,7 +106,10 @@ namespace AldeLin.List.Filter
 
             // Deferred until the message loop runs, so the checkbox and text are set after the
             // control exists; setting Checked raises OnEnabledChkCheckedChanged, which calls back
-            // into _FilterSelected.
+            // into _FilterSelected. The Compact Framework gives a control its window when it is
+            // made; here the window is made for the call before the control has a parent.
+            if (!IsHandleCreated)
+                CreateHandle();
             BeginInvoke((Action)(() =>
             {
                 _EnabledChk.Checked = isEnabled;
@@ -372,6 +375,8 @@ namespace AldeLin.List.Filter
             _FilterItem = null;
             _InputPanel = null;
             _Text.Paint -= OnPaint;
+            // The value box loses its focus when the dialog's window goes, after this.
+            _Value.LostFocus -= OnTextBoxLostFocus;
         }
 
         internal void RemoveFilterText(string text)

@@ -136,10 +136,11 @@ namespace AldeLin.Utils.Modal
                 var info = _Dialogs[i];
                 if (info.OtherInfo == form) // if this dialog is equal to the dialog we are about to close, close it!
                 {
-                    // The order matters here: the view is destroyed, then the button's action and
-                    // the closed callback run, and only then is the entry removed and the form
+                    // The order matters here: the button's action and the closed callback run
+                    // while the view still holds what the user entered (Apply reads it), then
+                    // the view is destroyed, and only then is the entry removed and the form
                     // disposed.
-                    info.Controller.View.Destroy();
+                    var view = info.Controller.View;
                     ResetIsModalDialogShowing(info.Owner);
 
                     if(closeButton != null && closeButton.Action != null) // The user may have clicked on a button ...
@@ -147,6 +148,7 @@ namespace AldeLin.Utils.Modal
 
                     if(info.ClosedCallback != null)
                         info.ClosedCallback(closeButton != null);
+                    view.Destroy();
                     foreach (var button in buttons)
                     {
                         button.Destroy();

@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using AldeLin.Controls;
+using AldeLin.List;
+using AldeLin.List.Filter;
+using Resco.Controls.AdvancedList;
+using Resco.UIElements;
+using Resco.UIElements.Controls;
+
+namespace AldeLin.WinCE.Tests
+{
+    static partial class Program
+    {
+        // (e) On the Customers list, Filter opens the filter dialog; the start of a city typed in it and applied
+        // narrows the rows to that city's customer (the stand-in applies the ReadMultiple filter).
+        static void FilterNarrowsTheCustomers()
+        {
+            var list = WaitFor(() => View<ListForm>());
+            ClickToolbar(list, "FILTER");
+            SetFilter("City", "chi");
+            var rows = RowsWhen(list, r => r.Count < 5);
+            Console.WriteLine("  filtered rows: " + string.Join(" / ", rows));
+            Check(rows.SequenceEqual(new[] { "C00020 Trey Research | Chicago" }), "the list shows the customer in Chicago");
+        }
+
+        /// <summary>In the open filter dialog, switches the field's filter on with the value and applies it.</summary>
+        static void SetFilter(string caption, string value)
+        {
+            var filter = WaitFor(() => View<FilterForm>());
+            OnUi(() =>
+            {
+                var item = Field<List<FilterItemControl>>(filter, "_Items").First(i => Field<UILabel>(i, "_Text").Text == caption);
+                Field<UICheckBox>(item, "_EnabledChk").Checked = true;
+                Field<UITextBox>(item, "_Value").Text = value;
+            });
+            MenuCommand(filter, "Apply");
+        }
+
+        /// <summary>The command of the menu of the form that shows the view.</summary>
+        static void MenuCommand(Control view, string text)
+        {
+            OnUi(() => view.FindForm().Menu.MenuItems.Cast<MenuItem>().First(m => m.Text == text).PerformClick());
+        }
+
+        /// <summary>A tap on the list toolbar's button of the given id.</summary>
+        static void ClickToolbar(Control view, string id)
+        {
+            var toolbar = OnUi(() => Find<CustomToolbar>(view));
+            Click(OnUi(() => Field<UIUniformGrid>(toolbar, "_ToolbarGrid").Children.OfType<UIButton>().First(b => b.Name == id)));
+        }
+
+        /// <summary>The list's rows (first | second line) once they pass the check.</summary>
+        static List<string> RowsWhen(Control view, Func<List<string>, bool> check)
+        {
+            return WaitFor(() =>
+            {
+                var rows = Find<AdvancedList>(view).DataRows.Cast<Row>().Select(r => r["FirstLineColId"] + " | " + r["SecondLineColId"]).ToList();
+                return check(rows) ? rows : null;
+            });
+        }
+    }
+}
