@@ -31,6 +31,12 @@ namespace ErpServer
             return false;
         }
 
+        /// <summary>Two stored values of the field in its type's order (a key's sort).</summary>
+        public static int Compare(string value, string other, FieldDef field)
+        {
+            return Compare(value ?? string.Empty, new FilterLiteral { Text = other ?? string.Empty }, field);
+        }
+
         private static bool MatchesAtom(string atom, string value, FieldDef field)
         {
             if (atom.Length > 1 && atom[0] == '(' && atom[atom.Length - 1] == ')')

@@ -84,7 +84,7 @@ namespace ErpServer
                 {
                     if (isPage)
                     {
-                        result = HandlePage(service, pageTable, method);
+                        result = HandlePage(service, pageTable, method, user);
                     }
                     else if (service == FUNCTIONS_CODEUNIT)
                     {
@@ -286,7 +286,7 @@ namespace ErpServer
 
         #region Pages
 
-        private XElement HandlePage(string pageName, Table table, XElement method)
+        private XElement HandlePage(string pageName, Table table, XElement method, string user)
         {
             XNamespace ns = PAGE_NS + pageName.ToLowerInvariant();
             var fields = _Store.GetFieldsOfPage(pageName);
@@ -295,7 +295,7 @@ namespace ErpServer
             {
                 case "ReadMultiple":
                     return new XElement(ns + "ReadMultiple_Result", new XElement(ns + "ReadMultiple_Result",
-                        ReadMultiple(pageName, table, fields, method, ns).Select(r => ToPageRecord(pageName, table, r, fields, ns))));
+                        ReadMultiple(pageName, table, fields, method, ns, user).Select(r => ToPageRecord(pageName, table, r, fields, ns))));
                 case "Create":
                     return new XElement(ns + "Create_Result",
                         Create(table, fields, method.Element(ns + pageName), pageName).Select(r => ToPageRecord(pageName, table, r, fields, ns)));
@@ -331,7 +331,7 @@ namespace ErpServer
         /// The records that pass every filter, after the bookmarked record when a bookmark is
         /// given, at most setSize of them (0 = all).
         /// </summary>
-        private IEnumerable<XElement> ReadMultiple(string pageName, Table table, List<FieldDef> fields, XElement method, XNamespace ns)
+        private IEnumerable<XElement> ReadMultiple(string pageName, Table table, List<FieldDef> fields, XElement method, XNamespace ns, string user)
         {
             var filters = method.Elements(ns + "filter")
                 .Select(f => new { Field = (string)f.Element(ns + "Field"), Criteria = (string)f.Element(ns + "Criteria") ?? string.Empty })
@@ -339,7 +339,7 @@ namespace ErpServer
             int setSize = (int?)method.Element(ns + "setSize") ?? 0;
             var bookmark = (string)method.Element(ns + "bookmarkKey");
 
-            var records = table.Records.ToList();
+            var records = SortByKey(pageName, table, fields, user);
             int start = 0;
             if (!string.IsNullOrEmpty(bookmark))
             {
@@ -365,6 +365,36 @@ namespace ErpServer
                 }
             }));
             return setSize > 0 ? selected.Take(setSize).ToList() : selected.ToList();
+        }
+
+        /// <summary>
+        /// The records in the order of the page's key: the key and direction the user saved for
+        /// the page (SaveUserKeySelection, by the page's Object_ID), else the page's default key;
+        /// a key sorts by the page fields whose Field_No its KeyByField lists.
+        /// </summary>
+        private List<XElement> SortByKey(string pageName, Table table, List<FieldDef> fields, string user)
+        {
+            var records = table.Records.ToList();
+            var page = _Store.GetConfigPages().FirstOrDefault(p => (string)p.Element("Name") == pageName);
+            var keys = _Store.GetTableOfPage("AldeLinKey");
+            var fieldRecords = _Store.GetTableOfPage("AldeLinField");
+            if (page == null || keys == null || fieldRecords == null)
+                return records;
+            var selection = _Store.FindUser(user)?.Elements("KeySelection").FirstOrDefault(k => (string)k.Attribute("PageNo") == (string)page.Element("Object_ID"));
+            var keyNo = selection != null ? (string)selection.Attribute("KeyNo") : (string)page.Element("Default_Key_No");
+            var ascending = (selection != null ? (string)selection.Attribute("Ascending") : (string)page.Element("Default_Key_Ascending")) != "false";
+            var key = keys.Records.FirstOrDefault(k => (string)k.Element("TableNo") == (string)page.Element("Table_No") && (string)k.Element("No") == keyNo);
+            if (key == null)
+                return records;
+            var keyFields = ((string)key.Element("KeyByField")).Split(',')
+                .Select(no => fieldRecords.Records.FirstOrDefault(f => (string)f.Element("PageName") == pageName && (string)f.Element("Field_No") == no.Trim()))
+                .Where(f => f != null).Select(f => DataStore.GetFilterField(table, fields, (string)f.Element("FieldName"))).Where(f => f != null).ToList();
+            Comparison<XElement> compare = (a, b) => keyFields.Select(f => NavFilter.Compare((string)a.Element(f.Name), (string)b.Element(f.Name), f))
+                .FirstOrDefault(c => c != 0);
+            // A stable sort: records equal by the key keep their stored order.
+            var sorted = records.Select((r, i) => new { r, i }).ToList();
+            sorted.Sort((x, y) => { int c = compare(x.r, y.r); return c != 0 ? (ascending ? c : -c) : x.i.CompareTo(y.i); });
+            return sorted.Select(x => x.r).ToList();
         }
 
         private IEnumerable<XElement> Create(Table table, List<FieldDef> fields, XElement pageRecord, string pageName)

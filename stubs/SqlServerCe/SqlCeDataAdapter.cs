@@ -95,8 +95,14 @@ namespace System.Data.SqlServerCe
             return (SqlCeCommand)base.GetDeleteCommand();
         }
 
+        /// <summary>
+        /// The builder reuses its parameters when it writes a row's command again (an update sets only
+        /// the changed columns): a value parameter drops the type a null-test parameter at its place had,
+        /// and SQLite binds it by its value's own type.
+        /// </summary>
         protected override void ApplyParameterInfo(DbParameter parameter, DataRow row, StatementType statementType, bool whereClause)
         {
+            parameter.ResetDbType();
         }
 
         protected override string GetParameterName(int parameterOrdinal)

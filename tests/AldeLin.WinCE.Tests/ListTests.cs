@@ -23,6 +23,38 @@ namespace AldeLin.WinCE.Tests
             var rows = RowsWhen(list, r => r.Count < 5);
             Console.WriteLine("  filtered rows: " + string.Join(" / ", rows));
             Check(rows.SequenceEqual(new[] { "C00020 Trey Research | Chicago" }), "the list shows the customer in Chicago");
+
+            // Clear switches every row of the dialog off: the list shows all customers again.
+            ClickToolbar(list, "FILTER");
+            MenuCommand(WaitFor(() => View<FilterForm>()), "Clear");
+            MenuCommand(View<FilterForm>(), "Apply");
+            Check(RowsWhen(list, r => r.Count == 5) != null, "the cleared filter shows the five customers");
+        }
+
+        // (f) Sorting on the Customers list: the Name key, descending, applied: the stand-in keeps the choice for the
+        // user and returns the rows in that order.
+        static void SortingByNameDescending(ErpStandIn erp)
+        {
+            var list = WaitFor(() => View<ListForm>());
+            ClickToolbar(list, "SORTING");
+            var sort = WaitFor(() => View<AldeLin.Sort.SortForm>());
+            TapRow(sort, "FirstLineColId", "Name");
+            Click(OnUi(() => Field<UIRadioButton>(sort, "_RadioDesc")));
+            MenuCommand(sort, "Apply");
+            var rows = RowsWhen(list, r => r.Count == 5 && r[0].StartsWith("C00020"));
+            Console.WriteLine("  sorted rows: " + string.Join(" / ", rows));
+            Check(rows.Select(r => r.Substring(0, 6)).SequenceEqual(new[] { "C00020", "C00030", "C00050", "C00040", "C00010" }),
+                "the rows are in descending order of name");
+            var users = System.IO.File.ReadAllText(System.IO.Path.Combine(Field<string>(erp, "_Data"), "users.xml"));
+            Check(users.Contains("<KeySelection PageNo=\"22\" KeyNo=\"2\" Ascending=\"false\" />"), "the stand-in keeps the user's key: " + users);
+
+            // Back to the number key, ascending, for the tests after this one.
+            ClickToolbar(list, "SORTING");
+            sort = WaitFor(() => View<AldeLin.Sort.SortForm>());
+            TapRow(sort, "FirstLineColId", "No.");
+            Click(OnUi(() => Field<UIRadioButton>(sort, "_RadioAsc")));
+            MenuCommand(sort, "Apply");
+            RowsWhen(list, r => r.Count == 5 && r[0].StartsWith("C00010"));
         }
 
         /// <summary>In the open filter dialog, switches the field's filter on with the value and applies it.</summary>

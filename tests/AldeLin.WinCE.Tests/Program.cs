@@ -48,6 +48,7 @@ namespace AldeLin.WinCE.Tests
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
                 Run("Filter on the Customers list narrows the rows to the typed city", FilterNarrowsTheCustomers);
+                Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);

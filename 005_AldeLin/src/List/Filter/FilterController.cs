@@ -127,12 +127,16 @@ namespace AldeLin.List.Filter
                 .Select(CreateCriteria).ToList();
         }
 
+        /// <summary>
+        /// The dialog's rows are the list's grouped filter (as a saved filter's are): the list keeps
+        /// its single ones (own, barcode, hidden fields) beside them, and a row switched off drops.
+        /// </summary>
         private ListFilterCriteria CreateCriteria(FilterResultItem result)
         {
             IFieldValue value = FieldValueFactory.CreateWithEditableValue(result.Field, result.Value, true);
             bool isOwn = _ConfiguredFilters != null &&
                 _ConfiguredFilters.Any(c => c.IsOwn && c.Field.Name == result.Field.Name && c.FieldValue.GetEditable() == result.Value);
-            return new ListFilterCriteria(result.Field, value, result.SearchType, ListFilterType.ConfiguredSingle, isOwn);
+            return new ListFilterCriteria(result.Field, value, result.SearchType, ListFilterType.ConfiguredGrouped, isOwn);
         }
 
         public ModalDialogState GetState()
