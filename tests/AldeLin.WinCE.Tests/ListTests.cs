@@ -57,6 +57,17 @@ namespace AldeLin.WinCE.Tests
             RowsWhen(list, r => r.Count == 5 && r[0].StartsWith("C00010"));
         }
 
+        // (g) The login downloaded the offline Items (four, in chunks of three): a first read of three, then one from
+        // the bookmark of the last record it got, which returns the fourth and ends the download.
+        static void OfflineItemsComeInChunksFromTheBookmark(ErpStandIn erp)
+        {
+            List<string> reads;
+            lock (erp.Log)
+                reads = erp.Log.Where(l => l.Contains("/Page/ItemList ReadMultiple")).ToList();
+            Console.WriteLine("  item reads: " + string.Join(" / ", reads));
+            Check(reads.Count == 2 && !reads[0].Contains(" @") && reads[1].Contains(" @"), "a first chunk, then one read from the bookmark");
+        }
+
         /// <summary>In the open filter dialog, switches the field's filter on with the value and applies it.</summary>
         static void SetFilter(string caption, string value)
         {

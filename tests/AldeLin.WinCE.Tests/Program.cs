@@ -49,6 +49,7 @@ namespace AldeLin.WinCE.Tests
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
                 Run("Filter on the Customers list narrows the rows to the typed city", FilterNarrowsTheCustomers);
                 Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
+                Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -372,6 +373,8 @@ namespace AldeLin.WinCE.Tests
         private Process _Process;
         private string _Data;
         public int Port { get; private set; }
+        /// <summary>The lines the stand-in printed: one per call, with a read's filters and bookmark.</summary>
+        public readonly List<string> Log = new List<string>();
 
         public static ErpStandIn Start()
         {
@@ -404,6 +407,8 @@ namespace AldeLin.WinCE.Tests
                 if (e.Data == null)
                     return;
                 Console.WriteLine("  erp: " + e.Data);
+                lock (erp.Log)
+                    erp.Log.Add(e.Data);
                 if (e.Data.Contains("listening"))
                     ready.Set();
             };
