@@ -57,6 +57,62 @@ namespace AldeLin.WinCE.Tests
             RowsWhen(list, r => r.Count == 5 && r[0].StartsWith("C00010"));
         }
 
+        // (h) A filter saved under a name in the filter dialog is offered by the Filter button afterwards, and choosing
+        // it filters the list again.
+        static void SavedFilterIsOfferedAndApplied()
+        {
+            var list = WaitFor(() => View<ListForm>());
+            ClickToolbar(list, "FILTER");
+            var filter = WaitFor(() => View<FilterForm>());
+            OnUi(() =>
+            {
+                var item = Field<List<FilterItemControl>>(filter, "_Items").First(i => Field<UILabel>(i, "_Text").Text == "City");
+                Field<UICheckBox>(item, "_EnabledChk").Checked = true;
+                Field<UITextBox>(item, "_Value").Text = "chi";
+            });
+            MenuCommand(filter, "Save");
+            var save = WaitFor(() => View<FilterSaveForm>());
+            OnUi(() => save.Name = "Chicago");
+            MenuCommand(save, "OK");
+            WaitFor(() => View<FilterSaveForm>() == null ? "closed" : null);
+            MenuCommand(filter, "Apply");
+            Check(RowsWhen(list, r => r.Count == 1).Single().StartsWith("C00020"), "the filter applies");
+
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Edit filter");
+            MenuCommand(WaitFor(() => View<FilterForm>()), "Clear");
+            MenuCommand(View<FilterForm>(), "Apply");
+            RowsWhen(list, r => r.Count == 5);
+
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Chicago");
+            var rows = RowsWhen(list, r => r.Count == 1);
+            Check(rows.Single().StartsWith("C00020"), "the saved filter shows Chicago's customer: " + string.Join(" / ", rows));
+
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Edit filter");
+            MenuCommand(WaitFor(() => View<FilterForm>()), "Clear");
+            MenuCommand(View<FilterForm>(), "Apply");
+            RowsWhen(list, r => r.Count == 5);
+        }
+
+        /// <summary>A tap on the entry of the open menu.</summary>
+        static void ChooseMenuItem(string text)
+        {
+            var menu = WaitFor(() => Application.OpenForms.OfType<AldeLin.Utils.ModalMenu.ModalMenu>().FirstOrDefault());
+            OnUi(() =>
+            {
+                // The menu's button cell is bound by its column index, not by name.
+                var list = Find<AdvancedList>(menu);
+                int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r["menuItem"] == text);
+                Check(index >= 0, "the menu offers " + text);
+                var bounds = list.GetCellBounds(index, 0);
+                var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
+                Invoke(list, "OnMouseDown", args);
+                Invoke(list, "OnMouseUp", args);
+            });
+        }
+
         // (g) The login downloaded the offline Items (four, in chunks of three): a first read of three, then one from
         // the bookmark of the last record it got, which returns the fourth and ends the download.
         static void OfflineItemsComeInChunksFromTheBookmark(ErpStandIn erp)

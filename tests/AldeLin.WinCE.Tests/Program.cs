@@ -49,6 +49,7 @@ namespace AldeLin.WinCE.Tests
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
                 Run("Filter on the Customers list narrows the rows to the typed city", FilterNarrowsTheCustomers);
                 Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
+                Run("a filter saved under a name is offered by the Filter button and applies again", SavedFilterIsOfferedAndApplied);
                 Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
