@@ -148,7 +148,9 @@ namespace AldeLin.Utils.Modal
 
                     if(info.ClosedCallback != null)
                         info.ClosedCallback(closeButton != null);
-                    view.Destroy();
+                    // A page's view is destroyed by its controller when the page closes.
+                    if (!info.IsPage)
+                        view.Destroy();
                     foreach (var button in buttons)
                     {
                         button.Destroy();
