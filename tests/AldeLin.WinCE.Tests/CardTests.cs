@@ -19,20 +19,48 @@ namespace AldeLin.WinCE.Tests
         {
             EditText("Contact", "Mary Olive");
             CheckSaved(erp, "C00020", "Contact", "Mary Olive", "Contact | Mary Olive");
+            EditText("Visits per Month", "6");
+            CheckSaved(erp, "C00020", "Visits_per_Month", "6", "Visits per Month | 6");
+            EditText("Credit Limit (LCY)", "3100.75");
+            CheckSaved(erp, "C00020", "Credit_Limit_LCY", "3100.75", "Credit Limit (LCY) | 3,100.75");
+
+            var dialog = OpenEditor("Next Visit Date");
+            OnUi(() => Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_DatePicker").Value = new DateTime(2027, 3, 1));
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Next_Visit_Date", "2027-03-01", "Next Visit Date | 03/01/2027");
+
+            dialog = OpenEditor("Opening Time");
+            OnUi(() => Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_TimePicker").Value = new DateTime(2012, 12, 12, 10, 15, 0));
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Opening_Time", "10:15:00.0000000", "Opening Time | 10:15");
+
+            dialog = OpenEditor("Last Visit Date Time");
+            OnUi(() =>
+            {
+                Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_DatePicker").Value = new DateTime(2026, 12, 11);
+                Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_TimePicker").Value = new DateTime(2012, 12, 12, 16, 45, 0);
+            });
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Last_Visit_Date_Time", "2026-12-11T16:45:00.000Z", "Last Visit Date Time | 12/11/2026 16:45");
+
+            dialog = OpenEditor("Privacy Blocked");
+            OnUi(() => Field<CheckBox>(Find<BoolControl>(dialog), "_CheckBox").Checked = true);
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Privacy_Blocked", "true", "Privacy Blocked | Yes");
+
+            // an option is chosen in the check list of its captions
+            dialog = OpenEditor("Blocked");
+            TapRow(dialog, "FirstLineColId", "Invoice");
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Blocked", "Invoice", "Blocked | Invoice");
         }
 
         /// <summary>Taps the card's row, types the text into the editor that opens and answers OK.</summary>
         static void EditText(string caption, string text)
         {
             var dialog = OpenEditor(caption);
-            Console.WriteLine("  editor: " + OnUi(() => Describe(dialog)));
             OnUi(() => Field<UITextBox>(Find<TextControl>(dialog), "_TextBox").Text = text);
             Ok(dialog);
-        }
-
-        static string Describe(Control c)
-        {
-            return c.GetType().Name + "[" + string.Join(" ", c.Controls.Cast<Control>().Select(Describe)) + "]";
         }
 
         static ModalDialogForm OpenEditor(string caption)
