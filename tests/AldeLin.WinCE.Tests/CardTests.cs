@@ -55,6 +55,18 @@ namespace AldeLin.WinCE.Tests
             CheckSaved(erp, "C00020", "Blocked", "Invoice", "Blocked | Invoice");
         }
 
+        // (f) A field with a relation opens its related list: the chosen salesperson's code fills the field.
+        static void CardLookupFillsTheField(ErpStandIn erp)
+        {
+            var dialog = OpenEditor("Salesperson Code");
+            var rows = Rows(Find<RelatedListForm>(dialog), "FirstLineColId", "SecondLineColId");
+            Check(rows.Contains("LT | Linda Terry"), "the lookup lists the salespeople: " + string.Join(" / ", rows));
+            // a tap on a row chooses it and closes the lookup
+            TapRow(dialog, "FirstLineColId", "LT");
+            WaitFor(() => Editor() == null ? "closed" : null);
+            CheckSaved(erp, "C00020", "Salesperson_Code", "LT", "Salesperson Code | Linda Terry");
+        }
+
         /// <summary>Taps the card's row, types the text into the editor that opens and answers OK.</summary>
         static void EditText(string caption, string text)
         {

@@ -203,7 +203,8 @@ namespace AldeLin.List
         public void CheckListItemCountLimit(object owner, Action<bool> continueAction)
         {
             //me_051
-            if (_Items == null || _Items.Count < Page.ListDisplayLimit || Page.IsRFIDPage) { continueAction(false); return; } // no warning is needed
+            // a page without a display limit (DOWNLOADABLE_PAGES_NO_LIMIT) shows all its records
+            if (_Items == null || Page.ListDisplayLimit == Constants.DOWNLOADABLE_PAGES_NO_LIMIT || _Items.Count < Page.ListDisplayLimit || Page.IsRFIDPage) { continueAction(false); return; } // no warning is needed
 
             // If the user chose not to see this again, the warning is skipped, but continueAction
             // still receives true because the limit was reached.
