@@ -7,6 +7,7 @@ using AldeLin.Card;
 using AldeLin.Card.ModifyControl;
 using AldeLin.List;
 using AldeLin.Utils.Modal;
+using Resco.Controls.AdvancedList;
 using Resco.UIElements;
 
 namespace AldeLin.WinCE.Tests
@@ -75,9 +76,30 @@ namespace AldeLin.WinCE.Tests
             Ok(dialog);
         }
 
+        /// <summary>
+        /// A tap on a cell of the card's row that shows the caption: its field name near its left edge (the middle
+        /// of a quantity row holds its +/- buttons), or a button cell ("incButton", "decButton") in its middle.
+        /// </summary>
+        static void TapCard(string caption, string cell = "textCellName")
+        {
+            OnUi(() =>
+            {
+                var list = Find<AdvancedList>(View<CardForm>());
+                int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r["FirstLineColId"] == caption);
+                Check(index >= 0, "the card shows " + caption);
+                list.EnsureVisible(index);
+                var cells = list.DataRows[index].Template.CellTemplates;
+                var bounds = list.GetCellBounds(index, cells.IndexOf(cells.First(c => c.Name == cell)));
+                int x = cell == "textCellName" ? bounds.X + 8 : bounds.X + bounds.Width / 2;
+                var args = new MouseEventArgs(MouseButtons.Left, 1, x, bounds.Y + bounds.Height / 2, 0);
+                Invoke(list, "OnMouseDown", args);
+                Invoke(list, "OnMouseUp", args);
+            });
+        }
+
         static ModalDialogForm OpenEditor(string caption)
         {
-            TapRow(View<CardForm>(), "FirstLineColId", caption);
+            TapCard(caption);
             return WaitFor(() => Editor());
         }
 

@@ -119,6 +119,7 @@ namespace AldeLin.Card
             // _TextCellName
             // 
             this._TextCellName.CustomizeCell = true;
+            this._TextCellName.CellSource.ColumnName = "FirstLineColId";
             this._TextCellName.DesignName = "_TextCellName";
             this._TextCellName.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(34)))), ((int)(((byte)(125)))), ((int)(((byte)(175)))));
             this._TextCellName.Location = new System.Drawing.Point(0, 0);
@@ -131,6 +132,7 @@ namespace AldeLin.Card
             // _TextCellValue
             // 
             this._TextCellValue.CustomizeCell = true;
+            this._TextCellValue.CellSource.ColumnName = "SecondLineColId";
             this._TextCellValue.DesignName = "_TextCellValue";
             this._TextCellValue.Location = new System.Drawing.Point(5, 16);
             this._TextCellValue.Name = "textCellValue";
@@ -201,6 +203,7 @@ namespace AldeLin.Card
             // _TextCellNameFocused
             // 
             this._TextCellNameFocused.CustomizeCell = true;
+            this._TextCellNameFocused.CellSource.ColumnName = "FirstLineColId";
             this._TextCellNameFocused.DesignName = "_TextCellNameFocused";
             this._TextCellNameFocused.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(34)))), ((int)(((byte)(125)))), ((int)(((byte)(175)))));
             this._TextCellNameFocused.Location = new System.Drawing.Point(1, 1);
@@ -213,6 +216,7 @@ namespace AldeLin.Card
             // _TextCellValueFocused
             // 
             this._TextCellValueFocused.CustomizeCell = true;
+            this._TextCellValueFocused.CellSource.ColumnName = "SecondLineColId";
             this._TextCellValueFocused.DesignName = "_TextCellValueFocused";
             this._TextCellValueFocused.Location = new System.Drawing.Point(5, 16);
             this._TextCellValueFocused.Name = "textCellValue";
