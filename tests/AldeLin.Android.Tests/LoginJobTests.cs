@@ -49,6 +49,9 @@ namespace AldeLin.Android.Tests
 
         public int Port { get; }
 
+        /// <summary>The stand-in's data folder, which it updates as the client writes.</summary>
+        public string DataFolder => Path.Combine(_Folder, "data");
+
         public void Dispose()
         {
             _Process.Kill();

@@ -60,6 +60,8 @@ namespace Android.App
                 entry.Text = text;
             else if (item.Element is Editor editor)
                 editor.Text = text;
+            else if (item.Element is TimePicker picker)
+                picker.Time = TimeSpan.Parse(text);
             else if (item.Native is Android.Widget.EditText edit)
                 edit.Text = text;
         });
@@ -264,6 +266,12 @@ namespace Android.App
                     else
                         tap = () => { if (button.IsEnabled) button.SendClicked(); };
                     break;
+                case TimePicker picker:
+                    // the time picker opens the platform's time dialog: typing "hh:mm" sets it
+                    var timeItem = new Item { Line = pad + "time " + LastLabel(items) + ": [" + picker.Time.ToString(@"hh\:mm") + "]", Input = picker.IsEnabled, Element = picker };
+                    timeItem.Keys.AddRange(new[] { "time", LastLabel(items) });
+                    items.Add(timeItem);
+                    return;
                 case Switch sw:
                     items.Add(new Item { Line = pad + "switch " + LastLabel(items) + ": " + (sw.IsToggled ? "on" : "off"), Keys = { LastLabel(items) }, Element = sw, Tap = () => sw.IsToggled = !sw.IsToggled });
                     return;
