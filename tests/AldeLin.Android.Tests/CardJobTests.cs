@@ -98,5 +98,22 @@ namespace AldeLin.Android.Tests
             Screen.Tap("Invoice");
             Save("C00040", "Blocked", "Invoice", "Blocked | Invoice");
         }
+    
+        /// <summary>
+        /// A field with a relation opens the related list; the chosen row's code fills the field.
+        /// </summary>
+        [Fact]
+        public void ALookupFillsTheFieldFromTheRelatedList()
+        {
+            OpenCard("ACME lookup", "C00040 Alpine Ski House");
+
+            OpenEditor("Salesperson Code");
+            Assert.True(Screen.WaitForText("John Roberts"), Screen.Dump());
+            // a tap selects the row, OK chooses it
+            Screen.Tap("John Roberts");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ServerValue("C00040", "Salesperson_Code") == "JR"), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: Salesperson Code | John Roberts"), Screen.Dump());
+        }
     }
 }
