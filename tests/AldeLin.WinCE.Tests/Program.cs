@@ -51,6 +51,8 @@ namespace AldeLin.WinCE.Tests
                 Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
                 Run("a filter saved under a name is offered by the Filter button and applies again", SavedFilterIsOfferedAndApplied);
                 Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
+                Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
+                Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -378,6 +380,7 @@ namespace AldeLin.WinCE.Tests
         public int Port { get; private set; }
         /// <summary>The lines the stand-in printed: one per call, with a read's filters and bookmark.</summary>
         public readonly List<string> Log = new List<string>();
+        public string Data { get { return _Data; } }
 
         public static ErpStandIn Start()
         {
