@@ -373,6 +373,14 @@ namespace ErpServer
                 CheckField(fields, value.Name.LocalName, pageName);
                 record.Add(StripNamespace(value));
             }
+            // The fields not given get the values a new record of the table starts with.
+            foreach (var field in fields.Where(f => record.Element(f.Name) == null))
+            {
+                var initial = field.Type == "Decimal" || field.Type == "Integer" ? "0" : field.Type == "Boolean" ? "false"
+                    : field.Type == "Option" && field.OptionValues != null ? field.OptionValues[0] : null;
+                if (initial != null)
+                    record.Add(new XElement(field.Name, initial));
+            }
             _Store.Insert(table, record);
             return new[] { record };
         }

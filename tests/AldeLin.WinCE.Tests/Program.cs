@@ -47,6 +47,8 @@ namespace AldeLin.WinCE.Tests
                 Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
+                Run("Add on Customers creates a customer in the stand-in and the list shows it", () => AddCreatesACustomer(erp));
+                Run("Delete on a card deletes the customer from the stand-in and the list", () => DeleteOnTheCardDeletesTheCustomer(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -380,6 +382,12 @@ namespace AldeLin.WinCE.Tests
             if (!ready.WaitOne(TimeSpan.FromMinutes(3)))
                 throw new TimeoutException("the ERP stand-in did not start");
             return erp;
+        }
+
+        /// <summary>The text of the table's file in the stand-in's data folder, as the stand-in last wrote it.</summary>
+        public string Table(string name)
+        {
+            return File.ReadAllText(Path.Combine(_Data, "tables", name + ".xml")).Replace("\r\n", "\n");
         }
 
         private static void CopyDirectory(string from, string to)
