@@ -267,7 +267,9 @@ namespace AldeLin.WinCE.Tests
                 Check(index >= 0, "a row shows " + text);
                 list.EnsureVisible(index);
                 var cells = list.DataRows[index].Template.CellTemplates;
-                var bounds = list.GetCellBounds(index, cells.IndexOf(cells.First(c => c.CellSource.ColumnName == column)));
+                // A card row's cells take their columns by place: its first cell shows the caption.
+                var cell = cells.FirstOrDefault(c => c.CellSource.ColumnName == column) ?? cells[0];
+                var bounds = list.GetCellBounds(index, cells.IndexOf(cell));
                 var point = new System.Drawing.Point(bounds.X + Math.Min(bounds.Width, list.ClientSize.Width) / 2, bounds.Y + bounds.Height / 2);
                 Check(bounds.Height > 0 && list.ClientRectangle.Contains(point), "the row of " + text + " is on the list: " + bounds);
                 var args = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
