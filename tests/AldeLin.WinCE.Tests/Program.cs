@@ -53,6 +53,8 @@ namespace AldeLin.WinCE.Tests
                 Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
                 Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
                 Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
+                Run("Add on Customers creates a customer in the stand-in and the list shows it", () => AddCreatesACustomer(erp));
+                Run("Delete on a card deletes the customer from the stand-in and the list", () => DeleteOnTheCardDeletesTheCustomer(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -272,7 +274,9 @@ namespace AldeLin.WinCE.Tests
                 Check(index >= 0, "a row shows " + text);
                 list.EnsureVisible(index);
                 var cells = list.DataRows[index].Template.CellTemplates;
-                var bounds = list.GetCellBounds(index, cells.IndexOf(cells.First(c => c.CellSource.ColumnName == column)));
+                // A card row's cells take their columns by place: its first cell shows the caption.
+                var cell = cells.FirstOrDefault(c => c.CellSource.ColumnName == column) ?? cells[0];
+                var bounds = list.GetCellBounds(index, cells.IndexOf(cell));
                 var point = new System.Drawing.Point(bounds.X + Math.Min(bounds.Width, list.ClientSize.Width) / 2, bounds.Y + bounds.Height / 2);
                 Check(bounds.Height > 0 && list.ClientRectangle.Contains(point), "the row of " + text + " is on the list: " + bounds);
                 var args = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
@@ -424,6 +428,12 @@ namespace AldeLin.WinCE.Tests
             if (!ready.WaitOne(TimeSpan.FromMinutes(3)))
                 throw new TimeoutException("the ERP stand-in did not start");
             return erp;
+        }
+
+        /// <summary>The text of the table's file in the stand-in's data folder, as the stand-in last wrote it.</summary>
+        public string Table(string name)
+        {
+            return File.ReadAllText(Path.Combine(_Data, "tables", name + ".xml")).Replace("\r\n", "\n");
         }
 
         private static void CopyDirectory(string from, string to)
