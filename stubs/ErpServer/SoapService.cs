@@ -226,7 +226,8 @@ namespace ErpServer
                 offlinePages.Add(new XElement(ic + "OfflinePage",
                     new XElement(ic + "PageName", name),
                     new XElement(ic + "LastModDateTime", XmlConvert.ToString(_Store.GetLastWriteTimeUtc(table), XmlDateTimeSerializationMode.Utc)),
-                    new XElement(ic + "PageLevelSync", "true"),
+                    // A page that names a last-modified field downloads only what changed since the last sync.
+                    new XElement(ic + "PageLevelSync", page.Element("Check_for_Synchronization") == null ? "true" : "false"),
                     new XElement(ic + "RecordCount", table.Records.Count())));
             }
 
@@ -308,7 +309,9 @@ namespace ErpServer
                             .ToList().Select(r => ToPageRecord(pageName, table, r, fields, ns))));
                 case "Delete":
                     var deleted = FindByKey(table, (string)method.Element(ns + "Key"), pageName, true);
+                    CheckRefusals(table, deleted);
                     _Store.Delete(table, deleted);
+                    RecordDeletion(table, deleted);
                     return new XElement(ns + "Delete_Result", new XElement(ns + "Delete_Result", "true"));
                 case "GetRecIdFromKey":
                     var keyed = FindByKey(table, (string)method.Element(ns + "Key"), pageName, false);
@@ -382,6 +385,7 @@ namespace ErpServer
             if (pageRecord == null)
                 throw new ServerException(string.Format("The {0} element is missing.", pageName));
             var record = FindByKey(table, (string)pageRecord.Element(ns + "Key"), pageName, true);
+            CheckRefusals(table, record);
             // The changes go to a copy first, so that a refused update leaves the record as it was.
             var updated = new XElement(record);
             foreach (var value in pageRecord.Elements().Where(e => e.Name.LocalName != "Key"))
@@ -469,6 +473,39 @@ namespace ErpServer
         {
             return new XElement(ns + element.Name.LocalName,
                 element.HasElements ? (object)element.Elements().Select(e => WithNamespace(e, ns)) : element.Value);
+        }
+
+        #endregion
+
+        #region Offline
+
+        /// <summary>
+        /// The server's rules (Refusal elements of config.xml): a record of the table whose field
+        /// holds the value cannot be changed or deleted; the message names the record's key.
+        /// </summary>
+        private void CheckRefusals(Table table, XElement record)
+        {
+            foreach (var rule in _Store.Config.Elements("Refusal").Where(r => (string)r.Attribute("Table") == table.Name))
+            {
+                if ((string)record.Element((string)rule.Attribute("Field")) == (string)rule.Attribute("Value"))
+                    throw new ServerException(string.Format((string)rule.Attribute("Message"), string.Join(",", table.KeyFields.Select(f => (string)record.Element(f)))));
+            }
+        }
+
+        /// <summary>
+        /// A deleted record is noted in AldeLinDeletion once for every configured page of its
+        /// table, so that the offline pages remove it at their next sync.
+        /// </summary>
+        private void RecordDeletion(Table table, XElement record)
+        {
+            var deletions = _Store.GetTableOfPage("AldeLinDeletion");
+            foreach (var page in _Store.GetConfigPages().Where(p => _Store.GetTableOfPage((string)p.Element("Name")) == table))
+            {
+                _Store.Insert(deletions, new XElement("Record",
+                    new XElement("Object_ID", (string)page.Element("Object_ID")),
+                    new XElement("Record_ID", RecordIdText(table, record)),
+                    new XElement("Last_DateTime_Modified", DateTime.UtcNow.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'"))));
+            }
         }
 
         #endregion

@@ -47,6 +47,7 @@ namespace AldeLin.WinCE.Tests
                 Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
+                Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);

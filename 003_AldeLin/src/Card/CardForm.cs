@@ -1416,8 +1416,11 @@ namespace AldeLin.Card
             base.Destroy();
             // The image list is cleared after base.Destroy and before the callbacks are dropped.
             // No event can use cached indexes after this.
+            // A page closed by the pages' controller is destroyed twice (its dialog's close, then the
+            // controller's destroy): the image list is gone at the second call.
             _ImageIndexes = null;
-            _ImageList.Images.Clear();
+            if (_ImageList != null)
+                _ImageList.Images.Clear();
             _ImageList = null;
 
             _ExtraActionClicked = null;

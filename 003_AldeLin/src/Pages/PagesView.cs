@@ -51,6 +51,9 @@ namespace AldeLin.Pages
             // The title and the connection state reach the page through its controller's title bar.
             PageUserControl page = (PageUserControl)controller.View;
 			page.PageImagePath = controller.GetPageImagePath();
+			// The page's header menu button lists its controller's main menu and hands the chosen id back.
+			page.SetMainMenuClicked(controller.GetMainMenuItems);
+			page.SetMainMenuItemClicked(controller.OnMainMenuItemClicked);
 
 			// Index of the newest controller, used as the dialog owner slot; one owner object is
 			// added for each new stacking level and then reused.
