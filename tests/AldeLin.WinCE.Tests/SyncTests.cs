@@ -22,6 +22,30 @@ namespace AldeLin.WinCE.Tests
         static void OfflineChangesAreUploaded(ErpStandIn erp)
         {
             GoingOfflineShowsTheOfflineItems();
+
+            // An edit offline: the card shows the new value from the local database.
+            EditField(OpenItemCard("1896-S Athens Desk"), "Description", "Athens Desk, oak");
+            Check(WaitFor(() => Rows(View<CardForm>(), "FirstLineColId", "SecondLineColId").Contains("Description | Athens Desk, oak") ? "shown" : null) != null, "the card shows the edit");
+        }
+
+        /// <summary>Taps the list row and waits for its card.</summary>
+        static CardForm OpenItemCard(string row)
+        {
+            TapRow(View<ListForm>(), "FirstLineColId", row);
+            return WaitFor(() => View<CardForm>());
+        }
+
+        /// <summary>Taps the card's field row, types the value into the editor and confirms it.</summary>
+        static void EditField(CardForm card, string caption, string value)
+        {
+            TapRow(card, "FirstLineColId", caption);
+            var editor = WaitFor(() => View<AldeLin.Card.ModifyControl.TextControl>());
+            OnUi(() =>
+            {
+                Field<UITextBox>(editor, "_TextBox").Text = value;
+                editor.FindForm().Menu.MenuItems[0].PerformClick();
+            });
+            WaitFor(() => View<AldeLin.Card.ModifyControl.TextControl>() == null ? "closed" : null);
         }
 
         // (e) From the open card's menu the user goes offline: the home pages then show the offline Items, whose
