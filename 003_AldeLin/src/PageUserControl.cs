@@ -24,10 +24,20 @@ namespace AldeLin
         private System.Action _Loaded;
 
         /// <summary>
-        /// Throws if SetCloseClicked was never called or Destroy has already cleared the delegate.
+        /// Without a delegate set (SetCloseClicked), the title bar descriptor closes the page.
         /// </summary>
         protected virtual void OnCloseClicked()
         {
+            // A page of the pages' controller is closed through its title bar's close icon (the
+            // left one in the modern design, else the right one).
+            if (_CloseDel == null && _TitlebarDescriptor != null)
+            {
+                if (AldeLin.Utils.ThemeManager.Instance.IsModernDesign)
+                    _TitlebarDescriptor.LeftIconClick(null);
+                else
+                    _TitlebarDescriptor.RightIconClick(null);
+                return;
+            }
             _CloseDel();
         }
 

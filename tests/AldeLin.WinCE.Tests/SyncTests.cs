@@ -24,8 +24,70 @@ namespace AldeLin.WinCE.Tests
             GoingOfflineShowsTheOfflineItems();
 
             // An edit offline: the card shows the new value from the local database.
+            var list = View<ListForm>();
             EditField(OpenItemCard("1896-S Athens Desk"), "Description", "Athens Desk, oak");
-            Check(WaitFor(() => Rows(View<CardForm>(), "FirstLineColId", "SecondLineColId").Contains("Description | Athens Desk, oak") ? "shown" : null) != null, "the card shows the edit");
+            // The list behind the card shows the stored card once the update has gone to the change log.
+            WaitFor(() => Find<AdvancedList>(list).DataRows.Cast<Row>().Any(r => (string)r["FirstLineColId"] == "1896-S Athens Desk, oak") ? "saved" : null);
+            Check(Rows(View<CardForm>(), "FirstLineColId", "SecondLineColId").Contains("Description | Athens Desk, oak"), "the card shows the edit");
+
+            // An edit of the blocked item, which the ERP refuses.
+            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(View<CardForm>()), "_CloseButton")));
+            WaitFor(() => View<CardForm>() == null ? "closed" : null);
+            EditField(OpenItemCard("1908-S London Swivel Chair, blue"), "Description", "London Swivel Chair, red");
+            WaitFor(() => Find<AdvancedList>(list).DataRows.Cast<Row>().Any(r => (string)r["FirstLineColId"] == "1908-S London Swivel Chair, red") ? "saved" : null);
+
+            // The synchronisation view lists the pending changes; its upload replays them to the ERP.
+            ChooseFromMenu(View<CardForm>(), "MENU_SYNC");
+            var sync = WaitFor(() => View<SynchronizationForm>());
+            var pending = Rows(sync, "FirstLineColId", "SecondLineColId");
+            Console.WriteLine("  pending: " + string.Join(" / ", pending));
+            Check(pending.Count == 2, "both edits are pending");
+            ClickToolbar(sync, "BUTTON_ID_SYNC");
+            Answer("Synchronization", false);
+            Check((string)ErpRecord(erp, "Item", "1896-S").Element("Description") == "Athens Desk, oak", "the ERP holds the offline edit");
+            Check((string)ErpRecord(erp, "Item", "1908-S").Element("Description") == "London Swivel Chair, blue", "the ERP kept the blocked item");
+            var done = Rows(View<SynchronizationForm>(), "FirstLineColId", "SecondLineColId", "ErrorColId");
+            Console.WriteLine("  synchronised: " + string.Join(" / ", done));
+            Check(done.Any(r => r.Contains("because it is blocked")), "the refused change shows the ERP's error");
+        }
+
+        /// <summary>The record of the ERP stand-in's table file whose No is the given one, or null.</summary>
+        static XElement ErpRecord(ErpStandIn erp, string table, string no)
+        {
+            try
+            {
+                var doc = XDocument.Load(Path.Combine(Field<string>(erp, "_Data"), "tables", table + ".xml"));
+                return doc.Root.Elements("Record").FirstOrDefault(r => (string)r.Element("No") == no);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>Clicks the page toolbar's button of the given id.</summary>
+        static void ClickToolbar(Control page, string id)
+        {
+            Click(OnUi(() =>
+            {
+                var toolbar = Find<CustomToolbar>(page);
+                var grid = Find<Resco.UIElements.Controls.UIElementPanelControl>(toolbar);
+                var button = Descendants(grid.Children).OfType<UIButton>().FirstOrDefault(b => b.Tag is MNMenuItem && ((MNMenuItem)b.Tag).Id == id);
+                Check(button != null, "the toolbar offers " + id);
+                return button;
+            }));
+        }
+
+        static System.Collections.Generic.IEnumerable<UIElement> Descendants(System.Collections.IEnumerable children)
+        {
+            foreach (UIElement child in children)
+            {
+                yield return child;
+                var inner = child.GetType().GetProperty("Children");
+                if (inner != null && inner.GetValue(child, null) is System.Collections.IEnumerable more)
+                    foreach (var d in Descendants(more))
+                        yield return d;
+            }
         }
 
         /// <summary>Taps the list row and waits for its card.</summary>
