@@ -639,6 +639,8 @@ namespace AldeLin.List
 				_ListViewModel.ItemsChanged += OnItemsChanged;
 				_ListViewModel.PropertyChanged += OnPropertyChanged;
 				_ListViewModel.OnFullScreenChanged += OnFullScreenChanged;
+				// the toolbar buttons' places anchor the barcode field menu, as the card view's do
+				_ListViewModel.GetToolbarBarcodeButtonRectFunc = i => new MNRect(0, 0, 0, 0);
 				// Cell padding may be negative. It is clamped at 0 here, so padding -8 gives 0 and
 				// padding 3 gives 8.
 				_CacheablePadding = Math.Max(0, 5 + _ListViewModel.PageStyle.CellStyle.Padding);

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Android.Content;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The barcode job: the broadcast scanner the login starts reads a code (the host's scan, as the example's
+    /// "scan" line sends it) into the page in front: a list finds the record it names, a card fills its barcode field.
+    /// </summary>
+    public class BarcodeJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public BarcodeJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>The device scanner's broadcast, as the example's "scan" line sends it.</summary>
+        private static void Scan(string code)
+        {
+            Application.Context.SendBroadcast(new Intent(Constants.SETTING_BARCODE_DEVICE_SPEC_ACTION_DEFAULT).PutExtra(Constants.SETTING_BARCODE_DEVICE_SPEC_DATAID_DEFAULT, code));
+        }
+
+        private void OpenItemScanList(string name)
+        {
+            LoginJobTests.LogInToTheHomeMenu(name, _Server.Port);
+            Screen.Tap("Inventory");
+            Assert.True(Screen.WaitForText("Item Scan"), Screen.Dump());
+            Screen.Tap("Item Scan");
+            Assert.True(Screen.WaitForText("row: 1900-S Paris Guest Chair, black"), Screen.Dump());
+        }
+
+        /// <summary>
+        /// A scan on the list finds the item whose reference it is (the related reference list is looked up by the code)
+        /// and opens its card;
+        /// a scan on the card fills the card's barcode field and saves it to the server.
+        /// </summary>
+        [Fact]
+        public void AScanOnTheListOpensTheItemAndAScanOnTheCardFillsItsGtin()
+        {
+            OpenItemScanList("ACME scan");
+
+            Scan("5012345678900");
+            Assert.True(Screen.WaitForText("row: No. | 1906-S"), Screen.Dump());
+            Assert.Contains("row: Description | Athens Mobile Pedestal", Screen.Dump());
+
+            Scan("5901234123457");
+            Assert.True(Screen.WaitForText("row: GTIN | 5901234123457"), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => Gtin("1906-S") == "5901234123457"), Screen.Dump());
+            Assert.Empty(Screen.Popups);
+        }
+
+        private static string Gtin(string item)
+        {
+            return (string)XDocument.Load(Path.Combine(DataFolder, "tables", "Item.xml")).Root.Elements("Record").Single(r => (string)r.Element("No") == item).Element("GTIN");
+        }
+
+        [Fact]
+        public void AnUnknownCodeOnTheListShowsItsMessage()
+        {
+            OpenItemScanList("ACME scan unknown");
+
+            Scan("9999999999999");
+            Assert.True(Screen.WaitForText(Strings.ERROR_RELATED_BARCODE_NOT_FOUND), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.Contains("row: 1900-S Paris Guest Chair, black", Screen.Dump());
+        }
+
+        /// <summary>The ERP stand-in's data folder, beside the device's storage in the fixture's folder.</summary>
+        private static string DataFolder => Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("ALDELIN_ANDROID_ROOT")), "data");
+    }
+}
