@@ -47,6 +47,7 @@ namespace AldeLin.WinCE.Tests
                 Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
+                Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -341,6 +342,7 @@ namespace AldeLin.WinCE.Tests
         private Process _Process;
         private string _Data;
         public int Port { get; private set; }
+        public string Data { get { return _Data; } }
 
         public static ErpStandIn Start()
         {

@@ -36,13 +36,14 @@ namespace AldeLin.Barcode
 		/// </summary>
         public static BarcodeReaderHandlerDeviceSpecific ReaderHandler
         {
-            // The handler is created on first access and reused afterwards. GetReaderType can
-            // return null, and that null is passed to the handler.
+            // The handler is created on first access and reused afterwards. When GetReaderType
+            // finds no reader there is no handler (null), and the platform offers the not-available one.
             get
             {
                 if (!_Initialized)
                 {
-                    _ReaderHandler = new BarcodeReaderHandlerDeviceSpecific(GetReaderType());
+                    Type readerType = GetReaderType();
+                    _ReaderHandler = readerType == null ? null : new BarcodeReaderHandlerDeviceSpecific(readerType);
 					_Initialized = true;
                 }
                 return _ReaderHandler;
@@ -58,7 +59,7 @@ namespace AldeLin.Barcode
         private static Type GetReaderType()
         {
             Type ret = null;
-        	string DeviceType = AppSettings.Settings["BarcodeSDKType"];
+        	string DeviceType = AppSettings.Settings != null ? AppSettings.Settings["BarcodeSDKType"] : null;
             if (!string.IsNullOrEmpty(DeviceType))
             {
             	switch (DeviceType)

@@ -15,7 +15,8 @@ namespace AldeLin.Utils
         /// </summary>
         static AppSettings()
         {
-            var filePath = Assembly.GetExecutingAssembly().GetName().CodeBase + ".config";
+            // the assembly's file (its code base is a file: URI here, which File.Exists does not take)
+            var filePath = Assembly.GetExecutingAssembly().Location + ".config";
             if (!File.Exists(filePath))
             {
                 return;
