@@ -36,14 +36,15 @@ namespace AldeLin.Barcode
 		/// </summary>
         public static BarcodeReaderHandlerDeviceSpecific ReaderHandler
         {
-            // The handler is created on first access and reused afterwards. When GetReaderType
-            // finds no reader there is no handler (null), and the platform offers the not-available one.
+            // The handler is created on first access and reused afterwards. When GetReaderType finds
+            // no reader for the device there is no handler (null), and the platform lists the
+            // device-specific mode as not available.
             get
             {
                 if (!_Initialized)
                 {
                     Type readerType = GetReaderType();
-                    _ReaderHandler = readerType == null ? null : new BarcodeReaderHandlerDeviceSpecific(readerType);
+                    _ReaderHandler = readerType != null ? new BarcodeReaderHandlerDeviceSpecific(readerType) : null;
 					_Initialized = true;
                 }
                 return _ReaderHandler;
@@ -59,6 +60,7 @@ namespace AldeLin.Barcode
         private static Type GetReaderType()
         {
             Type ret = null;
+        	// Settings is null without the program's config file (AppSettings): then the device is probed.
         	string DeviceType = AppSettings.Settings != null ? AppSettings.Settings["BarcodeSDKType"] : null;
             if (!string.IsNullOrEmpty(DeviceType))
             {

@@ -141,6 +141,8 @@ namespace AldeLin.ListAndCard
             : base(view, isVisible, pageIndex, focusManager, actionListener)
         {
             _View = view;
+            // the view's toolbar items come back here when tapped (each page type answers them in OnToolBarClicked)
+            _View.SetToolBarClicked(OnToolBarClicked);
             _HasFavoriteMenu = hasFavoriteMenu;
             _FavoriteId = favoriteId;
 
@@ -164,6 +166,7 @@ namespace AldeLin.ListAndCard
             }
 
             _View.ShowTitlebarChanges(_TitleBarChanges);
+            _View.SetToolBarClicked(OnToolBarClicked);
 
             // These fields are assigned after the view has been told about the titlebar; anything
             // run by the base constructor or LoadPageStyle still sees them as null or false.
