@@ -49,10 +49,10 @@ namespace AldeLin.WinCE.Tests
 
             // an unknown code: no item reference names it, and the list says so
             Scan("9999999999999");
-            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
-            string message = OnUi(() => Field<UILabel>(box, "_MessageLabel").Text);
+            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), boxAwaited: true);
+            string message = BoxText(box);
             Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(box).Children.OfType<UIButton>().First()));
-            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Any() ? null : "answered");
+            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Any() ? null : "answered", boxAwaited: true);
             Check(message == AldeLin.Resources.Strings.Strings.ERROR_RELATED_BARCODE_NOT_FOUND, "the unknown code's message shows: " + message);
 
             Scan("4006381333931");

@@ -1413,9 +1413,6 @@ namespace AldeLin.Card
 
         public override void Destroy()
         {
-            // a card closed as a page is destroyed again when its dialog closes: by then nothing is left to drop
-            if (_ImageList == null)
-                return;
             base.Destroy();
             // The image list is cleared after base.Destroy and before the callbacks are dropped.
             // No event can use cached indexes after this.
