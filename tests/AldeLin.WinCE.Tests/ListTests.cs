@@ -143,13 +143,6 @@ namespace AldeLin.WinCE.Tests
             OnUi(() => view.FindForm().Menu.MenuItems.Cast<MenuItem>().First(m => m.Text == text).PerformClick());
         }
 
-        /// <summary>A tap on the list toolbar's button of the given id.</summary>
-        static void ClickToolbar(Control view, string id)
-        {
-            var toolbar = OnUi(() => Find<CustomToolbar>(view));
-            Click(OnUi(() => Field<UIUniformGrid>(toolbar, "_ToolbarGrid").Children.OfType<UIButton>().First(b => b.Name == id)));
-        }
-
         /// <summary>The list's rows (first | second line) once they pass the check.</summary>
         static List<string> RowsWhen(Control view, Func<List<string>, bool> check)
         {

@@ -48,7 +48,7 @@ namespace AldeLin.WinCE.Tests
             // The question is a modal box: the tap returns when it is answered.
             var tap = new Thread(() => Click(ToolbarButton(card, "Delete")));
             tap.Start();
-            var question = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+            var question = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), boxAwaited: true);
             string message = OnUi(() => Field<UILabel>(question, "_MessageLabel").Text);
             Check(message == "Are you sure you want to delete it?", "Delete asks first: " + message);
             Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().First()));

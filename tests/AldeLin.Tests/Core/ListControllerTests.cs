@@ -40,7 +40,7 @@ namespace AldeLin.Tests.Core
             bool refreshNeeded; var result = controller.GetResult(out refreshNeeded); var all = controller.GetResultAll();
             Assert.True(refreshNeeded);
             var only = Assert.Single(result);
-            Assert.Equal("No", only.Field.Name); Assert.Equal(FilterSearchType.BeginMatch, only.SearchType); Assert.Equal(ListFilterType.ConfiguredSingle, only.Type);
+            Assert.Equal("No", only.Field.Name); Assert.Equal(FilterSearchType.BeginMatch, only.SearchType); Assert.Equal(ListFilterType.ConfiguredGrouped, only.Type);
             Assert.Equal(new[] { "No", "Name", "City" }, all.Select(c => c.Field.Name).ToArray()); Assert.Equal("", all[1].FieldValue.GetEditable());
         }
     }

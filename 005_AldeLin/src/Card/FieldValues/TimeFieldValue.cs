@@ -53,7 +53,7 @@ namespace AldeLin.Card.FieldValues
             get 
             { 
                 return this.RealObject != null 
-                    && this.RealObject.Type == DateOrTimeRealObjectType.None
+                    && this.RealObject.Type == DateOrTimeRealObjectType.Value
                     && this.RealObject.RealObject.HasValue
                     && this.RealObject.RealObject.Value == 0;
             }
@@ -68,7 +68,7 @@ namespace AldeLin.Card.FieldValues
                 return base.IsNull
                     || (this.ExpressionOriginal == null
                     && (this.RealObject == null
-                    || (this.RealObject.Type == DateOrTimeRealObjectType.None && !(this.RealObject.RealObject.HasValue))));
+                    || (this.RealObject.Type == DateOrTimeRealObjectType.Value && !(this.RealObject.RealObject.HasValue))));
             }
         }
 
@@ -230,7 +230,7 @@ namespace AldeLin.Card.FieldValues
 
         protected override string ObjectToRealValue(DateOrTimeRealObjectInfo<long?> realObject, bool returnNull)
         {
-            if (realObject == null || (realObject.Type == DateOrTimeRealObjectType.None && !realObject.RealObject.HasValue))
+            if (realObject == null || (realObject.Type == DateOrTimeRealObjectType.Value && !realObject.RealObject.HasValue))
             {
                 return returnNull ? null : string.Empty;
             }
@@ -250,7 +250,7 @@ namespace AldeLin.Card.FieldValues
 
         protected override string ObjectToEditable(DateOrTimeRealObjectInfo<long?> realObject)
         {
-            if (realObject == null || (realObject.Type == DateOrTimeRealObjectType.None && !realObject.RealObject.HasValue))
+            if (realObject == null || (realObject.Type == DateOrTimeRealObjectType.Value && !realObject.RealObject.HasValue))
             {
                 return string.Empty;
             }
@@ -265,7 +265,7 @@ namespace AldeLin.Card.FieldValues
 
         protected override string ObjectToVisible(DateOrTimeRealObjectInfo<long?> realObject, bool withoutNewLines)
         {
-            if (realObject == null || (realObject.Type == DateOrTimeRealObjectType.None && !realObject.RealObject.HasValue))
+            if (realObject == null || (realObject.Type == DateOrTimeRealObjectType.Value && !realObject.RealObject.HasValue))
             {
                 return string.Empty;
             }
@@ -279,7 +279,7 @@ namespace AldeLin.Card.FieldValues
         protected override string ObjectToServerFilter(DateOrTimeRealObjectInfo<long?> realObject, bool isReport, bool isFilter, bool isOData)
         {
             long ticks;
-            if (realObject == null || (realObject.Type == DateOrTimeRealObjectType.None && !realObject.RealObject.HasValue))
+            if (realObject == null || (realObject.Type == DateOrTimeRealObjectType.Value && !realObject.RealObject.HasValue))
             {
                 if (isOData)
                 {
