@@ -84,7 +84,7 @@ namespace ErpServer
                 {
                     if (isPage)
                     {
-                        result = HandlePage(service, pageTable, method);
+                        result = HandlePage(service, pageTable, method, user);
                     }
                     else if (service == FUNCTIONS_CODEUNIT)
                     {
@@ -95,7 +95,11 @@ namespace ErpServer
                         throw new ServerException(string.Format("Method {0} is invalid!", method.Name.LocalName));
                     }
                 }
-                return new ServiceResult { Status = 200, Body = Envelope(result), Method = method.Name.LocalName };
+                // The log line names a read's filters and bookmark too (Field=Criteria ... @bookmark).
+                var logged = string.Join(" ", new[] { method.Name.LocalName }.Concat(method.Elements().Where(e => e.Name.LocalName == "filter")
+                    .Select(f => string.Concat(f.Elements().Select(e => e.Name.LocalName == "Criteria" ? "=" + e.Value : e.Value))))
+                    .Concat(method.Elements().Where(e => e.Name.LocalName == "bookmarkKey" && e.Value.Length > 0).Select(e => "@" + e.Value)));
+                return new ServiceResult { Status = 200, Body = Envelope(result), Method = logged };
             }
             catch (ServerException ex)
             {
@@ -226,7 +230,8 @@ namespace ErpServer
                 offlinePages.Add(new XElement(ic + "OfflinePage",
                     new XElement(ic + "PageName", name),
                     new XElement(ic + "LastModDateTime", XmlConvert.ToString(_Store.GetLastWriteTimeUtc(table), XmlDateTimeSerializationMode.Utc)),
-                    new XElement(ic + "PageLevelSync", "true"),
+                    // A page that names a last-modified field downloads only what changed since the last sync.
+                    new XElement(ic + "PageLevelSync", page.Element("Check_for_Synchronization") == null ? "true" : "false"),
                     new XElement(ic + "RecordCount", table.Records.Count())));
             }
 
@@ -282,7 +287,7 @@ namespace ErpServer
 
         #region Pages
 
-        private XElement HandlePage(string pageName, Table table, XElement method)
+        private XElement HandlePage(string pageName, Table table, XElement method, string user)
         {
             XNamespace ns = PAGE_NS + pageName.ToLowerInvariant();
             var fields = _Store.GetFieldsOfPage(pageName);
@@ -291,7 +296,7 @@ namespace ErpServer
             {
                 case "ReadMultiple":
                     return new XElement(ns + "ReadMultiple_Result", new XElement(ns + "ReadMultiple_Result",
-                        ReadMultiple(pageName, table, fields, method, ns).Select(r => ToPageRecord(pageName, table, r, fields, ns))));
+                        ReadMultiple(pageName, table, fields, method, ns, user).Select(r => ToPageRecord(pageName, table, r, fields, ns))));
                 case "Create":
                     return new XElement(ns + "Create_Result",
                         Create(table, fields, method.Element(ns + pageName), pageName).Select(r => ToPageRecord(pageName, table, r, fields, ns)));
@@ -308,7 +313,9 @@ namespace ErpServer
                             .ToList().Select(r => ToPageRecord(pageName, table, r, fields, ns))));
                 case "Delete":
                     var deleted = FindByKey(table, (string)method.Element(ns + "Key"), pageName, true);
+                    CheckRefusals(table, deleted);
                     _Store.Delete(table, deleted);
+                    RecordDeletion(table, deleted);
                     return new XElement(ns + "Delete_Result", new XElement(ns + "Delete_Result", "true"));
                 case "GetRecIdFromKey":
                     var keyed = FindByKey(table, (string)method.Element(ns + "Key"), pageName, false);
@@ -327,7 +334,7 @@ namespace ErpServer
         /// The records that pass every filter, after the bookmarked record when a bookmark is
         /// given, at most setSize of them (0 = all).
         /// </summary>
-        private IEnumerable<XElement> ReadMultiple(string pageName, Table table, List<FieldDef> fields, XElement method, XNamespace ns)
+        private IEnumerable<XElement> ReadMultiple(string pageName, Table table, List<FieldDef> fields, XElement method, XNamespace ns, string user)
         {
             var filters = method.Elements(ns + "filter")
                 .Select(f => new { Field = (string)f.Element(ns + "Field"), Criteria = (string)f.Element(ns + "Criteria") ?? string.Empty })
@@ -335,7 +342,7 @@ namespace ErpServer
             int setSize = (int?)method.Element(ns + "setSize") ?? 0;
             var bookmark = (string)method.Element(ns + "bookmarkKey");
 
-            var records = table.Records.ToList();
+            var records = SortByKey(pageName, table, fields, user);
             int start = 0;
             if (!string.IsNullOrEmpty(bookmark))
             {
@@ -363,6 +370,36 @@ namespace ErpServer
             return setSize > 0 ? selected.Take(setSize).ToList() : selected.ToList();
         }
 
+        /// <summary>
+        /// The records in the order of the page's key: the key and direction the user saved for
+        /// the page (SaveUserKeySelection, by the page's Object_ID), else the page's default key;
+        /// a key sorts by the page fields whose Field_No its KeyByField lists.
+        /// </summary>
+        private List<XElement> SortByKey(string pageName, Table table, List<FieldDef> fields, string user)
+        {
+            var records = table.Records.ToList();
+            var page = _Store.GetConfigPages().FirstOrDefault(p => (string)p.Element("Name") == pageName);
+            var keys = _Store.GetTableOfPage("AldeLinKey");
+            var fieldRecords = _Store.GetTableOfPage("AldeLinField");
+            if (page == null || keys == null || fieldRecords == null)
+                return records;
+            var selection = _Store.FindUser(user)?.Elements("KeySelection").FirstOrDefault(k => (string)k.Attribute("PageNo") == (string)page.Element("Object_ID"));
+            var keyNo = selection != null ? (string)selection.Attribute("KeyNo") : (string)page.Element("Default_Key_No");
+            var ascending = (selection != null ? (string)selection.Attribute("Ascending") : (string)page.Element("Default_Key_Ascending")) != "false";
+            var key = keys.Records.FirstOrDefault(k => (string)k.Element("TableNo") == (string)page.Element("Table_No") && (string)k.Element("No") == keyNo);
+            if (key == null)
+                return records;
+            var keyFields = ((string)key.Element("KeyByField")).Split(',')
+                .Select(no => fieldRecords.Records.FirstOrDefault(f => (string)f.Element("PageName") == pageName && (string)f.Element("Field_No") == no.Trim()))
+                .Where(f => f != null).Select(f => DataStore.GetFilterField(table, fields, (string)f.Element("FieldName"))).Where(f => f != null).ToList();
+            Comparison<XElement> compare = (a, b) => keyFields.Select(f => NavFilter.Compare((string)a.Element(f.Name), (string)b.Element(f.Name), f))
+                .FirstOrDefault(c => c != 0);
+            // A stable sort: records equal by the key keep their stored order.
+            var sorted = records.Select((r, i) => new { r, i }).ToList();
+            sorted.Sort((x, y) => { int c = compare(x.r, y.r); return c != 0 ? (ascending ? c : -c) : x.i.CompareTo(y.i); });
+            return sorted.Select(x => x.r).ToList();
+        }
+
         private IEnumerable<XElement> Create(Table table, List<FieldDef> fields, XElement pageRecord, string pageName)
         {
             if (pageRecord == null)
@@ -373,6 +410,14 @@ namespace ErpServer
                 CheckField(fields, value.Name.LocalName, pageName);
                 record.Add(StripNamespace(value));
             }
+            // The fields not given get the values a new record of the table starts with.
+            foreach (var field in fields.Where(f => record.Element(f.Name) == null))
+            {
+                var initial = field.Type == "Decimal" || field.Type == "Integer" ? "0" : field.Type == "Boolean" ? "false"
+                    : field.Type == "Option" && field.OptionValues != null ? field.OptionValues[0] : null;
+                if (initial != null)
+                    record.Add(new XElement(field.Name, initial));
+            }
             _Store.Insert(table, record);
             return new[] { record };
         }
@@ -382,6 +427,7 @@ namespace ErpServer
             if (pageRecord == null)
                 throw new ServerException(string.Format("The {0} element is missing.", pageName));
             var record = FindByKey(table, (string)pageRecord.Element(ns + "Key"), pageName, true);
+            CheckRefusals(table, record);
             // The changes go to a copy first, so that a refused update leaves the record as it was.
             var updated = new XElement(record);
             foreach (var value in pageRecord.Elements().Where(e => e.Name.LocalName != "Key"))
@@ -469,6 +515,39 @@ namespace ErpServer
         {
             return new XElement(ns + element.Name.LocalName,
                 element.HasElements ? (object)element.Elements().Select(e => WithNamespace(e, ns)) : element.Value);
+        }
+
+        #endregion
+
+        #region Offline
+
+        /// <summary>
+        /// The server's rules (Refusal elements of config.xml): a record of the table whose field
+        /// holds the value cannot be changed or deleted; the message names the record's key.
+        /// </summary>
+        private void CheckRefusals(Table table, XElement record)
+        {
+            foreach (var rule in _Store.Config.Elements("Refusal").Where(r => (string)r.Attribute("Table") == table.Name))
+            {
+                if ((string)record.Element((string)rule.Attribute("Field")) == (string)rule.Attribute("Value"))
+                    throw new ServerException(string.Format((string)rule.Attribute("Message"), string.Join(",", table.KeyFields.Select(f => (string)record.Element(f)))));
+            }
+        }
+
+        /// <summary>
+        /// A deleted record is noted in AldeLinDeletion once for every configured page of its
+        /// table, so that the offline pages remove it at their next sync.
+        /// </summary>
+        private void RecordDeletion(Table table, XElement record)
+        {
+            var deletions = _Store.GetTableOfPage("AldeLinDeletion");
+            foreach (var page in _Store.GetConfigPages().Where(p => _Store.GetTableOfPage((string)p.Element("Name")) == table))
+            {
+                _Store.Insert(deletions, new XElement("Record",
+                    new XElement("Object_ID", (string)page.Element("Object_ID")),
+                    new XElement("Record_ID", RecordIdText(table, record)),
+                    new XElement("Last_DateTime_Modified", DateTime.UtcNow.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'"))));
+            }
         }
 
         #endregion
