@@ -40,14 +40,22 @@ namespace AldeLin.Android.Tests
             start.ArgumentList.Add(Port.ToString());
             start.ArgumentList.Add(data);
             _Process = Process.Start(start);
-            // it listens once it has printed its first line; what it prints later is read and dropped
+            // it listens once it has printed its first line; then it prints one line per request it answers
             var listening = new ManualResetEventSlim();
-            _Process.OutputDataReceived += (sender, e) => listening.Set();
+            _Process.OutputDataReceived += (sender, e) =>
+            {
+                listening.Set();
+                if (e.Data != null)
+                    Requests.Enqueue(e.Data);
+            };
             _Process.BeginOutputReadLine();
             listening.Wait(TimeSpan.FromSeconds(30));
         }
 
         public int Port { get; }
+
+        /// <summary>The lines the stand-in printed: "time verb path method -> status" for each request.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> Requests { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         public void Dispose()
         {

@@ -156,10 +156,11 @@ namespace AldeLin.Controls
                     // the icon buttons are named for what they do in this design (see the page controllers'
                     // title bar clicks): the modern design's logo goes home and its right icon opens the main menu,
                     // the classic design's logo opens the main menu and its right icon closes the page
+                    // (prefixed with the control's own automation id, as the pages' title bar above a page's own has it)
                     if (_LeftButton.AutomationId == null)
                     {
-                        _LeftButton.AutomationId = ThemeManager.Instance.IsModernDesign ? "Home" : "MainMenu";
-                        _RightButton.AutomationId = ThemeManager.Instance.IsModernDesign ? "MainMenu" : "Close";
+                        _LeftButton.AutomationId = AutomationId + (ThemeManager.Instance.IsModernDesign ? "Home" : "MainMenu");
+                        _RightButton.AutomationId = AutomationId + (ThemeManager.Instance.IsModernDesign ? "MainMenu" : "Close");
                     }
                 }
 

@@ -65,6 +65,8 @@ namespace AldeLin.Home
             // click or focus event.
             ShowGroups(homePageInfo.Groups);
             UpdateFocus(focusInfo);
+            // the favourites group follows what is added or removed from the start, as after each rebuild
+            InitFavoritesManagerEvents();
         }
 
         private void Init(IHomeView view, IHomeActionListener actionListener, bool isRestored)

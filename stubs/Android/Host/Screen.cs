@@ -248,6 +248,11 @@ namespace Android.App
                     if (!string.IsNullOrEmpty(text))
                         items.Add(new Item { Line = pad + (tap != null ? "button: " : "label: ") + text, Keys = { text }, Element = label, Tap = tap });
                     return;
+                case Image image:
+                    // an icon that tells a state (the title bar's offline sign) is shown by its automation id
+                    if (!string.IsNullOrEmpty(image.AutomationId))
+                        items.Add(new Item { Line = pad + "image: " + image.AutomationId, Keys = { image.AutomationId }, Element = image });
+                    return;
                 case Entry entry:
                     var entryItem = new Item { Line = pad + "entry " + (entry.Placeholder ?? LastLabel(items)) + ": [" + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text) + "]" + (entry.IsEnabled ? "" : " (disabled)"), Input = entry.IsEnabled, Element = entry };
                     entryItem.Keys.AddRange(new[] { entry.Placeholder, LastLabel(items), entry.AutomationId }.Where(k => k != null));
@@ -282,7 +287,7 @@ namespace Android.App
             foreach (var child in children.ToList())
                 WalkForms(child, depth + 1, items, childTap);
             // a button that shows only an icon (no text under it) is shown and tapped by its automation id
-            if (overlay != null && !string.IsNullOrEmpty(overlay.AutomationId) && items.Count == before)
+            if (overlay != null && !string.IsNullOrEmpty(overlay.AutomationId) && !items.Skip(before).Any(i => i.Tap != null))
                 items.Add(new Item { Line = pad + "button: " + overlay.AutomationId, Keys = { overlay.AutomationId }, Element = overlay, Tap = childTap });
         }
 

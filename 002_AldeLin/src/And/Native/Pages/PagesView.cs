@@ -30,13 +30,24 @@ namespace AldeLin.And.Native.Pages
         private PagesController _PagesController;
         private readonly List<Page> _Pages = new List<Page>();
         private FormsPageContainer _Shown;
+        private FormsPageContainer _Titlebar;
+        private Android.Widget.LinearLayout _Layout;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             object param = NavigationParamContainer.Inst.Get(NavigationViewType.Pages, out Action loggedOutAction);
+            // the pages' own title bar (company, connection state, the common menu and the close) above the shown page
+            _Layout = new Android.Widget.LinearLayout(this) { Orientation = Android.Widget.Orientation.Vertical };
+            SetContentView(_Layout);
             _ViewModel = new MyPagesViewModel(0, null, (index, withScroll) => ShowPage(index), null, OnPageAdded, OnPageClosed, null);
             _PagesController = new PagesController(_ViewModel, ((App)Xamarin.Forms.Application.Current).Frame, param as AppState, param as PageActionProcessingResult, loggedOutAction);
+            // with the progress of the pages' own work (the start-up actions, going offline) under it
+            var progress = new AldeLin.Controls.ProgressControl { BindingContext = _ViewModel };
+            progress.SetBinding(Xamarin.Forms.VisualElement.IsVisibleProperty, new Xamarin.Forms.Binding(nameof(PagesViewModel.IsProgressVisible)));
+            var header = new AldeLin.Controls.HeaderControl { AutomationId = "App", BindingContext = _ViewModel.TitlebarDescriptor };
+            _Titlebar = new Xamarin.Forms.ContentPage { Content = new Xamarin.Forms.StackLayout { Children = { header, progress } } }.ToView(this);
+            _Layout.AddView(_Titlebar, 0);
             _ViewModel.OnLoaded();
         }
 
@@ -77,9 +88,13 @@ namespace AldeLin.And.Native.Pages
         {
             if (index < 0 || index >= _Pages.Count || _Shown?.Page == _Pages[index])
                 return;
-            _Shown?.Disappear();
+            if (_Shown != null)
+            {
+                _Shown.Disappear();
+                _Layout.RemoveView(_Shown);
+            }
             _Shown = _Pages[index].ToView(this);
-            SetContentView(_Shown);
+            _Layout.AddView(_Shown);
         }
 
         public bool RequestContactPermissions(Action<bool> callback)
@@ -118,6 +133,7 @@ namespace AldeLin.And.Native.Pages
 
         protected override void OnDestroy()
         {
+            _Titlebar?.Disappear();
             _Shown?.Disappear();
             base.OnDestroy();
         }
