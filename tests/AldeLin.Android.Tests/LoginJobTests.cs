@@ -57,6 +57,9 @@ namespace AldeLin.Android.Tests
         /// <summary>The lines the stand-in printed: "time verb path method -> status" for each request.</summary>
         public System.Collections.Concurrent.ConcurrentQueue<string> Requests { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
+        /// <summary>The stand-in's data folder, which it updates as the client writes.</summary>
+        public string DataFolder => Path.Combine(_Folder, "data");
+
         public void Dispose()
         {
             _Process.Kill();

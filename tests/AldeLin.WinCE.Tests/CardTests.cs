@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using AldeLin.Card;
+using AldeLin.Card.ModifyControl;
+using AldeLin.List;
+using AldeLin.Utils.Modal;
+using Resco.Controls.AdvancedList;
+using Resco.UIElements;
+
+namespace AldeLin.WinCE.Tests
+{
+    static partial class Program
+    {
+        // (e) On Trey Research's card, a field of each type is edited through its editor and OK: the card's update
+        // reaches the ERP stand-in, whose data file holds the new value, and the card shows it.
+        static void CardEditsReachTheServer(ErpStandIn erp)
+        {
+            EditText("Contact", "Mary Olive");
+            CheckSaved(erp, "C00020", "Contact", "Mary Olive", "Contact | Mary Olive");
+            EditText("Visits per Month", "6");
+            CheckSaved(erp, "C00020", "Visits_per_Month", "6", "Visits per Month | 6");
+            EditText("Credit Limit (LCY)", "3100.75");
+            CheckSaved(erp, "C00020", "Credit_Limit_LCY", "3100.75", "Credit Limit (LCY) | 3,100.75");
+
+            var dialog = OpenEditor("Next Visit Date");
+            OnUi(() => Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_DatePicker").Value = new DateTime(2027, 3, 1));
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Next_Visit_Date", "2027-03-01", "Next Visit Date | 03/01/2027");
+
+            dialog = OpenEditor("Opening Time");
+            OnUi(() => Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_TimePicker").Value = new DateTime(2012, 12, 12, 10, 15, 0));
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Opening_Time", "10:15:00.0000000", "Opening Time | 10:15");
+
+            dialog = OpenEditor("Last Visit Date Time");
+            OnUi(() =>
+            {
+                Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_DatePicker").Value = new DateTime(2026, 12, 11);
+                Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_TimePicker").Value = new DateTime(2012, 12, 12, 16, 45, 0);
+            });
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Last_Visit_Date_Time", "2026-12-11T16:45:00.000Z", "Last Visit Date Time | 12/11/2026 16:45");
+
+            dialog = OpenEditor("Privacy Blocked");
+            OnUi(() => Field<CheckBox>(Find<BoolControl>(dialog), "_CheckBox").Checked = true);
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Privacy_Blocked", "true", "Privacy Blocked | Yes");
+
+            // an option is chosen in the check list of its captions
+            dialog = OpenEditor("Blocked");
+            TapRow(dialog, "FirstLineColId", "Invoice");
+            Ok(dialog);
+            CheckSaved(erp, "C00020", "Blocked", "Invoice", "Blocked | Invoice");
+        }
+
+        // (f) A field with a relation opens its related list: the chosen salesperson's code fills the field.
+        static void CardLookupFillsTheField(ErpStandIn erp)
+        {
+            var dialog = OpenEditor("Salesperson Code");
+            var rows = Rows(Find<RelatedListForm>(dialog), "FirstLineColId", "SecondLineColId");
+            Check(rows.Contains("LT | Linda Terry"), "the lookup lists the salespeople: " + string.Join(" / ", rows));
+            // a tap on a row chooses it and closes the lookup
+            TapRow(dialog, "FirstLineColId", "LT");
+            WaitFor(() => Editor() == null ? "closed" : null);
+            CheckSaved(erp, "C00020", "Salesperson_Code", "LT", "Salesperson Code | Linda Terry");
+        }
+
+        /// <summary>Taps the card's row, types the text into the editor that opens and answers OK.</summary>
+        static void EditText(string caption, string text)
+        {
+            var dialog = OpenEditor(caption);
+            OnUi(() => Field<UITextBox>(Find<TextControl>(dialog), "_TextBox").Text = text);
+            Ok(dialog);
+        }
+
+        /// <summary>
+        /// A tap on a cell of the card's row that shows the caption: its field name near its left edge (the middle
+        /// of a quantity row holds its +/- buttons), or a button cell ("incButton", "decButton") in its middle.
+        /// </summary>
+        static void TapCard(string caption, string cell = "textCellName")
+        {
+            OnUi(() =>
+            {
+                var list = Find<AdvancedList>(View<CardForm>());
+                int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r["FirstLineColId"] == caption);
+                Check(index >= 0, "the card shows " + caption);
+                list.EnsureVisible(index);
+                var cells = list.DataRows[index].Template.CellTemplates;
+                var bounds = list.GetCellBounds(index, cells.IndexOf(cells.First(c => c.Name == cell)));
+                int x = cell == "textCellName" ? bounds.X + 8 : bounds.X + bounds.Width / 2;
+                var args = new MouseEventArgs(MouseButtons.Left, 1, x, bounds.Y + bounds.Height / 2, 0);
+                Invoke(list, "OnMouseDown", args);
+                Invoke(list, "OnMouseUp", args);
+            });
+        }
+
+        static ModalDialogForm OpenEditor(string caption)
+        {
+            TapCard(caption);
+            return WaitFor(() => Editor());
+        }
+
+        /// <summary>The dialog's first command, OK, and the dialog closes.</summary>
+        static void Ok(ModalDialogForm dialog)
+        {
+            OnUi(() => dialog.Menu.MenuItems[0].PerformClick());
+            WaitFor(() => Editor() == null ? "closed" : null);
+        }
+
+        /// <summary>The shown dialog with buttons, a field editor (the program shows its pages as dialogs without).</summary>
+        static ModalDialogForm Editor()
+        {
+            return OnUi(() => Application.OpenForms.OfType<ModalDialogForm>().FirstOrDefault(f => f.Visible && f.Menu.MenuItems.Count > 0));
+        }
+
+        static void CheckSaved(ErpStandIn erp, string no, string field, string value, string row)
+        {
+            WaitFor(() => ServerValue(erp, no, field) == value ? "saved" : null);
+            WaitFor(() => Rows(View<CardForm>(), "FirstLineColId", "SecondLineColId").Contains(row) ? "shown" : null);
+        }
+
+        static string ServerValue(ErpStandIn erp, string no, string field)
+        {
+            var table = XDocument.Load(Path.Combine(erp.Data, "tables", "Customer.xml"));
+            return table.Root.Elements("Record").Where(r => (string)r.Element("No") == no).Select(r => (string)r.Element(field)).FirstOrDefault();
+        }
+    }
+}
