@@ -45,7 +45,7 @@ namespace AldeLin.WinCE.Tests
             Console.WriteLine("  sorted rows: " + string.Join(" / ", rows));
             Check(rows.Select(r => r.Substring(0, 6)).SequenceEqual(new[] { "C00020", "C00030", "C00050", "C00040", "C00010" }),
                 "the rows are in descending order of name");
-            var users = System.IO.File.ReadAllText(System.IO.Path.Combine(Field<string>(erp, "_Data"), "users.xml"));
+            var users = System.IO.File.ReadAllText(System.IO.Path.Combine(erp.Data, "users.xml"));
             Check(users.Contains("<KeySelection PageNo=\"22\" KeyNo=\"2\" Ascending=\"false\" />"), "the stand-in keeps the user's key: " + users);
 
             // Back to the number key, ascending, for the tests after this one.
