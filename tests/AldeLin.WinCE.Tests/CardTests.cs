@@ -68,6 +68,30 @@ namespace AldeLin.WinCE.Tests
             CheckSaved(erp, "C00020", "Salesperson_Code", "LT", "Salesperson Code | Linda Terry");
         }
 
+        // (g) A value over the field's maximum shows the limit's message in a box, keeps the editor open and is not
+        // saved; the +/- buttons of a quantity change it by its increment.
+        static void CardRefusesAValueOverItsMaximum(ErpStandIn erp)
+        {
+            var dialog = OpenEditor("Visits per Month");
+            OnUi(() => Field<UITextBox>(Find<TextControl>(dialog), "_TextBox").Text = "40");
+            // OK shows the box modally: the click is posted, not waited for
+            OnUi(() => dialog.BeginInvoke(new Action(() => dialog.Menu.MenuItems[0].PerformClick())));
+            var box = WaitFor(() => Application.OpenForms.OfType<Utils.CustomMessageBox.MessageBoxForm>().FirstOrDefault());
+            string message = BoxText(box);
+            Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(box).Children.OfType<UIButton>().First()));
+            WaitFor(() => Application.OpenForms.OfType<Utils.CustomMessageBox.MessageBoxForm>().Any() ? null : "answered");
+            Check(message == AldeLin.Resources.Strings.Strings.INC_DEC_LIMIT_REACHED + " (31)", "the box names the limit: " + message);
+            Check(Editor() == dialog, "the editor stays open");
+            OnUi(() => dialog.Menu.MenuItems[dialog.Menu.MenuItems.Count - 1].PerformClick());
+            WaitFor(() => Editor() == null ? "closed" : null);
+            Check(ServerValue(erp, "C00020", "Visits_per_Month") == "6", "the refused value is not saved");
+
+            TapCard("Visits per Month", "incButton");
+            CheckSaved(erp, "C00020", "Visits_per_Month", "7", "Visits per Month | 7");
+            TapCard("Visits per Month", "decButton");
+            CheckSaved(erp, "C00020", "Visits_per_Month", "6", "Visits per Month | 6");
+        }
+
         /// <summary>Taps the card's row, types the text into the editor that opens and answers OK.</summary>
         static void EditText(string caption, string text)
         {

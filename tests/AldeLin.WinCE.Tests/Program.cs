@@ -49,6 +49,7 @@ namespace AldeLin.WinCE.Tests
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
                 Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
                 Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
+                Run("the card refuses a value over its maximum; +/- change a quantity", () => CardRefusesAValueOverItsMaximum(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
