@@ -115,5 +115,34 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => ServerValue("C00040", "Salesperson_Code") == "JR"), Screen.Dump());
             Assert.True(Screen.WaitForText("row: Salesperson Code | John Roberts"), Screen.Dump());
         }
+    
+        /// <summary>
+        /// A value over the field's maximum shows the limit's message and is not saved; the +/- buttons of a
+        /// quantity change it by its increment.
+        /// </summary>
+        [Fact]
+        public void AValueOverTheMaximumIsRefusedAndPlusMinusChangeAQuantity()
+        {
+            OpenCard("ACME limits", "C00010 Adatum Corporation");
+
+            OpenEditor("Visits per Month");
+            Screen.Type("Visits per Month", "40");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.INC_DEC_LIMIT_REACHED + " (31)"), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            // the editor stays open with the refused value; Cancel leaves the field as it was
+            Assert.True(Screen.WaitForText("entry Visits per Month: [40]"), Screen.Dump());
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Contains("row: Visits per Month | 2", Screen.Dump());
+            Assert.Equal("2", ServerValue("C00010", "Visits_per_Month"));
+
+            Screen.Tap("Visits per Month increaseButtonLayout");
+            Assert.True(Screen.WaitFor(() => ServerValue("C00010", "Visits_per_Month") == "3"), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
+            Screen.Tap("Visits per Month decreaseButtonLayout");
+            Assert.True(Screen.WaitFor(() => ServerValue("C00010", "Visits_per_Month") == "2"), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: Visits per Month | 2"), Screen.Dump());
+        }
     }
 }

@@ -180,6 +180,12 @@ namespace Android.App
                     var item = new Item { Line = pad + "row: " + string.Join(" | ", texts), Native = row, Tap = () => list.PerformItemClick(row, position, position) };
                     item.Keys.AddRange(texts);
                     items.Add(item);
+                    // a button in the row that shows only an image is shown and tapped by the row's first text and its id's name
+                    foreach (var button in ImageButtons(row))
+                    {
+                        string key = texts.FirstOrDefault() + " " + Android.Content.Res.ResourceTable.NameOf(button.Id)?.Split('/').Last();
+                        items.Add(new Item { Line = pad + "  button: " + key, Keys = { key }, Native = button, Tap = () => button.PerformClick() });
+                    }
                 }
                 return;
             }
@@ -203,6 +209,18 @@ namespace Android.App
             if (view is ViewGroup group)
                 for (int i = 0; i < group.ChildCount; i++)
                     WalkNative(group.GetChildAt(i), depth + 1, items);
+        }
+
+        static IEnumerable<AView> ImageButtons(AView view)
+        {
+            if (view == null || view.Visibility != ViewStates.Visible)
+                yield break;
+            if (view.HasOnClickListeners && !TextViews(view).Any())
+                yield return view;
+            else if (view is ViewGroup g)
+                for (int i = 0; i < g.ChildCount; i++)
+                    foreach (var b in ImageButtons(g.GetChildAt(i)))
+                        yield return b;
         }
 
         static IEnumerable<string> NativeTexts(AView view) => TextViews(view).Select(t => t.Text);
