@@ -97,6 +97,12 @@ namespace AldeLin.Android.Tests
             OpenEditor("Blocked");
             Screen.Tap("Invoice");
             Save("C00040", "Blocked", "Invoice", "Blocked | Invoice");
+
+            // the card read again from the stand-in shows what was saved
+            Screen.Tap(Strings.MENU_REFRESH);
+            Assert.True(Screen.WaitForText("row: Contact | Mary Hall"), Screen.Dump());
+            Assert.Contains("row: Next Visit Date | 01/28/2027", Screen.Dump());
+            Assert.Contains("row: Blocked | Invoice", Screen.Dump());
         }
     
         /// <summary>
