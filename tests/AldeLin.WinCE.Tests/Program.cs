@@ -47,9 +47,17 @@ namespace AldeLin.WinCE.Tests
                 Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
+                Run("Filter on the Customers list narrows the rows to the typed city", FilterNarrowsTheCustomers);
+                Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
+                Run("a filter saved under a name is offered by the Filter button and applies again", SavedFilterIsOfferedAndApplied);
+                Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
                 Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
                 Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
                 Run("the card refuses a value over its maximum; +/- change a quantity", () => CardRefusesAValueOverItsMaximum(erp));
+                Run("Add on Customers creates a customer in the stand-in and the list shows it", () => AddCreatesACustomer(erp));
+                Run("Delete on a card deletes the customer from the stand-in and the list", () => DeleteOnTheCardDeletesTheCustomer(erp));
+                Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
+                Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -260,6 +268,7 @@ namespace AldeLin.WinCE.Tests
         /// </summary>
         static void TapRow(Control view, string column, string text)
         {
+            NoBox();
             OnUi(() =>
             {
                 Check(view != null, "the view with the row shows");
@@ -268,7 +277,9 @@ namespace AldeLin.WinCE.Tests
                 Check(index >= 0, "a row shows " + text);
                 list.EnsureVisible(index);
                 var cells = list.DataRows[index].Template.CellTemplates;
-                var bounds = list.GetCellBounds(index, cells.IndexOf(cells.First(c => c.CellSource.ColumnName == column)));
+                // A card row's cells take their columns by place: its first cell shows the caption.
+                var cell = cells.FirstOrDefault(c => c.CellSource.ColumnName == column) ?? cells[0];
+                var bounds = list.GetCellBounds(index, cells.IndexOf(cell));
                 var point = new System.Drawing.Point(bounds.X + Math.Min(bounds.Width, list.ClientSize.Width) / 2, bounds.Y + bounds.Height / 2);
                 Check(bounds.Height > 0 && list.ClientRectangle.Contains(point), "the row of " + text + " is on the list: " + bounds);
                 var args = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
@@ -374,6 +385,8 @@ namespace AldeLin.WinCE.Tests
         private Process _Process;
         private string _Data;
         public int Port { get; private set; }
+        /// <summary>The lines the stand-in printed: one per call, with a read's filters and bookmark.</summary>
+        public readonly List<string> Log = new List<string>();
         public string Data { get { return _Data; } }
 
         public static ErpStandIn Start()
@@ -409,6 +422,8 @@ namespace AldeLin.WinCE.Tests
                 if (e.Data == null)
                     return;
                 Console.WriteLine("  erp: " + e.Data);
+                lock (erp.Log)
+                    erp.Log.Add(e.Data);
                 if (e.Data.Contains("listening"))
                     ready.Set();
             };
@@ -416,6 +431,12 @@ namespace AldeLin.WinCE.Tests
             if (!ready.WaitOne(TimeSpan.FromMinutes(3)))
                 throw new TimeoutException("the ERP stand-in did not start");
             return erp;
+        }
+
+        /// <summary>The text of the table's file in the stand-in's data folder, as the stand-in last wrote it.</summary>
+        public string Table(string name)
+        {
+            return File.ReadAllText(Path.Combine(_Data, "tables", name + ".xml")).Replace("\r\n", "\n");
         }
 
         private static void CopyDirectory(string from, string to)
