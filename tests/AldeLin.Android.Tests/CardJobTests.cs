@@ -150,5 +150,22 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => ServerValue("C00010", "Visits_per_Month") == "2"), Screen.Dump());
             Assert.True(Screen.WaitForText("row: Visits per Month | 2"), Screen.Dump());
         }
+    
+        /// <summary>
+        /// A flow field's drill-down button opens its related list, filtered by the card: the customers of the
+        /// card's salesperson.
+        /// </summary>
+        [Fact]
+        public void AFlowFieldDrillsDownToItsList()
+        {
+            OpenCard("ACME drill-down", "C00050 Relecloud");
+            Assert.Contains("row: Customers of Salesperson | 2", Screen.Dump());
+
+            Screen.Tap("Customers of Salesperson extraActionButtonLayout");
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Contact |")), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: C00020 Trey Research | Chicago"), Screen.Dump());
+            Assert.Contains("row: C00050 Relecloud | Seattle", Screen.Dump());
+            Assert.DoesNotContain("C00010", Screen.Dump());
+        }
     }
 }
