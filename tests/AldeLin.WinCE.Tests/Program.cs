@@ -56,6 +56,7 @@ namespace AldeLin.WinCE.Tests
                 Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
                 Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
                 Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
+                Run("the card refuses a value over its maximum; +/- change a quantity", () => CardRefusesAValueOverItsMaximum(erp));
                 Run("Add on Customers creates a customer in the stand-in and the list shows it", () => AddCreatesACustomer(erp));
                 Run("Delete on a card deletes the customer from the stand-in and the list", () => DeleteOnTheCardDeletesTheCustomer(erp));
                 Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
