@@ -28,6 +28,8 @@ namespace ErpServer
         public string No;
         public string[] KeyFields;
         public string LastModifiedField;
+        /// <summary>For a report's request table: the table the report lists.</summary>
+        public string DataItem;
         public Dictionary<string, string> FieldTypes;
         public string Path;
         public XDocument Document;
@@ -68,6 +70,7 @@ namespace ErpServer
                     No = (string)doc.Root.Attribute("No"),
                     KeyFields = ((string)doc.Root.Attribute("KeyFields") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries),
                     LastModifiedField = (string)doc.Root.Attribute("LastModifiedField"),
+                    DataItem = (string)doc.Root.Attribute("DataItem"),
                     FieldTypes = ((string)doc.Root.Attribute("FieldTypes") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                         .Select(t => t.Split('=')).ToDictionary(t => t[0].Trim(), t => t[1].Trim()),
                     Path = path,
@@ -142,6 +145,15 @@ namespace ErpServer
         private static string[] SplitOptions(string text)
         {
             return string.IsNullOrEmpty(text) ? null : text.Split(',');
+        }
+
+        /// <summary>The function a field of the page names (Function_Name), or null.</summary>
+        public XElement FindFunctionField(string pageName, string functionName)
+        {
+            Table fields;
+            if (!_TablesByName.TryGetValue("AldeLinField", out fields))
+                return null;
+            return fields.Records.FirstOrDefault(r => (string)r.Element("PageName") == pageName && (string)r.Element("Function_Name") == functionName);
         }
 
         public IEnumerable<XElement> GetConfigPages()

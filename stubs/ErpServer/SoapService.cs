@@ -25,6 +25,7 @@ namespace ErpServer
         private const string PAGE_NS = "urn:microsoft-dynamics-schemas/page/";
         private const string LICENSE_NS = "urn:microsoft-dynamics-nav/xmlports/AldeLinLicenseInfo";
         private const string FUNCTIONS_CODEUNIT = "AldeLinFunctions";
+        private const string REPORTS_CODEUNIT = "AldeLinReport";
 
         private readonly DataStore _Store;
 
@@ -89,6 +90,10 @@ namespace ErpServer
                     else if (service == FUNCTIONS_CODEUNIT)
                     {
                         result = HandleFunction(method, user);
+                    }
+                    else if (service == REPORTS_CODEUNIT)
+                    {
+                        result = HandleReport(method);
                     }
                     else
                     {
@@ -319,9 +324,60 @@ namespace ErpServer
                     return new XElement(ns + "ReadByRecId_Result",
                         byRecId == null ? null : ToPageRecord(pageName, table, byRecId, fields, ns));
                 default:
-                    throw new ServerException(string.Format("Method {0} is invalid!", op));
+                    if (_Store.FindFunctionField(pageName, op) == null)
+                        throw new ServerException(string.Format("Method {0} is invalid!", op));
+                    var functionRecord = FindByKey(table, (string)Param(method, "key"), pageName, false);
+                    return new XElement(ns + (op + "_Result"), new XElement(ns + "return_value", RunFunction(op, table, functionRecord)));
             }
         }
+
+        /// <summary>
+        /// The page functions the configuration names, run on the record the key gives; each returns the field
+        /// control text the client follows (t: a message it shows).
+        /// </summary>
+        private string RunFunction(string function, Table table, XElement record)
+        {
+            switch (function)
+            {
+                case "RaiseCreditLimit":
+                    var limit = decimal.Parse((string)record.Element("Credit_Limit_LCY") ?? "0", CultureInfo.InvariantCulture) + 1000;
+                    DataStore.SetValue(record, "Credit_Limit_LCY", limit.ToString(CultureInfo.InvariantCulture));
+                    _Store.Modify(table, record);
+                    return string.Format(CultureInfo.InvariantCulture, "t:The credit limit of {0} is now {1}.", (string)record.Element("No"), limit);
+                default:
+                    throw new ServerException(string.Format("Method {0} is invalid!", function));
+            }
+        }
+
+        #endregion
+
+        #region Codeunit AldeLinReport
+
+        /// <summary>
+        /// A report (the method names its request page): a PDF listing the records of its data item that pass
+        /// the filters the request sends (parameters named after the data item's fields), with its file name.
+        /// </summary>
+        private XElement HandleReport(XElement method)
+        {
+            var report = method.Name.LocalName;
+            var request = _Store.GetTableOfPage(report);
+            var dataItem = request == null || request.DataItem == null ? null : _Store.GetTableOfPage(request.DataItem);
+            if (dataItem == null)
+                throw new ServerException(string.Format("Method {0} is invalid!", report));
+            var filters = method.Elements().Where(e => e.Value.Length > 0 && dataItem.Records.Any(r => r.Element(e.Name.LocalName) != null)).ToList();
+            var lines = dataItem.Records
+                .Where(r => filters.All(f => NavFilter.Matches(f.Value, (string)r.Element(f.Name.LocalName),
+                    DataStore.GetFilterField(dataItem, new List<FieldDef>(), f.Name.LocalName))))
+                .Select(r => string.Join("  ", r.Elements().Take(3).Select(e => e.Value)));
+            XNamespace ns = CODEUNIT_NS + REPORTS_CODEUNIT;
+            return new XElement(ns + (report + "_Result"),
+                new XElement(ns + "base64Result", Convert.ToBase64String(PdfDocument.Write(new[] { report }.Concat(lines)))),
+                new XElement(ns + "fileName", report + ".pdf"));
+        }
+
+        #endregion
+
+        #region Pages (records)
 
         /// <summary>
         /// The records that pass every filter, after the bookmarked record when a bookmark is

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using AldeLin.Card;
 using AldeLin.Controls;
+using AldeLin.Home;
 using AldeLin.List;
+using AldeLin.Utils;
 using AldeLin.Utils.CustomMessageBox;
 using Resco.UIElements;
 
@@ -23,6 +26,10 @@ namespace AldeLin.WinCE.Tests
             Click(ToolbarButton(View<ListForm>(), "Add"));
             var card = WaitFor(() => View<CardForm>());
             Check(Rows(card, "FirstLineColId").SequenceEqual(new[] { "Name" }), "the new card asks for the required name first");
+
+            // A page action before the required field is filled shows the code's message.
+            var asked = TapAndAnswer(ToolbarButton(card, "Raise credit limit"));
+            Check(asked.SequenceEqual(new[] { "Please fill in the key fields." }), "the required name is asked for: " + string.Join(" / ", asked));
 
             TapRow(card, "FirstLineColId", "Name");
             var editor = WaitFor(() => View<AldeLin.Card.ModifyControl.TextControl>());
@@ -45,19 +52,101 @@ namespace AldeLin.WinCE.Tests
         {
             TapRow(View<ListForm>(), "FirstLineColId", "C00051 Fabrikam Inc.");
             var card = WaitFor(() => View<CardForm>());
-            // The question is a modal box: the tap returns when it is answered.
-            var tap = new Thread(() => Click(ToolbarButton(card, "Delete")));
-            tap.Start();
-            var question = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
-            string message = OnUi(() => Field<UILabel>(question, "_MessageLabel").Text);
-            Check(message == "Are you sure you want to delete it?", "Delete asks first: " + message);
-            Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().First()));
-
-            tap.Join();
+            var asked = TapAndAnswer(ToolbarButton(card, "Delete"));
+            Check(asked.SequenceEqual(new[] { "Are you sure you want to delete it?" }), "Delete asks first: " + string.Join(" / ", asked));
             WaitFor(() => View<CardForm>() == null ? "closed" : null);
             var customers = WaitFor(() => Rows(View<ListForm>(), "FirstLineColId").Count == 5 ? Rows(View<ListForm>(), "FirstLineColId") : null);
             Check(!customers.Contains("C00051 Fabrikam Inc."), "the list no longer shows the customer");
             Check(!erp.Table("Customer").Contains("<No>C00051</No>"), "the stand-in no longer holds the customer");
+        }
+
+        // A page action of the configuration on a customer's card: the stand-in's function raises the customer's
+        // credit limit and answers with a message, which the card shows; refreshed, the card shows the new limit.
+        static void APageActionRunsTheFunction(ErpStandIn erp)
+        {
+            TapRow(View<ListForm>(), "FirstLineColId", "C00020 Trey Research");
+            var card = WaitFor(() => View<CardForm>());
+            var shown = new List<string>();
+            var watching = true;
+            var watch = new Thread(() =>
+            {
+                while (watching)
+                {
+                    foreach (var toast in OnUi(() => Application.OpenForms.OfType<ToastMessageBoxForm>().Select(t => Field<UILabel>(t, "_Label").Text).ToList()))
+                        if (!shown.Contains(toast))
+                            shown.Add(toast);
+                    Thread.Sleep(100);
+                }
+            });
+            watch.Start();
+            var asked = TapAndAnswer(ToolbarButton(card, "Raise credit limit"));
+            Check(asked.SequenceEqual(new[] { "Do you want to run Raise credit limit?" }), "the function is confirmed first: " + string.Join(" / ", asked));
+            WaitFor(() => shown.Contains("The credit limit of C00020 is now 3500.5.") ? "shown" : null);
+            watching = false;
+            watch.Join();
+            Console.WriteLine("  shown: " + string.Join(" / ", shown));
+            Check(erp.Table("Customer").Contains("<Credit_Limit_LCY>3500.5</Credit_Limit_LCY>"), "the stand-in raised the limit");
+            Click(ToolbarButton(card, "Refresh"));
+            WaitFor(() => Rows(card, "FirstLineColId", "SecondLineColId").Contains("Credit Limit (LCY) | 3,500.50") ? "refreshed" : null);
+        }
+
+        // The Customer report of the home menu: its request card takes a city; Create report has the stand-in make
+        // the report of the customers there, which is saved and opened with the program the system has for it.
+        static void AReportIsSavedAndOpened(ErpStandIn erp)
+        {
+            // The system's opener (xdg-open, which Mono's shell execute starts) notes the file it is handed.
+            var opener = Path.Combine(Path.GetTempPath(), "aldelin-wince-opener-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(opener);
+            var opened = Path.Combine(opener, "opened.txt");
+            File.WriteAllText(Path.Combine(opener, "xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(opener, "xdg-open") + "\"").WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", opener + ":" + Environment.GetEnvironmentVariable("PATH"));
+
+            Click(Field<UIElement>(Field<HeaderControl>(View<CardForm>(), "_Header"), "_CloseButton"));
+            WaitFor(() => View<CardForm>() == null ? "closed" : null);
+            TapRow(View<HomeForm>(), "TitleColId", "Customer report");
+            var card = WaitFor(() => View<CardForm>());
+            TapRow(card, "FirstLineColId", "City");
+            var editor = WaitFor(() => View<AldeLin.Card.ModifyControl.TextControl>());
+            OnUi(() => Field<UITextBox>(editor, "_TextBox").Text = "Chicago");
+            MenuClick(editor, "OK");
+            WaitFor(() => Rows(card, "FirstLineColId", "SecondLineColId").Contains("City | Chicago") ? "entered" : null);
+
+            Click(ToolbarButton(card, "Create report"));
+            var file = WaitFor(() => File.Exists(opened) ? File.ReadAllText(opened).Trim() : null);
+            Console.WriteLine("  opened: " + file);
+            var report = File.ReadAllText(file, System.Text.Encoding.GetEncoding("iso-8859-1"));
+            Check(Path.GetFileName(file) == "CustomerReport.pdf" && report.StartsWith("%PDF-"), "the report is saved as the PDF the stand-in sent");
+            Check(report.Contains("(C00020  Trey Research  Chicago)") && !report.Contains("Adatum"), "the report lists the customers in the city");
+            Directory.Delete(opener, true);
+        }
+
+        /// <summary>
+        /// A tap that brings up boxes (shown modally: the tap returns once they are answered); each box is answered
+        /// with its first button (Yes, OK). The boxes' texts in turn.
+        /// </summary>
+        static List<string> TapAndAnswer(UIElement element)
+        {
+            var tap = new Thread(() => Click(element));
+            tap.Start();
+            var asked = new List<string>();
+            for (var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), boxAwaited: true); box != null;
+                box = NextBox(tap))
+            {
+                asked.Add(BoxText(box));
+                Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(box).Children.OfType<UIButton>().First()));
+                WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(box) ? null : "answered", boxAwaited: true);
+            }
+            tap.Join();
+            return asked;
+        }
+
+        /// <summary>The next box the tap brings up: a box shown within a second after the tap returned, or while it waits.</summary>
+        static MessageBoxForm NextBox(Thread tap)
+        {
+            tap.Join(1000);
+            Thread.Sleep(1000);
+            return OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
         }
 
         /// <summary>A click on the menu command of the view's form that shows the text.</summary>

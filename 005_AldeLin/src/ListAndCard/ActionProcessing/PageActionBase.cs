@@ -533,6 +533,9 @@ namespace AldeLin.ListAndCard.ActionProcessing
 
         protected static void AddRefreshCardToChangeLog(Card.Card card, ChangeLogHierarchyItem hierarchyItem, Card.Card initiatorCard)
         {
+            // A card of an online page has no offline id: the change log (replayed offline) keeps no refresh of it.
+            if (card.OfflineCardId == null)
+                return;
             SessionManager.Instance.DatabaseManager.AddRefreshCardToChangeLog(card.Page, card.OfflineCardId,
                 initiatorCard.Page, initiatorCard.OfflineCardId, hierarchyItem);
         }
