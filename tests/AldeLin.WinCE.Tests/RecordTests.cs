@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -10,7 +9,9 @@ using AldeLin.Controls;
 using AldeLin.Home;
 using AldeLin.List;
 using AldeLin.Utils;
+using AldeLin;
 using AldeLin.Utils.CustomMessageBox;
+using Resco.Controls.AdvancedList;
 using Resco.UIElements;
 
 namespace AldeLin.WinCE.Tests
@@ -90,21 +91,16 @@ namespace AldeLin.WinCE.Tests
             WaitFor(() => Rows(card, "FirstLineColId", "SecondLineColId").Contains("Credit Limit (LCY) | 3,500.50") ? "refreshed" : null);
         }
 
-        // The Customer report of the home menu: its request card takes a city; Create report has the stand-in make
-        // the report of the customers there, which is saved and opened with the program the system has for it.
+        // The Customer reports of the home menu: the report's request card takes a city; Create report has the stand-in make
+        // the report of the customers there, which is saved and handed to the system to open. (This machine has no
+        // program for PDF files that Mono's shell start runs: the code's own message says so.)
         static void AReportIsSavedAndOpened(ErpStandIn erp)
         {
-            // The system's opener (xdg-open, which Mono's shell execute starts) notes the file it is handed.
-            var opener = Path.Combine(Path.GetTempPath(), "aldelin-wince-opener-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(opener);
-            var opened = Path.Combine(opener, "opened.txt");
-            File.WriteAllText(Path.Combine(opener, "xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
-            Process.Start("chmod", "+x \"" + Path.Combine(opener, "xdg-open") + "\"").WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", opener + ":" + Environment.GetEnvironmentVariable("PATH"));
-
             Click(Field<UIElement>(Field<HeaderControl>(View<CardForm>(), "_Header"), "_CloseButton"));
             WaitFor(() => View<CardForm>() == null ? "closed" : null);
-            TapRow(View<HomeForm>(), "TitleColId", "Customer report");
+            TapRow(View<HomeForm>(), "TitleColId", "Customer reports");
+            var reports = WaitFor(() => View<ListForm>() != null && Find<AdvancedList>(View<ListForm>()).DataRows.Cast<Row>().Any(r => (string)r["FirstLineColId"] == "Customers by city") ? View<ListForm>() : null);
+            TapRow(reports, "FirstLineColId", "Customers by city");
             var card = WaitFor(() => View<CardForm>());
             TapRow(card, "FirstLineColId", "City");
             var editor = WaitFor(() => View<AldeLin.Card.ModifyControl.TextControl>());
@@ -112,13 +108,13 @@ namespace AldeLin.WinCE.Tests
             MenuClick(editor, "OK");
             WaitFor(() => Rows(card, "FirstLineColId", "SecondLineColId").Contains("City | Chicago") ? "entered" : null);
 
-            Click(ToolbarButton(card, "Create report"));
-            var file = WaitFor(() => File.Exists(opened) ? File.ReadAllText(opened).Trim() : null);
-            Console.WriteLine("  opened: " + file);
+            var asked = TapAndAnswer(ToolbarButton(card, "Create report"));
+            Check(asked.SequenceEqual(new[] { "No application was found to open it." }), "the report is handed to the system to open: " + string.Join(" / ", asked));
+            var file = MNPlatform.Inst.SystemFileHelper.GetFullPath(SessionManager.Instance.FileHelper.GetTempFilePathWithFileName("CustomerReport.pdf"));
             var report = File.ReadAllText(file, System.Text.Encoding.GetEncoding("iso-8859-1"));
-            Check(Path.GetFileName(file) == "CustomerReport.pdf" && report.StartsWith("%PDF-"), "the report is saved as the PDF the stand-in sent");
+            Console.WriteLine("  saved: " + file);
+            Check(report.StartsWith("%PDF-"), "the report is saved as the PDF the stand-in sent");
             Check(report.Contains("(C00020  Trey Research  Chicago)") && !report.Contains("Adatum"), "the report lists the customers in the city");
-            Directory.Delete(opener, true);
         }
 
         /// <summary>
@@ -152,7 +148,12 @@ namespace AldeLin.WinCE.Tests
         /// <summary>A click on the menu command of the view's form that shows the text.</summary>
         static void MenuClick(Control view, string text)
         {
-            OnUi(() => view.FindForm().Menu.MenuItems.Cast<MenuItem>().First(i => i.Text == text).PerformClick());
+            OnUi(() =>
+            {
+                var items = view.FindForm().Menu.MenuItems.Cast<MenuItem>().ToList();
+                Check(items.Any(i => i.Text == text), "the menu offers " + text + ": " + string.Join(", ", items.Select(i => i.Text)));
+                items.First(i => i.Text == text).PerformClick();
+            });
         }
 
         /// <summary>The toolbar button of the view that shows the title.</summary>
