@@ -47,8 +47,16 @@ namespace AldeLin.WinCE.Tests
                 Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
+                Run("Filter on the Customers list narrows the rows to the typed city", FilterNarrowsTheCustomers);
+                Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
+                Run("a filter saved under a name is offered by the Filter button and applies again", SavedFilterIsOfferedAndApplied);
+                Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
+                Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
+                Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
                 Run("Add on Customers creates a customer in the stand-in and the list shows it", () => AddCreatesACustomer(erp));
                 Run("Delete on a card deletes the customer from the stand-in and the list", () => DeleteOnTheCardDeletesTheCustomer(erp));
+                Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
+                Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
                 Run("a page action runs the stand-in's function and shows its message", () => APageActionRunsTheFunction(erp));
                 Run("a report of the home menu is made by the stand-in, saved and handed to the system to open", () => AReportIsSavedAndOpened(erp));
             }
@@ -261,6 +269,7 @@ namespace AldeLin.WinCE.Tests
         /// </summary>
         static void TapRow(Control view, string column, string text)
         {
+            NoBox();
             OnUi(() =>
             {
                 Check(view != null, "the view with the row shows");
@@ -377,6 +386,9 @@ namespace AldeLin.WinCE.Tests
         private Process _Process;
         private string _Data;
         public int Port { get; private set; }
+        /// <summary>The lines the stand-in printed: one per call, with a read's filters and bookmark.</summary>
+        public readonly List<string> Log = new List<string>();
+        public string Data { get { return _Data; } }
 
         public static ErpStandIn Start()
         {
@@ -411,6 +423,8 @@ namespace AldeLin.WinCE.Tests
                 if (e.Data == null)
                     return;
                 Console.WriteLine("  erp: " + e.Data);
+                lock (erp.Log)
+                    erp.Log.Add(e.Data);
                 if (e.Data.Contains("listening"))
                     ready.Set();
             };

@@ -60,6 +60,8 @@ namespace Android.App
                 entry.Text = text;
             else if (item.Element is Editor editor)
                 editor.Text = text;
+            else if (item.Element is TimePicker picker)
+                picker.Time = TimeSpan.Parse(text);
             else if (item.Native is Android.Widget.EditText edit)
                 edit.Text = text;
         });
@@ -264,6 +266,17 @@ namespace Android.App
                     else
                         tap = () => { if (button.IsEnabled) button.SendClicked(); };
                     break;
+                case ImageButton image:
+                    // an image button is known by its automation id or its image's file name
+                    string name = image.AutomationId ?? System.IO.Path.GetFileNameWithoutExtension((image.Source as FileImageSource)?.File ?? "image");
+                    items.Add(new Item { Line = pad + "button: " + name, Keys = { name }, Element = image, Tap = () => { if (image.IsEnabled) ((IButtonController)image).SendClicked(); } });
+                    return;
+                case TimePicker picker:
+                    // the time picker opens the platform's time dialog: typing "hh:mm" sets it
+                    var timeItem = new Item { Line = pad + "time " + LastLabel(items) + ": [" + picker.Time.ToString(@"hh\:mm") + "]", Input = picker.IsEnabled, Element = picker };
+                    timeItem.Keys.AddRange(new[] { "time", LastLabel(items) });
+                    items.Add(timeItem);
+                    return;
                 case Switch sw:
                     items.Add(new Item { Line = pad + "switch " + LastLabel(items) + ": " + (sw.IsToggled ? "on" : "off"), Keys = { LastLabel(items) }, Element = sw, Tap = () => sw.IsToggled = !sw.IsToggled });
                     return;
@@ -307,6 +320,14 @@ namespace Android.App
                 int position = index++;
                 var tapped = cell;
                 row.Tap = () => list.NotifyRowTapped(position, tapped);
+                // a view of the row with its own tap (a button, a label over one) takes the tap on its text, or on
+                // "<row's first text>/<its text>" for one that every row shows (an edit icon)
+                foreach (var button in rowItems.Where(i => i.Tap != null))
+                {
+                    button.Line = null;
+                    button.Keys.AddRange(button.Keys.Select(k => texts.FirstOrDefault() + "/" + k).ToList());
+                    items.Add(button);
+                }
                 items.Add(row);
             }
         }
