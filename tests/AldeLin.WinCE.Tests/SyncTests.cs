@@ -49,6 +49,22 @@ namespace AldeLin.WinCE.Tests
             var done = Rows(View<SynchronizationForm>(), "FirstLineColId", "SecondLineColId", "ErrorColId");
             Console.WriteLine("  synchronised: " + string.Join(" / ", done));
             Check(done.Any(r => r.Contains("because it is blocked")), "the refused change shows the ERP's error");
+
+            // Reverting the changes and refreshing the offline data puts the local value of the refused change back.
+            ClickToolbar(View<SynchronizationForm>(), "BUTTON_ID_DISMISS_ALL");
+            Answer("revert all changes", true);
+            // The view offers to refresh the offline data: the local data is rebuilt from the ERP's and the changes
+            // left, so the refused value goes.
+            Answer("refresh the offline data", true);
+            // The download asks once more, as at a login.
+            Answer("refresh the offline data", true);
+            WaitFor(() => Application.OpenForms.OfType<AldeLin.Utils.BackgroundWorkHelper.ProgressForm>().Any(f => f.Visible) ? null : "downloaded", 60);
+            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(View<SynchronizationForm>()), "_CloseButton")));
+            var home = WaitFor(() => View<SynchronizationForm>() == null ? View<HomeForm>() : null);
+            TapRow(home, "TitleColId", "Items");
+            var items = Rows(WaitFor(() => View<ListForm>()), "FirstLineColId");
+            Console.WriteLine("  after revert: " + string.Join(" / ", items));
+            Check(items.Contains("1908-S London Swivel Chair, blue") && items.Contains("1896-S Athens Desk, oak"), "the refused change is reverted locally, the uploaded one kept");
         }
 
         /// <summary>The record of the ERP stand-in's table file whose No is the given one, or null.</summary>
@@ -65,17 +81,21 @@ namespace AldeLin.WinCE.Tests
             }
         }
 
-        /// <summary>Clicks the page toolbar's button of the given id.</summary>
+        /// <summary>
+        /// Clicks the page toolbar's button of the given id. The click is posted to the window's thread, as a
+        /// button that asks a question first holds that thread in its message box until it is answered.
+        /// </summary>
         static void ClickToolbar(Control page, string id)
         {
-            Click(OnUi(() =>
+            var button = OnUi(() =>
             {
                 var toolbar = Find<CustomToolbar>(page);
                 var grid = Find<Resco.UIElements.Controls.UIElementPanelControl>(toolbar);
-                var button = Descendants(grid.Children).OfType<UIButton>().FirstOrDefault(b => b.Tag is MNMenuItem && ((MNMenuItem)b.Tag).Id == id);
-                Check(button != null, "the toolbar offers " + id);
-                return button;
-            }));
+                var b = Descendants(grid.Children).OfType<UIButton>().FirstOrDefault(c => c.Tag is MNMenuItem && ((MNMenuItem)c.Tag).Id == id);
+                Check(b != null, "the toolbar offers " + id);
+                return b;
+            });
+            _MainForm.BeginInvoke(new Action(() => Click(button)));
         }
 
         static System.Collections.Generic.IEnumerable<UIElement> Descendants(System.Collections.IEnumerable children)

@@ -36,13 +36,15 @@ namespace AldeLin.Barcode
 		/// </summary>
         public static BarcodeReaderHandlerDeviceSpecific ReaderHandler
         {
-            // The handler is created on first access and reused afterwards. GetReaderType can
-            // return null, and that null is passed to the handler.
+            // The handler is created on first access and reused afterwards. When GetReaderType
+            // finds no device there is no handler (null), and the platform offers the "not
+            // available" one in its place.
             get
             {
                 if (!_Initialized)
                 {
-                    _ReaderHandler = new BarcodeReaderHandlerDeviceSpecific(GetReaderType());
+                    var readerType = GetReaderType();
+                    _ReaderHandler = readerType == null ? null : new BarcodeReaderHandlerDeviceSpecific(readerType);
 					_Initialized = true;
                 }
                 return _ReaderHandler;
@@ -58,7 +60,8 @@ namespace AldeLin.Barcode
         private static Type GetReaderType()
         {
             Type ret = null;
-        	string DeviceType = AppSettings.Settings["BarcodeSDKType"];
+        	// Settings is null without the program's config file.
+        	string DeviceType = AppSettings.Settings == null ? null : AppSettings.Settings["BarcodeSDKType"];
             if (!string.IsNullOrEmpty(DeviceType))
             {
             	switch (DeviceType)

@@ -376,8 +376,10 @@ namespace AldeLin.Utils
             // msgBox is declared before the call so the close callback can capture it. If the box
             // closes during ShowQuestionWithButtonsReal, the callback still sees null.
             object msgBox = null;
+            bool closed = false;
             msgBox = ShowQuestionWithButtonsReal(id, title, ReplaceNewLine(question), buttons, (index, isChecked) =>
             {
+                closed = true;
                 // This assumes the platform reports an index inside buttons.
                 Trace.LogInfo("[::] Message box closed with \"{0}\"", buttons[index].Text);
                 // The tracking entries are removed before the caller's action runs, so that action
@@ -393,8 +395,10 @@ namespace AldeLin.Utils
                     finishedAction(index, isChecked);
             }, owner, checkBoxText, isScrollable);
             // The box is registered only after ShowQuestionWithButtonsReal returns. A box that
-            // closes synchronously is removed first and then added, which leaves its id blocked.
-            AddMsgBoxToDictionary(msgBox, msgBoxId);
+            // closed synchronously (a modal box, as on WinCE) is not registered, so that its id is
+            // not left blocked for the next box of the same text.
+            if (!closed)
+                AddMsgBoxToDictionary(msgBox, msgBoxId);
         }
 
         protected virtual void AddMsgBoxToDictionary(object msgBox, string msgBoxId)
