@@ -79,6 +79,40 @@ namespace AldeLin.Android.Tests
             Assert.Contains("row: 1900-S Paris Guest Chair, black", Screen.Dump());
         }
 
+        /// <summary>
+        /// The scanner settings: the app settings of the home's main menu choose the camera as the scanner (the focus
+        /// behaviours, which a camera does not use, are hidden); the choice holds after the next login.
+        /// </summary>
+        [Fact]
+        public void TheScannerChosenInTheSettingsHoldsAfterTheNextLogin()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME scanner settings", _Server.Port);
+            OpenSettings();
+            Assert.Contains("switch " + Strings.SETTINGS_BARCODE_SCANNER_MODE_DEVICE_SPECIFIC + ": on", Screen.Dump());
+            Screen.Tap("Camera");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsCameraMode), Screen.Dump());
+
+            // the app closes and starts again: the login keeps the camera
+            LoginJobTests.CloseApp();
+            ActivityHost.Launch<MainActivity>();
+            Screen.WaitFor(() => false, 500);
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            // the offline data is there from the first login: it is not refreshed
+            Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales") && Barcode.BarcodeManager.IsCameraMode), Screen.Dump());
+            OpenSettings();
+            Assert.Contains("switch Camera: on", Screen.Dump());
+        }
+
+        private static void OpenSettings()
+        {
+            Screen.Tap("MainMenu");
+            Screen.Tap(Strings.MENU_APP_SETTINGS);
+            Assert.True(Screen.WaitForText("label: " + Strings.SETTINGS_BARCODE_SCANNER_MODE), Screen.Dump());
+        }
+
         /// <summary>The ERP stand-in's data folder, beside the device's storage in the fixture's folder.</summary>
         private static string DataFolder => Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("ALDELIN_ANDROID_ROOT")), "data");
     }

@@ -9,5 +9,9 @@ namespace AldeLin.Settings
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsView : ContentView
     {
+        public SettingsView()
+        {
+            InitializeComponent();
+        }
     }
 }
