@@ -79,19 +79,76 @@ namespace AldeLin.Android.Tests
             Assert.Contains("row: 1900-S Paris Guest Chair, black", Screen.Dump());
         }
 
+        /// <summary>A picture of the code as an EAN-13 bar code, in a PNG file.</summary>
+        internal static string BarcodeImage(string code)
+        {
+            var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.EAN_13, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 200, Margin = 20 } }.Write(code);
+            string file = Path.Combine(Path.GetTempPath(), "aldelin-barcode-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var bitmap = new SkiaSharp.SKBitmap(new SkiaSharp.SKImageInfo(pixels.Width, pixels.Height, SkiaSharp.SKColorType.Bgra8888)))
+            {
+                System.Runtime.InteropServices.Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+                using (var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
+                    File.WriteAllBytes(file, data.ToArray());
+            }
+            return file;
+        }
+
+        internal static void OpenSettings()
+        {
+            Screen.Tap("MainMenu");
+            Screen.Tap(Strings.MENU_APP_SETTINGS);
+            Assert.True(Screen.WaitForText("label: " + Strings.SETTINGS_BARCODE_SCANNER_MODE), Screen.Dump());
+        }
+
+        /// <summary>The ERP stand-in's data folder, beside the device's storage in the fixture's folder.</summary>
+        private static string DataFolder => Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("ALDELIN_ANDROID_ROOT")), "data");
+    }
+
+    /// <summary>
+    /// The scanner settings (their own device: the scanner chosen holds on the device).
+    /// </summary>
+    public class BarcodeSettingsJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public BarcodeSettingsJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
         /// <summary>
-        /// The scanner settings: the app settings of the home's main menu choose the camera as the scanner (the focus
-        /// behaviours, which a camera does not use, are hidden); the choice holds after the next login.
+        /// The scanner settings and the camera: the app settings of the home's main menu choose the camera as the
+        /// scanner (the focus behaviours, which a camera does not use, are hidden); the list's barcode button then takes
+        /// a picture, whose code finds the item; the choice holds after the next login.
         /// </summary>
         [Fact]
-        public void TheScannerChosenInTheSettingsHoldsAfterTheNextLogin()
+        public void TheCameraChosenInTheSettingsScansAndHoldsAfterTheNextLogin()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME scanner settings", _Server.Port);
-            OpenSettings();
+            Environment.SetEnvironmentVariable("ZXING_CAMERA_IMAGE", BarcodeJobTests.BarcodeImage("4006381333931"));
+            LoginJobTests.LogInToTheHomeMenu("ACME camera", _Server.Port);
+            BarcodeJobTests.OpenSettings();
             Assert.Contains("switch " + Strings.SETTINGS_BARCODE_SCANNER_MODE_DEVICE_SPECIFIC + ": on", Screen.Dump());
             Screen.Tap("Camera");
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsCameraMode), Screen.Dump());
+
+            Screen.Tap("Inventory");
+            Screen.Tap("Item Scan");
+            Assert.True(Screen.WaitForText("row: 1900-S Paris Guest Chair, black"), Screen.Dump());
+            // the barcode button on the list's toolbar (named after the field it scans into) opens the camera; its
+            // picture shows the reference of 1900-S; a camera's code may be for any barcode field: the user picks one
+            Screen.Tap("No.");
+            Assert.True(Screen.WaitForText("popup ModalMenuView"), Screen.Dump());
+            Assert.Contains("row: GTIN", Screen.Dump());
+            Screen.Tap("No.");
+            Assert.True(Screen.WaitForText("row: No. | 1900-S"), Screen.Dump());
+            Assert.Empty(Screen.Popups);
 
             // the app closes and starts again: the login keeps the camera
             LoginJobTests.CloseApp();
@@ -102,18 +159,8 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
             Screen.Tap(Strings.NO_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales") && Barcode.BarcodeManager.IsCameraMode), Screen.Dump());
-            OpenSettings();
+            BarcodeJobTests.OpenSettings();
             Assert.Contains("switch Camera: on", Screen.Dump());
         }
-
-        private static void OpenSettings()
-        {
-            Screen.Tap("MainMenu");
-            Screen.Tap(Strings.MENU_APP_SETTINGS);
-            Assert.True(Screen.WaitForText("label: " + Strings.SETTINGS_BARCODE_SCANNER_MODE), Screen.Dump());
-        }
-
-        /// <summary>The ERP stand-in's data folder, beside the device's storage in the fixture's folder.</summary>
-        private static string DataFolder => Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("ALDELIN_ANDROID_ROOT")), "data");
     }
 }

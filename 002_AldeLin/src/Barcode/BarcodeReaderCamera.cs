@@ -51,13 +51,14 @@ namespace AldeLin.Barcode
 
             bool barcodeScanned = false;
 
-            // The scan callback closes the dialog itself and only records the barcode; the close
-            // handler below decides whether to handle it.
+            // The scan callback records the barcode and closes the dialog itself; the close
+            // handler below decides whether to handle it (it can run within CloseDialog, so the
+            // barcode is recorded first).
             barcodeScanner.Init(barcode =>
             {
                 barcodeScanned = true;
-                dialog.CloseDialog();
                 BarcodeManager.CameraReaderInstance.OnScanFinished(barcode, true);
+                dialog.CloseDialog();
             });
 
             var modalDlgHandler = MNPlatform.Inst.ModalDialogHandler;
