@@ -45,14 +45,25 @@ namespace AldeLin.Android.Tests
             var start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ErpServer.dll"));
             start.ArgumentList.Add(Port.ToString());
-            start.ArgumentList.Add(Path.Combine(_Folder, "data"));
+            start.ArgumentList.Add(DataFolder);
             _Process = Process.Start(start);
-            // it listens once it has printed its first line; what it prints later is read and dropped
+            // it listens once it has printed its first line; then it prints one line per request it answers
             var listening = new ManualResetEventSlim();
-            _Process.OutputDataReceived += (sender, e) => listening.Set();
+            _Process.OutputDataReceived += (sender, e) =>
+            {
+                listening.Set();
+                if (e.Data != null)
+                    Requests.Enqueue(e.Data);
+            };
             _Process.BeginOutputReadLine();
             listening.Wait(TimeSpan.FromSeconds(30));
         }
+
+        /// <summary>The lines the stand-in printed: "time verb path method -> status" for each request.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> Requests { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        /// <summary>The stand-in's data folder, which it updates as the client writes.</summary>
+        public string DataFolder => Path.Combine(_Folder, "data");
 
         /// <summary>Stops the stand-in: the server goes away.</summary>
         public void Stop()

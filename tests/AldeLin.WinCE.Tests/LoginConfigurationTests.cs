@@ -63,17 +63,13 @@ namespace AldeLin.WinCE.Tests
             WaitFor(() => View<LoginConfigurationForm>() == null ? "cancelled" : null);
         }
 
-        /// <summary>
-        /// The close button of the card, of the list and of the home page: the last one asks whether to log out, and
-        /// the login form shows again.
-        /// </summary>
+        /// <summary>The main menu of the page shown → Log out, and the question's Log out: the login form shows again.</summary>
         static void LogOut()
         {
-            Click(Field<UIElement>(Find<AldeLin.Controls.HeaderControl>(View<AldeLin.Card.CardForm>()), "_CloseButton"));
-            Click(Field<UIElement>(Find<AldeLin.Controls.HeaderControl>(WaitFor(() => View<AldeLin.Card.CardForm>() == null ? View<AldeLin.List.ListForm>() : null)), "_CloseButton"));
-            var close = Field<UIElement>(Find<AldeLin.Controls.HeaderControl>(WaitFor(() => View<AldeLin.List.ListForm>() == null ? View<AldeLin.Home.HomeForm>() : null)), "_CloseButton");
-            // the question is a modal box: the click returns once it is answered
-            _MainForm.BeginInvoke(new Action(() => Click(close)));
+            var page = OnUi(() => Application.OpenForms.Cast<Form>().Where(f => f.Visible).Select(f => Find<PageUserControl>(f))
+                .LastOrDefault(p => p != null && p.Visible && !(p is LoginForm)));
+            Click(Field<UIElement>(Find<AldeLin.Controls.HeaderControl>(page), "_ImageMenuButton"));
+            PickMenuItem(Strings.LOG_OUT_TEXT);
             Answer(Strings.LOG_OUT_MESSAGE, Strings.LOG_OUT_TEXT);
             WaitFor(() => View<LoginForm>(), 60);
         }
@@ -93,10 +89,11 @@ namespace AldeLin.WinCE.Tests
         static void ChooseAction(string item)
         {
             Click(Field<UIElement>(_Config, "_btnCopy"));
-            ChooseMenuItem(item);
+            PickMenuItem(item);
         }
 
-        static void ChooseMenuItem(string title)
+        /// <summary>A tap on the entry of the open menu, which may ask a question in a modal box.</summary>
+        static void PickMenuItem(string title)
         {
             var menu = WaitFor(() => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(m => m.Visible));
             // the item may ask a question in a modal box: the tap returns once it is answered

@@ -43,10 +43,26 @@ namespace AldeLin.WinCE.Tests
             Run("SQL CE card manager stores and updates a card on SQLite", CardIsStoredAndUpdated);
             using (var erp = ErpStandIn.Start())
             {
-                StartProgram();
-                Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
+                Run("login with a wrong password shows the credentials error", () =>
+                {
+                    StartProgram();
+                    WrongPasswordShowsError(erp.Port);
+                });
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
+                Run("Filter on the Customers list narrows the rows to the typed city", FilterNarrowsTheCustomers);
+                Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
+                Run("a filter saved under a name is offered by the Filter button and applies again", SavedFilterIsOfferedAndApplied);
+                Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
+                Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
+                Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
+                Run("the card refuses a value over its maximum; +/- change a quantity", () => CardRefusesAValueOverItsMaximum(erp));
+                Run("Add on Customers creates a customer in the stand-in and the list shows it", () => AddCreatesACustomer(erp));
+                Run("Delete on a card deletes the customer from the stand-in and the list", () => DeleteOnTheCardDeletesTheCustomer(erp));
+                Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
+                Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
+                Run("a page action runs the stand-in's function and shows its message", () => APageActionRunsTheFunction(erp));
+                Run("a report of the home menu is made by the stand-in, saved and handed to the system to open", () => AReportIsSavedAndOpened(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
@@ -107,12 +123,24 @@ namespace AldeLin.WinCE.Tests
         }
 
         static Form _MainForm;
+        static Exception _ProgramError;
 
         /// <summary>Runs the program's Main on its own thread and waits for its window.</summary>
         static void StartProgram()
         {
             var main = typeof(AldeLin.WinCE.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            new Thread(() => main.Invoke(null, null)) { IsBackground = true }.Start();
+            // The program's failure (no display, say) fails the waits instead of ending the runner with the stand-in left running.
+            new Thread(() =>
+            {
+                try
+                {
+                    main.Invoke(null, null);
+                }
+                catch (Exception ex)
+                {
+                    _ProgramError = ex.InnerException ?? ex;
+                }
+            }) { IsBackground = true }.Start();
             WaitFor(() => Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null, f => _MainForm = f, false);
             WaitFor(() => View<LoginForm>());
         }
@@ -258,14 +286,18 @@ namespace AldeLin.WinCE.Tests
         /// </summary>
         static void TapRow(Control view, string column, string text)
         {
+            NoBox();
             OnUi(() =>
             {
+                Check(view != null, "the view with the row shows");
                 var list = Find<AdvancedList>(view);
                 int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r[column] == text);
                 Check(index >= 0, "a row shows " + text);
                 list.EnsureVisible(index);
                 var cells = list.DataRows[index].Template.CellTemplates;
-                var bounds = list.GetCellBounds(index, cells.IndexOf(cells.First(c => c.CellSource.ColumnName == column)));
+                // A card row's cells take their columns by place: its first cell shows the caption.
+                var cell = cells.FirstOrDefault(c => c.CellSource.ColumnName == column) ?? cells[0];
+                var bounds = list.GetCellBounds(index, cells.IndexOf(cell));
                 var point = new System.Drawing.Point(bounds.X + Math.Min(bounds.Width, list.ClientSize.Width) / 2, bounds.Y + bounds.Height / 2);
                 Check(bounds.Height > 0 && list.ClientRectangle.Contains(point), "the row of " + text + " is on the list: " + bounds);
                 var args = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
@@ -344,6 +376,8 @@ namespace AldeLin.WinCE.Tests
                     found(result);
                     return;
                 }
+                if (_ProgramError != null)
+                    throw new Exception("the program stopped", _ProgramError);
                 if (!boxAwaited && _MainForm != null)
                     NoBox();
                 Thread.Sleep(200);
@@ -371,6 +405,9 @@ namespace AldeLin.WinCE.Tests
         private Process _Process;
         private string _Data;
         public int Port { get; private set; }
+        /// <summary>The lines the stand-in printed: one per call, with a read's filters and bookmark.</summary>
+        public readonly List<string> Log = new List<string>();
+        public string Data { get { return _Data; } }
 
         public static ErpStandIn Start()
         {
@@ -386,7 +423,9 @@ namespace AldeLin.WinCE.Tests
             listener.Start();
             erp.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            string build = Path.Combine(Path.GetTempPath(), "aldelin-wince-erp-build");
+            // Built for this run alone: another run (another checkout, other sources) building into a shared folder
+            // at the same time would hand this run its stand-in or a half-written build.
+            string build = erp._Data + "-build";
             using (var builder = Process.Start(new ProcessStartInfo("dotnet", string.Format("build \"{0}\" --artifacts-path \"{1}\" -v q -nologo",
                 Path.Combine(root, "stubs", "ErpServer"), build)) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
@@ -403,6 +442,8 @@ namespace AldeLin.WinCE.Tests
                 if (e.Data == null)
                     return;
                 Console.WriteLine("  erp: " + e.Data);
+                lock (erp.Log)
+                    erp.Log.Add(e.Data);
                 if (e.Data.Contains("listening"))
                     ready.Set();
             };
@@ -410,6 +451,12 @@ namespace AldeLin.WinCE.Tests
             if (!ready.WaitOne(TimeSpan.FromMinutes(3)))
                 throw new TimeoutException("the ERP stand-in did not start");
             return erp;
+        }
+
+        /// <summary>The text of the table's file in the stand-in's data folder, as the stand-in last wrote it.</summary>
+        public string Table(string name)
+        {
+            return File.ReadAllText(Path.Combine(_Data, "tables", name + ".xml")).Replace("\r\n", "\n");
         }
 
         private static void CopyDirectory(string from, string to)
@@ -426,6 +473,7 @@ namespace AldeLin.WinCE.Tests
             if (!_Process.HasExited)
                 _Process.Kill();
             Directory.Delete(_Data, true);
+            Directory.Delete(_Data + "-build", true);
         }
     }
 }

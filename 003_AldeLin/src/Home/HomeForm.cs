@@ -140,8 +140,7 @@ namespace AldeLin.Home
             SuspendLayout();
 
             _Header.Dock = DockStyle.Top;
-            // its close button asks whether to log out (the first page's back key)
-            _Header.CloseClicked += OnCloseClicked;
+            _Header.IsButtonsVisible = false;
             _Header.Name = "_Header";
             _Header.Size = new Size(238, 36);
 

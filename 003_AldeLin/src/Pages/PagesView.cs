@@ -24,7 +24,6 @@ namespace AldeLin.Pages
         List<Object> _Owners = new List<Object>();
 		bool _IsDestroyInProgress;
 		Action<Action> _OnLoadedDel;
-		Func<int, bool> _BackDel;
 
         public PagesView(AppState appState, PageActionProcessingResult restoreProcessingRes, Action loggedOutAction)
         {					
@@ -43,7 +42,6 @@ namespace AldeLin.Pages
         {
             _DelSelChanged = delSelChanged;
             _OnLoadedDel = onLoadedDel;
-            _BackDel = backDel;
         }
 
         #region IPagesView Members
@@ -53,6 +51,9 @@ namespace AldeLin.Pages
             // The title and the connection state reach the page through its controller's title bar.
             PageUserControl page = (PageUserControl)controller.View;
 			page.PageImagePath = controller.GetPageImagePath();
+			// The page's header menu button lists its controller's main menu and hands the chosen id back.
+			page.SetMainMenuClicked(controller.GetMainMenuItems);
+			page.SetMainMenuItemClicked(controller.OnMainMenuItemClicked);
 
 			// Index of the newest controller, used as the dialog owner slot; one owner object is
 			// added for each new stacking level and then reused.
@@ -63,13 +64,8 @@ namespace AldeLin.Pages
             }
 
 
-			// Shown as a page: its dialog keeps the controller when closed, which the pages
-			// controller destroys itself when it closes the page.
+			// A page keeps its controller when its dialog closes: closing the page destroys it.
 			MNPlatform.Inst.ModalDialogHandler.ShowPage(_Owners[controllersIndex], controller);
-
-			// The page's close button is the back key of its page: it closes the page above the
-			// first one, and on the first one asks whether to log out.
-			page.SetCloseClicked(() => _BackDel(controllersIndex));
 
 			// Throws if SetSelectionChanged has not been called first.
 			_DelSelChanged(controllersIndex);
@@ -127,17 +123,14 @@ namespace AldeLin.Pages
         {
         }
 
-        /// <summary>
-        /// The page on top of the stack is the one shown.
-        /// </summary>
         public int SelectedIndex
         {
-            get { return ItemsCount - 1; }
+            get { return 0; }
         }
 
         public int ItemsCount
         {
-            get { return _PagesController == null ? 1 : _PagesController.Controllers.Count; }
+            get { return 1; }
         }
 
         public void SetOrientationChanged(Action<ViewModelController.MNOrientation> orientationChangedDel)
