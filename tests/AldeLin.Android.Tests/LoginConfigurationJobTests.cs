@@ -102,7 +102,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void WithoutTheServerTheLoginWorksOfflineAndTheConnectionComesBack()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME offline", _Server.Port);
+            LoginJobTests.LogInToTheHomeMenu("ACME server gone", _Server.Port);
             Screen.Press(Keycode.Back);
             Screen.Tap(Strings.LOG_OUT_TEXT);
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity), Screen.Dump());
