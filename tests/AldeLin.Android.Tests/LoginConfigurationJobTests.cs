@@ -127,6 +127,57 @@ namespace AldeLin.Android.Tests
             Assert.Equal(ConnDisplayedState.Nothing, ConnectionStateManager.Inst.DisplayedState);
         }
 
+        /// <summary>
+        /// Export and import: the device settings exported from a configuration's menu go to the share sheet, and the
+        /// file picked with the list's Import button reads back into the editor, which saves it as a new configuration.
+        /// </summary>
+        [Fact]
+        public void ExportedDeviceSettingsReadBackThroughImport()
+        {
+            // the device's share sheet and file picker: the shared file is the one picked
+            string shared = null;
+            ActivityHost.ExternalIntent = (activity, intent, code) =>
+            {
+                if (intent.Action == "android.intent.action.CHOOSER")
+                    shared = ((global::Android.Content.Intent)intent.Extras.Get(global::Android.Content.Intent.ExtraIntent)).Data.Path.Substring("/files".Length);
+                else if (intent.Action == global::Android.Content.Intent.ActionGetContent && shared != null)
+                    ActivityHost.DeliverResult(activity, code, Result.Ok, new global::Android.Content.Intent().SetData(global::Android.Net.Uri.FromFile(new Java.IO.File(shared))));
+                else
+                    return false;
+                return true;
+            };
+            try
+            {
+                AddAndEdit("ACME export");
+                Screen.Tap(Strings.SETTINGS_ACTIONS);
+                Screen.Tap(Strings.DEVICE_SETTINGS_EXPORT);
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitFor(() => shared != null), Screen.Dump());
+                Assert.EndsWith("DeviceSettings.xml", shared);
+                Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+
+                Screen.Tap(Strings.MENU_IMPORT);
+                // the editor opens on the imported configuration
+                Assert.True(Screen.WaitForText("entry " + Strings.LOGIN_CONFIG_TITLE + ": [ACME export]"), Screen.Dump());
+                Assert.Contains("entry " + Strings.LOGIN_SERVER + ": [127.0.0.1:" + _Server.Port + "]", Screen.Dump());
+                Screen.Type(Strings.LOGIN_CONFIG_TITLE, "ACME imported");
+                Screen.Type(Strings.LOGIN_USERNAME, "ADMIN");
+                Screen.Type(Strings.LOGIN_PASSWORD, "Admin#2026");
+                Screen.Tap(Strings.MENU_SAVE);
+                // saved, it takes the file's device settings the user keeps checked
+                Assert.True(Screen.WaitForText("title: " + Strings.DEVICE_SETTINGS_IMPORT), Screen.Dump());
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+
+                Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+                Assert.Contains("button: ACME imported", Screen.Dump());
+                Assert.Equal("127.0.0.1:" + _Server.Port, LoginConfigurationManager.Instance.Get("ACME imported").Server);
+            }
+            finally
+            {
+                ActivityHost.ExternalIntent = null;
+            }
+        }
+
         [Fact]
         public void AnEmptyNameIsRefused()
         {
