@@ -179,6 +179,17 @@ namespace AldeLin.Android.Tests
         }
 
         [Fact]
+        public void HelpOpensFromTheConfigurationEditor()
+        {
+            AddAndEdit("ACME help screen");
+            Screen.Tap(Strings.MENU_HELP);
+
+            Assert.True(Screen.WaitForText("title: " + Strings.MENU_HELP), Screen.Dump());
+            Assert.Contains("label: " + Strings.HELP_LOGIN_SERVER, Screen.Dump());
+            Assert.Contains("label: " + Strings.HELP_LOGIN_COMPANY, Screen.Dump());
+        }
+
+        [Fact]
         public void AnEmptyNameIsRefused()
         {
             LoginJobTests.AddConfiguration("  ", "127.0.0.1:" + _Server.Port, "Admin#2026");

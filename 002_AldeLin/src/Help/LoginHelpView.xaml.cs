@@ -9,6 +9,10 @@ namespace AldeLin.Help
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class LoginHelpView : ContentView
 	{
+		public LoginHelpView()
+		{
+			InitializeComponent();
+		}
 	}
 
 	public class LoginHelpViewModel : MNViewModelBase, ILoginHelp, IViewBase

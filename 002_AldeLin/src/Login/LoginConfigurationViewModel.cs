@@ -52,8 +52,8 @@ namespace AldeLin.Login
 
         public LoginConfigurationViewModel()
         {
-            // Passing false as canExecute keeps CanExecute false for the life of this command, so
-            // a bound help button stays disabled even after Init supplies a help handler.
+            // The false is MvvmLight's keepTargetAlive (the command holds its handler weakly); the
+            // help button is always enabled.
             HelpButtonCommand = new RelayCommand(OnHelpButtonCommand, false);
             ActionsButtonCommand = new RelayCommand<MNRect>(OnActionsButtonCommand);
         }
