@@ -24,9 +24,9 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
-        private void OpenCustomers(string configuration)
+        internal static void OpenCustomers(string configuration, int port)
         {
-            LoginJobTests.LogInToTheHomeMenu(configuration, _Server.Port);
+            LoginJobTests.LogInToTheHomeMenu(configuration, port);
             Screen.Tap("Customers");
             Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
         }
@@ -34,7 +34,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void AListShowsItsTitleToolbarAndMainMenu()
         {
-            OpenCustomers("ACME chrome");
+            OpenCustomers("ACME chrome", _Server.Port);
             Assert.Contains("label: Customers", Screen.Dump());
             Assert.Contains("button: " + Strings.LIST_REFRESH, Screen.Dump());
 

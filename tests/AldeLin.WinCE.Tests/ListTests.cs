@@ -24,10 +24,9 @@ namespace AldeLin.WinCE.Tests
             Console.WriteLine("  filtered rows: " + string.Join(" / ", rows));
             Check(rows.SequenceEqual(new[] { "C00020 Trey Research | Chicago" }), "the list shows the customer in Chicago");
 
-            // Clear switches every row of the dialog off: the list shows all customers again.
+            // The City row switched off again: the list shows all customers again.
             ClickToolbar(list, "FILTER");
-            MenuCommand(WaitFor(() => View<FilterForm>()), "Clear");
-            MenuCommand(View<FilterForm>(), "Apply");
+            SetFilter("City", null);
             Check(RowsWhen(list, r => r.Count == 5) != null, "the cleared filter shows the five customers");
         }
 
@@ -80,8 +79,7 @@ namespace AldeLin.WinCE.Tests
 
             ClickToolbar(list, "FILTER");
             ChooseMenuItem("Edit filter");
-            MenuCommand(WaitFor(() => View<FilterForm>()), "Clear");
-            MenuCommand(View<FilterForm>(), "Apply");
+            SetFilter("City", null);
             RowsWhen(list, r => r.Count == 5);
 
             ClickToolbar(list, "FILTER");
@@ -91,8 +89,7 @@ namespace AldeLin.WinCE.Tests
 
             ClickToolbar(list, "FILTER");
             ChooseMenuItem("Edit filter");
-            MenuCommand(WaitFor(() => View<FilterForm>()), "Clear");
-            MenuCommand(View<FilterForm>(), "Apply");
+            SetFilter("City", null);
             RowsWhen(list, r => r.Count == 5);
         }
 
@@ -124,15 +121,16 @@ namespace AldeLin.WinCE.Tests
             Check(reads.Count == 2 && !reads[0].Contains(" @") && reads[1].Contains(" @"), "a first chunk, then one read from the bookmark");
         }
 
-        /// <summary>In the open filter dialog, switches the field's filter on with the value and applies it.</summary>
+        /// <summary>In the open filter dialog, switches the field's filter on with the value (off for none) and applies it.</summary>
         static void SetFilter(string caption, string value)
         {
             var filter = WaitFor(() => View<FilterForm>());
             OnUi(() =>
             {
                 var item = Field<List<FilterItemControl>>(filter, "_Items").First(i => Field<UILabel>(i, "_Text").Text == caption);
-                Field<UICheckBox>(item, "_EnabledChk").Checked = true;
-                Field<UITextBox>(item, "_Value").Text = value;
+                Field<UICheckBox>(item, "_EnabledChk").Checked = value != null;
+                if (value != null)
+                    Field<UITextBox>(item, "_Value").Text = value;
             });
             MenuCommand(filter, "Apply");
         }

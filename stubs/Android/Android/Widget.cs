@@ -357,8 +357,9 @@ namespace Android.Widget
     {
         public Switch(Context context) : base(context) { }
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Drawable ThumbDrawable { get; set; }
-        public Drawable TrackDrawable { get; set; }
+        // a switch has the platform's thumb and track until the app sets its own
+        public Drawable ThumbDrawable { get; set; } = new global::Android.Graphics.Drawables.ColorDrawable(global::Android.Graphics.Color.White);
+        public Drawable TrackDrawable { get; set; } = new global::Android.Graphics.Drawables.ColorDrawable(global::Android.Graphics.Color.Gray);
         public string TextOn { get; set; }
         public string TextOff { get; set; }
     }

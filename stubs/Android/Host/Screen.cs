@@ -63,7 +63,11 @@ namespace Android.App
             else if (item.Element is TimePicker picker)
                 picker.Time = TimeSpan.Parse(text);
             else if (item.Native is Android.Widget.EditText edit)
+            {
+                // the user taps into the entry before typing
+                edit.PerformClick();
                 edit.Text = text;
+            }
         });
 
         /// <summary>Taps the button, menu item or list row that shows the text (the topmost popup first).</summary>
@@ -186,6 +190,8 @@ namespace Android.App
             if (view is Android.Widget.EditText edit)
             {
                 var item = new Item { Line = pad + "entry: [" + edit.Text + "]", Input = true, Native = edit };
+                // a native entry is typed into by the label before it, as a Forms entry is
+                item.Keys.Add(LastLabel(items));
                 items.Add(item);
             }
             else if (view is Android.Widget.TextView text)
@@ -337,7 +343,7 @@ namespace Android.App
 
         static string LastLabel(List<Item> items)
         {
-            var last = items.LastOrDefault(i => i.Line.TrimStart().StartsWith("label: "));
+            var last = items.LastOrDefault(i => i.Line != null && i.Line.TrimStart().StartsWith("label: "));
             return last?.Keys.FirstOrDefault() ?? "";
         }
     }

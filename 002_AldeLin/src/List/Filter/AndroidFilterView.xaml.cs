@@ -64,6 +64,9 @@ namespace AldeLin.List.Filter
                 InitAndroidView();
                 _ViewModel.OnDestroy += OnDestroy;
                 _ViewModel.ScrollNeeded += OnScrollNeeded;
+                // The view is up: its controller loads the fields (LoadDelayedFields raises Fields),
+                // as the other native views report their load.
+                _ViewModel.OnLoaded();
             }
             else if (_ViewModel != null)
             {

@@ -28,7 +28,6 @@ namespace AldeLin.List.Filter
         private List<string> _SelectedFieldNames;
         private bool _IsReportFilter;
         private Action<bool> _AppliedAction;
-        private Action<bool> _CloseAction;
         private Page _Page;
         private List<ListFilterCriteria> _ConfiguredFilters;
         private ChangeLogHierarchyItem _HierarchyItem;
@@ -77,7 +76,6 @@ namespace AldeLin.List.Filter
             _SelectedFieldNames = selectedFieldNames ?? new List<string>();
             _IsReportFilter = isReportFilter;
             _AppliedAction = appliedAction;
-            _CloseAction = closeAction;
             _Page = page;
             _ConfiguredFilters = configuredFilters;
             _HierarchyItem = hierarchyItem;
@@ -157,19 +155,20 @@ namespace AldeLin.List.Filter
         #region Buttons
 
         /// <summary>
-        /// Apply (refused while a row is in error), Clear, Save by name (list filters only) and
-        /// Cancel.
+        /// Apply (refused while a row is in error), Save by name (list filters) or else Clear, and
+        /// Cancel: a dialog's button bar holds three.
         /// </summary>
         public List<ModalDialogButton> GetButtons()
         {
             var buttons = new List<ModalDialogButton>
             {
-                new ModalDialogButtonRound(ModalDialogButtonType.Apply, rect => Apply(), rect => CheckBeforeApply()),
-                new ModalDialogButtonText(Strings.MENU_CLEAR, null, rect => { Clear(); return false; })
+                new ModalDialogButtonRound(ModalDialogButtonType.Apply, rect => Apply(), rect => CheckBeforeApply())
             };
             if (_Page != null && _AppliedAction != null && _ConfiguredFilters != null)
                 buttons.Add(new ModalDialogButtonText(Strings.MENU_SAVE, null, rect => { Save(); return false; }));
-            buttons.Add(new ModalDialogButtonRound(ModalDialogButtonType.Cancel, rect => ActionHelper.Call(_CloseAction, false)));
+            else
+                buttons.Add(new ModalDialogButtonText(Strings.MENU_CLEAR, null, rect => { Clear(); return false; }));
+            buttons.Add(new ModalDialogButtonRound(ModalDialogButtonType.Cancel));
             return buttons;
         }
 
@@ -183,10 +182,13 @@ namespace AldeLin.List.Filter
             return true;
         }
 
+        /// <summary>
+        /// The Apply button closes its dialog as every dialog button does (closing it again here
+        /// removed the Android popup twice).
+        /// </summary>
         private void Apply()
         {
             ActionHelper.Call(_AppliedAction, true);
-            ActionHelper.Call(_CloseAction, false);
         }
 
         private void Clear()
@@ -360,7 +362,6 @@ namespace AldeLin.List.Filter
         {
             base.Destroy();
             _AppliedAction = null;
-            _CloseAction = null;
         }
     }
 }
