@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Android.App;
+using AldeLin.Resources.Strings;
 using Xunit;
 
 namespace AldeLin.Android.Tests
@@ -24,6 +25,22 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
+        /// <summary>Filter, once no dialog is open and the toolbar takes a tap again (0.7 s after its last: a double tap is one).</summary>
+        private static void TapFilterAgain()
+        {
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            System.Threading.Thread.Sleep(800);
+            Screen.Tap("Filter");
+        }
+
+        /// <summary>Filter again, then the entry of the menu it shows (the saved filters, edit, the saved filters' list).</summary>
+        private static void ChooseFromFilterMenu(string entry)
+        {
+            TapFilterAgain();
+            Assert.True(Screen.WaitForText("popup ModalMenuView", 10000), Screen.Dump());
+            Screen.Tap(entry);
+        }
+
         /// <summary>The rows the list shows, in order.</summary>
         private static string[] Rows()
         {
@@ -42,10 +59,7 @@ namespace AldeLin.Android.Tests
             Assert.Equal("row: C00020 Trey Research | Chicago", Rows()[0]);
 
             // the City row emptied: no filter, all customers again
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
-            // the toolbar takes a second tap only 0.7 s after the first (a double tap is one)
-            System.Threading.Thread.Sleep(800);
-            Screen.Tap("Filter");
+            TapFilterAgain();
             Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
             Screen.Type("City", "");
             Screen.Tap("Apply");
@@ -65,6 +79,32 @@ namespace AldeLin.Android.Tests
             Assert.Equal(new[] { "C00020", "C00030", "C00050", "C00040", "C00010" }, Rows().Select(r => r.Substring(5, 6)));
             // the stand-in keeps the user's key for the page
             Assert.Contains("<KeySelection PageNo=\"22\" KeyNo=\"2\" Ascending=\"false\" />", File.ReadAllText(Path.Combine(_Server.DataFolder, "users.xml")));
+        }
+
+        [Fact]
+        public void ASavedFilterIsOfferedByFilterAndAppliesAgain()
+        {
+            PagesJobTests.OpenCustomers("ACME saved filter", _Server.Port);
+            Screen.Tap("Filter");
+            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
+            Screen.Type("City", "chi");
+            Screen.Tap("Save");
+            Assert.True(Screen.WaitForText("title: Save", 10000), Screen.Dump());
+            Screen.Type(Strings.FILTER_SAVING_DESCRIPTION, "Chicago");
+            Screen.Tap("OK");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
+            Screen.Tap("Apply");
+            Assert.True(Screen.WaitFor(() => Rows().Length == 1), Screen.Dump());
+
+            // the filter emptied again through the Filter button's menu, then the saved one chosen there
+            ChooseFromFilterMenu(Strings.MENU_FILTER_EDIT);
+            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
+            Screen.Type("City", "");
+            Screen.Tap("Apply");
+            Assert.True(Screen.WaitFor(() => Rows().Length == 5), Screen.Dump());
+            ChooseFromFilterMenu("Chicago");
+            Assert.True(Screen.WaitFor(() => Rows().Length == 1), Screen.Dump());
+            Assert.Equal("row: C00020 Trey Research | Chicago", Rows()[0]);
         }
     }
 }
