@@ -47,23 +47,26 @@ namespace AldeLin.Android.Tests
             return Screen.Dump().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("row: C000")).ToArray();
         }
 
+        /// <summary>In the open filter dialog: the city typed and applied, until the list shows as many rows.</summary>
+        private static void ApplyCity(string city, int rows)
+        {
+            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
+            Screen.Type("City", city);
+            Screen.Tap("Apply");
+            Assert.True(Screen.WaitFor(() => Rows().Length == rows), Screen.Dump());
+        }
+
         [Fact]
         public void FilterNarrowsTheRowsAndAnEmptyValueShowsAll()
         {
             PagesJobTests.OpenCustomers("ACME filter", _Server.Port);
             Screen.Tap("Filter");
-            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
-            Screen.Type("City", "chi");
-            Screen.Tap("Apply");
-            Assert.True(Screen.WaitFor(() => Rows().Length == 1), Screen.Dump());
+            ApplyCity("chi", 1);
             Assert.Equal("row: C00020 Trey Research | Chicago", Rows()[0]);
 
             // the City row emptied: no filter, all customers again
             TapFilterAgain();
-            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
-            Screen.Type("City", "");
-            Screen.Tap("Apply");
-            Assert.True(Screen.WaitFor(() => Rows().Length == 5), Screen.Dump());
+            ApplyCity("", 5);
         }
 
         [Fact]
@@ -98,10 +101,7 @@ namespace AldeLin.Android.Tests
 
             // the filter emptied again through the Filter button's menu, then the saved one chosen there
             ChooseFromFilterMenu(Strings.MENU_FILTER_EDIT);
-            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
-            Screen.Type("City", "");
-            Screen.Tap("Apply");
-            Assert.True(Screen.WaitFor(() => Rows().Length == 5), Screen.Dump());
+            ApplyCity("", 5);
             ChooseFromFilterMenu("Chicago");
             Assert.True(Screen.WaitFor(() => Rows().Length == 1), Screen.Dump());
             Assert.Equal("row: C00020 Trey Research | Chicago", Rows()[0]);
