@@ -93,6 +93,33 @@ namespace AldeLin.WinCE.Tests
             RowsWhen(list, r => r.Count == 5);
         }
 
+        // (i) The search type chosen for a row (any match) filters by it, and the dialog offers it again for that
+        // row once the filter is gone (the last used filter options).
+        static void TheLastUsedSearchTypeIsOfferedAgain(ErpStandIn erp)
+        {
+            var list = WaitFor(() => View<ListForm>());
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Edit filter");
+            var filter = WaitFor(() => View<FilterForm>());
+            Func<UIButton> searchType = () => Field<UIButton>(Field<List<FilterItemControl>>(filter, "_Items").First(i => Field<UILabel>(i, "_Text").Text == "City"), "_SearchTypeBtn");
+            Click(OnUi(searchType));
+            ChooseMenuItem("*a*");
+            SetFilter("City", "hic");
+            Check(RowsWhen(list, r => r.Count == 1).Single().StartsWith("C00020"), "any match finds Chicago");
+            lock (erp.Log)
+                Check(erp.Log.Any(l => l.Contains("CustomerList ReadMultiple City=@*hic*")), "the stand-in is asked for any match");
+
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Edit filter");
+            SetFilter("City", null);
+            RowsWhen(list, r => r.Count == 5);
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Edit filter");
+            filter = WaitFor(() => View<FilterForm>());
+            Check(OnUi(() => searchType().Text) == "*a*", "the row offers any match again");
+            MenuCommand(filter, "Cancel");
+        }
+
         /// <summary>A tap on the entry of the open menu.</summary>
         static void ChooseMenuItem(string text)
         {

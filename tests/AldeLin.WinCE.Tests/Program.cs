@@ -53,6 +53,7 @@ namespace AldeLin.WinCE.Tests
                 Run("Filter on the Customers list narrows the rows to the typed city", FilterNarrowsTheCustomers);
                 Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
                 Run("a filter saved under a name is offered by the Filter button and applies again", SavedFilterIsOfferedAndApplied);
+                Run("the search type last used for a filter row is offered again", () => TheLastUsedSearchTypeIsOfferedAgain(erp));
                 Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
                 Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
                 Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
