@@ -163,4 +163,44 @@ namespace AldeLin.Android.Tests
             Assert.Contains("switch Camera: on", Screen.Dump());
         }
     }
+
+    /// <summary>
+    /// The other readers, each chosen in the settings of a device of its own.
+    /// </summary>
+    public class BarcodeReaderJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public BarcodeReaderJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>A SocketMobile scanner (the lines of its file are its scans) chosen in the settings reads into the list.</summary>
+        [Fact]
+        public void ASocketMobileScanOnTheListOpensTheItem()
+        {
+            string scanner = Path.Combine(Path.GetTempPath(), "aldelin-socketmobile-" + Guid.NewGuid().ToString("N"));
+            File.WriteAllText(scanner, "");
+            Environment.SetEnvironmentVariable("SOCKETMOBILE_SCANNER_FILE", scanner);
+            LoginJobTests.LogInToTheHomeMenu("ACME SocketMobile", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap("SocketMobile");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Screen.Tap("Inventory");
+            Screen.Tap("Item Scan");
+            Assert.True(Screen.WaitForText("row: 1900-S Paris Guest Chair, black"), Screen.Dump());
+
+            File.AppendAllText(scanner, "5012345678900\n");
+            Assert.True(Screen.WaitForText("row: No. | 1906-S"), Screen.Dump());
+            Assert.Empty(Screen.Popups);
+        }
+    }
 }
