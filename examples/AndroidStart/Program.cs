@@ -1,7 +1,8 @@
 // The host's part of the Android start: the activity manager stand-in creates MainActivity, runs its lifecycle
 // (OnCreate, OnStart, OnResume) and the screen stand-in prints what it shows. Lines read from the input then act
 // on the screen as a user would: "tap <text>", "type <field>=<text>", "press <key>" (an Android Keycode name),
-// "scan <code>" (the device scanner's broadcast, as the app's default scanner settings receive it);
+// "scan <code>" (the device scanner's broadcast, as the app's default scanner settings receive it), "nfc" (the
+// NFC tag that NFC_TAG_FILE holds comes into the field);
 // the screen is printed again after each. The input's end closes the activity.
 using System;
 using Android.App;
@@ -32,6 +33,7 @@ namespace AndroidStart
                             Screen.Type(field[0], field[1]);
                             break;
                         case "press": Screen.Press(Enum.Parse<Keycode>(argument, true)); break;
+                        case "nfc": ActivityHost.NfcTagInField(); break;
                         case "scan": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_ACTION_DEFAULT).PutExtra(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_DATAID_DEFAULT, argument)); break;
                         default: continue;
                     }

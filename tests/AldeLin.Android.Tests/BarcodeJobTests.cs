@@ -202,5 +202,33 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: No. | 1906-S"), Screen.Dump());
             Assert.Empty(Screen.Popups);
         }
+    
+        /// <summary>NFC switched on in the settings: a tag with an NDEF text record, in the field, reads into the list.</summary>
+        [Fact]
+        public void AnNfcTagOnTheListOpensTheItem()
+        {
+            string tag = Path.Combine(Path.GetTempPath(), "aldelin-nfc-" + Guid.NewGuid().ToString("N"));
+            File.WriteAllBytes(tag, NdefText("5012345678900"));
+            Environment.SetEnvironmentVariable("NFC_TAG_FILE", tag);
+            LoginJobTests.LogInToTheHomeMenu("ACME NFC", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.SETTINGS_BARCODE_SCANNER_MODE_NFC);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsNFCEnabled), Screen.Dump());
+            Screen.Tap("Inventory");
+            Screen.Tap("Item Scan");
+            Assert.True(Screen.WaitForText("row: 1900-S Paris Guest Chair, black"), Screen.Dump());
+
+            ActivityHost.NfcTagInField();
+            Assert.True(Screen.WaitForText("row: No. | 1906-S"), Screen.Dump());
+            Assert.Empty(Screen.Popups);
+        }
+
+        /// <summary>An NDEF message of one short Text record (UTF-8, language "en").</summary>
+        private static byte[] NdefText(string text)
+        {
+            byte[] payload = new byte[] { 2, (byte)'e', (byte)'n' }.Concat(System.Text.Encoding.UTF8.GetBytes(text)).ToArray();
+            return new byte[] { 0xD1, 1, (byte)payload.Length, (byte)'T' }.Concat(payload).ToArray();
+        }
     }
 }

@@ -206,6 +206,14 @@ namespace Android.App
                 throw new ActivityNotFoundException("No Activity found to handle " + intent);
         }
 
+        /// <summary>An NFC tag comes into the field: the activity that asked for NFC's foreground dispatch gets its intent.</summary>
+        public static void NfcTagInField()
+        {
+            var activity = Android.Nfc.NfcAdapter.Instance.DispatchActivity;
+            if (activity != null)
+                Post(() => activity.NewIntent(new Intent(Android.Nfc.NfcAdapter.ActionTechDiscovered)));
+        }
+
         /// <summary>Hands an activity the result of the activity it started for a result.</summary>
         public static void DeliverResult(Activity activity, int requestCode, Result resultCode, Intent data) =>
             Post(() => activity.ActivityResult(requestCode, resultCode, data));

@@ -87,6 +87,14 @@ namespace AldeLin.And.Native.Pages
             return _PermissionManager.RequestContactPermissions(callback);
         }
 
+        /// <summary>An NFC tag's intent (the reader's foreground dispatch) goes to the NFC reader.</summary>
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            if (Barcode.BarcodeManager.IsNFCEnabled)
+                ((Barcode.BarcodeReaderNFC)Barcode.BarcodeManager.NFCReaderInstance).OnNewIntent(intent);
+        }
+
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
