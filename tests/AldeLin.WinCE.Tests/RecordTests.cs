@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -65,6 +66,8 @@ namespace AldeLin.WinCE.Tests
         // credit limit and answers with a message, which the card shows; refreshed, the card shows the new limit.
         static void APageActionRunsTheFunction(ErpStandIn erp)
         {
+            // The function raises the stand-in's credit limit by 1000, from what an earlier job left it at.
+            decimal raised = decimal.Parse((string)ErpRecord(erp, "Customer", "C00020").Element("Credit_Limit_LCY"), CultureInfo.InvariantCulture) + 1000;
             TapRow(View<ListForm>(), "FirstLineColId", "C00020 Trey Research");
             var card = WaitFor(() => View<CardForm>());
             var shown = new List<string>();
@@ -82,13 +85,13 @@ namespace AldeLin.WinCE.Tests
             watch.Start();
             var asked = TapAndAnswer(ToolbarButton(card, "Raise credit limit"));
             Check(asked.SequenceEqual(new[] { "Do you want to run Raise credit limit?" }), "the function is confirmed first: " + string.Join(" / ", asked));
-            WaitFor(() => shown.Contains("The credit limit of C00020 is now 3500.5.") ? "shown" : null);
+            WaitFor(() => shown.Contains(string.Format(CultureInfo.InvariantCulture, "The credit limit of C00020 is now {0}.", raised)) ? "shown" : null);
             watching = false;
             watch.Join();
             Console.WriteLine("  shown: " + string.Join(" / ", shown));
-            Check(erp.Table("Customer").Contains("<Credit_Limit_LCY>3500.5</Credit_Limit_LCY>"), "the stand-in raised the limit");
+            Check(erp.Table("Customer").Contains(string.Format(CultureInfo.InvariantCulture, "<Credit_Limit_LCY>{0}</Credit_Limit_LCY>", raised)), "the stand-in raised the limit");
             Click(ToolbarButton(card, "Refresh"));
-            WaitFor(() => Rows(card, "FirstLineColId", "SecondLineColId").Contains("Credit Limit (LCY) | 3,500.50") ? "refreshed" : null);
+            WaitFor(() => Rows(card, "FirstLineColId", "SecondLineColId").Contains("Credit Limit (LCY) | " + raised.ToString("N2", CultureInfo.GetCultureInfo("en-US"))) ? "refreshed" : null);
         }
 
         // The Customer reports of the home menu: the report's request card takes a city; Create report has the stand-in make
