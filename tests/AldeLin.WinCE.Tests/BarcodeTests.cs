@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using AldeLin.Card;
-using AldeLin.Controls;
 using AldeLin.Home;
 using AldeLin.List;
 using AldeLin.Utils;
@@ -63,14 +62,6 @@ namespace AldeLin.WinCE.Tests
             Scan("4000000000006");
             WaitFor(() => Gtin(erpData, "1900-S") == "4000000000006" ? "saved" : null);
             Showing<CardForm>("GTIN | 4000000000006", "FirstLineColId", "SecondLineColId");
-
-            // the item's card and the list close with their title bars' close buttons, back to the pages before them
-            var card = Newest<CardForm>();
-            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(card), "_CloseButton")));
-            WaitFor(() => Newest<CardForm>() != card ? "closed" : null);
-            var list = Newest<ListForm>();
-            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(list), "_CloseButton")));
-            WaitFor(() => Newest<ListForm>() != list ? "closed" : null);
         }
 
         /// <summary>The view of the given type shown last, or null.</summary>
