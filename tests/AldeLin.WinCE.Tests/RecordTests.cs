@@ -65,7 +65,7 @@ namespace AldeLin.WinCE.Tests
         // credit limit and answers with a message, which the card shows; refreshed, the card shows the new limit.
         static void APageActionRunsTheFunction(ErpStandIn erp)
         {
-            TapRow(View<ListForm>(), "FirstLineColId", "C00020 Trey Research");
+            TapRow(View<ListForm>(), "FirstLineColId", "C00050 Relecloud");
             var card = WaitFor(() => View<CardForm>());
             var shown = new List<string>();
             var watching = true;
@@ -82,13 +82,13 @@ namespace AldeLin.WinCE.Tests
             watch.Start();
             var asked = TapAndAnswer(ToolbarButton(card, "Raise credit limit"));
             Check(asked.SequenceEqual(new[] { "Do you want to run Raise credit limit?" }), "the function is confirmed first: " + string.Join(" / ", asked));
-            WaitFor(() => shown.Contains("The credit limit of C00020 is now 3500.5.") ? "shown" : null);
+            WaitFor(() => shown.Contains("The credit limit of C00050 is now 13000.") ? "shown" : null);
             watching = false;
             watch.Join();
             Console.WriteLine("  shown: " + string.Join(" / ", shown));
-            Check(erp.Table("Customer").Contains("<Credit_Limit_LCY>3500.5</Credit_Limit_LCY>"), "the stand-in raised the limit");
+            Check(erp.Table("Customer").Contains("<Credit_Limit_LCY>13000</Credit_Limit_LCY>"), "the stand-in raised the limit");
             Click(ToolbarButton(card, "Refresh"));
-            WaitFor(() => Rows(card, "FirstLineColId", "SecondLineColId").Contains("Credit Limit (LCY) | 3,500.50") ? "refreshed" : null);
+            WaitFor(() => Rows(card, "FirstLineColId", "SecondLineColId").Contains("Credit Limit (LCY) | 13,000.00") ? "refreshed" : null);
         }
 
         // The Customer reports of the home menu: the report's request card takes a city; Create report has the stand-in make
