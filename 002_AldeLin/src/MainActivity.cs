@@ -45,7 +45,7 @@ namespace AldeLin
                 loginConfig => new ADAuthenticator(loginConfig.O365TenantID, loginConfig.O365AppID, loginConfig.O365RedirectUri, loginConfig.O365AppIDUri),
                 action => Xamarin.Forms.Device.BeginInvokeOnMainThread(action),
                 Navigate,
-                null,
+                new ExtraActionHelper(),
                 new ModalDialogHandler(),
                 new ModalMenuHandler(),
                 new ViewFactory(),

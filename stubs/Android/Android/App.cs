@@ -142,7 +142,8 @@ namespace Android.App
     /// The host runner (stand-in for the Android system's activity manager): creates activities, drives their lifecycle,
     /// runs posted work on its UI thread (the thread that calls RunLoop or Launch), grants or denies permissions as the
     /// setting ALDELIN_DENIED_PERMISSIONS (comma-separated names) says, and answers an intent for another application's
-    /// activity with ActivityNotFoundException, as a device without that application does.
+    /// activity with ActivityNotFoundException, as a device without that application does (a file to view goes to the
+    /// device's viewer, which records it in Viewed).
     /// </summary>
     public static class ActivityHost
     {
@@ -154,6 +155,8 @@ namespace Android.App
         /// <summary>Raised when an activity asks for an intent that no activity here serves (camera, picker, dialer ...): the
         /// handler may answer with a result by calling DeliverResult; if there is no handler, ActivityNotFoundException.</summary>
         public static Func<Activity, Intent, int, bool> ExternalIntent;
+        /// <summary>The files the device's viewer opened (ACTION_VIEW intents for file:// data), in turn.</summary>
+        public static readonly List<Intent> Viewed = new List<Intent>();
 
         public static Activity Current { get { lock (stack) return stack.LastOrDefault(); } }
         public static bool IsUiThread => uiThreadId == -1 || Thread.CurrentThread.ManagedThreadId == uiThreadId;
@@ -200,6 +203,13 @@ namespace Android.App
                 var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
                 activity.Intent = intent;
                 Post(() => Show(activity));
+                return;
+            }
+            // The device's viewer opens a file handed to it (a PDF, a page, a picture): Viewed records it.
+            if (intent.Action == Intent.ActionView && intent.Data != null && intent.Data.ToString().StartsWith("file://"))
+            {
+                lock (Viewed)
+                    Viewed.Add(intent);
                 return;
             }
             if (ExternalIntent == null || !ExternalIntent(context as Activity, intent, requestCode))
