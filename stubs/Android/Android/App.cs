@@ -210,6 +210,7 @@ namespace Android.App
             {
                 lock (Viewed)
                     Viewed.Add(intent);
+                Console.WriteLine("viewer opened: " + intent.Data + " (" + intent.Type + ")");
                 return;
             }
             if (ExternalIntent == null || !ExternalIntent(context as Activity, intent, requestCode))

@@ -34,7 +34,7 @@ namespace Android.Widget
 
         public void SetText(string text) => Text = text;
         public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) { }
-        public void Show() { lock (Shown) Shown.Add(Text); }
+        public void Show() { lock (Shown) Shown.Add(Text); Console.WriteLine("toast: " + Text); }
         public void Cancel() { }
     }
 
