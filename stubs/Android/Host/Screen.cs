@@ -180,6 +180,12 @@ namespace Android.App
                     var item = new Item { Line = pad + "row: " + string.Join(" | ", texts), Native = row, Tap = () => list.PerformItemClick(row, position, position) };
                     item.Keys.AddRange(texts);
                     items.Add(item);
+                    // a button in the row that shows only an image is shown and tapped by the row's first text and its id's name
+                    foreach (var button in ImageButtons(row))
+                    {
+                        string key = texts.FirstOrDefault() + " " + Android.Content.Res.ResourceTable.NameOf(button.Id)?.Split('/').Last();
+                        items.Add(new Item { Line = pad + "  button: " + key, Keys = { key }, Native = button, Tap = () => button.PerformClick() });
+                    }
                 }
                 return;
             }
@@ -203,6 +209,18 @@ namespace Android.App
             if (view is ViewGroup group)
                 for (int i = 0; i < group.ChildCount; i++)
                     WalkNative(group.GetChildAt(i), depth + 1, items);
+        }
+
+        static IEnumerable<AView> ImageButtons(AView view)
+        {
+            if (view == null || view.Visibility != ViewStates.Visible)
+                yield break;
+            if (view.HasOnClickListeners && !TextViews(view).Any())
+                yield return view;
+            else if (view is ViewGroup g)
+                for (int i = 0; i < g.ChildCount; i++)
+                    foreach (var b in ImageButtons(g.GetChildAt(i)))
+                        yield return b;
         }
 
         static IEnumerable<string> NativeTexts(AView view) => TextViews(view).Select(t => t.Text);
@@ -250,6 +268,11 @@ namespace Android.App
                     if (!string.IsNullOrEmpty(text))
                         items.Add(new Item { Line = pad + (tap != null ? "button: " : "label: ") + text, Keys = { text }, Element = label, Tap = tap });
                     return;
+                case Image image:
+                    // an icon that tells a state (the title bar's offline sign) is shown by its automation id
+                    if (!string.IsNullOrEmpty(image.AutomationId))
+                        items.Add(new Item { Line = pad + "image: " + image.AutomationId, Keys = { image.AutomationId }, Element = image });
+                    return;
                 case Entry entry:
                     var entryItem = new Item { Line = pad + "entry " + (entry.Placeholder ?? LastLabel(items)) + ": [" + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text) + "]" + (entry.IsEnabled ? "" : " (disabled)"), Input = entry.IsEnabled, Element = entry };
                     entryItem.Keys.AddRange(new[] { entry.Placeholder, LastLabel(items), entry.AutomationId }.Where(k => k != null));
@@ -295,7 +318,7 @@ namespace Android.App
             foreach (var child in children.ToList())
                 WalkForms(child, depth + 1, items, childTap);
             // a button that shows only an icon (no text under it) is shown and tapped by its automation id
-            if (overlay != null && !string.IsNullOrEmpty(overlay.AutomationId) && items.Count == before)
+            if (overlay != null && !string.IsNullOrEmpty(overlay.AutomationId) && !items.Skip(before).Any(i => i.Tap != null))
                 items.Add(new Item { Line = pad + "button: " + overlay.AutomationId, Keys = { overlay.AutomationId }, Element = overlay, Tap = childTap });
         }
 
