@@ -65,7 +65,9 @@ namespace AldeLin.WinCE.Tests
         // credit limit and answers with a message, which the card shows; refreshed, the card shows the new limit.
         static void APageActionRunsTheFunction(ErpStandIn erp)
         {
-            TapRow(View<ListForm>(), "FirstLineColId", "C00050 Relecloud");
+            TapRow(View<HomeForm>(), "TitleColId", "Customers");
+            var customers = WaitFor(() => View<ListForm>() != null && Find<AdvancedList>(View<ListForm>()).DataRows.Cast<Row>().Any(r => (string)r["FirstLineColId"] == "C00050 Relecloud") ? View<ListForm>() : null);
+            TapRow(customers, "FirstLineColId", "C00050 Relecloud");
             var card = WaitFor(() => View<CardForm>());
             var shown = new List<string>();
             var watching = true;
@@ -96,8 +98,6 @@ namespace AldeLin.WinCE.Tests
         // program for PDF files that Mono's shell start runs: the code's own message says so.)
         static void AReportIsSavedAndOpened(ErpStandIn erp)
         {
-            Click(Field<UIElement>(Field<HeaderControl>(View<CardForm>(), "_Header"), "_CloseButton"));
-            WaitFor(() => View<CardForm>() == null ? "closed" : null);
             TapRow(View<HomeForm>(), "TitleColId", "Customer reports");
             var reports = WaitFor(() => View<ListForm>() != null && Find<AdvancedList>(View<ListForm>()).DataRows.Cast<Row>().Any(r => (string)r["FirstLineColId"] == "Customers by city") ? View<ListForm>() : null);
             TapRow(reports, "FirstLineColId", "Customers by city");
