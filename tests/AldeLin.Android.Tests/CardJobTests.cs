@@ -97,6 +97,12 @@ namespace AldeLin.Android.Tests
             OpenEditor("Blocked");
             Screen.Tap("Invoice");
             Save("C00040", "Blocked", "Invoice", "Blocked | Invoice");
+
+            // the card read again from the stand-in shows what was saved
+            Screen.Tap(Strings.MENU_REFRESH);
+            Assert.True(Screen.WaitForText("row: Contact | Mary Hall"), Screen.Dump());
+            Assert.Contains("row: Next Visit Date | 01/28/2027", Screen.Dump());
+            Assert.Contains("row: Blocked | Invoice", Screen.Dump());
         }
     
         /// <summary>
@@ -114,6 +120,52 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => ServerValue("C00040", "Salesperson_Code") == "JR"), Screen.Dump());
             Assert.True(Screen.WaitForText("row: Salesperson Code | John Roberts"), Screen.Dump());
+        }
+    
+        /// <summary>
+        /// A value over the field's maximum shows the limit's message and is not saved; the +/- buttons of a
+        /// quantity change it by its increment.
+        /// </summary>
+        [Fact]
+        public void AValueOverTheMaximumIsRefusedAndPlusMinusChangeAQuantity()
+        {
+            OpenCard("ACME limits", "C00010 Adatum Corporation");
+
+            OpenEditor("Visits per Month");
+            Screen.Type("Visits per Month", "40");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.INC_DEC_LIMIT_REACHED + " (31)"), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            // the editor stays open with the refused value; Cancel leaves the field as it was
+            Assert.True(Screen.WaitForText("entry Visits per Month: [40]"), Screen.Dump());
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Contains("row: Visits per Month | 2", Screen.Dump());
+            Assert.Equal("2", ServerValue("C00010", "Visits_per_Month"));
+
+            Screen.Tap("Visits per Month increaseButtonLayout");
+            Assert.True(Screen.WaitFor(() => ServerValue("C00010", "Visits_per_Month") == "3"), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
+            Screen.Tap("Visits per Month decreaseButtonLayout");
+            Assert.True(Screen.WaitFor(() => ServerValue("C00010", "Visits_per_Month") == "2"), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: Visits per Month | 2"), Screen.Dump());
+        }
+    
+        /// <summary>
+        /// A flow field's drill-down button opens its related list, filtered by the card: the customers of the
+        /// card's salesperson.
+        /// </summary>
+        [Fact]
+        public void AFlowFieldDrillsDownToItsList()
+        {
+            OpenCard("ACME drill-down", "C00050 Relecloud");
+            Assert.Contains("row: Customers of Salesperson | 2", Screen.Dump());
+
+            Screen.Tap("Customers of Salesperson extraActionButtonLayout");
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Contact |")), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: C00020 Trey Research | Chicago"), Screen.Dump());
+            Assert.Contains("row: C00050 Relecloud | Seattle", Screen.Dump());
+            Assert.DoesNotContain("C00010", Screen.Dump());
         }
     }
 }

@@ -43,8 +43,11 @@ namespace AldeLin.WinCE.Tests
             Run("SQL CE card manager stores and updates a card on SQLite", CardIsStoredAndUpdated);
             using (var erp = ErpStandIn.Start())
             {
-                StartProgram();
-                Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
+                Run("login with a wrong password shows the credentials error", () =>
+                {
+                    StartProgram();
+                    WrongPasswordShowsError(erp.Port);
+                });
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
                 Run("Filter on the Customers list narrows the rows to the typed city", FilterNarrowsTheCustomers);
@@ -53,10 +56,13 @@ namespace AldeLin.WinCE.Tests
                 Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
                 Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
                 Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
+                Run("the card refuses a value over its maximum; +/- change a quantity", () => CardRefusesAValueOverItsMaximum(erp));
                 Run("Add on Customers creates a customer in the stand-in and the list shows it", () => AddCreatesACustomer(erp));
                 Run("Delete on a card deletes the customer from the stand-in and the list", () => DeleteOnTheCardDeletesTheCustomer(erp));
                 Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
+                Run("a page action runs the stand-in's function and shows its message", () => APageActionRunsTheFunction(erp));
+                Run("a report of the home menu is made by the stand-in, saved and handed to the system to open", () => AReportIsSavedAndOpened(erp));
                 Run("the main menu opens About; a list's menu opens About this page, Help and its favourite", MenusOpenAboutHelpAndFavourites);
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
             }
@@ -118,12 +124,24 @@ namespace AldeLin.WinCE.Tests
         }
 
         static Form _MainForm;
+        static Exception _ProgramError;
 
         /// <summary>Runs the program's Main on its own thread and waits for its window.</summary>
         static void StartProgram()
         {
             var main = typeof(AldeLin.WinCE.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            new Thread(() => main.Invoke(null, null)) { IsBackground = true }.Start();
+            // The program's failure (no display, say) fails the waits instead of ending the runner with the stand-in left running.
+            new Thread(() =>
+            {
+                try
+                {
+                    main.Invoke(null, null);
+                }
+                catch (Exception ex)
+                {
+                    _ProgramError = ex.InnerException ?? ex;
+                }
+            }) { IsBackground = true }.Start();
             WaitFor(() => Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null, f => _MainForm = f, false);
             WaitFor(() => View<LoginForm>());
         }
@@ -359,6 +377,8 @@ namespace AldeLin.WinCE.Tests
                     found(result);
                     return;
                 }
+                if (_ProgramError != null)
+                    throw new Exception("the program stopped", _ProgramError);
                 if (!boxAwaited && _MainForm != null)
                     NoBox();
                 Thread.Sleep(200);
@@ -404,8 +424,8 @@ namespace AldeLin.WinCE.Tests
             listener.Start();
             erp.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            // Built for this run alone: a build shared with another run (another checkout) would overwrite the
-            // stand-in under a server that still runs from it.
+            // Built for this run alone: another run (another checkout, other sources) building into a shared folder
+            // at the same time would hand this run its stand-in or a half-written build.
             string build = erp._Data + "-build";
             using (var builder = Process.Start(new ProcessStartInfo("dotnet", string.Format("build \"{0}\" --artifacts-path \"{1}\" -v q -nologo",
                 Path.Combine(root, "stubs", "ErpServer"), build)) { UseShellExecute = false, RedirectStandardOutput = true }))
