@@ -67,6 +67,7 @@ namespace AldeLin.WinCE.Tests
                 Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
                 Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
+                Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
