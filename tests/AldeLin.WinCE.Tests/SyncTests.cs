@@ -65,6 +65,12 @@ namespace AldeLin.WinCE.Tests
             var items = Rows(WaitFor(() => View<ListForm>()), "FirstLineColId");
             Console.WriteLine("  after revert: " + string.Join(" / ", items));
             Check(items.Contains("1908-S London Swivel Chair, blue") && items.Contains("1896-S Athens Desk, oak"), "the refused change is reverted locally, the uploaded one kept");
+
+            // A new item created offline.
+            ClickToolbar(View<ListForm>(), "ADD", false);
+            var card = WaitFor(() => View<CardForm>());
+            Console.WriteLine("  new card: " + string.Join(" / ", Rows(card, "FirstLineColId", "SecondLineColId")));
+            Console.WriteLine("  new card toolbar: " + OnUi(() => string.Join(", ", Descendants(Find<Resco.UIElements.Controls.UIElementPanelControl>(Find<CustomToolbar>(card)).Children).OfType<UIButton>().Select(b => b.Tag is MNMenuItem ? ((MNMenuItem)b.Tag).Id : "?"))));
         }
 
         /// <summary>The record of the ERP stand-in's table file whose No is the given one, or null.</summary>
@@ -85,7 +91,7 @@ namespace AldeLin.WinCE.Tests
         /// Clicks the page toolbar's button of the given id. The click is posted to the window's thread, as a
         /// button that asks a question first holds that thread in its message box until it is answered.
         /// </summary>
-        static void ClickToolbar(Control page, string id)
+        static void ClickToolbar(Control page, string id, bool post = true)
         {
             var button = OnUi(() =>
             {
@@ -95,7 +101,10 @@ namespace AldeLin.WinCE.Tests
                 Check(b != null, "the toolbar offers " + id);
                 return b;
             });
-            _MainForm.BeginInvoke(new Action(() => Click(button)));
+            if (post)
+                _MainForm.BeginInvoke(new Action(() => Click(button)));
+            else
+                Click(button);
         }
 
         static System.Collections.Generic.IEnumerable<UIElement> Descendants(System.Collections.IEnumerable children)
