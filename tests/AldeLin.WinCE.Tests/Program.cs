@@ -43,11 +43,26 @@ namespace AldeLin.WinCE.Tests
             Run("SQL CE card manager stores and updates a card on SQLite", CardIsStoredAndUpdated);
             using (var erp = ErpStandIn.Start())
             {
-                StartProgram();
-                Run("login with a wrong password shows the credentials error", () => WrongPasswordShowsError(erp.Port));
+                Run("login with a wrong password shows the credentials error", () =>
+                {
+                    StartProgram();
+                    WrongPasswordShowsError(erp.Port);
+                });
                 Run("login downloads the configuration and shows the home pages", LoginShowsHomePages);
                 Run("Customers shows the customers and a row opens its card", CustomersListShowsTheRowsAndARowOpensItsCard);
+                Run("Filter on the Customers list narrows the rows to the typed city", FilterNarrowsTheCustomers);
+                Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
+                Run("a filter saved under a name is offered by the Filter button and applies again", SavedFilterIsOfferedAndApplied);
+                Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
+                Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
+                Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
+                Run("the card refuses a value over its maximum; +/- change a quantity", () => CardRefusesAValueOverItsMaximum(erp));
+                Run("Add on Customers creates a customer in the stand-in and the list shows it", () => AddCreatesACustomer(erp));
+                Run("Delete on a card deletes the customer from the stand-in and the list", () => DeleteOnTheCardDeletesTheCustomer(erp));
                 Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
+                Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
+                Run("a page action runs the stand-in's function and shows its message", () => APageActionRunsTheFunction(erp));
+                Run("a report of the home menu is made by the stand-in, saved and handed to the system to open", () => AReportIsSavedAndOpened(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -60,6 +75,9 @@ namespace AldeLin.WinCE.Tests
             try
             {
                 test();
+                // A box that the test's last step brought up fails it too.
+                Thread.Sleep(500);
+                NoBox();
                 _Passed++;
                 Console.WriteLine("PASS " + name);
             }
@@ -104,12 +122,24 @@ namespace AldeLin.WinCE.Tests
         }
 
         static Form _MainForm;
+        static Exception _ProgramError;
 
         /// <summary>Runs the program's Main on its own thread and waits for its window.</summary>
         static void StartProgram()
         {
             var main = typeof(AldeLin.WinCE.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            new Thread(() => main.Invoke(null, null)) { IsBackground = true }.Start();
+            // The program's failure (no display, say) fails the waits instead of ending the runner with the stand-in left running.
+            new Thread(() =>
+            {
+                try
+                {
+                    main.Invoke(null, null);
+                }
+                catch (Exception ex)
+                {
+                    _ProgramError = ex.InnerException ?? ex;
+                }
+            }) { IsBackground = true }.Start();
             WaitFor(() => Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null, f => _MainForm = f, false);
             WaitFor(() => View<LoginForm>());
         }
@@ -137,10 +167,10 @@ namespace AldeLin.WinCE.Tests
                 Type(_Config, "_txtCompany", "ACME");
             });
             Save();
-            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
-            string message = OnUi(() => Field<UILabel>(box, "_MessageLabel").Text);
+            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), boxAwaited: true);
+            string message = BoxText(box);
             Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(box).Children.OfType<UIButton>().Last()));
-            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Any() ? null : "answered");
+            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Any() ? null : "answered", boxAwaited: true);
 
             Check(message.IndexOf("password is not correct", StringComparison.OrdinalIgnoreCase) >= 0, "the error names the credentials: " + message);
             Check(View<LoginConfigurationForm>() != null, "the configuration is not saved");
@@ -157,7 +187,8 @@ namespace AldeLin.WinCE.Tests
             Check(OnUi(() => login.LoginConfiguration.ConfigurationName) == "ERP stand-in", "the new configuration is chosen on the login form");
 
             Click(Field<UIElement>(login, "_btnLogin"));
-            // The user answers yes to what the login asks (the offline data download) until the home pages show.
+            // The user answers yes to the offline data download and OK to the licence warning (the grace period)
+            // until the home pages show; any other box fails the login.
             HomeForm home = null;
             var watch = Stopwatch.StartNew();
             while ((home = View<HomeForm>()) == null && watch.Elapsed.TotalSeconds < 120)
@@ -165,10 +196,13 @@ namespace AldeLin.WinCE.Tests
                 var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
                 if (question != null)
                 {
-                    Console.WriteLine("  asked: " + OnUi(() => Field<UILabel>(question, "_MessageLabel").Text).Replace("\n", " "));
+                    string text = BoxText(question);
+                    Console.WriteLine("  asked: " + text);
+                    Check(text.StartsWith("The offline data has to be downloaded") || text.StartsWith("The licence check failed"), "only the expected questions are asked: " + text);
                     Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().First()));
+                    WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(question) ? null : "answered", boxAwaited: true);
                 }
-                Thread.Sleep(500);
+                Thread.Sleep(200);
             }
             Check(home != null, "the home pages show; shown: " + OnUi(() => string.Join(", ", Application.OpenForms.Cast<Form>()
                 .Select(f => f.GetType().Name + "[" + string.Join(" ", f.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Concat(new[] { c })).Select(c => c.GetType().Name)) + "]"))));
@@ -246,18 +280,28 @@ namespace AldeLin.WinCE.Tests
         }
 
         /// <summary>
-        /// A tap on the first cell of the first row of the view's list whose column shows the text, handed to the
-        /// list's own tap handling (the stand-in list gives auto-height rows no height to hit with the mouse).
+        /// A tap on the first row of the view's list whose column shows the text: mouse down and up at the middle of
+        /// that column's cell on the list, scrolled into view.
         /// </summary>
         static void TapRow(Control view, string column, string text)
         {
+            NoBox();
             OnUi(() =>
             {
+                Check(view != null, "the view with the row shows");
                 var list = Find<AdvancedList>(view);
                 int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r[column] == text);
                 Check(index >= 0, "a row shows " + text);
-                var activate = typeof(AdvancedList).GetMethod("Activate", BindingFlags.Instance | BindingFlags.NonPublic);
-                activate.Invoke(list, new object[] { index, list.Templates[list.DataRows[index].TemplateIndex].CellTemplates[0], 0 });
+                list.EnsureVisible(index);
+                var cells = list.DataRows[index].Template.CellTemplates;
+                // A card row's cells take their columns by place: its first cell shows the caption.
+                var cell = cells.FirstOrDefault(c => c.CellSource.ColumnName == column) ?? cells[0];
+                var bounds = list.GetCellBounds(index, cells.IndexOf(cell));
+                var point = new System.Drawing.Point(bounds.X + Math.Min(bounds.Width, list.ClientSize.Width) / 2, bounds.Y + bounds.Height / 2);
+                Check(bounds.Height > 0 && list.ClientRectangle.Contains(point), "the row of " + text + " is on the list: " + bounds);
+                var args = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
+                Invoke(list, "OnMouseDown", args);
+                Invoke(list, "OnMouseUp", args);
             });
         }
 
@@ -312,14 +356,15 @@ namespace AldeLin.WinCE.Tests
             OnUi(() => { action(); return 0; });
         }
 
-        static T WaitFor<T>(Func<T> probe, int seconds = 30) where T : class
+        /// <summary>Waits for the probe to find something; a box shown meanwhile fails the wait unless the box is awaited.</summary>
+        static T WaitFor<T>(Func<T> probe, int seconds = 30, bool boxAwaited = false) where T : class
         {
             T result = null;
-            WaitFor(probe, r => result = r, true, seconds);
+            WaitFor(probe, r => result = r, true, seconds, boxAwaited);
             return result;
         }
 
-        static void WaitFor<T>(Func<T> probe, Action<T> found, bool onUi, int seconds = 30) where T : class
+        static void WaitFor<T>(Func<T> probe, Action<T> found, bool onUi, int seconds = 30, bool boxAwaited = false) where T : class
         {
             var watch = Stopwatch.StartNew();
             while (watch.Elapsed.TotalSeconds < seconds)
@@ -330,9 +375,26 @@ namespace AldeLin.WinCE.Tests
                     found(result);
                     return;
                 }
+                if (_ProgramError != null)
+                    throw new Exception("the program stopped", _ProgramError);
+                if (!boxAwaited && _MainForm != null)
+                    NoBox();
                 Thread.Sleep(200);
             }
             throw new TimeoutException("waited " + seconds + " s in vain");
+        }
+
+        /// <summary>Fails when a box is shown that the test did not await (the runner answers only the boxes it expects).</summary>
+        static void NoBox()
+        {
+            var box = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+            if (box != null)
+                throw new Exception("a box the test did not expect: " + OnUi(() => box.Text) + ": " + BoxText(box));
+        }
+
+        static string BoxText(MessageBoxForm box)
+        {
+            return OnUi(() => Field<UILabel>(box, "_MessageLabel").Text).Replace("\n", " ");
         }
     }
 
@@ -342,6 +404,9 @@ namespace AldeLin.WinCE.Tests
         private Process _Process;
         private string _Data;
         public int Port { get; private set; }
+        /// <summary>The lines the stand-in printed: one per call, with a read's filters and bookmark.</summary>
+        public readonly List<string> Log = new List<string>();
+        public string Data { get { return _Data; } }
 
         public static ErpStandIn Start()
         {
@@ -357,7 +422,9 @@ namespace AldeLin.WinCE.Tests
             listener.Start();
             erp.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            string build = Path.Combine(Path.GetTempPath(), "aldelin-wince-erp-build");
+            // Built for this run alone: another run (another checkout, other sources) building into a shared folder
+            // at the same time would hand this run its stand-in or a half-written build.
+            string build = erp._Data + "-build";
             using (var builder = Process.Start(new ProcessStartInfo("dotnet", string.Format("build \"{0}\" --artifacts-path \"{1}\" -v q -nologo",
                 Path.Combine(root, "stubs", "ErpServer"), build)) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
@@ -374,6 +441,8 @@ namespace AldeLin.WinCE.Tests
                 if (e.Data == null)
                     return;
                 Console.WriteLine("  erp: " + e.Data);
+                lock (erp.Log)
+                    erp.Log.Add(e.Data);
                 if (e.Data.Contains("listening"))
                     ready.Set();
             };
@@ -381,6 +450,12 @@ namespace AldeLin.WinCE.Tests
             if (!ready.WaitOne(TimeSpan.FromMinutes(3)))
                 throw new TimeoutException("the ERP stand-in did not start");
             return erp;
+        }
+
+        /// <summary>The text of the table's file in the stand-in's data folder, as the stand-in last wrote it.</summary>
+        public string Table(string name)
+        {
+            return File.ReadAllText(Path.Combine(_Data, "tables", name + ".xml")).Replace("\r\n", "\n");
         }
 
         private static void CopyDirectory(string from, string to)
@@ -397,6 +472,7 @@ namespace AldeLin.WinCE.Tests
             if (!_Process.HasExited)
                 _Process.Kill();
             Directory.Delete(_Data, true);
+            Directory.Delete(_Data + "-build", true);
         }
     }
 }

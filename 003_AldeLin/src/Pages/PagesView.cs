@@ -64,13 +64,8 @@ namespace AldeLin.Pages
             }
 
 
-			MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(
-				_Owners[controllersIndex],
-				null,
-				controller,
-				null,
-				ModalDialogSize.FullScreen,
-                ModalDialogStyle.Basic);
+			// A page keeps its controller when its dialog closes: closing the page destroys it.
+			MNPlatform.Inst.ModalDialogHandler.ShowPage(_Owners[controllersIndex], controller);
 
 			// Throws if SetSelectionChanged has not been called first.
 			_DelSelChanged(controllersIndex);

@@ -60,6 +60,8 @@ namespace Android.App
                 entry.Text = text;
             else if (item.Element is Editor editor)
                 editor.Text = text;
+            else if (item.Element is TimePicker picker)
+                picker.Time = TimeSpan.Parse(text);
             else if (item.Native is Android.Widget.EditText edit)
                 edit.Text = text;
         });
@@ -178,6 +180,12 @@ namespace Android.App
                     var item = new Item { Line = pad + "row: " + string.Join(" | ", texts), Native = row, Tap = () => list.PerformItemClick(row, position, position) };
                     item.Keys.AddRange(texts);
                     items.Add(item);
+                    // a button in the row that shows only an image is shown and tapped by the row's first text and its id's name
+                    foreach (var button in ImageButtons(row))
+                    {
+                        string key = texts.FirstOrDefault() + " " + Android.Content.Res.ResourceTable.NameOf(button.Id)?.Split('/').Last();
+                        items.Add(new Item { Line = pad + "  button: " + key, Keys = { key }, Native = button, Tap = () => button.PerformClick() });
+                    }
                 }
                 return;
             }
@@ -201,6 +209,18 @@ namespace Android.App
             if (view is ViewGroup group)
                 for (int i = 0; i < group.ChildCount; i++)
                     WalkNative(group.GetChildAt(i), depth + 1, items);
+        }
+
+        static IEnumerable<AView> ImageButtons(AView view)
+        {
+            if (view == null || view.Visibility != ViewStates.Visible)
+                yield break;
+            if (view.HasOnClickListeners && !TextViews(view).Any())
+                yield return view;
+            else if (view is ViewGroup g)
+                for (int i = 0; i < g.ChildCount; i++)
+                    foreach (var b in ImageButtons(g.GetChildAt(i)))
+                        yield return b;
         }
 
         static IEnumerable<string> NativeTexts(AView view) => TextViews(view).Select(t => t.Text);
@@ -248,6 +268,11 @@ namespace Android.App
                     if (!string.IsNullOrEmpty(text))
                         items.Add(new Item { Line = pad + (tap != null ? "button: " : "label: ") + text, Keys = { text }, Element = label, Tap = tap });
                     return;
+                case Image image:
+                    // an icon that tells a state (the title bar's offline sign) is shown by its automation id
+                    if (!string.IsNullOrEmpty(image.AutomationId))
+                        items.Add(new Item { Line = pad + "image: " + image.AutomationId, Keys = { image.AutomationId }, Element = image });
+                    return;
                 case Entry entry:
                     var entryItem = new Item { Line = pad + "entry " + (entry.Placeholder ?? LastLabel(items)) + ": [" + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text) + "]" + (entry.IsEnabled ? "" : " (disabled)"), Input = entry.IsEnabled, Element = entry };
                     entryItem.Keys.AddRange(new[] { entry.Placeholder, LastLabel(items), entry.AutomationId }.Where(k => k != null));
@@ -264,6 +289,17 @@ namespace Android.App
                     else
                         tap = () => { if (button.IsEnabled) button.SendClicked(); };
                     break;
+                case ImageButton image:
+                    // an image button is known by its automation id or its image's file name
+                    string name = image.AutomationId ?? System.IO.Path.GetFileNameWithoutExtension((image.Source as FileImageSource)?.File ?? "image");
+                    items.Add(new Item { Line = pad + "button: " + name, Keys = { name }, Element = image, Tap = () => { if (image.IsEnabled) ((IButtonController)image).SendClicked(); } });
+                    return;
+                case TimePicker picker:
+                    // the time picker opens the platform's time dialog: typing "hh:mm" sets it
+                    var timeItem = new Item { Line = pad + "time " + LastLabel(items) + ": [" + picker.Time.ToString(@"hh\:mm") + "]", Input = picker.IsEnabled, Element = picker };
+                    timeItem.Keys.AddRange(new[] { "time", LastLabel(items) });
+                    items.Add(timeItem);
+                    return;
                 case Switch sw:
                     items.Add(new Item { Line = pad + "switch " + LastLabel(items) + ": " + (sw.IsToggled ? "on" : "off"), Keys = { LastLabel(items) }, Element = sw, Tap = () => sw.IsToggled = !sw.IsToggled });
                     return;
@@ -278,8 +314,12 @@ namespace Android.App
             // a button overlaid on content (a custom button) makes the content beside it tappable
             var overlay = children.OfType<Button>().FirstOrDefault(b => IsOverlay(b) && b.IsVisible);
             Action childTap = overlay != null ? () => { if (overlay.IsEnabled) overlay.SendClicked(); } : tap;
+            int before = items.Count;
             foreach (var child in children.ToList())
                 WalkForms(child, depth + 1, items, childTap);
+            // a button that shows only an icon (no text under it) is shown and tapped by its automation id
+            if (overlay != null && !string.IsNullOrEmpty(overlay.AutomationId) && !items.Skip(before).Any(i => i.Tap != null))
+                items.Add(new Item { Line = pad + "button: " + overlay.AutomationId, Keys = { overlay.AutomationId }, Element = overlay, Tap = childTap });
         }
 
         static void WalkList(ListView list, int depth, List<Item> items)
@@ -294,12 +334,23 @@ namespace Android.App
                     rowItems.Add(new Item { Line = textCell.Text, Keys = { textCell.Text } });
                 else if (cell is ViewCell viewCell)
                     WalkForms(viewCell.View, 0, rowItems, null);
+                // a view in the cell with its own tap (a button over the cell) takes the tap on its text, as on the native rows
+                foreach (var inner in rowItems.Where(i => i.Tap != null))
+                    items.Add(new Item { Keys = inner.Keys, Element = inner.Element, Tap = inner.Tap });
                 var texts = rowItems.SelectMany(i => i.Keys).Where(k => !string.IsNullOrEmpty(k)).Distinct().ToList();
                 var row = new Item { Line = pad + "row: " + string.Join(" | ", texts), Element = cell };
                 row.Keys.AddRange(texts);
                 int position = index++;
                 var tapped = cell;
                 row.Tap = () => list.NotifyRowTapped(position, tapped);
+                // a view of the row with its own tap (a button, a label over one) takes the tap on its text, or on
+                // "<row's first text>/<its text>" for one that every row shows (an edit icon)
+                foreach (var button in rowItems.Where(i => i.Tap != null))
+                {
+                    button.Line = null;
+                    button.Keys.AddRange(button.Keys.Select(k => texts.FirstOrDefault() + "/" + k).ToList());
+                    items.Add(button);
+                }
                 items.Add(row);
             }
         }
