@@ -78,7 +78,7 @@ namespace AldeLin.WinCE.Tests
         {
             try
             {
-                var doc = XDocument.Load(Path.Combine(Field<string>(erp, "_Data"), "tables", table + ".xml"));
+                var doc = XDocument.Load(Path.Combine(erp.Data, "tables", table + ".xml"));
                 return doc.Root.Elements("Record").FirstOrDefault(r => (string)r.Element("No") == no);
             }
             catch (IOException)
@@ -143,7 +143,8 @@ namespace AldeLin.WinCE.Tests
         // list and card open from the local database.
         static void GoingOfflineShowsTheOfflineItems()
         {
-            ChooseFromMenu(View<CardForm>(), "MENU_GO_OFFLINE");
+            // The page on top: the card or list the earlier tests left open.
+            ChooseFromMenu(View<CardForm>() ?? (Control)View<ListForm>(), "MENU_GO_OFFLINE");
             Answer("refresh the offline data", true);
             var home = WaitFor(() => View<HomeForm>() != null && View<CardForm>() == null && View<ListForm>() == null ? View<HomeForm>() : null, 60);
             var titles = WaitFor(() => { var t = Rows(home, "TitleColId"); return t.Contains("Items") ? t : null; }, 60);
@@ -158,13 +159,13 @@ namespace AldeLin.WinCE.Tests
         /// <summary>Waits for the message box that says the text and answers it with its first (yes/OK) or last button.</summary>
         static string Answer(string says, bool first)
         {
-            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), 60);
+            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), 60, boxAwaited: true);
             string message = OnUi(() => Field<UILabel>(box, "_MessageLabel").Text);
             Console.WriteLine("  asked: " + message.Replace("\n", " "));
             Check(message.IndexOf(says, StringComparison.OrdinalIgnoreCase) >= 0, "the box says " + says + ": " + message);
             var buttons = OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(box).Children.OfType<UIButton>().ToList());
             Click(first ? buttons.First() : buttons.Last());
-            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(box) ? null : "answered");
+            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(box) ? null : "answered", boxAwaited: true);
             return message;
         }
 
