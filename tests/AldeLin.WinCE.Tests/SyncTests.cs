@@ -67,10 +67,20 @@ namespace AldeLin.WinCE.Tests
             Check(items.Contains("1908-S London Swivel Chair, blue") && items.Contains("1896-S Athens Desk, oak"), "the refused change is reverted locally, the uploaded one kept");
 
             // A new item created offline.
-            ClickToolbar(View<ListForm>(), "ADD", false);
+            list = View<ListForm>();
+            ClickToolbar(list, "ADD", false);
             var card = WaitFor(() => View<CardForm>());
-            Console.WriteLine("  new card: " + string.Join(" / ", Rows(card, "FirstLineColId", "SecondLineColId")));
-            Console.WriteLine("  new card toolbar: " + OnUi(() => string.Join(", ", Descendants(Find<Resco.UIElements.Controls.UIElementPanelControl>(Find<CustomToolbar>(card)).Children).OfType<UIButton>().Select(b => b.Tag is MNMenuItem ? ((MNMenuItem)b.Tag).Id : "?"))));
+            EditField(card, "Description", "Rome Side Table");
+            WaitFor(() => Find<AdvancedList>(list).DataRows.Cast<Row>().Any(r => ((string)r["FirstLineColId"]).EndsWith("Rome Side Table")) ? "saved" : null);
+            ChooseFromMenu(card, "MENU_SYNC");
+            sync = WaitFor(() => View<SynchronizationForm>());
+            pending = Rows(sync, "FirstLineColId", "SecondLineColId");
+            Console.WriteLine("  pending: " + string.Join(" / ", pending));
+            ClickToolbar(sync, "BUTTON_ID_SYNC");
+            Answer("Synchronization finished successfully", false);
+            // The ERP numbers the new item after the highest one.
+            var created = ErpRecord(erp, "Item", "1909-S");
+            Check(created != null && (string)created.Element("Description") == "Rome Side Table", "the ERP holds the item created offline");
         }
 
         /// <summary>The record of the ERP stand-in's table file whose No is the given one, or null.</summary>

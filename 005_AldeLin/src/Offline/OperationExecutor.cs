@@ -326,7 +326,9 @@ namespace AldeLin.Offline
         {
             Trace.LogInfo("SetCreationDefaults: called");
 
-            if (hierarchyItem == null || !hierarchyItem.ParentHierarchy.UnifiedCardId.IsOffline)
+            // The defaults come from a parent card: a card created on a list of its own has none
+            // (its parent hierarchy is the list, without a card id).
+            if (hierarchyItem == null || hierarchyItem.ParentHierarchy?.UnifiedCardId == null || !hierarchyItem.ParentHierarchy.UnifiedCardId.IsOffline)
             {
                 return;
             }
