@@ -81,6 +81,21 @@ namespace AldeLin.WinCE.Tests
             // The ERP numbers the new item after the highest one.
             var created = ErpRecord(erp, "Item", "1909-S");
             Check(created != null && (string)created.Element("Description") == "Rome Side Table", "the ERP holds the item created offline");
+
+            // A deletion offline: the upload deletes the item in the ERP, which notes it for the offline pages.
+            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(View<SynchronizationForm>()), "_CloseButton")));
+            home = WaitFor(() => View<SynchronizationForm>() == null ? View<HomeForm>() : null);
+            TapRow(home, "TitleColId", "Items");
+            card = OpenItemCard("1906-S Athens Mobile Pedestal");
+            var asked = TapAndAnswer(ToolbarButton(card, "Delete"));
+            Check(asked.SequenceEqual(new[] { "Are you sure you want to delete it?" }), "Delete asks first: " + string.Join(" / ", asked));
+            WaitFor(() => View<CardForm>() == null ? "closed" : null);
+            ChooseFromMenu(View<ListForm>(), "MENU_SYNC");
+            sync = WaitFor(() => View<SynchronizationForm>());
+            ClickToolbar(sync, "BUTTON_ID_SYNC");
+            Answer("Synchronization finished successfully", false);
+            Check(ErpRecord(erp, "Item", "1906-S") == null, "the ERP no longer holds the item deleted offline");
+            Check(File.ReadAllText(Path.Combine(erp.Data, "tables", "AldeLinDeletion.xml")).Contains("<Record_ID>Item: 1906-S</Record_ID>"), "the ERP notes the deletion for the offline pages");
         }
 
         /// <summary>The record of the ERP stand-in's table file whose No is the given one, or null.</summary>
