@@ -349,14 +349,9 @@ namespace Android.App
                 int position = index++;
                 var tapped = cell;
                 row.Tap = () => list.NotifyRowTapped(position, tapped);
-                // a view of the row with its own tap (a button, a label over one) takes the tap on its text, or on
-                // "<row's first text>/<its text>" for one that every row shows (an edit icon)
-                foreach (var button in rowItems.Where(i => i.Tap != null))
-                {
-                    button.Line = null;
-                    button.Keys.AddRange(button.Keys.Select(k => texts.FirstOrDefault() + "/" + k).ToList());
-                    items.Add(button);
-                }
+                // or on "<row's first text>/<its text>", for one that every row shows (an edit icon)
+                foreach (var inner in rowItems.Where(i => i.Tap != null))
+                    items.Add(new Item { Keys = inner.Keys.Select(k => texts.FirstOrDefault() + "/" + k).ToList(), Element = inner.Element, Tap = inner.Tap });
                 items.Add(row);
             }
         }
