@@ -518,9 +518,8 @@ namespace AldeLin.ListAndCard
 
             filterDialog = MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(owner, Strings.FLOW_FILTER, controller, controller.GetButtons(), ModalDialogSize.FullHeight, ModalDialogStyle.AldeLinBlue, delegate (bool byButton)
             {
-                // When the dialog is closed by a button, the controller's close callback has
-                // already destroyed it; only other dismissals destroy it here, so it is never
-                // destroyed twice.
+                // When the dialog is closed by a button, the dialog handler destroys the
+                // controller as the dialog goes; only other dismissals destroy it here.
                 if (!byButton)
                 {
                     controller.Destroy();
