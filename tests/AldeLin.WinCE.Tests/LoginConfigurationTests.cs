@@ -93,10 +93,10 @@ namespace AldeLin.WinCE.Tests
         static void ChooseAction(string item)
         {
             Click(Field<UIElement>(_Config, "_btnCopy"));
-            ChooseMenuItem(item);
+            ChooseMenuItemThatMayAsk(item);
         }
 
-        static void ChooseMenuItem(string title)
+        static void ChooseMenuItemThatMayAsk(string title)
         {
             var menu = WaitFor(() => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(m => m.Visible));
             // the item may ask a question in a modal box: the tap returns once it is answered
