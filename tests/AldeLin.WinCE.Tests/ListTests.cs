@@ -120,6 +120,42 @@ namespace AldeLin.WinCE.Tests
             MenuCommand(filter, "Cancel");
         }
 
+        // (j) Another user changes a customer's city on the server: Refresh shows the new city.
+        static void RefreshShowsAnotherUsersChange(ErpStandIn erp)
+        {
+            var list = WaitFor(() => View<ListForm>());
+            SetCityOnTheServer(erp, "C00030", "Miami Beach");
+            ClickToolbar(list, "REFRESH");
+            Check(RowsWhen(list, r => r.Contains("C00030 School of Fine Art | Miami Beach")) != null, "the refreshed list shows the new city");
+            SetCityOnTheServer(erp, "C00030", "Miami");
+            ClickToolbar(list, "REFRESH");
+            RowsWhen(list, r => r.Contains("C00030 School of Fine Art | Miami"));
+        }
+
+        /// <summary>Another client's SOAP calls to the stand-in: the customer card read by its number, then updated.</summary>
+        static void SetCityOnTheServer(ErpStandIn erp, string no, string city)
+        {
+            System.Xml.Linq.XNamespace ns = "urn:microsoft-dynamics-schemas/page/customercard";
+            var read = CustomerCardCall(erp, "ReadMultiple", new System.Xml.Linq.XElement(ns + "ReadMultiple",
+                new System.Xml.Linq.XElement(ns + "filter", new System.Xml.Linq.XElement(ns + "Field", "No"), new System.Xml.Linq.XElement(ns + "Criteria", no))));
+            string key = read.Descendants(ns + "Key").First().Value;
+            CustomerCardCall(erp, "Update", new System.Xml.Linq.XElement(ns + "Update", new System.Xml.Linq.XElement(ns + "CustomerCard",
+                new System.Xml.Linq.XElement(ns + "Key", key), new System.Xml.Linq.XElement(ns + "City", city))));
+        }
+
+        static System.Xml.Linq.XDocument CustomerCardCall(ErpStandIn erp, string method, System.Xml.Linq.XElement body)
+        {
+            System.Xml.Linq.XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
+            using (var client = new System.Net.WebClient())
+            {
+                client.Headers["Content-Type"] = "text/xml; charset=utf-8";
+                client.Headers["SOAPAction"] = "urn:microsoft-dynamics-schemas/page/customercard:" + method;
+                client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("ADMIN:Admin#2026"));
+                var envelope = new System.Xml.Linq.XElement(soap + "Envelope", new System.Xml.Linq.XElement(soap + "Body", body));
+                return System.Xml.Linq.XDocument.Parse(client.UploadString("http://127.0.0.1:" + erp.Port + "/ERP/WS/ACME/Page/CustomerCard", envelope.ToString()));
+            }
+        }
+
         /// <summary>A tap on the entry of the open menu.</summary>
         static void ChooseMenuItem(string text)
         {

@@ -56,6 +56,7 @@ namespace AldeLin.WinCE.Tests
                 Run("Sorting the Customers list by name, descending, reorders the rows", () => SortingByNameDescending(erp));
                 Run("a filter saved under a name is offered by the Filter button and applies again", SavedFilterIsOfferedAndApplied);
                 Run("the search type last used for a filter row is offered again", () => TheLastUsedSearchTypeIsOfferedAgain(erp));
+                Run("Refresh shows a customer another user changed on the server", () => RefreshShowsAnotherUsersChange(erp));
                 Run("the login downloads the offline items in chunks, the next from the bookmark", () => OfflineItemsComeInChunksFromTheBookmark(erp));
                 Run("the card's edits of each field type reach the ERP stand-in", () => CardEditsReachTheServer(erp));
                 Run("the card's lookup fills the field from the related list", () => CardLookupFillsTheField(erp));
