@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Xml.Linq;
 using Android.App;
 using AldeLin.Resources.Strings;
 using Xunit;
@@ -105,6 +109,39 @@ namespace AldeLin.Android.Tests
             ChooseFromFilterMenu("Chicago");
             Assert.True(Screen.WaitFor(() => Rows().Length == 1), Screen.Dump());
             Assert.Equal("row: C00020 Trey Research | Chicago", Rows()[0]);
+        }
+
+        [Fact]
+        public void RefreshShowsAnotherUsersChange()
+        {
+            PagesJobTests.OpenCustomers("ACME refresh", _Server.Port);
+            SetCityOnTheServer("C00040", "Aspen");
+            Screen.Tap("Refresh");
+            Assert.True(Screen.WaitForText("row: C00040 Alpine Ski House | Aspen"), Screen.Dump());
+        }
+
+        /// <summary>Another client's SOAP calls to the stand-in: the customer card read by its number, then updated.</summary>
+        private void SetCityOnTheServer(string no, string city)
+        {
+            XNamespace ns = "urn:microsoft-dynamics-schemas/page/customercard";
+            var read = CustomerCardCall("ReadMultiple", new XElement(ns + "ReadMultiple",
+                new XElement(ns + "filter", new XElement(ns + "Field", "No"), new XElement(ns + "Criteria", no))));
+            CustomerCardCall("Update", new XElement(ns + "Update", new XElement(ns + "CustomerCard",
+                new XElement(ns + "Key", read.Descendants(ns + "Key").First().Value), new XElement(ns + "City", city))));
+        }
+
+        private XDocument CustomerCardCall(string method, XElement body)
+        {
+            XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + _Server.Port + "/ERP/WS/ACME/Page/CustomerCard")
+            {
+                Content = new StringContent(new XElement(soap + "Envelope", new XElement(soap + "Body", body)).ToString(), Encoding.UTF8, "text/xml")
+            };
+            request.Headers.Add("SOAPAction", "urn:microsoft-dynamics-schemas/page/customercard:" + method);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("ADMIN:Admin#2026")));
+            var response = client.Send(request);
+            return XDocument.Parse(response.Content.ReadAsStringAsync().Result);
         }
     }
 }
