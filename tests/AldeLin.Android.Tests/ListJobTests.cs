@@ -120,6 +120,17 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: C00040 Alpine Ski House | Aspen"), Screen.Dump());
         }
 
+        [Fact]
+        public void MultipleSelectionSelectsAllRows()
+        {
+            PagesJobTests.OpenCustomers("ACME multiple", _Server.Port);
+            Screen.Tap(Strings.MULTI_SELECT_ON_OFF);
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.MULTI_SELECTED_TITLE, 0, 5)), Screen.Dump());
+            System.Threading.Thread.Sleep(800);
+            Screen.Tap(Strings.MULTI_SELECT_SELECT_ALL);
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.MULTI_SELECTED_TITLE, 5, 5)), Screen.Dump());
+        }
+
         /// <summary>Another client's SOAP calls to the stand-in: the customer card read by its number, then updated.</summary>
         private void SetCityOnTheServer(string no, string city)
         {
