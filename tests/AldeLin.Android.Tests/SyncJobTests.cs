@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// Offline work and its synchronisation: the offline Items open from the local database, an edit there goes
+    /// to the change log, and the synchronisation view uploads it to the ERP stand-in.
+    /// </summary>
+    public class SyncJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public SyncJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        private string ServerDescription(string no)
+        {
+            var table = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "Item.xml"));
+            return table.Root.Elements("Record").Where(r => (string)r.Element("No") == no).Select(r => (string)r.Element("Description")).FirstOrDefault();
+        }
+
+        [Fact]
+        public void AnItemEditedOfflineReachesTheServerByTheSynchronisation()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME sync", _Server.Port);
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_GO_OFFLINE);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("image: IsOfflineImage"), Screen.Dump());
+
+            // the offline list and card open from the local database; the edit goes to the change log
+            Screen.Tap("Inventory");
+            Assert.True(Screen.WaitForText("row: Inventory | Items"), Screen.Dump());
+            Screen.Tap("Items");
+            Assert.True(Screen.WaitForText("row: 1896-S Athens Desk"), Screen.Dump());
+            Screen.Tap("1896-S Athens Desk");
+            Assert.True(Screen.WaitForText("row: Description | Athens Desk"), Screen.Dump());
+            Screen.Tap("Description");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
+            Screen.Type("Description", "Athens Desk, oak");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: Description | Athens Desk, oak"), Screen.Dump());
+            // the card's title shows the stored card once the update is in the change log
+            Assert.True(Screen.WaitForText("label: 1896-S Athens Desk, oak"), Screen.Dump());
+            Assert.Equal("Athens Desk", ServerDescription("1896-S"));
+
+            // the synchronisation view lists the change and its upload replays it to the server
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_SYNC);
+            Assert.True(Screen.WaitForText("Description : Athens Desk -> Athens Desk, oak"), Screen.Dump());
+            Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ServerDescription("1896-S") == "Athens Desk, oak"), Screen.Dump());
+        }
+    }
+}
