@@ -24,10 +24,9 @@ namespace AldeLin.WinCE.Tests
             Console.WriteLine("  filtered rows: " + string.Join(" / ", rows));
             Check(rows.SequenceEqual(new[] { "C00020 Trey Research | Chicago" }), "the list shows the customer in Chicago");
 
-            // Clear switches every row of the dialog off: the list shows all customers again.
+            // The City row switched off again: the list shows all customers again.
             ClickToolbar(list, "FILTER");
-            MenuCommand(WaitFor(() => View<FilterForm>()), "Clear");
-            MenuCommand(View<FilterForm>(), "Apply");
+            SetFilter("City", null);
             Check(RowsWhen(list, r => r.Count == 5) != null, "the cleared filter shows the five customers");
         }
 
@@ -80,8 +79,7 @@ namespace AldeLin.WinCE.Tests
 
             ClickToolbar(list, "FILTER");
             ChooseMenuItem("Edit filter");
-            MenuCommand(WaitFor(() => View<FilterForm>()), "Clear");
-            MenuCommand(View<FilterForm>(), "Apply");
+            SetFilter("City", null);
             RowsWhen(list, r => r.Count == 5);
 
             ClickToolbar(list, "FILTER");
@@ -91,9 +89,71 @@ namespace AldeLin.WinCE.Tests
 
             ClickToolbar(list, "FILTER");
             ChooseMenuItem("Edit filter");
-            MenuCommand(WaitFor(() => View<FilterForm>()), "Clear");
-            MenuCommand(View<FilterForm>(), "Apply");
+            SetFilter("City", null);
             RowsWhen(list, r => r.Count == 5);
+        }
+
+        // (i) The search type chosen for a row (any match) filters by it, and the dialog offers it again for that
+        // row once the filter is gone (the last used filter options).
+        static void TheLastUsedSearchTypeIsOfferedAgain(ErpStandIn erp)
+        {
+            var list = WaitFor(() => View<ListForm>());
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Edit filter");
+            var filter = WaitFor(() => View<FilterForm>());
+            Func<UIButton> searchType = () => Field<UIButton>(Field<List<FilterItemControl>>(filter, "_Items").First(i => Field<UILabel>(i, "_Text").Text == "City"), "_SearchTypeBtn");
+            Click(OnUi(searchType));
+            ChooseMenuItem("*a*");
+            SetFilter("City", "hic");
+            Check(RowsWhen(list, r => r.Count == 1).Single().StartsWith("C00020"), "any match finds Chicago");
+            lock (erp.Log)
+                Check(erp.Log.Any(l => l.Contains("CustomerList ReadMultiple City=@*hic*")), "the stand-in is asked for any match");
+
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Edit filter");
+            SetFilter("City", null);
+            RowsWhen(list, r => r.Count == 5);
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Edit filter");
+            filter = WaitFor(() => View<FilterForm>());
+            Check(OnUi(() => searchType().Text) == "*a*", "the row offers any match again");
+            MenuCommand(filter, "Cancel");
+        }
+
+        // (j) Another user changes a customer's city on the server: Refresh shows the new city.
+        static void RefreshShowsAnotherUsersChange(ErpStandIn erp)
+        {
+            var list = WaitFor(() => View<ListForm>());
+            SetCityOnTheServer(erp, "C00030", "Miami Beach");
+            ClickToolbar(list, "REFRESH");
+            Check(RowsWhen(list, r => r.Contains("C00030 School of Fine Art | Miami Beach")) != null, "the refreshed list shows the new city");
+            SetCityOnTheServer(erp, "C00030", "Miami");
+            ClickToolbar(list, "REFRESH");
+            RowsWhen(list, r => r.Contains("C00030 School of Fine Art | Miami"));
+        }
+
+        /// <summary>Another client's SOAP calls to the stand-in: the customer card read by its number, then updated.</summary>
+        static void SetCityOnTheServer(ErpStandIn erp, string no, string city)
+        {
+            System.Xml.Linq.XNamespace ns = "urn:microsoft-dynamics-schemas/page/customercard";
+            var read = CustomerCardCall(erp, "ReadMultiple", new System.Xml.Linq.XElement(ns + "ReadMultiple",
+                new System.Xml.Linq.XElement(ns + "filter", new System.Xml.Linq.XElement(ns + "Field", "No"), new System.Xml.Linq.XElement(ns + "Criteria", no))));
+            string key = read.Descendants(ns + "Key").First().Value;
+            CustomerCardCall(erp, "Update", new System.Xml.Linq.XElement(ns + "Update", new System.Xml.Linq.XElement(ns + "CustomerCard",
+                new System.Xml.Linq.XElement(ns + "Key", key), new System.Xml.Linq.XElement(ns + "City", city))));
+        }
+
+        static System.Xml.Linq.XDocument CustomerCardCall(ErpStandIn erp, string method, System.Xml.Linq.XElement body)
+        {
+            System.Xml.Linq.XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
+            using (var client = new System.Net.WebClient())
+            {
+                client.Headers["Content-Type"] = "text/xml; charset=utf-8";
+                client.Headers["SOAPAction"] = "urn:microsoft-dynamics-schemas/page/customercard:" + method;
+                client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("ADMIN:Admin#2026"));
+                var envelope = new System.Xml.Linq.XElement(soap + "Envelope", new System.Xml.Linq.XElement(soap + "Body", body));
+                return System.Xml.Linq.XDocument.Parse(client.UploadString("http://127.0.0.1:" + erp.Port + "/ERP/WS/ACME/Page/CustomerCard", envelope.ToString()));
+            }
         }
 
         /// <summary>A tap on the entry of the open menu.</summary>
@@ -124,15 +184,16 @@ namespace AldeLin.WinCE.Tests
             Check(reads.Count == 2 && !reads[0].Contains(" @") && reads[1].Contains(" @"), "a first chunk, then one read from the bookmark");
         }
 
-        /// <summary>In the open filter dialog, switches the field's filter on with the value and applies it.</summary>
+        /// <summary>In the open filter dialog, switches the field's filter on with the value (off for none) and applies it.</summary>
         static void SetFilter(string caption, string value)
         {
             var filter = WaitFor(() => View<FilterForm>());
             OnUi(() =>
             {
                 var item = Field<List<FilterItemControl>>(filter, "_Items").First(i => Field<UILabel>(i, "_Text").Text == caption);
-                Field<UICheckBox>(item, "_EnabledChk").Checked = true;
-                Field<UITextBox>(item, "_Value").Text = value;
+                Field<UICheckBox>(item, "_EnabledChk").Checked = value != null;
+                if (value != null)
+                    Field<UITextBox>(item, "_Value").Text = value;
             });
             MenuCommand(filter, "Apply");
         }

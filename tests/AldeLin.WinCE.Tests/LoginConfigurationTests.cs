@@ -63,13 +63,18 @@ namespace AldeLin.WinCE.Tests
             WaitFor(() => View<LoginConfigurationForm>() == null ? "cancelled" : null);
         }
 
-        /// <summary>The main menu of the page shown → Log out, and the question's Log out: the login form shows again.</summary>
+        /// <summary>
+        /// The main menu of the page shown → Log out, and the question's Log out: the login form shows again (it shows
+        /// already when an earlier job logged out).
+        /// </summary>
         static void LogOut()
         {
             var page = OnUi(() => Application.OpenForms.Cast<Form>().Where(f => f.Visible).Select(f => Find<PageUserControl>(f))
                 .LastOrDefault(p => p != null && p.Visible && !(p is LoginForm)));
+            if (page == null)
+                return;
             Click(Field<UIElement>(Find<AldeLin.Controls.HeaderControl>(page), "_ImageMenuButton"));
-            PickMenuItem(Strings.LOG_OUT_TEXT);
+            ChooseMenuItemThatMayAsk(Strings.LOG_OUT_TEXT);
             Answer(Strings.LOG_OUT_MESSAGE, Strings.LOG_OUT_TEXT);
             WaitFor(() => View<LoginForm>(), 60);
         }
@@ -89,11 +94,10 @@ namespace AldeLin.WinCE.Tests
         static void ChooseAction(string item)
         {
             Click(Field<UIElement>(_Config, "_btnCopy"));
-            PickMenuItem(item);
+            ChooseMenuItemThatMayAsk(item);
         }
 
-        /// <summary>A tap on the entry of the open menu, which may ask a question in a modal box.</summary>
-        static void PickMenuItem(string title)
+        static void ChooseMenuItemThatMayAsk(string title)
         {
             var menu = WaitFor(() => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(m => m.Visible));
             // the item may ask a question in a modal box: the tap returns once it is answered

@@ -34,7 +34,7 @@ namespace Android.Widget
 
         public void SetText(string text) => Text = text;
         public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) { }
-        public void Show() { lock (Shown) Shown.Add(Text); }
+        public void Show() { lock (Shown) Shown.Add(Text); Console.WriteLine("toast: " + Text); }
         public void Cancel() { }
     }
 
@@ -357,8 +357,9 @@ namespace Android.Widget
     {
         public Switch(Context context) : base(context) { }
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Drawable ThumbDrawable { get; set; }
-        public Drawable TrackDrawable { get; set; }
+        // a switch has the platform's thumb and track until the app sets its own
+        public Drawable ThumbDrawable { get; set; } = new global::Android.Graphics.Drawables.ColorDrawable(global::Android.Graphics.Color.White);
+        public Drawable TrackDrawable { get; set; } = new global::Android.Graphics.Drawables.ColorDrawable(global::Android.Graphics.Color.Gray);
         public string TextOn { get; set; }
         public string TextOff { get; set; }
     }
