@@ -101,9 +101,14 @@ namespace Resco.Controls.CommonControls
     }
 
     /// <summary>Pages with a toolbar of their tab items at the bottom; a tap on an item shows its page.</summary>
-    public class TabControl : Control
+    public class TabControl : Control, System.ComponentModel.ISupportInitialize
     {
         private readonly TabPageCollection _pages;
+
+        // the designer brackets the set-up of its pages; nothing waits for its end
+        public void BeginInit() { }
+        public void EndInit() { }
+
         private int _selectedIndex = -1;
         private Size _toolbarSize = new Size(240, 26);
 

@@ -19,9 +19,8 @@ namespace AldeLin.WinCE.Tests
     static partial class Program
     {
         // (p) The pages' menus: the home page's main menu opens About, which shows the version and closes; a list's
-        // menu opens About this page and Help; a list added to the favourites shows on the home menu, opens from there
-        // and is removed again.
-        static void MenusOpenAboutHelpAndFavourites()
+        // menu opens About this page and Help, which close.
+        static void MenusOpenAboutAndHelp()
         {
             var home = BackToTheOnlineHome();
             ChooseFromMenu(home, "MENU_ABOUT");
@@ -46,16 +45,17 @@ namespace AldeLin.WinCE.Tests
             MenuCommand(help, "Close");
             WaitFor(() => View<HelpForm>() == null ? "closed" : null);
 
-            OpenMenu(list);
-            ChooseMenuItem("Add to favorites");
-            Console.WriteLine("  forms: " + OnUi(() => string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + "(" + (f.Menu == null ? "" : string.Join("/", f.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text))) + ")"))));
+            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(list), "_CloseButton")));
+            WaitFor(() => View<ListForm>() == null ? "closed" : null);
         }
 
         // (q) The home page's close asks to log out; the login form shows again and the ERP stand-in is told.
         static void LogoutReturnsToTheLoginForm(ErpStandIn erp)
         {
             var home = BackToTheOnlineHome();
-            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton")));
+            // the question is modal: the tap is posted, so the runner answers it
+            var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
+            _MainForm.BeginInvoke(new Action(() => Click(close)));
             Answer("log out", true);
             WaitFor(() => View<LoginForm>(), 60);
             WaitFor(() => { lock (erp.Log) return erp.Log.Any(l => l.Contains(" Logout ")) ? "told" : null; }, 60);

@@ -140,9 +140,14 @@ namespace AldeLin.Home
             SuspendLayout();
 
             _Header.Dock = DockStyle.Top;
-            _Header.IsButtonsVisible = false;
+            // the home page's title bar has the menu and close buttons of every page (its close asks to log out)
+            _Header.IsOfflineIconVisible = false;
+            _Header.IsBackgroundSyncInProgress = false;
             _Header.Name = "_Header";
             _Header.Size = new Size(238, 36);
+            _Header.MainMenuClicked += new Func<List<MNMenuItem>>(OnMainMenuClicked);
+            _Header.MainMenuItemClicked += new Action<string>(OnMainMenuItemClicked);
+            _Header.CloseClicked += new Action(OnCloseClicked);
 
             _GroupTemplate.BackColor = Color.FromArgb(225, 242, 251);
             _GroupTemplate.CellTemplates.Add(CreateTextCell(System.Drawing.FontStyle.Bold));
