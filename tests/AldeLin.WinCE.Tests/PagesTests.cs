@@ -19,8 +19,9 @@ namespace AldeLin.WinCE.Tests
     static partial class Program
     {
         // (p) The pages' menus: the home page's main menu opens About, which shows the version and closes; a list's
-        // menu opens About this page and Help, which close.
-        static void MenusOpenAboutAndHelp()
+        // menu opens About this page and Help, which close, and adds the list to the favourites: it shows on the home
+        // menu.
+        static void MenusOpenAboutHelpAndFavourites()
         {
             var home = BackToTheOnlineHome();
             ChooseFromMenu(home, "MENU_ABOUT");
@@ -45,8 +46,17 @@ namespace AldeLin.WinCE.Tests
             MenuCommand(help, "Close");
             WaitFor(() => View<HelpForm>() == null ? "closed" : null);
 
+            // the list added to the favourites under its name shows in the home menu's favourites group
+            OpenMenu(list);
+            ChooseMenuItem("Add to favorites");
+            var name = WaitFor(() => OnUi(() => Application.OpenForms.OfType<Form>().LastOrDefault(f => f.Menu != null && f.Menu.MenuItems.Cast<MenuItem>().Any(m => m.Text == "OK"))));
+            OnUi(() => name.BeginInvoke(new Action(() => name.Menu.MenuItems.Cast<MenuItem>().First(m => m.Text == "OK").PerformClick())));
+            WaitFor(() => OnUi(() => Application.OpenForms.OfType<Form>().Contains(name)) ? null : "named");
             Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(list), "_CloseButton")));
             WaitFor(() => View<ListForm>() == null ? "closed" : null);
+            var titles = WaitFor(() => { var t = Rows(home, "TitleColId"); return t.Count > 1 && t[0] == "FAVORITES" ? t : null; });
+            Console.WriteLine("  home rows: " + string.Join(" | ", titles));
+            Check(titles[1] == "Customers", "the favourite shows under its group");
         }
 
         // (q) The home page's close asks to log out; the login form shows again and the ERP stand-in is told.

@@ -63,7 +63,7 @@ namespace AldeLin.WinCE.Tests
                 Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
                 Run("a page action runs the stand-in's function and shows its message", () => APageActionRunsTheFunction(erp));
                 Run("a report of the home menu is made by the stand-in, saved and handed to the system to open", () => AReportIsSavedAndOpened(erp));
-                Run("the main menu opens About; a list's menu opens About this page and Help", MenusOpenAboutAndHelp);
+                Run("the main menu opens About; a list's menu opens About this page, Help and its favourite", MenusOpenAboutHelpAndFavourites);
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
