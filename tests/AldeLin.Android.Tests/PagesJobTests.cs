@@ -28,13 +28,23 @@ namespace AldeLin.Android.Tests
         /// <summary>The login, then the pages' start-up actions end (they run as the one background work a time allows).</summary>
         private void LogIn(string configuration)
         {
-            LoginJobTests.LogInToTheHomeMenu(configuration, _Server.Port);
+            LogIn(configuration, _Server.Port);
+        }
+
+        private static void LogIn(string configuration, int port)
+        {
+            LoginJobTests.LogInToTheHomeMenu(configuration, port);
             Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
         }
 
         private void OpenCustomers(string configuration)
         {
-            LogIn(configuration);
+            OpenCustomers(configuration, _Server.Port);
+        }
+
+        internal static void OpenCustomers(string configuration, int port)
+        {
+            LogIn(configuration, port);
             Screen.Tap("Customers");
             Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
         }

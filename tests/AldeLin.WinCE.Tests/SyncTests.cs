@@ -65,6 +65,37 @@ namespace AldeLin.WinCE.Tests
             var items = Rows(WaitFor(() => View<ListForm>()), "FirstLineColId");
             Console.WriteLine("  after revert: " + string.Join(" / ", items));
             Check(items.Contains("1908-S London Swivel Chair, blue") && items.Contains("1896-S Athens Desk, oak"), "the refused change is reverted locally, the uploaded one kept");
+
+            // A new item created offline.
+            list = View<ListForm>();
+            ClickToolbar(list, "ADD", false);
+            var card = WaitFor(() => View<CardForm>());
+            EditField(card, "Description", "Rome Side Table");
+            WaitFor(() => Find<AdvancedList>(list).DataRows.Cast<Row>().Any(r => ((string)r["FirstLineColId"]).EndsWith("Rome Side Table")) ? "saved" : null);
+            ChooseFromMenu(card, "MENU_SYNC");
+            sync = WaitFor(() => View<SynchronizationForm>());
+            pending = Rows(sync, "FirstLineColId", "SecondLineColId");
+            Console.WriteLine("  pending: " + string.Join(" / ", pending));
+            ClickToolbar(sync, "BUTTON_ID_SYNC");
+            Answer("Synchronization finished successfully", false);
+            // The ERP numbers the new item after the highest one.
+            var created = ErpRecord(erp, "Item", "1909-S");
+            Check(created != null && (string)created.Element("Description") == "Rome Side Table", "the ERP holds the item created offline");
+
+            // A deletion offline: the upload deletes the item in the ERP, which notes it for the offline pages.
+            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(View<SynchronizationForm>()), "_CloseButton")));
+            home = WaitFor(() => View<SynchronizationForm>() == null ? View<HomeForm>() : null);
+            TapRow(home, "TitleColId", "Items");
+            card = OpenItemCard("1906-S Athens Mobile Pedestal");
+            var asked = TapAndAnswer(ToolbarButton(card, "Delete"));
+            Check(asked.SequenceEqual(new[] { "Are you sure you want to delete it?" }), "Delete asks first: " + string.Join(" / ", asked));
+            WaitFor(() => View<CardForm>() == null ? "closed" : null);
+            ChooseFromMenu(View<ListForm>(), "MENU_SYNC");
+            sync = WaitFor(() => View<SynchronizationForm>());
+            ClickToolbar(sync, "BUTTON_ID_SYNC");
+            Answer("Synchronization finished successfully", false);
+            Check(ErpRecord(erp, "Item", "1906-S") == null, "the ERP no longer holds the item deleted offline");
+            Check(File.ReadAllText(Path.Combine(erp.Data, "tables", "AldeLinDeletion.xml")).Contains("<Record_ID>Item: 1906-S</Record_ID>"), "the ERP notes the deletion for the offline pages");
         }
 
         /// <summary>The record of the ERP stand-in's table file whose No is the given one, or null.</summary>
@@ -72,7 +103,7 @@ namespace AldeLin.WinCE.Tests
         {
             try
             {
-                var doc = XDocument.Load(Path.Combine(Field<string>(erp, "_Data"), "tables", table + ".xml"));
+                var doc = XDocument.Load(Path.Combine(erp.Data, "tables", table + ".xml"));
                 return doc.Root.Elements("Record").FirstOrDefault(r => (string)r.Element("No") == no);
             }
             catch (IOException)
@@ -85,7 +116,7 @@ namespace AldeLin.WinCE.Tests
         /// Clicks the page toolbar's button of the given id. The click is posted to the window's thread, as a
         /// button that asks a question first holds that thread in its message box until it is answered.
         /// </summary>
-        static void ClickToolbar(Control page, string id)
+        static void ClickToolbar(Control page, string id, bool post = true)
         {
             var button = OnUi(() =>
             {
@@ -95,7 +126,10 @@ namespace AldeLin.WinCE.Tests
                 Check(b != null, "the toolbar offers " + id);
                 return b;
             });
-            _MainForm.BeginInvoke(new Action(() => Click(button)));
+            if (post)
+                _MainForm.BeginInvoke(new Action(() => Click(button)));
+            else
+                Click(button);
         }
 
         static System.Collections.Generic.IEnumerable<UIElement> Descendants(System.Collections.IEnumerable children)
@@ -134,7 +168,8 @@ namespace AldeLin.WinCE.Tests
         // list and card open from the local database.
         static void GoingOfflineShowsTheOfflineItems()
         {
-            ChooseFromMenu(View<CardForm>(), "MENU_GO_OFFLINE");
+            // The page on top: the card or list the earlier tests left open.
+            ChooseFromMenu(View<CardForm>() ?? (Control)View<ListForm>(), "MENU_GO_OFFLINE");
             Answer("refresh the offline data", true);
             var home = WaitFor(() => View<HomeForm>() != null && View<CardForm>() == null && View<ListForm>() == null ? View<HomeForm>() : null, 60);
             var titles = WaitFor(() => { var t = Rows(home, "TitleColId"); return t.Contains("Items") ? t : null; }, 60);
@@ -149,13 +184,13 @@ namespace AldeLin.WinCE.Tests
         /// <summary>Waits for the message box that says the text and answers it with its first (yes/OK) or last button.</summary>
         static string Answer(string says, bool first)
         {
-            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), 60);
+            var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), 60, boxAwaited: true);
             string message = OnUi(() => Field<UILabel>(box, "_MessageLabel").Text);
             Console.WriteLine("  asked: " + message.Replace("\n", " "));
             Check(message.IndexOf(says, StringComparison.OrdinalIgnoreCase) >= 0, "the box says " + says + ": " + message);
             var buttons = OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(box).Children.OfType<UIButton>().ToList());
             Click(first ? buttons.First() : buttons.Last());
-            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(box) ? null : "answered");
+            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(box) ? null : "answered", boxAwaited: true);
             return message;
         }
 
