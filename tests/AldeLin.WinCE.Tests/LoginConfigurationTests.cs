@@ -17,7 +17,8 @@ namespace AldeLin.WinCE.Tests
         // and the name checks refuse an empty and a taken name.
         static void LoginConfigurationsAreEditedCopiedAndDeleted()
         {
-            LogOut();
+            // the logout job before this one left the login form
+            WaitFor(() => View<LoginForm>());
 
             EditConfiguration("ERP stand-in");
             OnUi(() => Type(_Config, "_txtName", "ERP renamed"));
@@ -66,18 +67,6 @@ namespace AldeLin.WinCE.Tests
         /// <summary>
         /// The close button of the card, of the list and of the home page: the last one asks whether to log out, and
         /// the login form shows again.
-        /// </summary>
-        static void LogOut()
-        {
-            Click(Field<UIElement>(Find<AldeLin.Controls.HeaderControl>(View<AldeLin.Card.CardForm>()), "_CloseButton"));
-            Click(Field<UIElement>(Find<AldeLin.Controls.HeaderControl>(WaitFor(() => View<AldeLin.Card.CardForm>() == null ? View<AldeLin.List.ListForm>() : null)), "_CloseButton"));
-            var close = Field<UIElement>(Find<AldeLin.Controls.HeaderControl>(WaitFor(() => View<AldeLin.List.ListForm>() == null ? View<AldeLin.Home.HomeForm>() : null)), "_CloseButton");
-            // the question is a modal box: the click returns once it is answered
-            _MainForm.BeginInvoke(new Action(() => Click(close)));
-            Answer(Strings.LOG_OUT_MESSAGE, Strings.LOG_OUT_TEXT);
-            WaitFor(() => View<LoginForm>(), 60);
-        }
-
         /// <summary>The login form's configuration button, then the edit button of the configuration's row.</summary>
         static void EditConfiguration(string name)
         {

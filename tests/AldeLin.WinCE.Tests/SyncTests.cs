@@ -147,7 +147,10 @@ namespace AldeLin.WinCE.Tests
         /// <summary>Taps the list row and waits for its card.</summary>
         static CardForm OpenItemCard(string row)
         {
-            TapRow(View<ListForm>(), "FirstLineColId", row);
+            // the list may still be opening from the home row the test tapped
+            var list = WaitFor(() => View<ListForm>());
+            Rows(list, "FirstLineColId");
+            TapRow(list, "FirstLineColId", row);
             return WaitFor(() => View<CardForm>());
         }
 
