@@ -17,7 +17,8 @@ namespace AldeLin.WinCE.Tests
         // and the name checks refuse an empty and a taken name.
         static void LoginConfigurationsAreEditedCopiedAndDeleted()
         {
-            LogOut();
+            // the logout job before this one left the login form
+            WaitFor(() => View<LoginForm>());
 
             EditConfiguration("ERP stand-in");
             OnUi(() => Type(_Config, "_txtName", "ERP renamed"));
@@ -64,21 +65,8 @@ namespace AldeLin.WinCE.Tests
         }
 
         /// <summary>
-        /// The main menu of the page shown → Log out, and the question's Log out: the login form shows again (it shows
-        /// already when an earlier job logged out).
-        /// </summary>
-        static void LogOut()
-        {
-            var page = OnUi(() => Application.OpenForms.Cast<Form>().Where(f => f.Visible).Select(f => Find<PageUserControl>(f))
-                .LastOrDefault(p => p != null && p.Visible && !(p is LoginForm)));
-            if (page == null)
-                return;
-            Click(Field<UIElement>(Find<AldeLin.Controls.HeaderControl>(page), "_ImageMenuButton"));
-            ChooseMenuItemThatMayAsk(Strings.LOG_OUT_TEXT);
-            Answer(Strings.LOG_OUT_MESSAGE, Strings.LOG_OUT_TEXT);
-            WaitFor(() => View<LoginForm>(), 60);
-        }
-
+        /// The close button of the card, of the list and of the home page: the last one asks whether to log out, and
+        /// the login form shows again.
         /// <summary>The login form's configuration button, then the edit button of the configuration's row.</summary>
         static void EditConfiguration(string name)
         {
