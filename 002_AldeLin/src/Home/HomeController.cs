@@ -302,6 +302,13 @@ namespace AldeLin.Home
 
                 _ActionListener.CreatePageActionStarter().OpenReportCard(page);
             }
+            else if (page.IsRFIDPage)
+            {
+                if (_ActionListener.OnMainPageSelecting(page))
+                    return;
+
+                _ActionListener.CreatePageActionStarter().OpenRFIDList(page);
+            }
             else
             {
                 if (_ActionListener.OnMainPageSelecting(page))

@@ -62,12 +62,15 @@ namespace Android.App
                 editor.Text = text;
             else if (item.Element is TimePicker picker)
                 picker.Time = TimeSpan.Parse(text);
+            else if (item.Element is Picker choice)
+                choice.SelectedIndex = Enumerable.Range(0, choice.Items.Count).First(i => choice.Items[i] == text);
             else if (item.Native is Android.Widget.EditText edit)
                 edit.Text = text;
         });
 
-        /// <summary>Taps the button, menu item or list row that shows the text (the topmost popup first).</summary>
-        public static void Tap(string text) => Act(() => Find(i => i.Tap != null && i.Keys.Contains(text), text).Tap());
+        /// <summary>Taps the button, menu item or list row that shows the text (the topmost popup first; of buttons with the
+        /// same text, the first enabled one).</summary>
+        public static void Tap(string text) => Act(() => Find(i => i.Tap != null && i.Keys.Contains(text) && !(i.Element is Button b && !b.IsEnabled), text).Tap());
 
         /// <summary>Presses and releases a hardware key on the activity in front; Back goes to OnBackPressed.</summary>
         public static void Press(Keycode key) => Act(() =>
@@ -299,6 +302,16 @@ namespace Android.App
                     var timeItem = new Item { Line = pad + "time " + LastLabel(items) + ": [" + picker.Time.ToString(@"hh\:mm") + "]", Input = picker.IsEnabled, Element = picker };
                     timeItem.Keys.AddRange(new[] { "time", LastLabel(items) });
                     items.Add(timeItem);
+                    return;
+                case RadioButton radio:
+                    string content = radio.Content?.ToString();
+                    items.Add(new Item { Line = pad + "radio " + content + ": " + (radio.IsChecked ? "on" : "off"), Keys = { content }, Element = radio, Tap = () => { if (radio.IsEnabled) radio.IsChecked = true; } });
+                    return;
+                case Picker choice:
+                    // a picker opens the platform's list: typing one of its items' texts selects it
+                    var choiceItem = new Item { Line = pad + "picker " + LastLabel(items) + ": [" + (choice.SelectedIndex >= 0 ? choice.Items[choice.SelectedIndex] : "") + "] (" + string.Join(", ", choice.Items) + ")", Input = choice.IsEnabled, Element = choice };
+                    choiceItem.Keys.AddRange(new[] { "picker", LastLabel(items) });
+                    items.Add(choiceItem);
                     return;
                 case Switch sw:
                     items.Add(new Item { Line = pad + "switch " + LastLabel(items) + ": " + (sw.IsToggled ? "on" : "off"), Keys = { LastLabel(items) }, Element = sw, Tap = () => sw.IsToggled = !sw.IsToggled });

@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The RFID jobs: the app settings turn RFID on and choose its reader; the RFID page of the ERP stand-in's
+    /// configuration (Item Tags) starts an inventory on that reader, lists the tags read GS1-translated with their
+    /// statuses and sends them to the stand-in.
+    /// </summary>
+    public class RfidJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        // SGTIN-96 tags: two of item 0614141.812345 (serials 6789, 6790), one of item 0614141.812346
+        private const string Tag6789 = "3034257BF7194E4000001A85";
+        private const string Tag6790 = "3034257BF7194E4000001A86";
+        private const string OtherItemTag = "3034257BF7194E8000000001";
+
+        private readonly ErpServerFixture _Server;
+
+        public RfidJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>The app settings: RFID on, the RFID configuration open (the readers the platform offers).</summary>
+        private static void OpenRfidConfiguration()
+        {
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap("RFID");
+            Screen.Tap(Strings.RFID_CONFIGURATION_TITLE);
+            Assert.True(Screen.WaitForText("radio Zebra"), Screen.Dump());
+        }
+
+        /// <summary>The RFID configuration and the settings closed with their OK: the reader chosen starts.</summary>
+        private static void CloseSettings()
+        {
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsRFIDReaderEnabled), Screen.Dump());
+        }
+
+        private static void OpenItemTags()
+        {
+            Screen.Tap("Inventory");
+            Assert.True(Screen.WaitForText("Item Tags"), Screen.Dump());
+            Screen.Tap("Item Tags");
+            Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("label: Item Tags") && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
+        }
+
+        private XElement[] ItemTags()
+        {
+            return XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "ItemTag.xml")).Root.Elements("Record").ToArray();
+        }
+
+        /// <summary>
+        /// The emulated reader: its tags are set up in its configuration, and its group is "read" from the app's main
+        /// menu on the RFID page; the page, opened afresh (its earlier rows deleted), lists the new tags by their GTIN
+        /// (the RFID field's part of the GS1 text), and the stand-in gets them with their GS1 text, EPC and status.
+        /// </summary>
+        [Fact]
+        public void AnEmulatedInventoryListsTheNewTagsAndSendsThem()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME rfid emulation", _Server.Port);
+            OpenRfidConfiguration();
+            Screen.Tap(Strings.RFID_CONFIGURATION_TITLE);
+            Screen.Tap("...");
+            foreach (var tag in new[] { Tag6789, OtherItemTag })
+            {
+                Assert.True(Screen.WaitForText("button: Add"), Screen.Dump());
+                Screen.Tap("Add");
+                Assert.True(Screen.WaitForText("entry " + Strings.RFID_TEST_READ_TAG_CONTENT), Screen.Dump());
+                Screen.Type(Strings.RFID_TEST_READ_TAG_CONTENT, tag);
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitForText("row: " + tag), Screen.Dump());
+            }
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 2), Screen.Dump());
+            CloseSettings();
+
+            OpenItemTags();
+            Assert.Empty(ItemTags());
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.RFID_CONFIGURATION_TITLE);
+            Screen.Tap("Group 1");
+            // the group's first item reads all its tags
+            Assert.True(Screen.WaitForText("row: " + OtherItemTag), Screen.Dump());
+            Screen.Tap("Group 1");
+
+            Assert.True(Screen.WaitForText("row: 1 80614141123458 | " + Strings.RFID_NEW), Screen.Dump());
+            Assert.Contains("row: 2 80614141123465 | " + Strings.RFID_NEW, Screen.Dump());
+            Assert.Empty(Screen.Popups);
+            Assert.True(Screen.WaitFor(() => ItemTags().Length == 2), Screen.Dump());
+            var sent = ItemTags().Single(r => (string)r.Element("EPC") == Tag6789);
+            Assert.Equal("0180614141123458216789", (string)sent.Element("GS1"));
+            Assert.Equal("80614141123458", (string)sent.Element("GTIN"));
+            Assert.Equal("New", (string)sent.Element("Status"));
+        }
+    }
+}
