@@ -1,7 +1,8 @@
 // The host's part of the Android start: the activity manager stand-in creates MainActivity, runs its lifecycle
 // (OnCreate, OnStart, OnResume) and the screen stand-in prints what it shows. Lines read from the input then act
 // on the screen as a user would: "tap <text>", "type <field>=<text>", "press <key>" (an Android Keycode name),
-// "scan <code>" (the device scanner's broadcast, as the app's default scanner settings receive it);
+// "scan <code>" (the device scanner's broadcast, as the app's default scanner settings receive it),
+// "trigger" (the handheld RFID reader's trigger, Zebra's or TSL's stand-in device, held for a second);
 // the screen is printed again after each. The input's end closes the activity.
 using System;
 using Android.App;
@@ -33,6 +34,7 @@ namespace AndroidStart
                             break;
                         case "press": Screen.Press(Enum.Parse<Keycode>(argument, true)); break;
                         case "scan": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_ACTION_DEFAULT).PutExtra(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_DATAID_DEFAULT, argument)); break;
+                        case "trigger": var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList[0].RFIDReader; zebra.PressTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.PressTrigger(); Screen.WaitFor(() => false, 1000); zebra.ReleaseTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.ReleaseTrigger(); break;
                         default: continue;
                     }
                 }

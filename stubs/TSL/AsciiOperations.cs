@@ -1,6 +1,7 @@
 // Stand-in for the TSL RFID SDK's ASCII reader (TechnologySolutions.Rfid.AsciiOperations): a reader on a
 // transport, with an inventory and a find-tag operation. Enabling an operation runs one round over the tags
-// in the stand-in device's field (see Platforms.cs for where they come from).
+// in the stand-in device's field (see Platforms.cs for where they come from); so does the stand-in device's trigger
+// while the inventory is enabled (running until the trigger's release).
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -58,6 +59,13 @@ namespace TechnologySolutions.Rfid.AsciiOperations
             public InventoryOperation(AsciiReader reader)
             {
                 _Reader = reader;
+                StandInTransport.Trigger += pressed =>
+                {
+                    if (pressed && _State == ReaderOperationState.Enabled && _Reader.IsConnected)
+                        Read();
+                    else if (!pressed && _State == ReaderOperationState.Running)
+                        SetState(ReaderOperationState.Enabled);
+                };
             }
 
             public TagFilter Filter { get; set; }
@@ -69,13 +77,18 @@ namespace TechnologySolutions.Rfid.AsciiOperations
                 if (!_Reader.IsConnected)
                     throw new InvalidOperationException("The reader is not connected");
 
+                Read();
+                SetState(ReaderOperationState.Enabled);
+                return Task.CompletedTask;
+            }
+
+            private void Read()
+            {
                 SetState(ReaderOperationState.Running);
                 var filter = Filter ?? TagFilter.All();
                 var tags = StandInTransport.ReadTags().Where(filter.Matches).ToList();
                 if (tags.Count > 0)
                     TranspondersReceived?.Invoke(this, new TranspondersEventArgs(tags));
-                SetState(ReaderOperationState.Enabled);
-                return Task.CompletedTask;
             }
 
             public Task DisableAsync()

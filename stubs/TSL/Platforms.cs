@@ -5,7 +5,7 @@
 // when unset. The tags it reads are
 // those that the setting ALDELIN_TSL_TAGS lists ("EPC[:RSSI]" items separated by ',' or ';'), or else those
 // that the file named by ALDELIN_TSL_TAGS_FILE lists (one "EPC[:RSSI]" a line). RSSI is in dBm, -50 when
-// not given.
+// not given. Enabling the inventory runs one round; so does the stand-in's trigger (PressTrigger, ReleaseTrigger).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,6 +26,16 @@ namespace TechnologySolutions.Rfid.AsciiProtocol.Platforms
             Id = address;
             State = ConnectionState.Disconnected;
         }
+
+        /// <summary>
+        /// The device's trigger (the stand-in's, not part of the SDK): while it is held, the inventory that the
+        /// connected reader has enabled runs (one round over the tags in the field at the press).
+        /// </summary>
+        public static void PressTrigger() => Trigger?.Invoke(true);
+
+        public static void ReleaseTrigger() => Trigger?.Invoke(false);
+
+        internal static event Action<bool> Trigger;
 
         public string Id { get; }
         public string DisplayName { get; }

@@ -53,7 +53,9 @@ namespace AldeLin.Android.Tests
 
         private static void OpenItemTags()
         {
-            Screen.Tap("Inventory");
+            // the home's Inventory group, unless it is still open from before
+            if (!Screen.Dump().Contains("Item Tags"))
+                Screen.Tap("Inventory");
             Assert.True(Screen.WaitForText("Item Tags"), Screen.Dump());
             Screen.Tap("Item Tags");
             Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("label: Item Tags") && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
@@ -106,6 +108,66 @@ namespace AldeLin.Android.Tests
             Assert.Equal("0180614141123458216789", (string)sent.Element("GS1"));
             Assert.Equal("80614141123458", (string)sent.Element("GTIN"));
             Assert.Equal("New", (string)sent.Element("Status"));
+        }
+
+        /// <summary>
+        /// The handheld reader's trigger, as the example's "trigger" line pulls it: pressed until the inventory has
+        /// read the tags in the field, then released.
+        /// </summary>
+        private static void PullTrigger(int tagsInTheField)
+        {
+            var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList[0].RFIDReader;
+            zebra.PressTrigger();
+            TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.PressTrigger();
+            Assert.True(Screen.WaitForText(Strings.RFID_PROGRESS_TOTAL_READ + ": " + tagsInTheField), Screen.Dump());
+            zebra.ReleaseTrigger();
+            TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.ReleaseTrigger();
+        }
+
+        /// <summary>
+        /// The Zebra reader chosen in the settings reads the tags of its file on the trigger; then the TSL reader,
+        /// its Bluetooth device picked in its configuration, replaces it: the next inventory on the page (opened
+        /// afresh) reads the TSL device's tags only.
+        /// </summary>
+        [Fact]
+        public void SwitchingTheReaderChangesWhichReaderAnswers()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "aldelin-zebra-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllLines(file, new[] { Tag6789 + " -45", OtherItemTag + " -60" });
+            Environment.SetEnvironmentVariable("ZEBRA_RFID_TAGS", file);
+            Environment.SetEnvironmentVariable("ALDELIN_TSL_TAGS", Tag6790 + ":-50");
+            LoginJobTests.LogInToTheHomeMenu("ACME rfid readers", _Server.Port);
+            OpenRfidConfiguration();
+            Screen.Tap("Zebra");
+            CloseSettings();
+
+            OpenItemTags();
+            PullTrigger(2);
+            Assert.True(Screen.WaitForText("row: 2 80614141123465 | " + Strings.RFID_NEW), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => ItemTags().Length == 2), Screen.Dump());
+            Assert.Equal("-60", (string)ItemTags().Single(r => (string)r.Element("EPC") == OtherItemTag).Element("RSSI"));
+
+            // the settings, from the page's app menu: the TSL reader (here "Datalogic") and its device
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_APP_SETTINGS);
+            Screen.Tap(Strings.RFID_CONFIGURATION_TITLE);
+            Assert.True(Screen.WaitForText("radio Zebra: on"), Screen.Dump());
+            Screen.Tap("Datalogic");
+            Screen.Tap("...");
+            Assert.True(Screen.WaitForText("picker " + Strings.RFID_TEST_DEVICE_NAME + ": [] (TSL-STANDIN)"), Screen.Dump());
+            Screen.Type(Strings.RFID_TEST_DEVICE_NAME, "TSL-STANDIN");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 2), Screen.Dump());
+            CloseSettings();
+            Assert.True(Screen.WaitFor(() => Barcode.BarcodeManager.IsRFIDReaderEnabled
+                && ((RFID.IBarcodeReaderHandlerRFID)Barcode.BarcodeManager.RFIDReaderHandler).RFIDType == RFID.RFIDReaderType.TSL, 10000), Screen.Dump());
+
+            OpenItemTags();
+            PullTrigger(1);
+            Assert.True(Screen.WaitForText("row: 1 80614141123458 | " + Strings.RFID_NEW), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => ItemTags().Length == 1), Screen.Dump());
+            Assert.Equal(Tag6790, (string)ItemTags().Single().Element("EPC"));
+            Assert.Empty(Screen.Popups);
         }
     }
 }

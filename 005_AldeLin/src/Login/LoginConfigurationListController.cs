@@ -402,7 +402,8 @@ namespace AldeLin.Login
 
         RFIDReaderConfig IBarcodeListener.GetRFIDReaderConfig()
         {
-            throw new NotImplementedException();
+            // An RFID reader left on by the last login keeps its default mode (the list ignores its reads).
+            return new RFIDReaderConfig(RFIDReadingMode.Inventory, null);
         }
 
         #endregion
