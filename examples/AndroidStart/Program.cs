@@ -34,7 +34,7 @@ namespace AndroidStart
                             break;
                         case "press": Screen.Press(Enum.Parse<Keycode>(argument, true)); break;
                         case "scan": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_ACTION_DEFAULT).PutExtra(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_DATAID_DEFAULT, argument)); break;
-                        case "trigger": var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList[0].RFIDReader; zebra.PressTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.PressTrigger(); Screen.WaitFor(() => false, 1000); zebra.ReleaseTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.ReleaseTrigger(); break;
+                        case "trigger": var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList; foreach (var r in zebra) r.RFIDReader.PressTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.PressTrigger(); Screen.WaitFor(() => false, 1000); foreach (var r in zebra) r.RFIDReader.ReleaseTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.ReleaseTrigger(); break;
                         default: continue;
                     }
                 }

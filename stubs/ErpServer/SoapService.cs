@@ -351,6 +351,21 @@ namespace ErpServer
                     DataStore.SetValue(record, "Credit_Limit_LCY", limit.ToString(CultureInfo.InvariantCulture));
                     _Store.Modify(table, record);
                     return string.Format(CultureInfo.InvariantCulture, "t:The credit limit of {0} is now {1}.", (string)record.Element("No"), limit);
+                case "ResetTagCount":
+                    // the count's tags are expected again: those an earlier inventory added go, the others wait to be read
+                    var tags = _Store.GetTableOfPage("ItemTagList");
+                    foreach (var tag in tags.Records.Where(t => (string)t.Element("Count_No") == (string)record.Element("No")).ToList())
+                    {
+                        if ((string)tag.Element("Status") == "New")
+                        {
+                            _Store.Delete(tags, tag);
+                            continue;
+                        }
+                        DataStore.SetValue(tag, "Status", "Expected");
+                        DataStore.SetValue(tag, "RSSI", "0");
+                        _Store.Modify(tags, tag);
+                    }
+                    return string.Empty;
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
             }

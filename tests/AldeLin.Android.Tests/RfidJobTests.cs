@@ -34,7 +34,7 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>The app settings: RFID on, the RFID configuration open (the readers the platform offers).</summary>
-        private static void OpenRfidConfiguration()
+        internal static void OpenRfidConfiguration()
         {
             BarcodeJobTests.OpenSettings();
             Screen.Tap("RFID");
@@ -43,7 +43,7 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>The RFID configuration and the settings closed with their OK: the reader chosen starts.</summary>
-        private static void CloseSettings()
+        internal static void CloseSettings()
         {
             Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
@@ -114,13 +114,14 @@ namespace AldeLin.Android.Tests
         /// The handheld reader's trigger, as the example's "trigger" line pulls it: pressed until the inventory has
         /// read the tags in the field, then released.
         /// </summary>
-        private static void PullTrigger(int tagsInTheField)
+        internal static void PullTrigger(int tagsInTheField)
         {
-            var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList[0].RFIDReader;
-            zebra.PressTrigger();
+            // the Zebra device is there when its file is set
+            var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList.FirstOrDefault()?.RFIDReader;
+            zebra?.PressTrigger();
             TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.PressTrigger();
             Assert.True(Screen.WaitForText(Strings.RFID_PROGRESS_TOTAL_READ + ": " + tagsInTheField), Screen.Dump());
-            zebra.ReleaseTrigger();
+            zebra?.ReleaseTrigger();
             TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.ReleaseTrigger();
         }
 
@@ -168,6 +169,73 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => ItemTags().Length == 1), Screen.Dump());
             Assert.Equal(Tag6790, (string)ItemTags().Single().Element("EPC"));
             Assert.Empty(Screen.Popups);
+        }
+    }
+
+    /// <summary>
+    /// The RFID page action of a card (its own ERP data: the count's expected tags): a tag count's card starts the
+    /// inventory of the tags it expects.
+    /// </summary>
+    public class RfidCountJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public RfidCountJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>
+        /// The TSL reader chosen in the settings; the count's card action Count tags opens its RFID list (the count's
+        /// function resets it on the stand-in): the expected tags show as expected; the trigger reads one of them and an
+        /// unknown tag: the list shows the one found, the others expected, the unknown one new, and the stand-in holds
+        /// the same (the found tag's signal, the new tag added to the count with its GS1 text).
+        /// </summary>
+        [Fact]
+        public void ACountsInventoryFindsItsExpectedTagsAndAddsTheUnknownOnes()
+        {
+            Environment.SetEnvironmentVariable("ALDELIN_TSL_TAGS", "3034257BF7194E4000001A85:-40,3034257BF7194E8000000001:-55");
+            LoginJobTests.LogInToTheHomeMenu("ACME rfid count", _Server.Port);
+            RfidJobTests.OpenRfidConfiguration();
+            Screen.Tap("Datalogic");
+            Screen.Tap("...");
+            Assert.True(Screen.WaitForText("picker " + Strings.RFID_TEST_DEVICE_NAME), Screen.Dump());
+            Screen.Type(Strings.RFID_TEST_DEVICE_NAME, "TSL-STANDIN");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 2), Screen.Dump());
+            RfidJobTests.CloseSettings();
+
+            Screen.Tap("Inventory");
+            Screen.Tap("Tag Counts");
+            Assert.True(Screen.WaitForText("row: SHELF-A Shelf A"), Screen.Dump());
+            Screen.Tap("SHELF-A Shelf A");
+            Assert.True(Screen.WaitForText("button: Count tags"), Screen.Dump());
+            Screen.Tap("Count tags");
+            Assert.True(Screen.WaitForText("row: T0003 80614141123458 | " + Strings.RFID_EXPECTED), Screen.Dump());
+            Assert.Contains(" ResetTagCount -> 200", string.Join("\n", _Server.Requests));
+
+            RfidJobTests.PullTrigger(2);
+            Assert.True(Screen.WaitForText("row: T0004 80614141123465 | " + Strings.RFID_NEW), Screen.Dump());
+            Assert.Contains("row: T0001 80614141123458 | " + Strings.RFID_PROGRESS_FOUND, Screen.Dump());
+            Assert.Contains("row: T0002 80614141123458 | " + Strings.RFID_EXPECTED, Screen.Dump());
+            Assert.Empty(Screen.Popups);
+
+            var table = Path.Combine(_Server.DataFolder, "tables", "ItemTag.xml");
+            Assert.True(Screen.WaitFor(() => XDocument.Load(table).Root.Elements("Record").Count() == 4), Screen.Dump());
+            var tags = XDocument.Load(table).Root.Elements("Record").ToDictionary(r => (string)r.Element("No"));
+            Assert.Equal("Found", (string)tags["T0001"].Element("Status"));
+            Assert.Equal("-40", (string)tags["T0001"].Element("RSSI"));
+            Assert.Equal("Expected", (string)tags["T0002"].Element("Status"));
+            Assert.Equal("New", (string)tags["T0004"].Element("Status"));
+            Assert.Equal("SHELF-A", (string)tags["T0004"].Element("Count_No"));
+            Assert.Equal("3034257BF7194E8000000001", (string)tags["T0004"].Element("EPC"));
+            Assert.Equal("0180614141123465211", (string)tags["T0004"].Element("GS1"));
         }
     }
 }
