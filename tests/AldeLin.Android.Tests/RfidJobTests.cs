@@ -170,6 +170,30 @@ namespace AldeLin.Android.Tests
             Assert.Equal(Tag6790, (string)ItemTags().Single().Element("EPC"));
             Assert.Empty(Screen.Popups);
         }
+
+        /// <summary>
+        /// The RFID test of the configuration: the reader chosen (Zebra) starts and the test screen shows its name;
+        /// the trigger reads the tags in the field and the screen shows the nearest one's GS1 text.
+        /// </summary>
+        [Fact]
+        public void TheRfidTestShowsTheNearestTagRead()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "aldelin-zebra-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllLines(file, new[] { Tag6789 + " -65", OtherItemTag + " -35" });
+            Environment.SetEnvironmentVariable("ZEBRA_RFID_TAGS", file);
+            LoginJobTests.LogInToTheHomeMenu("ACME rfid test", _Server.Port);
+            OpenRfidConfiguration();
+            Screen.Tap("Zebra");
+            Screen.Tap(Strings.RFID_TEST_TITLE);
+            Assert.True(Screen.WaitForText("title: " + Strings.RFID_TEST_TITLE), Screen.Dump());
+            // the stand-in device is named after its file
+            Assert.Contains("label: " + Path.GetFileNameWithoutExtension(file), Screen.Dump());
+            var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList[0].RFIDReader;
+            zebra.PressTrigger();
+            Screen.WaitFor(() => false, 1000);
+            zebra.ReleaseTrigger();
+            Assert.True(Screen.WaitForText("label: 0180614141123465211"), Screen.Dump());
+        }
     }
 
     /// <summary>
