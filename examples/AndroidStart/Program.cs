@@ -2,7 +2,8 @@
 // (OnCreate, OnStart, OnResume) and the screen stand-in prints what it shows. Lines read from the input then act
 // on the screen as a user would: "tap <text>", "type <field>=<text>", "press <key>" (an Android Keycode name),
 // "scan <code>" (the device scanner's broadcast, as the app's default scanner settings receive it),
-// "trigger" (the handheld RFID reader's trigger, Zebra's or TSL's stand-in device, held for a second);
+// "trigger" (the handheld RFID reader's trigger, Zebra's or TSL's stand-in device, held for a second),
+// "rfid <EPC#count#RSSI,...>" (the tags the device's own RFID reader broadcasts);
 // the screen is printed again after each. The input's end closes the activity.
 using System;
 using Android.App;
@@ -35,6 +36,7 @@ namespace AndroidStart
                         case "press": Screen.Press(Enum.Parse<Keycode>(argument, true)); break;
                         case "scan": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_ACTION_DEFAULT).PutExtra(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_DATAID_DEFAULT, argument)); break;
                         case "trigger": var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList; foreach (var r in zebra) r.RFIDReader.PressTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.PressTrigger(); Screen.WaitFor(() => false, 1000); foreach (var r in zebra) r.RFIDReader.ReleaseTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.ReleaseTrigger(); break;
+                        case "rfid": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.RFID.BarcodeReaderHandlerRFIDDeviceSpecific.SETTING_RFID_DEVICE_SPEC_ACTION).PutExtra(AldeLin.RFID.BarcodeReaderHandlerRFIDDeviceSpecific.SETTING_RFID_DEVICE_SPEC_DATAID, argument)); break;
                         default: continue;
                     }
                 }

@@ -194,6 +194,25 @@ namespace AldeLin.Android.Tests
             zebra.ReleaseTrigger();
             Assert.True(Screen.WaitForText("label: 0180614141123465211"), Screen.Dump());
         }
+
+        /// <summary>
+        /// The device's own reader (device specific), which broadcasts the tags it read, as the example's "rfid" line
+        /// sends them: the page lists them.
+        /// </summary>
+        [Fact]
+        public void TheDeviceSpecificReaderDeliversTheTagsItBroadcasts()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME rfid device", _Server.Port);
+            OpenRfidConfiguration();
+            Screen.Tap("Device specific scanner mode");
+            CloseSettings();
+            OpenItemTags();
+            Application.Context.SendBroadcast(new global::Android.Content.Intent(RFID.BarcodeReaderHandlerRFIDDeviceSpecific.SETTING_RFID_DEVICE_SPEC_ACTION)
+                .PutExtra(RFID.BarcodeReaderHandlerRFIDDeviceSpecific.SETTING_RFID_DEVICE_SPEC_DATAID, Tag6789 + "#1#-40," + OtherItemTag + "#1#-55"));
+            Assert.True(Screen.WaitForText("row: 2 80614141123465 | " + Strings.RFID_NEW), Screen.Dump());
+            Assert.Contains("row: 1 80614141123458 | " + Strings.RFID_NEW, Screen.Dump());
+            Assert.True(Screen.WaitFor(() => ItemTags().Length == 2), Screen.Dump());
+        }
     }
 
     /// <summary>

@@ -291,7 +291,12 @@ namespace AldeLin.ListAndCard.ActionProcessing
 
             lock (_Lock)
             {
-                _RFIDScanningState = RFIDScanningState.InProgress;
+                // PrepareForScanning has set InProgress already; a finish that arrived before this background start (a
+                // reader that reports its whole read at once) is kept, so the loop below ends.
+                if (_RFIDScanningState != RFIDScanningState.InProgressFinishing)
+                {
+                    _RFIDScanningState = RFIDScanningState.InProgress;
+                }
                 CheckPageIndexOfProcessing(pageIndex);
                 _PageIndexOfProcessing = pageIndex;
             }
