@@ -60,7 +60,7 @@ namespace AldeLin
                 new FileOpenSaveHandler(),
                 new ToastHelper(),
                 new PictureImportHandler(),
-                new List<Printer.PrinterBase>(),
+                new List<Printer.PrinterBase> { new Printer.PrinterBluetooth(), new Printer.PrinterNetwork() },
                 keyCode => ((Keycode)keyCode).ToString(),
                 new GPSTrackingManager(),
                 null,

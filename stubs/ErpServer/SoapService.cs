@@ -179,13 +179,36 @@ namespace ErpServer
                     SaveFlowFilter(user, (string)Param(method, "pageName"), (string)Param(method, "fieldName"), (string)Param(method, "filterText"));
                     return FunctionResult(function);
                 case "GetConfigBlobs":
+                    return FunctionResult(function, ConfigBlobs((string)Param(method, "requestedBlobs")));
                 case "GetJSTemplates":
                 case "GetAppImages":
-                    // The stand-in ships no pictures, script templates or printing templates.
+                    // The stand-in ships no pictures or script templates.
                     return FunctionResult(function, new XElement(ns + "files"));
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
             }
+        }
+
+        /// <summary>
+        /// The printing templates of the data folder's blobs/ (named PrintingTemplate_{page}_{field}_{version}.{txt|html},
+        /// as the client stores them) whose page and field the request names as a "page,field" pair.
+        /// </summary>
+        private XElement ConfigBlobs(string requestedBlobs)
+        {
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            var files = new XElement(ns + "files");
+            var folder = System.IO.Path.Combine(_Store.Folder, "blobs");
+            if (!System.IO.Directory.Exists(folder))
+                return files;
+            var parts = (requestedBlobs ?? string.Empty).Split(',');
+            for (var i = 0; i + 1 < parts.Length; i++)
+            {
+                var prefix = string.Format("PrintingTemplate_{0}_{1}_", parts[i], parts[i + 1]);
+                foreach (var path in System.IO.Directory.GetFiles(folder, prefix + "*"))
+                    files.Add(new XElement(ns + "File", new XAttribute("FileName", System.IO.Path.GetFileName(path)), new XAttribute("Compressed", "false"),
+                        new XElement(ns + "Content", Convert.ToBase64String(System.IO.File.ReadAllBytes(path)))));
+            }
+            return files;
         }
 
         private static XElement Param(XElement method, string name)

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// A network label printer on this machine: a listener on a free 127.0.0.1 port that keeps what each
+    /// connection sends.
+    /// </summary>
+    internal sealed class NetworkPrinter : IDisposable
+    {
+        private readonly TcpListener _Listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<string> _Jobs = new List<string>();
+
+        public NetworkPrinter()
+        {
+            _Listener.Start();
+            new Thread(Accept) { IsBackground = true }.Start();
+        }
+
+        public int Port => ((IPEndPoint)_Listener.LocalEndpoint).Port;
+
+        public string[] Jobs { get { lock (_Jobs) return _Jobs.ToArray(); } }
+
+        private void Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    using (var client = _Listener.AcceptTcpClient())
+                    using (var received = new MemoryStream())
+                    {
+                        client.GetStream().CopyTo(received);
+                        lock (_Jobs) _Jobs.Add(Encoding.UTF8.GetString(received.ToArray()));
+                    }
+                }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+        }
+
+        public void Dispose() => _Listener.Stop();
+    }
+
+    /// <summary>
+    /// Printing: a network printer is added in the app settings; a customer's card prints its label from the
+    /// configuration's ZPL template to it, as many copies as asked.
+    /// </summary>
+    public class PrintJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+        private readonly NetworkPrinter _Printer = new NetworkPrinter();
+
+        public PrintJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+            _Printer.Dispose();
+        }
+
+        [Fact]
+        public void ACardPrintsItsLabelToTheNetworkPrinter()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME print", _Server.Port);
+            Screen.Tap("MainMenu");
+            Screen.Tap(Strings.MENU_APP_SETTINGS);
+            Screen.Tap(Strings.PRINT_PRINTER_CONFIGURATION);
+            Screen.Tap(Strings.PRINT_ADD_PRINTER);
+            Screen.Type(Strings.PRINT_NAME, "Label printer");
+            Screen.Tap(Strings.PRINT_BLUETOOTH);
+            Screen.Tap(Strings.PRINT_NETWORK);
+            Screen.Type(Strings.PRINT_IP, "127.0.0.1");
+            Screen.Type(Strings.PRINT_PORT, _Printer.Port.ToString());
+            Screen.Tap(Strings.MENU_SAVE);
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00020 Trey Research"), Screen.Dump());
+            Screen.Tap("C00020 Trey Research");
+            Assert.True(Screen.WaitForText("row: Contact |"), Screen.Dump());
+            Screen.Tap("Print label");
+            // the print quantity: the printer (the only one) and how many copies
+            Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
+            Assert.Contains("button: Label printer", Screen.Dump());
+            Screen.Type(Strings.PRINT_PRINTERS, "2");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => _Printer.Jobs.Length == 1), Screen.Dump());
+            Assert.Equal("^XA\n^FO50,50^A0N,40,40^FDC00020^FS\n^FO50,100^A0N,30,30^FDTrey Research^FS\n^FO50,140^A0N,30,30^FDChicago^FS\n"
+                + "^FO50,180^BCN,80,Y,N,N^FDC00020^FS\n^PQ2\n^XZ\n", _Printer.Jobs[0]);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+        }
+    }
+}
