@@ -218,7 +218,7 @@ namespace AldeLin
 
         /// <summary>
         /// Throws NotImplementedException, so a point-of-service view cannot be created on this
-        /// platform; nor can the RFID, GPS position, print quantity, string list, barcode test and
+        /// platform; nor can the RFID, GPS position, string list, barcode test and
         /// lock views below: this platform has none of them.
         /// </summary>
         public AldeLin.Settings.IReaderDevicePickerView CreatePointOfServiceView()
@@ -228,7 +228,7 @@ namespace AldeLin
 
         public AldeLin.Printer.IPrintQuantityView CreatePrintQuantityView()
         {
-            throw new NotImplementedException();
+            return new AldeLin.Printer.PrintQuantityForm();
         }
 
         public AldeLin.GPSTracking.IGPSPositionView CreateGPSPositionView()
