@@ -72,20 +72,34 @@ namespace AldeLin.Android.Tests
             _Printer.Dispose();
         }
 
+        /// <summary>The printers' list of the app settings.</summary>
+        private static void OpenPrinters()
+        {
+            Screen.Tap("MainMenu");
+            Screen.Tap(Strings.MENU_APP_SETTINGS);
+            Screen.Tap(Strings.PRINT_PRINTER_CONFIGURATION);
+            Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTERS), Screen.Dump());
+        }
+
+        /// <summary>Add printer: a network printer at the address and port, saved.</summary>
+        private static void AddNetworkPrinter(string name, int port)
+        {
+            Screen.Tap(Strings.PRINT_ADD_PRINTER);
+            Screen.Type(Strings.PRINT_NAME, name);
+            Screen.Tap(Strings.PRINT_BLUETOOTH);
+            Screen.Tap(Strings.PRINT_NETWORK);
+            Screen.Type(Strings.PRINT_IP, "127.0.0.1");
+            Screen.Type(Strings.PRINT_PORT, port.ToString());
+            Screen.Tap(Strings.MENU_SAVE);
+            Assert.True(Screen.WaitForText("row: " + name + " |"), Screen.Dump());
+        }
+
         [Fact]
         public void ACardPrintsItsLabelToTheNetworkPrinter()
         {
             LoginJobTests.LogInToTheHomeMenu("ACME print", _Server.Port);
-            Screen.Tap("MainMenu");
-            Screen.Tap(Strings.MENU_APP_SETTINGS);
-            Screen.Tap(Strings.PRINT_PRINTER_CONFIGURATION);
-            Screen.Tap(Strings.PRINT_ADD_PRINTER);
-            Screen.Type(Strings.PRINT_NAME, "Label printer");
-            Screen.Tap(Strings.PRINT_BLUETOOTH);
-            Screen.Tap(Strings.PRINT_NETWORK);
-            Screen.Type(Strings.PRINT_IP, "127.0.0.1");
-            Screen.Type(Strings.PRINT_PORT, _Printer.Port.ToString());
-            Screen.Tap(Strings.MENU_SAVE);
+            OpenPrinters();
+            AddNetworkPrinter("Label printer", _Printer.Port);
             Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
@@ -96,13 +110,86 @@ namespace AldeLin.Android.Tests
             Screen.Tap("Print label");
             // the print quantity: the printer (the only one) and how many copies
             Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
-            Assert.Contains("button: Label printer", Screen.Dump());
+            if (SessionManager.Instance.PrinterManager.Printers[0].Name != "Label printer")
+            {
+                Screen.Tap(SessionManager.Instance.PrinterManager.Printers[0].Name);
+                Screen.Tap("Label printer");
+            }
+            Assert.True(Screen.WaitForText("button: Label printer"), Screen.Dump());
             Screen.Type(Strings.PRINT_PRINTERS, "2");
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => _Printer.Jobs.Length == 1), Screen.Dump());
             Assert.Equal("^XA\n^FO50,50^A0N,40,40^FDC00020^FS\n^FO50,100^A0N,30,30^FDTrey Research^FS\n^FO50,140^A0N,30,30^FDChicago^FS\n"
                 + "^FO50,180^BCN,80,Y,N,N^FDC00020^FS\n^PQ2\n^XZ\n", _Printer.Jobs[0]);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+        }
+    
+        /// <summary>
+        /// Printers are added, edited and deleted in the settings; the list holds after the app starts again, and the
+        /// printer chosen in the print dialog is offered first the next time.
+        /// </summary>
+        [Fact]
+        public void PrintersAreEditedDeletedAndKeptForTheNextStart()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME printers", _Server.Port);
+            OpenPrinters();
+            AddNetworkPrinter("Front desk", 9100);
+            AddNetworkPrinter("Back office", 9101);
+            AddNetworkPrinter("Store", _Printer.Port);
+
+            // a tap on a printer edits it: the dialog shows its settings
+            Screen.Tap("Front desk");
+            Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS + ": Front desk"), Screen.Dump());
+            Assert.Contains("entry " + Strings.PRINT_PORT + ": [9100]", Screen.Dump());
+            Screen.Type(Strings.PRINT_PORT, "9102");
+            Screen.Tap(Strings.MENU_SAVE);
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("title: " + Strings.PRINT_PRINTER_SETTINGS)), Screen.Dump());
+
+            // the delete icon of a row asks first
+            Screen.Tap("Back office/##RES##delete");
+            Assert.True(Screen.WaitForText(Strings.DELETE_QUESTION), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Back office")), Screen.Dump());
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            // the app closes and starts again: the printers are there as they were left
+            LoginJobTests.CloseApp();
+            ActivityHost.Launch<MainActivity>();
+            Screen.WaitFor(() => false, 500);
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            OpenPrinters();
+            Assert.Contains("row: Store |", Screen.Dump());
+            Assert.DoesNotContain("row: Back office", Screen.Dump());
+            Screen.Tap("Front desk");
+            Assert.True(Screen.WaitForText("entry " + Strings.PRINT_PORT + ": [9102]"), Screen.Dump());
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            // the printer chosen in the print dialog gets the label, and the dialog offers it first the next time
+            Screen.Tap("Sales");
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00020 Trey Research"), Screen.Dump());
+            Screen.Tap("C00020 Trey Research");
+            Assert.True(Screen.WaitForText("row: Contact |"), Screen.Dump());
+            Screen.Tap("Print label");
+            Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
+            Screen.Tap(SessionManager.Instance.PrinterManager.Printers[0].Name);
+            Screen.Tap("Store");
+            Assert.True(Screen.WaitForText("button: Store"), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => _Printer.Jobs.Length == 1), Screen.Dump());
+            Assert.Contains("^FDTrey Research^FS", _Printer.Jobs[0]);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Screen.Tap("Print label");
+            Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
+            Assert.Contains("button: Store", Screen.Dump());
         }
     }
 }
