@@ -99,8 +99,6 @@ namespace AldeLin.WinCE.Tests
         // program for PDF files that Mono's shell start runs: the code's own message says so.)
         static void AReportIsSavedAndOpened(ErpStandIn erp)
         {
-            Click(Field<UIElement>(Field<HeaderControl>(View<CardForm>(), "_Header"), "_CloseButton"));
-            WaitFor(() => View<CardForm>() == null ? "closed" : null);
             TapRow(View<HomeForm>(), "TitleColId", "Customer reports");
             var reports = WaitFor(() => View<ListForm>() != null && Find<AdvancedList>(View<ListForm>()).DataRows.Cast<Row>().Any(r => (string)r["FirstLineColId"] == "Customers by city") ? View<ListForm>() : null);
             TapRow(reports, "FirstLineColId", "Customers by city");
