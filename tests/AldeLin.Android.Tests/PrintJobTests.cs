@@ -191,5 +191,55 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
             Assert.Contains("button: Store", Screen.Dump());
         }
+    
+        /// <summary>
+        /// A Bluetooth printer: one the host lists (its stand-in writes what it receives to a file) is found by Search,
+        /// chosen and saved; the label printed on it lands in that file.
+        /// </summary>
+        [Fact]
+        public void ALabelPrintsOnABluetoothPrinterTheHostLists()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "aldelin-bt-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string devices = Path.Combine(folder, "devices"), output = Path.Combine(folder, "printer.out");
+            File.WriteAllText(devices, "Zebra ZQ520,AC:3F:A4:10:20:30,file:" + output + "\n");
+            string before = Environment.GetEnvironmentVariable("ALDELIN_BLUETOOTH_FILE");
+            Environment.SetEnvironmentVariable("ALDELIN_BLUETOOTH_FILE", devices);
+            try
+            {
+                LoginJobTests.LogInToTheHomeMenu("ACME bluetooth", _Server.Port);
+                OpenPrinters();
+                Screen.Tap(Strings.PRINT_ADD_PRINTER);
+                Screen.Type(Strings.PRINT_NAME, "Belt printer");
+                Screen.Tap(Strings.PRINT_SEARCH);
+                Assert.True(Screen.WaitForText("(Zebra ZQ520)"), Screen.Dump());
+                Screen.Type("picker", "Zebra ZQ520");
+                Screen.Tap(Strings.MENU_SAVE);
+                Assert.True(Screen.WaitForText("row: Belt printer |"), Screen.Dump());
+                Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+                Screen.Tap("Customers");
+                Assert.True(Screen.WaitForText("row: C00020 Trey Research"), Screen.Dump());
+                Screen.Tap("C00020 Trey Research");
+                Assert.True(Screen.WaitForText("row: Contact |"), Screen.Dump());
+                Screen.Tap("Print label");
+                Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
+                if (SessionManager.Instance.PrinterManager.Printers[0].Name != "Belt printer")
+                {
+                    Screen.Tap(SessionManager.Instance.PrinterManager.Printers[0].Name);
+                    Screen.Tap("Belt printer");
+                }
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitFor(() => File.Exists(output) && File.ReadAllText(output).EndsWith("^XZ\n")), Screen.Dump());
+                Assert.Contains("^FDC00020^FS\n^FO50,100^A0N,30,30^FDTrey Research^FS\n^FO50,140^A0N,30,30^FDChicago^FS", File.ReadAllText(output));
+                Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ALDELIN_BLUETOOTH_FILE", before);
+            }
+        }
     }
 }

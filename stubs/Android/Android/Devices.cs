@@ -202,23 +202,30 @@ namespace Android.Bluetooth
         public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this, endpoint);
     }
 
-    /// <summary>An RFCOMM socket: a TCP connection to the device's host:port.</summary>
+    /// <summary>An RFCOMM socket: a TCP connection to the device's host:port, or for "file:<path>" (a printer) the
+    /// bytes written appended to that file.</summary>
     public class BluetoothSocket : Java.Lang.Object
     {
         readonly string endpoint;
         System.Net.Sockets.TcpClient client;
+        Stream file;
 
         internal BluetoothSocket(BluetoothDevice device, string endpoint) { RemoteDevice = device; this.endpoint = endpoint; }
 
         public BluetoothDevice RemoteDevice { get; }
         public bool IsConnected => client?.Connected ?? false;
-        public Stream OutputStream => client?.GetStream() ?? throw new Java.IO.IOException("socket not connected");
+        public Stream OutputStream => file ?? client?.GetStream() ?? throw new Java.IO.IOException("socket not connected");
         public Stream InputStream => OutputStream;
 
         public void Connect()
         {
             if (endpoint == null)
                 throw new Java.IO.IOException("read failed, socket might closed or timeout");
+            if (endpoint.StartsWith("file:"))
+            {
+                file = new FileStream(endpoint.Substring(5), FileMode.Append, FileAccess.Write);
+                return;
+            }
             int colon = endpoint.LastIndexOf(':');
             try
             {
@@ -230,7 +237,7 @@ namespace Android.Bluetooth
             }
         }
 
-        public void Close() => client?.Dispose();
+        public void Close() { file?.Dispose(); client?.Dispose(); }
         protected override void Dispose(bool disposing) { if (disposing) Close(); base.Dispose(disposing); }
     }
 }

@@ -62,6 +62,8 @@ namespace Android.App
                 editor.Text = text;
             else if (item.Element is TimePicker picker)
                 picker.Time = TimeSpan.Parse(text);
+            else if (item.Element is Picker choice)
+                choice.SelectedIndex = choice.Items.IndexOf(text);
             else if (item.Native is Android.Widget.EditText edit)
                 edit.Text = text;
         });
@@ -299,6 +301,12 @@ namespace Android.App
                     var timeItem = new Item { Line = pad + "time " + LastLabel(items) + ": [" + picker.Time.ToString(@"hh\:mm") + "]", Input = picker.IsEnabled, Element = picker };
                     timeItem.Keys.AddRange(new[] { "time", LastLabel(items) });
                     items.Add(timeItem);
+                    return;
+                case Picker choice:
+                    // a picker opens the platform's list of its items: typing an item's text chooses it
+                    var choiceItem = new Item { Line = pad + "picker " + LastLabel(items) + ": [" + (choice.SelectedIndex >= 0 ? choice.Items[choice.SelectedIndex] : "") + "] (" + string.Join(", ", choice.Items) + ")", Input = choice.IsEnabled, Element = choice };
+                    choiceItem.Keys.AddRange(new[] { "picker", LastLabel(items) });
+                    items.Add(choiceItem);
                     return;
                 case Switch sw:
                     items.Add(new Item { Line = pad + "switch " + LastLabel(items) + ": " + (sw.IsToggled ? "on" : "off"), Keys = { LastLabel(items) }, Element = sw, Tap = () => sw.IsToggled = !sw.IsToggled });

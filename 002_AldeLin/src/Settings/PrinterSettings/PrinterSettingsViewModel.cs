@@ -46,7 +46,7 @@ namespace AldeLin.Settings.PrinterSettings
 
         /// <summary>
         /// Clears every row before marking the selected one, so at most one row shows as selected.
-        /// Needs both AvailablePrinters and SelectedPrinter to be set.
+        /// Needs AvailablePrinters to be set; a new list of devices clears the picker's choice (null).
         /// </summary>
         private void SetSelection()
         {
@@ -54,7 +54,8 @@ namespace AldeLin.Settings.PrinterSettings
             {
                 model.IsSelected = false;
             }
-            SelectedPrinter.IsSelected = true;
+            if (SelectedPrinter != null)
+                SelectedPrinter.IsSelected = true;
         }
 
         private List<PrinterBluetoothRowModel> _AvailablePrinters;
