@@ -65,7 +65,11 @@ namespace Android.App
             else if (item.Element is Picker choice)
                 choice.SelectedIndex = choice.Items.IndexOf(text);
             else if (item.Native is Android.Widget.EditText edit)
+            {
+                // the user taps into the entry before typing
+                edit.PerformClick();
                 edit.Text = text;
+            }
         });
 
         /// <summary>Taps the button, menu item or list row that shows the text (the topmost popup first).</summary>
@@ -194,6 +198,8 @@ namespace Android.App
             if (view is Android.Widget.EditText edit)
             {
                 var item = new Item { Line = pad + "entry: [" + edit.Text + "]", Input = true, Native = edit };
+                // a native entry is typed into by the label before it, as a Forms entry is
+                item.Keys.Add(LastLabel(items));
                 items.Add(item);
             }
             else if (view is Android.Widget.TextView text)
@@ -351,14 +357,9 @@ namespace Android.App
                 int position = index++;
                 var tapped = cell;
                 row.Tap = () => list.NotifyRowTapped(position, tapped);
-                // a view of the row with its own tap (a button, a label over one) takes the tap on its text, or on
-                // "<row's first text>/<its text>" for one that every row shows (an edit icon)
-                foreach (var button in rowItems.Where(i => i.Tap != null))
-                {
-                    button.Line = null;
-                    button.Keys.AddRange(button.Keys.Select(k => texts.FirstOrDefault() + "/" + k).ToList());
-                    items.Add(button);
-                }
+                // or on "<row's first text>/<its text>", for one that every row shows (an edit icon)
+                foreach (var inner in rowItems.Where(i => i.Tap != null))
+                    items.Add(new Item { Keys = inner.Keys.Select(k => texts.FirstOrDefault() + "/" + k).ToList(), Element = inner.Element, Tap = inner.Tap });
                 items.Add(row);
             }
         }
@@ -368,7 +369,7 @@ namespace Android.App
 
         static string LastLabel(List<Item> items)
         {
-            var last = items.LastOrDefault(i => i.Line.TrimStart().StartsWith("label: "));
+            var last = items.LastOrDefault(i => i.Line != null && i.Line.TrimStart().StartsWith("label: "));
             return last?.Keys.FirstOrDefault() ?? "";
         }
     }
