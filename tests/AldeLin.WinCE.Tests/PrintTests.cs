@@ -58,6 +58,41 @@ namespace AldeLin.WinCE.Tests
                 MenuClick(printer, AldeLin.Resources.Strings.Strings.MENU_SAVE);
                 WaitFor(() => Newest<PrinterSettingForm>() == null ? "closed" : null);
                 Check(OnUi(() => Find<Resco.Controls.AdvancedList.AdvancedList>(printers).DataRows.Count) == 1, "the printers' list shows the new printer");
+
+                // A second printer is added, edited (a tap on its row) and deleted (its row's delete button, which asks).
+                MenuClick(printers, AldeLin.Resources.Strings.Strings.PRINT_ADD_PRINTER);
+                printer = WaitFor(() => Newest<PrinterSettingForm>());
+                OnUi(() =>
+                {
+                    Field<UITextBox>(printer, "_PrinterNameTextBox").Text = "Spare printer";
+                    Field<UIComboBox>(printer, "_ConnectionType").SelectedIndex = 3;
+                    Field<UITextBox>(printer, "_TcpTextBox").Text = "127.0.0.1";
+                    Field<UITextBox>(printer, "_TcpPortTextBox").Text = "9100";
+                });
+                MenuClick(printer, AldeLin.Resources.Strings.Strings.MENU_SAVE);
+                WaitFor(() => Newest<PrinterSettingForm>() == null ? "closed" : null);
+                TapRow(printers, "SavedPrintersLineColId", "Spare printer");
+                printer = WaitFor(() => Newest<PrinterSettingForm>());
+                Check(OnUi(() => Field<UITextBox>(printer, "_TcpPortTextBox").Text) == "9100", "the edit shows the printer's port");
+                OnUi(() => Field<UITextBox>(printer, "_TcpPortTextBox").Text = "9102");
+                MenuClick(printer, AldeLin.Resources.Strings.Strings.MENU_SAVE);
+                WaitFor(() => Newest<PrinterSettingForm>() == null ? "closed" : null);
+                Check(SessionManager.Instance.PrinterManager.Printers.Single(p => p.Name == "Spare printer").PortNumber == 9102, "the edited port is saved");
+                var delete = new Thread(() => OnUi(() =>
+                {
+                    var list = Find<Resco.Controls.AdvancedList.AdvancedList>(printers);
+                    int index = list.DataRows.Cast<Resco.Controls.AdvancedList.Row>().ToList().FindIndex(r => (string)r["SavedPrintersLineColId"] == "Spare printer");
+                    var bounds = list.GetCellBounds(index, 1);
+                    var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
+                    Invoke(list, "OnMouseDown", args);
+                    Invoke(list, "OnMouseUp", args);
+                }));
+                delete.Start();
+                Answer(AldeLin.Resources.Strings.Strings.DELETE_QUESTION, true);
+                delete.Join();
+                WaitFor(() => OnUi(() => Find<Resco.Controls.AdvancedList.AdvancedList>(printers).DataRows.Count) == 1 ? "deleted" : null);
+                Check(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(AldeLin.WinCE.Program).Assembly.Location), "Printers.xml")).Contains("Label printer")
+                    && !SessionManager.Instance.PrinterManager.Exists("Spare printer"), "the saved list holds the label printer only");
                 OnUi(() => printers.FindForm().Menu.MenuItems[printers.FindForm().Menu.MenuItems.Count - 1].PerformClick());
                 WaitFor(() => Newest<PrinterListForm>() == null ? "closed" : null);
                 OnUi(() => settings.FindForm().Menu.MenuItems[settings.FindForm().Menu.MenuItems.Count - 1].PerformClick());
