@@ -42,12 +42,8 @@ namespace AldeLin.WinCE.Tests
             accept.Start();
             try
             {
-                ChooseFromMenu(View<CardForm>(), "SETTINGS");
-                var settings = WaitFor(() => Newest<SettingForm>());
-                Click(OnUi(() => Field<UIButton>(settings, "_ConfigureZplButton")));
-                var printers = WaitFor(() => Newest<PrinterListForm>());
-                MenuClick(printers, AldeLin.Resources.Strings.Strings.PRINT_ADD_PRINTER);
-                var printer = WaitFor(() => Newest<PrinterSettingForm>());
+                var printers = OpenPrinterForms();
+                var printer = AddPrinter(printers);
                 OnUi(() =>
                 {
                     Field<UITextBox>(printer, "_PrinterNameTextBox").Text = "Label printer";
@@ -60,8 +56,7 @@ namespace AldeLin.WinCE.Tests
                 Check(OnUi(() => Find<Resco.Controls.AdvancedList.AdvancedList>(printers).DataRows.Count) == 1, "the printers' list shows the new printer");
 
                 // A second printer is added, edited (a tap on its row) and deleted (its row's delete button, which asks).
-                MenuClick(printers, AldeLin.Resources.Strings.Strings.PRINT_ADD_PRINTER);
-                printer = WaitFor(() => Newest<PrinterSettingForm>());
+                printer = AddPrinter(printers);
                 OnUi(() =>
                 {
                     Field<UITextBox>(printer, "_PrinterNameTextBox").Text = "Spare printer";
@@ -93,10 +88,7 @@ namespace AldeLin.WinCE.Tests
                 WaitFor(() => OnUi(() => Find<Resco.Controls.AdvancedList.AdvancedList>(printers).DataRows.Count) == 1 ? "deleted" : null);
                 Check(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(AldeLin.WinCE.Program).Assembly.Location), "Printers.xml")).Contains("Label printer")
                     && !SessionManager.Instance.PrinterManager.Exists("Spare printer"), "the saved list holds the label printer only");
-                OnUi(() => printers.FindForm().Menu.MenuItems[printers.FindForm().Menu.MenuItems.Count - 1].PerformClick());
-                WaitFor(() => Newest<PrinterListForm>() == null ? "closed" : null);
-                OnUi(() => settings.FindForm().Menu.MenuItems[settings.FindForm().Menu.MenuItems.Count - 1].PerformClick());
-                WaitFor(() => Newest<SettingForm>() == null ? "closed" : null);
+                ClosePrinterForms(printers);
 
                 // From the card the scan left, back home and to C00020's card.
                 while (View<CardForm>() != null || View<ListForm>() != null)
@@ -122,6 +114,77 @@ namespace AldeLin.WinCE.Tests
             {
                 listener.Stop();
             }
+        }
+    
+        /// <summary>The app settings from the card's menu, and in them the printers' list.</summary>
+        static PrinterListForm OpenPrinterForms()
+        {
+            ChooseFromMenu(View<CardForm>(), "SETTINGS");
+            var settings = WaitFor(() => Newest<SettingForm>());
+            Click(OnUi(() => Field<UIButton>(settings, "_ConfigureZplButton")));
+            return WaitFor(() => Newest<PrinterListForm>());
+        }
+
+        /// <summary>Add printer on the printers' list: the printer form.</summary>
+        static PrinterSettingForm AddPrinter(PrinterListForm printers)
+        {
+            MenuClick(printers, AldeLin.Resources.Strings.Strings.PRINT_ADD_PRINTER);
+            return WaitFor(() => Newest<PrinterSettingForm>());
+        }
+
+        /// <summary>Close on the printers' list, then the settings' last command (Cancel).</summary>
+        static void ClosePrinterForms(PrinterListForm printers)
+        {
+            OnUi(() => printers.FindForm().Menu.MenuItems[printers.FindForm().Menu.MenuItems.Count - 1].PerformClick());
+            WaitFor(() => Newest<PrinterListForm>() == null ? "closed" : null);
+            var settings = Newest<SettingForm>();
+            OnUi(() => settings.FindForm().Menu.MenuItems[settings.FindForm().Menu.MenuItems.Count - 1].PerformClick());
+            WaitFor(() => Newest<SettingForm>() == null ? "closed" : null);
+        }
+
+        // A Bluetooth printer: the Zebra SDK's stand-in lists the one ALDELIN_BT_PRINTERS names and writes what it
+        // receives to a file in ALDELIN_PRINTER_DIR. Search in the printer form finds it; chosen in the print dialog,
+        // it gets C00020's label. Starts and ends on the customer's card.
+        static void ALabelPrintsOnABluetoothPrinterFoundInThePrinterForm()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "aldelin-wince-printer-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("ALDELIN_PRINTER_DIR", dir);
+            Environment.SetEnvironmentVariable("ALDELIN_BT_PRINTERS", "AC3FA4102030=Zebra ZQ520");
+
+            var printers = OpenPrinterForms();
+            var printer = AddPrinter(printers);
+            OnUi(() =>
+            {
+                Field<UITextBox>(printer, "_PrinterNameTextBox").Text = "Belt printer";
+                Field<UIComboBox>(printer, "_ConnectionType").SelectedIndex = 2;
+            });
+            Click(OnUi(() => Field<UIButton>(printer, "_BluetoothDiscover")));
+            WaitFor(() => OnUi(() => printer.DiscoveredPrinters) != null ? "found" : null);
+            OnUi(() => Field<UIListView>(printer, "_ListboxBluetooth").SelectedItem = printer.DiscoveredPrinters[0]);
+            Check(OnUi(() => Field<UITextBox>(printer, "_BluetoothTextBox").Text) == "AC3FA4102030", "the found printer's address is taken");
+            MenuClick(printer, AldeLin.Resources.Strings.Strings.MENU_SAVE);
+            WaitFor(() => Newest<PrinterSettingForm>() == null ? "closed" : null);
+            ClosePrinterForms(printers);
+
+            Click(ToolbarButton(View<CardForm>(), "Print label"));
+            var quantity = WaitFor(() => Newest<PrintQuantityForm>());
+            Click(OnUi(() => Field<UIButton>(quantity, "_PrinterButton")));
+            var menu = WaitFor(() => Application.OpenForms.OfType<AldeLin.Utils.ModalMenu.ModalMenu>().FirstOrDefault());
+            OnUi(() =>
+            {
+                var list = Find<Resco.Controls.AdvancedList.AdvancedList>(menu);
+                list.DataRows.Cast<Resco.Controls.AdvancedList.Row>().First(r => ((MNMenuItem)r.Tag).Title == "Belt printer").Selected = true;
+                menu.PressMenuItem();
+            });
+            WaitFor(() => OnUi(() => Field<UIButton>(quantity, "_PrinterButton").Text) == "Belt printer" ? "chosen" : null);
+            OnUi(() => Field<UITextBox>(quantity, "_QuantityTextBox").Text = "1");
+            OnUi(() => quantity.FindForm().Menu.MenuItems[0].PerformClick());
+            string output = Path.Combine(dir, "AC3FA4102030.prn");
+            WaitFor(() => File.Exists(output) && File.ReadAllText(output).Contains("^XZ") ? "printed" : null);
+            Console.WriteLine("  printed: " + File.ReadAllText(output).Replace("\n", " "));
+            Check(File.ReadAllText(output).Contains("^FDC00020^FS\n^FO50,100^A0N,30,30^FDTrey Research^FS\n^FO50,140^A0N,30,30^FDChicago^FS")
+                && File.ReadAllText(output).Contains("^PQ1"), "the Bluetooth printer's file holds C00020's label");
         }
     }
 }

@@ -66,6 +66,7 @@ namespace AldeLin.WinCE.Tests
                 Run("the main menu opens About; a list's menu opens About this page, Help and its favourite", MenusOpenAboutHelpAndFavourites);
                 Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
                 Run("a card prints its label from the configuration's template to the network printer added in the settings", ACardPrintsItsLabelToTheNetworkPrinter);
+                Run("a label prints on a Bluetooth printer found in the printer form", ALabelPrintsOnABluetoothPrinterFoundInThePrinterForm);
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
