@@ -94,12 +94,9 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: " + name + " |"), Screen.Dump());
         }
 
-        [Fact]
-        public void ACardPrintsItsLabelToTheNetworkPrinter()
+        /// <summary>Close on the printers, OK on the settings; the Customers list and C00020's card.</summary>
+        private static void CloseTheSettingsAndOpenTreyResearch()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME print", _Server.Port);
-            OpenPrinters();
-            AddNetworkPrinter("Label printer", _Printer.Port);
             Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
@@ -107,6 +104,15 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: C00020 Trey Research"), Screen.Dump());
             Screen.Tap("C00020 Trey Research");
             Assert.True(Screen.WaitForText("row: Contact |"), Screen.Dump());
+        }
+
+        [Fact]
+        public void ACardPrintsItsLabelToTheNetworkPrinter()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME print", _Server.Port);
+            OpenPrinters();
+            AddNetworkPrinter("Label printer", _Printer.Port);
+            CloseTheSettingsAndOpenTreyResearch();
             Screen.Tap("Print label");
             // the print quantity: the printer (the only one) and how many copies
             Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
@@ -216,14 +222,7 @@ namespace AldeLin.Android.Tests
                 Screen.Type("picker", "Zebra ZQ520");
                 Screen.Tap(Strings.MENU_SAVE);
                 Assert.True(Screen.WaitForText("row: Belt printer |"), Screen.Dump());
-                Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
-                Screen.Tap(Strings.OK_BUTTON_TEXT);
-                Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
-
-                Screen.Tap("Customers");
-                Assert.True(Screen.WaitForText("row: C00020 Trey Research"), Screen.Dump());
-                Screen.Tap("C00020 Trey Research");
-                Assert.True(Screen.WaitForText("row: Contact |"), Screen.Dump());
+                CloseTheSettingsAndOpenTreyResearch();
                 Screen.Tap("Print label");
                 Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
                 if (SessionManager.Instance.PrinterManager.Printers[0].Name != "Belt printer")
@@ -240,6 +239,48 @@ namespace AldeLin.Android.Tests
             {
                 Environment.SetEnvironmentVariable("ALDELIN_BLUETOOTH_FILE", before);
             }
+        }
+    
+        /// <summary>
+        /// The print dialog's copies: a non-number shows the format error and keeps the dialog; zero closes it with
+        /// nothing printed; a printer that does not answer shows the error.
+        /// </summary>
+        [Fact]
+        public void ThePrintDialogRefusesANonNumberPrintsNothingForZeroAndShowsAnUnreachablePrinter()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME copies", _Server.Port);
+            OpenPrinters();
+            AddNetworkPrinter("Copies printer", _Printer.Port);
+            int closedPort;
+            using (var unused = new TcpListener(IPAddress.Loopback, 0))
+            {
+                unused.Start();
+                closedPort = ((IPEndPoint)unused.LocalEndpoint).Port;
+            }
+            AddNetworkPrinter("Switched off", closedPort);
+            CloseTheSettingsAndOpenTreyResearch();
+
+            Screen.Tap("Print label");
+            Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
+            Screen.Type(Strings.PRINT_PRINTERS, "two");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.FORMAT_ERROR), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains(Strings.FORMAT_ERROR)), Screen.Dump());
+            Assert.Contains("title: " + Strings.PRINT_PRINTER_SETTINGS, Screen.Dump());
+            Screen.Type(Strings.PRINT_PRINTERS, "0");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            Screen.Tap("Print label");
+            Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
+            Screen.Tap(SessionManager.Instance.PrinterManager.Printers[0].Name);
+            Screen.Tap("Switched off");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("title: " + Strings.ERROR_TITLE), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Empty(_Printer.Jobs);
         }
     }
 }
