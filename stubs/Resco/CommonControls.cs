@@ -104,6 +104,11 @@ namespace Resco.Controls.CommonControls
     public class TabControl : Control, System.ComponentModel.ISupportInitialize
     {
         private readonly TabPageCollection _pages;
+
+        // the designer brackets the set-up of its pages; nothing waits for its end
+        public void BeginInit() { }
+        public void EndInit() { }
+
         private int _selectedIndex = -1;
         private Size _toolbarSize = new Size(240, 26);
 

@@ -19,8 +19,8 @@ namespace AldeLin.WinCE.Tests
     static partial class Program
     {
         // (p) The pages' menus: the home page's main menu opens About, which shows the version and closes; a list's
-        // menu opens About this page and Help; a list added to the favourites shows on the home menu, opens from there
-        // and is removed again.
+        // menu opens About this page and Help, which close, and adds the list to the favourites: it shows on the home
+        // menu.
         static void MenusOpenAboutHelpAndFavourites()
         {
             var home = BackToTheOnlineHome();
@@ -46,16 +46,26 @@ namespace AldeLin.WinCE.Tests
             MenuCommand(help, "Close");
             WaitFor(() => View<HelpForm>() == null ? "closed" : null);
 
+            // the list added to the favourites under its name shows in the home menu's favourites group
             OpenMenu(list);
             ChooseMenuItem("Add to favorites");
-            Console.WriteLine("  forms: " + OnUi(() => string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + "(" + (f.Menu == null ? "" : string.Join("/", f.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text))) + ")"))));
+            var name = WaitFor(() => OnUi(() => Application.OpenForms.OfType<Form>().LastOrDefault(f => f.Menu != null && f.Menu.MenuItems.Cast<MenuItem>().Any(m => m.Text == "OK"))));
+            OnUi(() => name.BeginInvoke(new Action(() => name.Menu.MenuItems.Cast<MenuItem>().First(m => m.Text == "OK").PerformClick())));
+            WaitFor(() => OnUi(() => Application.OpenForms.OfType<Form>().Contains(name)) ? null : "named");
+            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(list), "_CloseButton")));
+            WaitFor(() => View<ListForm>() == null ? "closed" : null);
+            var titles = WaitFor(() => { var t = Rows(home, "TitleColId"); return t.Count > 1 && t[0] == "FAVORITES" ? t : null; });
+            Console.WriteLine("  home rows: " + string.Join(" | ", titles));
+            Check(titles[1] == "Customers", "the favourite shows under its group");
         }
 
         // (q) The home page's close asks to log out; the login form shows again and the ERP stand-in is told.
         static void LogoutReturnsToTheLoginForm(ErpStandIn erp)
         {
             var home = BackToTheOnlineHome();
-            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton")));
+            // the question is modal: the tap is posted, so the runner answers it
+            var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
+            _MainForm.BeginInvoke(new Action(() => Click(close)));
             Answer("log out", true);
             WaitFor(() => View<LoginForm>(), 60);
             WaitFor(() => { lock (erp.Log) return erp.Log.Any(l => l.Contains(" Logout ")) ? "told" : null; }, 60);
