@@ -119,8 +119,6 @@ namespace Resco.Controls.CommonControls
         }
 
         public TabPageCollection TabPages { get { return _pages; } }
-        public void BeginInit() { }
-        public void EndInit() { }
         public bool StretchBackgroundImage { get; set; }
         public bool EnableArrowsTransparency { get; set; }
         public Image BmpArrowNext { get; set; }
