@@ -157,6 +157,8 @@ namespace Android.App
         public static Func<Activity, Intent, int, bool> ExternalIntent;
         /// <summary>The files the device's viewer opened (ACTION_VIEW intents for file:// data), in turn.</summary>
         public static readonly List<Intent> Viewed = new List<Intent>();
+        /// <summary>The intents handed to the device's share sheet (a chooser), in turn.</summary>
+        public static readonly List<Intent> Shared = new List<Intent>();
 
         public static Activity Current { get { lock (stack) return stack.LastOrDefault(); } }
         public static bool IsUiThread => uiThreadId == -1 || Thread.CurrentThread.ManagedThreadId == uiThreadId;
@@ -211,6 +213,14 @@ namespace Android.App
                 lock (Viewed)
                     Viewed.Add(intent);
                 Console.WriteLine("viewer opened: " + intent.Data + " (" + intent.Type + ")");
+                return;
+            }
+            // The device's share sheet takes what a chooser offers (a file to save or send): Shared records it.
+            if (intent.Action == "android.intent.action.CHOOSER")
+            {
+                lock (Shared)
+                    Shared.Add(intent);
+                Console.WriteLine("share sheet: " + intent.GetStringExtra(Intent.ExtraTitle));
                 return;
             }
             if (ExternalIntent == null || !ExternalIntent(context as Activity, intent, requestCode))
