@@ -113,7 +113,7 @@ namespace AldeLin.Android.Tests
             ActivityHost.Shutdown();
         }
 
-        internal static void AddConfiguration(string name, string server, string password)
+        internal static void AddConfiguration(string name, string server, string password, bool savePassword = true)
         {
             // the configuration selector of the login page shows the selected configuration; saving the new one selects it
             Screen.Tap(SelectedConfigurationName());
@@ -126,6 +126,8 @@ namespace AldeLin.Android.Tests
             Screen.Type(Strings.LOGIN_PASSWORD, password);
             // the stand-in answers plain HTTP: SSL, on for a new configuration, is switched off
             Screen.Tap(Strings.LOGIN_SSL);
+            if (!savePassword)
+                Screen.Tap(Strings.LOGIN_SAVE);
             Screen.Tap(Strings.MENU_SAVE);
         }
 

@@ -101,5 +101,39 @@ namespace AldeLin.Android.Tests
                 Assert.NotEmpty(archive.Entries);
             Ok();
         }
+
+        /// <summary>
+        /// The app lock (a login whose password is not saved): the login asks for the password on the lock screen; a
+        /// wrong one is refused by the server with the code's message, the right one logs in; later the main menu's lock
+        /// shows the lock screen again and the password unlocks it to the home menu.
+        /// </summary>
+        [Fact]
+        public void TheLockAsksForThePasswordAtTheLoginAndFromTheMenu()
+        {
+            LoginJobTests.AddConfiguration("ACME lock", "127.0.0.1:" + _Server.Port, "Admin#2026", savePassword: false);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Unlock("wrong");
+            Assert.True(Screen.WaitForText(Strings.ERROR_LOGIN_AUTHENTICATION), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Unlock("Admin#2026");
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REQUIRED), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.LOCK);
+            Unlock("Admin#2026");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+        }
+
+        private static void Unlock(string password)
+        {
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && Screen.Dump().Contains("label: " + Strings.PIN_ENTER_PASSWORD)), Screen.Dump());
+            Screen.Type(Strings.PIN_ENTER_PASSWORD, password);
+            Screen.Tap(Strings.PIN_UNLOCK);
+        }
     }
 }
