@@ -101,7 +101,7 @@ namespace Resco.Controls.CommonControls
     }
 
     /// <summary>Pages with a toolbar of their tab items at the bottom; a tap on an item shows its page.</summary>
-    public class TabControl : Control
+    public class TabControl : Control, System.ComponentModel.ISupportInitialize
     {
         private readonly TabPageCollection _pages;
         private int _selectedIndex = -1;
@@ -114,6 +114,10 @@ namespace Resco.Controls.CommonControls
         }
 
         public TabPageCollection TabPages { get { return _pages; } }
+
+        /// <summary>The designer's batch of settings: the layout waits for its end.</summary>
+        public void BeginInit() { SuspendLayout(); }
+        public void EndInit() { ResumeLayout(); }
         public bool StretchBackgroundImage { get; set; }
         public bool EnableArrowsTransparency { get; set; }
         public Image BmpArrowNext { get; set; }

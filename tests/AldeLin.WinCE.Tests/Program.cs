@@ -64,6 +64,7 @@ namespace AldeLin.WinCE.Tests
                 Run("a page action runs the stand-in's function and shows its message", () => APageActionRunsTheFunction(erp));
                 Run("a report of the home menu is made by the stand-in, saved and handed to the system to open", () => AReportIsSavedAndOpened(erp));
                 Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
+                Run("the app settings from the card's menu are saved with the login; Delete flow filters asks and deletes", SettingsAreSavedAndTheirActionsRun);
                 Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
