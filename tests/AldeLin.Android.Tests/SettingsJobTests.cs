@@ -110,7 +110,17 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void TheLockAsksForThePasswordAtTheLoginAndFromTheMenu()
         {
-            LoginJobTests.AddConfiguration("ACME lock", "127.0.0.1:" + _Server.Port, "Admin#2026", savePassword: false);
+            LogInWithTheLock("ACME lock");
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.LOCK);
+            Unlock("Admin#2026");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+        }
+
+        /// <summary>A login whose password is not saved: the lock screen asks for it, a wrong one first.</summary>
+        private void LogInWithTheLock(string name)
+        {
+            LoginJobTests.AddConfiguration(name, "127.0.0.1:" + _Server.Port, "Admin#2026", savePassword: false);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
             Screen.Tap(Strings.LOGIN_BUTTON);
             Unlock("wrong");
@@ -122,11 +132,6 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
-
-            Screen.Tap("AppMainMenu");
-            Screen.Tap(Strings.LOCK);
-            Unlock("Admin#2026");
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Screen.Dump().Contains("row: Sales")), Screen.Dump());
         }
 
         private static void Unlock(string password)
@@ -134,6 +139,35 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && Screen.Dump().Contains("label: " + Strings.PIN_ENTER_PASSWORD)), Screen.Dump());
             Screen.Type(Strings.PIN_ENTER_PASSWORD, password);
             Screen.Tap(Strings.PIN_UNLOCK);
+        }
+
+        /// <summary>
+        /// Shortcuts: switched on in the app settings, the settings menu offers them; the Lock action takes the key
+        /// pressed for it, and that key then locks the app from the home menu.
+        /// </summary>
+        [Fact]
+        public void AShortcutKeyRunsItsAction()
+        {
+            LogInWithTheLock("ACME shortcut");
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.SETTINGS_ENABLE_SHORTCUT);
+            Ok();
+            Assert.True(SessionManager.Instance.SettingsByLogin.LoadSettingBool("ShortcutEnabled", false));
+
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_SETTINGS);
+            Screen.Tap(Strings.MENU_SHORTCUT);
+            Assert.True(Screen.WaitForText("title: " + Strings.MENU_SHORTCUT), Screen.Dump());
+            Screen.Tap("Lock");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 2), Screen.Dump());
+            Screen.Press(global::Android.Views.Keycode.F5);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && Screen.Dump().Contains("label: F5")), Screen.Dump());
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            Screen.Press(global::Android.Views.Keycode.F5);
+            Unlock("Admin#2026");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Screen.Dump().Contains("row: Sales")), Screen.Dump());
         }
     }
 }
