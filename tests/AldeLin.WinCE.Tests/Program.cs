@@ -63,9 +63,12 @@ namespace AldeLin.WinCE.Tests
                 Run("Delete on a card deletes the customer from the stand-in and the list", () => DeleteOnTheCardDeletesTheCustomer(erp));
                 Run("a page action runs the stand-in's function and shows its message", () => APageActionRunsTheFunction(erp));
                 Run("a report of the home menu is made by the stand-in, saved and handed to the system to open", () => AReportIsSavedAndOpened(erp));
+                Run("the main menu opens About; a list's menu opens About this page, Help and its favourite", MenusOpenAboutHelpAndFavourites);
                 Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
                 Run("the app settings from the card's menu are saved with the login; Delete flow filters asks and deletes", SettingsAreSavedAndTheirActionsRun);
-                Run("offline: items edited and created offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
+                Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
+                Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
+                Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
