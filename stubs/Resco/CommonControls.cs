@@ -119,6 +119,10 @@ namespace Resco.Controls.CommonControls
         }
 
         public TabPageCollection TabPages { get { return _pages; } }
+
+        /// <summary>The designer's batch of settings: the layout waits for its end.</summary>
+        public void BeginInit() { SuspendLayout(); }
+        public void EndInit() { ResumeLayout(); }
         public bool StretchBackgroundImage { get; set; }
         public bool EnableArrowsTransparency { get; set; }
         public Image BmpArrowNext { get; set; }
