@@ -105,10 +105,6 @@ namespace Resco.Controls.CommonControls
     {
         private readonly TabPageCollection _pages;
 
-        // the designer brackets the set-up of its pages; nothing waits for its end
-        public void BeginInit() { }
-        public void EndInit() { }
-
         private int _selectedIndex = -1;
         private Size _toolbarSize = new Size(240, 26);
 
