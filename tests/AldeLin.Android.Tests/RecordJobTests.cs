@@ -74,6 +74,45 @@ namespace AldeLin.Android.Tests
         }
 
         [Fact]
+        public void DeleteOnSelectedRowsDeletesThem()
+        {
+            OpenCustomers("ACME selection");
+            Screen.Tap("Add");
+            Assert.True(Screen.WaitForText("row: Name"), Screen.Dump());
+            Screen.Tap("Name");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
+            Screen.Type("Name", "Fabrikam Inc.");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: No. | C00051"), Screen.Dump());
+            Screen.Tap("Close");
+            Assert.True(Screen.WaitForText("row: C00051 Fabrikam Inc."), Screen.Dump());
+
+            // multiple selection: a second row's tap adds it, a third takes it off again (the list and the toolbar
+            // drop a tap within 800/700 ms of the one before, as a double tap: the taps come at a user's pace)
+            System.Threading.Thread.Sleep(800);
+            Screen.Tap(Strings.MULTI_SELECT_ON_OFF);
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.MULTI_SELECTED_TITLE, 0, 6)), Screen.Dump());
+            Screen.Tap("C00051 Fabrikam Inc.");
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.MULTI_SELECTED_TITLE, 1, 6)), Screen.Dump());
+            System.Threading.Thread.Sleep(900);
+            Screen.Tap("C00050 Relecloud");
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.MULTI_SELECTED_TITLE, 2, 6)), Screen.Dump());
+            System.Threading.Thread.Sleep(900);
+            Screen.Tap("C00050 Relecloud");
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.MULTI_SELECTED_TITLE, 1, 6)), Screen.Dump());
+
+            // the toolbar's Delete asks; yes deletes the selected customer from the stand-in and the list
+            System.Threading.Thread.Sleep(800);
+            Screen.Tap(Strings.MENU_DELETE_CARD);
+            Assert.True(Screen.WaitForText("label: " + Strings.DELETE_QUESTION), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("C00051") && Screen.Dump().Contains("row: C00050 Relecloud")), Screen.Dump());
+            Assert.Contains("row: C00010 Adatum Corporation", Screen.Dump());
+            Assert.Contains("<No>C00050</No>", Customers());
+            Assert.DoesNotContain("<No>C00051</No>", Customers());
+        }
+
+        [Fact]
         public void APageActionRunsTheFunctionAndShowsItsMessage()
         {
             OpenCustomers("ACME function");
