@@ -40,6 +40,19 @@ namespace AldeLin.Android.Tests
             return File.ReadAllText(Path.Combine(_Server.DataFolder, "tables", "Customer.xml"));
         }
 
+        /// <summary>On the new card: the name entered, the stand-in creates the customer under the next number; the card closed, the list shows it.</summary>
+        private void CreateFabrikam()
+        {
+            Screen.Tap("Name");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
+            Screen.Type("Name", "Fabrikam Inc.");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: No. | C00051"), Screen.Dump());
+            Assert.Contains("<No>C00051</No>\n    <Name>Fabrikam Inc.</Name>", Customers());
+            Screen.Tap("Close");
+            Assert.True(Screen.WaitForText("row: C00051 Fabrikam Inc."), Screen.Dump());
+        }
+
         [Fact]
         public void AddCreatesACustomerAndDeleteDeletesIt()
         {
@@ -53,15 +66,7 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
 
-            // the name entered, the stand-in creates the customer under the next number
-            Screen.Tap("Name");
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
-            Screen.Type("Name", "Fabrikam Inc.");
-            Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitForText("row: No. | C00051"), Screen.Dump());
-            Assert.Contains("<No>C00051</No>\n    <Name>Fabrikam Inc.</Name>", Customers());
-            Screen.Tap("Close");
-            Assert.True(Screen.WaitForText("row: C00051 Fabrikam Inc."), Screen.Dump());
+            CreateFabrikam();
 
             // Delete on its card asks; yes deletes it from the stand-in, and the list no longer shows it
             Screen.Tap("C00051 Fabrikam Inc.");
@@ -79,13 +84,7 @@ namespace AldeLin.Android.Tests
             OpenCustomers("ACME selection");
             Screen.Tap("Add");
             Assert.True(Screen.WaitForText("row: Name"), Screen.Dump());
-            Screen.Tap("Name");
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
-            Screen.Type("Name", "Fabrikam Inc.");
-            Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitForText("row: No. | C00051"), Screen.Dump());
-            Screen.Tap("Close");
-            Assert.True(Screen.WaitForText("row: C00051 Fabrikam Inc."), Screen.Dump());
+            CreateFabrikam();
 
             // multiple selection: a second row's tap adds it, a third takes it off again (the list and the toolbar
             // drop a tap within 800/700 ms of the one before, as a double tap: the taps come at a user's pace)
