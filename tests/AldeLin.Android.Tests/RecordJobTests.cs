@@ -108,6 +108,9 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("C00051") && Screen.Dump().Contains("row: C00050 Relecloud")), Screen.Dump());
             Assert.Contains("row: C00010 Adatum Corporation", Screen.Dump());
             Assert.Contains("<No>C00050</No>", Customers());
+            // the title and the toolbar count the rows left: none is selected, so Delete is gone
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.MULTI_SELECTED_TITLE, 0, 5)), Screen.Dump());
+            Assert.DoesNotContain("button: " + Strings.MENU_DELETE_CARD, Screen.Dump());
             Assert.DoesNotContain("<No>C00051</No>", Customers());
         }
 

@@ -699,8 +699,10 @@ namespace AldeLin.List
             }
             else
             {
-                UpdateUnreadCount(listPageInfo.UnreadCount);
+                // the title and the multi-select toolbar count the new rows and their selection (after a delete on selected rows)
                 UpdateList(listPageInfo.ListItems, listPageInfo.MapPoints, reINit: listPageInfo.IsReloaded, listPageInfo.ItemsIdsWithDisplayedGeocodingWarning, listPageInfo.SelectionInfo.SelectedListItemInfos, focusInfo);
+                UpdateUnreadCount(listPageInfo.UnreadCount);
+                if (_MultiSelectMode) CollectAndDisplayToolbarItems();
                 ShowHidePageFocus(focusInfo);
                 ShowHideBarcodeFocus(focusChangeInfo, focusInfo);
 
