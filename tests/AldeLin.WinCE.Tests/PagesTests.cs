@@ -20,7 +20,7 @@ namespace AldeLin.WinCE.Tests
     {
         // (p) The pages' menus: the home page's main menu opens About, which shows the version and closes; a list's
         // menu opens About this page and Help, which close, and adds the list to the favourites: it shows on the home
-        // menu.
+        // menu, opens the list again and is removed from the list's menu.
         static void MenusOpenAboutHelpAndFavourites()
         {
             var home = BackToTheOnlineHome();
@@ -57,6 +57,16 @@ namespace AldeLin.WinCE.Tests
             var titles = WaitFor(() => { var t = Rows(home, "TitleColId"); return t.Count > 1 && t[0] == "FAVORITES" ? t : null; });
             Console.WriteLine("  home rows: " + string.Join(" | ", titles));
             Check(titles[1] == "Customers", "the favourite shows under its group");
+
+            // the favourite opens the list from the home window; Remove from favorites closes it and takes it off
+            TapRow(home, "TitleColId", "Customers");
+            list = WaitFor(() => View<ListForm>());
+            Rows(list, "FirstLineColId");
+            OpenMenu(list);
+            ChooseMenuItem("Remove from favorites");
+            WaitFor(() => View<ListForm>() == null ? "closed" : null);
+            titles = WaitFor(() => { var t = Rows(home, "TitleColId"); return t[0] != "FAVORITES" ? t : null; });
+            Console.WriteLine("  home rows: " + string.Join(" | ", titles));
         }
 
         // (q) The home page's close asks to log out; the login form shows again and the ERP stand-in is told.
