@@ -182,5 +182,30 @@ namespace AldeLin.Android.Tests
             Screen.Tap("Close");
             Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("label: Home") && !Screen.Dump().Contains(Strings.MAIN_CATEGORY_FAVORITES)), Screen.Dump());
         }
+
+        [Fact]
+        public void AFavouriteOfAFilteredListOpensWithItsFilter()
+        {
+            OpenCustomers("ACME filtered favourite");
+            Screen.Tap("Filter");
+            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
+            Screen.Type("City", "chi");
+            Screen.Tap("Apply");
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: C00050")), Screen.Dump());
+            Screen.Tap("MainMenu");
+            Screen.Tap(Strings.MENU_ADD_FAVORITE);
+            Assert.True(Screen.WaitForText("title: " + Strings.TITLE_NEW_FAVORITE), Screen.Dump());
+            Screen.Type(Strings.TITLE_NEW_FAVORITE, "Chicago customers");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            // opened from the home menu, the favourite shows the filtered rows only
+            Screen.Tap("Close");
+            Assert.True(Screen.WaitForText("row: " + Strings.MAIN_CATEGORY_FAVORITES), Screen.Dump());
+            Screen.Tap(Strings.MAIN_CATEGORY_FAVORITES);
+            Screen.Tap("Chicago customers");
+            Assert.True(Screen.WaitForText("row: C00020 Trey Research | Chicago"), Screen.Dump());
+            Assert.DoesNotContain("row: C00050", Screen.Dump());
+        }
     }
 }
