@@ -156,21 +156,26 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == dialogsLeft), Screen.Dump());
         }
 
+        /// <summary>The shown list added to the favourites under the name, closed, and the home menu's favourites group opened.</summary>
+        private static void AddToFavouritesAndCloseToThem(string name)
+        {
+            Screen.Tap("MainMenu");
+            Screen.Tap(Strings.MENU_ADD_FAVORITE);
+            Assert.True(Screen.WaitForText("title: " + Strings.TITLE_NEW_FAVORITE), Screen.Dump());
+            Screen.Type(Strings.TITLE_NEW_FAVORITE, name);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Screen.Tap("Close");
+            Assert.True(Screen.WaitForText("row: " + Strings.MAIN_CATEGORY_FAVORITES), Screen.Dump());
+            Screen.Tap(Strings.MAIN_CATEGORY_FAVORITES);
+        }
+
         [Fact]
         public void AFavouriteListShowsOnTheHomeMenuAndOpensFromThere()
         {
             OpenCustomers("ACME favourite");
-            Screen.Tap("MainMenu");
-            Screen.Tap(Strings.MENU_ADD_FAVORITE);
-            Assert.True(Screen.WaitForText("title: " + Strings.TITLE_NEW_FAVORITE), Screen.Dump());
-            Screen.Type(Strings.TITLE_NEW_FAVORITE, "My customers");
-            Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
-
             // the page closes to the home menu, where the favourite shows in its group and opens the list again
-            Screen.Tap("Close");
-            Assert.True(Screen.WaitForText("row: " + Strings.MAIN_CATEGORY_FAVORITES), Screen.Dump());
-            Screen.Tap(Strings.MAIN_CATEGORY_FAVORITES);
+            AddToFavouritesAndCloseToThem("My customers");
             Assert.True(Screen.WaitForText("row: " + Strings.MAIN_CATEGORY_FAVORITES + " | My customers"), Screen.Dump());
             Screen.Tap("My customers");
             Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
@@ -192,17 +197,8 @@ namespace AldeLin.Android.Tests
             Screen.Type("City", "chi");
             Screen.Tap("Apply");
             Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: C00050")), Screen.Dump());
-            Screen.Tap("MainMenu");
-            Screen.Tap(Strings.MENU_ADD_FAVORITE);
-            Assert.True(Screen.WaitForText("title: " + Strings.TITLE_NEW_FAVORITE), Screen.Dump());
-            Screen.Type(Strings.TITLE_NEW_FAVORITE, "Chicago customers");
-            Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
-
             // opened from the home menu, the favourite shows the filtered rows only
-            Screen.Tap("Close");
-            Assert.True(Screen.WaitForText("row: " + Strings.MAIN_CATEGORY_FAVORITES), Screen.Dump());
-            Screen.Tap(Strings.MAIN_CATEGORY_FAVORITES);
+            AddToFavouritesAndCloseToThem("Chicago customers");
             Screen.Tap("Chicago customers");
             Assert.True(Screen.WaitForText("row: C00020 Trey Research | Chicago"), Screen.Dump());
             Assert.DoesNotContain("row: C00050", Screen.Dump());
