@@ -20,7 +20,7 @@ namespace AldeLin.WinCE.Tests
     {
         // (p) The pages' menus: the home page's main menu opens About, which shows the version and closes; a list's
         // menu opens About this page and Help, which close, and adds the list to the favourites: it shows on the home
-        // menu, opens the list again and is removed from the list's menu.
+        // menu, opens the list again with its filter and is removed from the list's menu.
         static void MenusOpenAboutHelpAndFavourites()
         {
             var home = BackToTheOnlineHome();
@@ -46,7 +46,12 @@ namespace AldeLin.WinCE.Tests
             MenuCommand(help, "Close");
             WaitFor(() => View<HelpForm>() == null ? "closed" : null);
 
-            // the list added to the favourites under its name shows in the home menu's favourites group
+            // the list, filtered to the city (the Filter button offers the saved filter, so: Edit filter), added to the
+            // favourites under its name becomes the favourite (its filter fixed) and shows in the home menu's group
+            ClickToolbar(list, "FILTER");
+            ChooseMenuItem("Edit filter");
+            SetFilter("City", "chi");
+            RowsWhen(list, r => r.Count < 5);
             OpenMenu(list);
             ChooseMenuItem("Add to favorites");
             var name = WaitFor(() => OnUi(() => Application.OpenForms.OfType<Form>().LastOrDefault(f => f.Menu != null && f.Menu.MenuItems.Cast<MenuItem>().Any(m => m.Text == "OK"))));
@@ -58,10 +63,12 @@ namespace AldeLin.WinCE.Tests
             Console.WriteLine("  home rows: " + string.Join(" | ", titles));
             Check(titles[1] == "Customers", "the favourite shows under its group");
 
-            // the favourite opens the list from the home window; Remove from favorites closes it and takes it off
+            // the favourite opens the filtered list from the home window; Remove from favorites closes it and takes it off
             TapRow(home, "TitleColId", "Customers");
             list = WaitFor(() => View<ListForm>());
-            Rows(list, "FirstLineColId");
+            var rows = RowsWhen(list, r => r.Count > 0);
+            Console.WriteLine("  favourite's rows: " + string.Join(" / ", rows));
+            Check(rows.SequenceEqual(new[] { "C00020 Trey Research | Chicago" }), "the favourite opens with its filter");
             OpenMenu(list);
             ChooseMenuItem("Remove from favorites");
             WaitFor(() => View<ListForm>() == null ? "closed" : null);
