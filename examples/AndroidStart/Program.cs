@@ -2,7 +2,8 @@
 // (OnCreate, OnStart, OnResume) and the screen stand-in prints what it shows. Lines read from the input then act
 // on the screen as a user would: "tap <text>", "type <field>=<text>", "press <key>" (an Android Keycode name),
 // "scan <code>" (the device scanner's broadcast, as the app's default scanner settings receive it), "nfc" (the
-// NFC tag that NFC_TAG_FILE holds comes into the field);
+// NFC tag that NFC_TAG_FILE holds comes into the field), "camera <file>" / "pick <file>" (the open camera takes, or
+// the open file picker picks, that image file of this machine);
 // the screen is printed again after each. The input's end closes the activity.
 using System;
 using Android.App;
@@ -34,6 +35,8 @@ namespace AndroidStart
                             break;
                         case "press": Screen.Press(Enum.Parse<Keycode>(argument, true)); break;
                         case "nfc": ActivityHost.NfcTagInField(); break;
+                        case "camera": ActivityHost.TakePicture(argument); break;
+                        case "pick": ActivityHost.PickFile(argument); break;
                         case "scan": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_ACTION_DEFAULT).PutExtra(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_DATAID_DEFAULT, argument)); break;
                         default: continue;
                     }

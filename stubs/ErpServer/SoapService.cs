@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -334,6 +335,8 @@ namespace ErpServer
                     if (_Store.FindFunctionField(pageName, op) == null)
                         throw new ServerException(string.Format("Method {0} is invalid!", op));
                     var functionRecord = FindByKey(table, (string)Param(method, "key"), pageName, false);
+                    if (Param(method, "action") != null)
+                        return new XElement(ns + (op + "_Result"), RunBlobFunction(table, functionRecord, method, ns));
                     return new XElement(ns + (op + "_Result"), new XElement(ns + "return_value", RunFunction(op, table, functionRecord)));
             }
         }
@@ -353,6 +356,40 @@ namespace ErpServer
                     return string.Format(CultureInfo.InvariantCulture, "t:The credit limit of {0} is now {1}.", (string)record.Element("No"), limit);
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
+            }
+        }
+
+        /// <summary>
+        /// A blob field's function (action IMP, EXP or DEL): the field's file of the record lives in the data
+        /// folder under blobs/Table/key/field/, under the name it was imported with. IMP stores the base64Result
+        /// bytes there, EXP returns them with their name, DEL removes them.
+        /// </summary>
+        private object[] RunBlobFunction(Table table, XElement record, XElement method, XNamespace ns)
+        {
+            var folder = System.IO.Path.Combine(_Store.Folder, "blobs", table.Name,
+                string.Join("_", table.KeyFields.Select(f => (string)record.Element(f))), (string)Param(method, "fieldName"));
+            var stored = Directory.Exists(folder) ? Directory.GetFiles(folder).FirstOrDefault() : null;
+            switch ((string)Param(method, "action"))
+            {
+                case "IMP":
+                    if (Directory.Exists(folder))
+                        Directory.Delete(folder, true);
+                    Directory.CreateDirectory(folder);
+                    var name = System.IO.Path.GetFileName((string)Param(method, "fileName"));
+                    File.WriteAllBytes(System.IO.Path.Combine(folder, string.IsNullOrEmpty(name) ? "blob" : name),
+                        Convert.FromBase64String((string)Param(method, "base64Result") ?? ""));
+                    return new object[0];
+                case "EXP":
+                    if (stored == null)
+                        throw new ServerException("The field has no content.");
+                    return new object[] { new XElement(ns + "base64Result", Convert.ToBase64String(File.ReadAllBytes(stored))),
+                        new XElement(ns + "fileName", System.IO.Path.GetFileName(stored)) };
+                case "DEL":
+                    if (Directory.Exists(folder))
+                        Directory.Delete(folder, true);
+                    return new object[0];
+                default:
+                    throw new ServerException(string.Format("Action {0} is invalid!", (string)Param(method, "action")));
             }
         }
 

@@ -157,6 +157,8 @@ namespace Android.App
         public static Func<Activity, Intent, int, bool> ExternalIntent;
         /// <summary>The files the device's viewer opened (ACTION_VIEW intents for file:// data), in turn.</summary>
         public static readonly List<Intent> Viewed = new List<Intent>();
+        /// <summary>The intents the device's share sheet was handed (ACTION_SEND in a chooser), in turn.</summary>
+        public static readonly List<Intent> Shared = new List<Intent>();
 
         public static Activity Current { get { lock (stack) return stack.LastOrDefault(); } }
         public static bool IsUiThread => uiThreadId == -1 || Thread.CurrentThread.ManagedThreadId == uiThreadId;
@@ -213,8 +215,52 @@ namespace Android.App
                 Console.WriteLine("viewer opened: " + intent.Data + " (" + intent.Type + ")");
                 return;
             }
+            // The device's share sheet (Save, Send) takes the file the chooser's intent carries: Shared records it.
+            if (intent.Action == "android.intent.action.CHOOSER")
+            {
+                var sent = (Intent)intent.Extras.Get(Intent.ExtraIntent);
+                lock (Shared)
+                    Shared.Add(sent);
+                Console.WriteLine("share sheet opened: " + sent.Extras.Get(Intent.ExtraStream) + " (" + sent.Type + ")");
+                return;
+            }
+            // The device's camera and file picker wait for the user: TakePicture or PickFile answers them.
+            if (ExternalIntent == null && (intent.Action == Android.Provider.MediaStore.ActionImageCapture || intent.Action == Intent.ActionGetContent))
+            {
+                Console.WriteLine((intent.Action == Intent.ActionGetContent ? "file picker" : "camera") + " opened");
+                PendingPick = Tuple.Create(context as Activity, intent, requestCode);
+                return;
+            }
             if (ExternalIntent == null || !ExternalIntent(context as Activity, intent, requestCode))
                 throw new ActivityNotFoundException("No Activity found to handle " + intent);
+        }
+
+        static Tuple<Activity, Intent, int> PendingPick;
+
+        /// <summary>The open camera takes a picture: the image file given (a file on this machine) is written to the
+        /// output the capture intent names, and the activity gets its result.</summary>
+        public static void TakePicture(string file)
+        {
+            var pick = TakePending(Android.Provider.MediaStore.ActionImageCapture);
+            var output = ((Android.Net.Uri)pick.Item2.Extras.Get(Android.Provider.MediaStore.ExtraOutput)).Path;
+            System.IO.File.Copy(file, output.StartsWith("/files/") ? output.Substring("/files".Length) : output, true);
+            DeliverResult(pick.Item1, pick.Item3, Result.Ok, new Intent());
+        }
+
+        /// <summary>The open file picker picks the file given (a file on this machine): the activity gets its file:// uri.</summary>
+        public static void PickFile(string file)
+        {
+            var pick = TakePending(Intent.ActionGetContent);
+            DeliverResult(pick.Item1, pick.Item3, Result.Ok, new Intent(Intent.ActionView, Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(file)))));
+        }
+
+        static Tuple<Activity, Intent, int> TakePending(string action)
+        {
+            var pick = PendingPick;
+            if (pick == null || pick.Item2.Action != action)
+                throw new InvalidOperationException("no " + (action == Intent.ActionGetContent ? "file picker" : "camera") + " is open");
+            PendingPick = null;
+            return pick;
         }
 
         /// <summary>An NFC tag comes into the field: the activity that asked for NFC's foreground dispatch gets its intent.</summary>

@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Linq;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Android.Content;
+using SkiaSharp;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The picture job: on a customer's card the Picture field (a blob field) takes a picture from the camera or a
+    /// file, which the ERP stand-in stores in its data folder; view shows it, delete removes it.
+    /// </summary>
+    public class PictureJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public PictureJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>A picture of the camera: white, a red square at its middle, as a JPEG file.</summary>
+        private static string WriteImage(int width, int height)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "camera-" + Guid.NewGuid().ToString("N") + ".jpg");
+            using (var bitmap = new SKBitmap(width, height))
+            using (var canvas = new SKCanvas(bitmap))
+            {
+                canvas.Clear(SKColors.White);
+                canvas.DrawRect(width / 4, height / 4, width / 2, height / 2, new SKPaint { Color = SKColors.Red });
+                using (var file = File.Create(path))
+                    bitmap.Encode(file, SKEncodedImageFormat.Jpeg, 90);
+            }
+            return path;
+        }
+
+        /// <summary>The file the stand-in holds for C00040's Picture, or null.</summary>
+        private string Stored()
+        {
+            var folder = Path.Combine(_Server.DataFolder, "blobs", "Customer", "C00040", "Picture");
+            return Directory.Exists(folder) ? Directory.GetFiles(folder).FirstOrDefault() : null;
+        }
+
+        /// <summary>The path of the file a content:// or file:// uri of the device names.</summary>
+        private static string FileOf(object uri)
+        {
+            var path = ((global::Android.Net.Uri)uri).Path;
+            return uri.ToString().StartsWith("content:") ? path.Substring("/files".Length) : path;
+        }
+
+        [Fact]
+        public void ATakenPictureIsStoredViewedSavedAndDeleted()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME pictures", _Server.Port);
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Picture"), Screen.Dump());
+
+            // the camera takes a picture; its original size is chosen: the stand-in holds the JPEG the app made of it
+            Screen.Tap("Picture");
+            Assert.True(Screen.WaitForText("row: Take a photo"), Screen.Dump());
+            Screen.Tap("Take a photo");
+            ActivityHost.TakePicture(WriteImage(1600, 1200));
+            Assert.True(Screen.WaitForText("button: Original"), Screen.Dump());
+            Screen.Tap("Original");
+            Assert.True(Screen.WaitFor(() => Stored() != null), Screen.Dump());
+            var stored = Stored();
+            Assert.NotNull(stored);
+            AssertIsThePicture(File.ReadAllBytes(stored), 1600, 1200);
+
+            // View hands the device's viewer the stand-in's bytes; Save hands them to the share sheet
+            Screen.Tap("Picture");
+            Screen.Tap("View");
+            Assert.True(Screen.WaitFor(() => ActivityHost.Viewed.Count > 0), Screen.Dump());
+            Assert.Equal(File.ReadAllBytes(stored), File.ReadAllBytes(FileOf(ActivityHost.Viewed.Last().Data)));
+            Screen.Tap("Picture");
+            Screen.Tap("Save");
+            Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > 0), Screen.Dump());
+            Assert.Equal(File.ReadAllBytes(stored), File.ReadAllBytes(FileOf(ActivityHost.Shared.Last().Extras.Get(Intent.ExtraStream))));
+            Assert.Empty(Screen.Popups);
+
+            // Delete asks, and Yes removes the stand-in's file
+            Screen.Tap("Picture");
+            Screen.Tap("Delete");
+            Assert.True(Screen.WaitForText("label: " + Strings.DELETE_QUESTION), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Stored() == null), Screen.Dump());
+        }
+
+        /// <summary>A JPEG of the camera's picture at its size: white, red at its middle.</summary>
+        private static void AssertIsThePicture(byte[] jpeg, int width, int height)
+        {
+            using (var bitmap = SKBitmap.Decode(jpeg))
+            {
+                Assert.Equal(new[] { width, height }, new[] { bitmap.Width, bitmap.Height });
+                var middle = bitmap.GetPixel(width / 2, height / 2);
+                var corner = bitmap.GetPixel(10, 10);
+                Assert.True(middle.Red > 200 && middle.Green < 60 && corner.Green > 200, middle + " " + corner);
+            }
+        }
+    }
+}
