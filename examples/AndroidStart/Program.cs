@@ -3,9 +3,12 @@
 // on the screen as a user would: "tap <text>", "type <field>=<text>", "press <key>" (an Android Keycode name),
 // "scan <code>" (the device scanner's broadcast, as the app's default scanner settings receive it), "nfc" (the
 // NFC tag that NFC_TAG_FILE holds comes into the field), "camera <file>" / "pick <file>" (the open camera takes, or
-// the open file picker picks, that image file of this machine);
+// the open file picker picks, that image file of this machine), "draw <x>,<y> <x>,<y> ..." (a finger's stroke on
+// the touch pad shown, e.g. the signature's);
 // the screen is printed again after each. The input's end closes the activity.
 using System;
+using System.Globalization;
+using System.Linq;
 using Android.App;
 using Android.Views;
 
@@ -37,6 +40,7 @@ namespace AndroidStart
                         case "nfc": ActivityHost.NfcTagInField(); break;
                         case "camera": ActivityHost.TakePicture(argument); break;
                         case "pick": ActivityHost.PickFile(argument); break;
+                        case "draw": Screen.Draw(argument.Split(' ').Select(p => p.Split(',')).Select(p => (float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture))).ToArray()); break;
                         case "scan": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_ACTION_DEFAULT).PutExtra(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_DATAID_DEFAULT, argument)); break;
                         default: continue;
                     }

@@ -97,6 +97,47 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Stored() == null), Screen.Dump());
         }
 
+        /// <summary>The file the stand-in holds for C00040's Signature, or null.</summary>
+        private string StoredSignature()
+        {
+            var folder = Path.Combine(_Server.DataFolder, "blobs", "Customer", "C00040", "Signature");
+            return Directory.Exists(folder) ? Directory.GetFiles(folder).FirstOrDefault() : null;
+        }
+
+        [Fact]
+        public void ASignatureDrawnAsStrokesIsUploadedAsItsImage()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME signature", _Server.Port);
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Signature"), Screen.Dump());
+
+            // Cancel closes the pad and uploads nothing
+            Screen.Tap("Signature");
+            Screen.Tap("Upload");
+            Assert.True(Screen.WaitForText("label: " + Strings.PLEASE_SIGN_HERE_LABEL), Screen.Dump());
+            Screen.Draw((100, 100), (300, 300));
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Null(StoredSignature());
+
+            // a stroke drawn, OK: the stand-in holds the image of the stroke
+            Screen.Tap("Signature");
+            Screen.Tap("Upload");
+            Assert.True(Screen.WaitForText("label: " + Strings.PLEASE_SIGN_HERE_LABEL), Screen.Dump());
+            Screen.Draw((100, 240), (400, 240), (700, 240));
+            Assert.DoesNotContain("label: " + Strings.PLEASE_SIGN_HERE_LABEL, Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => StoredSignature() != null), Screen.Dump());
+            using (var image = SKBitmap.Decode(File.ReadAllBytes(StoredSignature())))
+            {
+                Assert.True(image.GetPixel(400, 240).Red < 100, "on the stroke: " + image.GetPixel(400, 240));
+                Assert.True(image.GetPixel(400, 100).Red > 200, "beside it: " + image.GetPixel(400, 100));
+                Assert.True(image.GetPixel(100, 100).Red > 200, "where the cancelled stroke was: " + image.GetPixel(100, 100));
+            }
+        }
+
         /// <summary>A JPEG of the camera's picture at its size: white, red at its middle.</summary>
         private static void AssertIsThePicture(byte[] jpeg, int width, int height)
         {

@@ -6,6 +6,8 @@ using AldeLin.X.Platform.Utils;
 using Plugin.CurrentActivity;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(AldeLin.Utils.OrientationHandler))]
+
 namespace AldeLin.Utils
 {
     public class OrientationHandler : IOrientationHandler

@@ -73,6 +73,22 @@ namespace Android.App
         /// <summary>Taps the button, menu item or list row that shows the text (the topmost popup first).</summary>
         public static void Tap(string text) => Act(() => Find(i => i.Tap != null && i.Keys.Contains(text), text).Tap());
 
+        /// <summary>Draws one stroke with a finger on the touch pad shown (the first native view in a popup, topmost first,
+        /// that takes the touch): a Down at the first point, a Move to each next one, an Up at the last.</summary>
+        public static void Draw(params (float X, float Y)[] points) => Act(() =>
+        {
+            var start = points[0];
+            var pad = Popups.Reverse().SelectMany(NativeViews).FirstOrDefault(v => v.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, start.X, start.Y, 0)))
+                ?? throw new InvalidOperationException("No touch pad on the screen\n" + Dump());
+            foreach (var point in points.Skip(1))
+                pad.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Move, point.X, point.Y, 0));
+            var end = points[points.Length - 1];
+            pad.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, end.X, end.Y, 0));
+        });
+
+        static IEnumerable<AView> NativeViews(Element element) => element is NativeViewWrapper native ? new[] { native.NativeView }
+            : ((IElementController)element).LogicalChildren.ToList().SelectMany(NativeViews);
+
         /// <summary>Presses and releases a hardware key on the activity in front; Back goes to OnBackPressed.</summary>
         public static void Press(Keycode key) => Act(() =>
         {
