@@ -95,6 +95,14 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("label: " + Strings.DELETE_QUESTION), Screen.Dump());
             Screen.Tap(Strings.YES_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Stored() == null), Screen.Dump());
+
+            // Upload picks a file: a picture small enough is sent at its size, with no size to choose
+            Screen.Tap("Picture");
+            Screen.Tap("Upload");
+            ActivityHost.PickFile(WriteImage(200, 150));
+            Assert.True(Screen.WaitFor(() => Stored() != null), Screen.Dump());
+            AssertIsThePicture(File.ReadAllBytes(Stored()), 200, 150);
+            Assert.Empty(Screen.Popups);
         }
 
         /// <summary>The file the stand-in holds for C00040's Signature, or null.</summary>
