@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Xml.Linq;
 using Android.App;
 using AldeLin.Resources.Strings;
 using Xunit;
@@ -47,23 +51,26 @@ namespace AldeLin.Android.Tests
             return Screen.Dump().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("row: C000")).ToArray();
         }
 
+        /// <summary>In the open filter dialog: the city typed and applied, until the list shows as many rows.</summary>
+        private static void ApplyCity(string city, int rows)
+        {
+            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
+            Screen.Type("City", city);
+            Screen.Tap("Apply");
+            Assert.True(Screen.WaitFor(() => Rows().Length == rows), Screen.Dump());
+        }
+
         [Fact]
         public void FilterNarrowsTheRowsAndAnEmptyValueShowsAll()
         {
             PagesJobTests.OpenCustomers("ACME filter", _Server.Port);
             Screen.Tap("Filter");
-            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
-            Screen.Type("City", "chi");
-            Screen.Tap("Apply");
-            Assert.True(Screen.WaitFor(() => Rows().Length == 1), Screen.Dump());
+            ApplyCity("chi", 1);
             Assert.Equal("row: C00020 Trey Research | Chicago", Rows()[0]);
 
             // the City row emptied: no filter, all customers again
             TapFilterAgain();
-            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
-            Screen.Type("City", "");
-            Screen.Tap("Apply");
-            Assert.True(Screen.WaitFor(() => Rows().Length == 5), Screen.Dump());
+            ApplyCity("", 5);
         }
 
         [Fact]
@@ -98,13 +105,54 @@ namespace AldeLin.Android.Tests
 
             // the filter emptied again through the Filter button's menu, then the saved one chosen there
             ChooseFromFilterMenu(Strings.MENU_FILTER_EDIT);
-            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
-            Screen.Type("City", "");
-            Screen.Tap("Apply");
-            Assert.True(Screen.WaitFor(() => Rows().Length == 5), Screen.Dump());
+            ApplyCity("", 5);
             ChooseFromFilterMenu("Chicago");
             Assert.True(Screen.WaitFor(() => Rows().Length == 1), Screen.Dump());
             Assert.Equal("row: C00020 Trey Research | Chicago", Rows()[0]);
+        }
+
+        [Fact]
+        public void RefreshShowsAnotherUsersChange()
+        {
+            PagesJobTests.OpenCustomers("ACME refresh", _Server.Port);
+            SetCityOnTheServer("C00040", "Aspen");
+            Screen.Tap("Refresh");
+            Assert.True(Screen.WaitForText("row: C00040 Alpine Ski House | Aspen"), Screen.Dump());
+        }
+
+        [Fact]
+        public void MultipleSelectionSelectsAllRows()
+        {
+            PagesJobTests.OpenCustomers("ACME multiple", _Server.Port);
+            Screen.Tap(Strings.MULTI_SELECT_ON_OFF);
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.MULTI_SELECTED_TITLE, 0, 5)), Screen.Dump());
+            System.Threading.Thread.Sleep(800);
+            Screen.Tap(Strings.MULTI_SELECT_SELECT_ALL);
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.MULTI_SELECTED_TITLE, 5, 5)), Screen.Dump());
+        }
+
+        /// <summary>Another client's SOAP calls to the stand-in: the customer card read by its number, then updated.</summary>
+        private void SetCityOnTheServer(string no, string city)
+        {
+            XNamespace ns = "urn:microsoft-dynamics-schemas/page/customercard";
+            var read = CustomerCardCall("ReadMultiple", new XElement(ns + "ReadMultiple",
+                new XElement(ns + "filter", new XElement(ns + "Field", "No"), new XElement(ns + "Criteria", no))));
+            CustomerCardCall("Update", new XElement(ns + "Update", new XElement(ns + "CustomerCard",
+                new XElement(ns + "Key", read.Descendants(ns + "Key").First().Value), new XElement(ns + "City", city))));
+        }
+
+        private XDocument CustomerCardCall(string method, XElement body)
+        {
+            XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + _Server.Port + "/ERP/WS/ACME/Page/CustomerCard")
+            {
+                Content = new StringContent(new XElement(soap + "Envelope", new XElement(soap + "Body", body)).ToString(), Encoding.UTF8, "text/xml")
+            };
+            request.Headers.Add("SOAPAction", "urn:microsoft-dynamics-schemas/page/customercard:" + method);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("ADMIN:Admin#2026")));
+            var response = client.Send(request);
+            return XDocument.Parse(response.Content.ReadAsStringAsync().Result);
         }
     }
 }
