@@ -6,9 +6,11 @@ using System.Linq;
 using System.Windows.Forms;
 using AldeLin.Card;
 using AldeLin.Card.Signature;
+using AldeLin.Controls;
 using AldeLin.List;
 using AldeLin.Utils.CustomMessageBox;
 using Resco.Controls.OutlookControls;
+using Resco.UIElements;
 
 namespace AldeLin.WinCE.Tests
 {
@@ -70,6 +72,11 @@ namespace AldeLin.WinCE.Tests
                 Check(image.GetPixel(image.Width / 2, image.Height / 2).R < 100, "the stroke shows on the signature: " + image.GetPixel(image.Width / 2, image.Height / 2));
                 Check(image.GetPixel(image.Width / 2, 2).R > 200, "beside the stroke the signature is blank: " + image.GetPixel(image.Width / 2, 2));
             }
+
+            // the card closes: the customers' list is on top, as the jobs before left a list or card
+            var card = View<CardForm>();
+            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(card), "_CloseButton")));
+            WaitFor(() => card.Visible && !card.IsDisposed ? null : "closed");
         }
 
         /// <summary>The file the ERP stand-in holds for C00020's blob field, or null.</summary>

@@ -147,7 +147,7 @@ namespace AldeLin.WinCE.Tests
         /// <summary>Taps the list row and waits for its card.</summary>
         static CardForm OpenItemCard(string row)
         {
-            TapRow(View<ListForm>(), "FirstLineColId", row);
+            TapRow(WaitFor(() => View<ListForm>()), "FirstLineColId", row);
             return WaitFor(() => View<CardForm>());
         }
 
