@@ -46,6 +46,11 @@ namespace AldeLin.WinCE.Tests
             }
             NoBox();
 
+            // View fetches the picture back and hands it to the system to open (this machine has no program for it)
+            TapCard("Picture");
+            ChooseMenuItemThatMayAsk("View");
+            Answer("No application was found to open it.", null);
+
             // Delete asks; Yes removes the stand-in's file
             TapCard("Picture");
             ChooseMenuItemThatMayAsk("Delete");
@@ -58,25 +63,35 @@ namespace AldeLin.WinCE.Tests
             var pad = WaitFor(() => View<SignatureForm>());
             var ink = OnUi(() => Find<InkBox>(pad));
             var size = OnUi(() => ink.ClientSize);
-            OnUi(() =>
-            {
-                Invoke(ink, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, size.Height / 2, 0));
-                for (int x = 20; x <= size.Width - 10; x += 10)
-                    Invoke(ink, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, x, size.Height / 2, 0));
-                Invoke(ink, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, size.Width - 10, size.Height / 2, 0));
-            });
+            // a stroke down the pad's middle, cleared by the clear button, then one across it
+            Stroke(ink, new Point(size.Width / 2, 10), new Point(size.Width / 2, size.Height - 10));
+            Click(OnUi(() => Field<UIButton>(pad, "_BtnClear")));
+            Stroke(ink, new Point(10, size.Height / 2), new Point(size.Width - 10, size.Height / 2));
             Ok(Editor());
             var signature = WaitFor(() => Blob(erp, "Signature"));
             using (var image = new Bitmap(signature))
             {
-                Check(image.GetPixel(image.Width / 2, image.Height / 2).R < 100, "the stroke shows on the signature: " + image.GetPixel(image.Width / 2, image.Height / 2));
-                Check(image.GetPixel(image.Width / 2, 2).R > 200, "beside the stroke the signature is blank: " + image.GetPixel(image.Width / 2, 2));
+                Check(image.GetPixel(image.Width / 4, image.Height / 2).R < 100, "the stroke shows on the signature: " + image.GetPixel(image.Width / 4, image.Height / 2));
+                Check(image.GetPixel(image.Width / 2, 12).R > 200, "the cleared stroke is gone: " + image.GetPixel(image.Width / 2, 12));
             }
 
             // the card closes: the customers' list is on top, as the jobs before left a list or card
             var card = View<CardForm>();
             Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(card), "_CloseButton")));
             WaitFor(() => card.Visible && !card.IsDisposed ? null : "closed");
+        }
+
+        /// <summary>The mouse drawn with its button down from one point to the other, in steps of 10.</summary>
+        static void Stroke(InkBox ink, Point from, Point to)
+        {
+            OnUi(() =>
+            {
+                Invoke(ink, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
+                int steps = Math.Max(Math.Abs(to.X - from.X), Math.Abs(to.Y - from.Y)) / 10;
+                for (int i = 1; i <= steps; i++)
+                    Invoke(ink, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, from.X + (to.X - from.X) * i / steps, from.Y + (to.Y - from.Y) * i / steps, 0));
+                Invoke(ink, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+            });
         }
 
         /// <summary>The file the ERP stand-in holds for C00020's blob field, or null.</summary>
