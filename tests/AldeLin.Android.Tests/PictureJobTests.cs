@@ -89,7 +89,13 @@ namespace AldeLin.Android.Tests
             Assert.Equal(File.ReadAllBytes(stored), File.ReadAllBytes(FileOf(ActivityHost.Shared.Last().Extras.Get(Intent.ExtraStream))));
             Assert.Empty(Screen.Popups);
 
-            // Delete asks, and Yes removes the stand-in's file
+            // Delete asks: No keeps the stand-in's file, Yes removes it
+            Screen.Tap("Picture");
+            Screen.Tap("Delete");
+            Assert.True(Screen.WaitForText("label: " + Strings.DELETE_QUESTION), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Equal(stored, Stored());
             Screen.Tap("Picture");
             Screen.Tap("Delete");
             Assert.True(Screen.WaitForText("label: " + Strings.DELETE_QUESTION), Screen.Dump());
@@ -134,14 +140,18 @@ namespace AldeLin.Android.Tests
             Screen.Tap("Signature");
             Screen.Tap("Upload");
             Assert.True(Screen.WaitForText("label: " + Strings.PLEASE_SIGN_HERE_LABEL), Screen.Dump());
-            Screen.Draw((100, 240), (400, 240), (700, 240));
+            // a stroke down the pad, cleared: the prompt shows again; then a stroke across it
+            Screen.Draw((400, 20), (400, 460));
             Assert.DoesNotContain("label: " + Strings.PLEASE_SIGN_HERE_LABEL, Screen.Dump());
+            Screen.Tap("btnClear");
+            Assert.Contains("label: " + Strings.PLEASE_SIGN_HERE_LABEL, Screen.Dump());
+            Screen.Draw((100, 240), (400, 240), (700, 240));
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => StoredSignature() != null), Screen.Dump());
             using (var image = SKBitmap.Decode(File.ReadAllBytes(StoredSignature())))
             {
-                Assert.True(image.GetPixel(400, 240).Red < 100, "on the stroke: " + image.GetPixel(400, 240));
-                Assert.True(image.GetPixel(400, 100).Red > 200, "beside it: " + image.GetPixel(400, 100));
+                Assert.True(image.GetPixel(250, 240).Red < 100, "on the stroke: " + image.GetPixel(250, 240));
+                Assert.True(image.GetPixel(400, 100).Red > 200, "where the cleared stroke was: " + image.GetPixel(400, 100));
                 Assert.True(image.GetPixel(100, 100).Red > 200, "where the cancelled stroke was: " + image.GetPixel(100, 100));
             }
         }
