@@ -140,10 +140,15 @@ namespace AldeLin.Home
             SuspendLayout();
 
             _Header.Dock = DockStyle.Top;
-            // its close button asks whether to log out (the first page's back key)
+            // the home page's title bar has the menu and close buttons of every page; its close button asks whether
+            // to log out (the first page's back key)
+            _Header.IsOfflineIconVisible = false;
+            _Header.IsBackgroundSyncInProgress = false;
             _Header.CloseClicked += OnCloseClicked;
             _Header.Name = "_Header";
             _Header.Size = new Size(238, 36);
+            _Header.MainMenuClicked += new Func<List<MNMenuItem>>(OnMainMenuClicked);
+            _Header.MainMenuItemClicked += new Action<string>(OnMainMenuItemClicked);
 
             _GroupTemplate.BackColor = Color.FromArgb(225, 242, 251);
             _GroupTemplate.CellTemplates.Add(CreateTextCell(System.Drawing.FontStyle.Bold));
