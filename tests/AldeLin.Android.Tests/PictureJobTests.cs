@@ -1,0 +1,171 @@
+using System;
+using System.IO;
+using System.Linq;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Android.Content;
+using SkiaSharp;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The picture job: on a customer's card the Picture field (a blob field) takes a picture from the camera or a
+    /// file, which the ERP stand-in stores in its data folder; view shows it, delete removes it.
+    /// </summary>
+    public class PictureJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public PictureJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>A picture of the camera: white, a red square at its middle, as a JPEG file.</summary>
+        private static string WriteImage(int width, int height)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "camera-" + Guid.NewGuid().ToString("N") + ".jpg");
+            using (var bitmap = new SKBitmap(width, height))
+            using (var canvas = new SKCanvas(bitmap))
+            {
+                canvas.Clear(SKColors.White);
+                canvas.DrawRect(width / 4, height / 4, width / 2, height / 2, new SKPaint { Color = SKColors.Red });
+                using (var file = File.Create(path))
+                    bitmap.Encode(file, SKEncodedImageFormat.Jpeg, 90);
+            }
+            return path;
+        }
+
+        /// <summary>The file the stand-in holds for C00040's Picture, or null.</summary>
+        private string Stored()
+        {
+            var folder = Path.Combine(_Server.DataFolder, "blobs", "Customer", "C00040", "Picture");
+            return Directory.Exists(folder) ? Directory.GetFiles(folder).FirstOrDefault() : null;
+        }
+
+        /// <summary>The path of the file a content:// or file:// uri of the device names.</summary>
+        private static string FileOf(object uri)
+        {
+            var path = ((global::Android.Net.Uri)uri).Path;
+            return uri.ToString().StartsWith("content:") ? path.Substring("/files".Length) : path;
+        }
+
+        [Fact]
+        public void ATakenPictureIsStoredViewedSavedAndDeleted()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME pictures", _Server.Port);
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Picture"), Screen.Dump());
+
+            // the camera takes a picture; its original size is chosen: the stand-in holds the JPEG the app made of it
+            Screen.Tap("Picture");
+            Assert.True(Screen.WaitForText("row: Take a photo"), Screen.Dump());
+            Screen.Tap("Take a photo");
+            ActivityHost.TakePicture(WriteImage(1600, 1200));
+            Assert.True(Screen.WaitForText("button: Original"), Screen.Dump());
+            Screen.Tap("Original");
+            Assert.True(Screen.WaitFor(() => Stored() != null), Screen.Dump());
+            var stored = Stored();
+            Assert.NotNull(stored);
+            AssertIsThePicture(File.ReadAllBytes(stored), 1600, 1200);
+
+            // View hands the device's viewer the stand-in's bytes; Save hands them to the share sheet
+            Screen.Tap("Picture");
+            Screen.Tap("View");
+            Assert.True(Screen.WaitFor(() => ActivityHost.Viewed.Count > 0), Screen.Dump());
+            Assert.Equal(File.ReadAllBytes(stored), File.ReadAllBytes(FileOf(ActivityHost.Viewed.Last().Data)));
+            Screen.Tap("Picture");
+            Screen.Tap("Save");
+            Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > 0), Screen.Dump());
+            Assert.Equal(File.ReadAllBytes(stored), File.ReadAllBytes(FileOf(ActivityHost.Shared.Last().Extras.Get(Intent.ExtraStream))));
+            Assert.Empty(Screen.Popups);
+
+            // Delete asks: No keeps the stand-in's file, Yes removes it
+            Screen.Tap("Picture");
+            Screen.Tap("Delete");
+            Assert.True(Screen.WaitForText("label: " + Strings.DELETE_QUESTION), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Equal(stored, Stored());
+            Screen.Tap("Picture");
+            Screen.Tap("Delete");
+            Assert.True(Screen.WaitForText("label: " + Strings.DELETE_QUESTION), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Stored() == null), Screen.Dump());
+
+            // Upload picks a file: a picture small enough is sent at its size, with no size to choose
+            Screen.Tap("Picture");
+            Screen.Tap("Upload");
+            ActivityHost.PickFile(WriteImage(200, 150));
+            Assert.True(Screen.WaitFor(() => Stored() != null), Screen.Dump());
+            AssertIsThePicture(File.ReadAllBytes(Stored()), 200, 150);
+            Assert.Empty(Screen.Popups);
+        }
+
+        /// <summary>The file the stand-in holds for C00040's Signature, or null.</summary>
+        private string StoredSignature()
+        {
+            var folder = Path.Combine(_Server.DataFolder, "blobs", "Customer", "C00040", "Signature");
+            return Directory.Exists(folder) ? Directory.GetFiles(folder).FirstOrDefault() : null;
+        }
+
+        [Fact]
+        public void ASignatureDrawnAsStrokesIsUploadedAsItsImage()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME signature", _Server.Port);
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Signature"), Screen.Dump());
+
+            // Cancel closes the pad and uploads nothing
+            Screen.Tap("Signature");
+            Screen.Tap("Upload");
+            Assert.True(Screen.WaitForText("label: " + Strings.PLEASE_SIGN_HERE_LABEL), Screen.Dump());
+            Screen.Draw((100, 100), (300, 300));
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Null(StoredSignature());
+
+            // a stroke drawn, OK: the stand-in holds the image of the stroke
+            Screen.Tap("Signature");
+            Screen.Tap("Upload");
+            Assert.True(Screen.WaitForText("label: " + Strings.PLEASE_SIGN_HERE_LABEL), Screen.Dump());
+            // a stroke down the pad, cleared: the prompt shows again; then a stroke across it
+            Screen.Draw((400, 20), (400, 460));
+            Assert.DoesNotContain("label: " + Strings.PLEASE_SIGN_HERE_LABEL, Screen.Dump());
+            Screen.Tap("btnClear");
+            Assert.Contains("label: " + Strings.PLEASE_SIGN_HERE_LABEL, Screen.Dump());
+            Screen.Draw((100, 240), (400, 240), (700, 240));
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => StoredSignature() != null), Screen.Dump());
+            using (var image = SKBitmap.Decode(File.ReadAllBytes(StoredSignature())))
+            {
+                Assert.True(image.GetPixel(250, 240).Red < 100, "on the stroke: " + image.GetPixel(250, 240));
+                Assert.True(image.GetPixel(400, 100).Red > 200, "where the cleared stroke was: " + image.GetPixel(400, 100));
+                Assert.True(image.GetPixel(100, 100).Red > 200, "where the cancelled stroke was: " + image.GetPixel(100, 100));
+            }
+        }
+
+        /// <summary>A JPEG of the camera's picture at its size: white, red at its middle.</summary>
+        private static void AssertIsThePicture(byte[] jpeg, int width, int height)
+        {
+            using (var bitmap = SKBitmap.Decode(jpeg))
+            {
+                Assert.Equal(new[] { width, height }, new[] { bitmap.Width, bitmap.Height });
+                var middle = bitmap.GetPixel(width / 2, height / 2);
+                var corner = bitmap.GetPixel(10, 10);
+                Assert.True(middle.Red > 200 && middle.Green < 60 && corner.Green > 200, middle + " " + corner);
+            }
+        }
+    }
+}
