@@ -178,6 +178,10 @@ namespace ErpServer
                 case "SaveFlowFilter":
                     SaveFlowFilter(user, (string)Param(method, "pageName"), (string)Param(method, "fieldName"), (string)Param(method, "filterText"));
                     return FunctionResult(function);
+                case "DownloadServerFilters":
+                    // The server filters file gzipped into _settings, as the client's CompressDataParser reads it.
+                    return FunctionResult(function, new XElement(ns + "_settings", Convert.ToBase64String(GZip(System.IO.File.ReadAllBytes(ServerFiltersPath)))),
+                        new XElement(ns + "_compressionMethod", "GZip"));
                 case "GetConfigBlobs":
                 case "GetJSTemplates":
                 case "GetAppImages":
@@ -186,6 +190,16 @@ namespace ErpServer
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
             }
+        }
+
+        private string ServerFiltersPath => System.IO.Path.Combine(_Store.Folder, "serverfilters.xml");
+
+        private static byte[] GZip(byte[] data)
+        {
+            var output = new System.IO.MemoryStream();
+            using (var gzip = new System.IO.Compression.GZipStream(output, System.IO.Compression.CompressionMode.Compress))
+                gzip.Write(data, 0, data.Length);
+            return output.ToArray();
         }
 
         private static XElement Param(XElement method, string name)
@@ -208,6 +222,8 @@ namespace ErpServer
             var configInfo = new XElement(template.Element(ic + "ConfigInfo"));
             configInfo.SetElementValue(ic + "ActQueryID", _Store.QueryId);
             configInfo.SetElementValue(ic + "ServerDateTime", XmlConvert.ToString(DateTime.UtcNow, XmlDateTimeSerializationMode.Utc));
+            if (System.IO.File.Exists(ServerFiltersPath))
+                configInfo.SetElementValue(ic + "SavedFiltersVer", (string)XDocument.Load(ServerFiltersPath).Root.Attribute("Version"));
 
             var userInfo = new XElement(ic + "UserInfo",
                 user.Element("UserInfo")?.Elements().Select(e => new XElement(ic + e.Name.LocalName, e.Value)));
