@@ -67,6 +67,7 @@ namespace AldeLin.WinCE.Tests
                 Run("a report of the home menu is made by the stand-in, saved and handed to the system to open", () => AReportIsSavedAndOpened(erp));
                 Run("the main menu opens About; a list's menu opens About this page, Help and its favourite", MenusOpenAboutHelpAndFavourites);
                 Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
+                Run("a card's flow field drills down to its child list", () => AFlowFieldDrillsDownToTheChildList(erp));
                 Run("a server filter is offered by the Filter button of its list and applies", () => AServerFilterIsOfferedAndApplied(erp));
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
