@@ -183,9 +183,10 @@ namespace ErpServer
                     return FunctionResult(function, new XElement(ns + "_settings", Convert.ToBase64String(GZip(System.IO.File.ReadAllBytes(ServerFiltersPath)))),
                         new XElement(ns + "_compressionMethod", "GZip"));
                 case "GetConfigBlobs":
+                    return FunctionResult(function, ConfigBlobs((string)Param(method, "requestedBlobs")));
                 case "GetJSTemplates":
                 case "GetAppImages":
-                    // The stand-in ships no pictures, script templates or printing templates.
+                    // The stand-in ships no pictures or script templates.
                     return FunctionResult(function, new XElement(ns + "files"));
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
@@ -200,6 +201,28 @@ namespace ErpServer
             using (var gzip = new System.IO.Compression.GZipStream(output, System.IO.Compression.CompressionMode.Compress))
                 gzip.Write(data, 0, data.Length);
             return output.ToArray();
+        }
+
+        /// <summary>
+        /// The printing templates of the data folder's blobs/ (named PrintingTemplate_{page}_{field}_{version}.{txt|html},
+        /// as the client stores them) whose page and field the request names as a "page,field" pair.
+        /// </summary>
+        private XElement ConfigBlobs(string requestedBlobs)
+        {
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            var files = new XElement(ns + "files");
+            var folder = System.IO.Path.Combine(_Store.Folder, "blobs");
+            if (!System.IO.Directory.Exists(folder))
+                return files;
+            var parts = (requestedBlobs ?? string.Empty).Split(',');
+            for (var i = 0; i + 1 < parts.Length; i++)
+            {
+                var prefix = string.Format("PrintingTemplate_{0}_{1}_", parts[i], parts[i + 1]);
+                foreach (var path in System.IO.Directory.GetFiles(folder, prefix + "*"))
+                    files.Add(new XElement(ns + "File", new XAttribute("FileName", System.IO.Path.GetFileName(path)), new XAttribute("Compressed", "false"),
+                        new XElement(ns + "Content", Convert.ToBase64String(System.IO.File.ReadAllBytes(path)))));
+            }
+            return files;
         }
 
         private static XElement Param(XElement method, string name)
@@ -367,6 +390,21 @@ namespace ErpServer
                     DataStore.SetValue(record, "Credit_Limit_LCY", limit.ToString(CultureInfo.InvariantCulture));
                     _Store.Modify(table, record);
                     return string.Format(CultureInfo.InvariantCulture, "t:The credit limit of {0} is now {1}.", (string)record.Element("No"), limit);
+                case "ResetTagCount":
+                    // the count's tags are expected again: those an earlier inventory added go, the others wait to be read
+                    var tags = _Store.GetTableOfPage("ItemTagList");
+                    foreach (var tag in tags.Records.Where(t => (string)t.Element("Count_No") == (string)record.Element("No")).ToList())
+                    {
+                        if ((string)tag.Element("Status") == "New")
+                        {
+                            _Store.Delete(tags, tag);
+                            continue;
+                        }
+                        DataStore.SetValue(tag, "Status", "Expected");
+                        DataStore.SetValue(tag, "RSSI", "0");
+                        _Store.Modify(tags, tag);
+                    }
+                    return string.Empty;
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
             }

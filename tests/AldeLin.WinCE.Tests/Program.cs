@@ -35,7 +35,7 @@ namespace AldeLin.WinCE.Tests
         {
             string dir = Path.GetDirectoryName(typeof(AldeLin.WinCE.Program).Assembly.Location);
             // The program keeps its files beside its executable: a run starts with none of them.
-            foreach (var f in Directory.GetFiles(dir, "*.sdf").Concat(Directory.GetFiles(dir, "LoginConfigurations*")))
+            foreach (var f in Directory.GetFiles(dir, "*.sdf").Concat(Directory.GetFiles(dir, "LoginConfigurations*")).Concat(Directory.GetFiles(dir, "Printers.xml")))
                 File.Delete(f);
             foreach (var d in Directory.GetDirectories(dir).Where(d => Path.GetFileName(d) != "Resources"))
                 Directory.Delete(d, true);
@@ -67,6 +67,9 @@ namespace AldeLin.WinCE.Tests
                 Run("a report of the home menu is made by the stand-in, saved and handed to the system to open", () => AReportIsSavedAndOpened(erp));
                 Run("the main menu opens About; a list's menu opens About this page, Help and its favourite", MenusOpenAboutHelpAndFavourites);
                 Run("a scan on Item Scan opens the item and a scan on its card fills the GTIN", () => ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(erp.Data));
+                Run("a card prints its label from the configuration's template to the network printer added in the settings", ACardPrintsItsLabelToTheNetworkPrinter);
+                Run("a label prints on a Bluetooth printer found in the printer form", ALabelPrintsOnABluetoothPrinterFoundInThePrinterForm);
+                Run("the app settings from the card's menu are saved with the login; Delete flow filters asks and deletes", SettingsAreSavedAndTheirActionsRun);
                 Run("a card's flow field drills down to its child list", () => AFlowFieldDrillsDownToTheChildList(erp));
                 Run("a server filter is offered by the Filter button of its list and applies", () => AServerFilterIsOfferedAndApplied(erp));
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
