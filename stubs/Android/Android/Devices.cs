@@ -106,12 +106,14 @@ namespace Android.Locations
                 return;
             }
             listener.OnStatusChanged(provider, Availability.Available, null);
+            // as on a device, the first fix comes one interval after the request
+            long interval = Math.Max(100, minTime);
             var timer = new System.Threading.Timer(_ =>
             {
                 Location l = NextFix(provider);
                 if (l != null)
                     listener.OnLocationChanged(l);
-            }, null, 0, Math.Max(100, minTime));
+            }, null, interval, interval);
             lock (listeners)
                 listeners[listener] = timer;
         }

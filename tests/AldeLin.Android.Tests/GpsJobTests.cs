@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The GPS tracking job: the stand-in's user has tracking on; after the login the positions the host's
+    /// location stand-in gives (the file ALDELIN_GPS_FILE names) are stored and uploaded to page AldeLinCoordinate.
+    /// </summary>
+    public class GpsJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+        private readonly string _GpsFile;
+
+        public GpsJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            _GpsFile = Path.Combine(Path.GetTempPath(), "aldelin-gps-" + Guid.NewGuid().ToString("N") + ".txt");
+            // two positions about 1.1 km apart, each kept by the tracking's distance and time filter
+            File.WriteAllLines(_GpsFile, new[] { "47.4979,19.0402,8", "47.5079,19.0402,6" });
+            Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", _GpsFile);
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+            Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", null);
+            File.Delete(_GpsFile);
+        }
+
+        private XElement[] Coordinates()
+        {
+            try
+            {
+                return XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "AldeLinCoordinate.xml")).Root.Elements().ToArray();
+            }
+            catch (IOException)
+            {
+                return new XElement[0];
+            }
+        }
+
+        [Fact]
+        public void PositionsOfTheDeviceLandInTheServersCoordinates()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME gps", _Server.Port);
+
+            Assert.True(Screen.WaitFor(() => Coordinates().Length >= 2, 20000), string.Join("\n", _Server.Requests));
+            var rows = Coordinates();
+            Assert.Contains(rows, r => (string)r.Element("Latitude") == "47.4979" && (string)r.Element("Longitude") == "19.0402"
+                && (string)r.Element("Precision") == "8");
+            Assert.Contains(rows, r => (string)r.Element("Latitude") == "47.5079");
+            Assert.All(rows, r => Assert.False(string.IsNullOrEmpty((string)r.Element("Device_ID"))));
+        }
+    }
+}
