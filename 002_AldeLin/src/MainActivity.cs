@@ -66,13 +66,14 @@ namespace AldeLin
                 null,
                 Build.VERSION.Release,
                 ImageSize.Normal,
-                null,
+                (token, hubs) => PushNotification.AndroidPushNotificationHelper.RegisterAndSubscribeToCategories(this, token, hubs),
                 null,
                 new CalendarManager(HandleCalendarPermission),
                 colors => Utils.UI.ColorHelper.Instance.SetColors(colors),
                 new ConvertSvg(),
                 GetIconSizes);
             MNPlatform.Inst.CreateFileHelper(null).Init();
+            PushNotification.AndroidPushNotificationHelper.CreateNotificationChannel(this);
             // the theme colours are read when the pages are built
             ThemeManager.Instance.ApplyColors();
 
@@ -102,7 +103,7 @@ namespace AldeLin
                 isJSSupported: true,
                 isBackgroundSyncEnabled: true,
                 isHomeGroupItemSelectable: true,
-                isPushNotificationSupported: false,
+                isPushNotificationSupported: true,
                 isMapViewSupported: false,
                 isRFIDViewSupported: true,
                 isQuestionaireSupported: true,
@@ -157,6 +158,11 @@ namespace AldeLin
         {
             base.OnNewIntent(intent);
             Intent = intent;
+            if (intent.Action == PushNotification.AndroidPushNotificationHelper.ACTION)
+            {
+                OnPushNotificationClicked(intent.GetStringExtra("extraData"));
+                return;
+            }
             if (intent.Data == null)
                 return;
             if (intent.Data.Scheme == "file" || intent.Data.Scheme == "content")
@@ -171,6 +177,28 @@ namespace AldeLin
             {
                 _LoginViewModel.HandleCalendarAction(intent.Data.ToString());
             }
+        }
+
+        /// <summary>
+        /// A notification tapped while no one is logged in: the one configuration it fits logs in and
+        /// runs the notification's command.
+        /// </summary>
+        private void OnPushNotificationClicked(string extraData)
+        {
+            PushNotification.NotificationInfo info;
+            try
+            {
+                info = PushNotification.PushNotificationHelper.ParseData(extraData);
+            }
+            catch (Exception e)
+            {
+                Utils.Trace.LogError(e);
+                MNPlatform.Inst.ToastHelper.Show(AldeLin.Resources.Strings.Strings.PUSH_NOTIFICATION_CAN_NOT_EXECUTED);
+                return;
+            }
+            string configurationName = PushNotification.PushNotificationHelper.GetValidLoginConfigNameToAllowPushNotification(info);
+            if (configurationName != null)
+                _LoginController.SelectConfigurationAndLogin(configurationName, info.FieldControl, null);
         }
 
         protected override bool HandleKeyEvent(MNKeyEventData data)

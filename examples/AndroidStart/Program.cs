@@ -35,6 +35,7 @@ namespace AndroidStart
                         case "press": Screen.Press(Enum.Parse<Keycode>(argument, true)); break;
                         case "nfc": ActivityHost.NfcTagInField(); break;
                         case "scan": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_ACTION_DEFAULT).PutExtra(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_DATAID_DEFAULT, argument)); break;
+                        case "notify": string[] push = argument.Split('|', 2); Firebase.Messaging.FirebaseMessagingService.Deliver<AldeLin.PushNotification.FirebaseNotificationService>(new Firebase.Messaging.RemoteMessage(new System.Collections.Generic.Dictionary<string, string> { ["message"] = push[0], ["pushData"] = push.Length > 1 ? push[1] : "" })); break;
                         default: continue;
                     }
                 }

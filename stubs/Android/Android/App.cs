@@ -182,6 +182,10 @@ namespace Android.App
             previous?.Pause();
             Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity = activity;
             activity.Create(null);
+            // an activity that finished in OnCreate goes no further
+            lock (stack)
+                if (!stack.Contains(activity))
+                    return;
             activity.Start();
             activity.Resume();
             previous?.Stop();
@@ -200,6 +204,30 @@ namespace Android.App
         {
             if (intent.ComponentType != null && typeof(Activity).IsAssignableFrom(intent.ComponentType))
             {
+                // ClearTop with the activity on the stack: those above it finish; a single-top one gets the intent
+                Activity existing;
+                lock (stack)
+                    existing = (intent.Flags & ActivityFlags.ClearTop) != 0 ? stack.LastOrDefault(a => a.GetType() == intent.ComponentType) : null;
+                if (existing != null)
+                {
+                    bool singleTop = (intent.Flags & ActivityFlags.SingleTop) != 0 || intent.ComponentType.GetCustomAttributes(typeof(ActivityAttribute), false)
+                        .Cast<ActivityAttribute>().Any(a => a.LaunchMode == LaunchMode.SingleTop);
+                    Post(() =>
+                    {
+                        while (Current != existing && Current != null)
+                            Finish(Current);
+                        if (singleTop)
+                            existing.NewIntent(intent);
+                        else
+                        {
+                            Finish(existing);
+                            var recreated = (Activity)Activator.CreateInstance(intent.ComponentType);
+                            recreated.Intent = intent;
+                            Show(recreated);
+                        }
+                    });
+                    return;
+                }
                 var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
                 activity.Intent = intent;
                 Post(() => Show(activity));

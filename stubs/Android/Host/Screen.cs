@@ -48,6 +48,8 @@ namespace Android.App
                 foreach (var item in Items(popup).Where(i => i.Line != null))
                     sb.AppendLine(item.Line);
             }
+            foreach (var item in Notifications())
+                sb.AppendLine(item.Line);
             return sb.ToString();
         }
 
@@ -117,6 +119,7 @@ namespace Android.App
             var layers = Popups.Reverse().Select(p => Items(p)).ToList();
             if (activity != null)
                 layers.Add(Items(activity.Window.DecorView));
+            layers.Add(Notifications());
             foreach (var layer in layers)
             {
                 var found = layer.FirstOrDefault(match);
@@ -134,6 +137,14 @@ namespace Android.App
             public Element Element;
             public AView Native;
             public Action Tap;
+        }
+
+        /// <summary>The notifications shown in the device's notification shade; tapping one sends its content intent.</summary>
+        static List<Item> Notifications()
+        {
+            var manager = (NotificationManager)Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+            lock (manager.Shown)
+                return manager.Shown.Values.Select(n => new Item { Line = "notification: " + n.Title, Keys = { n.Title }, Tap = () => n.ContentIntent?.Send() }).ToList();
         }
 
         static List<Item> Items(AView root)

@@ -23,7 +23,7 @@ namespace AldeLin.And.Native.Pages
     /// (home, lists, cards, synchronisation) and this activity shows the selected one. Activity
     /// results, key events and the back key go on to the parts that wait for them.
     /// </summary>
-    [Activity(Label = "AldeLin")]
+    [Activity(Label = "AldeLin", LaunchMode = Android.Content.PM.LaunchMode.SingleTop)]
     public class PagesView : MNActivityBase
     {
         private MyPagesViewModel _ViewModel;
@@ -36,6 +36,14 @@ namespace AldeLin.And.Native.Pages
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // a notification tapped while the pages are not open goes to the login, which logs in for it
+            if (Intent?.Action == PushNotification.AndroidPushNotificationHelper.ACTION)
+            {
+                Finish();
+                StartActivity(new Intent(this, typeof(MainActivity)).SetAction(Intent.Action).PutExtra("extraData", Intent.GetStringExtra("extraData"))
+                    .AddFlags(ActivityFlags.ClearTop));
+                return;
+            }
             object param = NavigationParamContainer.Inst.Get(NavigationViewType.Pages, out Action loggedOutAction);
             // the pages' own title bar (company, connection state, the common menu and the close) above the shown page
             _Layout = new Android.Widget.LinearLayout(this) { Orientation = Android.Widget.Orientation.Vertical };
@@ -106,7 +114,9 @@ namespace AldeLin.And.Native.Pages
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
-            if (Barcode.BarcodeManager.IsNFCEnabled)
+            if (intent.Action == PushNotification.AndroidPushNotificationHelper.ACTION)
+                _ViewModel.HandlePushNotification(intent.GetStringExtra("extraData"));
+            else if (Barcode.BarcodeManager.IsNFCEnabled)
                 ((Barcode.BarcodeReaderNFC)Barcode.BarcodeManager.NFCReaderInstance).OnNewIntent(intent);
         }
 
