@@ -14,8 +14,7 @@ namespace AldeLin.Android.Tests
     /// <summary>
     /// The push notification job: the server's general settings name a notification hub; the login tries to register
     /// with it (the hub cannot be reached: the registration's error shows); a message the host's Firebase stand-in
-    /// delivers shows as a notification, and tapping it logs in with the configuration it fits and opens the card
-    /// it names.
+    /// delivers shows as a notification, and tapping it opens the card it names.
     /// </summary>
     public class PushNotificationJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
@@ -83,7 +82,6 @@ namespace AldeLin.Android.Tests
             Deliver("Trey Research has a new order", "cao:CustomerCard:No:C00020");
             Assert.True(Screen.WaitForText("notification: Trey Research has a new order"), Screen.Dump());
             Screen.Tap("Trey Research has a new order");
-
             Assert.True(Screen.WaitForText("row: Name | Trey Research"), Screen.Dump());
             Assert.Contains("row: City | Chicago", Screen.Dump());
         }
