@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Android.App;
 using Xunit;
@@ -20,8 +21,9 @@ namespace AldeLin.Android.Tests
         {
             _Server = server;
             _GpsFile = Path.Combine(Path.GetTempPath(), "aldelin-gps-" + Guid.NewGuid().ToString("N") + ".txt");
-            // two positions about 1.1 km apart, each kept by the tracking's distance and time filter
-            File.WriteAllLines(_GpsFile, new[] { "47.4979,19.0402,8", "47.5079,19.0402,6" });
+            // two positions about 1.1 km apart, each kept by the tracking's distance and time filter; the device
+            // standing still between them (the first repeated, the last given again and again) gives nothing new
+            File.WriteAllLines(_GpsFile, new[] { "47.4979,19.0402,8", "47.4979,19.0402,8", "47.5079,19.0402,6" });
             Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", _GpsFile);
             ActivityHost.Launch<MainActivity>();
         }
@@ -51,7 +53,10 @@ namespace AldeLin.Android.Tests
             LoginJobTests.LogInToTheHomeMenu("ACME gps", _Server.Port);
 
             Assert.True(Screen.WaitFor(() => Coordinates().Length >= 2, 20000), string.Join("\n", _Server.Requests));
+            // a later upload (every 2 s) brings no more positions
+            Thread.Sleep(3000);
             var rows = Coordinates();
+            Assert.Equal(2, rows.Length);
             Assert.Contains(rows, r => (string)r.Element("Latitude") == "47.4979" && (string)r.Element("Longitude") == "19.0402"
                 && (string)r.Element("Precision") == "8");
             Assert.Contains(rows, r => (string)r.Element("Latitude") == "47.5079");
