@@ -1,6 +1,7 @@
 // Stand-in for the Android device's screen and input (there is no display here): what the activity in front shows
-// (its window's native views and the Forms pages hosted in them, with the popups shown above them), printed as text,
-// and the user's acts on it: typing into an entry, tapping a button, menu item or list row, pressing a hardware key.
+// (its window's native views and the Forms pages hosted in them, with the popups shown above them) and the notifications
+// shown, printed as text, and the user's acts on it: typing into an entry, tapping a button, menu item, list row or
+// notification, pressing a hardware key.
 // Every act runs on the host's UI thread and then runs the work it posted.
 using System;
 using System.Collections;
