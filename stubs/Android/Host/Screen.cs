@@ -1,6 +1,7 @@
 // Stand-in for the Android device's screen and input (there is no display here): what the activity in front shows
-// (its window's native views and the Forms pages hosted in them, with the popups shown above them), printed as text,
-// and the user's acts on it: typing into an entry, tapping a button, menu item or list row, pressing a hardware key.
+// (its window's native views and the Forms pages hosted in them, with the popups shown above them) and the notifications
+// shown, printed as text, and the user's acts on it: typing into an entry, tapping a button, menu item, list row or
+// notification, pressing a hardware key.
 // Every act runs on the host's UI thread and then runs the work it posted.
 using System;
 using System.Collections;
@@ -48,6 +49,8 @@ namespace Android.App
                 foreach (var item in Items(popup).Where(i => i.Line != null))
                     sb.AppendLine(item.Line);
             }
+            foreach (var item in Notifications())
+                sb.AppendLine(item.Line);
             return sb.ToString();
         }
 
@@ -136,6 +139,7 @@ namespace Android.App
             var layers = Popups.Reverse().Select(p => Items(p)).ToList();
             if (activity != null)
                 layers.Add(Items(activity.Window.DecorView));
+            layers.Add(Notifications());
             foreach (var layer in layers)
             {
                 var found = layer.FirstOrDefault(match);
@@ -153,6 +157,14 @@ namespace Android.App
             public Element Element;
             public AView Native;
             public Action Tap;
+        }
+
+        /// <summary>The notifications shown in the device's notification shade; tapping one sends its content intent.</summary>
+        static List<Item> Notifications()
+        {
+            var manager = (NotificationManager)Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+            lock (manager.Shown)
+                return manager.Shown.Values.Select(n => new Item { Line = "notification: " + n.Title, Keys = { n.Title }, Tap = () => n.ContentIntent?.Send() }).ToList();
         }
 
         static List<Item> Items(AView root)
