@@ -79,13 +79,15 @@ namespace AldeLin.Android.Tests
             AssertIsThePicture(File.ReadAllBytes(stored), 1600, 1200);
 
             // View hands the device's viewer the stand-in's bytes; Save hands them to the share sheet
+            // (the host's lists keep what earlier tests of this process opened and shared)
+            int viewed = ActivityHost.Viewed.Count, shared = ActivityHost.Shared.Count;
             Screen.Tap("Picture");
             Screen.Tap("View");
-            Assert.True(Screen.WaitFor(() => ActivityHost.Viewed.Count > 0), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => ActivityHost.Viewed.Count > viewed), Screen.Dump());
             Assert.Equal(File.ReadAllBytes(stored), File.ReadAllBytes(FileOf(ActivityHost.Viewed.Last().Data)));
             Screen.Tap("Picture");
             Screen.Tap("Save");
-            Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > 0), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > shared), Screen.Dump());
             Assert.Equal(File.ReadAllBytes(stored), File.ReadAllBytes(FileOf(ActivityHost.Shared.Last().Extras.Get(Intent.ExtraStream))));
             Assert.Empty(Screen.Popups);
 
