@@ -282,5 +282,66 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
             Assert.Empty(_Printer.Jobs);
         }
+
+        /// <summary>Offline: the offline Items (the local database) and 1896-S's card.</summary>
+        private static void GoOfflineAndOpenTheAthensDesk()
+        {
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_GO_OFFLINE);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("image: IsOfflineImage"), Screen.Dump());
+            Screen.Tap("Inventory");
+            Assert.True(Screen.WaitForText("row: Inventory | Items"), Screen.Dump());
+            Screen.Tap("Items");
+            Assert.True(Screen.WaitForText("row: 1896-S Athens Desk"), Screen.Dump());
+            Screen.Tap("1896-S Athens Desk");
+            Assert.True(Screen.WaitForText("row: Description | Athens Desk"), Screen.Dump());
+        }
+
+        /// <summary>
+        /// Offline, an item's card prints its HTML sheet: the configuration's HTML template filled with the item's
+        /// values (HTML encoded) goes to the device's viewer.
+        /// </summary>
+        [Fact]
+        public void AnOfflineItemPrintsItsHtmlSheetToTheViewer()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME html", _Server.Port);
+            GoOfflineAndOpenTheAthensDesk();
+            int viewed;
+            lock (ActivityHost.Viewed) viewed = ActivityHost.Viewed.Count;
+            Screen.Tap("Print item sheet");
+            Assert.True(Screen.WaitFor(() => { lock (ActivityHost.Viewed) return ActivityHost.Viewed.Count > viewed; }), Screen.Dump());
+            string file;
+            lock (ActivityHost.Viewed) file = new Uri(ActivityHost.Viewed[viewed].Data.ToString()).LocalPath;
+            Assert.Equal("<html>\n<body>\n<h1>Description: Athens Desk</h1>\n<p>No.: 1896-S</p>\n<p>Unit Price: 1,000.80</p>\n"
+                + "<p>Inventory: 12</p>\n</body>\n</html>\n", File.ReadAllText(file));
+        }
+
+        /// <summary>Offline, an item's card prints its ZPL label to the network printer.</summary>
+        [Fact]
+        public void AnOfflineItemPrintsItsLabelToTheNetworkPrinter()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME offline label", _Server.Port);
+            OpenPrinters();
+            AddNetworkPrinter("Item printer", _Printer.Port);
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            GoOfflineAndOpenTheAthensDesk();
+            Screen.Tap("Print item label");
+            Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
+            if (SessionManager.Instance.PrinterManager.Printers[0].Name != "Item printer")
+            {
+                Screen.Tap(SessionManager.Instance.PrinterManager.Printers[0].Name);
+                Screen.Tap("Item printer");
+            }
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => _Printer.Jobs.Length == 1), Screen.Dump());
+            Assert.Equal("^XA\n^FO50,50^A0N,40,40^FD1896-S^FS\n^FO50,100^A0N,30,30^FDAthens Desk^FS\n^FO50,140^A0N,30,30^FD1,000.80^FS\n"
+                + "^FO50,180^BCN,80,Y,N,N^FD1896-S^FS\n^PQ1\n^XZ\n", _Printer.Jobs[0]);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+        }
     }
 }
