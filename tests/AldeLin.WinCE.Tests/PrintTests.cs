@@ -14,6 +14,7 @@ using AldeLin.List;
 using AldeLin.Printer;
 using AldeLin.Settings;
 using AldeLin.Settings.PrinterSettings;
+using AldeLin.Utils;
 using AldeLin.Utils.Modal;
 using Resco.UIElements;
 
@@ -169,15 +170,7 @@ namespace AldeLin.WinCE.Tests
 
             Click(ToolbarButton(View<CardForm>(), "Print label"));
             var quantity = WaitFor(() => Newest<PrintQuantityForm>());
-            Click(OnUi(() => Field<UIButton>(quantity, "_PrinterButton")));
-            var menu = WaitFor(() => Application.OpenForms.OfType<AldeLin.Utils.ModalMenu.ModalMenu>().FirstOrDefault());
-            OnUi(() =>
-            {
-                var list = Find<Resco.Controls.AdvancedList.AdvancedList>(menu);
-                list.DataRows.Cast<Resco.Controls.AdvancedList.Row>().First(r => ((MNMenuItem)r.Tag).Title == "Belt printer").Selected = true;
-                menu.PressMenuItem();
-            });
-            WaitFor(() => OnUi(() => Field<UIButton>(quantity, "_PrinterButton").Text) == "Belt printer" ? "chosen" : null);
+            ChoosePrinter(quantity, "Belt printer");
             OnUi(() => Field<UITextBox>(quantity, "_QuantityTextBox").Text = "1");
             OnUi(() => quantity.FindForm().Menu.MenuItems[0].PerformClick());
             string output = Path.Combine(dir, "AC3FA4102030.prn");
@@ -185,6 +178,57 @@ namespace AldeLin.WinCE.Tests
             Console.WriteLine("  printed: " + File.ReadAllText(output).Replace("\n", " "));
             Check(File.ReadAllText(output).Contains("^FDC00020^FS\n^FO50,100^A0N,30,30^FDTrey Research^FS\n^FO50,140^A0N,30,30^FDChicago^FS")
                 && File.ReadAllText(output).Contains("^PQ1"), "the Bluetooth printer's file holds C00020's label");
+        }
+
+        /// <summary>The print dialog's printer button: the printer chosen from its menu.</summary>
+        static void ChoosePrinter(PrintQuantityForm quantity, string name)
+        {
+            Click(OnUi(() => Field<UIButton>(quantity, "_PrinterButton")));
+            var menu = WaitFor(() => Application.OpenForms.OfType<AldeLin.Utils.ModalMenu.ModalMenu>().FirstOrDefault());
+            OnUi(() =>
+            {
+                var list = Find<Resco.Controls.AdvancedList.AdvancedList>(menu);
+                list.DataRows.Cast<Resco.Controls.AdvancedList.Row>().First(r => ((MNMenuItem)r.Tag).Title == name).Selected = true;
+                menu.PressMenuItem();
+            });
+            WaitFor(() => OnUi(() => Field<UIButton>(quantity, "_PrinterButton").Text) == name ? "chosen" : null);
+        }
+
+        // Offline printing: the offline item card's "Print item sheet" fills the configuration's HTML template with the
+        // item's values and hands the file to the system to open; "Print item label" sends the item's ZPL label to the
+        // printer chosen in the print dialog (the Bluetooth printer of the test before, its file). Starts on a card,
+        // goes offline and online again and ends on the Customers list.
+        static void AnOfflineItemPrintsItsSheetAndItsLabel()
+        {
+            GoingOfflineShowsTheOfflineItems();
+            var card = OpenItemCard("1896-S Athens Desk");
+            var asked = TapAndAnswer(ToolbarButton(card, "Print item sheet"));
+            Console.WriteLine("  asked: " + string.Join(" / ", asked));
+            var temp = Path.GetDirectoryName(MNPlatform.Inst.SystemFileHelper.GetFullPath(SessionManager.Instance.FileHelper.GetTempFilePathWithFileName("x")));
+            var sheet = WaitFor(() => Directory.GetFiles(temp, "OfflinePrinting.html", SearchOption.AllDirectories).OrderBy(File.GetLastWriteTimeUtc).LastOrDefault());
+            Console.WriteLine("  sheet: " + File.ReadAllText(sheet).Replace("\n", " "));
+            Check(asked.All(a => a == "No application was found to open it.") && File.ReadAllText(sheet) == "<html>\n<body>\n<h1>Description: Athens Desk</h1>\n"
+                + "<p>No.: 1896-S</p>\n<p>Unit Price: 1,000.80</p>\n<p>Inventory: 12</p>\n</body>\n</html>\n", "the sheet holds the item's values and is handed to the system to open");
+
+            string output = Path.Combine(Environment.GetEnvironmentVariable("ALDELIN_PRINTER_DIR"), "AC3FA4102030.prn");
+            File.Delete(output);
+            Click(ToolbarButton(card, "Print item label"));
+            var quantity = WaitFor(() => Newest<PrintQuantityForm>());
+            if (OnUi(() => Field<UIButton>(quantity, "_PrinterButton").Text) != "Belt printer")
+                ChoosePrinter(quantity, "Belt printer");
+            OnUi(() => Field<UITextBox>(quantity, "_QuantityTextBox").Text = "2");
+            OnUi(() => quantity.FindForm().Menu.MenuItems[0].PerformClick());
+            WaitFor(() => File.Exists(output) && File.ReadAllText(output).Contains("^XZ") ? "printed" : null);
+            Console.WriteLine("  printed: " + File.ReadAllText(output).Replace("\n", " "));
+            Check(File.ReadAllText(output).Contains("^FD1896-S^FS\n^FO50,100^A0N,30,30^FDAthens Desk^FS\n^FO50,140^A0N,30,30^FD1,000.80^FS")
+                && File.ReadAllText(output).Contains("^PQ2"), "the printer's file holds the item's label, two copies");
+
+            ChooseFromMenu(View<CardForm>(), "MENU_GO_ONLINE");
+            Answer("refresh the offline data", false);
+            var home = WaitFor(() => View<HomeForm>() != null && View<CardForm>() == null && View<ListForm>() == null ? View<HomeForm>() : null, 60);
+            WaitFor(() => Rows(home, "TitleColId").Contains("Customers") ? "online" : null, 60);
+            TapRow(home, "TitleColId", "Customers");
+            WaitFor(() => View<ListForm>());
         }
     }
 }

@@ -70,6 +70,7 @@ namespace AldeLin.WinCE.Tests
                 Run("a card prints its label from the configuration's template to the network printer added in the settings", ACardPrintsItsLabelToTheNetworkPrinter);
                 Run("a label prints on a Bluetooth printer found in the printer form", ALabelPrintsOnABluetoothPrinterFoundInThePrinterForm);
                 Run("the app settings from the card's menu are saved with the login; Delete flow filters asks and deletes", SettingsAreSavedAndTheirActionsRun);
+                Run("offline: an item's HTML sheet is handed to the system to open and its label printed", AnOfflineItemPrintsItsSheetAndItsLabel);
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
