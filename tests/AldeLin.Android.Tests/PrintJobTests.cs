@@ -317,6 +317,7 @@ namespace AldeLin.Android.Tests
             lock (ActivityHost.Viewed) file = new Uri(ActivityHost.Viewed[viewed].Data.ToString()).LocalPath;
             Assert.Equal("<html>\n<body>\n<h1>Description: Athens Desk</h1>\n<p>No.: 1896-S</p>\n<p>Unit Price: 1,000.80</p>\n"
                 + "<p>Inventory: 12</p>\n</body>\n</html>\n", File.ReadAllText(file));
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
         }
 
         /// <summary>Offline, an item's card prints its ZPL label to the network printer.</summary>
