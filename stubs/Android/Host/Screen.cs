@@ -1,6 +1,7 @@
 // Stand-in for the Android device's screen and input (there is no display here): what the activity in front shows
-// (its window's native views and the Forms pages hosted in them, with the popups shown above them), printed as text,
-// and the user's acts on it: typing into an entry, tapping a button, menu item or list row, pressing a hardware key.
+// (its window's native views and the Forms pages hosted in them, with the popups shown above them) and the notifications
+// shown, printed as text, and the user's acts on it: typing into an entry, tapping a button, menu item, list row or
+// notification, pressing a hardware key.
 // Every act runs on the host's UI thread and then runs the work it posted.
 using System;
 using System.Collections;
@@ -48,6 +49,8 @@ namespace Android.App
                 foreach (var item in Items(popup).Where(i => i.Line != null))
                     sb.AppendLine(item.Line);
             }
+            foreach (var item in Notifications())
+                sb.AppendLine(item.Line);
             return sb.ToString();
         }
 
@@ -75,6 +78,22 @@ namespace Android.App
         /// <summary>Taps the button, menu item or list row that shows the text (the topmost popup first; of buttons with the
         /// same text, the first enabled one).</summary>
         public static void Tap(string text) => Act(() => Find(i => i.Tap != null && i.Keys.Contains(text) && !(i.Element is Button b && !b.IsEnabled), text).Tap());
+
+        /// <summary>Draws one stroke with a finger on the touch pad shown (the first native view in a popup, topmost first,
+        /// that takes the touch): a Down at the first point, a Move to each next one, an Up at the last.</summary>
+        public static void Draw(params (float X, float Y)[] points) => Act(() =>
+        {
+            var start = points[0];
+            var pad = Popups.Reverse().SelectMany(NativeViews).FirstOrDefault(v => v.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, start.X, start.Y, 0)))
+                ?? throw new InvalidOperationException("No touch pad on the screen\n" + Dump());
+            foreach (var point in points.Skip(1))
+                pad.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Move, point.X, point.Y, 0));
+            var end = points[points.Length - 1];
+            pad.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, end.X, end.Y, 0));
+        });
+
+        static IEnumerable<AView> NativeViews(Element element) => element is NativeViewWrapper native ? new[] { native.NativeView }
+            : ((IElementController)element).LogicalChildren.ToList().SelectMany(NativeViews);
 
         /// <summary>Presses and releases a hardware key on the activity in front; Back goes to OnBackPressed.</summary>
         public static void Press(Keycode key) => Act(() =>
@@ -120,6 +139,7 @@ namespace Android.App
             var layers = Popups.Reverse().Select(p => Items(p)).ToList();
             if (activity != null)
                 layers.Add(Items(activity.Window.DecorView));
+            layers.Add(Notifications());
             foreach (var layer in layers)
             {
                 var found = layer.FirstOrDefault(match);
@@ -137,6 +157,14 @@ namespace Android.App
             public Element Element;
             public AView Native;
             public Action Tap;
+        }
+
+        /// <summary>The notifications shown in the device's notification shade; tapping one sends its content intent.</summary>
+        static List<Item> Notifications()
+        {
+            var manager = (NotificationManager)Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+            lock (manager.Shown)
+                return manager.Shown.Values.Select(n => new Item { Line = "notification: " + n.Title, Keys = { n.Title }, Tap = () => n.ContentIntent?.Send() }).ToList();
         }
 
         static List<Item> Items(AView root)
