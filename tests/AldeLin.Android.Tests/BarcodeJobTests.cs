@@ -193,7 +193,8 @@ namespace AldeLin.Android.Tests
             BarcodeJobTests.OpenSettings();
             Screen.Tap("SocketMobile");
             Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            // the settings close the pages after the home menu under the pages' progress
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
             Screen.Tap("Inventory");
             Screen.Tap("Item Scan");
             Assert.True(Screen.WaitForText("row: 1900-S Paris Guest Chair, black"), Screen.Dump());

@@ -116,6 +116,9 @@ namespace AldeLin.Android.Tests
         /// <summary>Closes the app as a test leaves it.</summary>
         internal static void CloseApp()
         {
+            // the app's background work (one at a time in this process) ends with the app on a device: here the next test
+            // would find it still running (a licence check waits for its name lookup up to the call's timeout)
+            Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress, 180000);
             // the dialogs a test leaves open close with the app (the popup stack outlives the activities in this process)
             foreach (var popup in PopupHelper.Instance.PopupStack.Reverse().ToList())
             {
