@@ -105,10 +105,6 @@ namespace Resco.Controls.CommonControls
     {
         private readonly TabPageCollection _pages;
 
-        // the designer brackets the set-up of its pages; nothing waits for its end
-        public void BeginInit() { }
-        public void EndInit() { }
-
         private int _selectedIndex = -1;
         private Size _toolbarSize = new Size(240, 26);
 
@@ -119,6 +115,10 @@ namespace Resco.Controls.CommonControls
         }
 
         public TabPageCollection TabPages { get { return _pages; } }
+
+        /// <summary>The designer's batch of settings: the layout waits for its end.</summary>
+        public void BeginInit() { SuspendLayout(); }
+        public void EndInit() { ResumeLayout(); }
         public bool StretchBackgroundImage { get; set; }
         public bool EnableArrowsTransparency { get; set; }
         public Image BmpArrowNext { get; set; }
