@@ -171,8 +171,15 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
             Screen.Tap("Sales");
             Assert.True(Screen.WaitForText("row: Sales | Customers"), Screen.Dump());
-            // the pages' start-up work runs under their progress, which covers the screen: the user waits for it
-            // (the app runs one background work at a time and refuses another started meanwhile)
+            WaitForTheStartUp();
+        }
+
+        /// <summary>
+        /// The pages' start-up work runs under their progress, which covers the screen: the user waits for it (the app
+        /// runs one background work at a time and refuses another started meanwhile).
+        /// </summary>
+        internal static void WaitForTheStartUp()
+        {
             Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
         }
 

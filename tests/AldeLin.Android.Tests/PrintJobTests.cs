@@ -168,6 +168,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
             Screen.Tap(Strings.NO_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
             OpenPrinters();
             Assert.Contains("row: Store |", Screen.Dump());
             Assert.DoesNotContain("row: Back office", Screen.Dump());

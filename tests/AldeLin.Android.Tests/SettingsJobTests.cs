@@ -59,6 +59,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
             Screen.Tap(Strings.NO_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
             BarcodeJobTests.OpenSettings();
             Assert.Contains("switch " + Strings.SETTINGS_PLAY_SOUND_ON_MODIFICATION + ": on", Screen.Dump());
             Assert.Equal("60 " + Strings.TEXT_SECS, IntervalShown());
@@ -132,6 +133,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
         }
 
         private static void Unlock(string password)
