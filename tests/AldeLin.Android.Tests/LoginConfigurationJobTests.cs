@@ -138,9 +138,7 @@ namespace AldeLin.Android.Tests
             string shared = null;
             ActivityHost.ExternalIntent = (activity, intent, code) =>
             {
-                if (intent.Action == "android.intent.action.CHOOSER")
-                    shared = ((global::Android.Content.Intent)intent.Extras.Get(global::Android.Content.Intent.ExtraIntent)).Data.Path.Substring("/files".Length);
-                else if (intent.Action == global::Android.Content.Intent.ActionGetContent && shared != null)
+                if (intent.Action == global::Android.Content.Intent.ActionGetContent && shared != null)
                     ActivityHost.DeliverResult(activity, code, Result.Ok, new global::Android.Content.Intent().SetData(global::Android.Net.Uri.FromFile(new Java.IO.File(shared))));
                 else
                     return false;
@@ -151,8 +149,11 @@ namespace AldeLin.Android.Tests
                 AddAndEdit("ACME export");
                 Screen.Tap(Strings.SETTINGS_ACTIONS);
                 Screen.Tap(Strings.DEVICE_SETTINGS_EXPORT);
+                // the host's share sheet takes the chooser and records it
+                int sharedBefore = ActivityHost.Shared.Count;
                 Screen.Tap(Strings.OK_BUTTON_TEXT);
-                Assert.True(Screen.WaitFor(() => shared != null), Screen.Dump());
+                Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > sharedBefore), Screen.Dump());
+                shared = ((global::Android.Content.Intent)ActivityHost.Shared[sharedBefore].Extras.Get(global::Android.Content.Intent.ExtraIntent)).Data.Path.Substring("/files".Length);
                 Assert.EndsWith("DeviceSettings.xml", shared);
                 Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
 

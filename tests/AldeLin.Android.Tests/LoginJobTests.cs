@@ -126,6 +126,10 @@ namespace AldeLin.Android.Tests
                 Screen.WaitFor(() => closing.IsCompleted);
             }
             ActivityHost.Shutdown();
+            // the connection monitor ends with the app's process on a device: here its checks of this test's server (which
+            // the fixture stops) would leave it offline, and the next login's calls would fail at once as timed out
+            WebService.ConnectionStateMonitor.Instance.Stop();
+            WebService.ConnectionStateMonitor.Instance.Reset(false);
         }
 
         internal static void AddConfiguration(string name, string server, string password, bool savePassword = true)
