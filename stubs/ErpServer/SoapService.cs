@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -178,6 +179,10 @@ namespace ErpServer
                 case "SaveFlowFilter":
                     SaveFlowFilter(user, (string)Param(method, "pageName"), (string)Param(method, "fieldName"), (string)Param(method, "filterText"));
                     return FunctionResult(function);
+                case "DownloadServerFilters":
+                    // The server filters file gzipped into _settings, as the client's CompressDataParser reads it.
+                    return FunctionResult(function, new XElement(ns + "_settings", Convert.ToBase64String(GZip(System.IO.File.ReadAllBytes(ServerFiltersPath)))),
+                        new XElement(ns + "_compressionMethod", "GZip"));
                 case "GetConfigBlobs":
                     return FunctionResult(function, ConfigBlobs((string)Param(method, "requestedBlobs")));
                 case "GetJSTemplates":
@@ -187,6 +192,16 @@ namespace ErpServer
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
             }
+        }
+
+        private string ServerFiltersPath => System.IO.Path.Combine(_Store.Folder, "serverfilters.xml");
+
+        private static byte[] GZip(byte[] data)
+        {
+            var output = new System.IO.MemoryStream();
+            using (var gzip = new System.IO.Compression.GZipStream(output, System.IO.Compression.CompressionMode.Compress))
+                gzip.Write(data, 0, data.Length);
+            return output.ToArray();
         }
 
         /// <summary>
@@ -231,6 +246,8 @@ namespace ErpServer
             var configInfo = new XElement(template.Element(ic + "ConfigInfo"));
             configInfo.SetElementValue(ic + "ActQueryID", _Store.QueryId);
             configInfo.SetElementValue(ic + "ServerDateTime", XmlConvert.ToString(DateTime.UtcNow, XmlDateTimeSerializationMode.Utc));
+            if (System.IO.File.Exists(ServerFiltersPath))
+                configInfo.SetElementValue(ic + "SavedFiltersVer", (string)XDocument.Load(ServerFiltersPath).Root.Attribute("Version"));
 
             var userInfo = new XElement(ic + "UserInfo",
                 user.Element("UserInfo")?.Elements().Select(e => new XElement(ic + e.Name.LocalName, e.Value)));
@@ -357,6 +374,8 @@ namespace ErpServer
                     if (_Store.FindFunctionField(pageName, op) == null)
                         throw new ServerException(string.Format("Method {0} is invalid!", op));
                     var functionRecord = FindByKey(table, (string)Param(method, "key"), pageName, false);
+                    if (Param(method, "action") != null)
+                        return new XElement(ns + (op + "_Result"), RunBlobFunction(table, functionRecord, method, ns));
                     return new XElement(ns + (op + "_Result"), new XElement(ns + "return_value", RunFunction(op, table, functionRecord)));
             }
         }
@@ -391,6 +410,40 @@ namespace ErpServer
                     return string.Empty;
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
+            }
+        }
+
+        /// <summary>
+        /// A blob field's function (action IMP, EXP or DEL): the field's file of the record lives in the data
+        /// folder under blobs/Table/key/field/, under the name it was imported with. IMP stores the base64Result
+        /// bytes there, EXP returns them with their name, DEL removes them.
+        /// </summary>
+        private object[] RunBlobFunction(Table table, XElement record, XElement method, XNamespace ns)
+        {
+            var folder = System.IO.Path.Combine(_Store.Folder, "blobs", table.Name,
+                string.Join("_", table.KeyFields.Select(f => (string)record.Element(f))), (string)Param(method, "fieldName"));
+            var stored = Directory.Exists(folder) ? Directory.GetFiles(folder).FirstOrDefault() : null;
+            switch ((string)Param(method, "action"))
+            {
+                case "IMP":
+                    if (Directory.Exists(folder))
+                        Directory.Delete(folder, true);
+                    Directory.CreateDirectory(folder);
+                    var name = System.IO.Path.GetFileName((string)Param(method, "fileName"));
+                    File.WriteAllBytes(System.IO.Path.Combine(folder, string.IsNullOrEmpty(name) ? "blob" : name),
+                        Convert.FromBase64String((string)Param(method, "base64Result") ?? ""));
+                    return new object[0];
+                case "EXP":
+                    if (stored == null)
+                        throw new ServerException("The field has no content.");
+                    return new object[] { new XElement(ns + "base64Result", Convert.ToBase64String(File.ReadAllBytes(stored))),
+                        new XElement(ns + "fileName", System.IO.Path.GetFileName(stored)) };
+                case "DEL":
+                    if (Directory.Exists(folder))
+                        Directory.Delete(folder, true);
+                    return new object[0];
+                default:
+                    throw new ServerException(string.Format("Action {0} is invalid!", (string)Param(method, "action")));
             }
         }
 
