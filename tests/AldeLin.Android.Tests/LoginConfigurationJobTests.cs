@@ -153,7 +153,7 @@ namespace AldeLin.Android.Tests
                 int sharedBefore = ActivityHost.Shared.Count;
                 Screen.Tap(Strings.OK_BUTTON_TEXT);
                 Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > sharedBefore), Screen.Dump());
-                shared = ((global::Android.Content.Intent)ActivityHost.Shared[sharedBefore].Extras.Get(global::Android.Content.Intent.ExtraIntent)).Data.Path.Substring("/files".Length);
+                shared = ActivityHost.Shared[sharedBefore].Data.Path.Substring("/files".Length);
                 Assert.EndsWith("DeviceSettings.xml", shared);
                 Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
 
