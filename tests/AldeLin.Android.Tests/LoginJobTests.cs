@@ -116,6 +116,9 @@ namespace AldeLin.Android.Tests
         /// <summary>Closes the app as a test leaves it.</summary>
         internal static void CloseApp()
         {
+            // the app's background work (one at a time in this process) ends with the app on a device: here the next test
+            // would find it still running (a licence check waits for its name lookup up to the call's timeout)
+            Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress, 180000);
             // the dialogs a test leaves open close with the app (the popup stack outlives the activities in this process)
             foreach (var popup in PopupHelper.Instance.PopupStack.Reverse().ToList())
             {
@@ -123,6 +126,10 @@ namespace AldeLin.Android.Tests
                 Screen.WaitFor(() => closing.IsCompleted);
             }
             ActivityHost.Shutdown();
+            // the connection monitor ends with the app's process on a device: here its checks of this test's server (which
+            // the fixture stops) would leave it offline, and the next login's calls would fail at once as timed out
+            WebService.ConnectionStateMonitor.Instance.Stop();
+            WebService.ConnectionStateMonitor.Instance.Reset(false);
         }
 
         internal static void AddConfiguration(string name, string server, string password, bool savePassword = true)
@@ -168,6 +175,16 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
             Screen.Tap("Sales");
             Assert.True(Screen.WaitForText("row: Sales | Customers"), Screen.Dump());
+            WaitForTheStartUp();
+        }
+
+        /// <summary>
+        /// The pages' start-up work runs under their progress, which covers the screen: the user waits for it (the app
+        /// runs one background work at a time and refuses another started meanwhile).
+        /// </summary>
+        internal static void WaitForTheStartUp()
+        {
+            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
         }
 
         [Fact]
