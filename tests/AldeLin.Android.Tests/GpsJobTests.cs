@@ -9,7 +9,7 @@ using Xunit;
 namespace AldeLin.Android.Tests
 {
     /// <summary>
-    /// The GPS tracking job: the stand-in's user has tracking on; after the login the positions the host's
+    /// The GPS tracking job: with tracking on for the stand-in's user, after the login the positions the host's
     /// location stand-in gives (the file ALDELIN_GPS_FILE names) are stored and uploaded to page AldeLinCoordinate.
     /// </summary>
     public class GpsJobTests : IClassFixture<ErpServerFixture>, IDisposable
@@ -25,6 +25,13 @@ namespace AldeLin.Android.Tests
             // standing still between them (the first repeated, the last given again and again) gives nothing new
             File.WriteAllLines(_GpsFile, new[] { "47.4979,19.0402,8", "47.4979,19.0402,8", "47.5079,19.0402,6" });
             Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", _GpsFile);
+            // the stand-in's user gets tracking on in this test's data alone: the stand-in reads its users at its start
+            _Server.Stop();
+            string users = Path.Combine(_Server.DataFolder, "users.xml");
+            var doc = XDocument.Load(users);
+            doc.Root.Element("User").Element("UserInfo").SetElementValue("GPSTrackingEnabled", "true");
+            doc.Save(users);
+            _Server.Start();
             ActivityHost.Launch<MainActivity>();
         }
 
