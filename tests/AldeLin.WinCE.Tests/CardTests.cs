@@ -106,6 +106,9 @@ namespace AldeLin.WinCE.Tests
         /// </summary>
         static void TapCard(string caption, string cell = "textCellName")
         {
+            // as a user, once the work the last tap started (an update and its refresh) has ended: the core runs one
+            // background work at a time and drops a tap that would start another
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle");
             OnUi(() =>
             {
                 var list = Find<AdvancedList>(View<CardForm>());
