@@ -285,7 +285,7 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>Offline: the offline Items (the local database) and 1896-S's card.</summary>
-        private static void GoOfflineAndOpenTheAthensDesk()
+        internal static void GoOfflineAndOpenTheAthensDesk()
         {
             Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
             Screen.Tap("AppMainMenu");

@@ -37,20 +37,8 @@ namespace AldeLin.Android.Tests
         public void AnItemEditedOfflineReachesTheServerByTheSynchronisation()
         {
             LoginJobTests.LogInToTheHomeMenu("ACME sync", _Server.Port);
-            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
-            Screen.Tap("AppMainMenu");
-            Screen.Tap(Strings.MENU_GO_OFFLINE);
-            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
-            Screen.Tap(Strings.NO_BUTTON_TEXT);
-            Assert.True(Screen.WaitForText("image: IsOfflineImage"), Screen.Dump());
-
             // the offline list and card open from the local database; the edit goes to the change log
-            Screen.Tap("Inventory");
-            Assert.True(Screen.WaitForText("row: Inventory | Items"), Screen.Dump());
-            Screen.Tap("Items");
-            Assert.True(Screen.WaitForText("row: 1896-S Athens Desk"), Screen.Dump());
-            Screen.Tap("1896-S Athens Desk");
-            Assert.True(Screen.WaitForText("row: Description | Athens Desk"), Screen.Dump());
+            PrintJobTests.GoOfflineAndOpenTheAthensDesk();
             Screen.Tap("Description");
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
             Screen.Type("Description", "Athens Desk, oak");
