@@ -49,18 +49,28 @@ namespace AldeLin
         }
 
         /// <summary>
-        /// Keys other than back go to the open modal dialog first, then to the activity's view model.
+        /// Keys other than back go to the open modal dialog, else to the activity's view model (the pages behind a dialog
+        /// take no keys: a keyboard-wedge scan read twice, by the dialog and by the pages, was lost). Each event
+        /// carries the character of its key (UniKeyCode, which the keyboard-wedge reader reads), and a key down that
+        /// types a character is followed by its KeyPress (the events that the wedge reader and its configuration
+        /// build the barcode from).
         /// </summary>
         public override bool DispatchKeyEvent(KeyEvent e)
         {
             if (e.KeyCode == Keycode.Back)
                 return base.DispatchKeyEvent(e);
-            var data = new MNKeyEventData(e.Action == KeyEventActions.Down ? MNKeyEventType.KeyDown : MNKeyEventType.KeyUp, (int)e.KeyCode, DateTime.Now);
-            if (MNPlatform.Inst.ModalDialogHandler.IsModalDialogShowing && ((ModalDialogHandler)MNPlatform.Inst.ModalDialogHandler).HandleKeyEvent(data))
-                return true;
-            if (HandleKeyEvent(data))
-                return true;
-            return base.DispatchKeyEvent(e);
+            bool handled = HandleKeyEvent(e.Action == KeyEventActions.Down ? MNKeyEventType.KeyDown : MNKeyEventType.KeyUp, (int)e.KeyCode, e.UnicodeChar);
+            if (e.Action == KeyEventActions.Down && e.UnicodeChar != 0)
+                handled = HandleKeyEvent(MNKeyEventType.KeyPress, e.UnicodeChar, e.UnicodeChar) || handled;
+            return handled || base.DispatchKeyEvent(e);
+        }
+
+        private bool HandleKeyEvent(MNKeyEventType type, int keyCode, int unicodeChar)
+        {
+            var data = new MNKeyEventData(type, keyCode, DateTime.Now) { UniKeyCode = unicodeChar };
+            if (MNPlatform.Inst.ModalDialogHandler.IsModalDialogShowing)
+                return ((ModalDialogHandler)MNPlatform.Inst.ModalDialogHandler).HandleKeyEvent(data);
+            return HandleKeyEvent(data);
         }
 
         /// <summary>

@@ -39,6 +39,7 @@ namespace AndroidStart
                             Screen.Type(field[0], field[1]);
                             break;
                         case "press": Screen.Press(Enum.Parse<Keycode>(argument, true)); break;
+                        case "keys": Screen.TypeKeys(argument.Replace("\\n", "\n")); break;
                         case "nfc": ActivityHost.NfcTagInField(); break;
                         case "camera": ActivityHost.TakePicture(argument); break;
                         case "pick": ActivityHost.PickFile(argument); break;

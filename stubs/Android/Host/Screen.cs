@@ -108,6 +108,21 @@ namespace Android.App
             activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, key));
         });
 
+        /// <summary>Types the text as key strokes on the activity in front, one key after the other without a pause, as a
+        /// keyboard-wedge scanner does: each character's key (with Shift held for the characters it needs; "\n" is
+        /// Enter) goes down and up.</summary>
+        public static void TypeKeys(string text) => Act(() =>
+        {
+            var activity = ActivityHost.Current;
+            foreach (char c in text)
+            {
+                var key = new[] { MetaKeyStates.None, MetaKeyStates.ShiftOn }.SelectMany(meta => Enum.GetValues<Keycode>().Select(code => (code, meta)))
+                    .First(k => new KeyEvent(KeyEventActions.Down, k.code).GetUnicodeChar(k.meta) == c);
+                activity.DispatchKeyEvent(new KeyEvent(0, 0, KeyEventActions.Down, key.code, 0, key.meta));
+                activity.DispatchKeyEvent(new KeyEvent(0, 0, KeyEventActions.Up, key.code, 0, key.meta));
+            }
+        });
+
         /// <summary>Runs the UI thread's posted work until the condition holds (background work posts its results here).</summary>
         public static bool WaitFor(Func<bool> condition, int timeoutMs = 60000)
         {

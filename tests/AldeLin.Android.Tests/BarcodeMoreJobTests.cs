@@ -1,0 +1,78 @@
+using System;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The keyboard-wedge scanner (HID): its configuration learns the prefix, the postfix and the translations of the
+    /// characters the scanner types from the test barcodes scanned into it; the scanner test shows what a scan reads;
+    /// a scan on a list opens the item it names. The scanner types its keys on the host's screen (the example's "keys").
+    /// </summary>
+    public class BarcodeMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public BarcodeMoreJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>A scan of the wedge scanner: its prefix "$", the code, its postfix Enter.</summary>
+        private static void Scan(string code)
+        {
+            Screen.TypeKeys("$" + code + "\n");
+        }
+
+        /// <summary>
+        /// The scanner types with a German keyboard layout (y and z swapped). The configuration learns its prefix and
+        /// postfix from the numbers barcode and the swap from the letters; the scanner test shows a scan of "xzy" as
+        /// "xyz"; on Item Scan a scan opens the item whose reference it is.
+        /// </summary>
+        [Fact]
+        public void TheWedgeScannerConfiguredInTheSettingsReadsItsScansTranslated()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME wedge", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.SETTINGS_BARCODE_SCANNER_MODE_HID);
+            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIGURE);
+            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_NUMBERS), Screen.Dump());
+            Scan(" 1234567890 ");
+            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIG_CONTINUE);
+            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_LOWERCASE), Screen.Dump());
+            // the postfix ends each next scan: the wizard goes on by itself
+            Scan("abcdefghijklmnopqrstuvwxzy");
+            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_UPPERCASE), Screen.Dump());
+            Scan("ABCDEFGHIJKLMNOPQRSTUVWXZY");
+            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_SPECIAL), Screen.Dump());
+            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIG_SKIP);
+            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_CUSTOM), Screen.Dump());
+            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIG_SKIP);
+            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_FINISHED), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
+
+            Screen.Tap("Barcode test");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 2), Screen.Dump());
+            Scan("xzy");
+            Assert.True(Screen.WaitForText("label: xyz"), Screen.Dump());
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsCharacterMode), Screen.Dump());
+
+            Screen.Tap("Inventory");
+            Screen.Tap("Item Scan");
+            Assert.True(Screen.WaitForText("row: 1900-S Paris Guest Chair, black"), Screen.Dump());
+            Scan("5012345678900");
+            Assert.True(Screen.WaitForText("row: No. | 1906-S"), Screen.Dump());
+            Assert.Empty(Screen.Popups);
+        }
+    }
+}
