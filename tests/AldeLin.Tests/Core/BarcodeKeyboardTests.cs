@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AldeLin.Barcode;
+using AldeLin.Common.ViewModelController;
+using Xunit;
+
+namespace AldeLin.Tests.Core
+{
+    /// <summary>
+    /// The keyboard-wedge reader's rules: a scan is the keys between the prefix and the postfix, typed faster than the
+    /// maximum time between keys, with the learnt translations applied.
+    /// </summary>
+    public class BarcodeKeyboardTests
+    {
+        private static readonly DateTime Start = new DateTime(2026, 12, 14, 8, 0, 0);
+
+        /// <summary>Prefix "$" and postfix Enter, 100 ms between keys; a scanner typing z for y and y for z.</summary>
+        private static BarcodeReaderKeyboard Reader(List<string> read, Dictionary<int, int> translations = null)
+        {
+            var reader = new BarcodeReaderKeyboard(new BarcodeReaderSettingsKeyboard
+            {
+                BarcodePrefix = Keys("$", Start).ToList(),
+                BarcodePostfix = Keys("\n", Start).ToList(),
+                BarcodeMaxTimeDelta = 100,
+                BarcodeTranslations = translations ?? new Dictionary<int, int> { ['z'] = 'y', ['y'] = 'z' },
+            });
+            reader.BarcodeScanned += (barcode, original) => read.Add(barcode + "|" + original);
+            return reader;
+        }
+
+        /// <summary>Each character's key down, press and up, the events <paramref name="gapMs"/> apart.</summary>
+        private static IEnumerable<MNKeyEventData> Keys(string text, DateTime from, int gapMs = 5)
+        {
+            int i = 0;
+            foreach (char c in text)
+                foreach (var type in new[] { MNKeyEventType.KeyDown, MNKeyEventType.KeyPress, MNKeyEventType.KeyUp })
+                    yield return new MNKeyEventData(type, c, from.AddMilliseconds(gapMs * i++));
+        }
+
+        [Fact]
+        public void AScanBetweenThePrefixAndThePostfixIsReadTranslated()
+        {
+            var read = new List<string>();
+            var reader = Reader(read);
+            var handled = Keys("ab$xzy1\n", Start).Select(reader.HandleKeyEvent).ToList();
+
+            Assert.Equal(new[] { "xyz1|$xzy1" }, read);
+            // the keys before the prefix are the user's: passed on; the prefix and the scan are consumed
+            Assert.All(handled.Take(6), h => Assert.False(h));
+            Assert.True(handled[8]);
+            Assert.True(handled.Last());
+        }
+
+        [Fact]
+        public void KeysTypedSlowerThanTheMaximumGapAreNotAScan()
+        {
+            var read = new List<string>();
+            var reader = Reader(read);
+            foreach (var key in Keys("$123\n", Start, 150))
+                reader.HandleKeyEvent(key);
+
+            Assert.Empty(read);
+        }
+
+        [Fact]
+        public void ACharacterTranslatedToNothingIsLeftOut()
+        {
+            var read = new List<string>();
+            var reader = Reader(read, new Dictionary<int, int> { ['-'] = 0 });
+            foreach (var key in Keys("$12-34\n", Start))
+                reader.HandleKeyEvent(key);
+
+            Assert.Equal(new[] { "1234|$12-34" }, read);
+        }
+    }
+}
