@@ -54,7 +54,7 @@ namespace AldeLin
                 new SystemFileHelper(),
                 new Platform.WebService.HttpCaller(() => new CustomAndroidClientHandler()),
                 GoBack,
-                new List<Barcode.IBarcodeReaderHandler> { new Barcode.BarcodeReaderHandlerDeviceSpecific(), new Barcode.BarcodeReaderKeyboardHandlerAndroid(), new Barcode.BarcodeReaderHandlerCamera(), new Barcode.BarcodeReaderHandlerSocketMobile(), new Barcode.BarcodeReaderHandlerNFC(),
+                new List<Barcode.IBarcodeReaderHandler> { new Barcode.BarcodeReaderHandlerDeviceSpecific(), new Barcode.BarcodeReaderKeyboardHandlerAndroid(), new Barcode.BarcodeReaderHandlerCamera(), new Barcode.BarcodeReaderHandlerSocketMobile(), new Barcode.BarcodeReaderHandlerEmulation(), new Barcode.BarcodeReaderHandlerNFC(),
                     new RFID.RFIDReaderZebraHandler(), new RFID.RFIDReaderTSLHandlerAndroid(), new RFID.BarcodeReaderHandlerRFIDDeviceSpecific(), new AldeLin.RFID.RFIDReaderHandlerEmulation() },
                 Android.Provider.Settings.Secure.GetString(ContentResolver, Android.Provider.Settings.Secure.AndroidId),
                 new FileOpenSaveHandler(),

@@ -74,5 +74,37 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: No. | 1906-S"), Screen.Dump());
             Assert.Empty(Screen.Popups);
         }
+        /// <summary>
+        /// The barcode emulation: the barcodes added in its string-list editor (Configure... in the settings) are offered
+        /// by the main menu; one chosen reads as a scan (its "(###n###)" groups as the characters they code) and
+        /// opens the item on Item Scan.
+        /// </summary>
+        [Fact]
+        public void AnEmulatedBarcodeChosenFromTheMenuOpensTheItem()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME barcode emulation", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.BARCODE_EMULATION_SETTING_TITLE);
+            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIGURE);
+            Assert.True(Screen.WaitForText("title: " + Strings.BARCODE_EMULATION_LIST_TITLE), Screen.Dump());
+            Screen.Tap("Add");
+            Assert.True(Screen.WaitForText("entry " + Strings.BARCODE_EMULATION_ADD_BARCODE_LABEL), Screen.Dump());
+            Screen.Type(Strings.BARCODE_EMULATION_ADD_BARCODE_LABEL, "(###53###)012345678900");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: (###53###)012345678900"), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsEmulationMode && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
+
+            Screen.Tap("Inventory");
+            Screen.Tap("Item Scan");
+            Assert.True(Screen.WaitForText("row: 1900-S Paris Guest Chair, black"), Screen.Dump());
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.BARCODE_EMULATION_MAIN_MENU_TITLE);
+            Screen.Tap("(###53###)012345678900");
+            Assert.True(Screen.WaitForText("row: No. | 1906-S"), Screen.Dump());
+            Assert.Empty(Screen.Popups);
+        }
     }
 }

@@ -9,9 +9,9 @@ namespace AldeLin.Tests.Core
 {
     /// <summary>
     /// The keyboard-wedge reader's rules: a scan is the keys between the prefix and the postfix, typed faster than the
-    /// maximum time between keys, with the learnt translations applied.
+    /// maximum time between keys, with the learnt translations applied; an emulated barcode's groups.
     /// </summary>
-    public class BarcodeKeyboardTests
+    public class BarcodeScanRulesTests
     {
         private static readonly DateTime Start = new DateTime(2026, 12, 14, 8, 0, 0);
 
@@ -72,6 +72,15 @@ namespace AldeLin.Tests.Core
                 reader.HandleKeyEvent(key);
 
             Assert.Equal(new[] { "1234|$12-34" }, read);
+        }
+
+        /// <summary>An emulated barcode's "###n###" groups are the characters they code; an unpaired one stays.</summary>
+        [Fact]
+        public void AnEmulatedBarcodesGroupsAreTheCharactersTheyCode()
+        {
+            Func<string, string> toChar = s => ((char)int.Parse(s)).ToString();
+            Assert.Equal("0104012345678901\u001d10ABC", BarcodeReaderHandlerEmulation.ReplaceGroupSeparators("0104012345678901###29###10ABC", toChar));
+            Assert.Equal("A\u001dB###C", BarcodeReaderHandlerEmulation.ReplaceGroupSeparators("A###29###B###C", toChar));
         }
     }
 }
