@@ -66,6 +66,8 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsCharacterMode), Screen.Dump());
+            // the settings start the pages anew under their progress
+            LoginJobTests.WaitForTheStartUp();
 
             Screen.Tap("Inventory");
             Screen.Tap("Item Scan");
@@ -95,7 +97,8 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsEmulationMode && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsEmulationMode), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
 
             Screen.Tap("Inventory");
             Screen.Tap("Item Scan");
