@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using AldeLin.Barcode;
+using AldeLin.Controls;
 using AldeLin.Home;
 using AldeLin.List;
 using AldeLin.Login;
@@ -66,6 +67,48 @@ namespace AldeLin.WinCE.Tests
             Showing<ListForm>("1900-S Paris Guest Chair, black", "FirstLineColId");
             TypeKeys(Newest<ListForm>(), "$4006381333931\n");
             Showing<AldeLin.Card.CardForm>("No. | 1900-S", "FirstLineColId", "SecondLineColId");
+        }
+
+        // Key assignment: with the shortcuts switched on in the settings, the home page's menu Settings → Shortcuts
+        // lists the global shortcuts, among them the character-mode scanner's prefix (not editable); the Lock row's
+        // button opens the key capture (ButtonPressForm), and the key released there is the Lock shortcut.
+        static void AKeyIsAssignedToTheLockShortcut()
+        {
+            var settings = OpenSettings();
+            Click(Field<UIElement>(settings, "_EnableShortcutCheckBox"));
+            CloseSettings(settings);
+            Check(SessionManager.Instance.SettingsByLogin.LoadSettingBool("ShortcutEnabled", false), "the shortcuts are on");
+            // the settings start the pages anew from the home page, whose menu's Settings group now holds Shortcuts
+            var home = WaitFor(() => Newest<HomeForm>());
+            Rows(home, "TitleColId");
+            ChooseFromMenu(home, null, Strings.MENU_SETTINGS);
+            ChooseFromMenu(home, "MENU_SHORTCUT", null);
+            var shortcuts = WaitFor(() => View<AldeLin.Shortcut.ShortcutUserControl>());
+            var global = Field<AdvancedList>(shortcuts, "_ListGlobal");
+            Check(OnUi(() => global.DataRows.Cast<Row>().Any(r => ((AldeLin.Shortcut.ShortcutItem)r.Tag).RealValue == "BarcodePrefixFirstCharacter" && (string)r["KeyColId"] != "")),
+                "the scanner's prefix is a global shortcut");
+            TapCell(global, r => ((AldeLin.Shortcut.ShortcutItem)r.Tag).RealValue == "Lock", 2);
+            var press = WaitFor(() => View<ButtonPressForm>());
+            OnUi(() => Invoke(press.FindForm(), "OnKeyUp", new KeyEventArgs(Keys.F5)));
+            WaitFor(() => View<ButtonPressForm>() == null ? "captured" : null);
+            Check(SessionManager.Instance.ShortcutSettingsManager.GetGlobal((int)Keys.F5) == AldeLin.Shortcut.GlobalShortcut.Lock, "F5 is the Lock shortcut");
+            Check(OnUi(() => global.DataRows.Cast<Row>().Any(r => ((AldeLin.Shortcut.ShortcutItem)r.Tag).RealValue == "Lock" && (string)r["KeyColId"] != "")), "the Lock row shows its key");
+            OnUi(() => shortcuts.FindForm().Menu.MenuItems[0].PerformClick());
+            WaitFor(() => View<AldeLin.Shortcut.ShortcutUserControl>() == null ? "closed" : null);
+        }
+
+        /// <summary>The page's menu button, unless a menu is open, then the menu's item of the id or of the title.</summary>
+        static void ChooseFromMenu(Control page, string id, string title)
+        {
+            if (!OnUi(() => Application.OpenForms.OfType<AldeLin.Utils.ModalMenu.ModalMenu>().Any(m => m.Visible)))
+                Click(OnUi(() => Field<UIButton>(Find<HeaderControl>(page), "_ImageMenuButton")));
+            WaitFor(() => OnUi(() => Application.OpenForms.OfType<AldeLin.Utils.ModalMenu.ModalMenu>().FirstOrDefault(m => m.Visible
+                && Find<AdvancedList>(m).DataRows.Cast<Row>().Any(r => id != null ? ((MNMenuItem)r.Tag).Id == id : ((MNMenuItem)r.Tag).Title == title))), menu => OnUi(() =>
+            {
+                var row = Find<AdvancedList>(menu).DataRows.Cast<Row>().First(r => id != null ? ((MNMenuItem)r.Tag).Id == id : ((MNMenuItem)r.Tag).Title == title);
+                row.Selected = true;
+                menu.PressMenuItem();
+            }), false);
         }
 
         static string WizardSays(BarcodeConfigurationForm wizard)
