@@ -109,5 +109,33 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: No. | 1906-S"), Screen.Dump());
             Assert.Empty(Screen.Popups);
         }
+        /// <summary>
+        /// The configuration refuses a numbers scan without a postfix (nothing would end a scan) with its message and asks
+        /// for the numbers again; Cancel leaves the HID scanner unconfigured, which the settings' OK then asks about (No
+        /// keeps the settings open).
+        /// </summary>
+        [Fact]
+        public void AScanWithoutAPostfixIsRefusedByTheConfiguration()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME wedge no postfix", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.SETTINGS_BARCODE_SCANNER_MODE_HID);
+            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIGURE);
+            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_NUMBERS), Screen.Dump());
+            Screen.TypeKeys("$ 1234567890 ");
+            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIG_CONTINUE);
+            Assert.True(Screen.WaitForText("label: " + Strings.SETTINGS_BARCODE_CONFIG_NO_POSTFIX), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_NUMBERS), Screen.Dump());
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.BARCODE_CHARACTER_MODE_NOT_CONFIGURED_QUESTION), Screen.Dump());
+            // No keeps the settings open
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+        }
     }
 }
