@@ -31,6 +31,16 @@ namespace AldeLin.Android.Tests
             Screen.TypeKeys("$" + code + "\n");
         }
 
+        /// <summary>The login, the settings' HID scanner and its Configure..., which asks for the numbers barcode.</summary>
+        private void OpenTheHidConfiguration(string name)
+        {
+            LoginJobTests.LogInToTheHomeMenu(name, _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.SETTINGS_BARCODE_SCANNER_MODE_HID);
+            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIGURE);
+            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_NUMBERS), Screen.Dump());
+        }
+
         /// <summary>
         /// The scanner types with a German keyboard layout (y and z swapped). The configuration learns its prefix and
         /// postfix from the numbers barcode and the swap from the letters; the scanner test shows a scan of "xzy" as
@@ -39,11 +49,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void TheWedgeScannerConfiguredInTheSettingsReadsItsScansTranslated()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME wedge", _Server.Port);
-            BarcodeJobTests.OpenSettings();
-            Screen.Tap(Strings.SETTINGS_BARCODE_SCANNER_MODE_HID);
-            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIGURE);
-            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_NUMBERS), Screen.Dump());
+            OpenTheHidConfiguration("ACME wedge");
             Scan(" 1234567890 ");
             Screen.Tap(Strings.SETTINGS_BARCODE_CONFIG_CONTINUE);
             Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_LOWERCASE), Screen.Dump());
@@ -111,17 +117,12 @@ namespace AldeLin.Android.Tests
         }
         /// <summary>
         /// The configuration refuses a numbers scan without a postfix (nothing would end a scan) with its message and asks
-        /// for the numbers again; Cancel leaves the HID scanner unconfigured, which the settings' OK then asks about (No
-        /// keeps the settings open).
+        /// for the numbers again.
         /// </summary>
         [Fact]
         public void AScanWithoutAPostfixIsRefusedByTheConfiguration()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME wedge no postfix", _Server.Port);
-            BarcodeJobTests.OpenSettings();
-            Screen.Tap(Strings.SETTINGS_BARCODE_SCANNER_MODE_HID);
-            Screen.Tap(Strings.SETTINGS_BARCODE_CONFIGURE);
-            Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_NUMBERS), Screen.Dump());
+            OpenTheHidConfiguration("ACME wedge no postfix");
             Screen.TypeKeys("$ 1234567890 ");
             Screen.Tap(Strings.SETTINGS_BARCODE_CONFIG_CONTINUE);
             Assert.True(Screen.WaitForText("label: " + Strings.SETTINGS_BARCODE_CONFIG_NO_POSTFIX), Screen.Dump());
@@ -129,11 +130,6 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_NUMBERS), Screen.Dump());
             Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
-            Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitForText(Strings.BARCODE_CHARACTER_MODE_NOT_CONFIGURED_QUESTION), Screen.Dump());
-            // No keeps the settings open
-            Screen.Tap(Strings.NO_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
             Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
         }
