@@ -73,6 +73,7 @@ namespace AldeLin.WinCE.Tests
                 Run("a card's flow field drills down to its child list", () => AFlowFieldDrillsDownToTheChildList(erp));
                 Run("a server filter is offered by the Filter button of its list and applies", () => AServerFilterIsOfferedAndApplied(erp));
                 Run("a picture taken is stored by the ERP stand-in, shown and deleted; a signature is uploaded as its image", () => APictureAndASignatureAreUploaded(erp));
+                Run("Delete on selected rows of the Customers list deletes them from the stand-in and the list", () => DeleteOnSelectedRowsDeletesThem(erp));
                 Run("offline: an item's HTML sheet is handed to the system to open and its label printed", AnOfflineItemPrintsItsSheetAndItsLabel);
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));

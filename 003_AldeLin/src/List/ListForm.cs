@@ -21,6 +21,7 @@ namespace AldeLin.List
         private Action<int, bool> _ItemClicked;
 
         private bool _Selectable;
+        private bool _MultiSelectMode;
         private bool _SelectOnly;
         private bool _IsShortcutEnabled;
 
@@ -207,7 +208,7 @@ namespace AldeLin.List
                     var item = items[i];
                     RowTemplate template;
                     RowTemplate templateFocused;
-                    if (selectable)
+                    if (selectable || _MultiSelectMode)
                     {
                         template = _List.Templates[4].Clone();
                         templateFocused = _List.Templates[3].Clone();
@@ -283,6 +284,10 @@ namespace AldeLin.List
                         // A null selectedIndex leaves every row unchecked.
                         isChecked = selectedIndex.HasValue && i == selectedIndex.Value;
                     }
+                    else if (_MultiSelectMode)
+                    {
+                        isChecked = item.Selected;
+                    }
                     int templateFocusedIndex = -1;
                     if (_IsShortcutEnabled)
                     {
@@ -357,6 +362,9 @@ namespace AldeLin.List
         /// </summary>
         public void ShowRowChanges(ListItemRowAction action, Dictionary<int, List<ListItemRowProperty>> rowChanges)
         {
+            // in multiple selection the rows show their check marks (the rows' Selected)
+            if (action == ListItemRowAction.MultiSelectModeOn || action == ListItemRowAction.MultiSelectModeOff)
+                _MultiSelectMode = action == ListItemRowAction.MultiSelectModeOn;
             UpdateList(_Items, _Selectable, null, null, _IsShortcutEnabled);
         }
 
