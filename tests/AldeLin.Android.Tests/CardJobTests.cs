@@ -37,7 +37,7 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>Taps the field's row: its editor opens.</summary>
-        private static void OpenEditor(string field)
+        internal static void OpenEditor(string field)
         {
             Screen.Tap(field);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());

@@ -29,7 +29,7 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>A picture of the camera: white, a red square at its middle, as a JPEG file.</summary>
-        private static string WriteImage(int width, int height)
+        internal static string WriteImage(int width, int height)
         {
             var path = Path.Combine(Path.GetTempPath(), "camera-" + Guid.NewGuid().ToString("N") + ".jpg");
             using (var bitmap = new SKBitmap(width, height))
@@ -51,20 +51,26 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>The path of the file a content:// or file:// uri of the device names.</summary>
-        private static string FileOf(object uri)
+        internal static string FileOf(object uri)
         {
             var path = ((global::Android.Net.Uri)uri).Path;
             return uri.ToString().StartsWith("content:") ? path.Substring("/files".Length) : path;
         }
 
-        [Fact]
-        public void ATakenPictureIsStoredViewedSavedAndDeleted()
+        /// <summary>Logs in and opens C00040's card: it shows the row.</summary>
+        internal static void OpenAlpineSkiHouse(string configuration, int port, string row)
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME pictures", _Server.Port);
+            LoginJobTests.LogInToTheHomeMenu(configuration, port);
             Screen.Tap("Customers");
             Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
             Screen.Tap("C00040 Alpine Ski House");
-            Assert.True(Screen.WaitForText("row: Picture"), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: " + row), Screen.Dump());
+        }
+
+        [Fact]
+        public void ATakenPictureIsStoredViewedSavedAndDeleted()
+        {
+            OpenAlpineSkiHouse("ACME pictures", _Server.Port, "Picture");
 
             // the camera takes a picture; its original size is chosen: the stand-in holds the JPEG the app made of it
             Screen.Tap("Picture");
@@ -123,11 +129,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void ASignatureDrawnAsStrokesIsUploadedAsItsImage()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME signature", _Server.Port);
-            Screen.Tap("Customers");
-            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
-            Screen.Tap("C00040 Alpine Ski House");
-            Assert.True(Screen.WaitForText("row: Signature"), Screen.Dump());
+            OpenAlpineSkiHouse("ACME signature", _Server.Port, "Signature");
 
             // Cancel closes the pad and uploads nothing
             Screen.Tap("Signature");

@@ -252,6 +252,14 @@ namespace Android.App
                 Console.WriteLine("share sheet opened: " + sent.Extras.Get(Intent.ExtraStream) + " (" + sent.Type + ")");
                 return;
             }
+            // The device's e-mail app takes a message with its attachment (Send): Shared records it too.
+            if (intent.Action == Intent.ActionSend)
+            {
+                lock (Shared)
+                    Shared.Add(intent);
+                Console.WriteLine("e-mail app opened: " + intent.Extras.Get(Intent.ExtraStream) + " (" + intent.Type + ")");
+                return;
+            }
             // The device's camera and file picker wait for the user: TakePicture or PickFile answers them.
             if (ExternalIntent == null && (intent.Action == Android.Provider.MediaStore.ActionImageCapture || intent.Action == Intent.ActionGetContent))
             {

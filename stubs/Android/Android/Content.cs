@@ -227,6 +227,7 @@ namespace Android.Content
         public Intent PutExtras(Bundle bundle) { foreach (string k in bundle.KeySet()) E.Put(k, bundle.Get(k)); return this; }
 
         public string GetStringExtra(string name) => extras?.GetString(name);
+        public string[] GetStringArrayExtra(string name) => extras?.GetStringArray(name);
         public bool GetBooleanExtra(string name, bool defaultValue) => extras == null ? defaultValue : extras.GetBoolean(name, defaultValue);
         public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
         public long GetLongExtra(string name, long defaultValue) => extras == null ? defaultValue : extras.GetLong(name, defaultValue);

@@ -24,6 +24,7 @@ namespace Android.OS
         /// <summary>The value as a Java object (strings and byte arrays wrapped), or null.</summary>
         public Java.Lang.Object Get(string key) => values.TryGetValue(key, out object v) ? Java.Lang.Object.Wrap(v) : null;
         public string GetString(string key) => values.TryGetValue(key, out object v) ? v as string : null;
+        public string[] GetStringArray(string key) => values.TryGetValue(key, out object v) ? v as string[] : null;
         public byte[] GetByteArray(string key) => values.TryGetValue(key, out object v) ? v as byte[] : null;
         public int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
         public long GetLong(string key, long defaultValue = 0) => values.TryGetValue(key, out object v) && v is long l ? l : defaultValue;
