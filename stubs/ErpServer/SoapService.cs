@@ -375,7 +375,7 @@ namespace ErpServer
                         throw new ServerException(string.Format("Method {0} is invalid!", op));
                     var functionRecord = FindByKey(table, (string)Param(method, "key"), pageName, false);
                     if (Param(method, "action") != null)
-                        return new XElement(ns + (op + "_Result"), RunBlobFunction(table, functionRecord, method, ns));
+                        return new XElement(ns + (op + "_Result"), RunBlobFunction(table, functionRecord, method, ns, fields));
                     return new XElement(ns + (op + "_Result"), new XElement(ns + "return_value", RunFunction(op, table, functionRecord)));
             }
         }
@@ -416,9 +416,10 @@ namespace ErpServer
         /// <summary>
         /// A blob field's function (action IMP, EXP or DEL): the field's file of the record lives in the data
         /// folder under blobs/Table/key/field/, under the name it was imported with. IMP stores the base64Result
-        /// bytes there, EXP returns them with their name, DEL removes them.
+        /// bytes there, EXP returns them with their name, DEL removes them. A page with the field's size field
+        /// (named field_Size) has the record's size set to the bytes stored (0 when deleted).
         /// </summary>
-        private object[] RunBlobFunction(Table table, XElement record, XElement method, XNamespace ns)
+        private object[] RunBlobFunction(Table table, XElement record, XElement method, XNamespace ns, List<FieldDef> fields)
         {
             var folder = System.IO.Path.Combine(_Store.Folder, "blobs", table.Name,
                 string.Join("_", table.KeyFields.Select(f => (string)record.Element(f))), (string)Param(method, "fieldName"));
@@ -430,8 +431,9 @@ namespace ErpServer
                         Directory.Delete(folder, true);
                     Directory.CreateDirectory(folder);
                     var name = System.IO.Path.GetFileName((string)Param(method, "fileName"));
-                    File.WriteAllBytes(System.IO.Path.Combine(folder, string.IsNullOrEmpty(name) ? "blob" : name),
-                        Convert.FromBase64String((string)Param(method, "base64Result") ?? ""));
+                    var bytes = Convert.FromBase64String((string)Param(method, "base64Result") ?? "");
+                    File.WriteAllBytes(System.IO.Path.Combine(folder, string.IsNullOrEmpty(name) ? "blob" : name), bytes);
+                    SetBlobSize(table, record, (string)Param(method, "fieldName"), bytes.Length, fields);
                     return new object[0];
                 case "EXP":
                     if (stored == null)
@@ -441,10 +443,19 @@ namespace ErpServer
                 case "DEL":
                     if (Directory.Exists(folder))
                         Directory.Delete(folder, true);
+                    SetBlobSize(table, record, (string)Param(method, "fieldName"), 0, fields);
                     return new object[0];
                 default:
                     throw new ServerException(string.Format("Action {0} is invalid!", (string)Param(method, "action")));
             }
+        }
+
+        private void SetBlobSize(Table table, XElement record, string field, int size, List<FieldDef> fields)
+        {
+            if (!fields.Any(f => f.Name == field + "_Size"))
+                return;
+            DataStore.SetValue(record, field + "_Size", size.ToString(CultureInfo.InvariantCulture));
+            _Store.Modify(table, record);
         }
 
         #endregion

@@ -131,9 +131,8 @@ namespace AldeLin.Android.Tests
         {
             OpenAlpineSkiHouse("ACME signature", _Server.Port, "Signature");
 
-            // Cancel closes the pad and uploads nothing
+            // with no signature yet the row's one action, Upload, opens the pad; Cancel closes it and uploads nothing
             Screen.Tap("Signature");
-            Screen.Tap("Upload");
             Assert.True(Screen.WaitForText("label: " + Strings.PLEASE_SIGN_HERE_LABEL), Screen.Dump());
             Screen.Draw((100, 100), (300, 300));
             Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
@@ -142,7 +141,6 @@ namespace AldeLin.Android.Tests
 
             // a stroke drawn, OK: the stand-in holds the image of the stroke
             Screen.Tap("Signature");
-            Screen.Tap("Upload");
             Assert.True(Screen.WaitForText("label: " + Strings.PLEASE_SIGN_HERE_LABEL), Screen.Dump());
             // a stroke down the pad, cleared: the prompt shows again; then a stroke across it
             Screen.Draw((400, 20), (400, 460));
@@ -152,6 +150,7 @@ namespace AldeLin.Android.Tests
             Screen.Draw((100, 240), (400, 240), (700, 240));
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => StoredSignature() != null), Screen.Dump());
+            Assert.True(Screen.WaitForText("button: Signature extraActionButtonLayout"), "the card signs the signature: " + Screen.Dump());
             using (var image = SKBitmap.Decode(File.ReadAllBytes(StoredSignature())))
             {
                 Assert.True(image.GetPixel(250, 240).Red < 100, "on the stroke: " + image.GetPixel(250, 240));

@@ -10,7 +10,8 @@ namespace AldeLin.Android.Tests
 {
     /// <summary>
     /// The picture job's Send: on a customer's card with an e-mail, Send on the Picture field fetches the picture the
-    /// ERP stand-in holds and hands it to the device's e-mail app, addressed to the customer.
+    /// ERP stand-in holds and hands it to the device's e-mail app, addressed to the customer. The card's Picture row
+    /// shows its sign while the stand-in holds a picture (its size field says so).
     /// </summary>
     public class PicturesMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
@@ -27,8 +28,11 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
+        /// <summary>The sign on the Picture row that there is a picture (it opens it).</summary>
+        private const string PictureSign = "button: Picture extraActionButtonLayout";
+
         [Fact]
-        public void SendMailsTheStoredPictureToTheCustomer()
+        public void SendMailsTheStoredPictureAndTheCardSignsItUntilDeleted()
         {
             PictureJobTests.OpenAlpineSkiHouse("ACME send", _Server.Port, "E-Mail");
 
@@ -38,10 +42,14 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => File.ReadAllText(Path.Combine(_Server.DataFolder, "tables", "Customer.xml")).Contains("<E_Mail>office@alpineskihouse.example</E_Mail>")), Screen.Dump());
             var folder = Path.Combine(_Server.DataFolder, "blobs", "Customer", "C00040", "Picture");
+            Assert.True(Screen.WaitForText("row: E-Mail | office@alpineskihouse.example"), Screen.Dump());
+            Assert.DoesNotContain(PictureSign, Screen.Dump());
             Screen.Tap("Picture");
+            Assert.True(Screen.WaitForText("row: " + Strings.MENU_BLOB_UPLOAD), Screen.Dump());
             Screen.Tap(Strings.MENU_BLOB_UPLOAD);
             ActivityHost.PickFile(PictureJobTests.WriteImage(200, 150));
             Assert.True(Screen.WaitFor(() => Directory.Exists(folder) && Directory.GetFiles(folder).Length == 1), Screen.Dump());
+            Assert.True(Screen.WaitForText(PictureSign), Screen.Dump());
 
             // Send: the e-mail app gets the stand-in's picture, addressed to the customer
             int shared = ActivityHost.Shared.Count;
@@ -53,6 +61,16 @@ namespace AldeLin.Android.Tests
             Assert.Equal(new[] { "office@alpineskihouse.example" }, mail.GetStringArrayExtra(Intent.ExtraEmail));
             Assert.Equal(File.ReadAllBytes(Directory.GetFiles(folder).Single()), File.ReadAllBytes(PictureJobTests.FileOf(mail.Extras.Get(Intent.ExtraStream))));
             Assert.Empty(Screen.Popups);
+
+            // deleted, the picture's sign is gone from the card and the menu offers no Send
+            Screen.Tap("Picture");
+            Screen.Tap(Strings.MENU_BLOB_DELETE);
+            Assert.True(Screen.WaitForText("label: " + Strings.DELETE_QUESTION), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => !Directory.Exists(folder) && !Screen.Dump().Contains(PictureSign)), Screen.Dump());
+            Screen.Tap("Picture");
+            Assert.True(Screen.WaitForText("row: " + Strings.MENU_BLOB_UPLOAD), Screen.Dump());
+            Assert.DoesNotContain("row: " + Strings.SEND_EMAIL_TOOLBAR_BTN, Screen.Dump());
         }
     }
 }

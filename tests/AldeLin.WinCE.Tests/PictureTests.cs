@@ -24,7 +24,8 @@ namespace AldeLin.WinCE.Tests
             TapRow(WaitFor(() => View<ListForm>()), "FirstLineColId", "C00020 Trey Research");
             WaitFor(() => View<CardForm>());
 
-            // the camera dialog hands in the picture: small enough, it is sent at its size, no size to choose
+            // with no picture yet the Picture row's one action, Take a photo, runs at once: the camera dialog hands in
+            // the picture; small enough, it is sent at its size, no size to choose
             var camera = Path.Combine(erp.Data, "..", "camera.jpg");
             using (var bitmap = new Bitmap(200, 150))
             {
@@ -37,7 +38,6 @@ namespace AldeLin.WinCE.Tests
             }
             Environment.SetEnvironmentVariable("ALDELIN_CAMERA_IMAGE", camera);
             TapCard("Picture");
-            ChooseMenuItem("Take a photo");
             var stored = WaitFor(() => Blob(erp, "Picture"));
             using (var image = new Bitmap(stored))
             {
@@ -57,9 +57,9 @@ namespace AldeLin.WinCE.Tests
             Answer(AldeLin.Resources.Strings.Strings.DELETE_QUESTION, AldeLin.Resources.Strings.Strings.YES_BUTTON_TEXT);
             WaitFor(() => Blob(erp, "Picture") == null ? "deleted" : null);
 
-            // a stroke drawn across the pad, OK: the stand-in holds the image of the stroke
+            // a stroke drawn across the pad, OK: the stand-in holds the image of the stroke (with no signature yet the
+            // Signature row's one action, Upload, opens the pad at once)
             TapCard("Signature");
-            ChooseMenuItem("Upload");
             var pad = WaitFor(() => View<SignatureForm>());
             var ink = OnUi(() => Find<InkBox>(pad));
             var size = OnUi(() => ink.ClientSize);
