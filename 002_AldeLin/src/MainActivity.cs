@@ -107,7 +107,7 @@ namespace AldeLin
                 isMapViewSupported: false,
                 isRFIDViewSupported: true,
                 isQuestionaireSupported: true,
-                isLoginConfigFromQRCodeSupported: false,
+                isLoginConfigFromQRCodeSupported: true,
                 isCalendarIntegrationSupported: true,
                 isPhone: !IsLargeLayout(Application.Context));
         }

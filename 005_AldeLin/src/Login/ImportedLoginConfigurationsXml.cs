@@ -29,7 +29,7 @@ namespace AldeLin.Login
 
         public static ImportedLoginConfigurationsXml ReadFrom(Stream stream)
         {
-            return (ImportedLoginConfigurationsXml)new XmlSerializer(typeof(ImportedLoginConfigurationsXml)).Deserialize(stream);
+            return (ImportedLoginConfigurationsXml)new XmlSerializer(typeof(ImportedLoginConfigurationsXml)).Deserialize(new StreamReader(stream));
         }
     }
 }

@@ -13,6 +13,8 @@ namespace AldeLin.WebService.Caller
         private const string QRCODE_URL = "http://api.qrserver.com/v1/create-qr-code/";
         private const string QRCODE_URL_SSL = "https://api.qrserver.com/v1/create-qr-code/";
         private const string QRCODE_FILENAME = "QRLogin_{0}.png";
+        // The setting ALDELIN_QRCODE_URL (environment variable) points both calls at another QR code service.
+        private static readonly string QRCODE_URL_SETTING = Environment.GetEnvironmentVariable("ALDELIN_QRCODE_URL");
 
         /// <returns>Filename of QR Code with PNG extension in app special folder</returns>
         public static string GetQRCode(LoginConfiguration config)
@@ -28,14 +30,14 @@ namespace AldeLin.WebService.Caller
 
             try
             {
-                CallQRCodeUrl(QRCODE_URL_SSL, inputXml.ReadAsString(), fileName);
+                CallQRCodeUrl(QRCODE_URL_SETTING ?? QRCODE_URL_SSL, inputXml.ReadAsString(), fileName);
             }
             catch (Exception ex)
             {
                 Trace.LogError(ex);
 
                 // Fallback to call non-ssl url
-                CallQRCodeUrl(QRCODE_URL, inputXml.ReadAsString(), fileName);
+                CallQRCodeUrl(QRCODE_URL_SETTING ?? QRCODE_URL, inputXml.ReadAsString(), fileName);
             }
 
             
