@@ -4,9 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using AldeLin.And.Native.Pages;
 using AldeLin.Login;
 using AldeLin.Resources.Strings;
 using Android.App;
+using Android.Views;
 using Xunit;
 
 namespace AldeLin.Android.Tests
@@ -61,6 +63,30 @@ namespace AldeLin.Android.Tests
                 Assert.Equal("ERP", LoginConfigurationManager.Instance.Get("ACME QR scanned").Instance);
                 service.Kill();
             }
+        }
+
+        /// <summary>The mode the user left the app in (offline) is the one the next login starts in.</summary>
+        [Fact]
+        public void TheNextLoginStartsInTheLastMode()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME last mode", _Server.Port);
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_GO_OFFLINE);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("image: IsOfflineImage"), Screen.Dump());
+            Screen.Press(Keycode.Back);
+            Screen.Tap(Strings.LOG_OUT_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity), Screen.Dump());
+
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            // the home menu offers the offline pages alone
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Inventory")), Screen.Dump());
+            Assert.Contains("image: IsOfflineImage", Screen.Dump());
+            Assert.DoesNotContain("row: Sales", Screen.Dump());
+            Assert.Equal(CurrentConnectionMode.Offline, ConnectionStateManager.Inst.CurrentConnectionMode);
         }
 
         /// <summary>The QR code service stand-in on a free port; the caller's setting points at it.</summary>
