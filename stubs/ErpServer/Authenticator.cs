@@ -2,7 +2,8 @@
 // users in users.xml. Basic is offered on a 401 (every client stack answers it with the
 // NetworkCredential it holds); an NTLM handshake the client starts is carried through
 // (negotiate -> challenge -> authenticate, NTLMv1, NTLM2 session and NTLMv2 responses checked
-// against the user's password), and config.xml's Offer attribute can offer NTLM as well.
+// against the user's password), and config.xml's Offer attribute can offer NTLM as well. An O365 login's Bearer
+// token (from the sign-in stand-in, stubs/SignIn) is accepted for the user its account names.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -77,6 +78,8 @@ namespace ErpServer
             int space = header.IndexOf(' ');
             var scheme = space < 0 ? header : header.Substring(0, space);
             var token = space < 0 ? string.Empty : header.Substring(space + 1).Trim();
+            if (scheme.Equals("Bearer", StringComparison.OrdinalIgnoreCase))
+                return AuthenticateBearer(token, out user);
             byte[] data;
             try
             {
@@ -135,6 +138,35 @@ namespace ErpServer
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// An O365 access token (a JWT of the sign-in stand-in, stubs/SignIn): accepted while it has not expired, for
+        /// the user of users.xml that its account names (FindUser: the account's name before the '@').
+        /// </summary>
+        private bool AuthenticateBearer(string token, out string user)
+        {
+            user = null;
+            var parts = token.Split('.');
+            if (parts.Length < 2)
+                return false;
+            try
+            {
+                var payload = parts[1].Replace('-', '+').Replace('_', '/');
+                var claims = System.Text.Json.JsonDocument.Parse(Convert.FromBase64String(payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '='))).RootElement;
+                if (claims.GetProperty("exp").GetInt64() < DateTimeOffset.UtcNow.ToUnixTimeSeconds())
+                    return false;
+                lock (_Store.Lock)
+                {
+                    var found = _Store.FindUser(claims.GetProperty("preferred_username").GetString());
+                    user = found == null ? null : (string)found.Attribute("Name");
+                }
+                return user != null;
+            }
+            catch (Exception ex) when (ex is FormatException || ex is System.Text.Json.JsonException || ex is KeyNotFoundException || ex is InvalidOperationException)
+            {
+                return false;
+            }
         }
 
         private static byte[] CreateType2(NtlmState state)

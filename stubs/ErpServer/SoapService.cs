@@ -173,6 +173,9 @@ namespace ErpServer
                         _Store.Config.Element("License").Elements().Select(e => new XElement(licenseNs + e.Name.LocalName, e.Value))));
                 case "Logout":
                     return FunctionResult(function);
+                case "GetUserID":
+                    // the O365 login stores the user's ID the server knows the signed-in account by
+                    return ReturnValue(function, (string)_Store.FindUser(user).Element("UserInfo").Element("UserID"));
                 case "SaveUserKeySelection":
                     SaveKeySelection(user, (string)Param(method, "page_No"), (string)Param(method, "key_No"), (string)Param(method, "ascending"));
                     return FunctionResult(function);

@@ -34,7 +34,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void AConfigurationSharedAsQRShowsItsCode()
         {
-            using (Process service = StartQRCodeService())
+            using (Process service = StartStandIn("QRCodeService.dll", "ALDELIN_QRCODE_URL", "/v1/create-qr-code/"))
             {
                 LoginJobTests.AddConfiguration("ACME QR", "127.0.0.1:" + _Server.Port, "Admin#2026");
                 Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
@@ -89,19 +89,73 @@ namespace AldeLin.Android.Tests
             Assert.Equal(CurrentConnectionMode.Offline, ConnectionStateManager.Inst.CurrentConnectionMode);
         }
 
-        /// <summary>The QR code service stand-in on a free port; the caller's setting points at it.</summary>
-        private static Process StartQRCodeService()
+        /// <summary>
+        /// O365: a configuration file for an O365 account (as an administrator hands it out) is imported from the list;
+        /// saving it signs in through MSAL (the sign-in stand-in answers the account it names) and the ERP stand-in takes
+        /// the token as Bearer and tells the user's ID; the login signs in again and reaches the home menu.
+        /// </summary>
+        [Fact]
+        public void AnO365ConfigurationSignsInAndReachesTheHomeMenu()
+        {
+            using (Process signIn = StartStandIn("SignIn.dll", "ALDELIN_O365_SIGNIN", ""))
+            {
+                string file = Path.Combine(Path.GetTempPath(), "acme-o365-" + Guid.NewGuid().ToString("N") + ".xml");
+                var imported = new ImportedLoginConfigurationsXml();
+                imported.LoginConfiguration.Add(new LoginConfiguration
+                {
+                    ConfigurationName = "ACME O365", Server = "127.0.0.1:" + _Server.Port, Instance = "ERP", Company = "ACME", SSL = false, SavePassword = true,
+                    IsO365Auth = true, O365TenantID = "acme.example", O365AppID = "5f0c7a3e-8d52-4a8e-9a43-2c1a9b7e6d10",
+                    O365RedirectUri = "msauth://com.aldelin.erp/callback", O365AppIDUri = "https://erp.acme.example", O365User = "admin@acme.example"
+                });
+                File.WriteAllText(file, imported.ReadAsString());
+                ActivityHost.ExternalIntent = (activity, intent, code) =>
+                {
+                    if (intent.Action != global::Android.Content.Intent.ActionGetContent)
+                        return false;
+                    ActivityHost.DeliverResult(activity, code, Result.Ok, new global::Android.Content.Intent().SetData(global::Android.Net.Uri.FromFile(new Java.IO.File(file))));
+                    return true;
+                };
+                try
+                {
+                    Screen.Tap(LoginConfigurationHelper.DemoServerLoginConfigName);
+                    Screen.Tap(Strings.MENU_IMPORT);
+                    Assert.True(Screen.WaitForText("entry " + Strings.LOGIN_CONFIG_TITLE + ": [ACME O365]"), Screen.Dump());
+                    Screen.Tap(Strings.MENU_SAVE);
+                    Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+                }
+                finally
+                {
+                    ActivityHost.ExternalIntent = null;
+                }
+                var saved = LoginConfigurationManager.Instance.Get("ACME O365");
+                Assert.Equal("ADMIN", saved.O365UserID);
+                Assert.Equal("admin@acme.example", saved.O365User);
+
+                Screen.Tap(Strings.LOGIN_BUTTON);
+                Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REQUIRED), Screen.Dump());
+                Screen.Tap(Strings.YES_BUTTON_TEXT);
+                Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+                Assert.Contains(_Server.Requests, line => line.Contains(" GetUserID -> 200"));
+                LoginJobTests.WaitForTheStartUp();
+                signIn.Kill();
+            }
+        }
+
+        /// <summary>A stand-in (its dll beside the tests) on a free port of this machine; the setting points the app at it.</summary>
+        private static Process StartStandIn(string dll, string setting, string path)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "QRCodeService.dll"));
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, dll));
             start.ArgumentList.Add(port.ToString());
             var process = Process.Start(start);
             process.StandardOutput.ReadLine();
-            Environment.SetEnvironmentVariable("ALDELIN_QRCODE_URL", "http://127.0.0.1:" + port + "/v1/create-qr-code/");
+            Environment.SetEnvironmentVariable(setting, "http://127.0.0.1:" + port + path);
             return process;
         }
     }

@@ -1,4 +1,5 @@
 using Microsoft.Identity.Client;
+using Microsoft.Identity.Client.Extensibility;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -11,6 +12,9 @@ namespace AldeLin.Login
     /// </summary>
     public abstract class ADAuthenticatorWin8Base : ADAuthenticatorBase, IADAuthenticator
     {
+        // The sign-in stand-in the setting ALDELIN_O365_SIGNIN names (stubs/SignIn), or null: the sign-in service.
+        private readonly SignIn.SignInWebView _SignInWebView = SignIn.SignInWebView.FromSetting();
+
         public ADAuthenticatorWin8Base(string o365TenantID, string o365AppID, string o365RedirectUri, string o365AppIDUri) : base(o365TenantID, o365AppID, o365RedirectUri, o365AppIDUri)
         {
         }
@@ -43,6 +47,10 @@ namespace AldeLin.Login
             AcquireTokenInteractiveParameterBuilder builder = publicClientApp.AcquireTokenInteractive(scopes)
                                                                              .WithLoginHint(o365Email);
             AddPlatformSpecificMethods(builder);
+            if (_SignInWebView != null)
+            {
+                builder.WithCustomWebUi(_SignInWebView);
+            }
             return await builder.ExecuteAsync().ConfigureAwait(false);
         }
 
@@ -73,9 +81,13 @@ namespace AldeLin.Login
             // tenant URL.
             var publicClientApp = PublicClientApplicationBuilder.Create(_O365AppID)
                                         .WithAuthority($"https://login.microsoftonline.com/{_O365TenantID}", true)
-                                        .WithRedirectUri(_O365RedirectUri)
-                                        .WithBroker(false);
+                                        .WithRedirectUri(_O365RedirectUri);
+            // No broker: MSAL's default (its WithBroker(false) throws in the package's desktop build this one runs on).
             CreatePlatformParameter(publicClientApp);
+            if (_SignInWebView != null)
+            {
+                publicClientApp.WithHttpClientFactory(_SignInWebView);
+            }
             return publicClientApp.Build();
         }
 
