@@ -99,48 +99,119 @@ namespace AldeLin.Android.Tests
         {
             using (Process signIn = StartStandIn("SignIn.dll", "ALDELIN_O365_SIGNIN", ""))
             {
-                string file = Path.Combine(Path.GetTempPath(), "acme-o365-" + Guid.NewGuid().ToString("N") + ".xml");
-                var imported = new ImportedLoginConfigurationsXml();
-                imported.LoginConfiguration.Add(new LoginConfiguration
-                {
-                    ConfigurationName = "ACME O365", Server = "127.0.0.1:" + _Server.Port, Instance = "ERP", Company = "ACME", SSL = false, SavePassword = true,
-                    IsO365Auth = true, O365TenantID = "acme.example", O365AppID = "5f0c7a3e-8d52-4a8e-9a43-2c1a9b7e6d10",
-                    O365RedirectUri = "msauth://com.aldelin.erp/callback", O365AppIDUri = "https://erp.acme.example", O365User = "admin@acme.example"
-                });
-                File.WriteAllText(file, imported.ReadAsString());
-                ActivityHost.ExternalIntent = (activity, intent, code) =>
-                {
-                    if (intent.Action != global::Android.Content.Intent.ActionGetContent)
-                        return false;
-                    ActivityHost.DeliverResult(activity, code, Result.Ok, new global::Android.Content.Intent().SetData(global::Android.Net.Uri.FromFile(new Java.IO.File(file))));
-                    return true;
-                };
-                try
-                {
-                    Screen.Tap(LoginConfigurationHelper.DemoServerLoginConfigName);
-                    Screen.Tap(Strings.MENU_IMPORT);
-                    Assert.True(Screen.WaitForText("entry " + Strings.LOGIN_CONFIG_TITLE + ": [ACME O365]"), Screen.Dump());
-                    Screen.Tap(Strings.MENU_SAVE);
-                    Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
-                }
-                finally
-                {
-                    ActivityHost.ExternalIntent = null;
-                }
+                ImportTheO365Configuration("ACME O365");
                 var saved = LoginConfigurationManager.Instance.Get("ACME O365");
                 Assert.Equal("ADMIN", saved.O365UserID);
                 Assert.Equal("admin@acme.example", saved.O365User);
 
-                Screen.Tap(Strings.LOGIN_BUTTON);
-                Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REQUIRED), Screen.Dump());
-                Screen.Tap(Strings.YES_BUTTON_TEXT);
-                Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
-                Screen.Tap(Strings.OK_BUTTON_TEXT);
-                Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+                LogInWithO365();
                 Assert.Contains(_Server.Requests, line => line.Contains(" GetUserID -> 200"));
                 LoginJobTests.WaitForTheStartUp();
                 signIn.Kill();
             }
+        }
+
+        /// <summary>
+        /// The PIN of an O365 login: set in the app settings after the first login; later, with neither the sign-in service nor the
+        /// server to be reached, the sign-in fails, the login offers to go on offline, and the PIN opens the device's copy.
+        /// </summary>
+        [Fact]
+        public void WithoutTheSignInThePINOpensTheOfflineData()
+        {
+            using (Process signIn = StartStandIn("SignIn.dll", "ALDELIN_O365_SIGNIN", ""))
+            {
+                ImportTheO365Configuration("ACME O365 PIN");
+                LogInWithO365();
+                LoginJobTests.WaitForTheStartUp();
+                // the PIN is set in the app settings (the login offers it only when it restores saved pages)
+                BarcodeJobTests.OpenSettings();
+                Screen.Tap(Strings.PIN_SETUP);
+                Screen.Type(Strings.PIN_PLEASE_PROVIDE_PIN, "2468");
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitForText(Strings.PIN_RE_ENTER_PIN), Screen.Dump());
+                Screen.Type(Strings.PIN_RE_ENTER_PIN, "2468");
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitFor(() => LoginConfigurationManager.Instance.Get("ACME O365 PIN").O365PIN == "2468"), Screen.Dump());
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+                LoginJobTests.WaitForTheStartUp();
+                Screen.Press(Keycode.Back);
+                Screen.Tap(Strings.LOG_OUT_TEXT);
+                Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity), Screen.Dump());
+                signIn.Kill();
+            }
+
+            _Server.Stop();
+            try
+            {
+                // the password is not saved (the PIN took its place): the lock screen signs in to Office 365
+                Screen.Tap(Strings.LOGIN_BUTTON);
+                Assert.True(Screen.WaitForText(Strings.PIN_UNLOCK_O365), Screen.Dump());
+                Screen.Tap(Strings.PIN_UNLOCK);
+                Assert.True(Screen.WaitForText(Strings.O365_AUTH_FAILED_RELOGIN), Screen.Dump());
+                Screen.Tap(Strings.YES_BUTTON_TEXT);
+                Screen.Type(Strings.PROVIDE_O365_PIN, "1357");
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitForText(Strings.INVALID_PIN), Screen.Dump());
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Screen.Type(Strings.PROVIDE_O365_PIN, "2468");
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                // the device's copy opens offline; the login, which restored the pages, offers the PIN setup once
+                Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Inventory")), Screen.Dump());
+                Assert.Contains("image: IsOfflineImage", Screen.Dump());
+                Assert.True(Screen.WaitForText(Strings.PIN_SET), Screen.Dump());
+                Screen.Tap(Strings.NO_BUTTON_TEXT);
+                LoginJobTests.WaitForTheStartUp();
+            }
+            finally
+            {
+                _Server.Start();
+            }
+        }
+
+        /// <summary>Imports an O365 configuration for admin@acme.example from a file picked in the list, and saves it.</summary>
+        private void ImportTheO365Configuration(string name)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "acme-o365-" + Guid.NewGuid().ToString("N") + ".xml");
+            var imported = new ImportedLoginConfigurationsXml();
+            imported.LoginConfiguration.Add(new LoginConfiguration
+            {
+                ConfigurationName = name, Server = "127.0.0.1:" + _Server.Port, Instance = "ERP", Company = "ACME", SSL = false, SavePassword = true,
+                IsO365Auth = true, O365TenantID = "acme.example", O365AppID = "5f0c7a3e-8d52-4a8e-9a43-2c1a9b7e6d10",
+                O365RedirectUri = "msauth://com.aldelin.erp/callback", O365AppIDUri = "https://erp.acme.example", O365User = "admin@acme.example"
+            });
+            File.WriteAllText(file, imported.ReadAsString());
+            ActivityHost.ExternalIntent = (activity, intent, code) =>
+            {
+                if (intent.Action != global::Android.Content.Intent.ActionGetContent)
+                    return false;
+                ActivityHost.DeliverResult(activity, code, Result.Ok, new global::Android.Content.Intent().SetData(global::Android.Net.Uri.FromFile(new Java.IO.File(file))));
+                return true;
+            };
+            try
+            {
+                // the login page's button shows the chosen configuration and opens the list
+                using (var appDb = Utils.MNPlatform.Inst.CreateAppDBManager())
+                    Screen.Tap(appDb.LoadSetting("LoginConfigSelectedName"));
+                Screen.Tap(Strings.MENU_IMPORT);
+                Assert.True(Screen.WaitForText("entry " + Strings.LOGIN_CONFIG_TITLE + ": [" + name + "]"), Screen.Dump());
+                Screen.Tap(Strings.MENU_SAVE);
+                Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            }
+            finally
+            {
+                ActivityHost.ExternalIntent = null;
+            }
+        }
+
+        private static void LogInWithO365()
+        {
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REQUIRED), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
         }
 
         /// <summary>A stand-in (its dll beside the tests) on a free port of this machine; the setting points the app at it.</summary>
