@@ -77,6 +77,7 @@ namespace AldeLin.WinCE.Tests
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
+                Run("login configurations: a file chosen with Import opens in the editor and saves as a new configuration", AConfigurationFileIsImported);
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);

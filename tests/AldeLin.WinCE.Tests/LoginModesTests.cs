@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using AldeLin.Login;
+using Resco.UIElements;
+
+namespace AldeLin.WinCE.Tests
+{
+    static partial class Program
+    {
+        // (f) Import, after the login configurations job: the configurations list's Import button opens the system's
+        // file dialog; the configuration file chosen there opens in the editor, which saves it as a new configuration.
+        static void AConfigurationFileIsImported()
+        {
+            WaitFor(() => View<LoginForm>());
+            var xml = new ImportedLoginConfigurationsXml();
+            xml.LoginConfiguration.Add(new LoginConfiguration(LoginConfigurationManager.Instance.Get("ERP renamed")) { ConfigurationName = "ERP imported", Password = "" });
+            string file = Path.Combine(Path.GetTempPath(), "erp-imported-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file, xml.ReadAsString());
+
+            Click(Field<UIElement>(View<LoginForm>(), "_btnShowLoginConfigs"));
+            var list = WaitFor(() => View<LoginConfigurationListForm>());
+            // the file dialog is modal: the click returns when it closes
+            _MainForm.BeginInvoke(new Action(() => Click(Field<UIElement>(list, "_ImportButton"))));
+            var dialog = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => FindAll<ComboBox>(f).Any(c => c.DropDownStyle == ComboBoxStyle.DropDown)));
+            OnUi(() =>
+            {
+                FindAll<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                FindAll<Button>(dialog).First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+            });
+
+            _Config = WaitFor(() => View<LoginConfigurationForm>());
+            Check(OnUi(() => Field<UITextBox>(_Config, "_txtName").Text) == "ERP imported", "the editor shows the imported configuration");
+            OnUi(() => Type(_Config, "_txtPassword", "Admin#2026"));
+            Save();
+            WaitFor(() => View<LoginConfigurationListForm>() == null ? View<LoginForm>() : null);
+            Check(LoginConfigurationManager.Instance.Get("ERP imported").Server == LoginConfigurationManager.Instance.Get("ERP renamed").Server, "the imported configuration is stored with the file's server");
+        }
+
+        static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control parent) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is T)
+                    yield return (T)c;
+                foreach (var inner in FindAll<T>(c))
+                    yield return inner;
+            }
+        }
+    }
+}
