@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using AldeLin.Controls;
+using AldeLin.Home;
 using AldeLin.Login;
 using Resco.UIElements;
 
@@ -36,6 +38,31 @@ namespace AldeLin.WinCE.Tests
             Save();
             WaitFor(() => View<LoginConfigurationListForm>() == null ? View<LoginForm>() : null);
             Check(LoginConfigurationManager.Instance.Get("ERP imported").Server == LoginConfigurationManager.Instance.Get("ERP renamed").Server, "the imported configuration is stored with the file's server");
+        }
+
+        // (g) The last mode, after the import: the imported configuration logs in, the user goes offline and logs out;
+        // the next login starts offline, in the mode the user left.
+        static void TheNextLoginStartsInTheLastMode()
+        {
+            var login = WaitFor(() => View<LoginForm>());
+            Click(Field<UIElement>(login, "_btnLogin"));
+            Answer("The offline data has to be downloaded", true);
+            Answer("The licence check failed", true);
+            var home = WaitFor(() => View<HomeForm>(), 120);
+            // the user waits for the home's start-up work (the app takes one background work at a time)
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle", 60);
+            ChooseFromMenu(home, "MENU_GO_OFFLINE");
+            Answer("refresh the offline data", false);
+            WaitFor(() => ConnectionStateManager.Inst.IsOfflineDisplayedState ? "offline" : null, 60);
+            var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
+            _MainForm.BeginInvoke(new Action(() => Click(close)));
+            Answer("log out", true);
+
+            Click(Field<UIElement>(WaitFor(() => View<LoginForm>(), 60), "_btnLogin"));
+            Answer("refresh the offline data", false);
+            home = WaitFor(() => View<HomeForm>(), 120);
+            var titles = WaitFor(() => { var t = Rows(home, "TitleColId"); return t.Contains("Items") ? t : null; }, 60);
+            Check(ConnectionStateManager.Inst.CurrentConnectionMode == CurrentConnectionMode.Offline && !titles.Contains("Customers"), "the home pages are the offline ones: " + string.Join(" | ", titles));
         }
 
         static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control parent) where T : Control
