@@ -97,6 +97,16 @@ namespace AldeLin.WinCE.Tests
             WaitFor(() => View<AldeLin.Shortcut.ShortcutUserControl>() == null ? "closed" : null);
         }
 
+        /// <summary>The home page's close and its question's Log out: the login form shows again (the next jobs start
+        /// there).</summary>
+        static void LogOutFromTheHome()
+        {
+            var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(WaitFor(() => Newest<HomeForm>())), "_CloseButton"));
+            _MainForm.BeginInvoke(new Action(() => Click(close)));
+            Answer("log out", true);
+            WaitFor(() => View<LoginForm>(), 60);
+        }
+
         /// <summary>The page's menu button, unless a menu is open, then the menu's item of the id or of the title.</summary>
         static void ChooseFromMenu(Control page, string id, string title)
         {
