@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using AldeLin.List.Filter;
 using AldeLin.Resources.Strings;
 using Android.App;
@@ -8,7 +10,8 @@ using Xunit;
 namespace AldeLin.Android.Tests
 {
     /// <summary>
-    /// More of the list's jobs: the server's filters, downloaded at login, under the list's Filter button.
+    /// More of the list's jobs: the server's filters, downloaded at login, under the list's Filter button; on the
+    /// stand-in's Customer visits list the rows' quick action, their read state and the map.
     /// </summary>
     public class ListMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
@@ -47,6 +50,44 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("popup ModalMenuView", 10000), Screen.Dump());
             Screen.Tap("Athens" + SavedFiltersManager.SERVER_FILTER_UNIQUE_STRING);
             Assert.True(Screen.WaitFor(() => ItemRows().SequenceEqual(new[] { "row: 1896-S Athens Desk", "row: 1906-S Athens Mobile Pedestal" })), Screen.Dump());
+        }
+
+        /// <summary>The rows the Customer visits list shows, in order.</summary>
+        private static string[] CustomerRows()
+        {
+            return Screen.Dump().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("row: C000")).ToArray();
+        }
+
+        /// <summary>A customer's field as the stand-in's data holds it.</summary>
+        private string ServerValue(string no, string field)
+        {
+            var doc = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "Customer.xml"));
+            return (string)doc.Root.Elements("Record").First(r => (string)r.Element("No") == no).Element(field);
+        }
+
+        private void OpenCustomerVisits(string configuration)
+        {
+            LoginJobTests.LogInToTheHomeMenu(configuration, _Server.Port);
+            Screen.Tap("Customer visits");
+            Assert.True(Screen.WaitFor(() => CustomerRows().Length == 5), Screen.Dump());
+        }
+
+        /// <summary>
+        /// A row's quick action (the list field Raise credit limit) asks, runs the page function on the row's
+        /// customer in the stand-in and shows the row again with the new value; the row counts as read.
+        /// </summary>
+        [Fact]
+        public void TheRowsQuickActionRunsTheFunctionOnItsCustomer()
+        {
+            OpenCustomerVisits("ACME quick action");
+            Assert.Contains("label: Customer visits (5)", Screen.Dump());
+            Screen.Tap("C00030 School of Fine Art quickactionimage");
+            Assert.True(Screen.WaitForText("Do you want to run Raise credit limit?", 10000), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: C00030 School of Fine Art | Miami 1,000.00", 10000), Screen.Dump());
+            Assert.Equal("1000", ServerValue("C00030", "Credit_Limit_LCY"));
+            Assert.Contains(_Server.Requests, r => r.Contains("RaiseCreditLimit"));
+            Assert.True(Screen.WaitForText("label: Customer visits (4)", 10000), Screen.Dump());
         }
     }
 }

@@ -292,8 +292,7 @@ namespace AldeLin.List
         {
             get
             {
-                return Row.ShowQuickAction == ShowIconType.ShowIcon ||
-                       Row.ShowQuickAction == ShowIconType.ShowIconOrPlace;
+                return Row.ShowQuickAction == ShowIconType.ShowIconOrPlace;
             }
         }
 

@@ -102,7 +102,7 @@ namespace AldeLin.List
         
 
         public bool IsPlaceNeededForRowIcon =>
-            _ShowRowIcon == ShowIconType.ShowIcon || _ShowRowIcon == ShowIconType.ShowIconOrPlace;
+            _ShowRowIcon == ShowIconType.ShowIconOrPlace;
 
         private MNThickness _ToolbarMargin = new MNThickness(0, 0, 0, 0);
 

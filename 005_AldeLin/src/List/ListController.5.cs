@@ -238,7 +238,7 @@ namespace AldeLin.List
             {
                 if (listItem.IsRead == isRead)
                     continue;
-                Card.Card card = CardCreator.CreateCard(Page, listItem);
+                Card.Card card = CardCreator.CreateCard(Page.RelatedPage, listItem);
                 SessionManager.Instance.UnreadTrackingManager.SetToReadByCard(isRead, card, _ParentHierarchyItem, SetToReadExistingChangeType.None);
                 listItem.IsRead = isRead;
                 if (listItem.Index < _Rows.Count)

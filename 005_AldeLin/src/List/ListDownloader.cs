@@ -126,6 +126,10 @@ namespace AldeLin.List
           param.Page.IsCalendarSupported)
         MNPlatform.Inst.CalendarManager.Refresh(param.Page, items, param.PredefinedFilters, param.ConfiguredFilters, SessionManager.Instance.AppDataBaseManager);
 
+      // The read state of each item comes from the read-state tracking of its card page.
+      if (UnreadStateTrackingManager.IsUnreadStateTrackingEnabledForList(param.Page, false))
+        ListController.UpdateListItemIsReadState(param.Page, items);
+
       return items;
     }
 

@@ -653,7 +653,7 @@ namespace AldeLin.List
             get
             {
 
-                if (this.ShowQuickAction == ShowIconType.ShowIcon)
+                if (this.ShowQuickAction == ShowIconType.ShowIconOrPlace)
                 {
                     return this._QuickActionIconNormal;
                 }
@@ -711,7 +711,7 @@ namespace AldeLin.List
         {
             get
             {
-                if (this.ShowQuickAction == ShowIconType.ShowIcon)
+                if (this.ShowQuickAction == ShowIconType.ShowIconOrPlace)
                 {
                     return true;
                 }
@@ -813,7 +813,7 @@ namespace AldeLin.List
         {
             get
             {
-                if (this._ShowQuickAction == ShowIconType.ShowIcon || this._ShowQuickAction == ShowIconType.ShowDisabledIconOrPlace)
+                if (this._ShowQuickAction == ShowIconType.ShowIconOrPlace || this._ShowQuickAction == ShowIconType.ShowDisabledIconOrPlace)
                 {
                     // QuickActionMenuItems must not be null while an icon mode is active.
                     if (this.QuickActionMenuItems.Count == 1)
@@ -849,7 +849,7 @@ namespace AldeLin.List
             {
                 // Reserves empty space for the action icon in either icon mode when there is no
                 // icon and no boolean toggle.
-                return (this._ShowQuickAction == ShowIconType.ShowDisabledIconOrPlace && !this.HasQuickAction && !this.OneBoolQuickAction) || (this._ShowQuickAction == ShowIconType.ShowIcon && !this.HasQuickAction && !this.OneBoolQuickAction);
+                return (this._ShowQuickAction == ShowIconType.ShowDisabledIconOrPlace && !this.HasQuickAction && !this.OneBoolQuickAction) || (this._ShowQuickAction == ShowIconType.ShowIconOrPlace && !this.HasQuickAction && !this.OneBoolQuickAction);
             }
         }
 

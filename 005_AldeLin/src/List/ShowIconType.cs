@@ -8,7 +8,6 @@ namespace AldeLin.List
         ShowIconOrPlace,
         ShowDisabledIconOrPlace,
         ShowPlace,
-        Hide,
-        ShowIcon
+        Hide
     }
 }

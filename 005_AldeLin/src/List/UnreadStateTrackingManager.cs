@@ -5,19 +5,17 @@ using System.Linq;
 using AldeLin.Card;
 using AldeLin.Model.Configuration;
 using AldeLin.Utils;
-using Newtonsoft.Json;
+using System.Xml.Linq;
 
 namespace AldeLin.List
 {
     /// <summary>
     /// Keeps which records of the pages with read-state tracking the user has read (per card
     /// page, by card key) and the unread count of their list pages. The read records are stored
-    /// in the configuration folder of the login.
+    /// in the folder of the login configuration.
     /// </summary>
     public class UnreadStateTrackingManager
     {
-        private const string FILE_NAME = "ReadStates.json";
-
         public class SetToReadResult
         {
             public bool IsReadChanged { get; set; }
@@ -73,13 +71,15 @@ namespace AldeLin.List
             {
                 string path = GetFilePath();
                 _ReadKeysByPage = new Dictionary<string, HashSet<string>>();
-                if (path == null || !File.Exists(path))
+                if (path == null || !MNPlatform.Inst.SystemFileHelper.IsFileExists(path))
                     return;
                 try
                 {
-                    var stored = JsonConvert.DeserializeObject<Dictionary<string, List<string>>>(File.ReadAllText(path));
-                    if (stored != null)
-                        _ReadKeysByPage = stored.ToDictionary(kvp => kvp.Key, kvp => new HashSet<string>(kvp.Value));
+                    XDocument stored;
+                    using (Stream stream = MNPlatform.Inst.SystemFileHelper.OpenFile(path, MNFileAccess.Read))
+                        stored = XDocument.Load(stream);
+                    foreach (XElement page in stored.Root.Elements("Page"))
+                        _ReadKeysByPage[(string)page.Attribute("Name")] = new HashSet<string>(page.Elements("Card").Select(c => c.Value));
                 }
                 catch (Exception ex)
                 {
@@ -93,13 +93,18 @@ namespace AldeLin.List
             string path = GetFilePath();
             if (path == null)
                 return;
-            File.WriteAllText(path, JsonConvert.SerializeObject(_ReadKeysByPage.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.ToList())));
+            var stored = new XDocument(new XElement("ReadCards", _ReadKeysByPage.Select(kvp =>
+                new XElement("Page", new XAttribute("Name", kvp.Key), kvp.Value.Select(key => new XElement("Card", key))))));
+            using (Stream stream = MNPlatform.Inst.SystemFileHelper.OpenFile(path, MNFileAccess.WriteNew))
+                stored.Save(stream);
         }
 
+        /// <summary>
+        /// The read records are kept in the login configuration's folder (_MN_UnreadTracking.xml).
+        /// </summary>
         private string GetFilePath()
         {
-            string dir = _FileHelper == null ? null : _FileHelper.GetCurrentConfigDirectory();
-            return string.IsNullOrEmpty(dir) ? null : Path.Combine(dir, FILE_NAME);
+            return _FileHelper == null ? null : _FileHelper.GetReadCardIdentifiersFilePathInLoginConfigDir();
         }
 
         private static string GetCardId(Card.Card card)
