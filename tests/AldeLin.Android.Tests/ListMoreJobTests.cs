@@ -89,5 +89,40 @@ namespace AldeLin.Android.Tests
             Assert.Contains(_Server.Requests, r => r.Contains("RaiseCreditLimit"));
             Assert.True(Screen.WaitForText("label: Customer visits (4)", 10000), Screen.Dump());
         }
+
+        /// <summary>A toolbar button, once no dialog is open and the toolbar takes a tap again (0.7 s after its last).</summary>
+        private static void TapToolbar(string button)
+        {
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+            System.Threading.Thread.Sleep(800);
+            Screen.Tap(button);
+        }
+
+        /// <summary>
+        /// The Customer visits card tracks read state: opening a row's card marks it read (the title counts the
+        /// unread rows), the toolbar's Unread shows only the unread rows, and the card's Mark as unread makes it
+        /// unread again.
+        /// </summary>
+        [Fact]
+        public void OpeningACardMarksItsRowReadAndTheUnreadFilterLeavesItOut()
+        {
+            OpenCustomerVisits("ACME read state");
+            Assert.Contains("label: Customer visits (5)", Screen.Dump());
+            Screen.Tap("C00020 Trey Research");
+            Assert.True(Screen.WaitForText("button: " + Strings.UNREAD_TOOLBAR_MAKE_UNREAD), Screen.Dump());
+            TapToolbar("Close");
+            Assert.True(Screen.WaitForText("label: Customer visits (4)"), Screen.Dump());
+
+            TapToolbar(Strings.LIST_TOOLBAR_TITLE_UNREAD);
+            Assert.True(Screen.WaitFor(() => CustomerRows().Length == 4 && !Screen.Dump().Contains("row: C00020")), Screen.Dump());
+            TapToolbar(Strings.LIST_TOOLBAR_TITLE_UNREAD);
+            Assert.True(Screen.WaitFor(() => CustomerRows().Length == 5), Screen.Dump());
+
+            Screen.Tap("C00020 Trey Research");
+            TapToolbar(Strings.UNREAD_TOOLBAR_MAKE_UNREAD);
+            Assert.True(Screen.WaitForText("button: " + Strings.UNREAD_TOOLBAR_MAKE_READ), Screen.Dump());
+            TapToolbar("Close");
+            Assert.True(Screen.WaitForText("label: Customer visits (5)"), Screen.Dump());
+        }
     }
 }

@@ -176,7 +176,8 @@ namespace AldeLin.List
         {
             if (_View == null)
                 return;
-            _View.UpdateList(rows, !_Selectable, mapPoints, _IsMapMode, _ShowRowIconType);
+            // the view shows the rows the quick filters let through (those with a visible index)
+            _View.UpdateList(rows.Where(r => r.IsVisible).ToList(), !_Selectable, mapPoints, _IsMapMode, _ShowRowIconType);
         }
 
         private void ShowNoItemLabel(IList<ListItem> listItems)
@@ -995,8 +996,7 @@ namespace AldeLin.List
                     _Rows[listItem.Index].IsRead = isRead;
             }
             _View.ShowRowChanges(ListItemRowAction.ChangeIsReadState, _RowChanges);
-            if (unreadCount.HasValue)
-                UpdateUnreadCount(unreadCount);
+            UpdateUnreadCount(unreadCount ?? SessionManager.Instance.UnreadTrackingManager.CalculateUnreadCount(Page, _Items));
         }
 
         public void CalculateUnreadCountByListItems()

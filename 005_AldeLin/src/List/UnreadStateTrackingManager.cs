@@ -147,9 +147,10 @@ namespace AldeLin.List
             }
 
             var result = new SetToReadResult { IsReadChanged = changed };
+            // the list of the card: the one its hierarchy names, else the card page's list whose count is kept
             Page listPage = hierarchyItem != null && hierarchyItem.ListPageName != null
                 ? SessionManager.Instance.Configuration.Pages.FirstOrDefault(p => p.Name == hierarchyItem.ListPageName)
-                : null;
+                : GetListPagesOfCardPage(card.Page)?.FirstOrDefault(p => _UnreadCountByListPage.ContainsKey(p.Name));
             if (listPage != null && changed)
             {
                 int count;

@@ -256,7 +256,8 @@ namespace AldeLin.ListAndCard.ActionProcessing
                 OpenType = openType,
                 HasFavoriteMenu = favoriteMenu,
                 FavoriteId = (favoriteItem != null) ? favoriteItem.Id : null,
-                IsNavigationPossible = isNavigationPossible
+                IsNavigationPossible = isNavigationPossible,
+                IsRead = UnreadStateTrackingManager.IsUnreadStateTrackingEnabled(card.Page) ? SessionManager.Instance.UnreadTrackingManager.IsRead(card) : (bool?)null
             });
         }
 
