@@ -104,7 +104,7 @@ namespace AldeLin
                 isBackgroundSyncEnabled: true,
                 isHomeGroupItemSelectable: true,
                 isPushNotificationSupported: true,
-                isMapViewSupported: false,
+                isMapViewSupported: true,
                 isRFIDViewSupported: true,
                 isQuestionaireSupported: true,
                 isLoginConfigFromQRCodeSupported: false,

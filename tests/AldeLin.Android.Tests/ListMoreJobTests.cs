@@ -124,5 +124,44 @@ namespace AldeLin.Android.Tests
             TapToolbar("Close");
             Assert.True(Screen.WaitForText("label: Customer visits (5)"), Screen.Dump());
         }
+
+        /// <summary>
+        /// Map turns the list into its map: the rows' cities, geocoded by the platform (the geocoder stand-in's
+        /// file), show as positions, and the address it cannot find is named in a warning; a position opens its
+        /// row's card. The positions found are kept in the LocationCache table: the map shows them again with no
+        /// geocoder.
+        /// </summary>
+        [Fact]
+        public void TheMapShowsTheRowsAddressesAsPositions()
+        {
+            string geocoder = Path.Combine(Path.GetTempPath(), "aldelin-geocoder-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllLines(geocoder, new[] { "Atlanta\t33.749\t-84.388", "Chicago\t41.8781\t-87.6298", "Miami\t25.7617\t-80.1918", "Denver\t39.7392\t-104.9903" });
+            Environment.SetEnvironmentVariable(Xamarin.Forms.Maps.Geocoder.FILE_SETTING, geocoder);
+            try
+            {
+                OpenCustomerVisits("ACME map");
+                TapToolbar(Strings.LIST_TOOLBAR_TITLE_MAP);
+                Assert.True(Screen.WaitForText(Strings.MAP_VIEW_NOT_FOUND_ADDRESSES + "\n - C00050 Relecloud", 10000), Screen.Dump());
+                Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+                Assert.True(Screen.WaitForText("button: C00020 Trey Research | Chicago 2,500.50 | 41.8781, -87.6298"), Screen.Dump());
+                Assert.Contains("button: C00040 Alpine Ski House | Denver 7,300.25 | 39.7392, -104.9903", Screen.Dump());
+                Assert.Empty(CustomerRows());
+
+                // the list again, and the map once more without the geocoder: the positions come from the cache
+                File.Delete(geocoder);
+                TapToolbar(Strings.LIST_TOOLBAR_TITLE_MAP);
+                Assert.True(Screen.WaitFor(() => CustomerRows().Length == 5), Screen.Dump());
+                TapToolbar(Strings.LIST_TOOLBAR_TITLE_MAP);
+                Assert.True(Screen.WaitForText("button: C00010 Adatum Corporation | Atlanta 15,000.00 | 33.749, -84.388"), Screen.Dump());
+
+                Screen.Tap("C00010 Adatum Corporation | Atlanta 15,000.00 | 33.749, -84.388");
+                Assert.True(Screen.WaitForText("row: No. | C00010"), Screen.Dump());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(Xamarin.Forms.Maps.Geocoder.FILE_SETTING, null);
+                File.Delete(geocoder);
+            }
+        }
     }
 }
