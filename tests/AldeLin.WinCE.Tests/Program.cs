@@ -72,6 +72,9 @@ namespace AldeLin.WinCE.Tests
                 Run("the app settings from the card's menu are saved with the login; Delete flow filters asks and deletes", SettingsAreSavedAndTheirActionsRun);
                 Run("a card's flow field drills down to its child list", () => AFlowFieldDrillsDownToTheChildList(erp));
                 Run("a server filter is offered by the Filter button of its list and applies", () => AServerFilterIsOfferedAndApplied(erp));
+                Run("a row opened on Customer visits is read, and Unread leaves it out", () => AnOpenedRowIsReadAndUnreadLeavesItOut(erp));
+                Run("the list's quick action runs on the rows selected", () => AQuickActionRunsOnTheSelectedRows(erp));
+                Run("a card's address opens in the browser as a map search", () => TheCardsAddressOpensInTheBrowser(erp));
                 Run("a picture taken is stored by the ERP stand-in, shown and deleted; a signature is uploaded as its image", () => APictureAndASignatureAreUploaded(erp));
                 Run("offline: an item's HTML sheet is handed to the system to open and its label printed", AnOfflineItemPrintsItsSheetAndItsLabel);
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
