@@ -165,3 +165,86 @@ namespace AldeLin.Android.Tests
         }
     }
 }
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The list's flow filters, which the modern design offers in the list's menu: the test's data copy has the
+    /// server's configuration answer say ModernDesign (every other test runs the classic design).
+    /// </summary>
+    public class ListFlowFilterJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public ListFlowFilterJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            _Server.Stop();
+            string config = Path.Combine(_Server.DataFolder, "config.xml");
+            var doc = XDocument.Load(config);
+            XNamespace ic = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
+            var initConfig = doc.Root.Element(ic + "InitConfig");
+            // the modern design's skin: one page style and one font, the paddings and the general fonts
+            if (initConfig.Element(ic + "Skin") == null)
+                initConfig.Add(XElement.Parse(@"<Skin xmlns='urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig'>
+  <ModernDesign>true</ModernDesign>
+  <GlobalSyleId>S1</GlobalSyleId>
+  <PageStyles><PageStyle><Id>S1</Id><ColumnPercentage>60</ColumnPercentage><AlternateColor>255,255,255</AlternateColor><TopLeft>F1</TopLeft><TopRight>F1</TopRight>
+    <MiddleLeft>F1</MiddleLeft><MiddleRight>F1</MiddleRight><BottomLeft>F1</BottomLeft><BottomRight>F1</BottomRight>
+    <CardCaptionFont>F1</CardCaptionFont><CardValueFont>F1</CardValueFont><CardGroupFont>F1</CardGroupFont></PageStyle></PageStyles>
+  <FontStyles><FontStyle><Id>F1</Id><Size>Normal</Size><Color>0,0,0</Color></FontStyle></FontStyles>
+  <PaddingsSeparators><ListPadding>2</ListPadding><ListItemSeparatorWidth>1</ListItemSeparatorWidth><CardPadding>2</CardPadding>
+    <CardItemSeparatorWidth>1</CardItemSeparatorWidth><CardGroupSeparatorWidth>1</CardGroupSeparatorWidth><HomePadding>2</HomePadding>
+    <HomeItemSeparatorWidth>1</HomeItemSeparatorWidth><HomeGroupSeparatorWidth>1</HomeGroupSeparatorWidth></PaddingsSeparators>
+  <GeneralFonts><ToolbarCaptionFont>F1</ToolbarCaptionFont><TitleFont>F1</TitleFont><HomeCategoryFont>F1</HomeCategoryFont>
+    <HomeElementFont>F1</HomeElementFont><ExtraActionButtonFont>F1</ExtraActionButtonFont><TitleFirstLineFont>F1</TitleFirstLineFont>
+    <TitleSecondLineFont>F1</TitleSecondLineFont></GeneralFonts>
+</Skin>"));
+            doc.Save(config);
+            _Server.Start();
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>The list's menu → Settings → Flow filter: the flow filter dialog of the list.</summary>
+        private static void OpenTheFlowFilters()
+        {
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+            Screen.Tap("MainMenu");
+            Assert.True(Screen.WaitForText("popup ModalMenuView", 10000), Screen.Dump());
+            Screen.Tap(Strings.MENU_SETTINGS);
+            Assert.True(Screen.WaitForText("row: " + Strings.FLOW_FILTER, 10000), Screen.Dump());
+            Screen.Tap(Strings.FLOW_FILTER);
+            Assert.True(Screen.WaitForText("label: Salesperson Filter", 10000), Screen.Dump());
+        }
+
+        /// <summary>
+        /// A flow filter set in the list's Flow filter dialog is saved for the user on the server (SaveFlowFilter)
+        /// and the list is read again; the dialog shows it the next time.
+        /// </summary>
+        [Fact]
+        public void AFlowFilterIsSavedOnTheServerAndTheListReadAgain()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME flow filter", _Server.Port);
+            Screen.Tap("Customer visits");
+            Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("row: C00050")), Screen.Dump());
+
+            OpenTheFlowFilters();
+            int before = _Server.Requests.Count;
+            Screen.Type("Salesperson Filter", "PS");
+            Screen.Tap("Apply");
+            Assert.True(Screen.WaitFor(() => _Server.Requests.Skip(before).SkipWhile(r => !r.Contains("SaveFlowFilter"))
+                .Any(r => r.Contains("/Page/CustomerVisitList ReadMultiple"))), string.Join("\n", _Server.Requests.Skip(before)));
+            var saved = XDocument.Load(Path.Combine(_Server.DataFolder, "users.xml")).Root.Element("User").Elements("FlowFilter").ToList();
+            Assert.Contains(saved, f => (string)f.Attribute("PageName") == "CustomerVisitList" && (string)f.Attribute("FieldName") == "Salesperson_Filter"
+                && (string)f.Attribute("FilterText") == "PS");
+
+            OpenTheFlowFilters();
+            Assert.Contains("entry: [PS]", Screen.Dump());
+        }
+    }
+}
