@@ -341,7 +341,8 @@ namespace ErpServer
             {
                 case "ReadMultiple":
                     return new XElement(ns + "ReadMultiple_Result", new XElement(ns + "ReadMultiple_Result",
-                        ReadMultiple(pageName, table, fields, method, ns, user).Select(r => ToPageRecord(pageName, table, r, fields, ns))));
+                        ReadMultiple(pageName, table, fields, method, ns, user)
+                            .Select(r => ToPageRecord(pageName, table, WithFlowFilterCounts(pageName, table, r, user), fields, ns))));
                 case "Create":
                     return new XElement(ns + "Create_Result",
                         Create(table, fields, method.Element(ns + pageName), pageName).Select(r => ToPageRecord(pageName, table, r, fields, ns)));
@@ -632,6 +633,30 @@ namespace ErpServer
         /// The record as the page shows it: its key first, then the page's fields that the record
         /// holds (every element of the record for pages the configuration does not describe).
         /// </summary>
+        /// <summary>
+        /// The flow fields the server counts (FlowFilterCount elements of config.xml): the page's Field holds the
+        /// number of the table's records whose CountBy field matches the user's flow filter FlowFilter on the
+        /// page, or of all its records while the user has none.
+        /// </summary>
+        private XElement WithFlowFilterCounts(string pageName, Table table, XElement record, string userName)
+        {
+            var rules = _Store.Config.Elements("FlowFilterCount").Where(r => (string)r.Attribute("Page") == pageName).ToList();
+            if (rules.Count == 0)
+                return record;
+            var user = _Store.FindUser(userName);
+            var result = new XElement(record);
+            foreach (var rule in rules)
+            {
+                var flowFilter = user.Elements("FlowFilter").FirstOrDefault(f => (string)f.Attribute("PageName") == pageName
+                    && (string)f.Attribute("FieldName") == (string)rule.Attribute("FlowFilter"));
+                var countBy = new FieldDef { Name = (string)rule.Attribute("CountBy"), Type = "Code" };
+                int count = table.Records.Count(r => flowFilter == null
+                    || NavFilter.Matches((string)flowFilter.Attribute("FilterText"), (string)r.Element(countBy.Name), countBy));
+                DataStore.SetValue(result, (string)rule.Attribute("Field"), count.ToString(CultureInfo.InvariantCulture));
+            }
+            return result;
+        }
+
         private XElement ToPageRecord(string pageName, Table table, XElement record, List<FieldDef> fields, XNamespace ns)
         {
             var result = new XElement(ns + pageName, new XElement(ns + "Key", _Store.GetKey(table, record)));

@@ -84,7 +84,7 @@ namespace AldeLin.Android.Tests
             Screen.Tap("C00030 School of Fine Art quickactionimage");
             Assert.True(Screen.WaitForText("Do you want to run Raise credit limit?", 10000), Screen.Dump());
             Screen.Tap(Strings.YES_BUTTON_TEXT);
-            Assert.True(Screen.WaitForText("row: C00030 School of Fine Art | Miami 1,000.00", 10000), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: C00030 School of Fine Art | Miami 1,000.00 (5)", 10000), Screen.Dump());
             Assert.Equal("1000", ServerValue("C00030", "Credit_Limit_LCY"));
             Assert.Contains(_Server.Requests, r => r.Contains("RaiseCreditLimit"));
             Assert.True(Screen.WaitForText("label: Customer visits (4)", 10000), Screen.Dump());
@@ -143,8 +143,8 @@ namespace AldeLin.Android.Tests
                 TapToolbar(Strings.LIST_TOOLBAR_TITLE_MAP);
                 Assert.True(Screen.WaitForText(Strings.MAP_VIEW_NOT_FOUND_ADDRESSES + "\n - C00050 Relecloud", 10000), Screen.Dump());
                 Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
-                Assert.True(Screen.WaitForText("button: C00020 Trey Research | Chicago 2,500.50 | 41.8781, -87.6298"), Screen.Dump());
-                Assert.Contains("button: C00040 Alpine Ski House | Denver 7,300.25 | 39.7392, -104.9903", Screen.Dump());
+                Assert.True(Screen.WaitForText("button: C00020 Trey Research | Chicago 2,500.50 (5) | 41.8781, -87.6298"), Screen.Dump());
+                Assert.Contains("button: C00040 Alpine Ski House | Denver 7,300.25 (5) | 39.7392, -104.9903", Screen.Dump());
                 Assert.Empty(CustomerRows());
 
                 // the list again, and the map once more without the geocoder: the positions come from the cache
@@ -152,9 +152,9 @@ namespace AldeLin.Android.Tests
                 TapToolbar(Strings.LIST_TOOLBAR_TITLE_MAP);
                 Assert.True(Screen.WaitFor(() => CustomerRows().Length == 5), Screen.Dump());
                 TapToolbar(Strings.LIST_TOOLBAR_TITLE_MAP);
-                Assert.True(Screen.WaitForText("button: C00010 Adatum Corporation | Atlanta 15,000.00 | 33.749, -84.388"), Screen.Dump());
+                Assert.True(Screen.WaitForText("button: C00010 Adatum Corporation | Atlanta 15,000.00 (5) | 33.749, -84.388"), Screen.Dump());
 
-                Screen.Tap("C00010 Adatum Corporation | Atlanta 15,000.00 | 33.749, -84.388");
+                Screen.Tap("C00010 Adatum Corporation | Atlanta 15,000.00 (5) | 33.749, -84.388");
                 Assert.True(Screen.WaitForText("row: No. | C00010"), Screen.Dump());
             }
             finally
@@ -224,14 +224,15 @@ namespace AldeLin.Android.Tests
 
         /// <summary>
         /// A flow filter set in the list's Flow filter dialog is saved for the user on the server (SaveFlowFilter)
-        /// and the list is read again; the dialog shows it the next time.
+        /// and the list is read again: its flow field (the customers of the salesperson filter) follows it; the
+        /// dialog shows it the next time.
         /// </summary>
         [Fact]
         public void AFlowFilterIsSavedOnTheServerAndTheListReadAgain()
         {
             LoginJobTests.LogInToTheHomeMenu("ACME flow filter", _Server.Port);
             Screen.Tap("Customer visits");
-            Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("row: C00050")), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: C00010 Adatum Corporation | Atlanta 15,000.00 (5)"), Screen.Dump());
 
             OpenTheFlowFilters();
             int before = _Server.Requests.Count;
@@ -239,6 +240,8 @@ namespace AldeLin.Android.Tests
             Screen.Tap("Apply");
             Assert.True(Screen.WaitFor(() => _Server.Requests.Skip(before).SkipWhile(r => !r.Contains("SaveFlowFilter"))
                 .Any(r => r.Contains("/Page/CustomerVisitList ReadMultiple"))), string.Join("\n", _Server.Requests.Skip(before)));
+            // the stand-in counts the customers of the salesperson filter (its FlowFilterCount): two of PS
+            Assert.True(Screen.WaitForText("row: C00010 Adatum Corporation | Atlanta 15,000.00 (2)"), Screen.Dump());
             var saved = XDocument.Load(Path.Combine(_Server.DataFolder, "users.xml")).Root.Element("User").Elements("FlowFilter").ToList();
             Assert.Contains(saved, f => (string)f.Attribute("PageName") == "CustomerVisitList" && (string)f.Attribute("FieldName") == "Salesperson_Filter"
                 && (string)f.Attribute("FilterText") == "PS");

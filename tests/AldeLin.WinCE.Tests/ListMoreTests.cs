@@ -82,7 +82,7 @@ namespace AldeLin.WinCE.Tests
             var asked = TapAndAnswer(action);
             Check(asked.SequenceEqual(new[] { "Do you want to run Raise credit limit?" }), "the quick action is confirmed first: " + string.Join(" / ", asked));
             WaitFor(() => (string)ErpRecord(erp, "Customer", "C00040").Element("Credit_Limit_LCY") == raised.ToString(CultureInfo.InvariantCulture) ? "raised" : null);
-            var rows = RowsWhen(list, r => r.Contains("C00040 Alpine Ski House | Denver " + raised.ToString("N2", CultureInfo.GetCultureInfo("en-US"))));
+            var rows = RowsWhen(list, r => r.Any(row => row.StartsWith("C00040 Alpine Ski House | Denver " + raised.ToString("N2", CultureInfo.GetCultureInfo("en-US")) + " (")));
             Console.WriteLine("  rows: " + string.Join(" / ", rows));
         }
 
