@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using AldeLin.Resources.Strings;
+using AldeLin.Utils;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// More of the app settings: the PIN set up in the settings, the settings saved to and loaded from the server,
+    /// the server's theme, the questionnaire, the error report.
+    /// </summary>
+    public class SettingsMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public SettingsMoreJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>
+        /// PIN setup in the settings: a PIN under four digits is refused with the code's message; the PIN entered twice
+        /// is saved with the login configuration and the button offers its reset. The main menu's lock then asks for
+        /// the PIN: a wrong one counts down the tries, the right one unlocks.
+        /// </summary>
+        [Fact]
+        public void APinSetUpInTheSettingsUnlocksTheApp()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME pin", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.PIN_SETUP);
+            Assert.True(Screen.WaitForText("entry " + Strings.PIN_PLEASE_PROVIDE_PIN), Screen.Dump());
+            Screen.Type(Strings.PIN_PLEASE_PROVIDE_PIN, "12");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(string.Format(Strings.PIN_LEAST_NUMBER, 4)), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 2), Screen.Dump());
+            Screen.Type(Strings.PIN_PLEASE_PROVIDE_PIN, "1234");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("entry " + Strings.PIN_RE_ENTER_PIN), Screen.Dump());
+            Screen.Type(Strings.PIN_RE_ENTER_PIN, "1234");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && Screen.Dump().Contains("button: " + Strings.PIN_RESET)), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Equal("1234", Login.LoginConfigurationManager.Instance.Get("ACME pin").PIN);
+
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.LOCK);
+            Assert.True(Screen.WaitForText("entry " + Strings.PIN_ENTER_PIN), Screen.Dump());
+            // a wrong PIN uses up one of the three tries, the right one unlocks
+            Screen.Type(Strings.PIN_ENTER_PIN, "9999");
+            Screen.Tap(Strings.PIN_UNLOCK);
+            Assert.True(Screen.WaitForText("label: " + string.Format(Strings.PIN_TRY_LEFT, 2)), Screen.Dump());
+            Screen.Type(Strings.PIN_ENTER_PIN, "1234");
+            Screen.Tap(Strings.PIN_UNLOCK);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+        }
+    }
+}
