@@ -183,6 +183,10 @@ namespace ErpServer
                     // The server filters file gzipped into _settings, as the client's CompressDataParser reads it.
                     return FunctionResult(function, new XElement(ns + "_settings", Convert.ToBase64String(GZip(System.IO.File.ReadAllBytes(ServerFiltersPath)))),
                         new XElement(ns + "_compressionMethod", "GZip"));
+                case "UploadAppSettings":
+                    return ReturnValue(function, SaveAppSettings(user, Convert.FromBase64String((string)Param(method, "_settings"))));
+                case "DownloadAppSettings":
+                    return DownloadAppSettings(function, user);
                 case "GetConfigBlobs":
                     return FunctionResult(function, ConfigBlobs((string)Param(method, "requestedBlobs")));
                 case "GetJSTemplates":
@@ -192,6 +196,28 @@ namespace ErpServer
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
             }
+        }
+
+        /// <summary>The app settings a user uploaded: appsettings/{user}.xml in the data folder.</summary>
+        private string AppSettingsPath(string user) => System.IO.Path.Combine(_Store.Folder, "appsettings", user + ".xml");
+
+        /// <summary>Stores the user's app settings file; returns its hash (the client keeps it to know the server's version).</summary>
+        private string SaveAppSettings(string user, byte[] settings)
+        {
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(AppSettingsPath(user)));
+            System.IO.File.WriteAllBytes(AppSettingsPath(user), settings);
+            return Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(settings));
+        }
+
+        /// <summary>The user's app settings gzipped into _settings, with their hash as the return value.</summary>
+        private XElement DownloadAppSettings(string function, string user)
+        {
+            if (!System.IO.File.Exists(AppSettingsPath(user)))
+                throw new ServerException("There are no app settings saved on the server.");
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            var settings = System.IO.File.ReadAllBytes(AppSettingsPath(user));
+            return FunctionResult(function, new XElement(ns + "return_value", Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(settings))),
+                new XElement(ns + "_settings", Convert.ToBase64String(GZip(settings))), new XElement(ns + "_compressionMethod", "GZip"));
         }
 
         private string ServerFiltersPath => System.IO.Path.Combine(_Store.Folder, "serverfilters.xml");

@@ -65,5 +65,59 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.PIN_UNLOCK);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Screen.Dump().Contains("row: Sales")), Screen.Dump());
         }
+
+        /// <summary>
+        /// The device settings saved to the server (Export device settings, Save app settings to server) are stored by
+        /// the ERP stand-in for the user; loaded from the server later (Import device settings, Load app settings from
+        /// server) they bring back the scanner chosen when they were saved.
+        /// </summary>
+        [Fact]
+        public void TheSettingsSavedToTheServerLoadBack()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME server settings", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap("Camera");
+            Ok();
+            Assert.True(Screen.WaitFor(() => Barcode.BarcodeManager.IsCameraMode), Screen.Dump());
+
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.DEVICE_SETTINGS_EXPORT);
+            Screen.Tap(Strings.APPSETTINGS_SAVE_TO_SERVER);
+            Assert.True(Screen.WaitForText("row: Barcode settings"), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            string saved = Path.Combine(_Server.DataFolder, "appsettings", "ADMIN.xml");
+            Assert.True(Screen.WaitFor(() => File.Exists(saved) && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress && Screen.Popups.Count == 1), Screen.Dump());
+            Assert.Contains("<ScannerMode>" + (int)Barcode.BarcodeScannerMode.Camera + "</ScannerMode>", File.ReadAllText(saved));
+
+            // the scanner changed back, then the server's settings loaded
+            Screen.Tap(Strings.SETTINGS_BARCODE_SCANNER_MODE_DEVICE_SPECIFIC);
+            Ok();
+            Assert.True(Screen.WaitFor(() => !Barcode.BarcodeManager.IsCameraMode), Screen.Dump());
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.DEVICE_SETTINGS_IMPORT);
+            Screen.Tap(Strings.APPSETTINGS_LOAD_FROM_SERVER);
+            Assert.True(Screen.WaitForText("row: Barcode settings"), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.DEVICE_SETTINGS_APPLY_CONFIG_RELOGIN), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            // they apply at the next login
+            Screen.Tap("AppClose");
+            Screen.Tap(Strings.LOG_OUT_TEXT);
+            Assert.True(Screen.WaitForText("button: " + Strings.LOGIN_BUTTON), Screen.Dump());
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales") && Barcode.BarcodeManager.IsCameraMode), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+        }
+
+        private static void Ok()
+        {
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+        }
     }
 }
