@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using AldeLin.Resources.Strings;
 using AldeLin.Utils;
 using Android.App;
@@ -112,6 +114,48 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.NO_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales") && Barcode.BarcodeManager.IsCameraMode), Screen.Dump());
             LoginJobTests.WaitForTheStartUp();
+        }
+
+        /// <summary>
+        /// The server's theme: the colours the configuration sends (here the buttons' background) colour the screens
+        /// after the login (the dialogs' buttons) and the login screen at the next start.
+        /// </summary>
+        [Fact]
+        public void TheServersColoursShowOnTheScreens()
+        {
+            // the configuration of this test's data sends a button colour (the stand-in reads its data at its start)
+            _Server.Stop();
+            string config = Path.Combine(_Server.DataFolder, "config.xml");
+            var doc = XDocument.Load(config);
+            XNamespace ns = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
+            doc.Root.Element(ns + "InitConfig").Element(ns + "Logos").AddAfterSelf(new XElement(ns + "Colors",
+                new XElement(ns + "Color", new XElement(ns + "ColorArea", "ButtonTitleBackground"),
+                    new XElement(ns + "ColorRed", 200), new XElement(ns + "ColorGreen", 30), new XElement(ns + "ColorBlue", 40))));
+            doc.Save(config);
+            _Server.Start();
+            var red = Xamarin.Forms.Color.FromRgb(200, 30, 40);
+            Assert.NotEqual(red, Buttons(((MainActivity)ActivityHost.Current).App.MainPage).First(b => b.Text == Strings.LOGIN_BUTTON).BackgroundColor);
+
+            LoginJobTests.LogInToTheHomeMenu("ACME theme", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Assert.Equal(red, Buttons(Screen.Popups[0]).First(b => b.Text == Strings.OK_BUTTON_TEXT).BackgroundColor);
+            Ok();
+
+            LoginJobTests.CloseApp();
+            ActivityHost.Launch<MainActivity>();
+            Assert.True(Screen.WaitForText("button: " + Strings.LOGIN_BUTTON), Screen.Dump());
+            Screen.WaitFor(() => false, 500);
+            Assert.Equal(red, Buttons(((MainActivity)ActivityHost.Current).App.MainPage).First(b => b.Text == Strings.LOGIN_BUTTON).BackgroundColor);
+        }
+
+        /// <summary>The buttons on a page, in their order.</summary>
+        private static IEnumerable<Xamarin.Forms.Button> Buttons(Xamarin.Forms.Element element)
+        {
+            if (element is Xamarin.Forms.Button button)
+                yield return button;
+            foreach (var child in ((Xamarin.Forms.IElementController)element).LogicalChildren)
+                foreach (var b in Buttons(child))
+                    yield return b;
         }
 
         private static void Ok()
