@@ -148,6 +148,37 @@ namespace AldeLin.Android.Tests
             Assert.Equal(red, Buttons(((MainActivity)ActivityHost.Current).App.MainPage).First(b => b.Text == Strings.LOGIN_BUTTON).BackgroundColor);
         }
 
+        /// <summary>
+        /// The questionnaire: the login screen asks the licence server for one a few seconds after it shows; the licence
+        /// server cannot be reached: the code logs the failure to its trace, shows nothing and does not note the day's
+        /// check as done (it asks again at the next start).
+        /// </summary>
+        [Fact]
+        public void TheQuestionnaireCheckFailsQuietlyWithoutTheLicenceServer()
+        {
+            string trace = Path.Combine(Application.Context.FilesDir.AbsolutePath, "AldeLinTrace.txt");
+            long before = File.Exists(trace) ? new FileInfo(trace).Length : 0;
+            Assert.True(Screen.WaitFor(() => TraceSince(trace, before).Contains("LicenseServiceCaller.GetQuestionnaire"), 30000), TraceSince(trace, before));
+            Assert.Contains("license.example", TraceSince(trace, before));
+            Screen.WaitFor(() => false, 500);
+            Assert.Empty(Screen.Popups);
+            Assert.Contains("button: " + Strings.LOGIN_BUTTON, Screen.Dump());
+            using (var db = MNPlatform.Inst.CreateAppDBManager())
+                Assert.Equal(DateTime.MinValue, db.LoadSettingDateTime(Database.KnownSetting.QuestionnaireCheckDate));
+        }
+
+        /// <summary>What the trace file got after the given length.</summary>
+        private static string TraceSince(string trace, long length)
+        {
+            if (!File.Exists(trace))
+                return string.Empty;
+            using (var stream = new FileStream(trace, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            {
+                stream.Position = Math.Min(length, stream.Length);
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
         /// <summary>The buttons on a page, in their order.</summary>
         private static IEnumerable<Xamarin.Forms.Button> Buttons(Xamarin.Forms.Element element)
         {

@@ -167,6 +167,8 @@ namespace Android.App
         public static T Launch<T>(Intent intent = null) where T : Activity, new()
         {
             uiThreadId = Thread.CurrentThread.ManagedThreadId;
+            // the app's process has its files folder as its documents folder (where its trace log goes), as on a device
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
             var activity = new T { Intent = intent ?? new Intent(Application.Context, typeof(T)) };
             Show(activity);
             RunPending();
