@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
 using AldeLin.Resources.Strings;
@@ -123,16 +124,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void TheServersColoursShowOnTheScreens()
         {
-            // the configuration of this test's data sends a button colour (the stand-in reads its data at its start)
-            _Server.Stop();
-            string config = Path.Combine(_Server.DataFolder, "config.xml");
-            var doc = XDocument.Load(config);
-            XNamespace ns = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
-            doc.Root.Element(ns + "InitConfig").Element(ns + "Logos").AddAfterSelf(new XElement(ns + "Colors",
-                new XElement(ns + "Color", new XElement(ns + "ColorArea", "ButtonTitleBackground"),
-                    new XElement(ns + "ColorRed", 200), new XElement(ns + "ColorGreen", 30), new XElement(ns + "ColorBlue", 40))));
-            doc.Save(config);
-            _Server.Start();
+            SendColour("ButtonTitleBackground", 200);
             var red = Xamarin.Forms.Color.FromRgb(200, 30, 40);
             Assert.NotEqual(red, Buttons(((MainActivity)ActivityHost.Current).App.MainPage).First(b => b.Text == Strings.LOGIN_BUTTON).BackgroundColor);
 
@@ -177,6 +169,62 @@ namespace AldeLin.Android.Tests
                 stream.Position = Math.Min(length, stream.Length);
                 return new StreamReader(stream).ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// The error report: a configuration whose colour names no colour area fails the login with the code's error
+        /// (the theme's parser refuses it); the error is written to the app's trace, and the app data exported later
+        /// from the settings (after a login with the server's data mended) holds that trace.
+        /// </summary>
+        [Fact]
+        public void AnErrorAtTheLoginIsWrittenToTheTraceAndExported()
+        {
+            SendColour("Sky", 200);
+            LoginJobTests.AddConfiguration("ACME error", "127.0.0.1:" + _Server.Port, "Admin#2026");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REQUIRED), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("Requested value 'Sky' was not found."), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+
+            // with the server's colour mended the login goes through; the app data exported holds the trace
+            SendColour(null, 0);
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REQUIRED), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+            BarcodeJobTests.OpenSettings();
+            lock (ActivityHost.Shared) ActivityHost.Shared.Clear();
+            Screen.Tap(Strings.EXPORT_APP_DATA);
+            Assert.True(Screen.WaitFor(() => { lock (ActivityHost.Shared) return ActivityHost.Shared.Count == 1; }), Screen.Dump());
+            string zip = Directory.GetFiles(Environment.GetEnvironmentVariable("ALDELIN_ANDROID_ROOT"), "AldeLin.zip", SearchOption.AllDirectories)
+                .Single(f => f.Contains(Path.DirectorySeparatorChar + "temp" + Path.DirectorySeparatorChar));
+            using (var archive = ZipFile.OpenRead(zip))
+            using (var reader = new StreamReader(archive.Entries.Single(e => e.Name == "AldeLinTrace.txt").Open()))
+                Assert.Contains("Requested value 'Sky' was not found.", reader.ReadToEnd());
+            Ok();
+        }
+
+        /// <summary>
+        /// The configuration of this test's data sends a colour, or none (the stand-in reads its data at its start).
+        /// </summary>
+        private void SendColour(string area, int red)
+        {
+            _Server.Stop();
+            string config = Path.Combine(_Server.DataFolder, "config.xml");
+            var doc = XDocument.Load(config);
+            XNamespace ns = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
+            doc.Root.Element(ns + "InitConfig").Element(ns + "Colors")?.Remove();
+            if (area != null)
+                doc.Root.Element(ns + "InitConfig").Element(ns + "Logos").AddAfterSelf(new XElement(ns + "Colors",
+                new XElement(ns + "Color", new XElement(ns + "ColorArea", area),
+                    new XElement(ns + "ColorRed", red), new XElement(ns + "ColorGreen", 30), new XElement(ns + "ColorBlue", 40))));
+            doc.Save(config);
+            _Server.Start();
         }
 
         /// <summary>The buttons on a page, in their order.</summary>
