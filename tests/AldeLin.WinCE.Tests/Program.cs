@@ -77,6 +77,7 @@ namespace AldeLin.WinCE.Tests
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
+                Run("the colours the server's configuration sends show on the windows after the next login", () => TheServersColoursShow(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -448,22 +449,39 @@ namespace AldeLin.WinCE.Tests
             var info = new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} \"{2}\"",
                 Directory.GetFiles(Path.Combine(build, "bin"), "ErpServer.dll", SearchOption.AllDirectories).First(), erp.Port, erp._Data))
             { UseShellExecute = false, RedirectStandardOutput = true };
-            erp._Process = Process.Start(info);
+            erp._Info = info;
+            erp.Run();
+            return erp;
+        }
+
+        private ProcessStartInfo _Info;
+
+        private void Run()
+        {
+            _Process = Process.Start(_Info);
             var ready = new ManualResetEvent(false);
-            erp._Process.OutputDataReceived += (s, e) =>
+            _Process.OutputDataReceived += (s, e) =>
             {
                 if (e.Data == null)
                     return;
                 Console.WriteLine("  erp: " + e.Data);
-                lock (erp.Log)
-                    erp.Log.Add(e.Data);
+                lock (Log)
+                    Log.Add(e.Data);
                 if (e.Data.Contains("listening"))
                     ready.Set();
             };
-            erp._Process.BeginOutputReadLine();
+            _Process.BeginOutputReadLine();
             if (!ready.WaitOne(TimeSpan.FromMinutes(3)))
                 throw new TimeoutException("the ERP stand-in did not start");
-            return erp;
+        }
+
+        /// <summary>Stops the stand-in, lets the data folder be changed and starts it again on its port (it reads its data at its start).</summary>
+        public void Restart(Action<string> changeData)
+        {
+            _Process.Kill();
+            _Process.WaitForExit();
+            changeData(_Data);
+            Run();
         }
 
         /// <summary>The text of the table's file in the stand-in's data folder, as the stand-in last wrote it.</summary>

@@ -1,0 +1,76 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using AldeLin.Home;
+using AldeLin.Login;
+using AldeLin.Utils.CustomMessageBox;
+using Resco.UIElements;
+
+namespace AldeLin.WinCE.Tests
+{
+    static partial class Program
+    {
+        // The server's theme: the configuration sends a page background colour; after the next login the windows
+        // drawn from then on (the settings dialog of a card) take it.
+        static void TheServersColoursShow(ErpStandIn erp)
+        {
+            var login = WaitFor(() => View<LoginForm>());
+            var colour = System.Drawing.Color.FromArgb(255, 250, 205);
+            Check(OnUi(() => login.BackColor.ToArgb()) != colour.ToArgb(), "the login form has another background at first");
+            erp.Restart(data =>
+            {
+                string config = Path.Combine(data, "config.xml");
+                var doc = XDocument.Load(config);
+                XNamespace ns = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
+                doc.Root.Element(ns + "InitConfig").Element(ns + "Logos").AddAfterSelf(new XElement(ns + "Colors",
+                    new XElement(ns + "Color", new XElement(ns + "ColorArea", "PageBackground"),
+                        new XElement(ns + "ColorRed", colour.R), new XElement(ns + "ColorGreen", colour.G), new XElement(ns + "ColorBlue", colour.B))));
+                doc.Save(config);
+            });
+
+            // the job before left the login form on the copy it deleted: the first login's configuration is chosen
+            Click(Field<UIElement>(login, "_btnShowLoginConfigs"));
+            TapRow(WaitFor(() => View<LoginConfigurationListForm>()), "SavedConfigColId", "ERP renamed");
+            WaitFor(() => View<LoginConfigurationListForm>() == null ? "chosen" : null);
+            Check(OnUi(() => login.LoginConfiguration.ConfigurationName) == "ERP renamed", "the configuration is chosen");
+            int logged = erp.Log.Count;
+            Click(Field<UIElement>(login, "_btnLogin"));
+            // the questions of a later login: the offline data is refreshed (the configuration is downloaded again); the
+            // licence warning is answered OK
+            HomeForm home;
+            var watch = Stopwatch.StartNew();
+            while (!LoggedIn(erp, logged) && watch.Elapsed.TotalSeconds < 120)
+            {
+                var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+                if (question != null)
+                {
+                    string text = BoxText(question);
+                    Console.WriteLine("  asked: " + text);
+                    var buttons = OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().ToList());
+                    Click(buttons.First());
+                    WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(question) ? null : "answered", boxAwaited: true);
+                }
+                Thread.Sleep(200);
+            }
+            Check((home = View<HomeForm>()) != null, "the home pages show");
+            Console.WriteLine("  home rows: " + string.Join(" | ", Rows(home, "TitleColId")));
+            ChooseFromMenu(home, "SETTINGS");
+            var settings = WaitFor(() => View<AldeLin.Settings.SettingForm>());
+            Check(OnUi(() => settings.FindForm().BackColor.ToArgb()) == colour.ToArgb(), "the settings dialog has the server's background: " + OnUi(() => settings.FindForm().BackColor));
+            CloseSettings(settings);
+        }
+
+        /// <summary>The configuration downloaded since the log's given line, the home pages shown and the login's work done.</summary>
+        static bool LoggedIn(ErpStandIn erp, int logged)
+        {
+            lock (erp.Log)
+                if (!erp.Log.Skip(logged).Any(l => l.Contains(" InitializeConfiguration")))
+                    return false;
+            return View<HomeForm>() != null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress;
+        }
+    }
+}
