@@ -273,7 +273,7 @@ namespace AldeLin
 
         public AldeLin.Lock.ILockView CreateLockView()
         {
-            throw new NotImplementedException();
+            return new AldeLin.Lock.LockForm();
         }
         #endregion
     }

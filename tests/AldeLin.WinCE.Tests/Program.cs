@@ -78,6 +78,7 @@ namespace AldeLin.WinCE.Tests
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
                 Run("the colours the server's configuration sends show on the windows after the next login", () => TheServersColoursShow(erp));
+                Run("the lock screen asks for the password at the login and from the menu; a wrong one is refused", () => TheLockAsksForThePassword(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);

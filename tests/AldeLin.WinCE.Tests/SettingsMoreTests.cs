@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using AldeLin.Home;
 using AldeLin.Login;
+using AldeLin.Resources.Strings;
 using AldeLin.Utils.CustomMessageBox;
 using Resco.UIElements;
 
@@ -39,8 +40,46 @@ namespace AldeLin.WinCE.Tests
             Check(OnUi(() => login.LoginConfiguration.ConfigurationName) == "ERP renamed", "the configuration is chosen");
             int logged = erp.Log.Count;
             Click(Field<UIElement>(login, "_btnLogin"));
-            // the questions of a later login: the offline data is refreshed (the configuration is downloaded again); the
-            // licence warning is answered OK
+            var home = WaitForTheLogin(erp, logged);
+            Console.WriteLine("  home rows: " + string.Join(" | ", Rows(home, "TitleColId")));
+            ChooseFromMenu(home, "SETTINGS");
+            var settings = WaitFor(() => View<AldeLin.Settings.SettingForm>());
+            Check(OnUi(() => settings.FindForm().BackColor.ToArgb()) == colour.ToArgb(), "the settings dialog has the server's background: " + OnUi(() => settings.FindForm().BackColor));
+            CloseSettings(settings);
+        }
+
+        // The app lock: a configuration that does not remember its password asks for it on the lock screen at the login
+        // (a wrong one shows the server's refusal); the home's menu then locks the app and the password unlocks it.
+        static void TheLockAsksForThePassword(ErpStandIn erp)
+        {
+            int loggedOut = erp.Log.Count;
+            LogoutReturnsToTheLoginForm(erp);
+            WaitFor(() => { lock (erp.Log) return erp.Log.Skip(loggedOut).Any(l => l.Contains(" Logout ")) ? "told" : null; }, 60);
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
+            EditConfiguration("ERP renamed");
+            OnUi(() => Field<UICheckBox>(_Config, "_chkRememberPassword").Checked = false);
+            _MainForm.BeginInvoke(new Action(Save));
+            Answer("The login parameters have changed", Strings.YES_BUTTON_TEXT);
+            var login = WaitFor(() => View<LoginConfigurationListForm>() == null && View<LoginConfigurationForm>() == null ? View<LoginForm>() : null);
+            Check(!LoginConfigurationManager.Instance.Get("ERP renamed").SavePassword, "the password is not remembered");
+            Click(Field<UIElement>(login, "_btnLogin"));
+            Unlock("wrong");
+            Answer(Strings.ERROR_LOGIN_AUTHENTICATION, null);
+            int logged = erp.Log.Count;
+            Unlock("Admin#2026");
+            var home = WaitForTheLogin(erp, logged);
+
+            ChooseFromMenu(home, "MENU_LOCK");
+            Unlock("Admin#2026");
+            WaitFor(() => View<AldeLin.Lock.LockForm>() == null ? View<HomeForm>() : null);
+        }
+
+        /// <summary>
+        /// Waits for a later login to download the configuration and show the home pages; its questions (the offline
+        /// data's refresh: the configuration is downloaded again; the licence warning) are answered yes/OK.
+        /// </summary>
+        static HomeForm WaitForTheLogin(ErpStandIn erp, int logged)
+        {
             HomeForm home;
             var watch = Stopwatch.StartNew();
             while (!LoggedIn(erp, logged) && watch.Elapsed.TotalSeconds < 120)
@@ -57,11 +96,16 @@ namespace AldeLin.WinCE.Tests
                 Thread.Sleep(200);
             }
             Check((home = View<HomeForm>()) != null, "the home pages show");
-            Console.WriteLine("  home rows: " + string.Join(" | ", Rows(home, "TitleColId")));
-            ChooseFromMenu(home, "SETTINGS");
-            var settings = WaitFor(() => View<AldeLin.Settings.SettingForm>());
-            Check(OnUi(() => settings.FindForm().BackColor.ToArgb()) == colour.ToArgb(), "the settings dialog has the server's background: " + OnUi(() => settings.FindForm().BackColor));
-            CloseSettings(settings);
+            return home;
+        }
+
+        /// <summary>Types the password on the lock screen and chooses Unlock in its menu.</summary>
+        static void Unlock(string password)
+        {
+            var lockForm = WaitFor(() => View<AldeLin.Lock.LockForm>());
+            OnUi(() => Field<UITextBox>(lockForm, "_Password").Text = password);
+            // the check's error is a modal box: the menu's click returns once it is answered
+            _MainForm.BeginInvoke(new Action(() => lockForm.FindForm().Menu.MenuItems[0].PerformClick()));
         }
 
         /// <summary>The configuration downloaded since the log's given line, the home pages shown and the login's work done.</summary>
