@@ -77,6 +77,8 @@ namespace AldeLin.WinCE.Tests
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
+                Run("login configurations: a file chosen with Import opens in the editor and saves as a new configuration", AConfigurationFileIsImported);
+                Run("the next login starts in the connection mode the user left (offline)", TheNextLoginStartsInTheLastMode);
                 Run("the colours the server's configuration sends show on the windows after the next login", () => TheServersColoursShow(erp));
                 Run("the lock screen asks for the password at the login and from the menu; a wrong one is refused", () => TheLockAsksForThePassword(erp));
             }

@@ -19,6 +19,9 @@ namespace AldeLin.WinCE.Tests
         // drawn from then on (the settings dialog of a card) take it.
         static void TheServersColoursShow(ErpStandIn erp)
         {
+            // the job before left the program logged in (offline): the user logs out
+            int loggedOut = erp.Log.Count;
+            LogOut(erp, loggedOut);
             var login = WaitFor(() => View<LoginForm>());
             var colour = System.Drawing.Color.FromArgb(255, 250, 205);
             Check(OnUi(() => login.BackColor.ToArgb()) != colour.ToArgb(), "the login form has another background at first");
@@ -33,7 +36,7 @@ namespace AldeLin.WinCE.Tests
                 doc.Save(config);
             });
 
-            // the job before left the login form on the copy it deleted: the first login's configuration is chosen
+            // the configuration of the first login is chosen
             Click(Field<UIElement>(login, "_btnShowLoginConfigs"));
             TapRow(WaitFor(() => View<LoginConfigurationListForm>()), "SavedConfigColId", "ERP renamed");
             WaitFor(() => View<LoginConfigurationListForm>() == null ? "chosen" : null);
@@ -52,10 +55,7 @@ namespace AldeLin.WinCE.Tests
         // (a wrong one shows the server's refusal); the home's menu then locks the app and the password unlocks it.
         static void TheLockAsksForThePassword(ErpStandIn erp)
         {
-            int loggedOut = erp.Log.Count;
-            LogoutReturnsToTheLoginForm(erp);
-            WaitFor(() => { lock (erp.Log) return erp.Log.Skip(loggedOut).Any(l => l.Contains(" Logout ")) ? "told" : null; }, 60);
-            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
+            LogOut(erp, erp.Log.Count);
             EditConfiguration("ERP renamed");
             OnUi(() => Field<UICheckBox>(_Config, "_chkRememberPassword").Checked = false);
             _MainForm.BeginInvoke(new Action(Save));
@@ -72,6 +72,14 @@ namespace AldeLin.WinCE.Tests
             ChooseFromMenu(home, "MENU_LOCK");
             Unlock("Admin#2026");
             WaitFor(() => View<AldeLin.Lock.LockForm>() == null ? View<HomeForm>() : null);
+        }
+
+        /// <summary>The home page's close, and the stand-in told of the logout since the log's given line.</summary>
+        static void LogOut(ErpStandIn erp, int logged)
+        {
+            LogoutReturnsToTheLoginForm(erp);
+            WaitFor(() => { lock (erp.Log) return erp.Log.Skip(logged).Any(l => l.Contains(" Logout ")) ? "told" : null; }, 60);
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
         }
 
         /// <summary>
