@@ -95,6 +95,12 @@ namespace AldeLin.WinCE.Tests
             Check(OnUi(() => global.DataRows.Cast<Row>().Any(r => ((AldeLin.Shortcut.ShortcutItem)r.Tag).RealValue == "Lock" && (string)r["KeyColId"] != "")), "the Lock row shows its key");
             OnUi(() => shortcuts.FindForm().Menu.MenuItems[0].PerformClick());
             WaitFor(() => View<AldeLin.Shortcut.ShortcutUserControl>() == null ? "closed" : null);
+            // the shortcuts go off again: the jobs after this one find the settings at the menu's top
+            ChooseFromMenu(home, null, Strings.MENU_SETTINGS);
+            ChooseFromMenu(home, "SETTINGS", null);
+            var again = WaitFor(() => View<AldeLin.Settings.SettingForm>());
+            Click(Field<UIElement>(again, "_EnableShortcutCheckBox"));
+            CloseSettings(again);
         }
 
         /// <summary>The home page's close and its question's Log out: the login form shows again (the next jobs start
