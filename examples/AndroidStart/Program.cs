@@ -48,6 +48,7 @@ namespace AndroidStart
                         case "trigger": var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList; foreach (var r in zebra) r.RFIDReader.PressTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.PressTrigger(); Screen.WaitFor(() => false, 1000); foreach (var r in zebra) r.RFIDReader.ReleaseTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.ReleaseTrigger(); break;
                         case "rfid": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.RFID.BarcodeReaderHandlerRFIDDeviceSpecific.SETTING_RFID_DEVICE_SPEC_ACTION).PutExtra(AldeLin.RFID.BarcodeReaderHandlerRFIDDeviceSpecific.SETTING_RFID_DEVICE_SPEC_DATAID, argument)); break;
                         case "notify": string[] push = argument.Split('|', 2); Firebase.Messaging.FirebaseMessagingService.Deliver<AldeLin.PushNotification.FirebaseNotificationService>(new Firebase.Messaging.RemoteMessage(new System.Collections.Generic.Dictionary<string, string> { ["message"] = push[0], ["pushData"] = push.Length > 1 ? push[1] : "" })); break;
+                        case "background": ActivityHost.Background(TimeSpan.FromSeconds(double.Parse(argument, CultureInfo.InvariantCulture))); break;
                         default: continue;
                     }
                 }

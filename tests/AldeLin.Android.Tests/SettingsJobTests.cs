@@ -111,7 +111,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void TheLockAsksForThePasswordAtTheLoginAndFromTheMenu()
         {
-            LogInWithTheLock("ACME lock");
+            LogInWithTheLock("ACME lock", _Server.Port);
             Screen.Tap("AppMainMenu");
             Screen.Tap(Strings.LOCK);
             Unlock("Admin#2026");
@@ -119,9 +119,9 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>A login whose password is not saved: the lock screen asks for it, a wrong one first.</summary>
-        private void LogInWithTheLock(string name)
+        internal static void LogInWithTheLock(string name, int port)
         {
-            LoginJobTests.AddConfiguration(name, "127.0.0.1:" + _Server.Port, "Admin#2026", savePassword: false);
+            LoginJobTests.AddConfiguration(name, "127.0.0.1:" + port, "Admin#2026", savePassword: false);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
             Screen.Tap(Strings.LOGIN_BUTTON);
             Unlock("wrong");
@@ -136,7 +136,7 @@ namespace AldeLin.Android.Tests
             LoginJobTests.WaitForTheStartUp();
         }
 
-        private static void Unlock(string password)
+        internal static void Unlock(string password)
         {
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && Screen.Dump().Contains("label: " + Strings.PIN_ENTER_PASSWORD)), Screen.Dump());
             Screen.Type(Strings.PIN_ENTER_PASSWORD, password);
@@ -150,7 +150,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void AShortcutKeyRunsItsAction()
         {
-            LogInWithTheLock("ACME shortcut");
+            LogInWithTheLock("ACME shortcut", _Server.Port);
             BarcodeJobTests.OpenSettings();
             Screen.Tap(Strings.SETTINGS_ENABLE_SHORTCUT);
             Ok();

@@ -32,6 +32,8 @@ namespace AldeLin.Lock
                 ViewModel.SetFocus = () => _Password.Focus();
                 ViewModel.PropertyChanged += OnViewModelPropertyChanged;
                 ApplyInputScope();
+                // The view is up: its controller starts the cloud sign-in by itself in O365 mode.
+                ViewModel.OnLoaded();
             }
         }
 

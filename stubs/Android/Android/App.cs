@@ -130,6 +130,7 @@ namespace Android.App
 
         internal void Create(Bundle state) => OnCreate(state);
         internal void Start() => OnStart();
+        internal void Restart() => OnRestart();
         internal void Resume() { OnResume(); OnPostResume(); }
         internal void Pause() => OnPause();
         internal void Stop() => OnStop();
@@ -194,6 +195,19 @@ namespace Android.App
             activity.Resume();
             previous?.Stop();
             ActivityStarted?.Invoke(activity);
+        }
+
+        /// <summary>The user leaves the app (the home key) and comes back after the given time: the activity in front is
+        /// paused and stopped, then restarted, started and resumed, as Android does.</summary>
+        public static void Background(TimeSpan away)
+        {
+            var top = Current;
+            top.Pause();
+            top.Stop();
+            Thread.Sleep(away);
+            top.Restart();
+            top.Start();
+            top.Resume();
         }
 
         /// <summary>Pauses, stops and destroys every activity, topmost first.</summary>

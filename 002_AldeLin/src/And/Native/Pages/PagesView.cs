@@ -149,6 +149,22 @@ namespace AldeLin.And.Native.Pages
             _ViewModel.OnBackKeyPressed();
         }
 
+        /// <summary>
+        /// The app goes to the background: the time is noted; back after the lock's idle time, the lock screen shows
+        /// (its result goes to the pages controller: unlocked, or logged out).
+        /// </summary>
+        protected override void OnStop()
+        {
+            base.OnStop();
+            Lock.LockManager.Instance.SaveBusyTime();
+        }
+
+        protected override void OnRestart()
+        {
+            base.OnRestart();
+            Lock.LockManager.Instance.LockIfNeeded(_ViewModel.HandleUnlockResult);
+        }
+
         protected override void OnDestroy()
         {
             _Titlebar?.Disappear();
