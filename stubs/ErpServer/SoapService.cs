@@ -192,9 +192,10 @@ namespace ErpServer
                     return DownloadAppSettings(function, user);
                 case "GetConfigBlobs":
                     return FunctionResult(function, ConfigBlobs((string)Param(method, "requestedBlobs")));
-                case "GetJSTemplates":
                 case "GetAppImages":
-                    // The stand-in ships no pictures or script templates.
+                    return FunctionResult(function, AppImages((string)Param(method, "requestedImages")));
+                case "GetJSTemplates":
+                    // The stand-in ships no script templates.
                     return FunctionResult(function, new XElement(ns + "files"));
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
@@ -237,6 +238,25 @@ namespace ErpServer
         /// The printing templates of the data folder's blobs/ (named PrintingTemplate_{page}_{field}_{version}.{txt|html},
         /// as the client stores them) whose page and field the request names as a "page,field" pair.
         /// </summary>
+        /// <summary>The logos asked for ("S" small, "L" large; app icons it has none): the files LogoImage_Small_{version}.png
+        /// and LogoImage_Large_{version}.png of the data folder's images folder, the version the configuration names.</summary>
+        private XElement AppImages(string requestedImages)
+        {
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            var files = new XElement(ns + "files");
+            var folder = System.IO.Path.Combine(_Store.Folder, "images");
+            foreach (var requested in (requestedImages ?? string.Empty).Split(','))
+            {
+                string size = requested == "S" ? "Small" : requested == "L" ? "Large" : null;
+                if (size == null || !System.IO.Directory.Exists(folder))
+                    continue;
+                foreach (var path in System.IO.Directory.GetFiles(folder, "LogoImage_" + size + "_*.png"))
+                    files.Add(new XElement(ns + "File", new XAttribute("FileName", System.IO.Path.GetFileName(path)), new XAttribute("Compressed", "false"),
+                        new XElement(ns + "Content", Convert.ToBase64String(System.IO.File.ReadAllBytes(path)))));
+            }
+            return files;
+        }
+
         private XElement ConfigBlobs(string requestedBlobs)
         {
             XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;

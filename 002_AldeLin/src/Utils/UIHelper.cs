@@ -27,7 +27,9 @@ namespace AldeLin.Utils
 
 		public static object LoadResourceImageForConverter(string name)
 		{
-			var result = ImageSource.FromFile(name);
+			// A file the app keeps (the server's logo) is named relative to the app's folder: the image takes its full path.
+			var files = MNPlatform.Inst.SystemFileHelper;
+			var result = ImageSource.FromFile(files.IsFileExists(name) ? files.GetFullPath(name) : name);
 			return result;
 		}
 
