@@ -86,6 +86,7 @@ namespace AldeLin.WinCE.Tests
                 Run("the next login starts in the connection mode the user left (offline)", TheNextLoginStartsInTheLastMode);
                 Run("the colours the server's configuration sends show on the windows after the next login", () => TheServersColoursShow(erp));
                 Run("the lock screen asks for the password at the login and from the menu; a wrong one is refused", () => TheLockAsksForThePassword(erp));
+                Run("a flow filter set on Customer visits (modern design) is saved on the stand-in and the rows follow it", () => AFlowFilterIsSavedAndTheListFollowsIt(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
