@@ -50,6 +50,17 @@ namespace AldeLin.WinCE.Tests
             var saved = XDocument.Load(Path.Combine(erp.Data, "users.xml")).Root.Elements("User").SelectMany(u => u.Elements("FlowFilter"));
             Check(saved.Any(f => (string)f.Attribute("PageName") == "CustomerVisitList" && (string)f.Attribute("FieldName") == "Salesperson_Filter"
                 && (string)f.Attribute("FilterText") == "PS"), "the stand-in keeps the user's flow filter");
+            // the dialog shows the flow filter the next time
+            ChooseFromMenu(list, null, Strings.MENU_SETTINGS);
+            ChooseFromMenu(list, "MENU_ID_FLOW_FILTER", null);
+            var filter = WaitFor(() => View<AldeLin.List.Filter.FilterForm>());
+            string shown = OnUi(() => Field<System.Collections.Generic.List<AldeLin.List.Filter.FilterItemControl>>(filter, "_Items")
+                .Where(i => Field<Resco.UIElements.UILabel>(i, "_Text").Text == "Salesperson Filter" && Field<Resco.UIElements.UICheckBox>(i, "_EnabledChk").Checked)
+                .Select(i => Field<Resco.UIElements.UITextBox>(i, "_Value").Text).FirstOrDefault());
+            Check(shown == "PS", "the flow filter dialog shows PS: " + shown);
+            // its last command: Cancel
+            MenuCommand(filter, OnUi(() => filter.FindForm().Menu.MenuItems.Cast<System.Windows.Forms.MenuItem>().Last().Text));
+            WaitFor(() => View<AldeLin.List.Filter.FilterForm>() == null ? "closed" : null);
 
             // back to the classic design, logged in, for the jobs after this one: a configuration without a skin leaves
             // the program the skin it has, so the server first sends the skin with the classic design
