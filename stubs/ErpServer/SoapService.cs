@@ -185,6 +185,14 @@ namespace ErpServer
                         new XElement(ns + "_compressionMethod", "GZip"));
                 case "GetConfigBlobs":
                     return FunctionResult(function, ConfigBlobs((string)Param(method, "requestedBlobs")));
+                case "RevertChangeLogItem":
+                    RevertModifications((string)Param(method, "deviceId"), (string)Param(method, "changeLogId"),
+                        (string)Param(method, "createdDateTime"), (string)Param(method, "revertRelated") == "true");
+                    return FunctionResult(function);
+                case "CheckoutChangeLogItem":
+                    CheckOutModification((string)Param(method, "deviceId"), (string)Param(method, "checkOutChangeLogId"), (string)Param(method, "checkOutCreatedDateTime"), true);
+                    CheckOutModification((string)Param(method, "deviceId"), (string)Param(method, "checkInChangeLogId"), (string)Param(method, "checkInCreatedDateTime"), false);
+                    return FunctionResult(function);
                 case "GetJSTemplates":
                 case "GetAppImages":
                     // The stand-in ships no pictures or script templates.
@@ -695,6 +703,60 @@ namespace ErpServer
                     new XElement("Record_ID", RecordIdText(table, record)),
                     new XElement("Last_DateTime_Modified", DateTime.UtcNow.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'"))));
             }
+        }
+
+        /// <summary>
+        /// The administrator's entry (AldeLinOfflineModification) a device uploaded for its change log entry: the
+        /// device, the entry's id and its creation time name it.
+        /// </summary>
+        private XElement FindModification(Table table, string deviceId, string changeLogId, string createdDateTime)
+        {
+            var record = table.Records.FirstOrDefault(r => (string)r.Element("Device_ID") == deviceId && (string)r.Element("Entry_ID") == changeLogId
+                && NavFilter.Compare((string)r.Element("Created_DateTime"), createdDateTime, new FieldDef { Name = "Created_DateTime", Type = "DateTime" }) == 0);
+            if (record == null)
+                throw new ServerException(string.Format("The offline modification {0} of device {1} does not exist.", changeLogId, deviceId));
+            return record;
+        }
+
+        private static bool IsOpen(XElement modification)
+        {
+            var status = (string)modification.Element("Status") ?? string.Empty;
+            return !status.StartsWith("Synchronized") && !status.StartsWith("SynchDismissed");
+        }
+
+        /// <summary>
+        /// RevertChangeLogItem: the device dismissed the entry (with revertRelated also its card's other open
+        /// entries; id 0: all its open entries), so the administrator's list shows them dismissed.
+        /// </summary>
+        private void RevertModifications(string deviceId, string changeLogId, string createdDateTime, bool revertRelated)
+        {
+            var table = _Store.GetTableOfPage("AldeLinOfflineModification");
+            var reverted = table.Records.Where(r => (string)r.Element("Device_ID") == deviceId && IsOpen(r)).ToList();
+            if (changeLogId != "0")
+            {
+                var entry = FindModification(table, deviceId, changeLogId, createdDateTime);
+                reverted = reverted.Where(r => r == entry || revertRelated && (string)r.Element("Service_Name") == (string)entry.Element("Service_Name")
+                    && (string)r.Element("Offline_ID") == (string)entry.Element("Offline_ID")).ToList();
+            }
+            foreach (var record in reverted)
+            {
+                DataStore.SetValue(record, "Status", "SynchDismissedServer");
+                _Store.Modify(table, record);
+            }
+        }
+
+        /// <summary>
+        /// CheckoutChangeLogItem: the device takes the entry from the administrator while it synchronises it
+        /// (check-out) and hands it back after (check-in); id 0 names none.
+        /// </summary>
+        private void CheckOutModification(string deviceId, string changeLogId, string createdDateTime, bool checkOut)
+        {
+            if (string.IsNullOrEmpty(changeLogId) || changeLogId == "0")
+                return;
+            var table = _Store.GetTableOfPage("AldeLinOfflineModification");
+            var record = FindModification(table, deviceId, changeLogId, createdDateTime);
+            DataStore.SetValue(record, "Checked_Out", checkOut ? "true" : "false");
+            _Store.Modify(table, record);
         }
 
         #endregion

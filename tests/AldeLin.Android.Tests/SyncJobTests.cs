@@ -27,9 +27,12 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
-        private string ServerDescription(string no)
+        private string ServerDescription(string no) => ServerDescription(_Server, no);
+
+        /// <summary>The Description of the stand-in's item of the No.</summary>
+        internal static string ServerDescription(ErpServerFixture server, string no)
         {
-            var table = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "Item.xml"));
+            var table = XDocument.Load(Path.Combine(server.DataFolder, "tables", "Item.xml"));
             return table.Root.Elements("Record").Where(r => (string)r.Element("No") == no).Select(r => (string)r.Element("Description")).FirstOrDefault();
         }
 

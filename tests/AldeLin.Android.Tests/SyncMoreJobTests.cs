@@ -1,0 +1,180 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// Offline changes the ERP refuses: shown and reverted on the synchronisation view; with the offline
+    /// administration on, uploaded for the administrator, checked out while synchronised and reverted on the ERP.
+    /// </summary>
+    public class SyncMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public SyncMoreJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>Taps the card's field and types its new value into the editor.</summary>
+        internal static void EditDescription(string card, string value)
+        {
+            Screen.Tap("Description");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
+            Screen.Type("Description", value);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            // the card's title shows the stored card once the update is in the change log
+            Assert.True(Screen.WaitForText("label: " + card + " " + value), Screen.Dump());
+        }
+
+        /// <summary>Closes the card on top and opens the row's card from the list below it.</summary>
+        internal static void OpenAnotherItem(string row)
+        {
+            Screen.Tap("Close");
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Description |")), Screen.Dump());
+            Pause();
+            Screen.Tap(row);
+            Assert.True(Screen.WaitForText("row: Description | " + row.Substring(row.IndexOf(' ') + 1)), Screen.Dump());
+        }
+
+        [Fact]
+        public void ARefusedChangeShowsItsErrorAndIsReverted()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME refused", _Server.Port);
+            EditTheBlockedChairOfflineAndSynchronize();
+            Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
+            Assert.True(Screen.WaitForText("You cannot change Item 1908-S, because it is blocked."), Screen.Dump());
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_SYNC_FINISHED_ERROR), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            Assert.Equal("London Swivel Chair, blue", SyncJobTests.ServerDescription(_Server, "1908-S"));
+
+            // the refused change is dismissed; the refreshed offline data brings the server's value back
+            DismissAllAndOpenTheItems("1908-S London Swivel Chair, blue");
+        }
+
+        /// <summary>
+        /// Offline, the second card opened from the Items list (the blocked item 1908-S) gets a new description;
+        /// the synchronisation view lists the change.
+        /// </summary>
+        internal static void EditTheBlockedChairOfflineAndSynchronize()
+        {
+            PrintJobTests.GoOfflineAndOpenTheAthensDesk();
+            OpenAnotherItem("1908-S London Swivel Chair, blue");
+            EditDescription("1908-S", "London Swivel Chair, red");
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_SYNC);
+            Assert.True(Screen.WaitForText("Description : London Swivel Chair, blue -> London Swivel Chair, red"), Screen.Dump());
+        }
+
+        /// <summary>
+        /// Dismiss all on the synchronisation view, then the offline data refreshed (asked twice, as at a login);
+        /// the Items list opened from the home menu shows the row.
+        /// </summary>
+        internal static void DismissAllAndOpenTheItems(string row)
+        {
+            Pause();
+            Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_DISMISS_ALL);
+            Assert.True(Screen.WaitForText(Strings.SYNC_REVERT_ALL_QUESTION), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Items:")), Screen.Dump());
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            // the download asks once more, as at a login
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0 && Screen.Dump().Contains(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH)), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+            Screen.Tap("Close");
+            Assert.True(Screen.WaitForText("row: Inventory | Items"), Screen.Dump());
+            Pause();
+            Screen.Tap("Items");
+            Assert.True(Screen.WaitForText("row: " + row), Screen.Dump());
+        }
+
+        /// <summary>
+        /// A user's pause: the list takes no second tap within 800 ms of the one before (a double tap's guard),
+        /// the toolbar none within 700 ms. The host's main thread goes on meanwhile.
+        /// </summary>
+        internal static void Pause()
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(1000);
+            Screen.WaitFor(() => DateTime.UtcNow > until);
+        }
+    }
+
+    /// <summary>
+    /// With the offline administration on (in this class's copy of the stand-in's configuration), offline changes
+    /// go to the administrator's list on the ERP (AldeLinOfflineModification), which the synchronisation checks out
+    /// and a revert dismisses.
+    /// </summary>
+    public class SyncAdminJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public SyncAdminJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            _Server.Stop();
+            string config = Path.Combine(_Server.DataFolder, "config.xml");
+            var doc = XDocument.Load(config);
+            doc.Root.Descendants().First(e => e.Name.LocalName == "OfflineAdminEnabled").Value = "true";
+            doc.Save(config);
+            _Server.Start();
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        /// <summary>The administrator's entries on the ERP (header records) of the page's card.</summary>
+        private XElement[] Modifications(string firstLine)
+        {
+            try
+            {
+                return XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "AldeLinOfflineModification.xml")).Root.Elements("Record")
+                    .Where(r => ((string)r.Element("Client_First_Line") ?? "").StartsWith(firstLine)).ToArray();
+            }
+            catch (IOException)
+            {
+                return new XElement[0];
+            }
+        }
+
+        [Fact]
+        public void ARefusedChangeIsUploadedForTheAdministratorAndItsRevertDismissesItThere()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME admin", _Server.Port);
+            SyncMoreJobTests.EditTheBlockedChairOfflineAndSynchronize();
+            // the ERP refuses it; the user uploads it for the administrator, who sees the change and its error
+            Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_ADMIN_ASK_UPLOAD_MODIFICATION), Screen.Dump());
+            Assert.Contains("You cannot change Item 1908-S, because it is blocked.", Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.UPLOAD_COMPLETED), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            var uploaded = Modifications("Items: 1908-S").Single();
+            Assert.Equal("Update", (string)uploaded.Element("Operation"));
+            Assert.Equal("SynchErrorServer", (string)uploaded.Element("Status"));
+            Assert.Equal("You cannot change Item 1908-S, because it is blocked.", (string)uploaded.Element("Error_Message"));
+            Assert.Equal("London Swivel Chair, red", uploaded.Descendants("New_Value").Single().Value);
+
+            // the revert dismisses it on the ERP too; the local data is the ERP's again after the refresh
+            SyncMoreJobTests.DismissAllAndOpenTheItems("1908-S London Swivel Chair, blue");
+            Assert.Equal("SynchDismissedServer", (string)Modifications("Items: 1908-S").Single().Element("Status"));
+        }
+    }
+}
