@@ -573,6 +573,13 @@ namespace ErpServer
                 if (initial != null)
                     record.Add(new XElement(field.Name, initial));
             }
+            if (table.Name == "AldeLinOfflineModification")
+            {
+                // an uploaded change log entry is the header line (0) of its entry; its creation time is read by
+                // Created_DateTime2 as well
+                record.SetElementValue("Line_No", "0");
+                record.SetElementValue("Created_DateTime2", (string)record.Element("Created_DateTime"));
+            }
             _Store.Insert(table, record);
             return new[] { record };
         }

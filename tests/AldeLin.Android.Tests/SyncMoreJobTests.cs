@@ -176,5 +176,36 @@ namespace AldeLin.Android.Tests
             SyncMoreJobTests.DismissAllAndOpenTheItems("1908-S London Swivel Chair, blue");
             Assert.Equal("SynchDismissedServer", (string)Modifications("Items: 1908-S").Single().Element("Status"));
         }
+
+        [Fact]
+        public void AChangeUploadedForTheAdministratorIsCheckedOutWhileItIsSynchronised()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME checkout", _Server.Port);
+            PrintJobTests.GoOfflineAndOpenTheAthensDesk();
+            SyncMoreJobTests.EditDescription("1896-S", "Athens Desk, oak");
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_SYNC);
+            Assert.True(Screen.WaitForText("Description : Athens Desk -> Athens Desk, oak"), Screen.Dump());
+            Screen.Tap(Strings.MENU_OFFLINE_UPLOAD_FOR_ADMIN);
+            Assert.True(Screen.WaitForText(Strings.UPLOAD_COMPLETED), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.Equal("NotSynchronizedServer", (string)Modifications("Items: 1896-S").Single().Element("Status"));
+
+            SyncMoreJobTests.Pause();
+            int before = _Server.Requests.Count;
+            Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.Equal("Athens Desk, oak", SyncJobTests.ServerDescription(_Server, "1896-S"));
+            // the device checked the entry out before it replayed the change and back in after; the entry shows it
+            // synchronised with the item's new key
+            var calls = _Server.Requests.Skip(before).Select(r => r.Contains("CheckoutChangeLogItem") ? "checkout" : r.Contains("Page/ItemList Update") ? "update" : null)
+                .Where(c => c != null).ToList();
+            Assert.Equal(new[] { "checkout", "update", "checkout" }, calls);
+            var entry = Modifications("Items: 1896-S").Single();
+            Assert.Equal("SynchronizedServer", (string)entry.Element("Status"));
+            Assert.Equal("false", (string)entry.Element("Checked_Out"));
+            Assert.Equal("8;MTg5Ni1T;2;", (string)entry.Element("WS_Key"));
+        }
     }
 }
