@@ -104,6 +104,23 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>
+        /// Sets the general setting of the stand-in's configuration (in this test class's copy of its data) and
+        /// adds the settings that follow it, given as name and value; the stand-in reads it at its start.
+        /// </summary>
+        internal static void ChangeGeneralSetting(ErpServerFixture server, string name, string value, params string[] added)
+        {
+            server.Stop();
+            string config = Path.Combine(server.DataFolder, "config.xml");
+            var doc = XDocument.Load(config);
+            var setting = doc.Root.Descendants().First(e => e.Name.LocalName == name);
+            setting.Value = value;
+            for (int i = added.Length - 2; i >= 0; i -= 2)
+                setting.AddAfterSelf(new XElement(setting.Name.Namespace + added[i], added[i + 1]));
+            doc.Save(config);
+            server.Start();
+        }
+
+        /// <summary>
         /// A user's pause: the list takes no second tap within 800 ms of the one before (a double tap's guard),
         /// the toolbar none within 700 ms. The host's main thread goes on meanwhile.
         /// </summary>
@@ -126,12 +143,7 @@ namespace AldeLin.Android.Tests
         public SyncAdminJobTests(ErpServerFixture server)
         {
             _Server = server;
-            _Server.Stop();
-            string config = Path.Combine(_Server.DataFolder, "config.xml");
-            var doc = XDocument.Load(config);
-            doc.Root.Descendants().First(e => e.Name.LocalName == "OfflineAdminEnabled").Value = "true";
-            doc.Save(config);
-            _Server.Start();
+            SyncMoreJobTests.ChangeGeneralSetting(_Server, "OfflineAdminEnabled", "true");
             ActivityHost.Launch<MainActivity>();
         }
 
@@ -206,6 +218,39 @@ namespace AldeLin.Android.Tests
             Assert.Equal("SynchronizedServer", (string)entry.Element("Status"));
             Assert.Equal("false", (string)entry.Element("Checked_Out"));
             Assert.Equal("8;MTg5Ni1T;2;", (string)entry.Element("WS_Key"));
+        }
+    }
+
+    /// <summary>
+    /// Background synchronisation on (by the ERP's general setting, every minute, in this class's copy of the
+    /// stand-in's configuration): an offline change reaches the ERP on the synchroniser's timer.
+    /// </summary>
+    public class BackgroundSyncJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public BackgroundSyncJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            SyncMoreJobTests.ChangeGeneralSetting(_Server, "BackgroundSynchronization", "On", "BackgroundSynchronizationFreqMin", "1");
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        [Fact]
+        public void AnOfflineChangeIsSynchronisedOnTheTimer()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME background", _Server.Port);
+            PrintJobTests.GoOfflineAndOpenTheAthensDesk();
+            SyncMoreJobTests.EditDescription("1896-S", "Athens Desk, oak");
+            Assert.Equal("Athens Desk", SyncJobTests.ServerDescription(_Server, "1896-S"));
+            // the timer runs a minute after the login
+            Assert.True(Screen.WaitFor(() => SyncJobTests.ServerDescription(_Server, "1896-S") == "Athens Desk, oak", 120000), Screen.Dump() + string.Join("\n", _Server.Requests.TakeLast(10)));
+            Assert.Empty(Screen.Popups);
         }
     }
 }
