@@ -141,15 +141,18 @@ namespace AldeLin.Android.Tests
                 new XElement(ns + "Key", read.Descendants(ns + "Key").First().Value), new XElement(ns + "City", city))));
         }
 
-        private XDocument CustomerCardCall(string method, XElement body)
+        private XDocument CustomerCardCall(string method, XElement body) => PageCall(_Server, "CustomerCard", method, body);
+
+        /// <summary>Another client's SOAP call to a page of the stand-in.</summary>
+        internal static XDocument PageCall(ErpServerFixture server, string page, string method, XElement body)
         {
             XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
             using var client = new HttpClient();
-            var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + _Server.Port + "/ERP/WS/ACME/Page/CustomerCard")
+            var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + server.Port + "/ERP/WS/ACME/Page/" + page)
             {
                 Content = new StringContent(new XElement(soap + "Envelope", new XElement(soap + "Body", body)).ToString(), Encoding.UTF8, "text/xml")
             };
-            request.Headers.Add("SOAPAction", "urn:microsoft-dynamics-schemas/page/customercard:" + method);
+            request.Headers.Add("SOAPAction", "urn:microsoft-dynamics-schemas/page/" + page.ToLowerInvariant() + ":" + method);
             request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("ADMIN:Admin#2026")));
             var response = client.Send(request);
             return XDocument.Parse(response.Content.ReadAsStringAsync().Result);

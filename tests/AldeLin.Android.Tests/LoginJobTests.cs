@@ -125,6 +125,11 @@ namespace AldeLin.Android.Tests
                 var closing = PopupHelper.Instance.Remove(popup);
                 Screen.WaitFor(() => closing.IsCompleted);
             }
+            // the background synchroniser ends with the app's process too: here its timer would synchronise the next test's
+            // changes, and a synchronisation view left open would keep it from starting at the next login
+            Synchronization.BackgroundSynchronizer.Instance.Stop(false, false);
+            Screen.WaitFor(() => true);
+            Synchronization.BackgroundSynchronizer.Destroy();
             ActivityHost.Shutdown();
             // the connection monitor ends with the app's process on a device: here its checks of this test's server (which
             // the fixture stops) would leave it offline, and the next login's calls would fail at once as timed out

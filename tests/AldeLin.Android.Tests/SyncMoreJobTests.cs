@@ -65,6 +65,43 @@ namespace AldeLin.Android.Tests
             DismissAllAndOpenTheItems("1908-S London Swivel Chair, blue");
         }
 
+        [Fact]
+        public void AChangeToAnItemAnotherUserChangedIsRepairedFromItsCard()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME repair", _Server.Port);
+            PrintJobTests.GoOfflineAndOpenTheAthensDesk();
+            EditDescription("1896-S", "Athens Desk, oak");
+            // meanwhile another user raises the desk's price on the ERP
+            XNamespace ns = "urn:microsoft-dynamics-schemas/page/itemlist";
+            var read = ListJobTests.PageCall(_Server, "ItemList", "ReadMultiple", new XElement(ns + "ReadMultiple",
+                new XElement(ns + "filter", new XElement(ns + "Field", "No"), new XElement(ns + "Criteria", "1896-S"))));
+            ListJobTests.PageCall(_Server, "ItemList", "Update", new XElement(ns + "Update", new XElement(ns + "ItemList",
+                new XElement(ns + "Key", read.Descendants(ns + "Key").First().Value), new XElement(ns + "Unit_Price", "1100"))));
+
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_SYNC);
+            Assert.True(Screen.WaitForText("Description : Athens Desk -> Athens Desk, oak"), Screen.Dump());
+            // the ERP refuses the change made to the older copy
+            Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_SYNC_FINISHED_ERROR), Screen.Dump());
+            Assert.Contains("row: Items: 1896-S Athens Desk, oak | Description : Athens Desk -> Athens Desk, oak | The record has been modified by another user.", Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+
+            // its row reopens the card with the ERP's values and the change; Restart replays it on the ERP's copy
+            Pause();
+            Screen.Tap("Items: 1896-S Athens Desk, oak");
+            Assert.True(Screen.WaitForText("row: Unit Price | 1,100.00"), Screen.Dump());
+            Assert.Contains("row: Description | Athens Desk, oak", Screen.Dump());
+            Pause();
+            Screen.Tap(Strings.MENU_OFFLINE_REPAIR_RESTART);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_SYNC_FINISHED_OK), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.Equal("Athens Desk, oak", SyncJobTests.ServerDescription(_Server, "1896-S"));
+            var item = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "Item.xml")).Root.Elements("Record").Single(r => (string)r.Element("No") == "1896-S");
+            Assert.Equal("1100", (string)item.Element("Unit_Price"));
+        }
+
         /// <summary>
         /// Offline, the second card opened from the Items list (the blocked item 1908-S) gets a new description;
         /// the synchronisation view lists the change.

@@ -52,7 +52,8 @@ namespace AldeLin.ListAndCard.ActionProcessing
 
         /// <summary>
         /// Recursive: each call opens one card and then moves on. Recursion ends on the change-log
-        /// item, which opens in edit mode; parent cards open in view mode.
+        /// item, which opens as the failed card the user repairs (its toolbar restarts, reverts or
+        /// uploads the change); parent cards open as its read-only parents.
         /// </summary>
         private void ReopenCard(ChangeLogOpenInfo openInfo, IList<FilterCriteria> predefinedFilters)
         {
@@ -141,7 +142,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
 
             CardPageInfo cardPageInfo = AddCardPage(PageInfosManager.GetOpenedCount(),
                 TagNameHelper.GetCardTagNameByCard(card), 
-                openInfo.IsCurrentItemChangeLog ? CardControllerType.Edit : CardControllerType.View, card,
+                openInfo.IsCurrentItemChangeLog ? CardControllerType.SyncFailed : CardControllerType.SyncFailedParent, card,
                 openInfo.IsCurrentItemChangeLog ? openInfo.CurrentChangLogItem.ParentHierarchy : openInfo.CurrentHierarchyItem.ParentHierarchy,
                 CardTitleHelper.GetTitle(card, true), AddType.AddedExisting, false, false, null, ListAndCardControllerBase.FavoriteMenu.No, null, false, null);
             cardPageInfo.PredefinedFilters = predefinedFilters;
