@@ -145,14 +145,20 @@ namespace AldeLin.WinCE.Tests
 
         static System.Xml.Linq.XDocument CustomerCardCall(ErpStandIn erp, string method, System.Xml.Linq.XElement body)
         {
+            return PageCall(erp, "CustomerCard", method, body);
+        }
+
+        /// <summary>Another client's SOAP call to a page of the stand-in.</summary>
+        static System.Xml.Linq.XDocument PageCall(ErpStandIn erp, string page, string method, System.Xml.Linq.XElement body)
+        {
             System.Xml.Linq.XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
             using (var client = new System.Net.WebClient())
             {
                 client.Headers["Content-Type"] = "text/xml; charset=utf-8";
-                client.Headers["SOAPAction"] = "urn:microsoft-dynamics-schemas/page/customercard:" + method;
+                client.Headers["SOAPAction"] = "urn:microsoft-dynamics-schemas/page/" + page.ToLowerInvariant() + ":" + method;
                 client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("ADMIN:Admin#2026"));
                 var envelope = new System.Xml.Linq.XElement(soap + "Envelope", new System.Xml.Linq.XElement(soap + "Body", body));
-                return System.Xml.Linq.XDocument.Parse(client.UploadString("http://127.0.0.1:" + erp.Port + "/ERP/WS/ACME/Page/CustomerCard", envelope.ToString()));
+                return System.Xml.Linq.XDocument.Parse(client.UploadString("http://127.0.0.1:" + erp.Port + "/ERP/WS/ACME/Page/" + page, envelope.ToString()));
             }
         }
 

@@ -79,6 +79,7 @@ namespace AldeLin.WinCE.Tests
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
                 Run("login configurations: a file chosen with Import opens in the editor and saves as a new configuration", AConfigurationFileIsImported);
                 Run("the next login starts in the connection mode the user left (offline)", TheNextLoginStartsInTheLastMode);
+                Run("offline: a change to an item another user changed is refused; its row reopens the card and Restart replays it", () => ARefusedChangeIsRepairedFromItsCard(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
