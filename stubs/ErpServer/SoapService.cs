@@ -186,6 +186,10 @@ namespace ErpServer
                     // The server filters file gzipped into _settings, as the client's CompressDataParser reads it.
                     return FunctionResult(function, new XElement(ns + "_settings", Convert.ToBase64String(GZip(System.IO.File.ReadAllBytes(ServerFiltersPath)))),
                         new XElement(ns + "_compressionMethod", "GZip"));
+                case "UploadAppSettings":
+                    return ReturnValue(function, SaveAppSettings(user, Convert.FromBase64String((string)Param(method, "_settings"))));
+                case "DownloadAppSettings":
+                    return DownloadAppSettings(function, user);
                 case "GetConfigBlobs":
                     return FunctionResult(function, ConfigBlobs((string)Param(method, "requestedBlobs")));
                 case "RevertChangeLogItem":
@@ -203,6 +207,28 @@ namespace ErpServer
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
             }
+        }
+
+        /// <summary>The app settings a user uploaded: appsettings/{user}.xml in the data folder.</summary>
+        private string AppSettingsPath(string user) => System.IO.Path.Combine(_Store.Folder, "appsettings", user + ".xml");
+
+        /// <summary>Stores the user's app settings file; returns its hash (the client keeps it to know the server's version).</summary>
+        private string SaveAppSettings(string user, byte[] settings)
+        {
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(AppSettingsPath(user)));
+            System.IO.File.WriteAllBytes(AppSettingsPath(user), settings);
+            return Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(settings));
+        }
+
+        /// <summary>The user's app settings gzipped into _settings, with their hash as the return value.</summary>
+        private XElement DownloadAppSettings(string function, string user)
+        {
+            if (!System.IO.File.Exists(AppSettingsPath(user)))
+                throw new ServerException("There are no app settings saved on the server.");
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            var settings = System.IO.File.ReadAllBytes(AppSettingsPath(user));
+            return FunctionResult(function, new XElement(ns + "return_value", Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(settings))),
+                new XElement(ns + "_settings", Convert.ToBase64String(GZip(settings))), new XElement(ns + "_compressionMethod", "GZip"));
         }
 
         private string ServerFiltersPath => System.IO.Path.Combine(_Store.Folder, "serverfilters.xml");
@@ -352,7 +378,8 @@ namespace ErpServer
             {
                 case "ReadMultiple":
                     return new XElement(ns + "ReadMultiple_Result", new XElement(ns + "ReadMultiple_Result",
-                        ReadMultiple(pageName, table, fields, method, ns, user).Select(r => ToPageRecord(pageName, table, r, fields, ns))));
+                        ReadMultiple(pageName, table, fields, method, ns, user)
+                            .Select(r => ToPageRecord(pageName, table, WithFlowFilterCounts(pageName, table, r, user), fields, ns))));
                 case "Create":
                     return new XElement(ns + "Create_Result",
                         Create(table, fields, method.Element(ns + pageName), pageName).Select(r => ToPageRecord(pageName, table, r, fields, ns)));
@@ -386,7 +413,7 @@ namespace ErpServer
                         throw new ServerException(string.Format("Method {0} is invalid!", op));
                     var functionRecord = FindByKey(table, (string)Param(method, "key"), pageName, false);
                     if (Param(method, "action") != null)
-                        return new XElement(ns + (op + "_Result"), RunBlobFunction(table, functionRecord, method, ns));
+                        return new XElement(ns + (op + "_Result"), RunBlobFunction(table, functionRecord, method, ns, fields));
                     return new XElement(ns + (op + "_Result"), new XElement(ns + "return_value", RunFunction(op, table, functionRecord)));
             }
         }
@@ -427,9 +454,10 @@ namespace ErpServer
         /// <summary>
         /// A blob field's function (action IMP, EXP or DEL): the field's file of the record lives in the data
         /// folder under blobs/Table/key/field/, under the name it was imported with. IMP stores the base64Result
-        /// bytes there, EXP returns them with their name, DEL removes them.
+        /// bytes there, EXP returns them with their name, DEL removes them. A page with the field's size field
+        /// (named field_Size) has the record's size set to the bytes stored (0 when deleted).
         /// </summary>
-        private object[] RunBlobFunction(Table table, XElement record, XElement method, XNamespace ns)
+        private object[] RunBlobFunction(Table table, XElement record, XElement method, XNamespace ns, List<FieldDef> fields)
         {
             var folder = System.IO.Path.Combine(_Store.Folder, "blobs", table.Name,
                 string.Join("_", table.KeyFields.Select(f => (string)record.Element(f))), (string)Param(method, "fieldName"));
@@ -441,8 +469,9 @@ namespace ErpServer
                         Directory.Delete(folder, true);
                     Directory.CreateDirectory(folder);
                     var name = System.IO.Path.GetFileName((string)Param(method, "fileName"));
-                    File.WriteAllBytes(System.IO.Path.Combine(folder, string.IsNullOrEmpty(name) ? "blob" : name),
-                        Convert.FromBase64String((string)Param(method, "base64Result") ?? ""));
+                    var bytes = Convert.FromBase64String((string)Param(method, "base64Result") ?? "");
+                    File.WriteAllBytes(System.IO.Path.Combine(folder, string.IsNullOrEmpty(name) ? "blob" : name), bytes);
+                    SetBlobSize(table, record, (string)Param(method, "fieldName"), bytes.Length, fields);
                     return new object[0];
                 case "EXP":
                     if (stored == null)
@@ -452,10 +481,19 @@ namespace ErpServer
                 case "DEL":
                     if (Directory.Exists(folder))
                         Directory.Delete(folder, true);
+                    SetBlobSize(table, record, (string)Param(method, "fieldName"), 0, fields);
                     return new object[0];
                 default:
                     throw new ServerException(string.Format("Action {0} is invalid!", (string)Param(method, "action")));
             }
+        }
+
+        private void SetBlobSize(Table table, XElement record, string field, int size, List<FieldDef> fields)
+        {
+            if (!fields.Any(f => f.Name == field + "_Size"))
+                return;
+            DataStore.SetValue(record, field + "_Size", size.ToString(CultureInfo.InvariantCulture));
+            _Store.Modify(table, record);
         }
 
         #endregion
@@ -650,6 +688,30 @@ namespace ErpServer
         /// The record as the page shows it: its key first, then the page's fields that the record
         /// holds (every element of the record for pages the configuration does not describe).
         /// </summary>
+        /// <summary>
+        /// The flow fields the server counts (FlowFilterCount elements of config.xml): the page's Field holds the
+        /// number of the table's records whose CountBy field matches the user's flow filter FlowFilter on the
+        /// page, or of all its records while the user has none.
+        /// </summary>
+        private XElement WithFlowFilterCounts(string pageName, Table table, XElement record, string userName)
+        {
+            var rules = _Store.Config.Elements("FlowFilterCount").Where(r => (string)r.Attribute("Page") == pageName).ToList();
+            if (rules.Count == 0)
+                return record;
+            var user = _Store.FindUser(userName);
+            var result = new XElement(record);
+            foreach (var rule in rules)
+            {
+                var flowFilter = user.Elements("FlowFilter").FirstOrDefault(f => (string)f.Attribute("PageName") == pageName
+                    && (string)f.Attribute("FieldName") == (string)rule.Attribute("FlowFilter"));
+                var countBy = new FieldDef { Name = (string)rule.Attribute("CountBy"), Type = "Code" };
+                int count = table.Records.Count(r => flowFilter == null
+                    || NavFilter.Matches((string)flowFilter.Attribute("FilterText"), (string)r.Element(countBy.Name), countBy));
+                DataStore.SetValue(result, (string)rule.Attribute("Field"), count.ToString(CultureInfo.InvariantCulture));
+            }
+            return result;
+        }
+
         private XElement ToPageRecord(string pageName, Table table, XElement record, List<FieldDef> fields, XNamespace ns)
         {
             var result = new XElement(ns + pageName, new XElement(ns + "Key", _Store.GetKey(table, record)));

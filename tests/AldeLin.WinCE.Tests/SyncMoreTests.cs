@@ -1,10 +1,12 @@
 using System.Linq;
 using System.Xml.Linq;
 using AldeLin.Card;
+using AldeLin.Controls;
 using AldeLin.Home;
 using AldeLin.List;
 using AldeLin.Synchronization;
 using Resco.Controls.AdvancedList;
+using Resco.UIElements;
 
 namespace AldeLin.WinCE.Tests
 {
@@ -45,6 +47,9 @@ namespace AldeLin.WinCE.Tests
             var item = ErpRecord(erp, "Item", "1900-S");
             Check((string)item.Element("Description") == "Paris Guest Chair, white" && (string)item.Element("Unit_Price") == "199",
                 "the ERP holds the repaired change and the other user's price: " + item);
+            // the synchronisation view closes to the offline home
+            Click(OnUi(() => Field<UIElement>(Find<HeaderControl>(View<SynchronizationForm>()), "_CloseButton")));
+            WaitFor(() => View<SynchronizationForm>() == null ? View<HomeForm>() : null);
         }
     }
 }

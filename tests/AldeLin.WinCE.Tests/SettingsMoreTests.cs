@@ -1,0 +1,128 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using AldeLin.Home;
+using AldeLin.Login;
+using AldeLin.Resources.Strings;
+using AldeLin.Utils.CustomMessageBox;
+using Resco.UIElements;
+
+namespace AldeLin.WinCE.Tests
+{
+    static partial class Program
+    {
+        // The server's theme: the configuration sends a page background colour; after the next login the windows
+        // drawn from then on (the settings dialog of a card) take it.
+        static void TheServersColoursShow(ErpStandIn erp)
+        {
+            // the job before left the program logged in (offline): the user logs out
+            int loggedOut = erp.Log.Count;
+            LogOut(erp, loggedOut);
+            var login = WaitFor(() => View<LoginForm>());
+            var colour = System.Drawing.Color.FromArgb(255, 250, 205);
+            Check(OnUi(() => login.BackColor.ToArgb()) != colour.ToArgb(), "the login form has another background at first");
+            erp.Restart(data =>
+            {
+                string config = Path.Combine(data, "config.xml");
+                var doc = XDocument.Load(config);
+                XNamespace ns = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
+                doc.Root.Element(ns + "InitConfig").Element(ns + "Logos").AddAfterSelf(new XElement(ns + "Colors",
+                    new XElement(ns + "Color", new XElement(ns + "ColorArea", "PageBackground"),
+                        new XElement(ns + "ColorRed", colour.R), new XElement(ns + "ColorGreen", colour.G), new XElement(ns + "ColorBlue", colour.B))));
+                doc.Save(config);
+            });
+
+            // the configuration of the first login is chosen
+            Click(Field<UIElement>(login, "_btnShowLoginConfigs"));
+            TapRow(WaitFor(() => View<LoginConfigurationListForm>()), "SavedConfigColId", "ERP renamed");
+            WaitFor(() => View<LoginConfigurationListForm>() == null ? "chosen" : null);
+            Check(OnUi(() => login.LoginConfiguration.ConfigurationName) == "ERP renamed", "the configuration is chosen");
+            int logged = erp.Log.Count;
+            Click(Field<UIElement>(login, "_btnLogin"));
+            var home = WaitForTheLogin(erp, logged);
+            Console.WriteLine("  home rows: " + string.Join(" | ", Rows(home, "TitleColId")));
+            ChooseFromMenu(home, "SETTINGS");
+            var settings = WaitFor(() => View<AldeLin.Settings.SettingForm>());
+            Check(OnUi(() => settings.FindForm().BackColor.ToArgb()) == colour.ToArgb(), "the settings dialog has the server's background: " + OnUi(() => settings.FindForm().BackColor));
+            CloseSettings(settings);
+        }
+
+        // The app lock: a configuration that does not remember its password asks for it on the lock screen at the login
+        // (a wrong one shows the server's refusal); the home's menu then locks the app and the password unlocks it.
+        static void TheLockAsksForThePassword(ErpStandIn erp)
+        {
+            LogOut(erp, erp.Log.Count);
+            EditConfiguration("ERP renamed");
+            OnUi(() => Field<UICheckBox>(_Config, "_chkRememberPassword").Checked = false);
+            _MainForm.BeginInvoke(new Action(Save));
+            Answer("The login parameters have changed", Strings.YES_BUTTON_TEXT);
+            var login = WaitFor(() => View<LoginConfigurationListForm>() == null && View<LoginConfigurationForm>() == null ? View<LoginForm>() : null);
+            Check(!LoginConfigurationManager.Instance.Get("ERP renamed").SavePassword, "the password is not remembered");
+            Click(Field<UIElement>(login, "_btnLogin"));
+            Unlock("wrong");
+            Answer(Strings.ERROR_LOGIN_AUTHENTICATION, null);
+            int logged = erp.Log.Count;
+            Unlock("Admin#2026");
+            var home = WaitForTheLogin(erp, logged);
+
+            ChooseFromMenu(home, "MENU_LOCK");
+            Unlock("Admin#2026");
+            WaitFor(() => View<AldeLin.Lock.LockForm>() == null ? View<HomeForm>() : null);
+        }
+
+        /// <summary>The home page's close, and the stand-in told of the logout since the log's given line.</summary>
+        static void LogOut(ErpStandIn erp, int logged)
+        {
+            LogoutReturnsToTheLoginForm(erp);
+            WaitFor(() => { lock (erp.Log) return erp.Log.Skip(logged).Any(l => l.Contains(" Logout ")) ? "told" : null; }, 60);
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
+        }
+
+        /// <summary>
+        /// Waits for a later login to download the configuration and show the home pages; its questions (the offline
+        /// data's refresh: the configuration is downloaded again; the licence warning) are answered yes/OK.
+        /// </summary>
+        static HomeForm WaitForTheLogin(ErpStandIn erp, int logged)
+        {
+            HomeForm home;
+            var watch = Stopwatch.StartNew();
+            while (!LoggedIn(erp, logged) && watch.Elapsed.TotalSeconds < 120)
+            {
+                var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+                if (question != null)
+                {
+                    string text = BoxText(question);
+                    Console.WriteLine("  asked: " + text);
+                    var buttons = OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().ToList());
+                    Click(buttons.First());
+                    WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(question) ? null : "answered", boxAwaited: true);
+                }
+                Thread.Sleep(200);
+            }
+            Check((home = View<HomeForm>()) != null, "the home pages show");
+            return home;
+        }
+
+        /// <summary>Types the password on the lock screen and chooses Unlock in its menu.</summary>
+        static void Unlock(string password)
+        {
+            var lockForm = WaitFor(() => View<AldeLin.Lock.LockForm>());
+            OnUi(() => Field<UITextBox>(lockForm, "_Password").Text = password);
+            // the check's error is a modal box: the menu's click returns once it is answered
+            _MainForm.BeginInvoke(new Action(() => lockForm.FindForm().Menu.MenuItems[0].PerformClick()));
+        }
+
+        /// <summary>The configuration downloaded since the log's given line, the home pages shown and the login's work done.</summary>
+        static bool LoggedIn(ErpStandIn erp, int logged)
+        {
+            lock (erp.Log)
+                if (!erp.Log.Skip(logged).Any(l => l.Contains(" InitializeConfiguration")))
+                    return false;
+            return View<HomeForm>() != null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress;
+        }
+    }
+}
