@@ -308,6 +308,8 @@ namespace Android.App
 
         static Tuple<Activity, Intent, int> TakePending(string action)
         {
+            // the user acts on the camera or picker once it shows: the tap that opens it may still be at work
+            Screen.WaitFor(() => PendingPick != null && PendingPick.Item2.Action == action, 10000);
             var pick = PendingPick;
             if (pick == null || pick.Item2.Action != action)
                 throw new InvalidOperationException("no " + (action == Intent.ActionGetContent ? "file picker" : "camera") + " is open");
