@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The card's workflow stages: the stand-in's customer card is given two stages in this test's data copy.
+    /// </summary>
+    public class CardWorkflowJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public CardWorkflowJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            _Server.Stop();
+            CardMoreData.Set(_Server, "AldeLinPage", r => (string)r.Element("Name") == "CustomerCard",
+                ("Stages", "Contact###Visits"), ("StageCodes", "CONTACT###VISITS"), ("RestartFromStage", "VISITS"), ("BackNextVisible", "true"));
+            // the server names every field's validation behaviour: a field without one is NotSpecified
+            CardMoreData.Set(_Server, "AldeLinField", r => (string)r.Element("PageName") == "CustomerCard", ("ValidationBehavior", "NotSpecified"));
+            CardMoreData.Set(_Server, "AldeLinField", r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Contact",
+                ("Stages", ",h"), ("ValidationBehavior", "Mandatory"));
+            CardMoreData.Set(_Server, "AldeLinField", r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Visits_per_Month",
+                ("Stages", "h,"));
+            _Server.Start();
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        private string ServerValue(string no, string field)
+        {
+            var table = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "Customer.xml"));
+            return table.Root.Elements("Record").Where(r => (string)r.Element("No") == no).Select(r => (string)r.Element(field)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The card opens on its first stage (its title in the header) with that stage's fields; Next shows once the
+        /// stage's mandatory field is edited, and leads to the next stage's fields; Back returns; Next past the last
+        /// stage restarts at the stage the page names, where Finish ends the workflow and the card shows every field.
+        /// </summary>
+        [Fact]
+        public void NextBackAndFinishWalkTheStages()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME workflow", _Server.Port);
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
+            Assert.Contains("label: Contact", Screen.Dump());
+            Assert.DoesNotContain("row: Visits per Month", Screen.Dump());
+            Assert.DoesNotContain("button: " + Strings.NEXT_BUTTON_TEXT, Screen.Dump());
+
+            Screen.Tap("Contact");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
+            Screen.Type("Contact", "Mary Hall");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ServerValue("C00040", "Contact") == "Mary Hall"), Screen.Dump());
+            Assert.True(Screen.WaitForText("button: " + Strings.NEXT_BUTTON_TEXT), Screen.Dump());
+
+            Screen.Tap(Strings.NEXT_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
+            Assert.Contains("label: Visits", Screen.Dump());
+            Assert.DoesNotContain("row: Contact |", Screen.Dump());
+
+            Screen.Tap(Strings.BACK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: Contact | Mary Hall"), Screen.Dump());
+            Assert.DoesNotContain("row: Visits per Month", Screen.Dump());
+            Assert.DoesNotContain("button: " + Strings.BACK_BUTTON_TEXT, Screen.Dump());
+
+            Screen.Tap(Strings.NEXT_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
+            Screen.Tap(Strings.NEXT_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("button: " + Strings.WORKFLOW_FINISH), Screen.Dump());
+            Screen.Tap(Strings.WORKFLOW_FINISH);
+            Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("row: Contact | Mary Hall") && Screen.Dump().Contains("row: Visits per Month | 3")), Screen.Dump());
+            Assert.DoesNotContain("label: Visits", Screen.Dump());
+            Assert.DoesNotContain("button: " + Strings.BACK_BUTTON_TEXT, Screen.Dump());
+            Assert.DoesNotContain("button: " + Strings.WORKFLOW_FINISH, Screen.Dump());
+        }
+    }
+
+    /// <summary>Changes to a test's copy of the stand-in's data (made while the stand-in is stopped).</summary>
+    internal static class CardMoreData
+    {
+        internal static void Set(ErpServerFixture server, string table, Func<XElement, bool> record, params (string Name, string Value)[] values)
+        {
+            string path = Path.Combine(server.DataFolder, "tables", table + ".xml");
+            var doc = XDocument.Load(path);
+            foreach (var r in doc.Root.Elements("Record").Where(record))
+                foreach (var v in values)
+                    r.SetElementValue(v.Name, v.Value);
+            doc.Save(path);
+        }
+    }
+}
