@@ -88,6 +88,100 @@ namespace AldeLin.Android.Tests
         }
     }
 
+    /// <summary>
+    /// The card's view settings in the modern design (the server's configuration says so in this test's data copy):
+    /// show/hide fields and the navigation panel's previous/next record.
+    /// </summary>
+    public class CardModernDesignJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public CardModernDesignJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            _Server.Stop();
+            string config = Path.Combine(_Server.DataFolder, "config.xml");
+            var doc = XDocument.Load(config);
+            XNamespace ns = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
+            doc.Root.Element(ns + "InitConfig").SetElementValue(ns + "Skin", null);
+            // a skin names its global page style, whose six list cells name a font style with its colour
+            doc.Root.Element(ns + "InitConfig").Add(new XElement(ns + "Skin",
+                new XElement(ns + "ModernDesign", "true"),
+                new XElement(ns + "GlobalSyleId", "STANDARD"),
+                new XElement(ns + "PageStyles", new XElement(ns + "PageStyle", new XElement(ns + "Id", "STANDARD"), new XElement(ns + "ColumnPercentage", "50"),
+                    new XElement(ns + "AlternateColor", "255,255,255"),
+                    new[] { "TopLeft", "TopRight", "MiddleLeft", "MiddleRight", "BottomLeft", "BottomRight" }.Select(cell => new XElement(ns + cell, "NORMAL")))),
+                new XElement(ns + "FontStyles", new XElement(ns + "FontStyle", new XElement(ns + "Id", "NORMAL"), new XElement(ns + "Size", "Normal"), new XElement(ns + "Color", "0,0,0")))));
+            doc.Save(config);
+            _Server.Start();
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        private void OpenCardSetting(string configuration, string setting)
+        {
+            LoginJobTests.LogInToTheHomeMenu(configuration, _Server.Port);
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
+            // the modern design's page menu holds the view settings under Settings
+            Screen.Tap("MainMenu");
+            Assert.True(Screen.WaitForText("row: " + Strings.MENU_SETTINGS), Screen.Dump());
+            Screen.Tap(Strings.MENU_SETTINGS);
+            Assert.True(Screen.WaitForText("row: " + setting), Screen.Dump());
+            Screen.Tap(setting);
+        }
+
+        /// <summary>
+        /// Show/hide fields lists the card's fields checked; a field unchecked there and OK leaves the card without it,
+        /// and it stays hidden when the card is read again.
+        /// </summary>
+        [Fact]
+        public void AFieldHiddenInShowHideFieldsLeavesTheCard()
+        {
+            OpenCardSetting("ACME hidden fields", Strings.MENU_SHOWHIDE);
+            Assert.True(Screen.WaitForText("label: " + Strings.MENU_SHOWHIDE), Screen.Dump());
+            Assert.Contains("row: Visits per Month", Screen.Dump());
+            Screen.Tap("Contact");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && !Screen.Dump().Contains("row: Contact |")), Screen.Dump());
+            Assert.Contains("row: Opening Time | 07:30", Screen.Dump());
+
+            Screen.Tap(Strings.MENU_REFRESH);
+            Assert.True(Screen.WaitForText("row: Opening Time | 07:30"), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+            Assert.DoesNotContain("row: Contact |", Screen.Dump());
+        }
+
+        /// <summary>
+        /// Show navigation puts the navigation panel on the card; its next and previous buttons open the list's next
+        /// and previous records in the card.
+        /// </summary>
+        [Fact]
+        public void TheNavigationPanelMovesToTheNextAndPreviousRecord()
+        {
+            OpenCardSetting("ACME navigation", Strings.SHOW_NAVIGATION);
+            Assert.True(Screen.WaitForText("button: NAV_PANEL_BUTTON_ID_NEXT"), Screen.Dump());
+
+            Screen.Tap("NAV_PANEL_BUTTON_ID_NEXT");
+            Assert.True(Screen.WaitForText("row: No. | C00050"), Screen.Dump());
+            Assert.Contains("row: Name | Relecloud", Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+
+            Screen.Tap("NAV_PANEL_BUTTON_ID_PREV");
+            Assert.True(Screen.WaitForText("row: No. | C00040"), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+            Screen.Tap("NAV_PANEL_BUTTON_ID_PREV");
+            Assert.True(Screen.WaitForText("row: No. | C00030"), Screen.Dump());
+            Assert.Contains("row: Name | School of Fine Art", Screen.Dump());
+        }
+    }
+
     /// <summary>Changes to a test's copy of the stand-in's data (made while the stand-in is stopped).</summary>
     internal static class CardMoreData
     {
