@@ -592,9 +592,39 @@ namespace ErpServer
                 throw new ServerException(string.Format("The record in table {0} already exists. Identification fields and values: {1}",
                     table.Name, _Store.DescribeKey(table, updated)));
             }
+            string answer = ApplyFieldRules(table, record, updated);
             record.ReplaceWith(updated);
             _Store.Modify(table, updated);
-            return updated;
+            if (answer == null)
+                return updated;
+            // the answer's field-control field carries the rule's commands
+            var answered = new XElement(updated);
+            answered.SetElementValue(answer.Split('|')[0], answer.Split('|')[1]);
+            return answered;
+        }
+
+        /// <summary>
+        /// The server's field rules (FieldControl elements of config.xml): a value of the table's Field over Maximum is
+        /// not saved (the field keeps its value), and the answer's field-control field (FieldControl) gets the rule's
+        /// Answer, a field-control command text such as a message box. Null when no rule refused a value, else
+        /// "field|commands".
+        /// </summary>
+        private string ApplyFieldRules(Table table, XElement record, XElement updated)
+        {
+            foreach (var rule in _Store.Config.Elements("FieldControl").Where(r => (string)r.Attribute("Table") == table.Name))
+            {
+                // the client's answer to an earlier box (sent in the field-control field) is taken: the record keeps none
+                DataStore.SetValue(updated, (string)rule.Attribute("FieldControl"), string.Empty);
+                string field = (string)rule.Attribute("Field");
+                decimal value;
+                if (decimal.TryParse((string)updated.Element(field), NumberStyles.Number, CultureInfo.InvariantCulture, out value)
+                    && value > decimal.Parse((string)rule.Attribute("Maximum"), CultureInfo.InvariantCulture))
+                {
+                    DataStore.SetValue(updated, field, (string)record.Element(field) ?? string.Empty);
+                    return (string)rule.Attribute("FieldControl") + "|" + (string)rule.Attribute("Answer");
+                }
+            }
+            return null;
         }
 
         /// <summary>

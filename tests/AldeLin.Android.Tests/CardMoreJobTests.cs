@@ -36,12 +36,6 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
-        private string ServerValue(string no, string field)
-        {
-            var table = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "Customer.xml"));
-            return table.Root.Elements("Record").Where(r => (string)r.Element("No") == no).Select(r => (string)r.Element(field)).FirstOrDefault();
-        }
-
         /// <summary>
         /// The card opens on its first stage (its title in the header) with that stage's fields; Next shows once the
         /// stage's mandatory field is edited, and leads to the next stage's fields; Back returns; Next past the last
@@ -63,7 +57,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
             Screen.Type("Contact", "Mary Hall");
             Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => ServerValue("C00040", "Contact") == "Mary Hall"), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Contact") == "Mary Hall"), Screen.Dump());
             Assert.True(Screen.WaitForText("button: " + Strings.NEXT_BUTTON_TEXT), Screen.Dump());
 
             Screen.Tap(Strings.NEXT_BUTTON_TEXT);
@@ -182,9 +176,90 @@ namespace AldeLin.Android.Tests
         }
     }
 
+    /// <summary>
+    /// The server's field-control answer: in this test's data copy the customer card has a field-control field and
+    /// the stand-in a rule that refuses a credit limit over 100000 with a message box in that field.
+    /// </summary>
+    public class CardFieldControlJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public CardFieldControlJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            _Server.Stop();
+            string fields = Path.Combine(_Server.DataFolder, "tables", "AldeLinField.xml");
+            var doc = XDocument.Load(fields);
+            if (!doc.Root.Elements("Record").Any(r => (string)r.Element("FieldName") == "Field_Control"))
+            {
+                var record = new XElement(doc.Root.Elements("Record").First(r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Contact"));
+                record.SetElementValue("FieldName", "Field_Control");
+                record.SetElementValue("LocalizedFieldName", "Field Control");
+                record.SetElementValue("MobileType", "FieldControl");
+                record.SetElementValue("Visible", "false");
+                record.SetElementValue("Field_No", "50010");
+                doc.Root.Add(record);
+                doc.Save(fields);
+            }
+            string config = Path.Combine(_Server.DataFolder, "config.xml");
+            var configDoc = XDocument.Load(config);
+            configDoc.Root.SetElementValue("FieldControl", null);
+            configDoc.Root.Add(new XElement("FieldControl", new XAttribute("Table", "Customer"), new XAttribute("Field", "Credit_Limit_LCY"),
+                new XAttribute("Maximum", "100000"), new XAttribute("FieldControl", "Field_Control"),
+                new XAttribute("Answer", "mi:1,mc:Credit limit,mt:The credit limit cannot exceed 100000.,mb:Ok")));
+            configDoc.Save(config);
+            _Server.Start();
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        [Fact]
+        public void AValueTheServerRefusesShowsItsMessageAndIsNotSaved()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME field control", _Server.Port);
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Credit Limit (LCY) | 7,300.25"), Screen.Dump());
+
+            Screen.Tap("Credit Limit (LCY)");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
+            Screen.Type("Credit Limit (LCY)", "250000");
+            // the stand-in answers the update with the credit limit it kept and the rule's message box
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("label: The credit limit cannot exceed 100000."), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+            Assert.Contains("row: Credit Limit (LCY) | 7,300.25", Screen.Dump());
+            Assert.Equal("7300.25", CardMoreData.CustomerValue(_Server, "C00040", "Credit_Limit_LCY"));
+
+            // a value the rule allows is saved, with no box
+            Screen.Tap("Credit Limit (LCY)");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
+            Screen.Type("Credit Limit (LCY)", "90000");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Credit_Limit_LCY") == "90000"), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: Credit Limit (LCY) | 90,000.00"), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+            Assert.Empty(Screen.Popups);
+        }
+    }
+
     /// <summary>Changes to a test's copy of the stand-in's data (made while the stand-in is stopped).</summary>
     internal static class CardMoreData
     {
+        /// <summary>A field of a customer in the stand-in's data.</summary>
+        internal static string CustomerValue(ErpServerFixture server, string no, string field)
+        {
+            var table = XDocument.Load(Path.Combine(server.DataFolder, "tables", "Customer.xml"));
+            return table.Root.Elements("Record").Where(r => (string)r.Element("No") == no).Select(r => (string)r.Element(field)).FirstOrDefault();
+        }
+
         internal static void Set(ErpServerFixture server, string table, Func<XElement, bool> record, params (string Name, string Value)[] values)
         {
             string path = Path.Combine(server.DataFolder, "tables", table + ".xml");
