@@ -44,11 +44,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void NextBackAndFinishWalkTheStages()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME workflow", _Server.Port);
-            Screen.Tap("Customers");
-            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
-            Screen.Tap("C00040 Alpine Ski House");
-            Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
+            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME workflow");
             Assert.Contains("label: Contact", Screen.Dump());
             Assert.DoesNotContain("row: Visits per Month", Screen.Dump());
             Assert.DoesNotContain("button: " + Strings.NEXT_BUTTON_TEXT, Screen.Dump());
@@ -118,11 +114,7 @@ namespace AldeLin.Android.Tests
 
         private void OpenCardSetting(string configuration, string setting)
         {
-            LoginJobTests.LogInToTheHomeMenu(configuration, _Server.Port);
-            Screen.Tap("Customers");
-            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
-            Screen.Tap("C00040 Alpine Ski House");
-            Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
+            CardMoreData.OpenAlpineSkiHouse(_Server, configuration);
             // the modern design's page menu holds the view settings under Settings
             Screen.Tap("MainMenu");
             Assert.True(Screen.WaitForText("row: " + Strings.MENU_SETTINGS), Screen.Dump());
@@ -220,10 +212,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void AValueTheServerRefusesShowsItsMessageAndIsNotSaved()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME field control", _Server.Port);
-            Screen.Tap("Customers");
-            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
-            Screen.Tap("C00040 Alpine Ski House");
+            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME field control");
             Assert.True(Screen.WaitForText("row: Credit Limit (LCY) | 7,300.25"), Screen.Dump());
 
             Screen.Tap("Credit Limit (LCY)");
@@ -253,6 +242,16 @@ namespace AldeLin.Android.Tests
     /// <summary>Changes to a test's copy of the stand-in's data (made while the stand-in is stopped).</summary>
     internal static class CardMoreData
     {
+        /// <summary>Logs in and opens C00040's card from the Customers list.</summary>
+        internal static void OpenAlpineSkiHouse(ErpServerFixture server, string configuration)
+        {
+            LoginJobTests.LogInToTheHomeMenu(configuration, server.Port);
+            Screen.Tap("Customers");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
+        }
+
         /// <summary>A field of a customer in the stand-in's data.</summary>
         internal static string CustomerValue(ErpServerFixture server, string no, string field)
         {
