@@ -9,7 +9,7 @@ using Xunit;
 namespace AldeLin.Android.Tests
 {
     /// <summary>
-    /// The card's workflow stages: the stand-in's customer card is given two stages in this test's data copy.
+    /// The card's workflow stages: the stand-in's Customer visits card has two, Contact and Visits.
     /// </summary>
     public class CardWorkflowJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
@@ -18,22 +18,20 @@ namespace AldeLin.Android.Tests
         public CardWorkflowJobTests(ErpServerFixture server)
         {
             _Server = server;
-            _Server.Stop();
-            CardMoreData.Set(_Server, "AldeLinPage", r => (string)r.Element("Name") == "CustomerCard",
-                ("Stages", "Contact###Visits"), ("StageCodes", "CONTACT###VISITS"), ("RestartFromStage", "VISITS"), ("BackNextVisible", "true"));
-            // the server names every field's validation behaviour: a field without one is NotSpecified
-            CardMoreData.Set(_Server, "AldeLinField", r => (string)r.Element("PageName") == "CustomerCard", ("ValidationBehavior", "NotSpecified"));
-            CardMoreData.Set(_Server, "AldeLinField", r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Contact",
-                ("Stages", ",h"), ("ValidationBehavior", "Mandatory"));
-            CardMoreData.Set(_Server, "AldeLinField", r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Visits_per_Month",
-                ("Stages", "h,"));
-            _Server.Start();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+        }
+
+        /// <summary>A toolbar button, tapped as a user does: the toolbar ignores a tap within 700 ms of the one before.</summary>
+        private static void TapToolbar(string text)
+        {
+            LoginJobTests.WaitForTheStartUp();
+            System.Threading.Thread.Sleep(800);
+            Screen.Tap(text);
         }
 
         /// <summary>
@@ -44,7 +42,11 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void NextBackAndFinishWalkTheStages()
         {
-            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME workflow");
+            LoginJobTests.LogInToTheHomeMenu("ACME workflow", _Server.Port);
+            Screen.Tap("Customer visits");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
             Assert.Contains("label: Contact", Screen.Dump());
             Assert.DoesNotContain("row: Visits per Month", Screen.Dump());
             Assert.DoesNotContain("button: " + Strings.NEXT_BUTTON_TEXT, Screen.Dump());
@@ -56,21 +58,21 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Contact") == "Mary Hall"), Screen.Dump());
             Assert.True(Screen.WaitForText("button: " + Strings.NEXT_BUTTON_TEXT), Screen.Dump());
 
-            Screen.Tap(Strings.NEXT_BUTTON_TEXT);
+            TapToolbar(Strings.NEXT_BUTTON_TEXT);
             Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
             Assert.Contains("label: Visits", Screen.Dump());
             Assert.DoesNotContain("row: Contact |", Screen.Dump());
 
-            Screen.Tap(Strings.BACK_BUTTON_TEXT);
+            TapToolbar(Strings.BACK_BUTTON_TEXT);
             Assert.True(Screen.WaitForText("row: Contact | Mary Hall"), Screen.Dump());
             Assert.DoesNotContain("row: Visits per Month", Screen.Dump());
             Assert.DoesNotContain("button: " + Strings.BACK_BUTTON_TEXT, Screen.Dump());
 
-            Screen.Tap(Strings.NEXT_BUTTON_TEXT);
+            TapToolbar(Strings.NEXT_BUTTON_TEXT);
             Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
-            Screen.Tap(Strings.NEXT_BUTTON_TEXT);
+            TapToolbar(Strings.NEXT_BUTTON_TEXT);
             Assert.True(Screen.WaitForText("button: " + Strings.WORKFLOW_FINISH), Screen.Dump());
-            Screen.Tap(Strings.WORKFLOW_FINISH);
+            TapToolbar(Strings.WORKFLOW_FINISH);
             Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("row: Contact | Mary Hall") && Screen.Dump().Contains("row: Visits per Month | 3")), Screen.Dump());
             Assert.DoesNotContain("label: Visits", Screen.Dump());
             Assert.DoesNotContain("button: " + Strings.BACK_BUTTON_TEXT, Screen.Dump());
@@ -239,7 +241,7 @@ namespace AldeLin.Android.Tests
         }
     }
 
-    /// <summary>Changes to a test's copy of the stand-in's data (made while the stand-in is stopped).</summary>
+    /// <summary>The card tests' steps and the stand-in's data they read.</summary>
     internal static class CardMoreData
     {
         /// <summary>Logs in and opens C00040's card from the Customers list.</summary>
@@ -259,14 +261,5 @@ namespace AldeLin.Android.Tests
             return table.Root.Elements("Record").Where(r => (string)r.Element("No") == no).Select(r => (string)r.Element(field)).FirstOrDefault();
         }
 
-        internal static void Set(ErpServerFixture server, string table, Func<XElement, bool> record, params (string Name, string Value)[] values)
-        {
-            string path = Path.Combine(server.DataFolder, "tables", table + ".xml");
-            var doc = XDocument.Load(path);
-            foreach (var r in doc.Root.Elements("Record").Where(record))
-                foreach (var v in values)
-                    r.SetElementValue(v.Name, v.Value);
-            doc.Save(path);
-        }
     }
 }
