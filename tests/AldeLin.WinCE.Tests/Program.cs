@@ -75,6 +75,7 @@ namespace AldeLin.WinCE.Tests
                 Run("a picture taken is stored by the ERP stand-in, shown and deleted; a signature is uploaded as its image", () => APictureAndASignatureAreUploaded(erp));
                 Run("offline: an item's HTML sheet is handed to the system to open and its label printed", AnOfflineItemPrintsItsSheetAndItsLabel);
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
+                Run("the card's workflow: Next, Back and Finish walk the Customer visits card's stages", () => CardWorkflowWalksTheStages(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
             }
