@@ -592,7 +592,7 @@ namespace ErpServer
                 throw new ServerException(string.Format("The record in table {0} already exists. Identification fields and values: {1}",
                     table.Name, _Store.DescribeKey(table, updated)));
             }
-            string answer = ApplyFieldRules(table, record, updated);
+            string answer = ApplyFieldRules(pageName, record, updated);
             record.ReplaceWith(updated);
             _Store.Modify(table, updated);
             if (answer == null)
@@ -604,14 +604,14 @@ namespace ErpServer
         }
 
         /// <summary>
-        /// The server's field rules (FieldControl elements of config.xml): a value of the table's Field over Maximum is
+        /// The server's field rules (FieldControl elements of config.xml): a value of the page's Field over Maximum is
         /// not saved (the field keeps its value), and the answer's field-control field (FieldControl) gets the rule's
         /// Answer, a field-control command text such as a message box. Null when no rule refused a value, else
         /// "field|commands".
         /// </summary>
-        private string ApplyFieldRules(Table table, XElement record, XElement updated)
+        private string ApplyFieldRules(string pageName, XElement record, XElement updated)
         {
-            foreach (var rule in _Store.Config.Elements("FieldControl").Where(r => (string)r.Attribute("Table") == table.Name))
+            foreach (var rule in _Store.Config.Elements("FieldControl").Where(r => (string)r.Attribute("Page") == pageName))
             {
                 // the client's answer to an earlier box (sent in the field-control field) is taken: the record keeps none
                 DataStore.SetValue(updated, (string)rule.Attribute("FieldControl"), string.Empty);

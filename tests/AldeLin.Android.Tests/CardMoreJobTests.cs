@@ -26,14 +26,6 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
-        /// <summary>A toolbar button, tapped as a user does: the toolbar ignores a tap within 700 ms of the one before.</summary>
-        private static void TapToolbar(string text)
-        {
-            LoginJobTests.WaitForTheStartUp();
-            System.Threading.Thread.Sleep(800);
-            Screen.Tap(text);
-        }
-
         /// <summary>
         /// The card opens on its first stage (its title in the header) with that stage's fields; Next shows once the
         /// stage's mandatory field is edited, and leads to the next stage's fields; Back returns; Next past the last
@@ -42,37 +34,30 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void NextBackAndFinishWalkTheStages()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME workflow", _Server.Port);
-            Screen.Tap("Customer visits");
-            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
-            Screen.Tap("C00040 Alpine Ski House");
-            Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
+            CardMoreData.OpenVisitCard(_Server, "ACME workflow");
             Assert.Contains("label: Contact", Screen.Dump());
             Assert.DoesNotContain("row: Visits per Month", Screen.Dump());
             Assert.DoesNotContain("button: " + Strings.NEXT_BUTTON_TEXT, Screen.Dump());
 
-            Screen.Tap("Contact");
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
-            Screen.Type("Contact", "Mary Hall");
-            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            CardMoreData.Edit("Contact", "Mary Hall");
             Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Contact") == "Mary Hall"), Screen.Dump());
             Assert.True(Screen.WaitForText("button: " + Strings.NEXT_BUTTON_TEXT), Screen.Dump());
 
-            TapToolbar(Strings.NEXT_BUTTON_TEXT);
+            CardMoreData.TapToolbar(Strings.NEXT_BUTTON_TEXT);
             Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
             Assert.Contains("label: Visits", Screen.Dump());
             Assert.DoesNotContain("row: Contact |", Screen.Dump());
 
-            TapToolbar(Strings.BACK_BUTTON_TEXT);
+            CardMoreData.TapToolbar(Strings.BACK_BUTTON_TEXT);
             Assert.True(Screen.WaitForText("row: Contact | Mary Hall"), Screen.Dump());
             Assert.DoesNotContain("row: Visits per Month", Screen.Dump());
             Assert.DoesNotContain("button: " + Strings.BACK_BUTTON_TEXT, Screen.Dump());
 
-            TapToolbar(Strings.NEXT_BUTTON_TEXT);
+            CardMoreData.TapToolbar(Strings.NEXT_BUTTON_TEXT);
             Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
-            TapToolbar(Strings.NEXT_BUTTON_TEXT);
+            CardMoreData.TapToolbar(Strings.NEXT_BUTTON_TEXT);
             Assert.True(Screen.WaitForText("button: " + Strings.WORKFLOW_FINISH), Screen.Dump());
-            TapToolbar(Strings.WORKFLOW_FINISH);
+            CardMoreData.TapToolbar(Strings.WORKFLOW_FINISH);
             Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("row: Contact | Mary Hall") && Screen.Dump().Contains("row: Visits per Month | 3")), Screen.Dump());
             Assert.DoesNotContain("label: Visits", Screen.Dump());
             Assert.DoesNotContain("button: " + Strings.BACK_BUTTON_TEXT, Screen.Dump());
@@ -171,8 +156,8 @@ namespace AldeLin.Android.Tests
     }
 
     /// <summary>
-    /// The server's field-control answer: in this test's data copy the customer card has a field-control field and
-    /// the stand-in a rule that refuses a credit limit over 100000 with a message box in that field.
+    /// The server's field-control answer: the stand-in's Customer visits card has a field-control field, and its rule
+    /// refuses more than 20 visits a month with a message box in that field.
     /// </summary>
     public class CardFieldControlJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
@@ -181,28 +166,6 @@ namespace AldeLin.Android.Tests
         public CardFieldControlJobTests(ErpServerFixture server)
         {
             _Server = server;
-            _Server.Stop();
-            string fields = Path.Combine(_Server.DataFolder, "tables", "AldeLinField.xml");
-            var doc = XDocument.Load(fields);
-            if (!doc.Root.Elements("Record").Any(r => (string)r.Element("FieldName") == "Field_Control"))
-            {
-                var record = new XElement(doc.Root.Elements("Record").First(r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Contact"));
-                record.SetElementValue("FieldName", "Field_Control");
-                record.SetElementValue("LocalizedFieldName", "Field Control");
-                record.SetElementValue("MobileType", "FieldControl");
-                record.SetElementValue("Visible", "false");
-                record.SetElementValue("Field_No", "50010");
-                doc.Root.Add(record);
-                doc.Save(fields);
-            }
-            string config = Path.Combine(_Server.DataFolder, "config.xml");
-            var configDoc = XDocument.Load(config);
-            configDoc.Root.SetElementValue("FieldControl", null);
-            configDoc.Root.Add(new XElement("FieldControl", new XAttribute("Table", "Customer"), new XAttribute("Field", "Credit_Limit_LCY"),
-                new XAttribute("Maximum", "100000"), new XAttribute("FieldControl", "Field_Control"),
-                new XAttribute("Answer", "mi:1,mc:Credit limit,mt:The credit limit cannot exceed 100000.,mb:Ok")));
-            configDoc.Save(config);
-            _Server.Start();
             ActivityHost.Launch<MainActivity>();
         }
 
@@ -214,28 +177,26 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void AValueTheServerRefusesShowsItsMessageAndIsNotSaved()
         {
-            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME field control");
-            Assert.True(Screen.WaitForText("row: Credit Limit (LCY) | 7,300.25"), Screen.Dump());
+            // the card's Visits stage, after the Contact stage's mandatory field
+            CardMoreData.OpenVisitCard(_Server, "ACME field control");
+            CardMoreData.Edit("Contact", "Ann Lee-Hall");
+            Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Contact") == "Ann Lee-Hall"), Screen.Dump());
+            CardMoreData.TapToolbar(Strings.NEXT_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
 
-            Screen.Tap("Credit Limit (LCY)");
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
-            Screen.Type("Credit Limit (LCY)", "250000");
-            // the stand-in answers the update with the credit limit it kept and the rule's message box
-            Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitForText("label: The credit limit cannot exceed 100000."), Screen.Dump());
+            // the stand-in answers the update with the value it kept and the rule's message box
+            CardMoreData.Edit("Visits per Month", "25");
+            Assert.True(Screen.WaitForText("label: A customer can be visited at most 20 times a month."), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
             LoginJobTests.WaitForTheStartUp();
-            Assert.Contains("row: Credit Limit (LCY) | 7,300.25", Screen.Dump());
-            Assert.Equal("7300.25", CardMoreData.CustomerValue(_Server, "C00040", "Credit_Limit_LCY"));
+            Assert.Contains("row: Visits per Month | 3", Screen.Dump());
+            Assert.Equal("3", CardMoreData.CustomerValue(_Server, "C00040", "Visits_per_Month"));
 
             // a value the rule allows is saved, with no box
-            Screen.Tap("Credit Limit (LCY)");
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
-            Screen.Type("Credit Limit (LCY)", "90000");
-            Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Credit_Limit_LCY") == "90000"), Screen.Dump());
-            Assert.True(Screen.WaitForText("row: Credit Limit (LCY) | 90,000.00"), Screen.Dump());
+            CardMoreData.Edit("Visits per Month", "12");
+            Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Visits_per_Month") == "12"), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: Visits per Month | 12"), Screen.Dump());
             LoginJobTests.WaitForTheStartUp();
             Assert.Empty(Screen.Popups);
         }
@@ -252,6 +213,34 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
             Screen.Tap("C00040 Alpine Ski House");
             Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
+        }
+
+        /// <summary>A toolbar button, tapped as a user does: the toolbar ignores a tap within 700 ms of the one before.</summary>
+        internal static void TapToolbar(string text)
+        {
+            LoginJobTests.WaitForTheStartUp();
+            System.Threading.Thread.Sleep(800);
+            Screen.Tap(text);
+        }
+
+        /// <summary>Logs in and opens C00040's card from the Customer visits list.</summary>
+        internal static void OpenVisitCard(ErpServerFixture server, string configuration)
+        {
+            LoginJobTests.LogInToTheHomeMenu(configuration, server.Port);
+            Screen.Tap("Customer visits");
+            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
+        }
+
+        /// <summary>Taps the field's row, types the value into its editor and taps OK.</summary>
+        internal static void Edit(string field, string value)
+        {
+            LoginJobTests.WaitForTheStartUp();
+            Screen.Tap(field);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
+            Screen.Type(field, value);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
         }
 
         /// <summary>A field of a customer in the stand-in's data.</summary>

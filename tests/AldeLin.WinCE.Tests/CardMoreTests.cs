@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Windows.Forms;
+using Resco.UIElements;
 using AldeLin.Card;
 using AldeLin.List;
 
@@ -38,6 +40,23 @@ namespace AldeLin.WinCE.Tests
             Click(WaitFor(() => ToolbarButton(card, AldeLin.Resources.Strings.Strings.WORKFLOW_FINISH)));
             WaitFor(() => Rows(card, "FirstLineColId").Contains("Contact") && Rows(card, "FirstLineColId").Contains("Visits per Month") ? "every field" : null);
             Check(new[] { "Back", "Next", AldeLin.Resources.Strings.Strings.WORKFLOW_FINISH }.All(t => ToolbarButton(card, t) == null), "the workflow has ended");
+        }
+
+        // The server's field-control answer: on the Customer visits card a visits count over the page's rule is kept
+        // by the stand-in, whose answer shows the rule's message box; a count the rule allows is saved.
+        static void AValueTheServerRefusesShowsItsMessage(ErpStandIn erp)
+        {
+            EditText("Visits per Month", "25");
+            var box = WaitFor(() => OnUi(() => Application.OpenForms.OfType<Utils.CustomMessageBox.MessageBoxForm>().FirstOrDefault()));
+            string message = BoxText(box);
+            Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(box).Children.OfType<UIButton>().First()));
+            WaitFor(() => OnUi(() => Application.OpenForms.OfType<Utils.CustomMessageBox.MessageBoxForm>().Any()) ? null : "answered");
+            Check(message == "A customer can be visited at most 20 times a month.", "the box shows the rule's message: " + message);
+            WaitFor(() => Rows(View<CardForm>(), "FirstLineColId", "SecondLineColId").Contains("Visits per Month | 3") ? "kept" : null);
+            Check(ServerValue(erp, "C00040", "Visits_per_Month") == "3", "the refused value is not saved");
+
+            EditText("Visits per Month", "12");
+            CheckSaved(erp, "C00040", "Visits_per_Month", "12", "Visits per Month | 12");
         }
     }
 }

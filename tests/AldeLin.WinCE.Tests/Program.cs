@@ -76,6 +76,7 @@ namespace AldeLin.WinCE.Tests
                 Run("offline: an item's HTML sheet is handed to the system to open and its label printed", AnOfflineItemPrintsItsSheetAndItsLabel);
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
                 Run("the card's workflow: Next, Back and Finish walk the Customer visits card's stages", () => CardWorkflowWalksTheStages(erp));
+                Run("the server's field-control answer: a value its rule refuses shows the rule's message and is not saved", () => AValueTheServerRefusesShowsItsMessage(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
             }
