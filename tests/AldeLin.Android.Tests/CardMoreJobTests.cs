@@ -34,7 +34,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void NextBackAndFinishWalkTheStages()
         {
-            CardMoreData.OpenVisitCard(_Server, "ACME workflow");
+            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME workflow", "Customer visits");
             Assert.Contains("label: Contact", Screen.Dump());
             Assert.DoesNotContain("row: Visits per Month", Screen.Dump());
             Assert.DoesNotContain("button: " + Strings.NEXT_BUTTON_TEXT, Screen.Dump());
@@ -101,7 +101,7 @@ namespace AldeLin.Android.Tests
 
         private void OpenCardSetting(string configuration, string setting)
         {
-            CardMoreData.OpenAlpineSkiHouse(_Server, configuration);
+            CardMoreData.OpenAlpineSkiHouse(_Server, configuration, "Customers");
             // the modern design's page menu holds the view settings under Settings
             Screen.Tap("MainMenu");
             Assert.True(Screen.WaitForText("row: " + Strings.MENU_SETTINGS), Screen.Dump());
@@ -178,7 +178,7 @@ namespace AldeLin.Android.Tests
         public void AValueTheServerRefusesShowsItsMessageAndIsNotSaved()
         {
             // the card's Visits stage, after the Contact stage's mandatory field
-            CardMoreData.OpenVisitCard(_Server, "ACME field control");
+            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME field control", "Customer visits");
             CardMoreData.Edit("Contact", "Ann Lee-Hall");
             Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Contact") == "Ann Lee-Hall"), Screen.Dump());
             CardMoreData.TapToolbar(Strings.NEXT_BUTTON_TEXT);
@@ -205,16 +205,6 @@ namespace AldeLin.Android.Tests
     /// <summary>The card tests' steps and the stand-in's data they read.</summary>
     internal static class CardMoreData
     {
-        /// <summary>Logs in and opens C00040's card from the Customers list.</summary>
-        internal static void OpenAlpineSkiHouse(ErpServerFixture server, string configuration)
-        {
-            LoginJobTests.LogInToTheHomeMenu(configuration, server.Port);
-            Screen.Tap("Customers");
-            Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
-            Screen.Tap("C00040 Alpine Ski House");
-            Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
-        }
-
         /// <summary>A toolbar button, tapped as a user does: the toolbar ignores a tap within 700 ms of the one before.</summary>
         internal static void TapToolbar(string text)
         {
@@ -223,11 +213,11 @@ namespace AldeLin.Android.Tests
             Screen.Tap(text);
         }
 
-        /// <summary>Logs in and opens C00040's card from the Customer visits list.</summary>
-        internal static void OpenVisitCard(ErpServerFixture server, string configuration)
+        /// <summary>Logs in and opens C00040's card from a list of customers (Customers or Customer visits).</summary>
+        internal static void OpenAlpineSkiHouse(ErpServerFixture server, string configuration, string list)
         {
             LoginJobTests.LogInToTheHomeMenu(configuration, server.Port);
-            Screen.Tap("Customer visits");
+            Screen.Tap(list);
             Assert.True(Screen.WaitForText("row: C00050 Relecloud | Seattle"), Screen.Dump());
             Screen.Tap("C00040 Alpine Ski House");
             Assert.True(Screen.WaitForText("row: Contact | Tom Hall"), Screen.Dump());
