@@ -1,5 +1,15 @@
+using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
+using AldeLin.Controls;
+using AldeLin.Home;
+using AldeLin.Login;
+using AldeLin.Utils;
+using AldeLin.Utils.CustomMessageBox;
+using AldeLin.Utils.ModalMenu;
+using Resco.Controls.AdvancedList;
 using Resco.UIElements;
 using AldeLin.Card;
 using AldeLin.List;
@@ -57,6 +67,116 @@ namespace AldeLin.WinCE.Tests
 
             EditText("Visits per Month", "12");
             CheckSaved(erp, "C00040", "Visits_per_Month", "12", "Visits per Month | 12");
+        }
+
+        // The modern design (a second stand-in whose configuration has a skin that says so): the card's page menu
+        // offers the view settings under Settings: Show/hide fields takes an unchecked field off the card, and Show
+        // navigation puts the navigation panel on it, whose next and previous buttons open the list's next and
+        // previous records.
+        static void CardViewSettingsInTheModernDesign()
+        {
+            using (var erp = ErpStandIn.Start(data =>
+            {
+                string config = System.IO.Path.Combine(data, "config.xml");
+                var doc = XDocument.Load(config);
+                XNamespace ns = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
+                doc.Root.Element(ns + "InitConfig").Add(new XElement(ns + "Skin",
+                    new XElement(ns + "ModernDesign", "true"),
+                    new XElement(ns + "GlobalSyleId", "STANDARD"),
+                    new XElement(ns + "PageStyles", new XElement(ns + "PageStyle", new XElement(ns + "Id", "STANDARD"), new XElement(ns + "ColumnPercentage", "50"),
+                        new XElement(ns + "AlternateColor", "255,255,255"),
+                        new[] { "TopLeft", "TopRight", "MiddleLeft", "MiddleRight", "BottomLeft", "BottomRight" }.Select(cell => new XElement(ns + cell, "NORMAL")))),
+                    new XElement(ns + "FontStyles", new XElement(ns + "FontStyle", new XElement(ns + "Id", "NORMAL"), new XElement(ns + "Size", "Normal"), new XElement(ns + "Color", "0,0,0")))));
+                doc.Save(config);
+            }))
+            {
+                var configs = View<LoginConfigurationListForm>();
+                if (configs == null)
+                {
+                    Click(Field<UIElement>(View<LoginForm>(), "_btnShowLoginConfigs"));
+                    configs = WaitFor(() => View<LoginConfigurationListForm>());
+                }
+                Click(Field<UIElement>(configs, "_NewButton"));
+                _Config = WaitFor(() => View<LoginConfigurationForm>());
+                OnUi(() =>
+                {
+                    Type(_Config, "_txtName", "Modern");
+                    Type(_Config, "_txtUserName", "ADMIN");
+                    Type(_Config, "_txtPassword", "Admin#2026");
+                    Type(_Config, "_txtDomain", "");
+                    Field<UICheckBox>(_Config, "_chkSSL").Checked = false;
+                    Type(_Config, "_txtServer", "127.0.0.1:" + erp.Port);
+                    Type(_Config, "_txtInstance", "ERP");
+                    Type(_Config, "_txtTenant", "");
+                    Type(_Config, "_txtCompany", "ACME");
+                });
+                Save();
+                var login = WaitFor(() => View<LoginConfigurationForm>() == null && View<LoginConfigurationListForm>() == null ? View<LoginForm>() : null);
+                Click(Field<UIElement>(login, "_btnLogin"));
+                // yes to the offline data download, OK to the licence warning, until the home page's work has ended
+                HomeForm home = null;
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (watch.Elapsed.TotalSeconds < 120)
+                {
+                    var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+                    if (question != null)
+                    {
+                        Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().First()));
+                        WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(question) ? null : "answered", boxAwaited: true);
+                    }
+                    else if ((home = View<HomeForm>()) != null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress)
+                        break;
+                    Thread.Sleep(500);
+                }
+                Check(ThemeManager.Instance.IsModernDesign, "the configuration's skin says modern design");
+                TapRow(home, "TitleColId", "Customers");
+                var list = WaitFor(() => View<ListForm>());
+                TapRow(list, "FirstLineColId", "C00040 Alpine Ski House");
+                var card = WaitFor(() => View<CardForm>());
+                WaitFor(() => Rows(card, "FirstLineColId").Contains("Contact") ? "shown" : null);
+                ChooseViewSetting(card, "MENU_ID_SHOW_HIDE_FIELDS");
+                var dialog = WaitFor(() => Editor());
+                TapRow(dialog, "FirstLineColId", "Contact");
+                Ok(dialog);
+                WaitFor(() => Rows(card, "FirstLineColId").Contains("Contact") ? null : "hidden");
+                Check(Rows(card, "FirstLineColId").Contains("Opening Time"), "the other fields stay");
+
+                ChooseViewSetting(card, "MENU_ID_NAVIGATION_PANEL");
+                Click(WaitFor(() => NavigationButton(card, "NAV_PANEL_BUTTON_ID_NEXT")));
+                WaitFor(() => Rows(View<CardForm>(), "FirstLineColId", "SecondLineColId").Contains("No. | C00050") ? "next" : null);
+                WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle");
+                Click(WaitFor(() => NavigationButton(View<CardForm>(), "NAV_PANEL_BUTTON_ID_PREV")));
+                WaitFor(() => Rows(View<CardForm>(), "FirstLineColId", "SecondLineColId").Contains("No. | C00040") ? "previous" : null);
+                Check(!Rows(View<CardForm>(), "FirstLineColId").Contains("Contact"), "the hidden field stays hidden on the next card");
+            }
+        }
+
+        /// <summary>The card's page menu (its header's menu button), Settings, then the view setting of the id.</summary>
+        static void ChooseViewSetting(CardForm card, string id)
+        {
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle");
+            Click(OnUi(() => Field<UIButton>(Find<HeaderControl>(card), "_ImageMenuButton")));
+            foreach (var item in new[] { "Settings", id })
+            {
+                var menu = WaitFor(() => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(m => m.Visible
+                    && Find<AdvancedList>(m).DataRows.Cast<Row>().Any(r => ((MNMenuItem)r.Tag).Id == item)));
+                OnUi(() =>
+                {
+                    Find<AdvancedList>(menu).DataRows.Cast<Row>().First(r => ((MNMenuItem)r.Tag).Id == item).Selected = true;
+                    menu.PressMenuItem();
+                });
+            }
+        }
+
+        /// <summary>The button of the card's navigation panel with the id, once the panel shows.</summary>
+        static UIButton NavigationButton(CardForm card, string id)
+        {
+            return OnUi(() =>
+            {
+                var toolbar = Field<CustomToolbar>(card, "_NavToolbar");
+                return toolbar.Visible ? Descendants(Find<Resco.UIElements.Controls.UIElementPanelControl>(toolbar).Children).OfType<UIButton>()
+                    .FirstOrDefault(b => b.Tag is MNMenuItem && ((MNMenuItem)b.Tag).Id == id) : null;
+            });
         }
     }
 }

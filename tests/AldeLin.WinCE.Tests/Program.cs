@@ -79,6 +79,7 @@ namespace AldeLin.WinCE.Tests
                 Run("the server's field-control answer: a value its rule refuses shows the rule's message and is not saved", () => AValueTheServerRefusesShowsItsMessage(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
+                Run("modern design: Show/hide fields and the navigation panel's next and previous record on a card", CardViewSettingsInTheModernDesign);
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
@@ -424,7 +425,8 @@ namespace AldeLin.WinCE.Tests
         public readonly List<string> Log = new List<string>();
         public string Data { get { return _Data; } }
 
-        public static ErpStandIn Start()
+        /// <summary>Starts the stand-in on a copy of its data, which prepare (given the copy's folder) may change first.</summary>
+        public static ErpStandIn Start(Action<string> prepare = null)
         {
             // The checkout is the working directory or holds the test's folder.
             string root = Environment.CurrentDirectory;
@@ -434,6 +436,8 @@ namespace AldeLin.WinCE.Tests
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             var erp = new ErpStandIn { _Data = Path.Combine(Path.GetTempPath(), "aldelin-wince-erp-" + Guid.NewGuid().ToString("N")) };
             CopyDirectory(Path.Combine(root, "stubs", "ErpServer", "data"), erp._Data);
+            if (prepare != null)
+                prepare(erp._Data);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             erp.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
