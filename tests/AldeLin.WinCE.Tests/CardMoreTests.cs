@@ -79,14 +79,9 @@ namespace AldeLin.WinCE.Tests
             {
                 string config = System.IO.Path.Combine(data, "config.xml");
                 var doc = XDocument.Load(config);
+                // the skin the stand-in's data ships for the modern design, in the configuration's answer
                 XNamespace ns = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
-                doc.Root.Element(ns + "InitConfig").Add(new XElement(ns + "Skin",
-                    new XElement(ns + "ModernDesign", "true"),
-                    new XElement(ns + "GlobalSyleId", "STANDARD"),
-                    new XElement(ns + "PageStyles", new XElement(ns + "PageStyle", new XElement(ns + "Id", "STANDARD"), new XElement(ns + "ColumnPercentage", "50"),
-                        new XElement(ns + "AlternateColor", "255,255,255"),
-                        new[] { "TopLeft", "TopRight", "MiddleLeft", "MiddleRight", "BottomLeft", "BottomRight" }.Select(cell => new XElement(ns + cell, "NORMAL")))),
-                    new XElement(ns + "FontStyles", new XElement(ns + "FontStyle", new XElement(ns + "Id", "NORMAL"), new XElement(ns + "Size", "Normal"), new XElement(ns + "Color", "0,0,0")))));
+                doc.Root.Element(ns + "InitConfig").Add(XDocument.Load(System.IO.Path.Combine(data, "skins", "ModernDesign.xml")).Root);
                 doc.Save(config);
             }))
             {
