@@ -85,12 +85,16 @@ namespace AldeLin.WinCE.Tests
                 doc.Save(config);
             }))
             {
-                var configs = View<LoginConfigurationListForm>();
-                if (configs == null)
+                // the jobs before this one left the home page (in the mode the user left): the user logs out
+                var last = View<HomeForm>();
+                if (last != null)
                 {
-                    Click(Field<UIElement>(View<LoginForm>(), "_btnShowLoginConfigs"));
-                    configs = WaitFor(() => View<LoginConfigurationListForm>());
+                    var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(last), "_CloseButton"));
+                    _MainForm.BeginInvoke(new Action(() => Click(close)));
+                    Answer("log out", true);
                 }
+                Click(Field<UIElement>(WaitFor(() => View<LoginForm>(), 60), "_btnShowLoginConfigs"));
+                var configs = WaitFor(() => View<LoginConfigurationListForm>());
                 Click(Field<UIElement>(configs, "_NewButton"));
                 _Config = WaitFor(() => View<LoginConfigurationForm>());
                 OnUi(() =>
@@ -124,7 +128,11 @@ namespace AldeLin.WinCE.Tests
                     Thread.Sleep(500);
                 }
                 Check(ThemeManager.Instance.IsModernDesign, "the configuration's skin says modern design");
-                TapRow(home, "TitleColId", "Customers");
+                // the login starts in the mode the last one left: the user goes online
+                var online = BackToTheOnlineHome();
+                Console.WriteLine("  mode: " + ConnectionStateManager.Inst.CurrentConnectionMode);
+                WaitFor(() => Rows(online, "TitleColId").Contains("Customers") ? "online pages" : null, 60);
+                TapRow(online, "TitleColId", "Customers");
                 var list = WaitFor(() => View<ListForm>());
                 TapRow(list, "FirstLineColId", "C00040 Alpine Ski House");
                 var card = WaitFor(() => View<CardForm>());

@@ -79,6 +79,8 @@ namespace AldeLin.WinCE.Tests
                 Run("the server's field-control answer: a value its rule refuses shows the rule's message and is not saved", () => AValueTheServerRefusesShowsItsMessage(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
+                Run("login configurations: a file chosen with Import opens in the editor and saves as a new configuration", AConfigurationFileIsImported);
+                Run("the next login starts in the connection mode the user left (offline)", TheNextLoginStartsInTheLastMode);
                 Run("modern design: Show/hide fields and the navigation panel's next and previous record on a card", CardViewSettingsInTheModernDesign);
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
