@@ -85,16 +85,27 @@ namespace AldeLin.WinCE.Tests
                 doc.Save(config);
             }))
             {
-                // the jobs before this one left the home page (in the mode the user left): the user logs out
-                var last = View<HomeForm>();
-                if (last != null)
+                // the jobs before this one left the home page offline: the user goes online (a login starts in the
+                // mode the last one left) and logs out
+                if (View<HomeForm>() != null)
                 {
+                    var last = BackToTheOnlineHome();
                     var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(last), "_CloseButton"));
                     _MainForm.BeginInvoke(new Action(() => Click(close)));
                     Answer("log out", true);
                 }
-                Click(Field<UIElement>(WaitFor(() => View<LoginForm>(), 60), "_btnShowLoginConfigs"));
-                var configs = WaitFor(() => View<LoginConfigurationListForm>());
+                // the configurations button of the login form, tapped again (as a user would) while the logout's
+                // work keeps the form from answering
+                LoginConfigurationListForm configs = null;
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while ((configs = View<LoginConfigurationListForm>()) == null && watch.Elapsed.TotalSeconds < 60)
+                {
+                    var loginForm = View<LoginForm>();
+                    if (loginForm != null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress)
+                        Click(Field<UIElement>(loginForm, "_btnShowLoginConfigs"));
+                    Thread.Sleep(2000);
+                }
+                Check(configs != null, "the login form's configurations button opens the list");
                 Click(Field<UIElement>(configs, "_NewButton"));
                 _Config = WaitFor(() => View<LoginConfigurationForm>());
                 OnUi(() =>
@@ -114,7 +125,7 @@ namespace AldeLin.WinCE.Tests
                 Click(Field<UIElement>(login, "_btnLogin"));
                 // yes to the offline data download, OK to the licence warning, until the home page's work has ended
                 HomeForm home = null;
-                var watch = System.Diagnostics.Stopwatch.StartNew();
+                watch.Restart();
                 while (watch.Elapsed.TotalSeconds < 120)
                 {
                     var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
@@ -128,10 +139,7 @@ namespace AldeLin.WinCE.Tests
                     Thread.Sleep(500);
                 }
                 Check(ThemeManager.Instance.IsModernDesign, "the configuration's skin says modern design");
-                // the login starts in the mode the last one left: the user goes online
                 var online = BackToTheOnlineHome();
-                Console.WriteLine("  mode: " + ConnectionStateManager.Inst.CurrentConnectionMode);
-                WaitFor(() => Rows(online, "TitleColId").Contains("Customers") ? "online pages" : null, 60);
                 TapRow(online, "TitleColId", "Customers");
                 var list = WaitFor(() => View<ListForm>());
                 TapRow(list, "FirstLineColId", "C00040 Alpine Ski House");
