@@ -9,7 +9,7 @@ using Xunit;
 namespace AldeLin.Android.Tests
 {
     /// <summary>
-    /// The card's workflow stages: the stand-in's Customer visits card has two, Contact and Visits.
+    /// The card's workflow stages: the stand-in's Visit plan card has two, Contact and Visits.
     /// </summary>
     public class CardWorkflowJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
@@ -34,7 +34,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void NextBackAndFinishWalkTheStages()
         {
-            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME workflow", "Customer visits");
+            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME workflow", "Visit planning");
             Assert.Contains("label: Contact", Screen.Dump());
             Assert.DoesNotContain("row: Visits per Month", Screen.Dump());
             Assert.DoesNotContain("button: " + Strings.NEXT_BUTTON_TEXT, Screen.Dump());
@@ -150,7 +150,7 @@ namespace AldeLin.Android.Tests
     }
 
     /// <summary>
-    /// The server's field-control answer: the stand-in's Customer visits card has a field-control field, and its rule
+    /// The server's field-control answer: the stand-in's Visit plan card has a field-control field, and its rule
     /// refuses more than 20 visits a month with a message box in that field.
     /// </summary>
     public class CardFieldControlJobTests : IClassFixture<ErpServerFixture>, IDisposable
@@ -172,7 +172,7 @@ namespace AldeLin.Android.Tests
         public void AValueTheServerRefusesShowsItsMessageAndIsNotSaved()
         {
             // the card's Visits stage, after the Contact stage's mandatory field
-            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME field control", "Customer visits");
+            CardMoreData.OpenAlpineSkiHouse(_Server, "ACME field control", "Visit planning");
             CardMoreData.Edit("Contact", "Ann Lee-Hall");
             Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Contact") == "Ann Lee-Hall"), Screen.Dump());
             CardMoreData.TapToolbar(Strings.NEXT_BUTTON_TEXT);
@@ -207,7 +207,7 @@ namespace AldeLin.Android.Tests
             Screen.Tap(text);
         }
 
-        /// <summary>Logs in and opens C00040's card from a list of customers (Customers or Customer visits).</summary>
+        /// <summary>Logs in and opens C00040's card from a list of customers (Customers or Visit planning).</summary>
         internal static void OpenAlpineSkiHouse(ErpServerFixture server, string configuration, string list)
         {
             LoginJobTests.LogInToTheHomeMenu(configuration, server.Port);

@@ -18,12 +18,12 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // The workflow stages of the Customer visits card: it opens on the Contact stage without Next until the
+        // The workflow stages of the Visit plan card: it opens on the Contact stage without Next until the
         // stage's mandatory Contact is edited; Next shows the Visits stage's field, Back returns; Next past the last
         // stage restarts at Visits, where Finish ends the workflow and every field shows.
         static void CardWorkflowWalksTheStages(ErpStandIn erp)
         {
-            TapRow(BackToTheOnlineHome(), "TitleColId", "Customer visits");
+            TapRow(BackToTheOnlineHome(), "TitleColId", "Visit planning");
             var list = WaitFor(() => View<ListForm>());
             WaitFor(() => Rows(list, "FirstLineColId").Contains("C00040 Alpine Ski House") ? "listed" : null);
             TapRow(list, "FirstLineColId", "C00040 Alpine Ski House");
@@ -52,7 +52,7 @@ namespace AldeLin.WinCE.Tests
             Check(new[] { "Back", "Next", AldeLin.Resources.Strings.Strings.WORKFLOW_FINISH }.All(t => ToolbarButton(card, t) == null), "the workflow has ended");
         }
 
-        // The server's field-control answer: on the Customer visits card a visits count over the page's rule is kept
+        // The server's field-control answer: on the Visit plan card a visits count over the page's rule is kept
         // by the stand-in, whose answer shows the rule's message box; a count the rule allows is saved.
         static void AValueTheServerRefusesShowsItsMessage(ErpStandIn erp)
         {

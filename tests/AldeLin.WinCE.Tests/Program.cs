@@ -72,15 +72,22 @@ namespace AldeLin.WinCE.Tests
                 Run("the app settings from the card's menu are saved with the login; Delete flow filters asks and deletes", SettingsAreSavedAndTheirActionsRun);
                 Run("a card's flow field drills down to its child list", () => AFlowFieldDrillsDownToTheChildList(erp));
                 Run("a server filter is offered by the Filter button of its list and applies", () => AServerFilterIsOfferedAndApplied(erp));
+                Run("a row opened on Customer visits is read, and Unread leaves it out", () => AnOpenedRowIsReadAndUnreadLeavesItOut(erp));
+                Run("the list's quick action runs on the rows selected", () => AQuickActionRunsOnTheSelectedRows(erp));
+                Run("a card's address opens in the browser as a map search", () => TheCardsAddressOpensInTheBrowser(erp));
                 Run("a picture taken is stored by the ERP stand-in, shown and deleted; a signature is uploaded as its image", () => APictureAndASignatureAreUploaded(erp));
+                Run("Delete on selected rows of the Customers list deletes them from the stand-in and the list", () => DeleteOnSelectedRowsDeletesThem(erp));
                 Run("offline: an item's HTML sheet is handed to the system to open and its label printed", AnOfflineItemPrintsItsSheetAndItsLabel);
                 Run("offline: items edited, created and deleted offline reach the ERP after the upload; a refused change reverts", () => OfflineChangesAreUploaded(erp));
-                Run("the card's workflow: Next, Back and Finish walk the Customer visits card's stages", () => CardWorkflowWalksTheStages(erp));
+                Run("the card's workflow: Next, Back and Finish walk the Visit plan card's stages", () => CardWorkflowWalksTheStages(erp));
                 Run("the server's field-control answer: a value its rule refuses shows the rule's message and is not saved", () => AValueTheServerRefusesShowsItsMessage(erp));
                 Run("logout from the home page returns to the login form and tells the ERP stand-in", () => LogoutReturnsToTheLoginForm(erp));
                 Run("login configurations: a rename, a copy, a delete and the name checks", LoginConfigurationsAreEditedCopiedAndDeleted);
+                Run("the character mode scanner is configured in the settings from the barcodes it types and reads a code on Item Scan; a key is assigned to a shortcut", () => { TheCharacterModeScannerIsConfiguredAndReads(); AKeyIsAssignedToTheLockShortcut(); LogOutFromTheHome(); });
                 Run("login configurations: a file chosen with Import opens in the editor and saves as a new configuration", AConfigurationFileIsImported);
                 Run("the next login starts in the connection mode the user left (offline)", TheNextLoginStartsInTheLastMode);
+                Run("the colours the server's configuration sends show on the windows after the next login", () => TheServersColoursShow(erp));
+                Run("the lock screen asks for the password at the login and from the menu; a wrong one is refused", () => TheLockAsksForThePassword(erp));
                 Run("modern design: Show/hide fields and the navigation panel's next and previous record on a card", CardViewSettingsInTheModernDesign);
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
@@ -456,22 +463,39 @@ namespace AldeLin.WinCE.Tests
             var info = new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} \"{2}\"",
                 Directory.GetFiles(Path.Combine(build, "bin"), "ErpServer.dll", SearchOption.AllDirectories).First(), erp.Port, erp._Data))
             { UseShellExecute = false, RedirectStandardOutput = true };
-            erp._Process = Process.Start(info);
+            erp._Info = info;
+            erp.Run();
+            return erp;
+        }
+
+        private ProcessStartInfo _Info;
+
+        private void Run()
+        {
+            _Process = Process.Start(_Info);
             var ready = new ManualResetEvent(false);
-            erp._Process.OutputDataReceived += (s, e) =>
+            _Process.OutputDataReceived += (s, e) =>
             {
                 if (e.Data == null)
                     return;
                 Console.WriteLine("  erp: " + e.Data);
-                lock (erp.Log)
-                    erp.Log.Add(e.Data);
+                lock (Log)
+                    Log.Add(e.Data);
                 if (e.Data.Contains("listening"))
                     ready.Set();
             };
-            erp._Process.BeginOutputReadLine();
+            _Process.BeginOutputReadLine();
             if (!ready.WaitOne(TimeSpan.FromMinutes(3)))
                 throw new TimeoutException("the ERP stand-in did not start");
-            return erp;
+        }
+
+        /// <summary>Stops the stand-in, lets the data folder be changed and starts it again on its port (it reads its data at its start).</summary>
+        public void Restart(Action<string> changeData)
+        {
+            _Process.Kill();
+            _Process.WaitForExit();
+            changeData(_Data);
+            Run();
         }
 
         /// <summary>The text of the table's file in the stand-in's data folder, as the stand-in last wrote it.</summary>

@@ -57,14 +57,14 @@ namespace AldeLin.Tests.Core
         [Fact]
         public void AFieldControlAnswerHoldsItsMessageBoxAndFieldRules()
         {
-            var fc = new FieldsControlParser().Parse("mi:1,mc:Customer visit,mt:At most 20###not 25,mb:Ok,r:Name,h:City");
+            var fc = new FieldsControlParser().Parse("mi:1,mc:Visit plan,mt:At most 20###not 25,mb:Ok,r:Name,h:City");
             Assert.Equal("At most 20,not 25", fc.MessageBox.Text);
-            Assert.Equal("Customer visit", fc.MessageBox.Caption);
+            Assert.Equal("Visit plan", fc.MessageBox.Caption);
             Assert.Equal(FCMessageBoxType.Ok, fc.MessageBox.Type);
             Assert.True(fc.Is("Name", FCItemType.ReadOnly));
             Assert.True(fc.Is("City", FCItemType.Hidden));
             // a box without its text, and the client's answer to a box, show nothing
-            Assert.Null(new FieldsControlParser().Parse("mi:1,mc:Customer visit,mb:Ok").MessageBox);
+            Assert.Null(new FieldsControlParser().Parse("mi:1,mc:Visit plan,mb:Ok").MessageBox);
             Assert.Null(new FieldsControlParser().Parse(FieldsControlParser.GetMessageBoxResponse("1", "Ok")).MessageBox);
         }
     }
