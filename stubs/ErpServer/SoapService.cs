@@ -374,6 +374,7 @@ namespace ErpServer
                     if (_Store.FindFunctionField(pageName, op) == null)
                         throw new ServerException(string.Format("Method {0} is invalid!", op));
                     var functionRecord = FindByKey(table, (string)Param(method, "key"), pageName, false);
+                    RecordGPSStamp(pageName, op, table, functionRecord, method);
                     if (Param(method, "action") != null)
                         return new XElement(ns + (op + "_Result"), RunBlobFunction(table, functionRecord, method, ns));
                     return new XElement(ns + (op + "_Result"), new XElement(ns + "return_value", RunFunction(op, table, functionRecord)));
@@ -411,6 +412,21 @@ namespace ErpServer
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
             }
+        }
+
+        /// <summary>
+        /// A function called with a GPS stamp (gPS_Latitude, gPS_Longitude, gPS_Precision, gPS_DateTime) leaves it
+        /// in table AldeLinGPSStamp with the page, the function and the record it ran on.
+        /// </summary>
+        private void RecordGPSStamp(string pageName, string function, Table table, XElement record, XElement method)
+        {
+            if (Param(method, "gPS_Latitude") == null)
+                return;
+            _Store.Insert(_Store.GetTableOfPage("AldeLinGPSStamp"), new XElement("Record",
+                new XElement("Page_Name", pageName), new XElement("Function_Name", function),
+                new XElement("Record_Key", _Store.DescribeKey(table, record)),
+                new XElement("Latitude", (string)Param(method, "gPS_Latitude")), new XElement("Longitude", (string)Param(method, "gPS_Longitude")),
+                new XElement("Precision", (string)Param(method, "gPS_Precision")), new XElement("GPS_DateTime", (string)Param(method, "gPS_DateTime"))));
         }
 
         /// <summary>

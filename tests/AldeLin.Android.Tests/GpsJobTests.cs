@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
+using AldeLin.Resources.Strings;
 using Android.App;
+using Android.Widget;
 using Xunit;
 
 namespace AldeLin.Android.Tests
@@ -31,6 +33,12 @@ namespace AldeLin.Android.Tests
             var doc = XDocument.Load(users);
             doc.Root.Element("User").Element("UserInfo").SetElementValue("GPSTrackingEnabled", "true");
             doc.Save(users);
+            // the customer card's Raise credit limit records the GPS position it runs at
+            string fields = Path.Combine(_Server.DataFolder, "tables", "AldeLinField.xml");
+            var fieldDoc = XDocument.Load(fields);
+            fieldDoc.Root.Elements().First(r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Raise_Credit_Limit")
+                .Add(new XElement("RecordGPS", "true"));
+            fieldDoc.Save(fields);
             _Server.Start();
             ActivityHost.Launch<MainActivity>();
         }
@@ -68,6 +76,25 @@ namespace AldeLin.Android.Tests
                 && (string)r.Element("Precision") == "8");
             Assert.Contains(rows, r => (string)r.Element("Latitude") == "47.5079");
             Assert.All(rows, r => Assert.False(string.IsNullOrEmpty((string)r.Element("Device_ID"))));
+        }
+        [Fact]
+        public void AFunctionThatRecordsGPSShowsThePositionAndSendsItsStamp()
+        {
+            PagesJobTests.OpenCustomers("ACME gps stamp", _Server.Port);
+            Screen.Tap("C00050 Relecloud");
+            Assert.True(Screen.WaitForText("row: Credit Limit (LCY) | 12,000.00"), Screen.Dump());
+            Screen.Tap("Raise credit limit");
+            // the current position's view shows the device's position; Use runs the function with it
+            Assert.True(Screen.WaitForText("label: " + Strings.CURRENT_GPS_TITLE), Screen.Dump());
+            Assert.True(Screen.WaitForText(Strings.CURRENT_GPS_LAST_LOCATION_TIME_BEFORE), Screen.Dump());
+            Screen.Tap(Strings.CURRENT_GPS_USE);
+
+            Assert.True(Screen.WaitFor(() => Toast.Shown.Contains("The credit limit of C00050 is now 13000.")), string.Join(" / ", Toast.Shown) + Screen.Dump());
+            var stamp = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "AldeLinGPSStamp.xml")).Root.Elements().Single();
+            Assert.Equal("RaiseCreditLimit", (string)stamp.Element("Function_Name"));
+            Assert.Equal("No='C00050'", (string)stamp.Element("Record_Key"));
+            Assert.StartsWith("47.", (string)stamp.Element("Latitude"));
+            Assert.Equal("19.0402", (string)stamp.Element("Longitude"));
         }
     }
 }
