@@ -42,6 +42,7 @@ namespace AndroidStart
                         case "nfc": ActivityHost.NfcTagInField(); break;
                         case "camera": ActivityHost.TakePicture(argument); break;
                         case "pick": ActivityHost.PickFile(argument); break;
+                        case "contact": ActivityHost.PickContact(argument); break;
                         case "draw": Screen.Draw(argument.Split(' ').Select(p => p.Split(',')).Select(p => (float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture))).ToArray()); break;
                         case "scan": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_ACTION_DEFAULT).PutExtra(AldeLin.Constants.SETTING_BARCODE_DEVICE_SPEC_DATAID_DEFAULT, argument)); break;
                         case "trigger": var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList; foreach (var r in zebra) r.RFIDReader.PressTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.PressTrigger(); Screen.WaitFor(() => false, 1000); foreach (var r in zebra) r.RFIDReader.ReleaseTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.ReleaseTrigger(); break;

@@ -252,6 +252,19 @@ namespace Android.App
                 Console.WriteLine("share sheet opened: " + sent.Extras.Get(Intent.ExtraStream) + " (" + sent.Type + ")");
                 return;
             }
+            // The device's contacts app saves the contact an insert intent hands it: AddContact.
+            if (intent.Action == Intent.ActionInsert && intent.Type == "vnd.android.cursor.dir/contact")
+            {
+                AddContact(intent.GetStringExtra("name"), intent.GetStringExtra("phone"), intent.GetIntExtra("phone_type", 3), intent.GetStringExtra("email"));
+                return;
+            }
+            // The device's contact picker waits for the user: PickContact answers it.
+            if (ExternalIntent == null && intent.Action == Intent.ActionPick && intent.Data?.ToString() == Android.Provider.ContactsContract.Contacts.ContentUri.ToString())
+            {
+                Console.WriteLine("contact picker opened");
+                PendingPick = Tuple.Create(context as Activity, intent, requestCode);
+                return;
+            }
             // The device's camera and file picker wait for the user: TakePicture or PickFile answers them.
             if (ExternalIntent == null && (intent.Action == Android.Provider.MediaStore.ActionImageCapture || intent.Action == Intent.ActionGetContent))
             {
@@ -282,11 +295,62 @@ namespace Android.App
             DeliverResult(pick.Item1, pick.Item3, Result.Ok, new Intent(Intent.ActionView, Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(file)))));
         }
 
+        /// <summary>The device's contacts get a contact (as its contacts app saves one): its name, a phone of the type given
+        /// (Android's Phone.TYPE_*) and an email, in the contacts provider's tables.</summary>
+        public static void AddContact(string name, string phone, int phoneType, string email)
+        {
+            var resolver = new ContentResolver();
+            var contact = new ContentValues();
+            contact.Put(Android.Provider.ContactsContract.ContactsColumns.DisplayName, name);
+            var uri = resolver.Insert(Android.Provider.ContactsContract.Contacts.ContentUri, contact);
+            contact.Put(Android.Provider.ContactsContract.Contacts.InterfaceConsts.Id, uri.LastPathSegment);
+            var phoneRow = new ContentValues();
+            phoneRow.Put(Android.Provider.ContactsContract.Data.InterfaceConsts.ContactId, uri.LastPathSegment);
+            phoneRow.Put(Android.Provider.ContactsContract.CommonDataKinds.Phone.Number, phone);
+            phoneRow.Put(Android.Provider.ContactsContract.CommonDataKinds.Phone.InterfaceConsts.Type, phoneType);
+            resolver.Insert(Android.Provider.ContactsContract.CommonDataKinds.Phone.ContentUri, phoneRow);
+            var emailRow = new ContentValues();
+            emailRow.Put(Android.Provider.ContactsContract.Data.InterfaceConsts.ContactId, uri.LastPathSegment);
+            emailRow.Put(Android.Provider.ContactsContract.CommonDataKinds.Email.Address, email);
+            resolver.Insert(Android.Provider.ContactsContract.CommonDataKinds.Email.ContentUri, emailRow);
+            Console.WriteLine("contact saved: " + name + " " + phone + " " + email);
+        }
+
+        /// <summary>The device's contacts: name, phone and email of each, in the order they were saved.</summary>
+        public static List<string> Contacts()
+        {
+            var resolver = new ContentResolver();
+            var contacts = resolver.Query(Android.Provider.ContactsContract.Contacts.ContentUri, null, null, null, null);
+            var result = new List<string>();
+            while (contacts.MoveToNext())
+            {
+                string id = contacts.GetString(contacts.GetColumnIndex(Android.Provider.ContactsContract.Contacts.InterfaceConsts.Id));
+                var phone = resolver.Query(Android.Provider.ContactsContract.CommonDataKinds.Phone.ContentUri, null, "contact_id = ?", new[] { id }, null);
+                var email = resolver.Query(Android.Provider.ContactsContract.CommonDataKinds.Email.ContentUri, null, "contact_id = ?", new[] { id }, null);
+                result.Add(string.Join(" | ", contacts.GetString(contacts.GetColumnIndex(Android.Provider.ContactsContract.ContactsColumns.DisplayName)),
+                    phone.MoveToFirst() ? phone.GetString(phone.GetColumnIndex(Android.Provider.ContactsContract.CommonDataKinds.Phone.Number)) : "",
+                    email.MoveToFirst() ? email.GetString(email.GetColumnIndex(Android.Provider.ContactsContract.CommonDataKinds.Email.Address)) : ""));
+            }
+            return result;
+        }
+
+        /// <summary>The open contact picker picks the device's contact of that name: the activity gets its contact uri.</summary>
+        public static void PickContact(string name)
+        {
+            var pick = TakePending(Intent.ActionPick);
+            var contacts = new ContentResolver().Query(Android.Provider.ContactsContract.Contacts.ContentUri, null, "display_name = ?", new[] { name }, null);
+            if (!contacts.MoveToFirst())
+                throw new InvalidOperationException("no contact " + name);
+            string id = contacts.GetString(contacts.GetColumnIndex(Android.Provider.ContactsContract.Contacts.InterfaceConsts.Id));
+            DeliverResult(pick.Item1, pick.Item3, Result.Ok, new Intent(Intent.ActionView,
+                ContentUris.WithAppendedId(Android.Provider.ContactsContract.Contacts.ContentUri, long.Parse(id))));
+        }
+
         static Tuple<Activity, Intent, int> TakePending(string action)
         {
             var pick = PendingPick;
             if (pick == null || pick.Item2.Action != action)
-                throw new InvalidOperationException("no " + (action == Intent.ActionGetContent ? "file picker" : "camera") + " is open");
+                throw new InvalidOperationException("no " + (action == Intent.ActionGetContent ? "file picker" : action == Intent.ActionPick ? "contact picker" : "camera") + " is open");
             PendingPick = null;
             return pick;
         }
