@@ -89,8 +89,11 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.CURRENT_GPS_LAST_LOCATION_TIME_BEFORE), Screen.Dump());
             Screen.Tap(Strings.CURRENT_GPS_USE);
 
-            Assert.True(Screen.WaitFor(() => Toast.Shown.Contains("The credit limit of C00050 is now 13000.")), string.Join(" / ", Toast.Shown) + Screen.Dump());
-            var stamp = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "AldeLinGPSStamp.xml")).Root.Elements().Single();
+            // the stand-in keeps the stamp the function came with (the toasts are the process's: an earlier test showed the same)
+            Func<XElement[]> stamps = () => XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "AldeLinGPSStamp.xml")).Root.Elements().ToArray();
+            Assert.True(Screen.WaitFor(() => stamps().Length > 0), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => Toast.Shown.Contains("The credit limit of C00050 is now 13000.")), string.Join(" / ", Toast.Shown));
+            var stamp = stamps().Single();
             Assert.Equal("RaiseCreditLimit", (string)stamp.Element("Function_Name"));
             Assert.Equal("No='C00050'", (string)stamp.Element("Record_Key"));
             Assert.StartsWith("47.", (string)stamp.Element("Latitude"));
