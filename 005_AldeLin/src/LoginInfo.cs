@@ -110,9 +110,12 @@ namespace AldeLin
       get { return Goal == LoginGoal.LoginOnline || Goal == LoginGoal.GoOnline || Goal == LoginGoal.RefreshOnline || Goal == LoginGoal.RefreshOnlineBackground; }
     }
 
+    /// <summary>
+    /// The login page's login (LoginController.CreateLoginInfo) sets the Get*Connection goals.
+    /// </summary>
     public bool IsLogin
     {
-      get { return (Goal == LoginGoal.LoginOffline || Goal == LoginGoal.LoginOnline); }
+      get { return (Goal == LoginGoal.LoginOffline || Goal == LoginGoal.LoginOnline || Goal == LoginGoal.GetOnlineConnection || Goal == LoginGoal.GetOfflineConnection); }
     }
 
     #endregion
