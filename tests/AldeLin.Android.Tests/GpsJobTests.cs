@@ -81,21 +81,21 @@ namespace AldeLin.Android.Tests
         public void AFunctionThatRecordsGPSShowsThePositionAndSendsItsStamp()
         {
             PagesJobTests.OpenCustomers("ACME gps stamp", _Server.Port);
-            Screen.Tap("C00050 Relecloud");
-            Assert.True(Screen.WaitForText("row: Credit Limit (LCY) | 12,000.00"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("row: Credit Limit (LCY) | 7,300.25"), Screen.Dump());
             Screen.Tap("Raise credit limit");
             // the current position's view shows the device's position; Use runs the function with it
             Assert.True(Screen.WaitForText("label: " + Strings.CURRENT_GPS_TITLE), Screen.Dump());
             Assert.True(Screen.WaitForText(Strings.CURRENT_GPS_LAST_LOCATION_TIME_BEFORE), Screen.Dump());
             Screen.Tap(Strings.CURRENT_GPS_USE);
 
-            // the stand-in keeps the stamp the function came with (the toasts are the process's: an earlier test showed the same)
+            // the stand-in keeps the stamp the function came with
             Func<XElement[]> stamps = () => XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "AldeLinGPSStamp.xml")).Root.Elements().ToArray();
             Assert.True(Screen.WaitFor(() => stamps().Length > 0), Screen.Dump());
-            Assert.True(Screen.WaitFor(() => Toast.Shown.Contains("The credit limit of C00050 is now 13000.")), string.Join(" / ", Toast.Shown));
+            Assert.True(Screen.WaitFor(() => Toast.Shown.Contains("The credit limit of C00040 is now 8300.25.")), string.Join(" / ", Toast.Shown));
             var stamp = stamps().Single();
             Assert.Equal("RaiseCreditLimit", (string)stamp.Element("Function_Name"));
-            Assert.Equal("No='C00050'", (string)stamp.Element("Record_Key"));
+            Assert.Equal("No='C00040'", (string)stamp.Element("Record_Key"));
             Assert.StartsWith("47.", (string)stamp.Element("Latitude"));
             Assert.Equal("19.0402", (string)stamp.Element("Longitude"));
         }
