@@ -167,6 +167,8 @@ namespace Android.App
         public static T Launch<T>(Intent intent = null) where T : Activity, new()
         {
             uiThreadId = Thread.CurrentThread.ManagedThreadId;
+            // the app's process has its files folder as its documents folder (where its trace log goes), as on a device
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
             var activity = new T { Intent = intent ?? new Intent(Application.Context, typeof(T)) };
             Show(activity);
             RunPending();
@@ -263,6 +265,14 @@ namespace Android.App
             {
                 Console.WriteLine("contact picker opened");
                 PendingPick = Tuple.Create(context as Activity, intent, requestCode);
+                return;
+            }
+            // The device's e-mail app takes a message with its attachment (Send): Shared records it too.
+            if (intent.Action == Intent.ActionSend)
+            {
+                lock (Shared)
+                    Shared.Add(intent);
+                Console.WriteLine("e-mail app opened: " + intent.Extras.Get(Intent.ExtraStream) + " (" + intent.Type + ")");
                 return;
             }
             // The device's camera and file picker wait for the user: TakePicture or PickFile answers them.
