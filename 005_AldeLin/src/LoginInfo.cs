@@ -110,12 +110,9 @@ namespace AldeLin
       get { return Goal == LoginGoal.LoginOnline || Goal == LoginGoal.GoOnline || Goal == LoginGoal.RefreshOnline || Goal == LoginGoal.RefreshOnlineBackground; }
     }
 
-    /// <summary>
-    /// The login page's login (LoginController.CreateLoginInfo) sets the Get*Connection goals.
-    /// </summary>
     public bool IsLogin
     {
-      get { return (Goal == LoginGoal.LoginOffline || Goal == LoginGoal.LoginOnline || Goal == LoginGoal.GetOnlineConnection || Goal == LoginGoal.GetOfflineConnection); }
+      get { return (Goal == LoginGoal.LoginOffline || Goal == LoginGoal.LoginOnline); }
     }
 
     #endregion
