@@ -330,6 +330,27 @@ namespace ErpServer
             return text + (bestNumber + 1).ToString().PadLeft(best.Length, '0') + best.Result("$'");
         }
 
+        /// <summary>The table of that name; a table the data folder does not ship yet (a log the stand-in keeps) is made,
+        /// without key fields, and saved with its first record.</summary>
+        public Table GetOrAddTable(string name)
+        {
+            lock (_TablesByName)
+            {
+                Table table;
+                if (!_TablesByName.TryGetValue(name, out table))
+                {
+                    table = new Table
+                    {
+                        Name = name, KeyFields = new string[0], FieldTypes = new Dictionary<string, string>(),
+                        Path = System.IO.Path.Combine(Folder, "tables", name + ".xml"),
+                        Document = new XDocument(new XElement("Table", new XAttribute("Name", name), new XAttribute("KeyFields", "")))
+                    };
+                    _TablesByName[name] = table;
+                }
+                return table;
+            }
+        }
+
         public void Save(Table table)
         {
             WriteAtomically(table.Path, table.Document);

@@ -446,13 +446,13 @@ namespace ErpServer
 
         /// <summary>
         /// A function called with a GPS stamp (gPS_Latitude, gPS_Longitude, gPS_Precision, gPS_DateTime) leaves it
-        /// in table AldeLinGPSStamp with the page, the function and the record it ran on.
+        /// in table AldeLinGPSStamp (tables/AldeLinGPSStamp.xml, made with the first) with the page, the function and the record it ran on.
         /// </summary>
         private void RecordGPSStamp(string pageName, string function, Table table, XElement record, XElement method)
         {
             if (Param(method, "gPS_Latitude") == null)
                 return;
-            _Store.Insert(_Store.GetTableOfPage("AldeLinGPSStamp"), new XElement("Record",
+            _Store.Insert(_Store.GetOrAddTable("AldeLinGPSStamp"), new XElement("Record",
                 new XElement("Page_Name", pageName), new XElement("Function_Name", function),
                 new XElement("Record_Key", _Store.DescribeKey(table, record)),
                 new XElement("Latitude", (string)Param(method, "gPS_Latitude")), new XElement("Longitude", (string)Param(method, "gPS_Longitude")),

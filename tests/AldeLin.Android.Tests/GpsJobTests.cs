@@ -90,7 +90,8 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.CURRENT_GPS_USE);
 
             // the stand-in keeps the stamp the function came with
-            Func<XElement[]> stamps = () => XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "AldeLinGPSStamp.xml")).Root.Elements().ToArray();
+            string stampFile = Path.Combine(_Server.DataFolder, "tables", "AldeLinGPSStamp.xml");
+            Func<XElement[]> stamps = () => File.Exists(stampFile) ? XDocument.Load(stampFile).Root.Elements().ToArray() : new XElement[0];
             Assert.True(Screen.WaitFor(() => stamps().Length > 0), Screen.Dump());
             Assert.True(Screen.WaitFor(() => Toast.Shown.Contains("The credit limit of C00040 is now 8300.25.")), string.Join(" / ", Toast.Shown));
             var stamp = stamps().Single();
