@@ -67,7 +67,7 @@ namespace AldeLin
                 Build.VERSION.Release,
                 ImageSize.Normal,
                 (token, hubs) => PushNotification.AndroidPushNotificationHelper.RegisterAndSubscribeToCategories(this, token, hubs),
-                null,
+                (path, isListSize) => Utils.ImageResizer.ResizeImage(path, isListSize),
                 new CalendarManager(HandleCalendarPermission),
                 colors => Utils.UI.ColorHelper.Instance.SetColors(colors),
                 new ConvertSvg(),

@@ -511,6 +511,8 @@ namespace Android.Widget
         public int SelectedItemPosition { get; private set; } = -1;
         public int Count => adapter?.Count ?? 0;
         public event EventHandler<ItemClickEventArgs> ItemClick;
+        /// <summary>Whether a tap on a row does anything (the app listens for item clicks).</summary>
+        internal bool TakesItemClicks => ItemClick != null;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 

@@ -227,7 +227,8 @@ namespace Android.App
                         if (target.HasOnClickListeners)
                             items.Add(new Item { Keys = { text.Text }, Native = target, Tap = () => target.PerformClick() });
                     }
-                    var item = new Item { Line = pad + "row: " + string.Join(" | ", texts), Native = row, Tap = () => list.PerformItemClick(row, position, position) };
+                    // a row of a list that listens for no item clicks takes no tap (its text is tapped on another view)
+                    var item = new Item { Line = pad + "row: " + string.Join(" | ", texts), Native = row, Tap = list.TakesItemClicks ? () => list.PerformItemClick(row, position, position) : null };
                     item.Keys.AddRange(texts);
                     items.Add(item);
                     // a button in the row that shows only an image is shown and tapped by the row's first text and its id's name
@@ -235,6 +236,9 @@ namespace Android.App
                     {
                         string key = texts.FirstOrDefault() + " " + Android.Content.Res.ResourceTable.NameOf(button.Id)?.Split('/').Last();
                         items.Add(new Item { Line = pad + "  button: " + key, Keys = { key }, Native = button, Tap = () => button.PerformClick() });
+                        // an image button that shows a picture (not an icon) shows its size
+                        if (button is Android.Widget.ImageView image && image.Drawable is Android.Graphics.Drawables.BitmapDrawable picture)
+                            items.Add(new Item { Line = pad + "    image: " + picture.IntrinsicWidth + "x" + picture.IntrinsicHeight });
                     }
                 }
                 return;
