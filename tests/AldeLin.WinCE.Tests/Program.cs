@@ -84,8 +84,10 @@ namespace AldeLin.WinCE.Tests
                 Run("the character mode scanner is configured in the settings from the barcodes it types and reads a code on Item Scan; a key is assigned to a shortcut", () => { TheCharacterModeScannerIsConfiguredAndReads(); AKeyIsAssignedToTheLockShortcut(); LogOutFromTheHome(); });
                 Run("login configurations: a file chosen with Import opens in the editor and saves as a new configuration", AConfigurationFileIsImported);
                 Run("the next login starts in the connection mode the user left (offline)", TheNextLoginStartsInTheLastMode);
+                Run("offline: a change to an item another user changed is refused; its row reopens the card and Restart replays it", () => ARefusedChangeIsRepairedFromItsCard(erp));
                 Run("the colours the server's configuration sends show on the windows after the next login", () => TheServersColoursShow(erp));
                 Run("the lock screen asks for the password at the login and from the menu; a wrong one is refused", () => TheLockAsksForThePassword(erp));
+                Run("a flow filter set on Customer visits (modern design) is saved on the stand-in and the rows follow it", () => AFlowFilterIsSavedAndTheListFollowsIt(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);

@@ -130,6 +130,7 @@ namespace Android.App
 
         internal void Create(Bundle state) => OnCreate(state);
         internal void Start() => OnStart();
+        internal void Restart() => OnRestart();
         internal void Resume() { OnResume(); OnPostResume(); }
         internal void Pause() => OnPause();
         internal void Stop() => OnStop();
@@ -194,6 +195,19 @@ namespace Android.App
             activity.Resume();
             previous?.Stop();
             ActivityStarted?.Invoke(activity);
+        }
+
+        /// <summary>The user leaves the app (the home key) and comes back after the given time: the activity in front is
+        /// paused and stopped, then restarted, started and resumed, as Android does.</summary>
+        public static void Background(TimeSpan away)
+        {
+            var top = Current;
+            top.Pause();
+            top.Stop();
+            Thread.Sleep(away);
+            top.Restart();
+            top.Start();
+            top.Resume();
         }
 
         /// <summary>Pauses, stops and destroys every activity, topmost first.</summary>
@@ -294,6 +308,8 @@ namespace Android.App
 
         static Tuple<Activity, Intent, int> TakePending(string action)
         {
+            // the user acts on the camera or picker once it shows: the tap that opens it may still be at work
+            Screen.WaitFor(() => PendingPick != null && PendingPick.Item2.Action == action, 10000);
             var pick = PendingPick;
             if (pick == null || pick.Item2.Action != action)
                 throw new InvalidOperationException("no " + (action == Intent.ActionGetContent ? "file picker" : "camera") + " is open");
