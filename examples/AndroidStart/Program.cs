@@ -6,7 +6,9 @@
 // the open file picker picks, that image file of this machine), "draw <x>,<y> <x>,<y> ..." (a finger's stroke on
 // the touch pad shown, e.g. the signature's),
 // "trigger" (the handheld RFID reader's trigger, Zebra's or TSL's stand-in device, held for a second),
-// "rfid <EPC#count#RSSI,...>" (the tags the device's own RFID reader broadcasts);
+// "rfid <EPC#count#RSSI,...>" (the tags the device's own RFID reader broadcasts), "keys <text>" (a keyboard-wedge
+// scanner types the text, "\n" for Enter), "background <seconds>" (the app goes to the background and comes back),
+// "contact <name>" (the open contact picker picks that device contact);
 // the screen is printed again after each. The input's end closes the activity.
 using System;
 using System.Globalization;
