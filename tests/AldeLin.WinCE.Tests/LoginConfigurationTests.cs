@@ -44,6 +44,11 @@ namespace AldeLin.WinCE.Tests
 
             // the copy is deleted after its question; the list keeps the original
             EditConfiguration("ERP copy");
+            // the editor's Help opens the login help
+            Click(Field<UIElement>(_Config, "_btnHelp"));
+            var help = WaitFor(() => View<AldeLin.Help.HelpLoginForm>());
+            MenuCommand(help, "Close");
+            WaitFor(() => View<AldeLin.Help.HelpLoginForm>() == null ? "closed" : null);
             ChooseAction(Strings.MENU_BLOB_DELETE);
             Answer(Strings.DELETE_QUESTION, Strings.YES_BUTTON_TEXT);
             var names = Rows(WaitFor(() => View<LoginConfigurationForm>() == null ? View<LoginConfigurationListForm>() : null), "SavedConfigColId");
