@@ -188,12 +188,12 @@ namespace AldeLin
         RefreshOnlineBackground,
         RefreshOfflineBackground,
         Login,
-        GetOnlineConnection,
-        GetOfflineConnection,
         BackgroundSyncOnline,
         BackgroundSyncOffline,
         IsDownloadAfterLoginOnline,
-        IsDownloadAfterLoginOffline
+        IsDownloadAfterLoginOffline,
+        GetOnlineConnection = LoginOnline,
+        GetOfflineConnection = LoginOffline
     }
 
     public enum LoginType

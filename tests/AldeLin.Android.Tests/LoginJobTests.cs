@@ -178,9 +178,18 @@ namespace AldeLin.Android.Tests
 
             // the home menu shows the categories of the configuration's menu pages; a category opens to its pages
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            AnswerThePinOffer();
             Screen.Tap("Sales");
             Assert.True(Screen.WaitForText("row: Sales | Customers"), Screen.Dump());
             WaitForTheStartUp();
+        }
+
+        /// <summary>A configuration's first login offers a PIN for its next logins: none is set.</summary>
+        internal static void AnswerThePinOffer()
+        {
+            Assert.True(Screen.WaitForText(Strings.PIN_SET), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains(Strings.PIN_SET)), Screen.Dump());
         }
 
         /// <summary>

@@ -123,7 +123,7 @@ namespace AldeLin.Android.Tests
                 ImportTheO365Configuration("ACME O365 PIN");
                 LogInWithO365();
                 LoginJobTests.WaitForTheStartUp();
-                // the PIN is set in the app settings (the login offers it only when it restores saved pages)
+                // the PIN is set in the app settings (the login's offer was answered No)
                 BarcodeJobTests.OpenSettings();
                 Screen.Tap(Strings.PIN_SETUP);
                 Screen.Type(Strings.PIN_PLEASE_PROVIDE_PIN, "2468");
@@ -156,11 +156,9 @@ namespace AldeLin.Android.Tests
                 Screen.Tap(Strings.OK_BUTTON_TEXT);
                 Screen.Type(Strings.PROVIDE_O365_PIN, "2468");
                 Screen.Tap(Strings.OK_BUTTON_TEXT);
-                // the device's copy opens offline; the login, which restored the pages, offers the PIN setup once
+                // the device's copy opens offline (the PIN setup was offered once, at the first login)
                 Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Inventory")), Screen.Dump());
                 Assert.Contains("image: IsOfflineImage", Screen.Dump());
-                Assert.True(Screen.WaitForText(Strings.PIN_SET), Screen.Dump());
-                Screen.Tap(Strings.NO_BUTTON_TEXT);
                 LoginJobTests.WaitForTheStartUp();
             }
             finally
@@ -212,6 +210,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.AnswerThePinOffer();
         }
 
         /// <summary>A stand-in (its dll beside the tests) on a free port of this machine; the setting points the app at it.</summary>

@@ -26,9 +26,15 @@ namespace AldeLin.Android.Tests
         public PushNotificationJobTests(ErpServerFixture server)
         {
             _Server = server;
-            // the server's general settings name the hub and the user's categories
-            _Server.Stop();
-            string config = Path.Combine(_Server.DataFolder, "config.xml");
+            NameTheHub(_Server);
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        /// <summary>The server's general settings name the hub and the user's categories.</summary>
+        internal static void NameTheHub(ErpServerFixture server)
+        {
+            server.Stop();
+            string config = Path.Combine(server.DataFolder, "config.xml");
             var doc = XDocument.Load(config);
             var setting = doc.Descendants().First(e => e.Name.LocalName == "GeneralSetting");
             XNamespace ns = setting.Name.Namespace;
@@ -36,8 +42,7 @@ namespace AldeLin.Android.Tests
             setting.SetElementValue(ns + "PushNotificationAccessSignature", SIGNATURE);
             setting.SetElementValue(ns + "PushNotificationCategories", "Sales");
             doc.Save(config);
-            _Server.Start();
-            ActivityHost.Launch<MainActivity>();
+            server.Start();
         }
 
         public void Dispose()
@@ -45,7 +50,7 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
-        private static void Deliver(string message, string fieldControl)
+        internal static void Deliver(string message, string fieldControl)
         {
             var info = new XElement("Notification", new XElement("Message", message), new XElement("HubName", HUB),
                 new XElement("HubAccessSignature", SIGNATURE), new XElement("Category", "Sales"), new XElement("FieldControl", fieldControl));
@@ -55,13 +60,13 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>The registration with the hub fails: the hub cannot be reached from this machine.</summary>
-        private static void AnswerTheHubsError()
+        internal static void AnswerTheHubsError()
         {
             Assert.True(Screen.WaitForText("Failed to register push notification in LoginConfiguration(s): ACME push"), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
         }
 
-        private static void LogIn()
+        internal static void LogIn()
         {
             Screen.Tap(Strings.LOGIN_BUTTON);
             Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REQUIRED), Screen.Dump());
@@ -70,6 +75,8 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             AnswerTheHubsError();
             Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.AnswerThePinOffer();
+            LoginJobTests.WaitForTheStartUp();
         }
 
         [Fact]
@@ -82,6 +89,50 @@ namespace AldeLin.Android.Tests
             Deliver("Trey Research has a new order", "cao:CustomerCard:No:C00020");
             Assert.True(Screen.WaitForText("notification: Trey Research has a new order"), Screen.Dump());
             Screen.Tap("Trey Research has a new order");
+            Assert.True(Screen.WaitForText("row: Name | Trey Research"), Screen.Dump());
+            Assert.Contains("row: City | Chicago", Screen.Dump());
+        }
+    }
+
+    /// <summary>
+    /// A notification tapped while no one is logged in: the one configuration registered with its hub logs in and opens
+    /// the card it names (a device of its own: a second configuration registered with the same hub would make it ambiguous).
+    /// </summary>
+    public class PushNotificationLoggedOutJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public PushNotificationLoggedOutJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            PushNotificationJobTests.NameTheHub(_Server);
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        [Fact]
+        public void ANotificationTappedWhileLoggedOutLogsInAndOpensItsCard()
+        {
+            LoginJobTests.AddConfiguration("ACME push logged out", "127.0.0.1:" + _Server.Port, "Admin#2026");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            PushNotificationJobTests.LogIn();
+            Screen.Tap("AppClose");
+            Assert.True(Screen.WaitForText(Strings.LOG_OUT_MESSAGE), Screen.Dump());
+            Screen.Tap(Strings.LOG_OUT_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity && Screen.Dump().Contains("button: " + Strings.LOGIN_BUTTON)), Screen.Dump());
+
+            // the configuration registered with the hub logs in by itself and opens the card the notification names
+            PushNotificationJobTests.Deliver("Trey Research called", "cao:CustomerCard:No:C00020");
+            Assert.True(Screen.WaitForText("notification: Trey Research called"), Screen.Dump());
+            Screen.Tap("Trey Research called");
+            // the offline data downloaded at the first login is kept
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            PushNotificationJobTests.AnswerTheHubsError();
             Assert.True(Screen.WaitForText("row: Name | Trey Research"), Screen.Dump());
             Assert.Contains("row: City | Chicago", Screen.Dump());
         }

@@ -123,7 +123,7 @@ namespace AldeLin.WinCE.Tests
                 Save();
                 var login = WaitFor(() => View<LoginConfigurationForm>() == null && View<LoginConfigurationListForm>() == null ? View<LoginForm>() : null);
                 Click(Field<UIElement>(login, "_btnLogin"));
-                // yes to the offline data download, OK to the licence warning, until the home page's work has ended
+                // yes to the offline data download, OK to the licence warning, no to the PIN offer, until the home page's work has ended
                 HomeForm home = null;
                 watch.Restart();
                 while (watch.Elapsed.TotalSeconds < 120)
@@ -131,10 +131,12 @@ namespace AldeLin.WinCE.Tests
                     var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
                     if (question != null)
                     {
-                        Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().First()));
+                        var buttons = OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().ToList());
+                        // No to the PIN the configuration's first login offers
+                        Click(BoxText(question).StartsWith("Do you want to set a PIN?") ? buttons.Last() : buttons.First());
                         WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(question) ? null : "answered", boxAwaited: true);
                     }
-                    else if ((home = View<HomeForm>()) != null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress)
+                    else if ((home = View<HomeForm>()) != null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress && !PinOfferPending())
                         break;
                     Thread.Sleep(500);
                 }

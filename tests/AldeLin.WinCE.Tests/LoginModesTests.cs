@@ -49,6 +49,8 @@ namespace AldeLin.WinCE.Tests
             Answer("The offline data has to be downloaded", true);
             Answer("The licence check failed", true);
             var home = WaitFor(() => View<HomeForm>(), 120);
+            // the configuration's first login offers a PIN for its next logins: No
+            Answer("Do you want to set a PIN?", false);
             // the user waits for the home's start-up work (the app takes one background work at a time)
             WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle", 60);
             ChooseFromMenu(home, "MENU_GO_OFFLINE");

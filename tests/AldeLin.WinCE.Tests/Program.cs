@@ -234,6 +234,11 @@ namespace AldeLin.WinCE.Tests
             }
             Check(home != null, "the home pages show; shown: " + OnUi(() => string.Join(", ", Application.OpenForms.Cast<Form>()
                 .Select(f => f.GetType().Name + "[" + string.Join(" ", f.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Concat(new[] { c })).Select(c => c.GetType().Name)) + "]"))));
+            // the configuration's first login offers a PIN for its next logins: No
+            var pin = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), boxAwaited: true);
+            Check(BoxText(pin).StartsWith("Do you want to set a PIN?"), "the first login offers a PIN: " + BoxText(pin));
+            Click(OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(pin).Children.OfType<UIButton>().Last()));
+            WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(pin) ? null : "answered", boxAwaited: true);
             var titles = Rows(home, "TitleColId");
             Console.WriteLine("  home rows: " + string.Join(" | ", titles));
             Check(titles.Count >= 2, "the home menu shows a group and its pages");

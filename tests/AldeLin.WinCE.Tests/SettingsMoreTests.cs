@@ -84,13 +84,13 @@ namespace AldeLin.WinCE.Tests
 
         /// <summary>
         /// Waits for a later login to download the configuration and show the home pages; its questions (the offline
-        /// data's refresh: the configuration is downloaded again; the licence warning) are answered yes/OK.
+        /// data's refresh: the configuration is downloaded again; the licence warning) are answered yes/OK, the PIN offer No.
         /// </summary>
         static HomeForm WaitForTheLogin(ErpStandIn erp, int logged)
         {
             HomeForm home;
             var watch = Stopwatch.StartNew();
-            while (!LoggedIn(erp, logged) && watch.Elapsed.TotalSeconds < 120)
+            while ((!LoggedIn(erp, logged) || PinOfferPending()) && watch.Elapsed.TotalSeconds < 120)
             {
                 var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
                 if (question != null)
@@ -98,7 +98,8 @@ namespace AldeLin.WinCE.Tests
                     string text = BoxText(question);
                     Console.WriteLine("  asked: " + text);
                     var buttons = OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().ToList());
-                    Click(buttons.First());
+                    // the PIN offer (of a configuration's first login, or after its login parameters changed) is answered No
+                    Click(text.StartsWith("Do you want to set a PIN?") ? buttons.Last() : buttons.First());
                     WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(question) ? null : "answered", boxAwaited: true);
                 }
                 Thread.Sleep(200);
@@ -117,6 +118,14 @@ namespace AldeLin.WinCE.Tests
         }
 
         /// <summary>The configuration downloaded since the log's given line, the home pages shown and the login's work done.</summary>
+        /// <summary>The login settings' PIN offer (made once, after the home shows) is still to come or unanswered.</summary>
+        static bool PinOfferPending()
+        {
+            var session = AldeLin.SessionManager.Instance;
+            return session != null && session.GeneralSetting.IsPINLoginAllowed && !session.SettingsByLogin.LoadSettingBool(AldeLin.Constants.PIN_SET_VIEW_SHOWN)
+                || OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().Any(f => BoxText(f).StartsWith("Do you want to set a PIN?")));
+        }
+
         static bool LoggedIn(ErpStandIn erp, int logged)
         {
             lock (erp.Log)
