@@ -196,6 +196,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.AnswerThePinOffer();
             LoginJobTests.WaitForTheStartUp();
             BarcodeJobTests.OpenSettings();
             lock (ActivityHost.Shared) ActivityHost.Shared.Clear();
