@@ -119,6 +119,9 @@ namespace AldeLin.Android.Tests
             // the app's background work (one at a time in this process) ends with the app on a device: here the next test
             // would find it still running (a licence check waits for its name lookup up to the call's timeout)
             Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress, 180000);
+            // the last steps of a page's work (a card's update after a tap) run on the UI thread: they too end with the app,
+            // not in the next test's (the host's resources are gone once it shuts down)
+            Screen.WaitFor(() => false, 1000);
             // the dialogs a test leaves open close with the app (the popup stack outlives the activities in this process)
             foreach (var popup in PopupHelper.Instance.PopupStack.Reverse().ToList())
             {
