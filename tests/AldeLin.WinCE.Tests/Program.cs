@@ -94,9 +94,16 @@ namespace AldeLin.WinCE.Tests
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
+            Console.Out.Flush();
+            // the process ends here, without Mono's shutdown: libgdiplus once aborted freeing its fonts after a run
+            // that had passed whole (a double free in GdipDeleteFont), and Mono's crash report then hung
+            _exit(_Failed == 0 ? 0 : 1);
             Environment.Exit(_Failed == 0 ? 0 : 1);
             return 0;
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        static extern void _exit(int status);
 
         static void Run(string name, Action test)
         {
