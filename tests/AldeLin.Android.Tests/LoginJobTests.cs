@@ -122,7 +122,9 @@ namespace AldeLin.Android.Tests
             // the last steps of a page's work (a card's update after a tap) run on the UI thread: they too end with the app,
             // not in the next test's (the host's resources are gone once it shuts down)
             Screen.WaitFor(() => false, 1000);
-            // the dialogs a test leaves open close with the app (the popup stack outlives the activities in this process)
+            // the dialogs a test leaves open close with the app (the popup stack outlives the activities in this process);
+            // a dialog whose button was pressed last hides itself first (removed here too, its own hiding would fail)
+            Screen.WaitFor(() => PopupHelper.Instance.PopupStack.Count == 0, 2000);
             foreach (var popup in PopupHelper.Instance.PopupStack.Reverse().ToList())
             {
                 var closing = PopupHelper.Instance.Remove(popup);
