@@ -203,8 +203,7 @@ namespace ErpServer
                 case "GetAppImages":
                     return FunctionResult(function, AppImages((string)Param(method, "requestedImages")));
                 case "GetJSTemplates":
-                    // The stand-in ships no script templates.
-                    return FunctionResult(function, new XElement(ns + "files"));
+                    return FunctionResult(function, JSTemplates());
                 default:
                     throw new ServerException(string.Format("Method {0} is invalid!", function));
             }
@@ -280,6 +279,43 @@ namespace ErpServer
                     files.Add(new XElement(ns + "File", new XAttribute("FileName", System.IO.Path.GetFileName(path)), new XAttribute("Compressed", "false"),
                         new XElement(ns + "Content", Convert.ToBase64String(System.IO.File.ReadAllBytes(path)))));
             }
+            return files;
+        }
+
+        /// <summary>
+        /// The script templates of the data folder's scripts/: each configured page with a Template_Version gets
+        /// its {page}.js as ScriptTemplate_{page}_{version}.js; GlobalScriptTemplate.js comes as it is and split at
+        /// its DoWork function, the page scripts put in before DoWork (GlobalScriptTemplateWithoutDoWork.js, which
+        /// the client runs once) and DoWork to the end (GlobalScriptTemplateDoWork.js, run for each change).
+        /// </summary>
+        private XElement JSTemplates()
+        {
+            XNamespace ns = CODEUNIT_NS + FUNCTIONS_CODEUNIT;
+            var files = new XElement(ns + "files");
+            var folder = System.IO.Path.Combine(_Store.Folder, "scripts");
+            var globalPath = System.IO.Path.Combine(folder, "GlobalScriptTemplate.js");
+            if (!System.IO.File.Exists(globalPath))
+                return files;
+            void AddFile(string name, string content) => files.Add(new XElement(ns + "File", new XAttribute("FileName", name), new XAttribute("Compressed", "false"),
+                new XElement(ns + "Content", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(content)))));
+
+            var pageScripts = new System.Text.StringBuilder();
+            foreach (var page in _Store.GetConfigPages().Where(p => (string)p.Element("Query_ID") == _Store.QueryId && (int?)p.Element("Template_Version") > 0))
+            {
+                var name = (string)page.Element("Name");
+                var pagePath = System.IO.Path.Combine(folder, name + ".js");
+                if (!System.IO.File.Exists(pagePath))
+                    continue;
+                var script = System.IO.File.ReadAllText(pagePath);
+                AddFile(string.Format("ScriptTemplate_{0}_{1}.js", name, (int)page.Element("Template_Version")), script);
+                pageScripts.AppendLine(script);
+            }
+
+            var global = System.IO.File.ReadAllText(globalPath);
+            var doWork = global.IndexOf("function DoWork()", StringComparison.Ordinal);
+            AddFile("GlobalScriptTemplate.js", global);
+            AddFile("GlobalScriptTemplateWithoutDoWork.js", global.Substring(0, doWork) + pageScripts);
+            AddFile("GlobalScriptTemplateDoWork.js", global.Substring(doWork));
             return files;
         }
 

@@ -287,6 +287,12 @@ namespace AldeLin.Android.Tests
         /// <summary>Offline: the offline Items (the local database) and 1896-S's card.</summary>
         internal static void GoOfflineAndOpenTheAthensDesk()
         {
+            GoOfflineAndOpen("Items", "1896-S Athens Desk", "row: Description | Athens Desk");
+        }
+
+        /// <summary>Goes offline and opens the row's card from the offline Inventory page; the card shows the text.</summary>
+        internal static void GoOfflineAndOpen(string page, string row, string cardText)
+        {
             Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
             Screen.Tap("AppMainMenu");
             Screen.Tap(Strings.MENU_GO_OFFLINE);
@@ -295,10 +301,10 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("image: IsOfflineImage"), Screen.Dump());
             Screen.Tap("Inventory");
             Assert.True(Screen.WaitForText("row: Inventory | Items"), Screen.Dump());
-            Screen.Tap("Items");
-            Assert.True(Screen.WaitForText("row: 1896-S Athens Desk"), Screen.Dump());
-            Screen.Tap("1896-S Athens Desk");
-            Assert.True(Screen.WaitForText("row: Description | Athens Desk"), Screen.Dump());
+            Screen.Tap(page);
+            Assert.True(Screen.WaitForText("row: " + row), Screen.Dump());
+            Screen.Tap(row);
+            Assert.True(Screen.WaitForText(cardText), Screen.Dump());
         }
 
         /// <summary>

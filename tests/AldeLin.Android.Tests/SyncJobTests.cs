@@ -52,13 +52,19 @@ namespace AldeLin.Android.Tests
             Assert.Equal("Athens Desk", ServerDescription("1896-S"));
 
             // the synchronisation view lists the change and its upload replays it to the server
+            Synchronize("Description : Athens Desk -> Athens Desk, oak");
+            Assert.True(Screen.WaitFor(() => ServerDescription("1896-S") == "Athens Desk, oak"), Screen.Dump());
+        }
+
+        /// <summary>Opens the synchronisation view, which lists the change, and uploads the pending changes (no refresh after).</summary>
+        internal static void Synchronize(string change)
+        {
             Screen.Tap("AppMainMenu");
             Screen.Tap(Strings.MENU_SYNC);
-            Assert.True(Screen.WaitForText("Description : Athens Desk -> Athens Desk, oak"), Screen.Dump());
+            Assert.True(Screen.WaitForText(change), Screen.Dump());
             Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
             Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
             Screen.Tap(Strings.NO_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => ServerDescription("1896-S") == "Athens Desk, oak"), Screen.Dump());
         }
     }
 }
