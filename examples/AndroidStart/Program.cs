@@ -8,7 +8,8 @@
 // "trigger" (the handheld RFID reader's trigger, Zebra's or TSL's stand-in device, held for a second),
 // "rfid <EPC#count#RSSI,...>" (the tags the device's own RFID reader broadcasts), "keys <text>" (a keyboard-wedge
 // scanner types the text, "\n" for Enter), "background <seconds>" (the app goes to the background and comes back),
-// "contact <name>" (the open contact picker picks that device contact);
+// "contact <name>" (the open contact picker picks that device contact), "calendar" (lists the device calendar's
+// entries), "calendar <title>" (taps that entry's link to the app);
 // the screen is printed again after each. The input's end closes the activity.
 using System;
 using System.Globalization;
@@ -51,6 +52,7 @@ namespace AndroidStart
                         case "trigger": var zebra = new Com.Zebra.Rfid.Api3.Readers(Application.Context, Com.Zebra.Rfid.Api3.ENUM_TRANSPORT.ServiceSerial).AvailableRFIDReaderList; foreach (var r in zebra) r.RFIDReader.PressTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.PressTrigger(); Screen.WaitFor(() => false, 1000); foreach (var r in zebra) r.RFIDReader.ReleaseTrigger(); TechnologySolutions.Rfid.AsciiProtocol.Platforms.StandInTransport.ReleaseTrigger(); break;
                         case "rfid": Application.Context.SendBroadcast(new Android.Content.Intent(AldeLin.RFID.BarcodeReaderHandlerRFIDDeviceSpecific.SETTING_RFID_DEVICE_SPEC_ACTION).PutExtra(AldeLin.RFID.BarcodeReaderHandlerRFIDDeviceSpecific.SETTING_RFID_DEVICE_SPEC_DATAID, argument)); break;
                         case "notify": string[] push = argument.Split('|', 2); Firebase.Messaging.FirebaseMessagingService.Deliver<AldeLin.PushNotification.FirebaseNotificationService>(new Firebase.Messaging.RemoteMessage(new System.Collections.Generic.Dictionary<string, string> { ["message"] = push[0], ["pushData"] = push.Length > 1 ? push[1] : "" })); break;
+                        case "calendar": if (argument == "") ActivityHost.CalendarEvents().ForEach(e => Console.WriteLine("calendar entry: " + e)); else ActivityHost.OpenCalendarEvent(argument); break;
                         case "background": ActivityHost.Background(TimeSpan.FromSeconds(double.Parse(argument, CultureInfo.InvariantCulture))); break;
                         default: continue;
                     }

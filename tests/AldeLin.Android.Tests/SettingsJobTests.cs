@@ -26,7 +26,7 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
-        private static void Ok()
+        internal static void Ok()
         {
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());

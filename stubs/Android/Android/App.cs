@@ -220,6 +220,20 @@ namespace Android.App
 
         internal static void Start(Context context, Intent intent, int requestCode)
         {
+            // An intent for the app's package that names no class goes to the app's activity (a class of the launched
+            // activity's assembly) whose IntentFilter takes its action, as its manifest would declare it
+            Type filtered;
+            lock (stack)
+                filtered = intent.ComponentType == null && intent.Package == context.PackageName && stack.Count > 0 ? stack[0].GetType().Assembly.GetTypes()
+                    .FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttributes(typeof(IntentFilterAttribute), false)
+                        .Cast<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))) : null;
+            if (filtered != null)
+            {
+                var explicitIntent = new Intent(context, filtered) { Action = intent.Action, Data = intent.Data, Flags = intent.Flags };
+                if (intent.Extras != null)
+                    explicitIntent.PutExtras(intent.Extras);
+                intent = explicitIntent;
+            }
             if (intent.ComponentType != null && typeof(Activity).IsAssignableFrom(intent.ComponentType))
             {
                 // ClearTop with the activity on the stack: those above it finish; a single-top one gets the intent
@@ -356,6 +370,37 @@ namespace Android.App
                     email.MoveToFirst() ? email.GetString(email.GetColumnIndex(Android.Provider.ContactsContract.CommonDataKinds.Email.Address)) : ""));
             }
             return result;
+        }
+
+        /// <summary>The device calendar's entries (the calendar provider's events): title, start and end (UTC), location and
+        /// the link to the app that made it, in the order they were made.</summary>
+        public static List<string> CalendarEvents()
+        {
+            var events = new ContentResolver().Query(Android.Provider.CalendarContract.Events.ContentUri, null, null, null, null);
+            var result = new List<string>();
+            while (events.MoveToNext())
+                result.Add(string.Join(" | ", events.GetString(events.GetColumnIndex(Android.Provider.CalendarContract.Events.InterfaceConsts.Title)),
+                    CalendarTime(events, Android.Provider.CalendarContract.Events.InterfaceConsts.Dtstart) + " - " + CalendarTime(events, Android.Provider.CalendarContract.Events.InterfaceConsts.Dtend),
+                    events.GetString(events.GetColumnIndex(Android.Provider.CalendarContract.Events.InterfaceConsts.EventLocation)),
+                    events.GetString(events.GetColumnIndex(Android.Provider.CalendarContract.Events.InterfaceConsts.CustomAppUri))));
+            return result;
+        }
+
+        static string CalendarTime(Android.Database.ICursor events, string column) =>
+            DateTimeOffset.FromUnixTimeMilliseconds(events.GetLong(events.GetColumnIndex(column))).UtcDateTime.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>The user taps the device calendar's entry of that title and its app link: the calendar app hands the
+        /// entry's customAppUri to the app of its customAppPackage (ACTION_HANDLE_CUSTOM_EVENT, in the app's task).</summary>
+        public static void OpenCalendarEvent(string title)
+        {
+            var events = new ContentResolver().Query(Android.Provider.CalendarContract.Events.ContentUri, null, "title = ?", new[] { title }, null);
+            if (!events.MoveToFirst())
+                throw new InvalidOperationException("no calendar entry " + title);
+            var intent = new Intent(Android.Provider.CalendarContract.ActionHandleCustomEvent,
+                Android.Net.Uri.Parse(events.GetString(events.GetColumnIndex(Android.Provider.CalendarContract.Events.InterfaceConsts.CustomAppUri))))
+                .SetPackage(events.GetString(events.GetColumnIndex(Android.Provider.CalendarContract.Events.InterfaceConsts.CustomAppPackage)))
+                .AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
+            Application.Context.StartActivity(intent);
         }
 
         /// <summary>The open contact picker picks the device's contact of that name: the activity gets its contact uri.</summary>

@@ -319,6 +319,7 @@ namespace Android.Content
         public void Put(string key, double value) => values[key] = value;
         public void Put(string key, byte[] value) => values[key] = value;
         public void PutNull(string key) => values[key] = null;
+        public void PutAll(ContentValues other) { foreach (var pair in other.values) values[pair.Key] = pair.Value; }
         public object Get(string key) => values.TryGetValue(key, out object v) ? v : null;
         public string GetAsString(string key) => Get(key)?.ToString();
         public ICollection<string> KeySet() => values.Keys;
@@ -354,13 +355,23 @@ namespace Android.Content
             lock (t)
             {
                 t.Add(values);
+                // the row's id is its column _id too, as a provider's is
+                values.Put("_id", (long)t.Count);
                 return ContentUris.WithAppendedId(url, t.Count);
             }
         }
 
+        /// <summary>The row the Uri's id names takes the values given.</summary>
         public int Update(Android.Net.Uri uri, ContentValues values, string where, string[] selectionArgs)
         {
-            return 0;
+            var t = Table(uri);
+            lock (t)
+            {
+                if (!long.TryParse(uri.LastPathSegment, out long id) || id <= 0 || id > t.Count || t[(int)id - 1] == null)
+                    return 0;
+                t[(int)id - 1].PutAll(values);
+                return 1;
+            }
         }
 
         public int Delete(Android.Net.Uri url, string where, string[] selectionArgs)

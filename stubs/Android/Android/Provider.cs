@@ -19,6 +19,9 @@ namespace Android.Provider
 
     public static class CalendarContract
     {
+        /// <summary>The calendar app hands an entry's customAppUri to the app of its customAppPackage with this action.</summary>
+        public const string ActionHandleCustomEvent = "android.provider.calendar.action.HANDLE_CUSTOM_EVENT";
+
         public static class Events
         {
             public static Android.Net.Uri ContentUri { get; } = Android.Net.Uri.Parse("content://com.android.calendar/events");

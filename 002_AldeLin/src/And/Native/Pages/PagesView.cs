@@ -24,6 +24,7 @@ namespace AldeLin.And.Native.Pages
     /// results, key events and the back key go on to the parts that wait for them.
     /// </summary>
     [Activity(Label = "AldeLin", LaunchMode = Android.Content.PM.LaunchMode.SingleTop)]
+    [IntentFilter(new[] { Android.Provider.CalendarContract.ActionHandleCustomEvent }, Categories = new[] { Intent.CategoryDefault }, DataScheme = "aldelin")]
     public class PagesView : MNActivityBase
     {
         private MyPagesViewModel _ViewModel;
@@ -36,11 +37,11 @@ namespace AldeLin.And.Native.Pages
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            // a notification tapped while the pages are not open goes to the login, which logs in for it
-            if (Intent?.Action == PushNotification.AndroidPushNotificationHelper.ACTION)
+            // a notification or a calendar entry's link tapped while the pages are not open goes to the login, which logs in for it
+            if (Intent?.Action == PushNotification.AndroidPushNotificationHelper.ACTION || Intent?.Action == Android.Provider.CalendarContract.ActionHandleCustomEvent)
             {
                 Finish();
-                StartActivity(new Intent(this, typeof(MainActivity)).SetAction(Intent.Action).PutExtra("extraData", Intent.GetStringExtra("extraData"))
+                StartActivity(new Intent(this, typeof(MainActivity)).SetAction(Intent.Action).SetData(Intent.Data).PutExtra("extraData", Intent.GetStringExtra("extraData"))
                     .AddFlags(ActivityFlags.ClearTop));
                 return;
             }
@@ -110,12 +111,15 @@ namespace AldeLin.And.Native.Pages
             return _PermissionManager.RequestContactPermissions(callback);
         }
 
-        /// <summary>An NFC tag's intent (the reader's foreground dispatch) goes to the NFC reader.</summary>
+        /// <summary>An NFC tag's intent (the reader's foreground dispatch) goes to the NFC reader; a calendar entry's link opens
+        /// its card.</summary>
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
             if (intent.Action == PushNotification.AndroidPushNotificationHelper.ACTION)
                 _ViewModel.HandlePushNotification(intent.GetStringExtra("extraData"));
+            else if (intent.Action == Android.Provider.CalendarContract.ActionHandleCustomEvent)
+                _ViewModel.HandleCalendarAction(intent.Data.ToString());
             else if (Barcode.BarcodeManager.IsNFCEnabled)
                 ((Barcode.BarcodeReaderNFC)Barcode.BarcodeManager.NFCReaderInstance).OnNewIntent(intent);
         }
