@@ -15,7 +15,8 @@ namespace AldeLin.Android.Tests
     /// </summary>
     public class CalendarJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
-        private const string Entry = "C00020 Trey Research | 2027-01-18 09:00 - 2027-01-18 10:30";
+        // the visit's start (its end is edited by a test)
+        private const string Entry = "C00020 Trey Research | 2027-01-18 09:00 - ";
 
         private readonly ErpServerFixture _Server;
 
@@ -131,6 +132,37 @@ namespace AldeLin.Android.Tests
             Screen.Tap("Calendar integration");
             SettingsJobTests.Ok();
             Assert.True(Screen.WaitFor(() => EntryShown() == null), string.Join("\n", ActivityHost.CalendarEvents()));
+        }
+
+        /// <summary>
+        /// The visit's end edited on the card (opened from its entry) is saved, and the entry follows it.
+        /// </summary>
+        [Fact]
+        public void AnEditedCardsEntryFollowsIt()
+        {
+            LogInWithTheCalendar("ACME calendar edit");
+            ActivityHost.OpenCalendarEvent("C00020 Trey Research");
+            Assert.True(Screen.WaitForText("row: Visit End | "), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+
+            CardJobTests.OpenEditor("Visit End");
+            Screen.Tap("18");
+            Screen.Type("time", "11:45");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: Visit End | 01/18/2027 11:45"), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => EntryShown()?.StartsWith(Entry + "2027-01-18 11:45 | ") == true), string.Join("\n", ActivityHost.CalendarEvents()));
+            var customer = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "Customer.xml")).Root.Elements().First(r => (string)r.Element("No") == "C00020");
+            Assert.Equal("2027-01-18T11:45:00.000Z", (string)customer.Element("Visit_End"));
+            // the user pauses before closing the card: the update's last steps run on the UI thread (closing meanwhile is
+            // refused with "An update is in progress.")
+            Screen.WaitFor(() => false, 1000);
+
+            Screen.Press(global::Android.Views.Keycode.Back);
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Name | Trey Research")), Screen.Dump());
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap("Reset calendar");
+            Assert.True(Screen.WaitFor(() => EntryShown() == null), string.Join("\n", ActivityHost.CalendarEvents()));
+            SettingsJobTests.Ok();
         }
     }
 }
