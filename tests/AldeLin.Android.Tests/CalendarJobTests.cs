@@ -88,6 +88,28 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => EntryShown() != null), string.Join("\n", ActivityHost.CalendarEvents()));
         }
 
+        /// <summary>The card closed (after a user's pause: the last steps of its opening or update run on the UI thread,
+        /// and closing meanwhile is refused with "An update is in progress."), the app settings open.</summary>
+        private static void CloseTheCardToTheSettings()
+        {
+            Screen.WaitFor(() => false, 1000);
+            Screen.Press(global::Android.Views.Keycode.Back);
+            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Name | Trey Research")), Screen.Dump());
+            BarcodeJobTests.OpenSettings();
+        }
+
+        /// <summary>The settings' Reset calendar removes the entry.</summary>
+        private static void ResetTheCalendar()
+        {
+            Screen.Tap("Reset calendar");
+            Assert.True(Screen.WaitFor(() => EntryShown() == null), string.Join("\n", ActivityHost.CalendarEvents()));
+            SettingsJobTests.Ok();
+        }
+
+        /// <summary>
+        /// The card's entry shows its first line, start and end; tapped, it opens the card; the reset removes it from the
+        /// device's calendar and the app's records.
+        /// </summary>
         [Fact]
         public void ACardsEntryOpensTheCardAndTheResetRemovesIt()
         {
@@ -101,12 +123,8 @@ namespace AldeLin.Android.Tests
             Assert.Contains("row: City | Chicago", Screen.Dump());
             LoginJobTests.WaitForTheStartUp();
 
-            Screen.Press(global::Android.Views.Keycode.Back);
-            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Name | Trey Research")), Screen.Dump());
-            BarcodeJobTests.OpenSettings();
-            Screen.Tap("Reset calendar");
-            Assert.True(Screen.WaitFor(() => EntryShown() == null), string.Join("\n", ActivityHost.CalendarEvents()));
-            SettingsJobTests.Ok();
+            CloseTheCardToTheSettings();
+            ResetTheCalendar();
             using (var appDb = Utils.MNPlatform.Inst.CreateAppDBManager())
                 Assert.Empty(appDb.GetCalendarRelationsForConfig("ACME calendar"));
         }
@@ -126,9 +144,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: Name | Trey Research"), Screen.Dump());
             LoginJobTests.WaitForTheStartUp();
 
-            Screen.Press(global::Android.Views.Keycode.Back);
-            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Name | Trey Research")), Screen.Dump());
-            BarcodeJobTests.OpenSettings();
+            CloseTheCardToTheSettings();
             Screen.Tap("Calendar integration");
             SettingsJobTests.Ok();
             Assert.True(Screen.WaitFor(() => EntryShown() == null), string.Join("\n", ActivityHost.CalendarEvents()));
@@ -153,16 +169,9 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => EntryShown()?.StartsWith(Entry + "2027-01-18 11:45 | ") == true), string.Join("\n", ActivityHost.CalendarEvents()));
             var customer = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "Customer.xml")).Root.Elements().First(r => (string)r.Element("No") == "C00020");
             Assert.Equal("2027-01-18T11:45:00.000Z", (string)customer.Element("Visit_End"));
-            // the user pauses before closing the card: the update's last steps run on the UI thread (closing meanwhile is
-            // refused with "An update is in progress.")
-            Screen.WaitFor(() => false, 1000);
 
-            Screen.Press(global::Android.Views.Keycode.Back);
-            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("row: Name | Trey Research")), Screen.Dump());
-            BarcodeJobTests.OpenSettings();
-            Screen.Tap("Reset calendar");
-            Assert.True(Screen.WaitFor(() => EntryShown() == null), string.Join("\n", ActivityHost.CalendarEvents()));
-            SettingsJobTests.Ok();
+            CloseTheCardToTheSettings();
+            ResetTheCalendar();
         }
     }
 }
