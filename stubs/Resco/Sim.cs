@@ -1,9 +1,13 @@
 // Stand-in for Resco.Phone.SIM (Resco MobileForms): the phone's SIM card and its phone book. This machine
-// has no phone: Sim.IsSupported is false and IsMissing true; a Sim made anyway has an empty phone book
-// held in memory.
+// has no phone: the environment variable ALDELIN_SIM_PHONEBOOK names a file on this machine that holds the
+// phone book of a SIM put in (one entry a line: name, a tab, number; no file yet is an empty phone book).
+// Without it there is no SIM: Sim.IsSupported is false and IsMissing true. Entries added are written to the
+// file at once; the SIM holds at most 250 of them (IsFull).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace Resco.Phone.SIM
 {
@@ -23,7 +27,17 @@ namespace Resco.Phone.SIM
 
     public class PhoneBook : IEnumerable<PhoneBookEntry>
     {
-        private readonly List<PhoneBookEntry> _entries = new List<PhoneBookEntry>();
+        private readonly string _file;
+        private readonly List<PhoneBookEntry> _entries;
+
+        internal PhoneBook(string file)
+        {
+            _file = file;
+            _entries = File.Exists(file)
+                ? File.ReadAllLines(file).Where(l => l.Length > 0).Select(l => l.Split('\t'))
+                    .Select(p => new PhoneBookEntry { Name = p[0], Number = p.Length > 1 ? p[1] : string.Empty }).ToList()
+                : new List<PhoneBookEntry>();
+        }
 
         public int Count
         {
@@ -40,6 +54,7 @@ namespace Resco.Phone.SIM
                     _entries.Add(value);
                 else
                     _entries[index] = value;
+                File.WriteAllLines(_file, _entries.Select(e => e.Name + "\t" + e.Number).ToArray());
             }
         }
 
@@ -56,18 +71,25 @@ namespace Resco.Phone.SIM
 
     public class Sim : IDisposable
     {
-        private static readonly PhoneBook _phoneBook = new PhoneBook();
+        public const string PhoneBookVariable = "ALDELIN_SIM_PHONEBOOK";
+        private const int Capacity = 250;
 
-        public static bool IsSupported { get { return false; } }
-        public static bool IsMissing { get { return true; } }
+        private static string PhoneBookFile
+        {
+            get { return Environment.GetEnvironmentVariable(PhoneBookVariable); }
+        }
+
+        public static bool IsSupported { get { return !string.IsNullOrEmpty(PhoneBookFile); } }
+        public static bool IsMissing { get { return !IsSupported; } }
         public static bool IsInvalid { get { return false; } }
         public static bool IsBlocked { get { return false; } }
         public static bool WaitingForPin { get { return false; } }
-        public static bool IsFull { get { return false; } }
+        public static bool IsFull { get { return IsSupported && new PhoneBook(PhoneBookFile).Count >= Capacity; } }
 
+        /// <summary>The SIM's phone book as its file holds it now, or null with no SIM.</summary>
         public PhoneBook PhoneBook
         {
-            get { return _phoneBook; }
+            get { return IsSupported ? new PhoneBook(PhoneBookFile) : null; }
         }
 
         public void Dispose()

@@ -85,61 +85,7 @@ namespace AldeLin.WinCE.Tests
                 doc.Save(config);
             }))
             {
-                // the jobs before this one left the home page offline: the user goes online (a login starts in the
-                // mode the last one left) and logs out
-                if (View<HomeForm>() != null)
-                {
-                    var last = BackToTheOnlineHome();
-                    var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(last), "_CloseButton"));
-                    _MainForm.BeginInvoke(new Action(() => Click(close)));
-                    Answer("log out", true);
-                }
-                // the configurations button of the login form, tapped again (as a user would) while the logout's
-                // work keeps the form from answering
-                LoginConfigurationListForm configs = null;
-                var watch = System.Diagnostics.Stopwatch.StartNew();
-                while ((configs = View<LoginConfigurationListForm>()) == null && watch.Elapsed.TotalSeconds < 60)
-                {
-                    var loginForm = View<LoginForm>();
-                    if (loginForm != null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress)
-                        Click(Field<UIElement>(loginForm, "_btnShowLoginConfigs"));
-                    Thread.Sleep(2000);
-                }
-                Check(configs != null, "the login form's configurations button opens the list");
-                Click(Field<UIElement>(configs, "_NewButton"));
-                _Config = WaitFor(() => View<LoginConfigurationForm>());
-                OnUi(() =>
-                {
-                    Type(_Config, "_txtName", "Modern");
-                    Type(_Config, "_txtUserName", "ADMIN");
-                    Type(_Config, "_txtPassword", "Admin#2026");
-                    Type(_Config, "_txtDomain", "");
-                    Field<UICheckBox>(_Config, "_chkSSL").Checked = false;
-                    Type(_Config, "_txtServer", "127.0.0.1:" + erp.Port);
-                    Type(_Config, "_txtInstance", "ERP");
-                    Type(_Config, "_txtTenant", "");
-                    Type(_Config, "_txtCompany", "ACME");
-                });
-                Save();
-                var login = WaitFor(() => View<LoginConfigurationForm>() == null && View<LoginConfigurationListForm>() == null ? View<LoginForm>() : null);
-                Click(Field<UIElement>(login, "_btnLogin"));
-                // yes to the offline data download, OK to the licence warning, no to the PIN offer, until the home page's work has ended
-                HomeForm home = null;
-                watch.Restart();
-                while (watch.Elapsed.TotalSeconds < 120)
-                {
-                    var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
-                    if (question != null)
-                    {
-                        var buttons = OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().ToList());
-                        // No to the PIN the configuration's first login offers
-                        Click(BoxText(question).StartsWith("Do you want to set a PIN?") ? buttons.Last() : buttons.First());
-                        WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(question) ? null : "answered", boxAwaited: true);
-                    }
-                    else if ((home = View<HomeForm>()) != null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress && !PinOfferPending())
-                        break;
-                    Thread.Sleep(500);
-                }
+                LogInToANewConfiguration("Modern", erp);
                 Check(ThemeManager.Instance.IsModernDesign, "the configuration's skin says modern design");
                 var online = BackToTheOnlineHome();
                 TapRow(online, "TitleColId", "Customers");
@@ -161,6 +107,68 @@ namespace AldeLin.WinCE.Tests
                 Click(WaitFor(() => NavigationButton(View<CardForm>(), "NAV_PANEL_BUTTON_ID_PREV")));
                 WaitFor(() => Rows(View<CardForm>(), "FirstLineColId", "SecondLineColId").Contains("No. | C00040") ? "previous" : null);
                 Check(!Rows(View<CardForm>(), "FirstLineColId").Contains("Contact"), "the hidden field stays hidden on the next card");
+            }
+        }
+
+        /// <summary>
+        /// From the page the jobs before left (logged in or at the login form), logs out, adds a configuration of the
+        /// name for the stand-in and logs in with it, answering the login's questions until the home page's work ends.
+        /// </summary>
+        static void LogInToANewConfiguration(string name, ErpStandIn erp)
+        {
+            // the jobs before this one left the home page offline: the user goes online (a login starts in the
+            // mode the last one left) and logs out
+            if (View<HomeForm>() != null)
+            {
+                var last = BackToTheOnlineHome();
+                var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(last), "_CloseButton"));
+                _MainForm.BeginInvoke(new Action(() => Click(close)));
+                Answer("log out", true);
+            }
+            // the configurations button of the login form, tapped again (as a user would) while the logout's
+            // work keeps the form from answering
+            LoginConfigurationListForm configs = null;
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while ((configs = View<LoginConfigurationListForm>()) == null && watch.Elapsed.TotalSeconds < 60)
+            {
+                var loginForm = View<LoginForm>();
+                if (loginForm != null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress)
+                    Click(Field<UIElement>(loginForm, "_btnShowLoginConfigs"));
+                Thread.Sleep(2000);
+            }
+            Check(configs != null, "the login form's configurations button opens the list");
+            Click(Field<UIElement>(configs, "_NewButton"));
+            _Config = WaitFor(() => View<LoginConfigurationForm>());
+            OnUi(() =>
+            {
+                Type(_Config, "_txtName", name);
+                Type(_Config, "_txtUserName", "ADMIN");
+                Type(_Config, "_txtPassword", "Admin#2026");
+                Type(_Config, "_txtDomain", "");
+                Field<UICheckBox>(_Config, "_chkSSL").Checked = false;
+                Type(_Config, "_txtServer", "127.0.0.1:" + erp.Port);
+                Type(_Config, "_txtInstance", "ERP");
+                Type(_Config, "_txtTenant", "");
+                Type(_Config, "_txtCompany", "ACME");
+            });
+            Save();
+            var login = WaitFor(() => View<LoginConfigurationForm>() == null && View<LoginConfigurationListForm>() == null ? View<LoginForm>() : null);
+            Click(Field<UIElement>(login, "_btnLogin"));
+            // yes to the offline data download, OK to the licence warning, no to the PIN offer, until the home page's work has ended
+            watch.Restart();
+            while (watch.Elapsed.TotalSeconds < 120)
+            {
+                var question = OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+                if (question != null)
+                {
+                    var buttons = OnUi(() => Find<Resco.UIElements.Controls.UIElementPanelControl>(question).Children.OfType<UIButton>().ToList());
+                    // No to the PIN the configuration's first login offers
+                    Click(BoxText(question).StartsWith("Do you want to set a PIN?") ? buttons.Last() : buttons.First());
+                    WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().Contains(question) ? null : "answered", boxAwaited: true);
+                }
+                else if (LoggedIn(erp, 0) && !PinOfferPending())
+                    break;
+                Thread.Sleep(500);
             }
         }
 

@@ -91,6 +91,7 @@ namespace AldeLin.WinCE.Tests
                 Run("the lock screen asks for the password at the login and from the menu; a wrong one is refused", () => TheLockAsksForThePassword(erp));
                 Run("a flow filter set on Customer visits (modern design) is saved on the stand-in and the rows follow it", () => AFlowFilterIsSavedAndTheListFollowsIt(erp));
                 Run("modern design: Show/hide fields and the navigation panel's next and previous record on a card", CardViewSettingsInTheModernDesign);
+                Run("a card's contact is exported to the SIM's phone book and a phone book entry imported into a card", AContactIsExportedToTheSimAndImportedIntoACard);
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
