@@ -26,21 +26,7 @@ namespace AldeLin.Android.Tests
                 return;
             }
             _Server.Stop();
-            string fields = Path.Combine(_Server.DataFolder, "tables", "AldeLinField.xml");
-            var fieldDoc = XDocument.Load(fields);
-            var contact = fieldDoc.Root.Elements().First(r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Contact");
-            contact.SetElementValue("MobileType", "ContactName");
-            var phone = new XElement(contact);
-            phone.SetElementValue("FieldName", "Phone_No");
-            phone.SetElementValue("LocalizedFieldName", "Phone No.");
-            phone.SetElementValue("MobileType", "PhoneNumber");
-            phone.SetElementValue("Field_No", "9");
-            contact.AddAfterSelf(phone);
-            fieldDoc.Save(fields);
-            string customers = Path.Combine(_Server.DataFolder, "tables", "Customer.xml");
-            var customerDoc = XDocument.Load(customers);
-            customerDoc.Root.Elements().First(r => (string)r.Element("No") == "C00050").Element("Contact").AddAfterSelf(new XElement("Phone_No", "+14255550100"));
-            customerDoc.Save(customers);
+            AldeLin.Tests.Shared.ContactData.Prepare(_Server.DataFolder);
             _Server.Start();
             ActivityHost.Launch<MainActivity>();
         }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using AldeLin.Card;
 using AldeLin.Card.Contact;
 using AldeLin.List;
@@ -24,24 +23,7 @@ namespace AldeLin.WinCE.Tests
             File.WriteAllText(phoneBook, "Mary Hall\t+13035550199\n");
             try
             {
-                using (var erp = ErpStandIn.Start(data =>
-                {
-                    string fields = Path.Combine(data, "tables", "AldeLinField.xml");
-                    var fieldDoc = XDocument.Load(fields);
-                    var contact = fieldDoc.Root.Elements().First(r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Contact");
-                    contact.SetElementValue("MobileType", "ContactName");
-                    var phone = new XElement(contact);
-                    phone.SetElementValue("FieldName", "Phone_No");
-                    phone.SetElementValue("LocalizedFieldName", "Phone No.");
-                    phone.SetElementValue("MobileType", "PhoneNumber");
-                    phone.SetElementValue("Field_No", "9");
-                    contact.AddAfterSelf(phone);
-                    fieldDoc.Save(fields);
-                    string customers = Path.Combine(data, "tables", "Customer.xml");
-                    var customerDoc = XDocument.Load(customers);
-                    customerDoc.Root.Elements().First(r => (string)r.Element("No") == "C00050").Element("Contact").AddAfterSelf(new XElement("Phone_No", "+14255550100"));
-                    customerDoc.Save(customers);
-                }))
+                using (var erp = ErpStandIn.Start(AldeLin.Tests.Shared.ContactData.Prepare))
                 {
                     LogInToANewConfiguration("Contacts", erp);
                     TapRow(BackToTheOnlineHome(), "TitleColId", "Customers");
