@@ -16,7 +16,8 @@ namespace AldeLin.WinCE.Tests
         // Contacts: in a data copy the customer card's Contact is the contact's name and a phone number field joins it
         // (as in the Android test). With no SIM the card offers no import or export; with the SIM stand-in's phone book
         // (ALDELIN_SIM_PHONEBOOK) the card's Import/Export exports Relecloud's contact to it (a second time: the name is
-        // already there), and a phone book entry imported on Alpine Ski House fills its fields, which the stand-in saves.
+        // already there). Alpine Ski House has no phone number to export; a phone book entry imported there fills its
+        // fields, which the stand-in saves.
         static void AContactIsExportedToTheSimAndImportedIntoACard()
         {
             string phoneBook = Path.Combine(Path.GetTempPath(), "aldelin-wince-sim-" + Guid.NewGuid().ToString("N") + ".txt");
@@ -41,6 +42,9 @@ namespace AldeLin.WinCE.Tests
                     CloseCard(card);
 
                     card = OpenCustomerCard("C00040 Alpine Ski House", "No. | C00040");
+                    // Tom Hall has no phone number to export
+                    ImportExport(card, "MENU_ID_EXPORT");
+                    Answer(Strings.ERROR_EXPORT_EMPTY_PHONE_NUMBER, true);
                     ImportExport(card, "MENU_ID_IMPORT");
                     var contacts = WaitFor(() => View<ContactListForm>());
                     var names = Rows(contacts, "NameColId");
@@ -49,7 +53,7 @@ namespace AldeLin.WinCE.Tests
                     WaitFor(() => View<ContactListForm>() == null ? "closed" : null);
                     CheckSaved(erp, "C00040", "Contact", "Mary Hall", "Contact | Mary Hall");
                     CheckSaved(erp, "C00040", "Phone_No", "+13035550199", "Phone No. | +13035550199");
-                    Check(File.ReadAllLines(phoneBook).Length == 2, "the import leaves the phone book as it was");
+                    Check(File.ReadAllLines(phoneBook).Length == 2, "the phone book holds Mary Hall and Eva Cruz only");
                     LogoutReturnsToTheLoginForm(erp);
                 }
             }
