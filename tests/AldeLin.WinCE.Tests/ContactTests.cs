@@ -67,7 +67,9 @@ namespace AldeLin.WinCE.Tests
         /// <summary>Taps the row of the Customers list and waits for its card to show the row given.</summary>
         static CardForm OpenCustomerCard(string row, string shows)
         {
-            TapRow(WaitFor(() => View<ListForm>()), "FirstLineColId", row);
+            var list = WaitFor(() => View<ListForm>());
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle");
+            TapRow(list, "FirstLineColId", row);
             var card = WaitFor(() => View<CardForm>());
             WaitFor(() => Rows(card, "FirstLineColId", "SecondLineColId").Contains(shows) ? "shown" : null);
             WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle");
@@ -85,9 +87,21 @@ namespace AldeLin.WinCE.Tests
         {
             var button = ToolbarButton(card, Strings.MENU_IMPORT_EXPORT);
             Check(button != null, "the card offers Import/Export");
-            Click(button);
-            var menu = WaitFor(() => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(m => m.Visible
-                && Find<AdvancedList>(m).DataRows.Cast<Row>().Any(r => ((MNMenuItem)r.Tag).Id == id)));
+            // the menu of the last choice has gone (its choice's error box holds it until answered)
+            WaitFor(() => OnUi(() => Application.OpenForms.OfType<ModalMenu>().Any(m => m.Visible)) ? null : "gone");
+            ModalMenu menu = null;
+            // a click while the card still redraws after its last work is lost: the user clicks again
+            for (int tries = 0; menu == null; tries++)
+            {
+                if (!OnUi(() => Application.OpenForms.OfType<ModalMenu>().Any(m => m.Visible)))
+                    Click(button);
+                try
+                {
+                    menu = WaitFor(() => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(m => m.Visible
+                        && Find<AdvancedList>(m).DataRows.Cast<Row>().Any(r => ((MNMenuItem)r.Tag).Id == id)), tries < 2 ? 10 : 30);
+                }
+                catch (TimeoutException) when (tries < 2) { }
+            }
             _MainForm.BeginInvoke(new Action(() =>
             {
                 Find<AdvancedList>(menu).DataRows.Cast<Row>().First(r => ((MNMenuItem)r.Tag).Id == id).Selected = true;
