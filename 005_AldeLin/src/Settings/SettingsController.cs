@@ -1357,6 +1357,16 @@ namespace AldeLin.Settings
                 SessionManager.Instance.SettingsByLogin.SaveSetting("ChangeLogCleanUpInterval", Int32.Parse(_View.ChangeLogCleanUpInterval));
             }
 
+            if (_View.PictureSizeWidth != _OriPictureSizeWidth)
+            {
+                SessionManager.Instance.AppDataBaseManager.SaveSetting("SettingsPhotoSizeW", _View.PictureSizeWidth);
+            }
+
+            if (_View.PictureSizeHeight != _OrPictureSizeHeight)
+            {
+                SessionManager.Instance.AppDataBaseManager.SaveSetting("SettingsPhotoSizeH", _View.PictureSizeHeight);
+            }
+
             // The sync interval is applied whenever the switch or the value changes. A disabled
             // sync passes 0 to the synchronizer.
             bool bgSyncOnChanged = _View.BGSyncEnabled != _OriBGSyncEnabled;
@@ -1427,8 +1437,9 @@ namespace AldeLin.Settings
             if (newIsConnectionModeAutoOnlineOfflineSet != _IsConnectionModeAutoOnlineOfflineSet)
             {
                 // When auto online/offline is turned off, the stored mode keeps the current online
-                // or offline state.
-                CurrentConnectionMode newMode = newIsConnectionModeAutoOnlineOfflineSet ? CurrentConnectionMode.AutoOnlineOffline :
+                // or offline state. The client's own automatic mode is the strict one: the login
+                // keeps only that mode of a client-set connection mode.
+                CurrentConnectionMode newMode = newIsConnectionModeAutoOnlineOfflineSet ? CurrentConnectionMode.StrictAutoOnlineOffline :
                                                     (ConnectionStateManager.Inst.IsOffline ? CurrentConnectionMode.Offline : CurrentConnectionMode.Online);
                 SessionManager.Instance.SettingsByLogin.SaveSetting("CurrentConnectionMode", (int)newMode);
             }

@@ -1,0 +1,191 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using AldeLin.Controls;
+using AldeLin.Home;
+using AldeLin.Login;
+using AldeLin.Settings;
+using AldeLin.Utils;
+using AldeLin.WebService;
+using Resco.UIElements;
+using Strings = AldeLin.Resources.Strings.Strings;
+
+namespace AldeLin.WinCE.Tests
+{
+    static partial class Program
+    {
+        // The app settings' options, one by one: the sounds, the virtual keyboard, the shortcuts, the background
+        // synchronisation and its interval, the change log's clean-up interval, the picture resolution, the automatic
+        // online/offline mode and the connection monitoring interval are changed in the home's settings; the mode's
+        // change logs the user out, and after the next login the form shows them all and the program works by them.
+        // The defaults are set back after (a logout again, for the mode).
+        static void TheSettingsOptionsAreKeptAfterTheNextLogin(ErpStandIn erp)
+        {
+            var settings = OpenSettings(LogInToTheStandIn(erp));
+            Check(OnUi(() => !Switch(settings, "_PlaySoundOnModificationCheckBox") && !Switch(settings, "_DisableVirtualKeyboardCheckBox") && !Switch(settings, "_EnableShortcutCheckBox")
+                && !Switch(settings, "_EnableBGSyncCheckBox") && !Switch(settings, "_EnableAutoOnlineOfflineCheckBox")), "the switches are off at first");
+            // the automatic mode's list has no Never: 30 s is its third entry
+            SwitchAndType(settings, "120", "7", "320", "240", 2);
+            Check(OnUi(() => Switch(settings, "_EnableAutoOnlineOfflineCheckBox") && Shown(settings) == "30 " + Strings.TEXT_SECS), "the mode's switch is on and 30 s chosen: " + Shown(settings));
+            OkAndLogIn(erp, settings);
+
+            Check(SessionManager.Instance.ShortcutSettingsManager.ShortcutEnabled, "the shortcuts are on");
+            Check(ConnectionStateManager.Inst.IsAutoOnlineOfflineMode, "the login is in the automatic online/offline mode");
+            Check(ConnectionStateMonitor.Instance.IntervalSec == 30, "the connection is checked every 30 s: " + ConnectionStateMonitor.Instance.IntervalSec);
+            Check(SessionManager.Instance.AppDataBaseManager.LoadSettingInt("SettingsPhotoSizeW", 480) == 320, "the picture resolution is kept");
+            // a card's text editor opens with the virtual keyboard off
+            TapRow(View<HomeForm>(), "TitleColId", "Customers");
+            TapRow(WaitFor(() => View<AldeLin.List.ListForm>()), "FirstLineColId", "C00020 Trey Research");
+            WaitFor(() => View<AldeLin.Card.CardForm>());
+            var editor = OpenEditor("Name");
+            Check(OnUi(() => !Field<Microsoft.WindowsCE.Forms.InputPanel>(Find<AldeLin.Card.ModifyControl.TextControl>(editor), "_InputPanel").Enabled), "the editor's virtual keyboard is off");
+            OnUi(() => editor.Menu.MenuItems[editor.Menu.MenuItems.Count - 1].PerformClick());
+            WaitFor(() => Editor() == null ? "closed" : null);
+
+            settings = OpenSettings(BackToTheOnlineHome());
+            Check(OnUi(() => Switch(settings, "_PlaySoundOnModificationCheckBox") && Switch(settings, "_DisableVirtualKeyboardCheckBox") && Switch(settings, "_EnableShortcutCheckBox")
+                && Switch(settings, "_EnableBGSyncCheckBox") && Switch(settings, "_EnableAutoOnlineOfflineCheckBox")), "the switches show on after the login");
+            string shown = OnUi(() => string.Join(" ", new[] { "_TxtBackgroundSynchInterval", "_TxtCleanUpInterval", "_PhotoSizeWidth", "_PhotoSizeHeight" }
+                .Select(t => Field<UITextBox>(settings, t).Text)) + " " + Shown(settings));
+            Check(shown == "120 7 320 240 30 " + Strings.TEXT_SECS, "the form shows the saved values: " + shown);
+
+            // the defaults again
+            // with Never back at the top, 10 s is the third entry
+            SwitchAndType(settings, "5", "10", "480", "640", 2);
+            OkAndLogIn(erp, settings);
+            Check(!ConnectionStateManager.Inst.IsAutoOnlineOfflineMode && !SessionManager.Instance.ShortcutSettingsManager.ShortcutEnabled
+                && ConnectionStateMonitor.Instance.IntervalSec == 10, "the defaults are back");
+            // the mode switched off keeps the program offline: the user goes online
+            BackToTheOnlineHome();
+        }
+
+        // The settings' commands: Delete stored answers asks and forgets the answers the user had the app remember;
+        // Delete cacheable files asks and deletes the downloaded files of the card images' folder; Export app data
+        // zips the login's data and saves the zip where the user chooses in the save dialog.
+        static void TheSettingsCommandsRun(ErpStandIn erp)
+        {
+            var home = View<HomeForm>() ?? LogInToTheStandIn(erp);
+            // an answer remembered ("do not ask again" on the picture size) and a downloaded file no record holds
+            DontAskOrRememberHelper.SaveSetting(DontAskOrRememberHelper.Id.ResizePicture, true);
+            string images = MNPlatform.Inst.SystemFileHelper.GetFullPath(SessionManager.Instance.FileHelper.GetCardImagesDir());
+            Directory.CreateDirectory(images);
+            string downloaded = Path.Combine(images, "Customer_C00010_Picture.jpg");
+            File.WriteAllBytes(downloaded, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+
+            var settings = OpenSettings(home);
+            var asked = TapAndAnswer(Field<UIButton>(settings, "_ResetDialogPrefButton"));
+            Check(asked.SequenceEqual(new[] { Strings.QUESTION_DIALOG_ARE_YOU_SURE }), "Delete stored answers asks first: " + string.Join(" / ", asked));
+            Check(DontAskOrRememberHelper.LoadSetting(DontAskOrRememberHelper.Id.ResizePicture) == AnswerStored.NOT_SET, "the stored answer is forgotten");
+
+            asked = TapAndAnswer(Field<UIButton>(settings, "_DeleteCacheableFilesButton"));
+            Check(asked.SequenceEqual(new[] { Strings.QUESTION_DELETE_CACHEABLE_FILES }), "Delete cacheable files asks first: " + string.Join(" / ", asked));
+            WaitFor(() => File.Exists(downloaded) ? null : "deleted");
+
+            string zip = Path.Combine(Path.GetTempPath(), "aldelin-export-" + Guid.NewGuid().ToString("N") + ".zip");
+            // the save dialog is modal: the click returns when it closes
+            _MainForm.BeginInvoke(new Action(() => Click(Field<UIElement>(settings, "_ExportAppDataButton"))));
+            var dialog = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => FindAll<ComboBox>(f).Any(c => c.DropDownStyle == ComboBoxStyle.DropDown)), 60);
+            OnUi(() =>
+            {
+                FindAll<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = zip;
+                FindAll<Button>(dialog).First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+            });
+            WaitFor(() => File.Exists(zip) && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? "saved" : null);
+            using (var archive = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip))
+            {
+                var names = archive.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name).ToList();
+                Console.WriteLine("  exported: " + string.Join(" ", names.Take(12)) + (names.Count > 12 ? " ..." : ""));
+                Check(names.Any(n => n.EndsWith(LoginConfigurationManager.FILE_NAME)), "the zip holds the login configuration");
+                Check(names.Any(n => n.EndsWith(".sdf")), "the zip holds the login's databases");
+            }
+            File.Delete(zip);
+            CloseSettings(settings);
+        }
+
+        /// <summary>The home's settings, once its start-up work is done (in the menu's Settings group while the shortcuts are on).</summary>
+        static SettingForm OpenSettings(HomeForm home)
+        {
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle", 60);
+            if (SessionManager.Instance.ShortcutSettingsManager.ShortcutEnabled)
+            {
+                ChooseFromMenu(home, null, Strings.MENU_SETTINGS);
+                ChooseFromMenu(home, "SETTINGS", null);
+            }
+            else
+                ChooseFromMenu(home, "SETTINGS");
+            return WaitFor(() => View<SettingForm>());
+        }
+
+        /// <summary>
+        /// Taps the switches (sounds, virtual keyboard, shortcuts, background synchronisation, automatic mode), types
+        /// the intervals and, on the Camera tab, the picture resolution; chooses the monitoring interval of the index.
+        /// </summary>
+        static void SwitchAndType(SettingForm settings, string synchronisation, string cleanUp, string width, string height, int monitoring)
+        {
+            foreach (var name in new[] { "_PlaySoundOnModificationCheckBox", "_DisableVirtualKeyboardCheckBox", "_EnableShortcutCheckBox", "_EnableBGSyncCheckBox", "_EnableAutoOnlineOfflineCheckBox" })
+                Click(Field<UIElement>(settings, name));
+            OnUi(() =>
+            {
+                Type(settings, "_TxtBackgroundSynchInterval", synchronisation);
+                Type(settings, "_TxtCleanUpInterval", cleanUp);
+                Field<Resco.Controls.CommonControls.TabControl>(settings, "_TabControl").SelectedIndex = 2;
+                Type(settings, "_PhotoSizeWidth", width);
+                Type(settings, "_PhotoSizeHeight", height);
+                Field<UIComboBox>(settings, "_ConnStateMonIntervalCmb").SelectedIndex = monitoring;
+            });
+        }
+
+        static bool Switch(SettingForm settings, string name)
+        {
+            return Field<UISwitchButton>(settings, name).Checked;
+        }
+
+        /// <summary>The connection monitoring interval the form shows.</summary>
+        static string Shown(SettingForm settings)
+        {
+            return OnUi(() => (string)Field<ComboBox>(Field<UIComboBox>(settings, "_ConnStateMonIntervalCmb"), "_editor").SelectedItem);
+        }
+
+        /// <summary>The settings' OK: the mode's change asks for the new login (Yes) and logs out; then the login.</summary>
+        static void OkAndLogIn(ErpStandIn erp, SettingForm settings)
+        {
+            _MainForm.BeginInvoke(new Action(() => settings.FindForm().Menu.MenuItems[0].PerformClick()));
+            Answer(Strings.AUTO_ONLINE_OFFLINE_LOGIN_NEEDED, Strings.YES_BUTTON_TEXT);
+            WaitFor(() => View<SettingForm>() == null ? View<LoginForm>() : null, 60);
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
+            LogInToTheStandIn(erp);
+        }
+
+        /// <summary>
+        /// From where the job before left the program: its pages closed and the user logged out; then the login with
+        /// the stand-in's configuration (its password typed on the lock screen if it is not remembered).
+        /// </summary>
+        static HomeForm LogInToTheStandIn(ErpStandIn erp)
+        {
+            if (View<LoginForm>() == null)
+            {
+                var home = BackToTheOnlineHome();
+                var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
+                _MainForm.BeginInvoke(new Action(() => Click(close)));
+                Answer("log out", true);
+            }
+            var login = WaitFor(() => View<LoginForm>(), 60);
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
+            // the stand-in's configuration the jobs before logged in with (its copies last)
+            string name = LoginConfigurationManager.Instance.Get().Where(c => c.Server == "127.0.0.1:" + erp.Port)
+                .OrderBy(c => c.ConfigurationName != "ERP renamed" && c.ConfigurationName != "ERP stand-in").First().ConfigurationName;
+            if (OnUi(() => login.LoginConfiguration.ConfigurationName) != name)
+            {
+                Click(Field<UIElement>(login, "_btnShowLoginConfigs"));
+                TapRow(WaitFor(() => View<LoginConfigurationListForm>()), "SavedConfigColId", name);
+                WaitFor(() => View<LoginConfigurationListForm>() == null ? "chosen" : null);
+            }
+            int logged = erp.Log.Count;
+            Click(Field<UIElement>(login, "_btnLogin"));
+            if (!LoginConfigurationManager.Instance.Get(name).SavePassword)
+                Unlock("Admin#2026");
+            return WaitForTheLogin(erp, logged);
+        }
+    }
+}
