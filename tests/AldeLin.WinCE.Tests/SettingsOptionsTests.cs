@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using AldeLin.Barcode;
 using AldeLin.Controls;
 using AldeLin.Home;
 using AldeLin.Login;
@@ -17,16 +18,21 @@ namespace AldeLin.WinCE.Tests
     {
         // The app settings' options, one by one: the sounds, the virtual keyboard, the shortcuts, the background
         // synchronisation and its interval, the change log's clean-up interval, the picture resolution, the automatic
-        // online/offline mode and the connection monitoring interval are changed in the home's settings; the mode's
-        // change logs the user out, and after the next login the form shows them all and the program works by them.
-        // The defaults are set back after (a logout again, for the mode).
+        // online/offline mode, the connection monitoring interval and the scan's focus behaviour are changed in the
+        // home's settings; the mode's change logs the user out, and after the next login the form shows them all and
+        // the program works by them. The settings' import and export, with no target on this platform, are not
+        // offered. The defaults are set back after (a logout again, for the mode).
         static void TheSettingsOptionsAreKeptAfterTheNextLogin(ErpStandIn erp)
         {
             var settings = OpenSettings(LogInToTheStandIn(erp));
+            var focus = BarcodeSettingsManager.Instance.Settings.FocusBehavior;
+            Check(focus != BarcodeFocusBehavior.NextFieldAfterScan, "the scan's focus behaviour is another at first: " + focus);
+            Check(OnUi(() => !Field<UIButton>(settings, "_ImportDeviceSettings").Visible && !Field<UIButton>(settings, "_ExportDeviceSettings").Visible),
+                "the settings' import and export, which have no target here, are not offered");
             Check(OnUi(() => !Switch(settings, "_PlaySoundOnModificationCheckBox") && !Switch(settings, "_DisableVirtualKeyboardCheckBox") && !Switch(settings, "_EnableShortcutCheckBox")
                 && !Switch(settings, "_EnableBGSyncCheckBox") && !Switch(settings, "_EnableAutoOnlineOfflineCheckBox")), "the switches are off at first");
             // the automatic mode's list has no Never: 30 s is its third entry
-            SwitchAndType(settings, "120", "7", "320", "240", 2);
+            SwitchAndType(settings, "120", "7", "320", "240", 2, BarcodeFocusBehavior.NextFieldAfterScan);
             Check(OnUi(() => Switch(settings, "_EnableAutoOnlineOfflineCheckBox") && Shown(settings) == "30 " + Strings.TEXT_SECS), "the mode's switch is on and 30 s chosen: " + Shown(settings));
             OkAndLogIn(erp, settings);
 
@@ -34,6 +40,7 @@ namespace AldeLin.WinCE.Tests
             Check(ConnectionStateManager.Inst.IsAutoOnlineOfflineMode, "the login is in the automatic online/offline mode");
             Check(ConnectionStateMonitor.Instance.IntervalSec == 30, "the connection is checked every 30 s: " + ConnectionStateMonitor.Instance.IntervalSec);
             Check(SessionManager.Instance.AppDataBaseManager.LoadSettingInt("SettingsPhotoSizeW", 480) == 320, "the picture resolution is kept");
+            Check(BarcodeSettingsManager.Instance.Settings.FocusBehavior == BarcodeFocusBehavior.NextFieldAfterScan, "the scan moves to the next field");
             // a card's text editor opens with the virtual keyboard off
             TapRow(View<HomeForm>(), "TitleColId", "Customers");
             TapRow(WaitFor(() => View<AldeLin.List.ListForm>()), "FirstLineColId", "C00020 Trey Research");
@@ -45,17 +52,18 @@ namespace AldeLin.WinCE.Tests
 
             settings = OpenSettings(BackToTheOnlineHome());
             Check(OnUi(() => Switch(settings, "_PlaySoundOnModificationCheckBox") && Switch(settings, "_DisableVirtualKeyboardCheckBox") && Switch(settings, "_EnableShortcutCheckBox")
-                && Switch(settings, "_EnableBGSyncCheckBox") && Switch(settings, "_EnableAutoOnlineOfflineCheckBox")), "the switches show on after the login");
+                && Switch(settings, "_EnableBGSyncCheckBox") && Switch(settings, "_EnableAutoOnlineOfflineCheckBox")
+                && Field<UIRadioButton>(settings, FocusRadios[BarcodeFocusBehavior.NextFieldAfterScan]).Checked), "the switches and the focus behaviour show so after the login");
             string shown = OnUi(() => string.Join(" ", new[] { "_TxtBackgroundSynchInterval", "_TxtCleanUpInterval", "_PhotoSizeWidth", "_PhotoSizeHeight" }
                 .Select(t => Field<UITextBox>(settings, t).Text)) + " " + Shown(settings));
             Check(shown == "120 7 320 240 30 " + Strings.TEXT_SECS, "the form shows the saved values: " + shown);
 
             // the defaults again
             // with Never back at the top, 10 s is the third entry
-            SwitchAndType(settings, "5", "10", "480", "640", 2);
+            SwitchAndType(settings, "5", "10", "480", "640", 2, focus);
             OkAndLogIn(erp, settings);
             Check(!ConnectionStateManager.Inst.IsAutoOnlineOfflineMode && !SessionManager.Instance.ShortcutSettingsManager.ShortcutEnabled
-                && ConnectionStateMonitor.Instance.IntervalSec == 10, "the defaults are back");
+                && ConnectionStateMonitor.Instance.IntervalSec == 10 && BarcodeSettingsManager.Instance.Settings.FocusBehavior == focus, "the defaults are back");
             // the mode switched off keeps the program offline: the user goes online
             BackToTheOnlineHome();
         }
@@ -119,12 +127,16 @@ namespace AldeLin.WinCE.Tests
 
         /// <summary>
         /// Taps the switches (sounds, virtual keyboard, shortcuts, background synchronisation, automatic mode), types
-        /// the intervals and, on the Camera tab, the picture resolution; chooses the monitoring interval of the index.
+        /// the intervals and, on the Camera tab, the picture resolution; chooses the monitoring interval of the index
+        /// and, on the Barcode tab, the scan's focus behaviour.
         /// </summary>
-        static void SwitchAndType(SettingForm settings, string synchronisation, string cleanUp, string width, string height, int monitoring)
+        static void SwitchAndType(SettingForm settings, string synchronisation, string cleanUp, string width, string height, int monitoring, BarcodeFocusBehavior focus)
         {
             foreach (var name in new[] { "_PlaySoundOnModificationCheckBox", "_DisableVirtualKeyboardCheckBox", "_EnableShortcutCheckBox", "_EnableBGSyncCheckBox", "_EnableAutoOnlineOfflineCheckBox" })
                 Click(Field<UIElement>(settings, name));
+            OnUi(() => Field<Resco.Controls.CommonControls.TabControl>(settings, "_TabControl").SelectedIndex = 0);
+            Click(Field<UIElement>(settings, FocusRadios[focus]));
+            Check(OnUi(() => Field<UIRadioButton>(settings, FocusRadios[focus]).Checked), "the focus behaviour is chosen: " + focus);
             OnUi(() =>
             {
                 Type(settings, "_TxtBackgroundSynchInterval", synchronisation);
@@ -135,6 +147,13 @@ namespace AldeLin.WinCE.Tests
                 Field<UIComboBox>(settings, "_ConnStateMonIntervalCmb").SelectedIndex = monitoring;
             });
         }
+
+        static readonly System.Collections.Generic.Dictionary<BarcodeFocusBehavior, string> FocusRadios = new System.Collections.Generic.Dictionary<BarcodeFocusBehavior, string>
+        {
+            { BarcodeFocusBehavior.Off, "_FocusBehaviorOffRadioButton" },
+            { BarcodeFocusBehavior.NextFieldAfterScan, "_FocusBehaviorNextFieldAfterScanRadioButton" },
+            { BarcodeFocusBehavior.SmartScanning, "_FocusBehaviorSmartScanningRadioButton" },
+        };
 
         static bool Switch(SettingForm settings, string name)
         {

@@ -163,6 +163,8 @@ namespace AldeLin.Settings
             _TxtBackgroundSynchInterval.Text = connectionSettings.BackgroundSyncInterval.ToString();
             _TxtCleanUpInterval.Text = connectionSettings.ChangeLogCleanUpInterval.ToString();
             _EnableShortcutCheckBox.Checked = shortcutEnabled;
+            // The settings' import and export buttons show only where the controller offers a target for them.
+            _ImportDeviceSettings.Visible = _ExportDeviceSettings.Visible = isSettingsImportExportEnabled;
 
             // A background sync that is on but cannot be changed is shown as Indeterminate rather
             // than Checked. This tells the user the value is forced. The same rule applies to auto
