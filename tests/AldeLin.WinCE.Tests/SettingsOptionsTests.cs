@@ -34,6 +34,12 @@ namespace AldeLin.WinCE.Tests
             // the automatic mode's list has no Never: 30 s is its third entry
             SwitchAndType(settings, "120", "7", "320", "240", 2, BarcodeFocusBehavior.NextFieldAfterScan);
             Check(OnUi(() => Switch(settings, "_EnableAutoOnlineOfflineCheckBox") && Shown(settings) == "30 " + Strings.TEXT_SECS), "the mode's switch is on and 30 s chosen: " + Shown(settings));
+            // a clean-up interval that is no number is refused with the format error, and the settings stay open
+            OnUi(() => Type(settings, "_TxtCleanUpInterval", "7 days"));
+            _MainForm.BeginInvoke(new Action(() => settings.FindForm().Menu.MenuItems[0].PerformClick()));
+            Answer(Strings.FORMAT_ERROR, null);
+            Check(View<SettingForm>() == settings && SessionManager.Instance.SettingsByLogin.LoadSettingInt("ChangeLogCleanUpInterval", 10) == 10, "the settings stay open, unsaved");
+            OnUi(() => Type(settings, "_TxtCleanUpInterval", "7"));
             OkAndLogIn(erp, settings);
 
             Check(SessionManager.Instance.ShortcutSettingsManager.ShortcutEnabled, "the shortcuts are on");
