@@ -1061,7 +1061,8 @@ namespace AldeLin.Synchronization
                     ErrorHelper.ShowError(ex);
                 }               
             }
-            else
+            // the user may close the view while the refresh runs: its rows and listener are gone then
+            else if (!_IsDestroyed)
             {
                 /* Update changelogitems to display the offline changes remained after the refresh */
                 SetChangeLogItems(res.ChangeLogItems, false);
