@@ -72,11 +72,7 @@ namespace AldeLin.Android.Tests
             PrintJobTests.GoOfflineAndOpenTheAthensDesk();
             EditDescription("1896-S", "Athens Desk, oak");
             // meanwhile another user raises the desk's price on the ERP
-            XNamespace ns = "urn:microsoft-dynamics-schemas/page/itemlist";
-            var read = ListJobTests.PageCall(_Server, "ItemList", "ReadMultiple", new XElement(ns + "ReadMultiple",
-                new XElement(ns + "filter", new XElement(ns + "Field", "No"), new XElement(ns + "Criteria", "1896-S"))));
-            ListJobTests.PageCall(_Server, "ItemList", "Update", new XElement(ns + "Update", new XElement(ns + "ItemList",
-                new XElement(ns + "Key", read.Descendants(ns + "Key").First().Value), new XElement(ns + "Unit_Price", "1100"))));
+            AnotherUserSetsThePrice(_Server, "1896-S", "1100");
 
             Screen.Tap("AppMainMenu");
             Screen.Tap(Strings.MENU_SYNC);
@@ -100,6 +96,16 @@ namespace AldeLin.Android.Tests
             Assert.Equal("Athens Desk, oak", SyncJobTests.ServerDescription(_Server, "1896-S"));
             var item = XDocument.Load(Path.Combine(_Server.DataFolder, "tables", "Item.xml")).Root.Elements("Record").Single(r => (string)r.Element("No") == "1896-S");
             Assert.Equal("1100", (string)item.Element("Unit_Price"));
+        }
+
+        /// <summary>Another client sets the price of the item on the ERP.</summary>
+        internal static void AnotherUserSetsThePrice(ErpServerFixture server, string no, string price)
+        {
+            XNamespace ns = "urn:microsoft-dynamics-schemas/page/itemlist";
+            var read = ListJobTests.PageCall(server, "ItemList", "ReadMultiple", new XElement(ns + "ReadMultiple",
+                new XElement(ns + "filter", new XElement(ns + "Field", "No"), new XElement(ns + "Criteria", no))));
+            ListJobTests.PageCall(server, "ItemList", "Update", new XElement(ns + "Update", new XElement(ns + "ItemList",
+                new XElement(ns + "Key", read.Descendants(ns + "Key").First().Value), new XElement(ns + "Unit_Price", price))));
         }
 
         /// <summary>
@@ -255,6 +261,46 @@ namespace AldeLin.Android.Tests
             Assert.Equal("SynchronizedServer", (string)entry.Element("Status"));
             Assert.Equal("false", (string)entry.Element("Checked_Out"));
             Assert.Equal("8;MTg5Ni1T;2;", (string)entry.Element("WS_Key"));
+        }
+
+        [Fact]
+        public void AChangeRepairedOnItsCardShowsTheRepairedValueToTheAdministrator()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME admin repair", _Server.Port);
+            PrintJobTests.GoOfflineAndOpenTheAthensDesk();
+            SyncMoreJobTests.OpenAnotherItem("1900-S Paris Guest Chair, black");
+            SyncMoreJobTests.EditDescription("1900-S", "Paris Guest Chair, white");
+            // meanwhile another user changes the chair's price on the ERP, which then refuses the change
+            SyncMoreJobTests.AnotherUserSetsThePrice(_Server, "1900-S", "199");
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_SYNC);
+            Assert.True(Screen.WaitForText("Description : Paris Guest Chair, black -> Paris Guest Chair, white"), Screen.Dump());
+            Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_ADMIN_ASK_UPLOAD_MODIFICATION), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.UPLOAD_COMPLETED), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+            Assert.Equal("Paris Guest Chair, white", Modifications("Items: 1900-S").Single().Descendants("New_Value").Single().Value);
+
+            // the user corrects the change on its card and restarts it: the administrator's entry shows the
+            // value the ERP got
+            SyncMoreJobTests.Pause();
+            Screen.Tap("Items: 1900-S Paris Guest Chair, white");
+            Assert.True(Screen.WaitForText("row: Unit Price | 199.00"), Screen.Dump());
+            Screen.Tap("Description");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count > 0), Screen.Dump());
+            Screen.Type("Description", "Paris Guest Chair, grey");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: Description | Paris Guest Chair, grey"), Screen.Dump());
+            SyncMoreJobTests.Pause();
+            Screen.Tap(Strings.MENU_OFFLINE_REPAIR_RESTART);
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_SYNC_FINISHED_OK), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.Equal("Paris Guest Chair, grey", SyncJobTests.ServerDescription(_Server, "1900-S"));
+            var entry = Modifications("Items: 1900-S").Single();
+            Assert.Equal("SynchronizedServer", (string)entry.Element("Status"));
+            Assert.Equal("Paris Guest Chair, grey", entry.Descendants("New_Value").Single().Value);
         }
     }
 

@@ -122,8 +122,9 @@ namespace AldeLin.WebService.Parser
 
         private static IList<ChangeLogModifiedValueUploaded> ParseModifiedValues(XElement changeLogElement, bool parseKey)
         {
-            // The line container and the lines inside it share the same tag, so the first match is
-            // treated as the container and its same-named children are treated as the lines.
+            // The first match is the line container; the lines inside it are written under the
+            // container's tag or, for a newer add-on, under TAG_PAGE_INNERLINE (see the SOAP caller's
+            // GetModifiedValuesInnerTagName), and are read under either.
             var parentModificationLinesSubelements = changeLogElement.Elements(XName.Get(TAG_PAGE_LINE, NAMESPACE)).FirstOrDefault();
             if (parentModificationLinesSubelements == null)
             {
@@ -132,7 +133,7 @@ namespace AldeLin.WebService.Parser
             }
 
             List<ChangeLogModifiedValueUploaded> modifiedValues = new List<ChangeLogModifiedValueUploaded>();
-            foreach (var modifiedValuesSubelements in parentModificationLinesSubelements.Elements(XName.Get(TAG_PAGE_LINE, NAMESPACE)))
+            foreach (var modifiedValuesSubelements in parentModificationLinesSubelements.Elements().Where(e => e.Name == XName.Get(TAG_PAGE_LINE, NAMESPACE) || e.Name == XName.Get(TAG_PAGE_INNERLINE, NAMESPACE)))
             {
                 ChangeLogModifiedValueUploaded value = new ChangeLogModifiedValueUploaded();
                 // Only the single-entry upload reply reads per-line keys; status replies leave Key
