@@ -91,6 +91,8 @@ namespace AldeLin.WinCE.Tests
                 Run("the lock screen asks for the password at the login and from the menu; a wrong one is refused", () => TheLockAsksForThePassword(erp));
                 Run("a flow filter set on Customer visits (modern design) is saved on the stand-in and the rows follow it", () => AFlowFilterIsSavedAndTheListFollowsIt(erp));
                 Run("modern design: Show/hide fields and the navigation panel's next and previous record on a card", CardViewSettingsInTheModernDesign);
+                Run("offline, for the administrator: an edit uploaded for the administrator is an entry on the ERP, checked out while Synchronize replays it", () => AChangeIsUploadedForTheAdministrator(erp));
+                Run("background synchronisation: an offline edit reaches the ERP on the timer, without a click", () => AnOfflineChangeIsSynchronisedInTheBackground(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
