@@ -27,7 +27,7 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void TheSynchronisationViewClosedDuringItsRefreshShowsNoError()
         {
-            LoginJobTests.LogInToTheHomeMenu("ACME refresh", _Server.Port);
+            LoginJobTests.LogInToTheHomeMenu("ACME sync refresh", _Server.Port);
             PrintJobTests.GoOfflineAndOpenTheAthensDesk();
             SyncMoreJobTests.EditDescription("1896-S", "Athens Desk, oak");
             Screen.Tap("AppMainMenu");
