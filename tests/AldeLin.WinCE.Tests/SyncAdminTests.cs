@@ -7,7 +7,6 @@ using AldeLin.Card;
 using AldeLin.Controls;
 using AldeLin.Home;
 using AldeLin.List;
-using AldeLin.Login;
 using AldeLin.Synchronization;
 using AldeLin.Utils.ModalMenu;
 using Resco.Controls.AdvancedList;
@@ -23,24 +22,9 @@ namespace AldeLin.WinCE.Tests
         // AldeLinOfflineModification; Synchronize checks it out while it replays the edit and marks it synchronised.
         static void AChangeIsUploadedForTheAdministrator(ErpStandIn erp)
         {
-            // the job before left a card of another configuration open (its stand-in gone): back to the home, log out
-            if (View<HomeForm>() != null)
-            {
-                var last = BackToTheOnlineHome();
-                var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(last), "_CloseButton"));
-                _MainForm.BeginInvoke(new Action(() => Click(close)));
-                Answer("log out", true);
-            }
-            var login = WaitFor(() => View<LoginForm>(), 60);
-            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
-            erp.Restart(data => ChangeGeneralSetting(data, "OfflineAdminEnabled", "true"));
-            Click(Field<UIElement>(login, "_btnShowLoginConfigs"));
-            TapRow(WaitFor(() => View<LoginConfigurationListForm>()), "SavedConfigColId", "ERP renamed");
-            WaitFor(() => View<LoginConfigurationListForm>() == null ? "chosen" : null);
-            int logged = erp.Log.Count;
-            Click(Field<UIElement>(login, "_btnLogin"));
-            Unlock("Admin#2026");
-            var home = WaitForTheLogin(erp, logged);
+            // the jobs before left the stand-in's configuration logged in: the user logs out and in again
+            LogInAgain(erp, () => ChangeGeneralSetting(erp.Data, "OfflineAdminEnabled", "true"));
+            var home = WaitFor(() => View<HomeForm>());
             WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle", 60);
 
             var sync = EditTheDeskOfflineAndSynchronize(erp, home, "Athens Desk, walnut");
