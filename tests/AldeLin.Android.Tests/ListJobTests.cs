@@ -115,7 +115,7 @@ namespace AldeLin.Android.Tests
         public void RefreshShowsAnotherUsersChange()
         {
             PagesJobTests.OpenCustomers("ACME refresh", _Server.Port);
-            SetCityOnTheServer("C00040", "Aspen");
+            SetCityOnTheServer(_Server, "C00040", "Aspen");
             Screen.Tap("Refresh");
             Assert.True(Screen.WaitForText("row: C00040 Alpine Ski House | Aspen"), Screen.Dump());
         }
@@ -132,16 +132,14 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>Another client's SOAP calls to the stand-in: the customer card read by its number, then updated.</summary>
-        private void SetCityOnTheServer(string no, string city)
+        internal static void SetCityOnTheServer(ErpServerFixture server, string no, string city)
         {
             XNamespace ns = "urn:microsoft-dynamics-schemas/page/customercard";
-            var read = CustomerCardCall("ReadMultiple", new XElement(ns + "ReadMultiple",
+            var read = PageCall(server, "CustomerCard", "ReadMultiple", new XElement(ns + "ReadMultiple",
                 new XElement(ns + "filter", new XElement(ns + "Field", "No"), new XElement(ns + "Criteria", no))));
-            CustomerCardCall("Update", new XElement(ns + "Update", new XElement(ns + "CustomerCard",
+            PageCall(server, "CustomerCard", "Update", new XElement(ns + "Update", new XElement(ns + "CustomerCard",
                 new XElement(ns + "Key", read.Descendants(ns + "Key").First().Value), new XElement(ns + "City", city))));
         }
-
-        private XDocument CustomerCardCall(string method, XElement body) => PageCall(_Server, "CustomerCard", method, body);
 
         /// <summary>Another client's SOAP call to a page of the stand-in.</summary>
         internal static XDocument PageCall(ErpServerFixture server, string page, string method, XElement body)
