@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using AldeLin.Resources.Strings;
+using Android.App;
+using Xunit;
+
+namespace AldeLin.Android.Tests
+{
+    /// <summary>
+    /// The app settings' options not covered by the other settings tests: background synchronisation (on by the
+    /// client in the stand-in's configuration) and its interval hold after the next start and run the synchroniser;
+    /// the downloaded files are deleted by their action.
+    /// </summary>
+    public class SettingsOptionsJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    {
+        private readonly ErpServerFixture _Server;
+
+        public SettingsOptionsJobTests(ErpServerFixture server)
+        {
+            _Server = server;
+            ActivityHost.Launch<MainActivity>();
+        }
+
+        public void Dispose()
+        {
+            LoginJobTests.CloseApp();
+        }
+
+        private static void Ok()
+        {
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+        }
+
+        /// <summary>
+        /// Background synchronisation switched on with an interval of one minute, and the scanning focus moved to the
+        /// next field after a scan: after the app starts anew and logs in the settings show them, and an offline change
+        /// reaches the ERP on the synchroniser's timer.
+        /// </summary>
+        [Fact]
+        public void TheOptionsChosenHoldAfterTheNextStartAndTakeEffect()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME options", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Assert.Contains("switch " + Strings.BACKGROUND_SYNC_ENABLED + ": off", Screen.Dump());
+            Assert.Contains("entry " + Strings.BACKGROUND_SYNC_INTERVAL + ": [5] (disabled)", Screen.Dump());
+            Screen.Tap(Strings.BACKGROUND_SYNC_ENABLED);
+            Assert.True(Screen.WaitForText("entry " + Strings.BACKGROUND_SYNC_INTERVAL + ": [5]\n"), Screen.Dump());
+            Screen.Type(Strings.BACKGROUND_SYNC_INTERVAL, "1");
+            Screen.Tap(Strings.HELP_SETTINGS_NEXT_FIELD_AFTER_SCAN_TITLE);
+            Ok();
+
+            LoginJobTests.CloseApp();
+            ActivityHost.Launch<MainActivity>();
+            Screen.WaitFor(() => false, 500);
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+            BarcodeJobTests.OpenSettings();
+            Assert.Contains("switch " + Strings.BACKGROUND_SYNC_ENABLED + ": on", Screen.Dump());
+            Assert.Contains("entry " + Strings.BACKGROUND_SYNC_INTERVAL + ": [1]\n", Screen.Dump());
+            Assert.Contains("switch " + Strings.HELP_SETTINGS_NEXT_FIELD_AFTER_SCAN_TITLE + ": on", Screen.Dump());
+            Assert.Equal(Barcode.BarcodeFocusBehavior.NextFieldAfterScan, Settings.BarcodeSettingsManager.Instance.Settings.FocusBehavior);
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            // the synchroniser runs a minute after the login: an offline change reaches the ERP with no user's step
+            PrintJobTests.GoOfflineAndOpenTheAthensDesk();
+            SyncMoreJobTests.EditDescription("1896-S", "Athens Desk, oak");
+            Assert.Equal("Athens Desk", SyncJobTests.ServerDescription(_Server, "1896-S"));
+            Assert.True(Screen.WaitFor(() => SyncJobTests.ServerDescription(_Server, "1896-S") == "Athens Desk, oak", 120000), Screen.Dump());
+            Assert.Empty(Screen.Popups);
+        }
+
+        /// <summary>
+        /// Delete downloaded files: a card's picture kept on the device (downloaded to show it) is deleted on a yes.
+        /// </summary>
+        [Fact]
+        public void TheDownloadedFilesAreDeleted()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME cached files", _Server.Port);
+            Screen.Tap("Customer visits");
+            Assert.True(Screen.WaitForText("C00040 Alpine Ski House"), Screen.Dump());
+            Screen.Tap("C00040 Alpine Ski House");
+            Assert.True(Screen.WaitForText("button: Photo"), Screen.Dump());
+            Screen.Tap("Photo");
+            Assert.True(Screen.WaitForText("row: " + Strings.MENU_BLOB_UPLOAD), Screen.Dump());
+            Screen.Tap(Strings.MENU_BLOB_UPLOAD);
+            ActivityHost.PickFile(PictureJobTests.WriteImage(200, 150));
+            Assert.True(Screen.WaitForText("image: 200x150"), Screen.Dump());
+            string cache = Path.Combine(Application.Context.FilesDir.AbsolutePath, SessionManager.Instance.FileHelper.GetCardImagesDir());
+            Func<string[]> kept = () => Directory.GetFiles(cache).Where(f => Path.GetFileName(f) != "Index.xml").ToArray();
+            Assert.NotEmpty(kept());
+
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_APP_SETTINGS);
+            Assert.True(Screen.WaitForText("label: " + Strings.SETTINGS_BARCODE_SCANNER_MODE), Screen.Dump());
+            Screen.Tap(Strings.DELETE_CACHEABLE_FILES);
+            Assert.True(Screen.WaitForText(Strings.QUESTION_DELETE_CACHEABLE_FILES), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+            Assert.Empty(kept());
+            Ok();
+        }
+    }
+}
