@@ -10,7 +10,7 @@ namespace AldeLin.Android.Tests
     /// <summary>
     /// The app settings' options not covered by the other settings tests: background synchronisation (on by the
     /// client in the stand-in's configuration) and its interval hold after the next start and run the synchroniser;
-    /// the downloaded files are deleted by their action.
+    /// the downloaded files are deleted by their action, and the stored answers by theirs.
     /// </summary>
     public class SettingsOptionsJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
@@ -34,8 +34,8 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>
-        /// Background synchronisation switched on with an interval of one minute, and the scanning focus moved to the
-        /// next field after a scan: after the app starts anew and logs in the settings show them, and an offline change
+        /// Background synchronisation switched on with an interval of one minute, the change log's clean-up interval
+        /// set to three days and the scanning focus moved to the next field after a scan: after the app starts anew and logs in the settings show them, and an offline change
         /// reaches the ERP on the synchroniser's timer.
         /// </summary>
         [Fact]
@@ -48,6 +48,8 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.BACKGROUND_SYNC_ENABLED);
             Assert.True(Screen.WaitForText("entry " + Strings.BACKGROUND_SYNC_INTERVAL + ": [5]\n"), Screen.Dump());
             Screen.Type(Strings.BACKGROUND_SYNC_INTERVAL, "1");
+            Assert.Contains("entry " + Strings.CHANGELOG_CLEANUP_INTERVAL + ": [10]\n", Screen.Dump());
+            Screen.Type(Strings.CHANGELOG_CLEANUP_INTERVAL, "3");
             Screen.Tap(Strings.HELP_SETTINGS_NEXT_FIELD_AFTER_SCAN_TITLE);
             Ok();
 
@@ -62,6 +64,7 @@ namespace AldeLin.Android.Tests
             BarcodeJobTests.OpenSettings();
             Assert.Contains("switch " + Strings.BACKGROUND_SYNC_ENABLED + ": on", Screen.Dump());
             Assert.Contains("entry " + Strings.BACKGROUND_SYNC_INTERVAL + ": [1]\n", Screen.Dump());
+            Assert.Contains("entry " + Strings.CHANGELOG_CLEANUP_INTERVAL + ": [3]\n", Screen.Dump());
             Assert.Contains("switch " + Strings.HELP_SETTINGS_NEXT_FIELD_AFTER_SCAN_TITLE + ": on", Screen.Dump());
             Assert.Equal(Barcode.BarcodeFocusBehavior.NextFieldAfterScan, Settings.BarcodeSettingsManager.Instance.Settings.FocusBehavior);
             Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
@@ -104,6 +107,47 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
             Assert.Empty(kept());
             Ok();
+        }
+
+        /// <summary>
+        /// Delete stored answers: the offline data's refresh question at the login, answered No with Remember my answer,
+        /// is not asked at the next login; after the stored answers are deleted in the settings it is asked again.
+        /// </summary>
+        [Fact]
+        public void TheStoredAnswersAreDeleted()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME stored answers", _Server.Port);
+            LogOutAndIn();
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.QUESTION_DIALOG_REMEMBER);
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+
+            LogOutAndIn();
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+            Assert.DoesNotContain(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH, Screen.Dump());
+
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.QUESTION_DIALOG_RESET);
+            Assert.True(Screen.WaitForText(Strings.QUESTION_DIALOG_ARE_YOU_SURE), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
+            Ok();
+            LogOutAndIn();
+            Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+        }
+
+        private static void LogOutAndIn()
+        {
+            Screen.Tap("AppClose");
+            Screen.Tap(Strings.LOG_OUT_TEXT);
+            Assert.True(Screen.WaitForText("button: " + Strings.LOGIN_BUTTON), Screen.Dump());
+            Screen.Tap(Strings.LOGIN_BUTTON);
         }
     }
 }
