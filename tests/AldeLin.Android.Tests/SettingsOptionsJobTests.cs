@@ -142,6 +142,56 @@ namespace AldeLin.Android.Tests
             LoginJobTests.WaitForTheStartUp();
         }
 
+        /// <summary>
+        /// Automatic online/offline switched on: the monitoring interval no longer offers Never; the change asks for a
+        /// new login and logs out; at the next login the mode is automatic and the settings show it; with the ERP out of
+        /// reach a list opened warns of the lost connection and opens from the device, and the connection is found again
+        /// when the ERP is back.
+        /// </summary>
+        [Fact]
+        public void TheAutomaticConnectionModeTakesEffectAtTheNextLogin()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME automatic mode", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Assert.Contains("switch " + Strings.CONNECTION_MODE_AUTO_ONLINE_OFFLINE + ": off", Screen.Dump());
+            Screen.Tap(Strings.CONNECTION_MODE_AUTO_ONLINE_OFFLINE);
+            // the monitoring never stops in the automatic mode
+            Screen.Tap("10 " + Strings.TEXT_SECS);
+            Assert.True(Screen.WaitForText("popup ModalMenuView"), Screen.Dump());
+            Assert.DoesNotContain(Strings.CONN_MONITORING_INTERVAL_NEVER, Screen.Dump());
+            Screen.Tap("10 " + Strings.TEXT_SECS);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.AUTO_ONLINE_OFFLINE_LOGIN_NEEDED), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity && Screen.Dump().Contains("button: " + Strings.LOGIN_BUTTON)), Screen.Dump());
+
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Inventory")), Screen.Dump());
+            LoginJobTests.WaitForTheStartUp();
+            Assert.True(ConnectionStateManager.Inst.IsAutoOnlineOfflineMode);
+            BarcodeJobTests.OpenSettings();
+            Assert.Contains("switch " + Strings.CONNECTION_MODE_AUTO_ONLINE_OFFLINE + ": on", Screen.Dump());
+            Assert.Contains("button: 10 " + Strings.TEXT_SECS, Screen.Dump());
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            // the ERP out of reach: the monitor finds it so; a list opened warns of the lost connection and, answered
+            // No, opens from the device
+            _Server.Stop();
+            Assert.True(Screen.WaitFor(() => ConnectionStateManager.Inst.DisplayedState == ConnDisplayedState.AttemptToReconnect), Screen.Dump());
+            Screen.Tap("Inventory");
+            Assert.True(Screen.WaitForText("row: Inventory | Items"), Screen.Dump());
+            Screen.Tap("Items");
+            Assert.True(Screen.WaitForText(Strings.RECONNECTION_WARNING), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText("row: 1896-S Athens Desk"), Screen.Dump());
+            Assert.Empty(Screen.Popups);
+            // back in reach, the monitor finds the connection again
+            _Server.Start();
+            Assert.True(Screen.WaitFor(() => ConnectionStateManager.Inst.IsConnected, 60000), Screen.Dump());
+        }
+
         private static void LogOutAndIn()
         {
             Screen.Tap("AppClose");

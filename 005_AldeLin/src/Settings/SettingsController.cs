@@ -1427,8 +1427,9 @@ namespace AldeLin.Settings
             if (newIsConnectionModeAutoOnlineOfflineSet != _IsConnectionModeAutoOnlineOfflineSet)
             {
                 // When auto online/offline is turned off, the stored mode keeps the current online
-                // or offline state.
-                CurrentConnectionMode newMode = newIsConnectionModeAutoOnlineOfflineSet ? CurrentConnectionMode.AutoOnlineOffline :
+                // or offline state. The switch shows only when the client sets the mode, and a mode
+                // the client chose is the strict auto mode (the only auto mode the login keeps then).
+                CurrentConnectionMode newMode = newIsConnectionModeAutoOnlineOfflineSet ? CurrentConnectionMode.StrictAutoOnlineOffline :
                                                     (ConnectionStateManager.Inst.IsOffline ? CurrentConnectionMode.Offline : CurrentConnectionMode.Online);
                 SessionManager.Instance.SettingsByLogin.SaveSetting("CurrentConnectionMode", (int)newMode);
             }
