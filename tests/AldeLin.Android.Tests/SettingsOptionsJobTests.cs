@@ -8,9 +8,10 @@ using Xunit;
 namespace AldeLin.Android.Tests
 {
     /// <summary>
-    /// The app settings' options not covered by the other settings tests: background synchronisation (on by the
+    /// The app settings' options not covered by the other settings tests: background synchronisation (set by the
     /// client in the stand-in's configuration) and its interval hold after the next start and run the synchroniser;
-    /// the downloaded files are deleted by their action, and the stored answers by theirs.
+    /// automatic online/offline takes effect at the next login; the downloaded files are deleted by their action, and
+    /// the stored answers by theirs.
     /// </summary>
     public class SettingsOptionsJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
@@ -35,8 +36,8 @@ namespace AldeLin.Android.Tests
 
         /// <summary>
         /// Background synchronisation switched on with an interval of one minute, the change log's clean-up interval
-        /// set to three days and the scanning focus moved to the next field after a scan: after the app starts anew and logs in the settings show them, and an offline change
-        /// reaches the ERP on the synchroniser's timer.
+        /// set to three days and the scanning focus moved to the next field after a scan: after the app starts anew and
+        /// logs in the settings show them, and an offline change reaches the ERP on the synchroniser's timer.
         /// </summary>
         [Fact]
         public void TheOptionsChosenHoldAfterTheNextStartAndTakeEffect()
