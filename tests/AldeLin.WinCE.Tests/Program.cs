@@ -96,6 +96,7 @@ namespace AldeLin.WinCE.Tests
                 Run("the app settings' commands: delete stored answers, delete cacheable files, export app data", () => TheSettingsCommandsRun(erp));
                 Run("offline, for the administrator: an edit uploaded for the administrator is an entry on the ERP, checked out while Synchronize replays it", () => AChangeIsUploadedForTheAdministrator(erp));
                 Run("background synchronisation: an offline edit reaches the ERP on the timer, without a click", () => AnOfflineChangeIsSynchronisedInTheBackground(erp));
+                Run("shortcuts on a list and a card: a key assigned to the list's Refresh and one to the card's Show/hide fields run them", () => KeysAssignedOnAListAndACardRunTheirActions(erp));
             }
             // Exit ends the program's own threads and its window, which Main leaves running.
             Console.WriteLine("{0} passed, {1} failed", _Passed, _Failed);
