@@ -109,6 +109,8 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("label: " + Strings.DELETE_QUESTION), Screen.Dump());
             Screen.Tap(Strings.YES_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Stored() == null), Screen.Dump());
+            // the card shows the deleted picture once its refresh after the delete has ended
+            Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress);
 
             // Upload picks a file: a picture small enough is sent at its size, with no size to choose
             Screen.Tap("Picture");

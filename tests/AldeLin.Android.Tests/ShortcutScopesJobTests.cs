@@ -71,7 +71,8 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("label: " + string.Format(Strings.FUNCTION_CALL_QUESTION, "Raise credit limit")), Screen.Dump());
             Screen.Tap(Strings.YES_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Toast.Shown.Contains("The credit limit of C00040 is now 8300.25.")), string.Join(" / ", Toast.Shown));
-            Assert.Equal("8300.25", CardMoreData.CustomerValue(_Server, "C00040", "Credit_Limit_LCY"));
+            Assert.True(Screen.WaitFor(() => CardMoreData.CustomerValue(_Server, "C00040", "Credit_Limit_LCY") == "8300.25"),
+                CardMoreData.CustomerValue(_Server, "C00040", "Credit_Limit_LCY"));
             ListJobTests.SetCityOnTheServer(_Server, "C00040", "Vail");
             Screen.Press(Keycode.F7);
             Assert.True(Screen.WaitFor(() => Screen.Dump().Contains("row: City | Vail") && Screen.Dump().Contains("row: Credit Limit (LCY) | 8,300.25")), Screen.Dump());

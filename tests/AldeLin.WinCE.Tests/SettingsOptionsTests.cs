@@ -48,8 +48,16 @@ namespace AldeLin.WinCE.Tests
             Check(SessionManager.Instance.AppDataBaseManager.LoadSettingInt("SettingsPhotoSizeW", 480) == 320, "the picture resolution is kept");
             Check(BarcodeSettingsManager.Instance.Settings.FocusBehavior == BarcodeFocusBehavior.NextFieldAfterScan, "the scan moves to the next field");
             // a card's text editor opens with the virtual keyboard off
-            TapRow(View<HomeForm>(), "TitleColId", "Customers");
-            TapRow(WaitFor(() => View<AldeLin.List.ListForm>()), "FirstLineColId", "C00020 Trey Research");
+            // a tap while the home still redraws after the login is lost: the user taps again
+            AldeLin.List.ListForm customers = null;
+            for (int tries = 0; customers == null; tries++)
+            {
+                if (View<AldeLin.List.ListForm>() == null)
+                    TapRow(View<HomeForm>(), "TitleColId", "Customers");
+                try { customers = WaitFor(() => View<AldeLin.List.ListForm>(), tries < 2 ? 10 : 30); }
+                catch (TimeoutException) when (tries < 2) { }
+            }
+            TapRow(customers, "FirstLineColId", "C00020 Trey Research");
             WaitFor(() => View<AldeLin.Card.CardForm>());
             var editor = OpenEditor("Name");
             Check(OnUi(() => !Field<Microsoft.WindowsCE.Forms.InputPanel>(Find<AldeLin.Card.ModifyControl.TextControl>(editor), "_InputPanel").Enabled), "the editor's virtual keyboard is off");
@@ -175,7 +183,14 @@ namespace AldeLin.WinCE.Tests
         /// <summary>The settings' OK: the mode's change asks for the new login (Yes) and logs out; then the login.</summary>
         static void OkAndLogIn(ErpStandIn erp, SettingForm settings)
         {
-            _MainForm.BeginInvoke(new Action(() => settings.FindForm().Menu.MenuItems[0].PerformClick()));
+            // an OK while the form still ends the work of the OK before (the refused value's) is lost: the user clicks again
+            for (int tries = 0; ; tries++)
+            {
+                if (!OnUi(() => Application.OpenForms.OfType<AldeLin.Utils.CustomMessageBox.MessageBoxForm>().Any()))
+                    _MainForm.BeginInvoke(new Action(() => settings.FindForm()?.Menu.MenuItems[0].PerformClick()));
+                try { WaitFor(() => Application.OpenForms.OfType<AldeLin.Utils.CustomMessageBox.MessageBoxForm>().FirstOrDefault(), tries < 2 ? 10 : 30, boxAwaited: true); break; }
+                catch (TimeoutException) when (tries < 2) { }
+            }
             Answer(Strings.AUTO_ONLINE_OFFLINE_LOGIN_NEEDED, Strings.YES_BUTTON_TEXT);
             WaitFor(() => View<SettingForm>() == null ? View<LoginForm>() : null, 60);
             WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
