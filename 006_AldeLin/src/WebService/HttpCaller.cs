@@ -97,7 +97,8 @@ namespace AldeLin.Platform.WebService
             {
                 if (_SoapClient == null || !IsSameCredential(_SoapCredential, credential))
                 {
-                    _SoapClient?.Dispose();
+                    // The client replaced is not disposed: a call of the other credential (the connection
+                    // monitor's, an unlock's) may still be running on it.
                     _SoapClient = CreateClient(credential);
                     _SoapCredential = credential;
                 }
