@@ -56,14 +56,6 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
-        private static void LogOut()
-        {
-            Screen.Tap("AppClose");
-            Assert.True(Screen.WaitForText(Strings.LOG_OUT_MESSAGE), Screen.Dump());
-            Screen.Tap(Strings.LOG_OUT_TEXT);
-            Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity && Screen.Dump().Contains("button: " + Strings.LOGIN_BUTTON)), Screen.Dump());
-        }
-
         /// <summary>The device's calendar entry of C00020's card, if any.</summary>
         private static string EntryShown() => ActivityHost.CalendarEvents().FirstOrDefault(e => e.StartsWith(Entry));
 
@@ -78,7 +70,7 @@ namespace AldeLin.Android.Tests
             Screen.Tap("Calendar integration");
             SettingsJobTests.Ok();
             Assert.Null(EntryShown());
-            LogOut();
+            LoginJobTests.LogOut();
             Screen.Tap(Strings.LOGIN_BUTTON);
             // the calendar follows the server's data when the login reads it (its offline data refreshed)
             Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
@@ -136,7 +128,7 @@ namespace AldeLin.Android.Tests
         public void AnEntryTappedWhileLoggedOutLogsInAndOpensItsCard()
         {
             LogInWithTheCalendar("ACME calendar logged out");
-            LogOut();
+            LoginJobTests.LogOut();
 
             ActivityHost.OpenCalendarEvent("C00020 Trey Research");
             Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());

@@ -206,6 +206,28 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
         }
 
+        /// <summary>The pages' close, answered Log out: the login page shows.</summary>
+        internal static void LogOut()
+        {
+            Screen.Tap("AppClose");
+            Assert.True(Screen.WaitForText(Strings.LOG_OUT_MESSAGE), Screen.Dump());
+            Screen.Tap(Strings.LOG_OUT_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity && Screen.Dump().Contains("button: " + Strings.LOGIN_BUTTON)), Screen.Dump());
+        }
+
+        /// <summary>The app closes and starts again; the login of the configuration chosen, its offline data not refreshed.</summary>
+        internal static void RestartAndLogInAgain()
+        {
+            CloseApp();
+            ActivityHost.Launch<MainActivity>();
+            Screen.WaitFor(() => false, 500);
+            Screen.Tap(Strings.LOGIN_BUTTON);
+            Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
+            Screen.Tap(Strings.NO_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+            WaitForTheStartUp();
+        }
+
         [Fact]
         public void LoginDownloadsTheConfigurationAndShowsTheHomeMenu()
         {

@@ -161,14 +161,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
 
             // the app closes and starts again: the printers are there as they were left
-            LoginJobTests.CloseApp();
-            ActivityHost.Launch<MainActivity>();
-            Screen.WaitFor(() => false, 500);
-            Screen.Tap(Strings.LOGIN_BUTTON);
-            Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
-            Screen.Tap(Strings.NO_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
-            LoginJobTests.WaitForTheStartUp();
+            LoginJobTests.RestartAndLogInAgain();
             OpenPrinters();
             Assert.Contains("row: Store |", Screen.Dump());
             Assert.DoesNotContain("row: Back office", Screen.Dump());

@@ -120,10 +120,7 @@ namespace AldeLin.Android.Tests
             LoginJobTests.AddConfiguration("ACME push logged out", "127.0.0.1:" + _Server.Port, "Admin#2026");
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
             PushNotificationJobTests.LogIn();
-            Screen.Tap("AppClose");
-            Assert.True(Screen.WaitForText(Strings.LOG_OUT_MESSAGE), Screen.Dump());
-            Screen.Tap(Strings.LOG_OUT_TEXT);
-            Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity && Screen.Dump().Contains("button: " + Strings.LOGIN_BUTTON)), Screen.Dump());
+            LoginJobTests.LogOut();
 
             // the configuration registered with the hub logs in by itself and opens the card the notification names
             PushNotificationJobTests.Deliver("Trey Research called", "cao:CustomerCard:No:C00020");

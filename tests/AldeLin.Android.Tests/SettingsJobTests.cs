@@ -52,14 +52,7 @@ namespace AldeLin.Android.Tests
             Assert.Equal(60, SessionManager.Instance.SettingsByLogin.LoadSettingInt("ConnMonitoringInterval", -1));
             Assert.Equal(60, WebService.ConnectionStateMonitor.Instance.IntervalSec);
 
-            LoginJobTests.CloseApp();
-            ActivityHost.Launch<MainActivity>();
-            Screen.WaitFor(() => false, 500);
-            Screen.Tap(Strings.LOGIN_BUTTON);
-            Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
-            Screen.Tap(Strings.NO_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
-            LoginJobTests.WaitForTheStartUp();
+            LoginJobTests.RestartAndLogInAgain();
             BarcodeJobTests.OpenSettings();
             Assert.Contains("switch " + Strings.SETTINGS_PLAY_SOUND_ON_MODIFICATION + ": on", Screen.Dump());
             Assert.Equal("60 " + Strings.TEXT_SECS, IntervalShown());

@@ -28,12 +28,6 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
         }
 
-        private static void Ok()
-        {
-            Screen.Tap(Strings.OK_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
-        }
-
         /// <summary>
         /// Background synchronisation switched on with an interval of one minute, the change log's clean-up interval
         /// set to three days and the scanning focus moved to the next field after a scan: after the app starts anew and
@@ -52,16 +46,9 @@ namespace AldeLin.Android.Tests
             Assert.Contains("entry " + Strings.CHANGELOG_CLEANUP_INTERVAL + ": [10]\n", Screen.Dump());
             Screen.Type(Strings.CHANGELOG_CLEANUP_INTERVAL, "3");
             Screen.Tap(Strings.HELP_SETTINGS_NEXT_FIELD_AFTER_SCAN_TITLE);
-            Ok();
+            SettingsJobTests.Ok();
 
-            LoginJobTests.CloseApp();
-            ActivityHost.Launch<MainActivity>();
-            Screen.WaitFor(() => false, 500);
-            Screen.Tap(Strings.LOGIN_BUTTON);
-            Assert.True(Screen.WaitForText(Strings.NO_BUTTON_TEXT), Screen.Dump());
-            Screen.Tap(Strings.NO_BUTTON_TEXT);
-            Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
-            LoginJobTests.WaitForTheStartUp();
+            LoginJobTests.RestartAndLogInAgain();
             BarcodeJobTests.OpenSettings();
             Assert.Contains("switch " + Strings.BACKGROUND_SYNC_ENABLED + ": on", Screen.Dump());
             Assert.Contains("entry " + Strings.BACKGROUND_SYNC_INTERVAL + ": [1]\n", Screen.Dump());
@@ -107,7 +94,7 @@ namespace AldeLin.Android.Tests
             Screen.Tap(Strings.YES_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
             Assert.Empty(kept());
-            Ok();
+            SettingsJobTests.Ok();
         }
 
         /// <summary>
@@ -135,7 +122,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText(Strings.QUESTION_DIALOG_ARE_YOU_SURE), Screen.Dump());
             Screen.Tap(Strings.YES_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
-            Ok();
+            SettingsJobTests.Ok();
             LogOutAndIn();
             Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
             Screen.Tap(Strings.NO_BUTTON_TEXT);

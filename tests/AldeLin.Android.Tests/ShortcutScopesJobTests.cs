@@ -84,9 +84,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: Sales"), Screen.Dump());
             PrintJobTests.GoOfflineAndOpenTheAthensDesk();
             SyncMoreJobTests.EditDescription("1896-S", "Athens Desk, oak");
-            Screen.Tap("AppMainMenu");
-            Screen.Tap(Strings.MENU_SYNC);
-            Assert.True(Screen.WaitForText("row: Items: 1896-S Athens Desk, oak | Description : Athens Desk -> Athens Desk, oak"), Screen.Dump());
+            SyncJobTests.OpenSynchronization("row: Items: 1896-S Athens Desk, oak | Description : Athens Desk -> Athens Desk, oak");
             Assign(Strings.SYNCH_LIST_TOOLBAR_DISMISS_ALL, Keycode.F9);
             Screen.Press(Keycode.F9);
             Assert.True(Screen.WaitForText(Strings.SYNC_REVERT_ALL_QUESTION), Screen.Dump());

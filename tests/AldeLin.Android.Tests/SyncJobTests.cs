@@ -59,12 +59,18 @@ namespace AldeLin.Android.Tests
         /// <summary>Opens the synchronisation view, which lists the change, and uploads the pending changes (no refresh after).</summary>
         internal static void Synchronize(string change)
         {
-            Screen.Tap("AppMainMenu");
-            Screen.Tap(Strings.MENU_SYNC);
-            Assert.True(Screen.WaitForText(change), Screen.Dump());
+            OpenSynchronization(change);
             Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
             Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
             Screen.Tap(Strings.NO_BUTTON_TEXT);
+        }
+
+        /// <summary>The main menu's Synchronize: the synchronisation view lists the pending change.</summary>
+        internal static void OpenSynchronization(string change)
+        {
+            Screen.Tap("AppMainMenu");
+            Screen.Tap(Strings.MENU_SYNC);
+            Assert.True(Screen.WaitForText(change), Screen.Dump());
         }
     }
 }

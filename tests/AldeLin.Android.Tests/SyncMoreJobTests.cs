@@ -74,9 +74,7 @@ namespace AldeLin.Android.Tests
             // meanwhile another user raises the desk's price on the ERP
             AnotherUserSetsThePrice(_Server, "1896-S", "1100");
 
-            Screen.Tap("AppMainMenu");
-            Screen.Tap(Strings.MENU_SYNC);
-            Assert.True(Screen.WaitForText("Description : Athens Desk -> Athens Desk, oak"), Screen.Dump());
+            SyncJobTests.OpenSynchronization("Description : Athens Desk -> Athens Desk, oak");
             // the ERP refuses the change made to the older copy
             Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
             Assert.True(Screen.WaitForText(Strings.OFFLINE_SYNC_FINISHED_ERROR), Screen.Dump());
@@ -117,9 +115,7 @@ namespace AldeLin.Android.Tests
             PrintJobTests.GoOfflineAndOpenTheAthensDesk();
             OpenAnotherItem("1908-S London Swivel Chair, blue");
             EditDescription("1908-S", "London Swivel Chair, red");
-            Screen.Tap("AppMainMenu");
-            Screen.Tap(Strings.MENU_SYNC);
-            Assert.True(Screen.WaitForText("Description : London Swivel Chair, blue -> London Swivel Chair, red"), Screen.Dump());
+            SyncJobTests.OpenSynchronization("Description : London Swivel Chair, blue -> London Swivel Chair, red");
         }
 
         /// <summary>
@@ -238,9 +234,7 @@ namespace AldeLin.Android.Tests
             LoginJobTests.LogInToTheHomeMenu("ACME checkout", _Server.Port);
             PrintJobTests.GoOfflineAndOpenTheAthensDesk();
             SyncMoreJobTests.EditDescription("1896-S", "Athens Desk, oak");
-            Screen.Tap("AppMainMenu");
-            Screen.Tap(Strings.MENU_SYNC);
-            Assert.True(Screen.WaitForText("Description : Athens Desk -> Athens Desk, oak"), Screen.Dump());
+            SyncJobTests.OpenSynchronization("Description : Athens Desk -> Athens Desk, oak");
             Screen.Tap(Strings.MENU_OFFLINE_UPLOAD_FOR_ADMIN);
             Assert.True(Screen.WaitForText(Strings.UPLOAD_COMPLETED), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
@@ -272,9 +266,7 @@ namespace AldeLin.Android.Tests
             SyncMoreJobTests.EditDescription("1900-S", "Paris Guest Chair, white");
             // meanwhile another user changes the chair's price on the ERP, which then refuses the change
             SyncMoreJobTests.AnotherUserSetsThePrice(_Server, "1900-S", "199");
-            Screen.Tap("AppMainMenu");
-            Screen.Tap(Strings.MENU_SYNC);
-            Assert.True(Screen.WaitForText("Description : Paris Guest Chair, black -> Paris Guest Chair, white"), Screen.Dump());
+            SyncJobTests.OpenSynchronization("Description : Paris Guest Chair, black -> Paris Guest Chair, white");
             Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
             Assert.True(Screen.WaitForText(Strings.OFFLINE_ADMIN_ASK_UPLOAD_MODIFICATION), Screen.Dump());
             Screen.Tap(Strings.YES_BUTTON_TEXT);

@@ -30,9 +30,7 @@ namespace AldeLin.Android.Tests
             LoginJobTests.LogInToTheHomeMenu("ACME sync refresh", _Server.Port);
             PrintJobTests.GoOfflineAndOpenTheAthensDesk();
             SyncMoreJobTests.EditDescription("1896-S", "Athens Desk, oak");
-            Screen.Tap("AppMainMenu");
-            Screen.Tap(Strings.MENU_SYNC);
-            Assert.True(Screen.WaitForText("Description : Athens Desk -> Athens Desk, oak"), Screen.Dump());
+            SyncJobTests.OpenSynchronization("Description : Athens Desk -> Athens Desk, oak");
             Screen.Tap(Strings.SYNCH_LIST_TOOLBAR_SYNCHRONIZE);
             Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
             Screen.Tap(Strings.YES_BUTTON_TEXT);

@@ -119,12 +119,7 @@ namespace AldeLin.WinCE.Tests
             // the jobs before this one left the home page offline: the user goes online (a login starts in the
             // mode the last one left) and logs out
             if (View<HomeForm>() != null)
-            {
-                var last = BackToTheOnlineHome();
-                var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(last), "_CloseButton"));
-                _MainForm.BeginInvoke(new Action(() => Click(close)));
-                Answer("log out", true);
-            }
+                CloseThePagesAndLogOut();
             // the configurations button of the login form, tapped again (as a user would) while the logout's
             // work keeps the form from answering
             LoginConfigurationListForm configs = null;
@@ -178,15 +173,7 @@ namespace AldeLin.WinCE.Tests
             WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle");
             Click(OnUi(() => Field<UIButton>(Find<HeaderControl>(card), "_ImageMenuButton")));
             foreach (var item in new[] { "Settings", id })
-            {
-                var menu = WaitFor(() => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(m => m.Visible
-                    && Find<AdvancedList>(m).DataRows.Cast<Row>().Any(r => ((MNMenuItem)r.Tag).Id == item)));
-                OnUi(() =>
-                {
-                    Find<AdvancedList>(menu).DataRows.Cast<Row>().First(r => ((MNMenuItem)r.Tag).Id == item).Selected = true;
-                    menu.PressMenuItem();
-                });
-            }
+                ChooseFromTheOpenMenu(item);
         }
 
         /// <summary>The button of the card's navigation panel with the id, once the panel shows.</summary>

@@ -127,13 +127,7 @@ namespace AldeLin.WinCE.Tests
         static ModalDialogForm OpenEditor(string caption)
         {
             // a tap while the card still redraws after the last update is lost: the user taps again
-            for (int tries = 0; ; tries++)
-            {
-                if (Editor() == null)
-                    TapCard(caption);
-                try { return WaitFor(() => Editor(), tries < 2 ? 10 : 30); }
-                catch (TimeoutException) when (tries < 2) { }
-            }
+            return ClickUntilShown(() => TapCard(caption), Editor);
         }
 
         /// <summary>The dialog's first command, OK, and the dialog closes.</summary>

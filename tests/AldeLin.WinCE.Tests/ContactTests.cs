@@ -89,19 +89,9 @@ namespace AldeLin.WinCE.Tests
             Check(button != null, "the card offers Import/Export");
             // the menu of the last choice has gone (its choice's error box holds it until answered)
             WaitFor(() => OnUi(() => Application.OpenForms.OfType<ModalMenu>().Any(m => m.Visible)) ? null : "gone");
-            ModalMenu menu = null;
             // a click while the card still redraws after its last work is lost: the user clicks again
-            for (int tries = 0; menu == null; tries++)
-            {
-                if (!OnUi(() => Application.OpenForms.OfType<ModalMenu>().Any(m => m.Visible)))
-                    Click(button);
-                try
-                {
-                    menu = WaitFor(() => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(m => m.Visible
-                        && Find<AdvancedList>(m).DataRows.Cast<Row>().Any(r => ((MNMenuItem)r.Tag).Id == id)), tries < 2 ? 10 : 30);
-                }
-                catch (TimeoutException) when (tries < 2) { }
-            }
+            var menu = ClickUntilShown(() => Click(button), () => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(m => m.Visible
+                && Find<AdvancedList>(m).DataRows.Cast<Row>().Any(r => ((MNMenuItem)r.Tag).Id == id)));
             _MainForm.BeginInvoke(new Action(() =>
             {
                 Find<AdvancedList>(menu).DataRows.Cast<Row>().First(r => ((MNMenuItem)r.Tag).Id == id).Selected = true;

@@ -79,13 +79,19 @@ namespace AldeLin.WinCE.Tests
         // (q) The home page's close asks to log out; the login form shows again and the ERP stand-in is told.
         static void LogoutReturnsToTheLoginForm(ErpStandIn erp)
         {
+            CloseThePagesAndLogOut();
+            WaitFor(() => View<LoginForm>(), 60);
+            WaitFor(() => { lock (erp.Log) return erp.Log.Any(l => l.Contains(" Logout ")) ? "told" : null; }, 60);
+        }
+
+        /// <summary>The open pages closed down to the home page, online; the home's close, answered: log out.</summary>
+        static void CloseThePagesAndLogOut()
+        {
             var home = BackToTheOnlineHome();
             // the question is modal: the tap is posted, so the runner answers it
             var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
             _MainForm.BeginInvoke(new Action(() => Click(close)));
             Answer("log out", true);
-            WaitFor(() => View<LoginForm>(), 60);
-            WaitFor(() => { lock (erp.Log) return erp.Log.Any(l => l.Contains(" Logout ")) ? "told" : null; }, 60);
         }
 
         /// <summary>Closes the open pages down to the home page, online.</summary>

@@ -402,6 +402,21 @@ namespace AldeLin.WinCE.Tests
             OnUi(() => { action(); return 0; });
         }
 
+        /// <summary>
+        /// Clicks and waits for what the click shows; a click lost while the window still redraws after its last work is
+        /// clicked again, as a user would (three tries).
+        /// </summary>
+        static T ClickUntilShown<T>(Action click, Func<T> shown, bool boxAwaited = false) where T : class
+        {
+            for (int tries = 0; ; tries++)
+            {
+                if (OnUi(shown) == null)
+                    click();
+                try { return WaitFor(shown, tries < 2 ? 10 : 30, boxAwaited); }
+                catch (TimeoutException) when (tries < 2) { }
+            }
+        }
+
         /// <summary>Waits for the probe to find something; a box shown meanwhile fails the wait unless the box is awaited.</summary>
         static T WaitFor<T>(Func<T> probe, int seconds = 30, bool boxAwaited = false) where T : class
         {

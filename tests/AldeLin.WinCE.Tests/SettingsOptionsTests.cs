@@ -49,14 +49,7 @@ namespace AldeLin.WinCE.Tests
             Check(BarcodeSettingsManager.Instance.Settings.FocusBehavior == BarcodeFocusBehavior.NextFieldAfterScan, "the scan moves to the next field");
             // a card's text editor opens with the virtual keyboard off
             // a tap while the home still redraws after the login is lost: the user taps again
-            AldeLin.List.ListForm customers = null;
-            for (int tries = 0; customers == null; tries++)
-            {
-                if (View<AldeLin.List.ListForm>() == null)
-                    TapRow(View<HomeForm>(), "TitleColId", "Customers");
-                try { customers = WaitFor(() => View<AldeLin.List.ListForm>(), tries < 2 ? 10 : 30); }
-                catch (TimeoutException) when (tries < 2) { }
-            }
+            var customers = ClickUntilShown(() => TapRow(View<HomeForm>(), "TitleColId", "Customers"), () => View<AldeLin.List.ListForm>());
             TapRow(customers, "FirstLineColId", "C00020 Trey Research");
             WaitFor(() => View<AldeLin.Card.CardForm>());
             var editor = OpenEditor("Name");
@@ -184,13 +177,8 @@ namespace AldeLin.WinCE.Tests
         static void OkAndLogIn(ErpStandIn erp, SettingForm settings)
         {
             // an OK while the form still ends the work of the OK before (the refused value's) is lost: the user clicks again
-            for (int tries = 0; ; tries++)
-            {
-                if (!OnUi(() => Application.OpenForms.OfType<AldeLin.Utils.CustomMessageBox.MessageBoxForm>().Any()))
-                    _MainForm.BeginInvoke(new Action(() => settings.FindForm()?.Menu.MenuItems[0].PerformClick()));
-                try { WaitFor(() => Application.OpenForms.OfType<AldeLin.Utils.CustomMessageBox.MessageBoxForm>().FirstOrDefault(), tries < 2 ? 10 : 30, boxAwaited: true); break; }
-                catch (TimeoutException) when (tries < 2) { }
-            }
+            ClickUntilShown(() => _MainForm.BeginInvoke(new Action(() => settings.FindForm()?.Menu.MenuItems[0].PerformClick())),
+                () => Application.OpenForms.OfType<AldeLin.Utils.CustomMessageBox.MessageBoxForm>().FirstOrDefault(), boxAwaited: true);
             Answer(Strings.AUTO_ONLINE_OFFLINE_LOGIN_NEEDED, Strings.YES_BUTTON_TEXT);
             WaitFor(() => View<SettingForm>() == null ? View<LoginForm>() : null, 60);
             WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
@@ -204,12 +192,7 @@ namespace AldeLin.WinCE.Tests
         static HomeForm LogInToTheStandIn(ErpStandIn erp)
         {
             if (View<LoginForm>() == null)
-            {
-                var home = BackToTheOnlineHome();
-                var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
-                _MainForm.BeginInvoke(new Action(() => Click(close)));
-                Answer("log out", true);
-            }
+                CloseThePagesAndLogOut();
             var login = WaitFor(() => View<LoginForm>(), 60);
             WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "done", 60);
             // the stand-in's configuration the jobs before logged in with (its copies last)

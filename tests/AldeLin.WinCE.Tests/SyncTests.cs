@@ -200,15 +200,9 @@ namespace AldeLin.WinCE.Tests
         /// <summary>Opens the page header's menu and chooses the item of the given id.</summary>
         static void ChooseFromMenu(Control page, string id)
         {
-            ModalMenu menu = null;
             // a click while the page still redraws after its start-up work is lost: the user clicks again
-            for (int tries = 0; menu == null; tries++)
-            {
-                if (!OnUi(() => Application.OpenForms.OfType<ModalMenu>().Any()))
-                    Click(OnUi(() => Field<UIButton>(Find<HeaderControl>(page), "_ImageMenuButton")));
-                try { menu = WaitFor(() => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault(), tries < 2 ? 10 : 30); }
-                catch (TimeoutException) when (tries < 2) { }
-            }
+            var menu = ClickUntilShown(() => Click(OnUi(() => Field<UIButton>(Find<HeaderControl>(page), "_ImageMenuButton"))),
+                () => Application.OpenForms.OfType<ModalMenu>().FirstOrDefault());
             OnUi(() =>
             {
                 var list = Find<AdvancedList>(menu);
