@@ -6,6 +6,7 @@ using System.Text;
 using System.Xml.Linq;
 using AldeLin.Resources.Strings;
 using Android.App;
+using Android.Widget;
 using Firebase.Messaging;
 using Xunit;
 
@@ -88,8 +89,10 @@ namespace AldeLin.Android.Tests
 
             Deliver("Trey Research has a new order", "cao:CustomerCard:No:C00020");
             Assert.True(Screen.WaitForText("notification: Trey Research has a new order"), Screen.Dump());
+            // the code takes the tap only while no work, box or menu is open (its toast says so otherwise): the user waits
+            Assert.True(Screen.WaitFor(() => PushNotification.PushNotificationHelper.IsPushNotificationExecutable), Screen.Dump());
             Screen.Tap("Trey Research has a new order");
-            Assert.True(Screen.WaitForText("row: Name | Trey Research"), Screen.Dump());
+            Assert.True(Screen.WaitForText("row: Name | Trey Research"), Screen.Dump() + string.Join(" / ", Toast.Shown));
             Assert.Contains("row: City | Chicago", Screen.Dump());
         }
     }
