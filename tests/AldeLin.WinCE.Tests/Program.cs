@@ -404,13 +404,14 @@ namespace AldeLin.WinCE.Tests
 
         /// <summary>
         /// Clicks and waits for what the click shows; a click lost while the window still redraws after its last work is
-        /// clicked again, as a user would (three tries).
+        /// clicked again, as a user would (three tries), not while the program's work runs under its progress (the program
+        /// refuses a second action then with a box).
         /// </summary>
         static T ClickUntilShown<T>(Action click, Func<T> shown, bool boxAwaited = false) where T : class
         {
             for (int tries = 0; ; tries++)
             {
-                if (OnUi(shown) == null)
+                if (OnUi(shown) == null && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress)
                     click();
                 try { return WaitFor(shown, tries < 2 ? 10 : 30, boxAwaited); }
                 catch (TimeoutException) when (tries < 2) { }

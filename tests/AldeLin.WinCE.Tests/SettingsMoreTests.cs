@@ -104,6 +104,11 @@ namespace AldeLin.WinCE.Tests
                 }
                 Thread.Sleep(200);
             }
+            // the login's start-up actions run one after another, each its own work, the next started when the last one's
+            // end reaches the UI thread: they have ended when no work runs for a second
+            for (var idle = Stopwatch.StartNew(); idle.Elapsed.TotalSeconds < 1 && watch.Elapsed.TotalSeconds < 120; Thread.Sleep(50))
+                if (AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress)
+                    idle.Restart();
             Check((home = View<HomeForm>()) != null, "the home pages show");
             return home;
         }
