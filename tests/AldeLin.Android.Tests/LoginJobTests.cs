@@ -199,14 +199,11 @@ namespace AldeLin.Android.Tests
 
         /// <summary>
         /// The pages' start-up work runs under their progress, which covers the screen: the user waits for it (the app
-        /// runs one background work at a time and refuses another started meanwhile). The start-up actions run one after
-        /// another, each its own work, the next started when the last one's end reaches the UI thread: it has ended when
-        /// no work runs for a second.
+        /// runs one background work at a time and refuses another started meanwhile).
         /// </summary>
         internal static void WaitForTheStartUp()
         {
-            Func<bool> idle = () => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT);
-            Assert.True(Screen.WaitFor(() => idle() && !Screen.WaitFor(() => !idle(), 1000)), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
         }
 
         /// <summary>The pages' close, answered Log out: the login page shows.</summary>

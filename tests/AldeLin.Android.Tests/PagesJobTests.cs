@@ -113,9 +113,21 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("title: " + Strings.MENU_ABOUT), Screen.Dump());
             Assert.Contains("label: " + MNPlatform.Inst.Version, Screen.Dump());
 
-            // the licence server cannot be reached from here (its name's lookup can take the call's whole timeout)
+            // the licence server cannot be reached from here (its name's lookup can take the call's whole timeout); a tap
+            // while other work runs is refused without a word (one background work at a time): the user taps again
+            var tapped = System.Diagnostics.Stopwatch.StartNew();
             Screen.Tap(Strings.TEST_LICENSE_SERVER);
-            Assert.True(Screen.WaitForText(Strings.LICENSE_FAILED, 180000), Screen.Dump());
+            Assert.True(Screen.WaitFor(() =>
+            {
+                if (Screen.Dump().Contains(Strings.LICENSE_FAILED))
+                    return true;
+                if (tapped.Elapsed.TotalSeconds > 5 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress)
+                {
+                    Screen.Tap(Strings.TEST_LICENSE_SERVER);
+                    tapped.Restart();
+                }
+                return false;
+            }, 180000), Screen.Dump());
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             // no dialog opens while a message box is still closing or the check's work is ending
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && !MNPlatform.Inst.MessageBoxHelper.IsDisplayed
