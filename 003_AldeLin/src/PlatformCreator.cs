@@ -115,9 +115,8 @@ namespace AldeLin
             var modalDialogHandler = new ModalDialogHandler(formToInvoke);
             var modalMenuHandler = new ModalMenuHandler();
             Action<object, NavigationViewType, object, Action> navigate = Navigate;
-            Action<object> goBack = frame =>
-            {
-            };
+            // The pages' frame is their view: closing its first page closes the home and tears the pages down.
+            Action<object> goBack = frame => ((PagesView)frame).ClosePage(0);
             var encryptionHelper = new EncryptionHelper();
             var extraActionHelper = new ExtraActionHelper();
             Func<ITimer> getTimer = () => new MNTimer();

@@ -25,6 +25,8 @@ namespace AldeLin.WinCE.Tests
         static void TheCharacterModeScannerIsConfiguredAndReads()
         {
             LogInAgain();
+            // the next login after the logout job shows one home window
+            Check(OnUi(() => Application.OpenForms.Cast<Form>().Count(f => Find<HomeForm>(f) != null)) == 1, "one home window shows");
             TapRow(View<HomeForm>(), "TitleColId", "Item Scan");
             var list = WaitFor(() => Newest<ListForm>());
             Showing<ListForm>("1900-S Paris Guest Chair, black", "FirstLineColId");

@@ -82,6 +82,8 @@ namespace AldeLin.WinCE.Tests
             CloseThePagesAndLogOut();
             WaitFor(() => View<LoginForm>(), 60);
             WaitFor(() => { lock (erp.Log) return erp.Log.Any(l => l.Contains(" Logout ")) ? "told" : null; }, 60);
+            // the home window closes with the session: the login window shows alone
+            WaitFor(() => View<HomeForm>() == null ? "closed" : null, 10);
         }
 
         /// <summary>The open pages closed down to the home page, online; the home's close, answered: log out.</summary>

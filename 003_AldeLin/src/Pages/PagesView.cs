@@ -31,7 +31,7 @@ namespace AldeLin.Pages
 			// This view is never shown; its window handle lets its progress and dialogs be invoked on
 			// the thread that created it.
 			CreateHandle();
-			_PagesController = new PagesController(this, null, appState, restoreProcessingRes, loggedOutAction);
+			_PagesController = new PagesController(this, this, appState, restoreProcessingRes, loggedOutAction);
 			// This view itself is never shown, so it counts as loaded once the work that created it
 			// is done.
 			BeginInvoke(new Action(() => _OnLoadedDel(() => { })));
