@@ -76,6 +76,11 @@ namespace AldeLin.Android.Tests
             LoginJobTests.LogInToTheHomeMenu("ACME logout", _Server.Port);
             // the pages' title bar shows the company; its close asks to log out
             Assert.Contains("label: ACME", Screen.Dump());
+            // the back key on the home asks too; the question closed with the back key is asked again
+            Screen.Press(global::Android.Views.Keycode.Back);
+            Assert.True(Screen.WaitForText(Strings.LOG_OUT_MESSAGE), Screen.Dump());
+            Screen.Press(global::Android.Views.Keycode.Back);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
             Screen.Tap("AppClose");
             Assert.True(Screen.WaitForText(Strings.LOG_OUT_MESSAGE), Screen.Dump());
             Screen.Tap(Strings.LOG_OUT_TEXT);

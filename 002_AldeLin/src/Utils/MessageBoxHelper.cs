@@ -40,7 +40,9 @@ namespace AldeLin.Utils
             }
 
             _IsDisplayed = true;
-            MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(owner, title, controller, dialogButtons, ModalDialogSize.Normal, ModalDialogStyle.AldeLinBlue, null, true);
+            // A box closed without a button (Back) answers as its deny button (else its last), so it is finished too.
+            MNPlatform.Inst.ModalDialogHandler.ShowModalDialog(owner, title, controller, dialogButtons, ModalDialogSize.Normal, ModalDialogStyle.AldeLinBlue,
+                byButton => { if (!byButton) (ModalDialogButtonListHelper.GetDenyButton(dialogButtons) ?? dialogButtons[dialogButtons.Count - 1]).Action(null); }, true);
             return controller;
         }
 
