@@ -51,9 +51,32 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("label: 1896-S Athens Desk, oak"), Screen.Dump());
             Assert.Equal("Athens Desk", ServerDescription("1896-S"));
 
+            // offline, the list's Refresh and its filter read the device's rows (the edit), with no call to the server
+            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+            Screen.Press(global::Android.Views.Keycode.Back);
+            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+            int before = _Server.Requests.Count;
+            Screen.Tap("Refresh");
+            ReadFromTheDevice(before);
+            System.Threading.Thread.Sleep(800);
+            Screen.Tap("Filter");
+            Assert.True(Screen.WaitForText("label: Description", 10000), Screen.Dump());
+            Screen.Type("Description", "Athens");
+            Screen.Tap("Apply");
+            ReadFromTheDevice(before);
+
             // the synchronisation view lists the change and its upload replays it to the server
             Synchronize("Description : Athens Desk -> Athens Desk, oak");
             Assert.True(Screen.WaitFor(() => ServerDescription("1896-S") == "Athens Desk, oak"), Screen.Dump());
+        }
+
+        /// <summary>Once the list's work has ended: no box, the device's edited row, and no list read from the server since before.</summary>
+        private void ReadFromTheDevice(int before)
+        {
+            System.Threading.Thread.Sleep(1000);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
+            Assert.Contains("row: 1896-S Athens Desk, oak", Screen.Dump());
+            Assert.DoesNotContain(_Server.Requests.Skip(before), r => r.Contains("/Page/ItemList ReadMultiple"));
         }
 
         /// <summary>Opens the synchronisation view, which lists the change, and uploads the pending changes (no refresh after).</summary>

@@ -707,7 +707,7 @@ namespace AldeLin.List
 
         private void Refresh(ListRefreshType type, bool isFilterChanged)
         {
-            Refresh(null, type, null, null, true, null, isFilterChanged);
+            Refresh(null, type, null, null, false, null, isFilterChanged);
         }
 
         private void RefreshWithAction(ListRefreshType type, Action<IProgressView> actionBeforeRefresh, bool forceDownload)
