@@ -325,9 +325,13 @@ namespace Android.App
                         items.Add(new Item { Line = pad + (tap != null ? "button: " : "label: ") + text, Keys = { text }, Element = label, Tap = tap });
                     return;
                 case Image image:
-                    // an icon that tells a state (the title bar's offline sign) is shown by its automation id
+                    // an icon that tells a state (the title bar's offline sign) is shown by its automation id, a picture the
+                    // app keeps in its folder (the server's logo, by its full path) by its file's name
+                    string file = (image.Source as FileImageSource)?.File;
                     if (!string.IsNullOrEmpty(image.AutomationId))
                         items.Add(new Item { Line = pad + "image: " + image.AutomationId, Keys = { image.AutomationId }, Element = image });
+                    else if (file != null && System.IO.Path.IsPathRooted(file))
+                        items.Add(new Item { Line = pad + "image: " + System.IO.Path.GetFileName(file), Element = image });
                     return;
                 case Entry entry:
                     var entryItem = new Item { Line = pad + "entry " + (entry.Placeholder ?? LastLabel(items)) + ": [" + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text) + "]" + (entry.IsEnabled ? "" : " (disabled)"), Input = entry.IsEnabled, Element = entry };
@@ -341,7 +345,12 @@ namespace Android.App
                     return;
                 case Button button:
                     if (!IsOverlay(button))
+                    {
                         items.Add(new Item { Line = pad + "button: " + button.Text, Keys = { button.Text }, Element = button, Tap = () => { if (button.IsEnabled) button.SendClicked(); } });
+                        // a background colour the code set (a theme's) shows under the button
+                        if (button.BackgroundColor != Color.Default)
+                            items.Add(new Item { Line = pad + "  colour: " + button.BackgroundColor.ToHex() });
+                    }
                     else
                         tap = () => { if (button.IsEnabled) button.SendClicked(); };
                     break;
