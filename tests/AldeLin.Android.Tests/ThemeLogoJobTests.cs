@@ -1,16 +1,16 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using AldeLin.Resources.Strings;
 using Android.App;
 using Xunit;
 
 namespace AldeLin.Android.Tests
 {
     /// <summary>
-    /// The server's logo: the configuration names a new version of the small logo, the login downloads it with the
-    /// configuration (GetAppImages) and the screens show it sized for their places.
+    /// The server's theme: the configuration names a new version of the small logo and a button colour, the login
+    /// downloads the logo with the configuration (GetAppImages) and the screens show the logo and the colour.
     /// </summary>
     public class ThemeLogoJobTests : IClassFixture<ErpServerFixture>, IDisposable
     {
@@ -28,47 +28,36 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>
-        /// The configuration names version 1 of the small logo: the login downloads it from the stand-in into the
-        /// configuration's folder, and the login page shows it in its title bar at the next start.
+        /// The configuration names version 1 of the small logo and a red for the buttons: the login downloads the logo
+        /// from the stand-in into the configuration's folder, the title bar shows it, and at the next start the login
+        /// page shows it in its title bar and its Log in takes the red.
         /// </summary>
         [Fact]
         public void TheServersLogoShowsOnTheScreens()
         {
             SendLogo(1);
-            Assert.DoesNotContain(ShownImages(), file => file.EndsWith("LogoImage_Small_1.png"));
+            Assert.DoesNotContain(Logo, Screen.Dump());
 
             LoginJobTests.LogInToTheHomeMenu("ACME logo", _Server.Port);
             Assert.Contains(_Server.Requests, r => r.Contains("GetAppImages"));
             string logo = Path.Combine(Application.Context.FilesDir.AbsolutePath, "LoginConfigurations", "ACME logo", "LogoImage_Small_1.png");
             Assert.Equal(File.ReadAllBytes(Path.Combine(_Server.DataFolder, "images", "LogoImage_Small_1.png")), File.ReadAllBytes(logo));
 
-            Assert.Contains(logo, ShownImages());
+            Assert.Contains(Logo, Screen.Dump());
             LoginJobTests.CloseApp();
             ActivityHost.Launch<MainActivity>();
-            Assert.True(Screen.WaitFor(() => ShownImages().Contains(logo), 5000), string.Join(", ", ShownImages()));
+            Assert.True(Screen.WaitFor(() => Screen.Dump().Contains(Logo) && ColourOf(Strings.LOGIN_BUTTON) == "colour: #FFC81E28", 5000), Screen.Dump());
         }
 
-        /// <summary>The files the images in the activity's window show (its Forms pages: the title bar, the page).</summary>
-        private static List<string> ShownImages() => ShownPages(ActivityHost.Current.Window.DecorView).SelectMany(Images).ToList();
+        /// <summary>The title bar's logo, as the screen shows it.</summary>
+        private const string Logo = "image: LogoImage_Small_1.png";
 
-        private static IEnumerable<Xamarin.Forms.Page> ShownPages(global::Android.Views.View view)
+        /// <summary>The background colour the screen shows under the button, or null.</summary>
+        private static string ColourOf(string button)
         {
-            if (view is Xamarin.Forms.Platform.Android.FormsPageContainer container)
-                yield return container.Page;
-            if (view is global::Android.Views.ViewGroup group)
-                for (int i = 0; i < group.ChildCount; i++)
-                    foreach (var page in ShownPages(group.GetChildAt(i)))
-                        yield return page;
-        }
-
-        /// <summary>The files the images on a page show.</summary>
-        private static IEnumerable<string> Images(Xamarin.Forms.Element element)
-        {
-            if (element is Xamarin.Forms.Image image && image.Source is Xamarin.Forms.FileImageSource file)
-                yield return file.File;
-            foreach (var child in ((Xamarin.Forms.IElementController)element).LogicalChildren)
-                foreach (var f in Images(child))
-                    yield return f;
+            var lines = Screen.Dump().Split('\n').Select(l => l.Trim()).ToList();
+            int i = lines.IndexOf("button: " + button);
+            return i >= 0 && i + 1 < lines.Count && lines[i + 1].StartsWith("colour: ") ? lines[i + 1] : null;
         }
 
         /// <summary>The stand-in's data copy gets a small logo of the version given, and the configuration names it.</summary>
@@ -78,7 +67,10 @@ namespace AldeLin.Android.Tests
             string config = Path.Combine(_Server.DataFolder, "config.xml");
             var doc = XDocument.Load(config);
             XNamespace ns = "urn:microsoft-dynamics-nav/xmlports/AldeLinInitConfig";
-            doc.Root.Element(ns + "InitConfig").Element(ns + "Logos").Element(ns + "Logo").Element(ns + "SmallLogoVer").Value = version.ToString();
+            var logos = doc.Root.Element(ns + "InitConfig").Element(ns + "Logos");
+            logos.Element(ns + "Logo").Element(ns + "SmallLogoVer").Value = version.ToString();
+            logos.AddAfterSelf(new XElement(ns + "Colors", new XElement(ns + "Color", new XElement(ns + "ColorArea", "ButtonTitleBackground"),
+                new XElement(ns + "ColorRed", 200), new XElement(ns + "ColorGreen", 30), new XElement(ns + "ColorBlue", 40))));
             doc.Save(config);
             Directory.CreateDirectory(Path.Combine(_Server.DataFolder, "images"));
             File.Copy(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "003_AldeLin", "Resources", "sort.png"),
