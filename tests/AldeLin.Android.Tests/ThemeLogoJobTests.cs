@@ -43,7 +43,7 @@ namespace AldeLin.Android.Tests
             string logo = Path.Combine(Application.Context.FilesDir.AbsolutePath, "LoginConfigurations", "ACME logo", "LogoImage_Small_1.png");
             Assert.Equal(File.ReadAllBytes(Path.Combine(_Server.DataFolder, "images", "LogoImage_Small_1.png")), File.ReadAllBytes(logo));
 
-            Assert.Contains(Logo, Screen.Dump());
+            Assert.True(Screen.WaitForText(Logo, 5000), Screen.Dump());
             LoginJobTests.CloseApp();
             ActivityHost.Launch<MainActivity>();
             Assert.True(Screen.WaitFor(() => Screen.Dump().Contains(Logo) && ColourOf(Strings.LOGIN_BUTTON) == "colour: #FFC81E28", 5000), Screen.Dump());
