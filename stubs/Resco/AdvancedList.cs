@@ -172,7 +172,7 @@ namespace Resco.Controls.AdvancedList
         {
             TextFont = SystemFonts.DefaultFont;
             SelectedBackColor = Color.Transparent;
-            SelectedForeColor = SystemColors.HighlightText;
+            SelectedForeColor = Color.Transparent;
         }
 
         public Font TextFont { get; set; }
@@ -185,7 +185,8 @@ namespace Resco.Controls.AdvancedList
             Draw.Fill(g, selected ? SelectedBackColor : BackColor, r);
             object data = GetData(row);
             string text = data == null ? string.Empty : string.IsNullOrEmpty(FormatString) ? Convert.ToString(data) : string.Format(FormatString, data);
-            Draw.Text(g, text, TextFont, selected ? SelectedForeColor : ForeColor, r, (Resco.Drawing.Alignment)(int)Alignment, false);
+            // a transparent selected fore colour (the default) keeps the cell's own colour
+            Draw.Text(g, text, TextFont, selected && SelectedForeColor.A != 0 ? SelectedForeColor : ForeColor, r, (Resco.Drawing.Alignment)(int)Alignment, false);
         }
     }
 

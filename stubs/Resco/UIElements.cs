@@ -94,11 +94,11 @@ namespace Resco.UIElements
             set { Size = new Size(Size.Width, value); }
         }
 
-        /// <summary>The element's rectangle inside a parent area; a 0 size takes the element's own preferred size.</summary>
+        /// <summary>The element's rectangle inside a parent area; a 0 size takes the element's own preferred size, and a larger preferred size (an auto-size label's text) wins.</summary>
         internal Rectangle Arrange(Size area, Size preferred)
         {
-            int w = Size.Width > 0 ? Size.Width : preferred.Width;
-            int h = Size.Height > 0 ? Size.Height : preferred.Height;
+            int w = Math.Max(Size.Width, preferred.Width);
+            int h = Math.Max(Size.Height, preferred.Height);
             int x, y;
             switch (HorizontalAlignment)
             {
