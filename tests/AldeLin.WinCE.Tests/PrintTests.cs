@@ -74,12 +74,13 @@ namespace AldeLin.WinCE.Tests
                 MenuClick(printer, AldeLin.Resources.Strings.Strings.MENU_SAVE);
                 WaitFor(() => Newest<PrinterSettingForm>() == null ? "closed" : null);
                 Check(SessionManager.Instance.PrinterManager.Printers.Single(p => p.Name == "Spare printer").PortNumber == 9102, "the edited port is saved");
+                // the row's delete icon, drawn over its button cell: a click at its middle, on the list
+                var list = OnUi(() => Find<Resco.Controls.AdvancedList.AdvancedList>(printers));
+                var icon = OnUi(() => list.GetCellBounds(list.DataRows.Cast<Resco.Controls.AdvancedList.Row>().ToList().FindIndex(r => (string)r["SavedPrintersLineColId"] == "Spare printer"), 1));
+                Check(OnUi(() => list.ClientRectangle.Contains(icon.X + icon.Width / 2, icon.Y + icon.Height / 2)), "the delete icon is on the list: " + icon);
                 var delete = new Thread(() => OnUi(() =>
                 {
-                    var list = Find<Resco.Controls.AdvancedList.AdvancedList>(printers);
-                    int index = list.DataRows.Cast<Resco.Controls.AdvancedList.Row>().ToList().FindIndex(r => (string)r["SavedPrintersLineColId"] == "Spare printer");
-                    var bounds = list.GetCellBounds(index, 1);
-                    var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
+                    var args = new MouseEventArgs(MouseButtons.Left, 1, icon.X + icon.Width / 2, icon.Y + icon.Height / 2, 0);
                     Invoke(list, "OnMouseDown", args);
                     Invoke(list, "OnMouseUp", args);
                 }));
