@@ -13,19 +13,20 @@ namespace AldeLin.Android.Tests
     /// The barcode job: the broadcast scanner the login starts reads a code (the host's scan, as the example's
     /// "scan" line sends it) into the page in front: a list finds the record it names, a card fills its barcode field.
     /// </summary>
-    public class BarcodeJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class BarcodeJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public BarcodeJobTests(ErpServerFixture server)
+        public BarcodeJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The device scanner's broadcast, as the example's "scan" line sends it.</summary>
@@ -107,19 +108,20 @@ namespace AldeLin.Android.Tests
     /// <summary>
     /// The scanner settings (their own device: the scanner chosen holds on the device).
     /// </summary>
-    public class BarcodeSettingsJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class BarcodeSettingsJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public BarcodeSettingsJobTests(ErpServerFixture server)
+        public BarcodeSettingsJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>
@@ -167,19 +169,20 @@ namespace AldeLin.Android.Tests
     /// <summary>
     /// The other readers, each chosen in the settings of a device of its own.
     /// </summary>
-    public class BarcodeReaderJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class BarcodeReaderJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public BarcodeReaderJobTests(ErpServerFixture server)
+        public BarcodeReaderJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>A SocketMobile scanner (the lines of its file are its scans) chosen in the settings reads into the list.</summary>

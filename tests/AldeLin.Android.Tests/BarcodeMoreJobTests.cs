@@ -10,19 +10,20 @@ namespace AldeLin.Android.Tests
     /// characters the scanner types from the test barcodes scanned into it; the scanner test shows what a scan reads;
     /// a scan on a list opens the item it names. The scanner types its keys on the host's screen (the example's "keys").
     /// </summary>
-    public class BarcodeMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class BarcodeMoreJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public BarcodeMoreJobTests(ErpServerFixture server)
+        public BarcodeMoreJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>A scan of the wedge scanner: its prefix "$", the code, its postfix Enter.</summary>

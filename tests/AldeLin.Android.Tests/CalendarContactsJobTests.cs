@@ -12,19 +12,14 @@ namespace AldeLin.Android.Tests
     /// The contacts job: a card with a contact name and a phone number exports its contact to the device's contacts, and
     /// a device contact picked under Import fills another card's fields, which the ERP stand-in saves.
     /// </summary>
-    public class CalendarContactsJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class CalendarContactsJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public CalendarContactsJobTests(ErpServerFixture server)
+        public CalendarContactsJobTests()
         {
-            _Server = server;
-            // in this class's data (changed once: the fixture's server is shared) the customer card's Contact is the contact's name, and a phone number field joins it
-            if (File.ReadAllText(Path.Combine(_Server.DataFolder, "tables", "AldeLinField.xml")).Contains("<FieldName>Phone_No</FieldName>"))
-            {
-                ActivityHost.Launch<MainActivity>();
-                return;
-            }
+            _Server = new ErpServerFixture();
+            // in this test's data the customer card's Contact is the contact's name, and a phone number field joins it
             _Server.Stop();
             AldeLin.Tests.Shared.ContactData.Prepare(_Server.DataFolder);
             _Server.Start();
@@ -34,6 +29,7 @@ namespace AldeLin.Android.Tests
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         private void ImportExport(string item)

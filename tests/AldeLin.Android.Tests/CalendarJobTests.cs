@@ -13,47 +13,45 @@ namespace AldeLin.Android.Tests
     /// start and end makes an entry in the device's calendar at the login; tapping the entry opens the card; the settings'
     /// Reset calendar (or the switch turned off) removes it.
     /// </summary>
-    public class CalendarJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class CalendarJobTests : IDisposable
     {
         // the visit's start (its end is edited by a test)
         private const string Entry = "C00020 Trey Research | 2027-01-18 09:00 - ";
 
         private readonly ErpServerFixture _Server;
 
-        public CalendarJobTests(ErpServerFixture server)
+        public CalendarJobTests()
         {
-            _Server = server;
-            // in this class's data (changed once: the fixture's server is shared) the customer card has a visit's start
+            _Server = new ErpServerFixture();
+            // in this test's data the customer card has a visit's start
             // and end (the mobile types CalendarStart and CalendarEnd), which C00020 fills
             string fields = Path.Combine(_Server.DataFolder, "tables", "AldeLinField.xml");
-            if (!File.ReadAllText(fields).Contains("<FieldName>Visit_Start</FieldName>"))
+            _Server.Stop();
+            var fieldDoc = XDocument.Load(fields);
+            var last = fieldDoc.Root.Elements().First(r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Last_Visit_Date_Time");
+            foreach (var (name, title, type, number) in new[] { ("Visit_Start", "Visit Start", "CalendarStart", "50020"), ("Visit_End", "Visit End", "CalendarEnd", "50021") })
             {
-                _Server.Stop();
-                var fieldDoc = XDocument.Load(fields);
-                var last = fieldDoc.Root.Elements().First(r => (string)r.Element("PageName") == "CustomerCard" && (string)r.Element("FieldName") == "Last_Visit_Date_Time");
-                foreach (var (name, title, type, number) in new[] { ("Visit_Start", "Visit Start", "CalendarStart", "50020"), ("Visit_End", "Visit End", "CalendarEnd", "50021") })
-                {
-                    var field = new XElement(last);
-                    field.SetElementValue("FieldName", name);
-                    field.SetElementValue("LocalizedFieldName", title);
-                    field.SetElementValue("MobileType", type);
-                    field.SetElementValue("Field_No", number);
-                    fieldDoc.Root.Add(field);
-                }
-                fieldDoc.Save(fields);
-                string customers = Path.Combine(_Server.DataFolder, "tables", "Customer.xml");
-                var customerDoc = XDocument.Load(customers);
-                customerDoc.Root.Elements().First(r => (string)r.Element("No") == "C00020")
-                    .Add(new XElement("Visit_Start", "2027-01-18T09:00:00Z"), new XElement("Visit_End", "2027-01-18T10:30:00Z"));
-                customerDoc.Save(customers);
-                _Server.Start();
+                var field = new XElement(last);
+                field.SetElementValue("FieldName", name);
+                field.SetElementValue("LocalizedFieldName", title);
+                field.SetElementValue("MobileType", type);
+                field.SetElementValue("Field_No", number);
+                fieldDoc.Root.Add(field);
             }
+            fieldDoc.Save(fields);
+            string customers = Path.Combine(_Server.DataFolder, "tables", "Customer.xml");
+            var customerDoc = XDocument.Load(customers);
+            customerDoc.Root.Elements().First(r => (string)r.Element("No") == "C00020")
+                .Add(new XElement("Visit_Start", "2027-01-18T09:00:00Z"), new XElement("Visit_End", "2027-01-18T10:30:00Z"));
+            customerDoc.Save(customers);
+            _Server.Start();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The device's calendar entry of C00020's card, if any.</summary>

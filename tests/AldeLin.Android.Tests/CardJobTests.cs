@@ -12,19 +12,20 @@ namespace AldeLin.Android.Tests
     /// The card job: a customer's card opens from the list, its fields are edited through their editors, and each
     /// change reaches the ERP stand-in's data and shows on the card.
     /// </summary>
-    public class CardJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class CardJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public CardJobTests(ErpServerFixture server)
+        public CardJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         private void OpenCard(string configuration, string row)

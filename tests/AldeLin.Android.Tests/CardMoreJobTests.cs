@@ -11,19 +11,20 @@ namespace AldeLin.Android.Tests
     /// <summary>
     /// The card's workflow stages: the stand-in's Visit plan card has two, Contact and Visits.
     /// </summary>
-    public class CardWorkflowJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class CardWorkflowJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public CardWorkflowJobTests(ErpServerFixture server)
+        public CardWorkflowJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>
@@ -69,13 +70,13 @@ namespace AldeLin.Android.Tests
     /// The card's view settings in the modern design (the server's configuration says so in this test's data copy):
     /// show/hide fields and the navigation panel's previous/next record.
     /// </summary>
-    public class CardModernDesignJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class CardModernDesignJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public CardModernDesignJobTests(ErpServerFixture server)
+        public CardModernDesignJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             _Server.Stop();
             string config = Path.Combine(_Server.DataFolder, "config.xml");
             var doc = XDocument.Load(config);
@@ -91,6 +92,7 @@ namespace AldeLin.Android.Tests
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         private void OpenCardSetting(string configuration, string setting)
@@ -153,19 +155,20 @@ namespace AldeLin.Android.Tests
     /// The server's field-control answer: the stand-in's Visit plan card has a field-control field, and its rule
     /// refuses more than 20 visits a month with a message box in that field.
     /// </summary>
-    public class CardFieldControlJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class CardFieldControlJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public CardFieldControlJobTests(ErpServerFixture server)
+        public CardFieldControlJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         [Fact]

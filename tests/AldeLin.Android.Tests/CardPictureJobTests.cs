@@ -12,19 +12,20 @@ namespace AldeLin.Android.Tests
     /// The picture on the card: the customer visit card's Photo (a cacheable image field) shows the picture uploaded
     /// to it, which the ERP stand-in stores in its data folder, and shows none after delete.
     /// </summary>
-    public class CardPictureJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class CardPictureJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public CardPictureJobTests(ErpServerFixture server)
+        public CardPictureJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The card's picture: its image button under the photo's title, showing a picture of its size.</summary>

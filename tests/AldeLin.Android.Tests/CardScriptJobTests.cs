@@ -12,19 +12,20 @@ namespace AldeLin.Android.Tests
     /// The card's JavaScript: offline, the page Item prices runs the ERP's script (GetJSTemplates) in the Jint engine: the
     /// Unit Price's OnValidate refuses a price not above zero and keeps an accepted one, Raise price's OnPressed raises it.
     /// </summary>
-    public class CardScriptJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class CardScriptJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public CardScriptJobTests(ErpServerFixture server)
+        public CardScriptJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The Unit Price of the stand-in's item of the No.</summary>

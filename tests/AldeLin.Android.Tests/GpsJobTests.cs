@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using AldeLin.Resources.Strings;
@@ -14,19 +15,24 @@ namespace AldeLin.Android.Tests
     /// The GPS tracking job: with tracking on for the stand-in's user, after the login the positions the host's
     /// location stand-in gives (the file ALDELIN_GPS_FILE names) are stored and uploaded to page AldeLinCoordinate.
     /// </summary>
-    public class GpsJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class GpsJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
         private readonly string _GpsFile;
 
-        public GpsJobTests(ErpServerFixture server)
+        public GpsJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             _GpsFile = Path.Combine(Path.GetTempPath(), "aldelin-gps-" + Guid.NewGuid().ToString("N") + ".txt");
             // two positions about 1.1 km apart, each kept by the tracking's distance and time filter; the device
             // standing still between them (the first repeated, the last given again and again) gives nothing new
             File.WriteAllLines(_GpsFile, new[] { "47.4979,19.0402,8", "47.4979,19.0402,8", "47.5079,19.0402,6" });
             Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", _GpsFile);
+            // the host's location manager lives as long as the process (an earlier test's positions moved it on): it starts at
+            // this file's first position, with none known before it
+            var locations = Application.Context.GetSystemService(global::Android.Content.Context.LocationService);
+            typeof(global::Android.Locations.LocationManager).GetField("next", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(locations, 0);
+            typeof(global::Android.Locations.LocationManager).GetField("last", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(locations, null);
             // the stand-in's user gets tracking on in this test's data alone: the stand-in reads its users at its start
             _Server.Stop();
             string users = Path.Combine(_Server.DataFolder, "users.xml");
@@ -48,6 +54,7 @@ namespace AldeLin.Android.Tests
             LoginJobTests.CloseApp();
             Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", null);
             File.Delete(_GpsFile);
+            _Server.Dispose();
         }
 
         private XElement[] Coordinates()

@@ -12,13 +12,13 @@ namespace AldeLin.Android.Tests
     /// The idle lock: with a login whose password is not saved, the app left in the background for longer than the
     /// server's lock wait interval shows the lock screen when it comes back; the password unlocks it.
     /// </summary>
-    public class IdleLockJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class IdleLockJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public IdleLockJobTests(ErpServerFixture server)
+        public IdleLockJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             SendLockWaitInterval("0.1");
             ActivityHost.Launch<MainActivity>();
         }
@@ -26,6 +26,7 @@ namespace AldeLin.Android.Tests
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>

@@ -14,19 +14,20 @@ namespace AldeLin.Android.Tests
     /// <summary>
     /// The list's jobs from its toolbar: the filter dialog and sorting, against the ERP stand-in.
     /// </summary>
-    public class ListJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class ListJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public ListJobTests(ErpServerFixture server)
+        public ListJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>Filter, once no dialog is open and the toolbar takes a tap again (0.7 s after its last: a double tap is one).</summary>

@@ -13,19 +13,20 @@ namespace AldeLin.Android.Tests
     /// More of the list's jobs: the server's filters, downloaded at login, under the list's Filter button; on the
     /// stand-in's Customer visits list the rows' quick action, their read state and the map.
     /// </summary>
-    public class ListMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class ListMoreJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public ListMoreJobTests(ErpServerFixture server)
+        public ListMoreJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The rows the Item Scan list shows, in order.</summary>
@@ -172,13 +173,13 @@ namespace AldeLin.Android.Tests
     /// The list's flow filters, which the modern design offers in the list's menu: the test's data copy has the
     /// server's configuration answer say ModernDesign (every other test runs the classic design).
     /// </summary>
-    public class ListFlowFilterJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class ListFlowFilterJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public ListFlowFilterJobTests(ErpServerFixture server)
+        public ListFlowFilterJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             _Server.Stop();
             string config = Path.Combine(_Server.DataFolder, "config.xml");
             var doc = XDocument.Load(config);
@@ -208,6 +209,7 @@ namespace AldeLin.Android.Tests
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The list's menu → Settings → Flow filter: the flow filter dialog of the list.</summary>

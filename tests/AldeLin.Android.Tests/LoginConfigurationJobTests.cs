@@ -12,19 +12,20 @@ namespace AldeLin.Android.Tests
     /// The login configurations job: a stored configuration is edited, copied and deleted in the configurations
     /// dialog of the login page, and the code's name checks refuse an empty or a taken name.
     /// </summary>
-    public class LoginConfigurationJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class LoginConfigurationJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public LoginConfigurationJobTests(ErpServerFixture server)
+        public LoginConfigurationJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>Adds the configuration, then opens its editor from the configurations dialog.</summary>

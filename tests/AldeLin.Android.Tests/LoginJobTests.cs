@@ -16,12 +16,14 @@ namespace AldeLin.Android.Tests
 {
     /// <summary>
     /// The ERP server stand-in on a free port of this machine, serving a copy of its data folder; the
-    /// Android host's storage in a fresh folder.
+    /// Android host's storage in a fresh folder. Each test starts its own: no test sees what another wrote.
     /// </summary>
     public sealed class ErpServerFixture : IDisposable
     {
         private Process _Process;
         private readonly string _Folder;
+        // the settings (environment variables) as the test found them: the device's storage and stand-in devices it set end with it
+        private readonly System.Collections.IDictionary _Settings = Environment.GetEnvironmentVariables();
 
         public ErpServerFixture()
         {
@@ -76,6 +78,8 @@ namespace AldeLin.Android.Tests
         {
             if (!_Process.HasExited)
                 Stop();
+            foreach (string name in Environment.GetEnvironmentVariables().Keys)
+                Environment.SetEnvironmentVariable(name, (string)_Settings[name]);
         }
 
         private static string RepoRoot([CallerFilePath] string path = null)
@@ -98,19 +102,20 @@ namespace AldeLin.Android.Tests
     /// its controller), a login configuration is added in the configurations dialog, and the login
     /// downloads the configuration and opens the pages with the home menu.
     /// </summary>
-    public class LoginJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class LoginJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public LoginJobTests(ErpServerFixture server)
+        public LoginJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>Closes the app as a test leaves it.</summary>
@@ -135,6 +140,8 @@ namespace AldeLin.Android.Tests
             Synchronization.BackgroundSynchronizer.Instance.Stop(false, false);
             Screen.WaitFor(() => true);
             Synchronization.BackgroundSynchronizer.Destroy();
+            // so does the GPS tracking: here its location updates would take the next test's positions before its login
+            SessionManager.Instance?.GPSTrackingManager?.Stop();
             ActivityHost.Shutdown();
             // the connection monitor ends with the app's process on a device: here its checks of this test's server (which
             // the fixture stops) would leave it offline, and the next login's calls would fail at once as timed out

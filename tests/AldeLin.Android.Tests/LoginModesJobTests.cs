@@ -16,19 +16,20 @@ namespace AldeLin.Android.Tests
     /// <summary>
     /// The login modes job: a configuration shared as a QR code (made by the QR code service stand-in).
     /// </summary>
-    public class LoginModesJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class LoginModesJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public LoginModesJobTests(ErpServerFixture server)
+        public LoginModesJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         [Fact]

@@ -10,19 +10,20 @@ namespace AldeLin.Android.Tests
     /// <summary>
     /// The pages container's jobs: each page's title bar, toolbar and main menu, and what the menus reach.
     /// </summary>
-    public class PagesJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class PagesJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public PagesJobTests(ErpServerFixture server)
+        public PagesJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The login, then the pages' start-up actions end (they run as the one background work a time allows).</summary>

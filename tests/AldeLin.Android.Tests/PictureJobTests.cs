@@ -13,19 +13,20 @@ namespace AldeLin.Android.Tests
     /// The picture job: on a customer's card the Picture field (a blob field) takes a picture from the camera or a
     /// file, which the ERP stand-in stores in its data folder; view shows it, delete removes it.
     /// </summary>
-    public class PictureJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class PictureJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public PictureJobTests(ErpServerFixture server)
+        public PictureJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>A picture of the camera: white, a red square at its middle, as a JPEG file.</summary>

@@ -13,19 +13,20 @@ namespace AldeLin.Android.Tests
     /// ERP stand-in holds and hands it to the device's e-mail app, addressed to the customer. The card's Picture row
     /// shows its sign while the stand-in holds a picture (its size field says so).
     /// </summary>
-    public class PicturesMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class PicturesMoreJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public PicturesMoreJobTests(ErpServerFixture server)
+        public PicturesMoreJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The sign on the Picture row that there is a picture (it opens it).</summary>

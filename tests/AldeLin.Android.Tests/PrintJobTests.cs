@@ -55,14 +55,14 @@ namespace AldeLin.Android.Tests
     /// Printing: a network printer is added in the app settings; a customer's card prints its label from the
     /// configuration's ZPL template to it, as many copies as asked.
     /// </summary>
-    public class PrintJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class PrintJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
         private readonly NetworkPrinter _Printer = new NetworkPrinter();
 
-        public PrintJobTests(ErpServerFixture server)
+        public PrintJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
@@ -70,6 +70,7 @@ namespace AldeLin.Android.Tests
         {
             LoginJobTests.CloseApp();
             _Printer.Dispose();
+            _Server.Dispose();
         }
 
         /// <summary>The printers' list of the app settings.</summary>

@@ -17,16 +17,16 @@ namespace AldeLin.Android.Tests
     /// with it (the hub cannot be reached: the registration's error shows); a message the host's Firebase stand-in
     /// delivers shows as a notification, and tapping it opens the card it names.
     /// </summary>
-    public class PushNotificationJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class PushNotificationJobTests : IDisposable
     {
         private const string HUB = "AldeLinHub";
         private const string SIGNATURE = "Endpoint=sb://aldelin-hub.servicebus.windows.net/;SharedAccessKeyName=DefaultListenSharedAccessSignature;SharedAccessKey=c3RhbmQtaW4=";
 
         private readonly ErpServerFixture _Server;
 
-        public PushNotificationJobTests(ErpServerFixture server)
+        public PushNotificationJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             NameTheHub(_Server);
             ActivityHost.Launch<MainActivity>();
         }
@@ -49,6 +49,7 @@ namespace AldeLin.Android.Tests
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         internal static void Deliver(string message, string fieldControl)
@@ -101,13 +102,13 @@ namespace AldeLin.Android.Tests
     /// A notification tapped while no one is logged in: the one configuration registered with its hub logs in and opens
     /// the card it names (a device of its own: a second configuration registered with the same hub would make it ambiguous).
     /// </summary>
-    public class PushNotificationLoggedOutJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class PushNotificationLoggedOutJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public PushNotificationLoggedOutJobTests(ErpServerFixture server)
+        public PushNotificationLoggedOutJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             PushNotificationJobTests.NameTheHub(_Server);
             ActivityHost.Launch<MainActivity>();
         }
@@ -115,6 +116,7 @@ namespace AldeLin.Android.Tests
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         [Fact]

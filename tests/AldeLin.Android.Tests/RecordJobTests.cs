@@ -13,19 +13,20 @@ namespace AldeLin.Android.Tests
     /// The record jobs: Add on a list creates a record, Delete on a card deletes it, a page action runs the ERP
     /// stand-in's function, and a report the stand-in makes is saved and opened through the device's viewer.
     /// </summary>
-    public class RecordJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class RecordJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public RecordJobTests(ErpServerFixture server)
+        public RecordJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         private void OpenCustomers(string configuration)

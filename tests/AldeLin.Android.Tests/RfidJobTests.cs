@@ -13,7 +13,7 @@ namespace AldeLin.Android.Tests
     /// configuration (Item Tags) starts an inventory on that reader, lists the tags read GS1-translated with their
     /// statuses and sends them to the stand-in.
     /// </summary>
-    public class RfidJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class RfidJobTests : IDisposable
     {
         // SGTIN-96 tags: two of item 0614141.812345 (serials 6789, 6790), one of item 0614141.812346
         private const string Tag6789 = "3034257BF7194E4000001A85";
@@ -22,15 +22,16 @@ namespace AldeLin.Android.Tests
 
         private readonly ErpServerFixture _Server;
 
-        public RfidJobTests(ErpServerFixture server)
+        public RfidJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The app settings: RFID on, the RFID configuration open (the readers the platform offers).</summary>
@@ -219,19 +220,20 @@ namespace AldeLin.Android.Tests
     /// The RFID page action of a card (its own ERP data: the count's expected tags): a tag count's card starts the
     /// inventory of the tags it expects.
     /// </summary>
-    public class RfidCountJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class RfidCountJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public RfidCountJobTests(ErpServerFixture server)
+        public RfidCountJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>

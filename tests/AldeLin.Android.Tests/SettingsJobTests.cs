@@ -11,19 +11,20 @@ namespace AldeLin.Android.Tests
     /// <summary>
     /// The app settings of the home's main menu: the general options hold after the next start; the actions run.
     /// </summary>
-    public class SettingsJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class SettingsJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public SettingsJobTests(ErpServerFixture server)
+        public SettingsJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         internal static void Ok()

@@ -15,19 +15,20 @@ namespace AldeLin.Android.Tests
     /// More of the app settings: the PIN set up in the settings, the settings saved to and loaded from the server,
     /// the server's theme, the questionnaire, the error report.
     /// </summary>
-    public class SettingsMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class SettingsMoreJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public SettingsMoreJobTests(ErpServerFixture server)
+        public SettingsMoreJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>

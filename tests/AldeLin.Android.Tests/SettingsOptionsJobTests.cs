@@ -13,19 +13,20 @@ namespace AldeLin.Android.Tests
     /// automatic online/offline takes effect at the next login; the downloaded files are deleted by their action, and
     /// the stored answers by theirs.
     /// </summary>
-    public class SettingsOptionsJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class SettingsOptionsJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public SettingsOptionsJobTests(ErpServerFixture server)
+        public SettingsOptionsJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>

@@ -11,19 +11,20 @@ namespace AldeLin.Android.Tests
     /// Shortcuts beyond the global ones: a key assigned in the shortcut view a list, a card or the synchronisation
     /// list opens from its menu runs that page's action when pressed there.
     /// </summary>
-    public class ShortcutScopesJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class ShortcutScopesJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public ShortcutScopesJobTests(ErpServerFixture server)
+        public ShortcutScopesJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The page's menu → Shortcuts: the action's row takes the key pressed; Close.</summary>

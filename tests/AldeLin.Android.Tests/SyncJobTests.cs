@@ -12,19 +12,20 @@ namespace AldeLin.Android.Tests
     /// Offline work and its synchronisation: the offline Items open from the local database, an edit there goes
     /// to the change log, and the synchronisation view uploads it to the ERP stand-in.
     /// </summary>
-    public class SyncJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class SyncJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public SyncJobTests(ErpServerFixture server)
+        public SyncJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         private string ServerDescription(string no) => ServerDescription(_Server, no);

@@ -13,19 +13,20 @@ namespace AldeLin.Android.Tests
     /// Offline changes the ERP refuses: shown and reverted on the synchronisation view; with the offline
     /// administration on, uploaded for the administrator, checked out while synchronised and reverted on the ERP.
     /// </summary>
-    public class SyncMoreJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class SyncMoreJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public SyncMoreJobTests(ErpServerFixture server)
+        public SyncMoreJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>Taps the card's field and types its new value into the editor.</summary>
@@ -171,17 +172,17 @@ namespace AldeLin.Android.Tests
     }
 
     /// <summary>
-    /// With the offline administration on (in this class's copy of the stand-in's configuration), offline changes
+    /// With the offline administration on (in this test's copy of the stand-in's configuration), offline changes
     /// go to the administrator's list on the ERP (AldeLinOfflineModification), which the synchronisation checks out
     /// and a revert dismisses.
     /// </summary>
-    public class SyncAdminJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class SyncAdminJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public SyncAdminJobTests(ErpServerFixture server)
+        public SyncAdminJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             SyncMoreJobTests.ChangeGeneralSetting(_Server, "OfflineAdminEnabled", "true");
             ActivityHost.Launch<MainActivity>();
         }
@@ -189,6 +190,7 @@ namespace AldeLin.Android.Tests
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>The administrator's entries on the ERP (header records) of the page's card.</summary>
@@ -297,16 +299,16 @@ namespace AldeLin.Android.Tests
     }
 
     /// <summary>
-    /// Background synchronisation on (by the ERP's general setting, every minute, in this class's copy of the
+    /// Background synchronisation on (by the ERP's general setting, every minute, in this test's copy of the
     /// stand-in's configuration): an offline change reaches the ERP on the synchroniser's timer.
     /// </summary>
-    public class BackgroundSyncJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class BackgroundSyncJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public BackgroundSyncJobTests(ErpServerFixture server)
+        public BackgroundSyncJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             SyncMoreJobTests.ChangeGeneralSetting(_Server, "BackgroundSynchronization", "On", "BackgroundSynchronizationFreqMin", "1");
             ActivityHost.Launch<MainActivity>();
         }
@@ -314,6 +316,7 @@ namespace AldeLin.Android.Tests
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         [Fact]

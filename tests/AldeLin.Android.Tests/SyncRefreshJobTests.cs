@@ -9,19 +9,20 @@ namespace AldeLin.Android.Tests
     /// The offline data's refresh the synchronisation view offers after an upload: the user may close the view
     /// while it runs.
     /// </summary>
-    public class SyncRefreshJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class SyncRefreshJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public SyncRefreshJobTests(ErpServerFixture server)
+        public SyncRefreshJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         [Fact]

@@ -12,19 +12,20 @@ namespace AldeLin.Android.Tests
     /// The server's logo: the configuration names a new version of the small logo, the login downloads it with the
     /// configuration (GetAppImages) and the screens show it sized for their places.
     /// </summary>
-    public class ThemeLogoJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class ThemeLogoJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public ThemeLogoJobTests(ErpServerFixture server)
+        public ThemeLogoJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>

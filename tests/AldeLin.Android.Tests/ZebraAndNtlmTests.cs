@@ -37,6 +37,7 @@ namespace AldeLin.Android.Tests
             Assert.Equal(new[] { "E2801160600002084E2F5E1A", "E2801160600002084E2F5E1B" }, read.Select(i => i.Id).OrderBy(i => i));
             Assert.Equal(new short[] { -45, -60 }, read.OrderBy(i => i.Id).Select(i => (short)i.RSSI));
             reader.DeInitialize();
+            Environment.SetEnvironmentVariable("ZEBRA_RFID_TAGS", null);
         }
 
         // [MS-NLMP] 4.2.2: the NTLMv1 answer of user "User", password "Password" to the server challenge 0123456789abcdef.
