@@ -12,19 +12,20 @@ namespace AldeLin.Android.Tests
     /// The server's theme: the configuration names a new version of the small logo and a button colour, the login
     /// downloads the logo with the configuration (GetAppImages) and the screens show the logo and the colour.
     /// </summary>
-    public class ThemeLogoJobTests : IClassFixture<ErpServerFixture>, IDisposable
+    public class ThemeLogoJobTests : IDisposable
     {
         private readonly ErpServerFixture _Server;
 
-        public ThemeLogoJobTests(ErpServerFixture server)
+        public ThemeLogoJobTests()
         {
-            _Server = server;
+            _Server = new ErpServerFixture();
             ActivityHost.Launch<MainActivity>();
         }
 
         public void Dispose()
         {
             LoginJobTests.CloseApp();
+            _Server.Dispose();
         }
 
         /// <summary>
