@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using AldeLin.Resources.Strings;
@@ -28,11 +27,6 @@ namespace AldeLin.Android.Tests
             // standing still between them (the first repeated, the last given again and again) gives nothing new
             File.WriteAllLines(_GpsFile, new[] { "47.4979,19.0402,8", "47.4979,19.0402,8", "47.5079,19.0402,6" });
             Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", _GpsFile);
-            // the host's location manager lives as long as the process (an earlier test's positions moved it on): it starts at
-            // this file's first position, with none known before it
-            var locations = Application.Context.GetSystemService(global::Android.Content.Context.LocationService);
-            typeof(global::Android.Locations.LocationManager).GetField("next", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(locations, 0);
-            typeof(global::Android.Locations.LocationManager).GetField("last", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(locations, null);
             // the stand-in's user gets tracking on in this test's data alone: the stand-in reads its users at its start
             _Server.Stop();
             string users = Path.Combine(_Server.DataFolder, "users.xml");

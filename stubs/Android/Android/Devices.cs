@@ -69,10 +69,18 @@ namespace Android.Locations
         readonly Dictionary<ILocationListener, System.Threading.Timer> listeners = new Dictionary<ILocationListener, System.Threading.Timer>();
         int next;
         Location last;
+        string file;
 
-        static List<double[]> Fixes()
+        /// <summary>The file's positions; another file than the last read starts at its first, with none known before it.</summary>
+        List<double[]> Fixes()
         {
             string path = System.Environment.GetEnvironmentVariable(GpsFileSetting);
+            if (path != file)
+            {
+                file = path;
+                next = 0;
+                last = null;
+            }
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
                 return new List<double[]>();
             return File.ReadAllLines(path).Where(l => l.Trim().Length > 0 && !l.StartsWith("#"))
@@ -95,7 +103,11 @@ namespace Android.Locations
             return last = new Location(provider) { Latitude = f[0], Longitude = f[1], Accuracy = f.Length > 2 ? (float)f[2] : 5f, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
         }
 
-        public Location GetLastKnownLocation(string provider) => last ?? NextFix(provider);
+        public Location GetLastKnownLocation(string provider)
+        {
+            Fixes();
+            return last ?? NextFix(provider);
+        }
 
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
