@@ -35,7 +35,7 @@ namespace AldeLin.WinCE.Tests
         {
             string dir = Path.GetDirectoryName(typeof(AldeLin.WinCE.Program).Assembly.Location);
             // The program keeps its files beside its executable: a run starts with none of them.
-            foreach (var f in Directory.GetFiles(dir, "*.sdf").Concat(Directory.GetFiles(dir, "LoginConfigurations*")).Concat(Directory.GetFiles(dir, "Printers.xml")))
+            foreach (var f in Directory.GetFiles(dir, "*.sdf").Concat(Directory.GetFiles(dir, "LoginConfigurations*")).Concat(Directory.GetFiles(dir, "Printers.xml")).Concat(Directory.GetFiles(dir, "AldeLinTrace*")))
                 File.Delete(f);
             foreach (var d in Directory.GetDirectories(dir).Where(d => Path.GetFileName(d) != "Resources"))
                 Directory.Delete(d, true);

@@ -77,7 +77,7 @@ namespace AldeLin.WinCE.Tests
 
         // The settings' commands: Delete stored answers asks and forgets the answers the user had the app remember;
         // Delete cacheable files asks and deletes the downloaded files of the card images' folder; Export app data
-        // zips the login's data and saves the zip where the user chooses in the save dialog.
+        // zips the login's data and the trace and saves the zip where the user chooses in the save dialog.
         static void TheSettingsCommandsRun(ErpStandIn erp)
         {
             var home = View<HomeForm>() ?? LogInToTheStandIn(erp);
@@ -113,6 +113,8 @@ namespace AldeLin.WinCE.Tests
                 Console.WriteLine("  exported: " + string.Join(" ", names.Take(12)) + (names.Count > 12 ? " ..." : ""));
                 Check(names.Any(n => n.EndsWith(LoginConfigurationManager.FILE_NAME)), "the zip holds the login configuration");
                 Check(names.Any(n => n.EndsWith(".sdf")), "the zip holds the login's databases");
+                var trace = archive.GetEntry("AldeLinTrace.txt");
+                Check(trace != null && new StreamReader(archive.GetInputStream(trace)).ReadToEnd().Contains("Connection open id"), "the zip holds the trace");
             }
             File.Delete(zip);
             CloseSettings(settings);

@@ -44,7 +44,7 @@ namespace AldeLin.Utils
         {
             // The config file is looked for next to the running module, not in the working
             // directory.
-            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + "\\log4net.config";
+            string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName), "log4net.config");
             // Without the file no logger is created, and every TraceToFile call then does nothing.
             if (File.Exists(path))
             {
