@@ -16,7 +16,7 @@ namespace AldeLin.WinCE.Tests
     static partial class Program
     {
         // The server's theme: the configuration sends a page background colour; after the next login the windows
-        // drawn from then on (the settings dialog of a card) take it.
+        // drawn from then on that the code gives it (the login window, the Help's tabs) show it.
         static void TheServersColoursShow(ErpStandIn erp)
         {
             // the job before left the program logged in (offline): the user logs out
@@ -45,10 +45,31 @@ namespace AldeLin.WinCE.Tests
             Click(Field<UIElement>(login, "_btnLogin"));
             var home = WaitForTheLogin(erp, logged);
             Console.WriteLine("  home rows: " + string.Join(" | ", Rows(home, "TitleColId")));
-            ChooseFromMenu(home, "SETTINGS");
-            var settings = WaitFor(() => View<AldeLin.Settings.SettingForm>());
-            Check(OnUi(() => settings.FindForm().BackColor.ToArgb()) == colour.ToArgb(), "the settings dialog has the server's background: " + OnUi(() => settings.FindForm().BackColor));
-            CloseSettings(settings);
+            // the list's Help shows its tabs in the colour, on the screen (the settings' tab pages have their own colour)
+            TapRow(home, "TitleColId", "Customers");
+            OpenMenu(WaitFor(() => View<AldeLin.List.ListForm>()));
+            ChooseMenuItem("Attention");
+            ChooseMenuItem("Help");
+            var help = WaitFor(() => View<AldeLin.Help.HelpForm>());
+            var tab = OnUi(() => { var t = Find<Resco.Controls.CommonControls.TabControl>(help); return t.PointToScreen(new System.Drawing.Point(2, t.ClientSize.Height - 3)); });
+            Check(OnUi(() => Screen.PrimaryScreen.Bounds.Contains(tab)), "the Help's tabs are on the screen: " + tab);
+            var shown = OnUi(() => ScreenPixel(tab));
+            for (var watch = Stopwatch.StartNew(); shown.ToArgb() != colour.ToArgb() && watch.Elapsed.TotalSeconds < 10; shown = OnUi(() => ScreenPixel(tab)))
+                Thread.Sleep(200);
+            Check(shown.ToArgb() == colour.ToArgb(), "the Help's tabs show the server's colour on the screen: " + shown);
+            MenuCommand(help, "Close");
+            WaitFor(() => View<AldeLin.Help.HelpForm>() == null ? "closed" : null);
+        }
+
+        /// <summary>The colour the screen shows at the point.</summary>
+        static System.Drawing.Color ScreenPixel(System.Drawing.Point point)
+        {
+            using (var shot = new System.Drawing.Bitmap(1, 1))
+            {
+                using (var g = System.Drawing.Graphics.FromImage(shot))
+                    g.CopyFromScreen(point, System.Drawing.Point.Empty, new System.Drawing.Size(1, 1));
+                return shot.GetPixel(0, 0);
+            }
         }
 
         // The app lock: a configuration that does not remember its password asks for it on the lock screen at the login
