@@ -45,13 +45,14 @@ namespace AldeLin.WinCE.Tests
             Click(Field<UIElement>(login, "_btnLogin"));
             var home = WaitForTheLogin(erp, logged);
             Console.WriteLine("  home rows: " + string.Join(" | ", Rows(home, "TitleColId")));
-            // the list's Help shows its tabs in the colour, on the screen (the settings' tab pages have their own colour)
+            // the list's Help shows its tabs (here the second, not chosen) in the colour on the screen (the settings' tab pages
+            // have their own colour)
             TapRow(home, "TitleColId", "Customers");
             OpenMenu(WaitFor(() => View<AldeLin.List.ListForm>()));
             ChooseMenuItem("Attention");
             ChooseMenuItem("Help");
             var help = WaitFor(() => View<AldeLin.Help.HelpForm>());
-            var tab = OnUi(() => { var t = Find<Resco.Controls.CommonControls.TabControl>(help); return t.PointToScreen(new System.Drawing.Point(2, t.ClientSize.Height - 3)); });
+            var tab = OnUi(() => { var t = Find<Resco.Controls.CommonControls.TabControl>(help); return t.PointToScreen(new System.Drawing.Point(t.ClientSize.Width / 2, t.ClientSize.Height - 3)); });
             Check(OnUi(() => Screen.PrimaryScreen.Bounds.Contains(tab)), "the Help's tabs are on the screen: " + tab);
             var shown = OnUi(() => ScreenPixel(tab));
             for (var watch = Stopwatch.StartNew(); shown.ToArgb() != colour.ToArgb() && watch.Elapsed.TotalSeconds < 10; shown = OnUi(() => ScreenPixel(tab)))
