@@ -32,7 +32,7 @@ namespace AldeLin.WinCE.Tests
             ChooseFromMenu(list, "SETTINGS");
             var settings = WaitFor(() => View<SettingForm>());
             // the barcode tab, its Character mode, Configure...
-            OnUi(() => Field<Resco.Controls.CommonControls.TabControl>(settings, "_TabControl").SelectedIndex = 0);
+            TapTab(settings, "Barcode");
             Check(OnUi(() => Field<UIRadioButton>(settings, "_BarcodeScannerModeRadioButton1").Text) == Strings.SETTINGS_BARCODE_SCANNER_MODE_CHARACTER_MODE, "the second mode is the character mode");
             Click(Field<UIElement>(settings, "_BarcodeScannerModeRadioButton1"));
             Click(Field<UIElement>(settings, "_ConfigureBarcodeModeButton1"));

@@ -116,11 +116,7 @@ namespace AldeLin.WinCE.Tests
                 Check(index >= 0, "the card shows " + caption);
                 list.EnsureVisible(index);
                 var cells = list.DataRows[index].Template.CellTemplates;
-                var bounds = list.GetCellBounds(index, cells.IndexOf(cells.First(c => c.Name == cell)));
-                int x = cell == "textCellName" ? bounds.X + 8 : bounds.X + bounds.Width / 2;
-                var args = new MouseEventArgs(MouseButtons.Left, 1, x, bounds.Y + bounds.Height / 2, 0);
-                Invoke(list, "OnMouseDown", args);
-                Invoke(list, "OnMouseUp", args);
+                TapCell(list, index, cells.IndexOf(cells.First(c => c.Name == cell)), cell == "textCellName" ? 8 : -1);
             });
         }
 

@@ -172,10 +172,7 @@ namespace AldeLin.WinCE.Tests
                 var list = Find<AdvancedList>(menu);
                 int index = list.DataRows.Cast<Row>().ToList().FindIndex(r => (string)r["menuItem"] == text);
                 Check(index >= 0, "the menu offers " + text);
-                var bounds = list.GetCellBounds(index, 0);
-                var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
-                Invoke(list, "OnMouseDown", args);
-                Invoke(list, "OnMouseUp", args);
+                TapCell(list, index, 0);
             });
         }
 

@@ -118,9 +118,7 @@ namespace AldeLin.WinCE.Tests
                 Check(index >= 0, "the list has the row");
                 list.EnsureVisible(index);
                 var bounds = list.GetCellBounds(index, cell);
-                var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + Math.Min(bounds.Width, list.ClientSize.Width - bounds.X) / 2, bounds.Y + bounds.Height / 2, 0);
-                Invoke(list, "OnMouseDown", args);
-                Invoke(list, "OnMouseUp", args);
+                TapCell(list, index, cell, Math.Min(bounds.Width, list.ClientSize.Width - bounds.X) / 2);
             });
         }
     }

@@ -78,10 +78,7 @@ namespace AldeLin.WinCE.Tests
                 {
                     var list = Find<Resco.Controls.AdvancedList.AdvancedList>(printers);
                     int index = list.DataRows.Cast<Resco.Controls.AdvancedList.Row>().ToList().FindIndex(r => (string)r["SavedPrintersLineColId"] == "Spare printer");
-                    var bounds = list.GetCellBounds(index, 1);
-                    var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
-                    Invoke(list, "OnMouseDown", args);
-                    Invoke(list, "OnMouseUp", args);
+                    TapCell(list, index, 1);
                 }));
                 delete.Start();
                 Answer(AldeLin.Resources.Strings.Strings.DELETE_QUESTION, true);
@@ -122,8 +119,21 @@ namespace AldeLin.WinCE.Tests
         {
             ChooseFromMenu(View<CardForm>(), "SETTINGS");
             var settings = WaitFor(() => Newest<SettingForm>());
+            TapTab(settings, "General");
             Click(OnUi(() => Field<UIButton>(settings, "_ConfigureZplButton")));
             return WaitFor(() => Newest<PrinterListForm>());
+        }
+
+        /// <summary>A tap on the item of the view's tab control that shows the text: its page shows.</summary>
+        static void TapTab(Control view, string text)
+        {
+            OnUi(() =>
+            {
+                var tabs = Find<Resco.Controls.CommonControls.TabControl>(view);
+                int index = tabs.TabPages.ToList().FindIndex(p => p.TabItem.Text == text);
+                var item = (System.Drawing.Rectangle)typeof(Resco.Controls.CommonControls.TabControl).GetMethod("ItemRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(tabs, new object[] { index });
+                TapAt(tabs, new System.Drawing.Point(item.X + item.Width / 2, item.Y + item.Height / 2), "the tab " + text);
+            });
         }
 
         /// <summary>Add printer on the printers' list: the printer form.</summary>

@@ -312,17 +312,80 @@ namespace AldeLin.WinCE.Tests
             Field<UITextBox>(view, textBox).Text = text;
         }
 
-        /// <summary>A tap on a drawn element: mouse down and up at its centre on the control that hosts it.</summary>
+        /// <summary>
+        /// A tap on a drawn element: mouse down and up at its centre, where it shows on the control that hosts it (its
+        /// content scrolled by the mouse wheel until the element is in view).
+        /// </summary>
         static void Click(UIElement element)
         {
             OnUi(() =>
             {
-                var host = (Control)Property(Property(element, "Host"), "HostControl");
-                var bounds = (System.Drawing.Rectangle)Property(element, "HostBounds");
-                var args = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
-                Invoke(host, "OnMouseDown", args);
-                Invoke(host, "OnMouseUp", args);
+                var panel = (Control)Property(Property(element, "Host"), "HostControl");
+                for (int wheel = 0; wheel < 50; wheel++)
+                {
+                    var bounds = (System.Drawing.Rectangle)Property(element, "HostBounds");
+                    int y = bounds.Y + bounds.Height / 2 - ((System.Drawing.Point)Property(panel, "ScrollOrigin")).Y;
+                    if (y >= 0 && y < panel.ClientSize.Height)
+                        break;
+                    Invoke(panel, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 1, 1, y < 0 ? 120 : -120));
+                }
+                Control host;
+                var point = ShownAt(element, true, out host);
+                TapAt(host, point, element.GetType().Name + " " + element.Text);
             });
+        }
+
+        /// <summary>
+        /// The element's centre (or its top left corner) on the control that hosts it, the content scrolled as it
+        /// shows; the element must be the one at that point there (none over it).
+        /// </summary>
+        static System.Drawing.Point ShownAt(UIElement element, bool centre, out Control host)
+        {
+            host = (Control)Property(Property(element, "Host"), "HostControl");
+            var bounds = (System.Drawing.Rectangle)Property(element, "HostBounds");
+            var scroll = (System.Drawing.Point)Property(host, "ScrollOrigin");
+            var point = centre ? new System.Drawing.Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2) : new System.Drawing.Point(bounds.X + 1, bounds.Y + 1);
+            var hit = typeof(Resco.UIElements.Controls.UIElementControl).GetMethod("HitTest", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(host, new object[] { point - (System.Drawing.Size)scroll });
+            Check(hit == element, element.GetType().Name + " " + element.Text + " is the element at " + point + " on its host: " + (hit as UIElement)?.Text);
+            return point - (System.Drawing.Size)scroll;
+        }
+
+        /// <summary>
+        /// A user's tap at the point of the control (its client coordinates): the point must show on the screen inside
+        /// its window's client area and hit the control there (from the form down); then mouse down and up on it.
+        /// </summary>
+        static void TapAt(Control control, System.Drawing.Point point, string what)
+        {
+            CheckShown(control, point, what);
+            var args = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
+            Invoke(control, "OnMouseDown", args);
+            Invoke(control, "OnMouseUp", args);
+        }
+
+        /// <summary>
+        /// Fails unless the point of the control (its client coordinates) shows on the screen inside its window and
+        /// inside each control that holds it, with no other control over it there.
+        /// </summary>
+        static void CheckShown(Control control, System.Drawing.Point point, string what)
+        {
+            var screen = control.PointToScreen(point);
+            Check(Screen.PrimaryScreen.Bounds.Contains(screen), what + " shows on the screen: " + screen);
+            Control hit = control.FindForm();
+            for (Control next = hit; next != null; next = hit.Controls.Cast<Control>().FirstOrDefault(c => c.Visible && c.Bounds.Contains(hit.PointToClient(screen))))
+            {
+                hit = next;
+                Check(hit.ClientRectangle.Contains(hit.PointToClient(screen)), what + " shows inside " + hit.GetType().Name + " " + hit.RectangleToScreen(hit.ClientRectangle) + ": " + screen);
+            }
+            Check(hit == control, what + " is the control at " + screen + ": " + hit.GetType().Name);
+        }
+
+        /// <summary>A tap at the cell's point (x, y from the cell's left and top; -1 its middle) on the list, where it shows.</summary>
+        static void TapCell(AdvancedList list, int row, int cell, int x = -1, int y = -1)
+        {
+            var bounds = list.GetCellBounds(row, cell);
+            var point = new System.Drawing.Point(bounds.X + (x < 0 ? bounds.Width / 2 : x), bounds.Y + (y < 0 ? bounds.Height / 2 : y));
+            Check(bounds.Height > 0 && list.ClientRectangle.Contains(point), "the cell " + cell + " of row " + row + " shows on the list: " + bounds);
+            TapAt(list, point, "the list's row " + row);
         }
 
         /// <summary>
@@ -343,11 +406,7 @@ namespace AldeLin.WinCE.Tests
                 // A card row's cells take their columns by place: its first cell shows the caption.
                 var cell = cells.FirstOrDefault(c => c.CellSource.ColumnName == column) ?? cells[0];
                 var bounds = list.GetCellBounds(index, cells.IndexOf(cell));
-                var point = new System.Drawing.Point(bounds.X + Math.Min(bounds.Width, list.ClientSize.Width) / 2, bounds.Y + bounds.Height / 2);
-                Check(bounds.Height > 0 && list.ClientRectangle.Contains(point), "the row of " + text + " is on the list: " + bounds);
-                var args = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
-                Invoke(list, "OnMouseDown", args);
-                Invoke(list, "OnMouseUp", args);
+                TapCell(list, index, cells.IndexOf(cell), Math.Min(bounds.Width, list.ClientSize.Width - bounds.X) / 2);
             });
         }
 

@@ -76,7 +76,8 @@ namespace AldeLin.WinCE.Tests
             {
                 while (watching)
                 {
-                    foreach (var toast in OnUi(() => Application.OpenForms.OfType<ToastMessageBoxForm>().Select(t => Field<UILabel>(t, "_Label").Text).ToList()))
+                    // a toast's text counts where it shows: its label's top left inside the toast on the screen
+                    foreach (var toast in OnUi(() => Application.OpenForms.OfType<ToastMessageBoxForm>().Where(t => t.Visible).Select(t => Field<UILabel>(t, "_Label")).Where(TextShows).Select(l => l.Text).ToList()))
                         if (!shown.Contains(toast))
                             shown.Add(toast);
                     Thread.Sleep(100);
@@ -124,10 +125,11 @@ namespace AldeLin.WinCE.Tests
         /// </summary>
         static List<string> TapAndAnswer(UIElement element)
         {
-            var tap = new Thread(() => Click(element));
+            Exception failed = null;
+            var tap = new Thread(() => { try { Click(element); } catch (Exception ex) { failed = ex; } });
             tap.Start();
             var asked = new List<string>();
-            for (var box = WaitFor(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(), boxAwaited: true); box != null;
+            for (var box = WaitFor(() => failed == null ? Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault() : throw failed, boxAwaited: true); box != null;
                 box = NextBox(tap))
             {
                 asked.Add(BoxText(box));
@@ -144,6 +146,22 @@ namespace AldeLin.WinCE.Tests
             tap.Join(1000);
             Thread.Sleep(1000);
             return OnUi(() => Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault());
+        }
+
+        /// <summary>Whether the label's text shows: its top left corner on its host, inside its window on the screen.</summary>
+        static bool TextShows(UILabel label)
+        {
+            try
+            {
+                Control host;
+                var point = ShownAt(label, false, out host);
+                CheckShown(host, point, "the text " + label.Text);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>A click on the menu command of the view's form that shows the text.</summary>

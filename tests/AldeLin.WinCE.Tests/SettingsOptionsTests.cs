@@ -129,7 +129,9 @@ namespace AldeLin.WinCE.Tests
             }
             else
                 ChooseFromMenu(home, "SETTINGS");
-            return WaitFor(() => View<SettingForm>());
+            var settings = WaitFor(() => View<SettingForm>());
+            TapTab(settings, "General");
+            return settings;
         }
 
         /// <summary>
@@ -141,7 +143,7 @@ namespace AldeLin.WinCE.Tests
         {
             foreach (var name in new[] { "_PlaySoundOnModificationCheckBox", "_DisableVirtualKeyboardCheckBox", "_EnableShortcutCheckBox", "_EnableBGSyncCheckBox", "_EnableAutoOnlineOfflineCheckBox" })
                 Click(Field<UIElement>(settings, name));
-            OnUi(() => Field<Resco.Controls.CommonControls.TabControl>(settings, "_TabControl").SelectedIndex = 0);
+            TapTab(settings, "Barcode");
             Click(Field<UIElement>(settings, FocusRadios[focus]));
             Check(OnUi(() => Field<UIRadioButton>(settings, FocusRadios[focus]).Checked), "the focus behaviour is chosen: " + focus);
             OnUi(() =>

@@ -50,7 +50,9 @@ namespace AldeLin.WinCE.Tests
         static SettingForm OpenSettings()
         {
             ChooseFromMenu(View<CardForm>(), "SETTINGS");
-            return WaitFor(() => View<SettingForm>());
+            var settings = WaitFor(() => View<SettingForm>());
+            TapTab(settings, "General");
+            return settings;
         }
 
         static void CloseSettings(SettingForm settings)

@@ -166,6 +166,7 @@ namespace AldeLin.Utils
             this.MinimizeBox = false;
             this.Name = "ModalMenu";
             this.Text = "AldeLin";
+            this._Panel.ResumeElementLayout(false);
             this._Panel.ResumeLayout(false);
             this.ResumeLayout(false);
         }

@@ -111,6 +111,10 @@ namespace AldeLin.Utils.Modal
             form.KeyPress += OnKeyPressed;
             
             form.Init(title, buttons, vm);
+            // At the screen's top left and borderless, as the device's shell shows each form (not cascaded, and
+            // with no caption taking its height off the client).
+            form.StartPosition = FormStartPosition.Manual;
+            form.FormBorderStyle = FormBorderStyle.None;
 
             // On generic Windows CE devices the dialog fills the screen with no border.
             if (SystemSettings.Platform == WinCEPlatform.WinCEGeneric)
