@@ -87,7 +87,8 @@ namespace AldeLin.WinCE.Tests
             var global = Field<AdvancedList>(shortcuts, "_ListGlobal");
             Check(OnUi(() => global.DataRows.Cast<Row>().Any(r => ((AldeLin.Shortcut.ShortcutItem)r.Tag).RealValue == "BarcodePrefixFirstCharacter" && (string)r["KeyColId"] != "")),
                 "the scanner's prefix is a global shortcut");
-            TapCell(global, r => ((AldeLin.Shortcut.ShortcutItem)r.Tag).RealValue == "Lock", 2);
+            // the row's "..." button, which assigns a key
+            TapCell(global, r => ((AldeLin.Shortcut.ShortcutItem)r.Tag).RealValue == "Lock", 3);
             var press = WaitFor(() => View<ButtonPressForm>());
             OnUi(() => Invoke(press.FindForm(), "OnKeyUp", new KeyEventArgs(Keys.F5)));
             WaitFor(() => View<ButtonPressForm>() == null ? "captured" : null);
@@ -99,6 +100,7 @@ namespace AldeLin.WinCE.Tests
             ChooseFromMenu(home, null, Strings.MENU_SETTINGS);
             ChooseFromMenu(home, "SETTINGS", null);
             var again = WaitFor(() => View<AldeLin.Settings.SettingForm>());
+            TapTab(again, "General");
             Click(Field<UIElement>(again, "_EnableShortcutCheckBox"));
             CloseSettings(again);
         }

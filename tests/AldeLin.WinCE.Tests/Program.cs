@@ -129,6 +129,7 @@ namespace AldeLin.WinCE.Tests
             }
         }
 
+
         static void Check(bool condition, string what)
         {
             if (!condition)
@@ -324,10 +325,11 @@ namespace AldeLin.WinCE.Tests
                 for (int wheel = 0; wheel < 50; wheel++)
                 {
                     var bounds = (System.Drawing.Rectangle)Property(element, "HostBounds");
-                    int y = bounds.Y + bounds.Height / 2 - ((System.Drawing.Point)Property(panel, "ScrollOrigin")).Y;
-                    if (y >= 0 && y < panel.ClientSize.Height)
+                    int y = panel.PointToScreen(new System.Drawing.Point(0, bounds.Y + bounds.Height / 2 - ((System.Drawing.Point)Property(panel, "ScrollOrigin")).Y)).Y;
+                    var visible = VisibleOnScreen(panel);
+                    if (y >= visible.Top && y < visible.Bottom)
                         break;
-                    Invoke(panel, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 1, 1, y < 0 ? 120 : -120));
+                    Invoke(panel, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 1, 1, y < visible.Top ? 120 : -120));
                 }
                 Control host;
                 var point = ShownAt(element, true, out host);
@@ -369,14 +371,26 @@ namespace AldeLin.WinCE.Tests
         static void CheckShown(Control control, System.Drawing.Point point, string what)
         {
             var screen = control.PointToScreen(point);
-            Check(Screen.PrimaryScreen.Bounds.Contains(screen), what + " shows on the screen: " + screen);
+            Check(VisibleOnScreen(control).Contains(screen), what + " shows on the screen inside its window: " + screen + " is outside " + string.Join(" in ", Ancestors(control).Select(c => c.GetType().Name + " " + c.RectangleToScreen(c.ClientRectangle))));
             Control hit = control.FindForm();
             for (Control next = hit; next != null; next = hit.Controls.Cast<Control>().FirstOrDefault(c => c.Visible && c.Bounds.Contains(hit.PointToClient(screen))))
-            {
                 hit = next;
-                Check(hit.ClientRectangle.Contains(hit.PointToClient(screen)), what + " shows inside " + hit.GetType().Name + " " + hit.RectangleToScreen(hit.ClientRectangle) + ": " + screen);
-            }
             Check(hit == control, what + " is the control at " + screen + ": " + hit.GetType().Name);
+        }
+
+        /// <summary>The part of the control's client area that shows on the screen: inside each control that holds it.</summary>
+        static System.Drawing.Rectangle VisibleOnScreen(Control control)
+        {
+            var visible = Screen.PrimaryScreen.Bounds;
+            foreach (var c in Ancestors(control))
+                visible.Intersect(c.RectangleToScreen(c.ClientRectangle));
+            return visible;
+        }
+
+        static IEnumerable<Control> Ancestors(Control control)
+        {
+            for (var c = control; c != null; c = c.Parent)
+                yield return c;
         }
 
         /// <summary>A tap at the cell's point (x, y from the cell's left and top; -1 its middle) on the list, where it shows.</summary>
@@ -385,6 +399,11 @@ namespace AldeLin.WinCE.Tests
             var bounds = list.GetCellBounds(row, cell);
             var point = new System.Drawing.Point(bounds.X + (x < 0 ? bounds.Width / 2 : x), bounds.Y + (y < 0 ? bounds.Height / 2 : y));
             Check(bounds.Height > 0 && list.ClientRectangle.Contains(point), "the cell " + cell + " of row " + row + " shows on the list: " + bounds);
+            var rowAt = new object[] { point.Y, 0 };
+            Check((int)typeof(AdvancedList).GetMethod("RowAt", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, rowAt) == row, "the row " + row + " is at " + point);
+            var template = list.DataRows[row].Template;
+            var hit = (Cell)typeof(AdvancedList).GetMethod("CellAt", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { list.DataRows[row], list.GetCellBounds(row, -1), point });
+            Check(hit == template.CellTemplates[cell], "the cell " + template.CellTemplates[cell].Name + " of row " + row + " is the one at " + point + ": " + hit?.Name);
             TapAt(list, point, "the list's row " + row);
         }
 
