@@ -75,14 +75,11 @@ namespace AldeLin.WinCE.Tests
                 WaitFor(() => Newest<PrinterSettingForm>() == null ? "closed" : null);
                 Check(SessionManager.Instance.PrinterManager.Printers.Single(p => p.Name == "Spare printer").PortNumber == 9102, "the edited port is saved");
                 // the row's delete icon, drawn over its button cell: a click at its middle, on the list
-                var list = OnUi(() => Find<Resco.Controls.AdvancedList.AdvancedList>(printers));
-                var icon = OnUi(() => list.GetCellBounds(list.DataRows.Cast<Resco.Controls.AdvancedList.Row>().ToList().FindIndex(r => (string)r["SavedPrintersLineColId"] == "Spare printer"), 1));
-                Check(OnUi(() => list.ClientRectangle.Contains(icon.X + icon.Width / 2, icon.Y + icon.Height / 2)), "the delete icon is on the list: " + icon);
                 var delete = new Thread(() => OnUi(() =>
                 {
-                    var args = new MouseEventArgs(MouseButtons.Left, 1, icon.X + icon.Width / 2, icon.Y + icon.Height / 2, 0);
-                    Invoke(list, "OnMouseDown", args);
-                    Invoke(list, "OnMouseUp", args);
+                    var list = Find<Resco.Controls.AdvancedList.AdvancedList>(printers);
+                    int index = list.DataRows.Cast<Resco.Controls.AdvancedList.Row>().ToList().FindIndex(r => (string)r["SavedPrintersLineColId"] == "Spare printer");
+                    TapCell(list, index, 1);
                 }));
                 delete.Start();
                 Answer(AldeLin.Resources.Strings.Strings.DELETE_QUESTION, true);
@@ -123,8 +120,21 @@ namespace AldeLin.WinCE.Tests
         {
             ChooseFromMenu(View<CardForm>(), "SETTINGS");
             var settings = WaitFor(() => Newest<SettingForm>());
+            TapTab(settings, "General");
             Click(OnUi(() => Field<UIButton>(settings, "_ConfigureZplButton")));
             return WaitFor(() => Newest<PrinterListForm>());
+        }
+
+        /// <summary>A tap on the item of the view's tab control that shows the text: its page shows.</summary>
+        static void TapTab(Control view, string text)
+        {
+            OnUi(() =>
+            {
+                var tabs = Find<Resco.Controls.CommonControls.TabControl>(view);
+                int index = tabs.TabPages.ToList().FindIndex(p => p.TabItem.Text == text);
+                var item = (System.Drawing.Rectangle)typeof(Resco.Controls.CommonControls.TabControl).GetMethod("ItemRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(tabs, new object[] { index });
+                TapAt(tabs, new System.Drawing.Point(item.X + item.Width / 2, item.Y + item.Height / 2), "the tab " + text);
+            });
         }
 
         /// <summary>Add printer on the printers' list: the printer form.</summary>
