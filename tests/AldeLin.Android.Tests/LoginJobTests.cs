@@ -128,12 +128,18 @@ namespace AldeLin.Android.Tests
             // not in the next test's (the host's resources are gone once it shuts down)
             Screen.WaitFor(() => false, 1000);
             // the dialogs a test leaves open close with the app (the popup stack outlives the activities in this process);
-            // a dialog whose button was pressed last hides itself first (removed here too, its own hiding would fail)
+            // a dialog whose button was pressed last hides itself first (removed here too, its own hiding would fail); a
+            // box removed here answers as one closed by Back, and what its answer opens (the login's password) closes too
             Screen.WaitFor(() => PopupHelper.Instance.PopupStack.Count == 0, 2000);
-            foreach (var popup in PopupHelper.Instance.PopupStack.Reverse().ToList())
+            for (int round = 0; round < 5 && PopupHelper.Instance.PopupStack.Count > 0; round++)
             {
-                var closing = PopupHelper.Instance.Remove(popup);
-                Screen.WaitFor(() => closing.IsCompleted);
+                foreach (var popup in PopupHelper.Instance.PopupStack.Reverse().ToList())
+                {
+                    var closing = PopupHelper.Instance.Remove(popup);
+                    Screen.WaitFor(() => closing.IsCompleted);
+                }
+                Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress, 180000);
+                Screen.WaitFor(() => PopupHelper.Instance.PopupStack.Count > 0, 1000);
             }
             // the background synchroniser ends with the app's process too: here its timer would synchronise the next test's
             // changes, and a synchronisation view left open would keep it from starting at the next login
