@@ -290,9 +290,11 @@ namespace Resco.Controls.AdvancedList
             Draw.Fill(g, pressed ? PressedBackColor : BackColor, r);
             Image image = pressed ? (ImagePressedVGA ?? ImagePressed) : null;
             image = image ?? ImageDefaultVGA ?? ImageDefault ?? ImageCell.ImageOf(ImageList, ImageIndex);
-            Draw.Image(g, image, r, AutoResizeImage, Resco.Drawing.Alignment.MiddleCenter);
+            Draw.Image(g, image, r, AutoResizeImage, Resco.Drawing.Alignment.MiddleCenter, AutoTransparent);
+            // data naming an image index (the +/- buttons' "1"/"0") is no text
             object data = GetData(row);
-            string text = Text ?? (data as string);
+            int index;
+            string text = Text ?? (int.TryParse(data as string, out index) ? null : data as string);
             Draw.Text(g, text, TextFont, ForeColor, r, (Resco.Drawing.Alignment)(int)TextAlignment, false);
             Draw.Border(g, pressed ? PressedBorderColor : BorderColor, 1, r);
         }

@@ -67,14 +67,19 @@ namespace Resco.Drawing
                 g.DrawString(text, font ?? SystemFonts.DefaultFont, b, r, f);
         }
 
-        public static void Image(System.Drawing.Graphics g, Image image, Rectangle r, bool stretch, Alignment a)
+        /// <summary>Draws the image; autoTransparent leaves out the colour of its top left pixel.</summary>
+        public static void Image(System.Drawing.Graphics g, Image image, Rectangle r, bool stretch, Alignment a, bool autoTransparent = false)
         {
             if (image == null || r.Width <= 0 || r.Height <= 0)
                 return;
-            if (stretch)
-                g.DrawImage(image, r);
-            else
-                g.DrawImage(image, Place(r, image.Size, a));
+            Rectangle place = stretch ? r : Place(r, image.Size, a);
+            Color key = autoTransparent && image is Bitmap ? ((Bitmap)image).GetPixel(0, 0) : Color.Empty;
+            using (System.Drawing.Imaging.ImageAttributes attributes = new System.Drawing.Imaging.ImageAttributes())
+            {
+                if (!key.IsEmpty)
+                    attributes.SetColorKey(key, key);
+                g.DrawImage(image, place, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+            }
         }
     }
 }
