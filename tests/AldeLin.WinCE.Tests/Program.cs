@@ -129,7 +129,6 @@ namespace AldeLin.WinCE.Tests
             }
         }
 
-
         static void Check(bool condition, string what)
         {
             if (!condition)
