@@ -293,8 +293,7 @@ namespace Resco.Controls.AdvancedList
             Draw.Image(g, image, r, AutoResizeImage, Resco.Drawing.Alignment.MiddleCenter, AutoTransparent);
             // data naming an image index (the +/- buttons' "1"/"0") is no text
             object data = GetData(row);
-            int index;
-            string text = Text ?? (int.TryParse(data as string, out index) ? null : data as string);
+            string text = Text ?? (int.TryParse(data as string, out _) ? null : data as string);
             Draw.Text(g, text, TextFont, ForeColor, r, (Resco.Drawing.Alignment)(int)TextAlignment, false);
             Draw.Border(g, pressed ? PressedBorderColor : BorderColor, 1, r);
         }

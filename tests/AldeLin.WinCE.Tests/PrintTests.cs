@@ -118,9 +118,7 @@ namespace AldeLin.WinCE.Tests
         /// <summary>The app settings from the card's menu, and in them the printers' list.</summary>
         static PrinterListForm OpenPrinterForms()
         {
-            ChooseFromMenu(View<CardForm>(), "SETTINGS");
-            var settings = WaitFor(() => Newest<SettingForm>());
-            TapTab(settings, "General");
+            var settings = OpenSettings();
             Click(OnUi(() => Field<UIButton>(settings, "_ConfigureZplButton")));
             return WaitFor(() => Newest<PrinterListForm>());
         }

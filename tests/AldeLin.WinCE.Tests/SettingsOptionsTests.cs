@@ -152,7 +152,7 @@ namespace AldeLin.WinCE.Tests
             {
                 Type(settings, "_TxtBackgroundSynchInterval", synchronisation);
                 Type(settings, "_TxtCleanUpInterval", cleanUp);
-                Field<Resco.Controls.CommonControls.TabControl>(settings, "_TabControl").SelectedIndex = 2;
+                TapTab(settings, "Camera");
                 Type(settings, "_PhotoSizeWidth", width);
                 Type(settings, "_PhotoSizeHeight", height);
                 Field<UIComboBox>(settings, "_ConnStateMonIntervalCmb").SelectedIndex = monitoring;
