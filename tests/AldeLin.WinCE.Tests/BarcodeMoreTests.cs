@@ -40,6 +40,12 @@ namespace AldeLin.WinCE.Tests
             Click(Field<UIElement>(settings, "_ConfigureBarcodeModeButton1"));
             var wizard = WaitFor(() => View<BarcodeConfigurationForm>());
             Check(WizardSays(wizard) == Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_NUMBERS, "the configuration asks for the numbers");
+            // a scan too short is refused; after its box the scanner's keys reach the wizard's window again
+            TypeKeys(wizard, "$12\n");
+            var next = Field<UIElement>(wizard, "_ContinueButton");
+            _MainForm.BeginInvoke(new Action(() => Click(next)));
+            Answer(Strings.SETTINGS_BARCODE_CONFIG_SCANNED_BARCODE_TOO_SHORT, null);
+            WaitFor(() => wizard.FindForm().ContainsFocus ? "the keys" : null, 5);
             TypeKeys(wizard, "$ 1234567890 \n");
             Click(Field<UIElement>(wizard, "_ContinueButton"));
             WaitFor(() => WizardSays(wizard) == Strings.SETTINGS_BARCODE_CONFIG_PLEASE_SCAN_LOWERCASE ? "lower" : null);

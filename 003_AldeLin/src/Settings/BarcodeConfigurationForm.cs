@@ -191,7 +191,10 @@ namespace AldeLin.Settings
 
         public void SetFocusToBarcodeTextBox()
         {
-            _ScannedBarcodeTextBox.Focus();
+            // The text box is disabled while a scan is awaited and takes no focus then: its panel takes it, so the
+            // scanner's keys reach the form again after an error box.
+            if (!_ScannedBarcodeTextBox.Focus())
+                _BarcodePanel.Focus();
         }
         #endregion
 
