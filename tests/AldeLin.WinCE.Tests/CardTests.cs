@@ -29,6 +29,14 @@ namespace AldeLin.WinCE.Tests
             OnUi(() => Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_DatePicker").Value = new DateTime(2027, 3, 1));
             Ok(dialog);
             CheckSaved(erp, "C00020", "Next_Visit_Date", "2027-03-01", "Next Visit Date | 03/01/2027");
+            // the editor's Current saves today's date at once, its Clear no date (the ERP's blank date)
+            foreach (var button in new[] { "_CurrentButton", "_ClearButton" })
+            {
+                dialog = OpenEditor("Next Visit Date");
+                OnUi(() => { var b = Field<Button>(Find<DateTimeControl>(dialog), button); CheckShown(b, new System.Drawing.Point(b.Width / 2, b.Height / 2), b.Text); b.PerformClick(); });
+                WaitFor(() => Editor() == null ? "closed" : null);
+                WaitFor(() => ServerValue(erp, "C00020", "Next_Visit_Date") == (button == "_ClearButton" ? "0001-01-01" : DateTime.Today.ToString("yyyy-MM-dd")) ? "saved" : null);
+            }
 
             dialog = OpenEditor("Opening Time");
             OnUi(() => Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_TimePicker").Value = new DateTime(2012, 12, 12, 10, 15, 0));

@@ -86,6 +86,8 @@ namespace AldeLin.WinCE.Tests
         {
             OnUi(() =>
             {
+                CheckShown(ink, from, "the signature pad");
+                CheckShown(ink, to, "the signature pad");
                 Invoke(ink, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
                 int steps = Math.Max(Math.Abs(to.X - from.X), Math.Abs(to.Y - from.Y)) / 10;
                 for (int i = 1; i <= steps; i++)
