@@ -25,10 +25,20 @@ namespace AldeLin.WinCE.Tests
             EditText("Credit Limit (LCY)", "3100.75");
             CheckSaved(erp, "C00020", "Credit_Limit_LCY", "3100.75", "Credit Limit (LCY) | 3,100.75");
 
+            // the date picker's drop-down button, then the day 28 of the calendar's month (January 2027, the customer's date)
             var dialog = OpenEditor("Next Visit Date");
-            OnUi(() => Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_DatePicker").Value = new DateTime(2027, 3, 1));
+            OnUi(() =>
+            {
+                var picker = Field<DateTimePicker>(Find<DateTimeControl>(dialog), "_DatePicker");
+                var arrow = (System.Drawing.Rectangle)Property(picker, "drop_down_arrow_rect");
+                TapAt(picker, new System.Drawing.Point(arrow.X + arrow.Width / 2, arrow.Y + arrow.Height / 2), "the date's drop-down button");
+                var calendar = Field<MonthCalendar>(picker, "month_calendar");
+                var day = Enumerable.Range(0, calendar.Width * calendar.Height).Select(i => new System.Drawing.Point(i % calendar.Width, i / calendar.Width))
+                    .First(p => calendar.HitTest(p).HitArea == MonthCalendar.HitArea.Date && calendar.HitTest(p).Time.Date == new DateTime(2027, 1, 28));
+                TapAt(calendar, day, "the calendar's day 28");
+            });
             Ok(dialog);
-            CheckSaved(erp, "C00020", "Next_Visit_Date", "2027-03-01", "Next Visit Date | 03/01/2027");
+            CheckSaved(erp, "C00020", "Next_Visit_Date", "2027-01-28", "Next Visit Date | 01/28/2027");
             // the editor's Current saves today's date at once, its Clear no date (the ERP's blank date)
             foreach (var button in new[] { "_CurrentButton", "_ClearButton" })
             {

@@ -371,7 +371,7 @@ namespace AldeLin.WinCE.Tests
         {
             var screen = control.PointToScreen(point);
             Check(VisibleOnScreen(control).Contains(screen), what + " shows on the screen inside its window: " + screen + " is outside " + string.Join(" in ", Ancestors(control).Select(c => c.GetType().Name + " " + c.RectangleToScreen(c.ClientRectangle))));
-            Control hit = control.FindForm();
+            Control hit = control.FindForm() ?? control.TopLevelControl;
             for (Control next = hit; next != null; next = hit.Controls.Cast<Control>().FirstOrDefault(c => c.Visible && c.Bounds.Contains(hit.PointToClient(screen))))
                 hit = next;
             Check(hit == control, what + " is the control at " + screen + ": " + hit.GetType().Name);
