@@ -182,6 +182,10 @@ namespace AldeLin.WinCE.Tests
                 }
             }) { IsBackground = true }.Start();
             WaitFor(() => Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null, f => _MainForm = f, false);
+            // Under Mono a form can be open, shown and have its handle before that handle names its thread, and
+            // InvokeRequired is false on every thread then: OnUi would run the next steps on this thread, where the
+            // windows they open never close.
+            WaitFor(() => _MainForm.InvokeRequired ? _MainForm : null, f => { }, false);
             WaitFor(() => View<LoginForm>());
         }
 

@@ -101,10 +101,12 @@ namespace AldeLin.WinCE.Tests
             // the save dialog is modal: the click returns when it closes
             _MainForm.BeginInvoke(new Action(() => Click(Field<UIElement>(settings, "_ExportAppDataButton"))));
             var dialog = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => FindAll<ComboBox>(f).Any(c => c.DropDownStyle == ComboBoxStyle.DropDown)), 60);
+            // Mono's save dialog is wider than the screen, its Save button off it: the user types the path and Enter
             OnUi(() =>
             {
-                FindAll<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = zip;
-                FindAll<Button>(dialog).First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+                var name = FindAll<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                name.Text = zip;
+                Invoke(name, "ProcessDialogKey", Keys.Return);
             });
             WaitFor(() => File.Exists(zip) && !AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? "saved" : null);
             using (var archive = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip))
