@@ -91,6 +91,9 @@ namespace AldeLin.Login
     {
       _LoginClicked = delLogin;
       _ShowLoginConfigsClicked = delShowLoginConfigs;
+      // The header's menu button lists About, which the controller shows.
+      SetMainMenuClicked(() => new System.Collections.Generic.List<MNMenuItem> { new MNMenuItem(Constants.MENU_ABOUT, Strings.MENU_ABOUT) });
+      SetMainMenuItemClicked(id => delShowInfo());
       // The controller is told the view is loaded once the window exists.
       SetOnLoadedDelegate(onLoaded);
       if (IsHandleCreated)
