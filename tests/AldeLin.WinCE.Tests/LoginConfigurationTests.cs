@@ -12,13 +12,14 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // (e) The login configurations job, after the list job: the user logs out, renames the configuration (the
-        // list and the login form show the new name), copies it to a second one, deletes the copy after its question,
-        // and the name checks refuse an empty and a taken name.
+        // (e) The login configurations job, after the list job: the user logs out, opens About from the login
+        // window's header menu, renames the configuration (the list and the login form show the new name), copies it
+        // to a second one, deletes the copy after its question, and the name checks refuse an empty and a taken name.
         static void LoginConfigurationsAreEditedCopiedAndDeleted()
         {
-            // the logout job before this one left the login form
-            WaitFor(() => View<LoginForm>());
+            // the logout job before this one left the login form; its header's menu button lists About
+            ChooseFromMenu(WaitFor(() => View<LoginForm>()), "MENU_ABOUT");
+            AboutShowsTheVersionAndCloses();
 
             EditConfiguration("ERP stand-in");
             OnUi(() => Type(_Config, "_txtName", "ERP renamed"));

@@ -25,10 +25,7 @@ namespace AldeLin.WinCE.Tests
         {
             var home = BackToTheOnlineHome();
             ChooseFromMenu(home, "MENU_ABOUT");
-            var about = WaitFor(() => View<AboutForm>());
-            Check(OnUi(() => Field<Control>(about, "_AppVersionLabel").Text) == MNPlatform.Inst.Version, "About shows the version");
-            MenuCommand(about, "Close");
-            WaitFor(() => View<AboutForm>() == null ? "closed" : null);
+            AboutShowsTheVersionAndCloses();
 
             TapRow(home, "TitleColId", "Customers");
             var list = WaitFor(() => View<ListForm>());
@@ -114,6 +111,15 @@ namespace AldeLin.WinCE.Tests
                 WaitFor(() => ConnectionStateManager.Inst.IsOfflineDisplayedState ? null : "online", 60);
             }
             return home;
+        }
+
+        /// <summary>The About window opened from a menu shows the version and closes.</summary>
+        static void AboutShowsTheVersionAndCloses()
+        {
+            var about = WaitFor(() => View<AboutForm>());
+            Check(OnUi(() => Field<Control>(about, "_AppVersionLabel").Text) == MNPlatform.Inst.Version, "About shows the version");
+            MenuCommand(about, "Close");
+            WaitFor(() => View<AboutForm>() == null ? "closed" : null);
         }
 
         static void OpenMenu(Control page)
