@@ -114,7 +114,8 @@ namespace AldeLin.WinCE.Tests
             var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(WaitFor(() => Newest<HomeForm>())), "_CloseButton"));
             _MainForm.BeginInvoke(new Action(() => Click(close)));
             Answer("log out", true);
-            WaitFor(() => View<LoginForm>(), 60);
+            // the login window, under the home until the logout has closed it, is the user's once the home has gone
+            WaitFor(() => View<HomeForm>() == null ? View<LoginForm>() : null, 60);
         }
 
         /// <summary>The page's menu button, unless a menu is open, then the menu's item of the id or of the title.</summary>

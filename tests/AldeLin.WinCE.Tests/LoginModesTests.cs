@@ -56,11 +56,9 @@ namespace AldeLin.WinCE.Tests
             ChooseFromMenu(home, "MENU_GO_OFFLINE");
             Answer("refresh the offline data", false);
             WaitFor(() => ConnectionStateManager.Inst.IsOfflineDisplayedState ? "offline" : null, 60);
-            var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
-            _MainForm.BeginInvoke(new Action(() => Click(close)));
-            Answer("log out", true);
+            LogOutFromTheHome();
 
-            Click(Field<UIElement>(WaitFor(() => View<LoginForm>(), 60), "_btnLogin"));
+            Click(Field<UIElement>(View<LoginForm>(), "_btnLogin"));
             Answer("refresh the offline data", false);
             home = WaitFor(() => View<HomeForm>(), 120);
             var titles = WaitFor(() => { var t = Rows(home, "TitleColId"); return t.Contains("Items") ? t : null; }, 60);

@@ -91,6 +91,7 @@ namespace AldeLin.WinCE.Tests
             var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
             _MainForm.BeginInvoke(new Action(() => Click(close)));
             Answer("log out", true);
+            WaitFor(() => View<HomeForm>() == null ? "closed" : null, 60);
         }
 
         /// <summary>Closes the open pages down to the home page, online.</summary>
