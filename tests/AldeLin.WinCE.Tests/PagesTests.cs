@@ -25,10 +25,7 @@ namespace AldeLin.WinCE.Tests
         {
             var home = BackToTheOnlineHome();
             ChooseFromMenu(home, "MENU_ABOUT");
-            var about = WaitFor(() => View<AboutForm>());
-            Check(OnUi(() => Field<Control>(about, "_AppVersionLabel").Text) == MNPlatform.Inst.Version, "About shows the version");
-            MenuCommand(about, "Close");
-            WaitFor(() => View<AboutForm>() == null ? "closed" : null);
+            AboutShowsTheVersionAndCloses();
 
             TapRow(home, "TitleColId", "Customers");
             var list = WaitFor(() => View<ListForm>());
@@ -94,6 +91,7 @@ namespace AldeLin.WinCE.Tests
             var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
             _MainForm.BeginInvoke(new Action(() => Click(close)));
             Answer("log out", true);
+            WaitFor(() => View<HomeForm>() == null ? "closed" : null, 60);
         }
 
         /// <summary>Closes the open pages down to the home page, online.</summary>
@@ -114,6 +112,15 @@ namespace AldeLin.WinCE.Tests
                 WaitFor(() => ConnectionStateManager.Inst.IsOfflineDisplayedState ? null : "online", 60);
             }
             return home;
+        }
+
+        /// <summary>The About window opened from a menu shows the version and closes.</summary>
+        static void AboutShowsTheVersionAndCloses()
+        {
+            var about = WaitFor(() => View<AboutForm>());
+            Check(OnUi(() => Field<Control>(about, "_AppVersionLabel").Text) == MNPlatform.Inst.Version, "About shows the version");
+            MenuCommand(about, "Close");
+            WaitFor(() => View<AboutForm>() == null ? "closed" : null);
         }
 
         static void OpenMenu(Control page)
