@@ -125,8 +125,10 @@ namespace AldeLin.WinCE.Tests
         static void TapCard(string caption, string cell = "textCellName")
         {
             // as a user, once the work the last tap started (an update and its refresh) has ended: the core runs one
-            // background work at a time and drops a tap that would start another
-            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle");
+            // background work at a time and drops a tap that would start another, and a +/- tap on a row whose update
+            // has not come back yet
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress
+                || Field<System.Collections.Generic.IList<AldeLin.Card.CardItemRow>>(View<CardForm>(), "_Rows").Any(r => r.IsUpdateInProgress) ? null : "idle");
             OnUi(() =>
             {
                 var list = Find<AdvancedList>(View<CardForm>());
