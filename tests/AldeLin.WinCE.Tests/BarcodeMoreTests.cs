@@ -117,6 +117,8 @@ namespace AldeLin.WinCE.Tests
         /// there).</summary>
         static void LogOutFromTheHome()
         {
+            // as a user, once the work the last step started (e.g. going offline) has ended: the posted tap is lost else
+            WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle", 60);
             var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(WaitFor(() => Newest<HomeForm>())), "_CloseButton"));
             _MainForm.BeginInvoke(new Action(() => Click(close)));
             Answer("log out", true);

@@ -110,6 +110,8 @@ namespace AldeLin.WinCE.Tests
                 ChooseFromMenu(home, "MENU_GO_ONLINE");
                 Answer("refresh the offline data", false);
                 WaitFor(() => ConnectionStateManager.Inst.IsOfflineDisplayedState ? null : "online", 60);
+                // as a user, once the going online has ended (the state shows online before its work ends)
+                WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle", 60);
             }
             return home;
         }
