@@ -121,6 +121,10 @@ namespace AldeLin.Android.Tests
         /// <summary>Closes the app as a test leaves it.</summary>
         internal static void CloseApp()
         {
+            // the connection monitor ends with the app's process on a device: here its checks of this test's server (which
+            // the fixture stops after this) would leave it offline, and the next login's calls would fail at once as timed
+            // out; it stops first, so that a check already started ends while the server still answers
+            WebService.ConnectionStateMonitor.Instance.Stop();
             // the app's background work (one at a time in this process) ends with the app on a device: here the next test
             // would find it still running (a licence check waits for its name lookup up to the call's timeout)
             Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress, 180000);
@@ -149,9 +153,6 @@ namespace AldeLin.Android.Tests
             // so does the GPS tracking: here its location updates would take the next test's positions before its login
             SessionManager.Instance?.GPSTrackingManager?.Stop();
             ActivityHost.Shutdown();
-            // the connection monitor ends with the app's process on a device: here its checks of this test's server (which
-            // the fixture stops) would leave it offline, and the next login's calls would fail at once as timed out
-            WebService.ConnectionStateMonitor.Instance.Stop();
             WebService.ConnectionStateMonitor.Instance.Reset(false);
         }
 
