@@ -120,6 +120,7 @@ namespace AldeLin.WinCE.Tests
             // as a user, once the work the last step started (e.g. going offline) has ended: the posted tap is lost else
             WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle", 60);
             var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(WaitFor(() => Newest<HomeForm>())), "_CloseButton"));
+            // the question is modal: the tap is posted, so the runner answers it
             _MainForm.BeginInvoke(new Action(() => Click(close)));
             Answer("log out", true);
             // the login window, under the home until the logout has closed it, is the user's once the home has gone

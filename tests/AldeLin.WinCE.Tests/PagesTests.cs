@@ -86,12 +86,8 @@ namespace AldeLin.WinCE.Tests
         /// <summary>The open pages closed down to the home page, online; the home's close, answered: log out.</summary>
         static void CloseThePagesAndLogOut()
         {
-            var home = BackToTheOnlineHome();
-            // the question is modal: the tap is posted, so the runner answers it
-            var close = OnUi(() => Field<UIElement>(Find<HeaderControl>(home), "_CloseButton"));
-            _MainForm.BeginInvoke(new Action(() => Click(close)));
-            Answer("log out", true);
-            WaitFor(() => View<HomeForm>() == null ? "closed" : null, 60);
+            BackToTheOnlineHome();
+            LogOutFromTheHome();
         }
 
         /// <summary>Closes the open pages down to the home page, online.</summary>
