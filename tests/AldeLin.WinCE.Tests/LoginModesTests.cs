@@ -58,7 +58,10 @@ namespace AldeLin.WinCE.Tests
             WaitFor(() => ConnectionStateManager.Inst.IsOfflineDisplayedState ? "offline" : null, 60);
             LogOutFromTheHome();
 
-            Click(Field<UIElement>(View<LoginForm>(), "_btnLogin"));
+            // the login window's content fits it: a scroll bar there took a user's first click to scroll
+            var shown = View<LoginForm>();
+            Check(OnUi(() => !shown.VerticalScroll.Visible && shown.AutoScrollPosition.Y == 0), "the login window shows whole, with no scroll bar");
+            Click(Field<UIElement>(shown, "_btnLogin"));
             Answer("refresh the offline data", false);
             home = WaitFor(() => View<HomeForm>(), 120);
             var titles = WaitFor(() => { var t = Rows(home, "TitleColId"); return t.Contains("Items") ? t : null; }, 60);

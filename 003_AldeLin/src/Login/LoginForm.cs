@@ -614,7 +614,7 @@ namespace AldeLin.Login
       _MainPanel.Children.Add(_btnShowLoginConfigs);
       _MainPanel.Location = new Point(0, 36);
       _MainPanel.Name = "_MainPanel";
-      _MainPanel.Size = new Size(240, 280);
+      _MainPanel.Size = new Size(238, 259);
       _MainPanel.TabIndex = 1;
       // 
       // _DetailsButton
@@ -777,7 +777,7 @@ namespace AldeLin.Login
       Controls.Add(_MainPanel);
       Controls.Add(_Header);
       Name = "LoginForm";
-      Size = new Size(240, 320);
+      Size = new Size(238, 295);
       Resize += OnResized;
       _MainPanel.ResumeElementLayout(false);
       ResumeLayout(false);
