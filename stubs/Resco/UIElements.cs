@@ -939,8 +939,8 @@ namespace Resco.UIElements
             Draw.Fill(g, BackColor, r);
             Rectangle track = new Rectangle(r.Right - Math.Min(r.Width, 50), r.Y + 2, Math.Min(r.Width, 50), r.Height - 4);
             Draw.Fill(g, Checked ? SystemColors.Highlight : SystemColors.ControlDark, track);
-            int knob = track.Height;
-            Draw.Fill(g, SystemColors.ControlLightLight, new Rectangle(Checked ? track.Right - knob : track.X, track.Y, knob, knob));
+            int knob = Math.Min(track.Height, track.Width / 2);
+            Draw.Fill(g, SystemColors.ControlLightLight, new Rectangle(Checked ? track.Right - knob : track.X, track.Y + (track.Height - knob) / 2, knob, knob));
             Draw.Text(g, Text, Font, ForeColor, new Rectangle(r.X, r.Y, r.Width - track.Width - 4, r.Height), Alignment.MiddleLeft, false);
         }
     }

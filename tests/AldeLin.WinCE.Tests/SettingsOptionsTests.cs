@@ -31,6 +31,23 @@ namespace AldeLin.WinCE.Tests
                 "the settings' import and export, which have no target here, are not offered");
             Check(OnUi(() => !Switch(settings, "_PlaySoundOnModificationCheckBox") && !Switch(settings, "_DisableVirtualKeyboardCheckBox") && !Switch(settings, "_EnableShortcutCheckBox")
                 && !Switch(settings, "_EnableBGSyncCheckBox") && !Switch(settings, "_EnableAutoOnlineOfflineCheckBox")), "the switches are off at first");
+            // a tapped switch shows its state: as its host draws it where it shows, it has other colours on than off
+            var sound = Field<UIElement>(settings, "_PlaySoundOnModificationCheckBox");
+            Func<string> colours = () => OnUi(() =>
+            {
+                Control host;
+                var at = ShownAt(sound, false, out host);
+                using (var shot = new System.Drawing.Bitmap(host.Width, host.Height))
+                {
+                    host.DrawToBitmap(shot, host.ClientRectangle);
+                    return string.Join(" ", Enumerable.Range(at.X - 1, sound.Bounds.Width).SelectMany(x => Enumerable.Range(at.Y - 1, sound.Bounds.Height)
+                        .Select(y => shot.GetPixel(x, y).Name)).Distinct().OrderBy(c => c));
+                }
+            });
+            Click(sound);
+            string on = colours();
+            Click(sound);
+            Check(colours() != on, "the sound's switch shows on and off apart");
             // the automatic mode's list has no Never: 30 s is its third entry
             SwitchAndType(settings, "120", "7", "320", "240", 2, BarcodeFocusBehavior.NextFieldAfterScan);
             Check(OnUi(() => Switch(settings, "_EnableAutoOnlineOfflineCheckBox") && Shown(settings) == "30 " + Strings.TEXT_SECS), "the mode's switch is on and 30 s chosen: " + Shown(settings));
