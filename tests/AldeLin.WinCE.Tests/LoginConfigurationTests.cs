@@ -79,6 +79,7 @@ namespace AldeLin.WinCE.Tests
             Click(Field<UIElement>(View<LoginForm>(), "_btnShowLoginConfigs"));
             var list = WaitFor(() => View<LoginConfigurationListForm>());
             Rows(list, "SavedConfigColId");
+            CheckDrawn(OnUi(() => ((ButtonCell)Find<AdvancedList>(list).DataRows.Cast<Row>().First(r => (string)r["SavedConfigColId"] == name).Template.CellTemplates[1]).ImageDefault), "the row's edit button");
             TapCell(Find<AdvancedList>(list), r => (string)r["SavedConfigColId"] == name, 1);
             _Config = WaitFor(() => View<LoginConfigurationForm>());
             Check(OnUi(() => Field<UITextBox>(_Config, "_txtName").Text) == name, "the editor shows " + name);

@@ -123,7 +123,9 @@ namespace AldeLin.WinCE.Tests
 
         static void OpenMenu(Control page)
         {
-            Click(OnUi(() => Field<UIButton>(Find<HeaderControl>(page), "_ImageMenuButton")));
+            var button = OnUi(() => Field<UIButton>(Find<HeaderControl>(page), "_ImageMenuButton"));
+            CheckDrawn(button.BackgroundImage, "the header's menu button");
+            Click(button);
         }
     }
 }

@@ -381,6 +381,13 @@ namespace AldeLin.WinCE.Tests
             Check(hit == control, what + " is the control at " + screen + ": " + hit.GetType().Name);
         }
 
+        /// <summary>Fails unless the image shows a mark: a pixel that is not transparent (a blank placeholder has none).</summary>
+        static void CheckDrawn(System.Drawing.Image image, string what)
+        {
+            var bitmap = image as System.Drawing.Bitmap;
+            Check(bitmap != null && OnUi(() => Enumerable.Range(0, bitmap.Width * bitmap.Height).Any(i => bitmap.GetPixel(i % bitmap.Width, i / bitmap.Width).A > 0)), what + " shows a mark");
+        }
+
         /// <summary>The part of the control's client area that shows on the screen: inside each control that holds it.</summary>
         static System.Drawing.Rectangle VisibleOnScreen(Control control)
         {

@@ -28,6 +28,7 @@ namespace AldeLin.WinCE.Tests
             WaitFor(() => AldeLin.Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress ? null : "idle", 60);
 
             var sync = EditTheDeskOfflineAndSynchronize(erp, home, "Athens Desk, walnut");
+            CheckDrawn(ToolbarButton(sync, "").Image, "the toolbar's more button (it has no title)");
             ClickToolbar(sync, "MENU_ID_MORE");
             ChooseFromTheOpenMenu("BUTTON_ID_UPLOAD_FOR_ADMIN");
             Answer("The upload has finished", true);
