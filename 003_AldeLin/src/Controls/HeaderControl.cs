@@ -236,7 +236,7 @@ namespace AldeLin.Controls
             // The designer's menu icon is replaced only when a platform instance exists.
             if( MNPlatform.Inst != null )
             {
-                _ImageMenuButton.BackgroundImage = ImageHelper.GetResourceImage( "Resources.menu" );
+                _ImageMenuButton.BackgroundImage = ImageHelper.LoadImage( "", true );
             }
         }
 
