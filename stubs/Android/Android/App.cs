@@ -421,7 +421,7 @@ namespace Android.App
             Screen.WaitFor(() => PendingPick != null && PendingPick.Item2.Action == action, 10000);
             var pick = PendingPick;
             if (pick == null || pick.Item2.Action != action)
-                throw new InvalidOperationException("no " + (action == Intent.ActionGetContent ? "file picker" : action == Intent.ActionPick ? "contact picker" : "camera") + " is open");
+                throw new InvalidOperationException("no " + (action == Intent.ActionGetContent ? "file picker" : action == Intent.ActionPick ? "contact picker" : "camera") + " is open\n" + Screen.Dump());
             PendingPick = null;
             return pick;
         }
