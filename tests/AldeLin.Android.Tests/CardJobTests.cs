@@ -147,6 +147,8 @@ namespace AldeLin.Android.Tests
             Screen.Tap("Visits per Month increaseButtonLayout");
             Assert.True(Screen.WaitFor(() => ServerValue("C00010", "Visits_per_Month") == "3"), Screen.Dump());
             Assert.True(Screen.WaitForText("row: Visits per Month | 3"), Screen.Dump());
+            // a click while the row's edit is still being saved is dropped
+            LoginJobTests.WaitForTheStartUp();
             Screen.Tap("Visits per Month decreaseButtonLayout");
             Assert.True(Screen.WaitFor(() => ServerValue("C00010", "Visits_per_Month") == "2"), Screen.Dump());
             Assert.True(Screen.WaitForText("row: Visits per Month | 2"), Screen.Dump());

@@ -117,15 +117,18 @@ namespace AldeLin.Android.Tests
                 Screen.Tap(Strings.NO_BUTTON_TEXT);
                 Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
                 Assert.Equal(ConnectionMode.OnlineOffline, ConnectionStateManager.Inst.ConnectionMode);
-                Assert.True(Screen.WaitFor(() => !ConnectionStateManager.Inst.IsConnected), "the monitor finds the server gone");
-                Assert.Equal(ConnDisplayedState.AttemptToReconnect, ConnectionStateManager.Inst.DisplayedState);
+                // the monitor sets the connection first and the state it displays after it
+                Assert.True(Screen.WaitFor(() => !ConnectionStateManager.Inst.IsConnected
+                    && ConnectionStateManager.Inst.DisplayedState == ConnDisplayedState.AttemptToReconnect),
+                    "the monitor finds the server gone: " + ConnectionStateManager.Inst.DisplayedState);
             }
             finally
             {
                 _Server.Start();
             }
-            Assert.True(Screen.WaitFor(() => ConnectionStateManager.Inst.IsConnected), "the monitor finds the server back");
-            Assert.Equal(ConnDisplayedState.Nothing, ConnectionStateManager.Inst.DisplayedState);
+            Assert.True(Screen.WaitFor(() => ConnectionStateManager.Inst.IsConnected
+                && ConnectionStateManager.Inst.DisplayedState == ConnDisplayedState.Nothing),
+                "the monitor finds the server back: " + ConnectionStateManager.Inst.DisplayedState);
         }
 
         /// <summary>

@@ -212,12 +212,14 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>
-        /// The pages' start-up work runs under their progress, which covers the screen: the user waits for it (the app
-        /// runs one background work at a time and refuses another started meanwhile).
+        /// The pages' start-up work runs under their progress, which covers the screen, and a card row's edit under the
+        /// row's own progress: the user waits for them (the app runs one action at a time and refuses another started
+        /// meanwhile).
         /// </summary>
         internal static void WaitForTheStartUp()
         {
-            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress
+                && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT) && !Screen.Dump().Contains("  updating")), Screen.Dump());
         }
 
         /// <summary>The pages' close, answered Log out: the login page shows.</summary>

@@ -81,6 +81,8 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("button: Original"), Screen.Dump());
             Screen.Tap("Original");
             Assert.True(Screen.WaitFor(() => Stored() != null), Screen.Dump());
+            // the card shows the stored picture once its upload has ended
+            Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress);
             var stored = Stored();
             Assert.NotNull(stored);
             AssertIsThePicture(File.ReadAllBytes(stored), 1600, 1200);

@@ -46,7 +46,7 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: E-Mail | office@alpineskihouse.example"), Screen.Dump());
             Assert.DoesNotContain(PictureSign, Screen.Dump());
             // the card takes a new action once the e-mail's update has ended (before, it warns that one is in progress)
-            Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress);
+            LoginJobTests.WaitForTheStartUp();
             Screen.Tap("Picture");
             Assert.True(Screen.WaitForText("row: " + Strings.MENU_BLOB_UPLOAD), Screen.Dump());
             Screen.Tap(Strings.MENU_BLOB_UPLOAD);

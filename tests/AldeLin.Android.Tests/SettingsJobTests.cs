@@ -31,6 +31,8 @@ namespace AldeLin.Android.Tests
         {
             Screen.Tap(Strings.OK_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            // a changed setting that needs the pages closed (shortcuts, the files' storage) closes them under the progress
+            LoginJobTests.WaitForTheStartUp();
         }
 
         /// <summary>

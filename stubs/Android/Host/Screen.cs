@@ -231,6 +231,9 @@ namespace Android.App
                     var item = new Item { Line = pad + "row: " + string.Join(" | ", texts), Native = row, Tap = list.TakesItemClicks ? () => list.PerformItemClick(row, position, position) : null };
                     item.Keys.AddRange(texts);
                     items.Add(item);
+                    // a row whose edit is being saved shows its progress bar
+                    if (ShowsProgress(row))
+                        items.Add(new Item { Line = pad + "  updating" });
                     // a button in the row that shows only an image is shown and tapped by the row's first text and its id's name
                     foreach (var button in ImageButtons(row))
                     {
@@ -278,6 +281,9 @@ namespace Android.App
                     foreach (var b in ImageButtons(g.GetChildAt(i)))
                         yield return b;
         }
+
+        static bool ShowsProgress(AView view) => view != null && view.Visibility == ViewStates.Visible
+            && (view is Android.Widget.ProgressBar || view is ViewGroup g && Enumerable.Range(0, g.ChildCount).Any(i => ShowsProgress(g.GetChildAt(i))));
 
         static IEnumerable<string> NativeTexts(AView view) => TextViews(view).Select(t => t.Text);
 
