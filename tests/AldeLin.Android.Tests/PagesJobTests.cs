@@ -139,6 +139,9 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && !MNPlatform.Inst.MessageBoxHelper.IsDisplayed
                 && !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress), Screen.Dump());
 
+            // the button still works after a garbage collection (its command holds the controller's handler)
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Screen.Tap(Strings.ABOUT_LICENCE_BUTTON);
             Assert.True(Screen.WaitForText("title: " + Strings.TITLE_OPEN_SOURCE_LIC), Screen.Dump());
             CloseDialog(1);

@@ -27,10 +27,10 @@ namespace AldeLin.About
             DeviceId = deviceID;
             SchemaVersion = schemaVersion;
             DisplayWebAndEmail = displayWebAndEmail;
-            WebButtonCommand = new RelayCommand(() => webClicked?.Invoke());
-            EmailButtonCommand = new RelayCommand(() => emailClicked?.Invoke());
-            OpenSourceLicenceCommand = new RelayCommand(() => openSourceLicenceClicked?.Invoke());
-            LicenseServerCheckCommand = new RelayCommand(() => licenseServerCheckAction?.Invoke());
+            WebButtonCommand = new RelayCommand(() => webClicked?.Invoke(), true);
+            EmailButtonCommand = new RelayCommand(() => emailClicked?.Invoke(), true);
+            OpenSourceLicenceCommand = new RelayCommand(() => openSourceLicenceClicked?.Invoke(), true);
+            LicenseServerCheckCommand = new RelayCommand(() => licenseServerCheckAction?.Invoke(), true);
             RaisePropertyChanged(string.Empty);
         }
 

@@ -42,7 +42,7 @@ namespace AldeLin.RFID
         {
             _SelectedDeviceName = selectedDevice;
             _OnSelectedDeviceChange = onSelectedDeviceChange;
-            TestCommand = new RelayCommand(() => onTestClicked?.Invoke());
+            TestCommand = new RelayCommand(() => onTestClicked?.Invoke(), true);
             RaisePropertyChanged(nameof(TestCommand));
         }
 
