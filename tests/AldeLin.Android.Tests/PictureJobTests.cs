@@ -82,7 +82,7 @@ namespace AldeLin.Android.Tests
             Screen.Tap("Original");
             Assert.True(Screen.WaitFor(() => Stored() != null), Screen.Dump());
             // the card shows the stored picture once its upload has ended
-            Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress);
+            LoginJobTests.WaitForTheStartUp();
             var stored = Stored();
             Assert.NotNull(stored);
             AssertIsThePicture(File.ReadAllBytes(stored), 1600, 1200);
