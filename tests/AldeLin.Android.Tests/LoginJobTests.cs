@@ -218,8 +218,12 @@ namespace AldeLin.Android.Tests
         /// </summary>
         internal static void WaitForTheStartUp()
         {
-            Assert.True(Screen.WaitFor(() => !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress
-                && !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT) && !Screen.Dump().Contains("  updating")), Screen.Dump());
+            Assert.True(Screen.WaitFor(() =>
+            {
+                string screen = Screen.Dump();
+                return !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress
+                    && !screen.Contains("label: " + Strings.PLEASE_WAIT) && !screen.Contains("  updating");
+            }), Screen.Dump());
         }
 
         /// <summary>The pages' close, answered Log out: the login page shows.</summary>
