@@ -81,7 +81,7 @@ namespace AldeLin.Barcode
                 Intent intent = new Intent(Activity, Activity.GetType()).AddFlags(ActivityFlags.SingleTop);
 
                 _NFCAdapter.EnableForegroundDispatch(Activity, 
-                    Android.App.PendingIntent.GetActivity(Activity, 0, intent, Android.App.PendingIntentFlags.Immutable),
+                    Android.App.PendingIntent.GetActivity(Activity, 0, intent, Android.App.PendingIntentFlags.Mutable),
                     new[] { new IntentFilter(NfcAdapter.ActionTechDiscovered) },
                     new string[][]
                     {
