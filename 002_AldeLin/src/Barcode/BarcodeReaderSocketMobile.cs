@@ -47,6 +47,10 @@ namespace AldeLin.Barcode
         private async void StopCaptureClient()
         {
             _IsDispossed = true;
+            if (Capture == null)
+            {
+                return;
+            }
             await Capture.CloseAsync();
         }
 
@@ -90,7 +94,10 @@ namespace AldeLin.Barcode
                 await Task.Delay(500);
             }
 
-            Toast.MakeText(Activity, "StartCaptureClient result is: " + result + " Retries: " + Retries, ToastLength.Short).Show();
+            Activity.RunOnUiThread(() =>
+            {
+                Toast.MakeText(Activity, "StartCaptureClient result is: " + result + " Retries: " + Retries, ToastLength.Short).Show();
+            });
             return result;
         }
 
@@ -103,12 +110,13 @@ namespace AldeLin.Barcode
                 // while a new one is created below.
                 StopCaptureClient();
             }
+            _IsDispossed = false;
 
             Task.Run(async () =>
             {
                 await StartCaptureClient();
-                // Cleared only after StartCaptureClient returns, so a stop issued during the open
-                // phase still ends the retry loop.
+                // Cleared before the open and again after StartCaptureClient returns, so a stop
+                // issued during the open phase still ends the retry loop.
                 _IsDispossed = false;
             });
         }
