@@ -179,8 +179,7 @@ namespace AldeLin.Card
             var items = new List<CardItem>();
             foreach (Field field in page.Fields)
             {
-                // The last-modified field gets no item, so item indexes line up with Field.Index
-                // only if that field comes after the others.
+                // The last-modified field gets no item, so items are looked up by field name below.
                 if (page.IsLastModifiedField(field))
                     continue;
 
@@ -195,9 +194,10 @@ namespace AldeLin.Card
             bool key = false;
             foreach (FilterCriteria filterCrit in filterCrits.Where(f => f.SearchType == FilterSearchType.Equal))
             {
-                // Items are looked up by Field.Index, so a filter on a skipped field, or one after
-                // it, can land on the wrong item or go out of range.
-                CardItem item = items[filterCrit.Field.Index];
+                // Items are looked up by field name, so a filter on a skipped field is ignored.
+                CardItem item = items.FirstOrDefault(i => i.Field.Name == filterCrit.Field.Name);
+                if (item == null)
+                    continue;
                 // Values holding an operator are not written. A field counts as set manually only
                 // if SetTextReal accepts the value.
                 if (!filterCrit.FieldValue.ContainsOperator && item.SetTextReal(filterCrit.FieldValue.GetReal()))
@@ -293,7 +293,7 @@ namespace AldeLin.Card
                 postfix = noSeries.Last.Substring(endIdx + 1);
 
             string nextNoSeries = prefix + nextNumberValue + postfix;
-            CardItem item = items[noSeriesField.Index];
+            CardItem item = items.First(i => i.Field.Name == noSeriesField.Name);
             // The stored series moves forward only when the field accepts the new number, so a
             // rejected value uses no number.
             if (item.SetTextReal(nextNoSeries))
