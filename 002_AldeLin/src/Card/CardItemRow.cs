@@ -190,14 +190,14 @@ namespace AldeLin.Card
         public IList<CacheableImageInfo> CacheableImages { get; set; }
 
         /// <summary>
-        /// A negative index means no image is shown; a non-negative index must lie inside
-        /// CacheableImages or the indexer throws.
+        /// A negative index, or one that does not lie inside CacheableImages, means no image is
+        /// shown.
         /// </summary>
         public string CurrentImagePath
         {
             get
             {
-                if (this.CurrentCacheableImageIndex < 0)
+                if (this.CurrentCacheableImageIndex < 0 || this.CurrentCacheableImageIndex >= this.CacheableImages.Count)
                 {
                     return null;
                 }
@@ -209,7 +209,7 @@ namespace AldeLin.Card
         {
             get
             {
-                if (this.CurrentCacheableImageIndex < 0)
+                if (this.CurrentCacheableImageIndex < 0 || this.CurrentCacheableImageIndex >= this.CacheableImages.Count)
                 {
                     return null;
                 }
@@ -221,7 +221,7 @@ namespace AldeLin.Card
         {
             get
             {
-                if (this.CurrentCacheableImageIndex < 0)
+                if (this.CurrentCacheableImageIndex < 0 || this.CurrentCacheableImageIndex >= this.CacheableImages.Count)
                 {
                     return null;
                 }
