@@ -1011,6 +1011,21 @@ namespace AldeLin.Card
                 }
             }
 
+            if (_Items != null)
+            {
+                foreach (AndroidCardItem item in _Items)
+                {
+                    if (item.RowViewModel != null)
+                    {
+                        item.RowViewModel.PropertyChanged -= OnCardItemPropertyChanged;
+                    }
+                    else if (item.GroupRowViewModel != null)
+                    {
+                        item.GroupRowViewModel.PropertyChanged -= OnCardGroupItemPropertyChanged;
+                    }
+                }
+            }
+
             // The callbacks are cleared before BindingContext is set to null below, because after
             // that the view model is no longer reachable from here.
             if (BindingContext != null)
