@@ -322,14 +322,30 @@ namespace AldeLin.Card
 
                     for (int j = 0; j < groupRow.Rows.Count; j++)
                     {
-                        // Rows are matched by position and field name. On a mismatch a new view
-                        // model is inserted, and the old row moves one place down. If rows a,b
-                        // become b,a, then a new b is inserted at 0, a is kept at 1, and the old b
-                        // stays after them.
+                        // Rows are matched by position and field name. On a mismatch an existing
+                        // view model with that field name further down is moved to this position
+                        // and refreshed; only when none exists is a new view model inserted.
                         if ((groupVM.Items.Count == 0) || (groupVM.Items.Count - 1 < j) || (groupVM.Items[j].Row.Field.Name != groupRow.Rows[j].Field.Name))
                         {
-                            var rowVM = GenerateItemViewModel(groupRow.Rows[j], i);
-                            groupVM.Items.Insert(j, rowVM);
+                            var existingIndex = -1;
+                            for (int k = j + 1; k < groupVM.Items.Count; k++)
+                            {
+                                if (groupVM.Items[k].Row.Field.Name == groupRow.Rows[j].Field.Name)
+                                {
+                                    existingIndex = k;
+                                    break;
+                                }
+                            }
+                            if (existingIndex >= 0)
+                            {
+                                groupVM.Items.Move(existingIndex, j);
+                                groupVM.Items[j].Update(groupRow.Rows[j], i);
+                            }
+                            else
+                            {
+                                var rowVM = GenerateItemViewModel(groupRow.Rows[j], i);
+                                groupVM.Items.Insert(j, rowVM);
+                            }
                             update = true;
                         }
                         else
