@@ -129,10 +129,12 @@ namespace AldeLin.Card.FieldValues
 				// "1.50".
 				if (_FirstDecimalPlacesNumber > 0 || _SecondDecimalPlaceNumber > 0)
 				{
-					var firstPartFormat = new string('0', _FirstDecimalPlacesNumber);
+					var firstCount = Math.Max(0, _FirstDecimalPlacesNumber);
+					var secondCount = Math.Max(0, _SecondDecimalPlaceNumber);
+					var firstPartFormat = new string('0', firstCount);
 					// Trims the optional part by the required count, so the total number of
 					// decimals equals the larger of the two counts.
-					var secondPartFormat = new string('#', _SecondDecimalPlaceNumber).Remove(0, _FirstDecimalPlacesNumber < _SecondDecimalPlaceNumber ? _FirstDecimalPlacesNumber : _SecondDecimalPlaceNumber);
+					var secondPartFormat = new string('#', secondCount).Remove(0, firstCount < secondCount ? firstCount : secondCount);
 					var format = "0." + firstPartFormat + secondPartFormat;
 					return realObject.Value.ToString(format);
 				}
