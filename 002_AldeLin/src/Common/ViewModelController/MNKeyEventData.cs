@@ -63,9 +63,9 @@ namespace AldeLin.Common.ViewModelController
         /// <returns>Hash code</returns>
         public override int GetHashCode()
         {
-            // Hashes the raw key code, so 'a' and 'A' hash differently even though Equals treats
-            // them as equal. Hash-based collections can therefore miss case-insensitive matches.
-            return (EventType.ToString() + KeyCode.ToString()).GetHashCode();
+            // Hashes the upper-cased char of the key code, so keys that Equals treats as equal
+            // produce the same hash code.
+            return (EventType.ToString() + ((int)Char.ToUpper((char)KeyCode)).ToString()).GetHashCode();
         }
 
         #endregion
