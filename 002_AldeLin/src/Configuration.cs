@@ -27,7 +27,7 @@ namespace AldeLin
                 // A comma-separated order means the page appears in several menu categories, one
                 // copy per order value. For example, "10,20" gives two copies with orders 10 and
                 // 20.
-                var c = page.Order.Split(',');
+                var c = (page.Order ?? string.Empty).Split(',');
                 if (c.Count() > 1)
                 {
                     for (int i = 0; i < c.Count(); i++)
