@@ -80,6 +80,7 @@ namespace AldeLin
             bool anyExpiredButNotCleaned = false;
             Dictionary<UnifiedCardId, LoadedCards> cards = new Dictionary<UnifiedCardId, LoadedCards>();
             Dictionary<int, bool> synchedChangeDownloadedChangedLogIds = new Dictionary<int, bool>();
+            Dictionary<Guid, bool> synchronizedGroupIds = new Dictionary<Guid, bool>();
 
             // query synched among all change logs
             List<UnifiedCardId> createdCardIds = new List<UnifiedCardId>();
@@ -91,6 +92,12 @@ namespace AldeLin
                 _Cancellation.Check();
                 ChangeLogItem changeLogItem = changeLogInfo.Key;
                 Trace.LogInfo("ReplayChangeLogs: (collect synched) {0}", changeLogItem.ToString());
+
+                long synchedGroupLongId = changeLogItem.GroupId.ToLong();
+                if (synchedGroupLongId > 0)
+                {
+                    synchronizedGroupIds[ChangeLogService.GetChangeLogGroupGuidFromChangeLogGroupLongId(synchedGroupLongId)] = true;
+                }
 
                 UnifiedCardId unifiedCardId = new UnifiedCardId(changeLogItem);
 
@@ -111,7 +118,6 @@ namespace AldeLin
 
             Dictionary<UnifiedCardId, ChangeLogsOfCard> byChangeLogCreatedAndDeletedCardIds = CollectByChangeLogCreatedAndDeletedCardIds(modifiedChangeLogItems);
 
-            Dictionary<Guid, bool> synchronizedGroupIds = new Dictionary<Guid, bool>();
             Dictionary<int, int> insertedHierarchyIds = new Dictionary<int, int>();
 
             // i is shared by the outer loop and the transaction lambda. Each transaction consumes
