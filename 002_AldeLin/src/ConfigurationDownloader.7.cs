@@ -140,7 +140,7 @@ namespace AldeLin
                                 //do we have change for it in _Downloaded_ and successfully synced OR deleted on the server
                                 (changeLog.IsStatusSynchronized &&
                                 (synchedChangeDownloadedChangedLogIds.ContainsKey(changeLog.Id) ||
-                                cards[new UnifiedCardId(changeLog)].ServerCardState == ServerCardState.Deleted))
+                                LoadServerCard(notActiveLiveDbManager, cards, changeLog, new UnifiedCardId(changeLog)).ServerCardState == ServerCardState.Deleted))
                                 ||
                                 //sync reverted
                                 changeLog.IsStatusDismissed)
