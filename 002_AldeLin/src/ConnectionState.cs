@@ -606,13 +606,13 @@ namespace AldeLin
 		}
         
         /// <summary>
-        /// Writes the field directly, so no connection-state event is raised here; the stored error
-        /// text of any type is cleared.
+        /// Sets the connection through the property, so the connection-state event is raised on a
+        /// change; the stored error text of any type is cleared.
         /// </summary>
         public void OnBackgroundSyncFinishedSuccessfully()
         {
 			IsBGSyncInProgress = false;
-            _IsConnected = true;
+            IsConnected = true;
 
             OfflineChangeStatus = OfflineChangeLogStatus.Synchronized;
             SessionManager.Instance.DatabaseManager.SaveSetting("BGSyncLastError", String.Empty);
