@@ -179,6 +179,8 @@ namespace AldeLin.Controls
 
 		private void ShowOrHideToolbar(bool closeToolbar)
 		{
+            if (closeToolbar && !_IsOpened)
+                return;
             OpenCloseToolbar(500);
 		}
 
