@@ -119,6 +119,8 @@ namespace AldeLin.Controls
             Device.BeginInvokeOnMainThread(() => {
                 if (_ScrollView == null) return;
 
+                bool stopped = false;
+
                 // The animation value runs from 0 to the overflow width. Skipping x = 0 avoids a
                 // redundant scroll at the start.
                 var animation = new Animation(x =>
@@ -127,9 +129,13 @@ namespace AldeLin.Controls
                         if (_Label.Width <= _ScrollView.Width)
                         {
                             // The text fits again, for example after a text or font change. Ending
-                            // here hands control back to AnimationFinished, whose restart then
-                            // stops at the width check.
-                            AnimationFinished(animationId, true);
+                            // the animation here hands control back to AnimationFinished, whose
+                            // restart then stops at the width check.
+                            if (!stopped)
+                            {
+                                stopped = true;
+                                _ScrollView.AbortAnimation("Scroll");
+                            }
                         }
                         else if (x > 0)
                         {
