@@ -120,7 +120,7 @@ namespace AldeLin.Controls.SelectionBindingEntry
         {
 
             //test for cursor position change
-            if (e.PropertyName == "CursorPosition")
+            if (e.PropertyName == "CursorPosition" || e.PropertyName == "SelectionLength")
             {
                 //CursorPosition changed
                 if (BindableSelectionStart != CursorPosition)
@@ -131,7 +131,7 @@ namespace AldeLin.Controls.SelectionBindingEntry
                     BindableSelectionStart = CursorPosition;
                 }
 
-                // Selection length is synced only when CursorPosition changes.
+                // Selection length is synced when CursorPosition or SelectionLength changes.
                 if (BindableSelectionLength != SelectionLength)
                 {
                     _ChangeFromUI = true;
