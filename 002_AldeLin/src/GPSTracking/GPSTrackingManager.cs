@@ -134,7 +134,7 @@ namespace AldeLin.GPSTracking
                 _IsServiceBound = false;
             }
 
-            if (this.LocationService != null)
+            if (_LocationServiceConnection != null && _LocationServiceConnection.Binder != null)
             {
                 Trace.LogDebug("Stopping the LocationService");
                 this.LocationService.StopSelf();
