@@ -150,7 +150,7 @@ namespace AldeLin.Home
                 scrollTo = -(int)actionBar; //$ not completly out of list
                 return true;
             }
-            else if (groupIndex - _List.FirstVisiblePosition >= _List.Count)
+            else if (groupIndex - _List.FirstVisiblePosition >= _List.ChildCount)
             {
                 scrollTo = (int)actionBar; //$ not completly out of list
                 return true;
