@@ -7,6 +7,7 @@ using AldeLin.List;
 using AldeLin.Utils;
 using AldeLin.Utils.UI;
 using System;
+using System.Runtime.CompilerServices;
 using Xamarin.Forms.Platform.Android;
 using static Android.Widget.EditText;
 using Color = Android.Graphics.Color;
@@ -21,6 +22,8 @@ namespace AldeLin.List.Filter
     {
         private FilterItemViewModel _Item;
         Action<FilterItemViewModel> _SetSelectedItem;
+
+        private static readonly ConditionalWeakTable<View, AndroidFilterItemView> _Owners = new ConditionalWeakTable<View, AndroidFilterItemView>();
 
         public int Index { get; private set; }
 
@@ -40,17 +43,22 @@ namespace AldeLin.List.Filter
 
         public View GetView(View convertView)
         {
-            bool needEventAttach = false;
+            bool needEventAttach = true;
 
-            // Handlers are attached only when the row is inflated here. A recycled convertView is
-            // assumed to already carry them, so attaching again would fire each handler twice per
-            // event.
+            // Handlers are attached on every bind. A recycled convertView first has the handlers
+            // of its previous owner detached, so each handler fires once per event.
             if (convertView == null)
             {
                 var context = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
                 convertView = LayoutInflater.From(context).Inflate(Resource.Layout.criteriafilteritem, null);
                 needEventAttach = true;
             }
+            else if (_Owners.TryGetValue(convertView, out var owner))
+            {
+                owner.RemoveEvents(convertView);
+                _Owners.Remove(convertView);
+            }
+            _Owners.Add(convertView, this);
 
             convertView.ContentDescription = _Item.FilterItem.Caption;
             SetCriteriaItemBackroundColor(convertView);
@@ -176,11 +184,11 @@ namespace AldeLin.List.Filter
                 editText.RequestFocus();
 
                 // A zero SelectionLength keeps the caret where focus put it. SetSelection receives
-                // start and length as its two arguments, so for start 2 and length 3 the range is
-                // 2 to 3, not 2 to 5.
+                // start and end as its two arguments, so for start 2 and length 3 the range is
+                // 2 to 5.
                 if (_Item.SelectionLength != 0)
                 {
-                    editText.SetSelection(_Item.SelectionStart, _Item.SelectionLength);
+                    editText.SetSelection(_Item.SelectionStart, _Item.SelectionStart + _Item.SelectionLength);
                 }
 
                 // Focus is requested again after SetSelection, so the box still holds focus with
@@ -261,9 +269,7 @@ namespace AldeLin.List.Filter
         {
             using (var criteriaSwitch = convertView.FindViewById<Switch>(Resource.Id.FilterItemCheck))
             {
-                // Checked is set before CheckedChange is attached on a fresh view. On a recycled
-                // view the handler is already present, so binding can raise it and write IsEnabled
-                // back with its own value.
+                // Checked is set before CheckedChange is attached, so binding does not raise it.
                 criteriaSwitch.Checked = _Item.IsEnabled;
                 criteriaSwitch.Visibility = _Item.ShowEnabledCheckbox ? ViewStates.Visible : ViewStates.Gone;
                 if (criteriaSwitch.Checked)
