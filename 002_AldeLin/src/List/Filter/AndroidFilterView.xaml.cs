@@ -56,12 +56,20 @@ namespace AldeLin.List.Filter
             base.OnBindingContextChanged();
             if (BindingContext != null)
             {
+                if (_ViewModel != null)
+                {
+                    _ViewModel.PropertyChanged -= OnPropertyChanged;
+                    _ViewModel.RelatedValueSetAction -= OnRelatedValueSetAction;
+                    _ViewModel.OnDestroy -= OnDestroy;
+                    _ViewModel.ScrollNeeded -= OnScrollNeeded;
+                }
                 _ViewModel = (FilterViewModel)BindingContext;
                 _ViewModel.PropertyChanged += OnPropertyChanged;
                 _ViewModel.RelatedValueSetAction += OnRelatedValueSetAction;
-                // Each non-null binding context builds a fresh scroll view and adds it to the host
-                // grid.
-                InitAndroidView();
+                // The scroll view is built once and added to the host grid on the first non-null
+                // binding context.
+                if (_LinearLayout == null)
+                    InitAndroidView();
                 _ViewModel.OnDestroy += OnDestroy;
                 _ViewModel.ScrollNeeded += OnScrollNeeded;
                 // The view is up: its controller loads the fields (LoadDelayedFields raises Fields),
@@ -109,6 +117,8 @@ namespace AldeLin.List.Filter
                     // Runs on the queued pass so the new selection is read after the change has
                     // settled; IndexOf returns -1 if the selected item is not in _Items.
                     int index = _Items.IndexOf(_ViewModel.SelectedItem);
+                    if (index < 0)
+                        return;
                     FilterValueEditText fEditor = _ItemViews[index].SetFocus(_LinearLayout.GetChildAt(index));
                     // A null editor means the row has no text input, so the keyboard stays hidden.
                     if (fEditor != null)
@@ -120,8 +130,14 @@ namespace AldeLin.List.Filter
                 _Items = _ViewModel.Fields;
                 MNPlatform.Inst.BeginInvoke(() =>
                 {
-                    // Rows are appended to any already present; _ItemViews and the layout are only
-                    // emptied in Destroy.
+                    // Rows from an earlier Fields value are released before the new rows are added.
+                    for (int i = 0; i < _ItemViews.Count; i++)
+                    {
+                        _ItemViews[i].RemoveEvents(_LinearLayout.GetChildAt(i));
+                        _ItemViews[i].Destroy();
+                    }
+                    _ItemViews.Clear();
+                    _LinearLayout.RemoveAllViews();
                     for (int index = 0; index < _Items.Count; index++)
                     {
                         FilterItemViewModel itemVm = _Items[index];
@@ -161,6 +177,10 @@ namespace AldeLin.List.Filter
 
         void OnItemPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e, AndroidFilterItemView itemView)
         {
+            // A row released by a later Fields value keeps its handler on a reused item; it no
+            // longer redraws.
+            if (!_ItemViews.Contains(itemView))
+                return;
             if (e.PropertyName == "FilterSearchType" || e.PropertyName == "BarcodeIcon" || e.PropertyName == "IsEnabled" || e.PropertyName == "FilterCriteria")
             {
                 // Coalesces redraws per row: several watched properties changing in one pass queue
@@ -244,6 +264,7 @@ namespace AldeLin.List.Filter
                     }
                 }
                 _ItemViews.Clear();
+                _LinearLayout.RemoveAllViews();
             }
 
             if (_ViewModel != null)
