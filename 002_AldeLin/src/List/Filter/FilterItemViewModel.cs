@@ -416,6 +416,8 @@ namespace AldeLin.List.Filter
                 // Ensure that selectionStart isn't outside filtercriteria lenght
                 if (SelectionStart > this.FilterCriteria.Length)
                     SelectionStart = this.FilterCriteria.Length;
+                if (SelectionStart + SelectionLength > this.FilterCriteria.Length)
+                    SelectionLength = this.FilterCriteria.Length - SelectionStart;
                 // Insert the value at cursor position
                 this.FilterCriteria = this.FilterCriteria.Substring(0, SelectionStart) + value
                     + this.FilterCriteria.Substring(SelectionStart + SelectionLength);
