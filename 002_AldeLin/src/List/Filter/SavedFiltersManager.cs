@@ -19,10 +19,10 @@ namespace AldeLin.List.Filter
         public const string FILE_NAME_PREFIX = "SavedFiltersConfiguredBy";
         public const string FILE_NAME = "_MN_SavedFilters.xml";
         /// <summary>
-        /// Static, so creating a LastUsedFilterOptionManager sets this to false for every instance
-        /// of both classes, not only its own.
+        /// Per instance, so creating a LastUsedFilterOptionManager sets this to false only for
+        /// its own instance.
         /// </summary>
-        protected static bool _ForceReplaceOwnFilter = true;
+        protected bool _ForceReplaceOwnFilter = true;
 
         private string _FilePath;
         private List<SavedFilter> _SavedFilters = new List<SavedFilter>();
@@ -327,7 +327,7 @@ namespace AldeLin.List.Filter
         /// Only filters flagged as own, or holding an own criterion, get their own criteria added
         /// or replaced.
         /// </summary>
-        private static void AddOwnFilter(List<SavedFilter> filterItems)
+        private void AddOwnFilter(List<SavedFilter> filterItems)
         {
             Page page = null;
             foreach (var sfi in filterItems)
