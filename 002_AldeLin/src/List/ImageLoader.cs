@@ -177,8 +177,11 @@ namespace AldeLin.List
                         // RotateBitmap may recycle the decoded bitmap and return a new one, or it
                         // may return null.
                         newBitmap = RotateBitmap(newBitmap, path);
-                        result = new BitmapDrawable(Resources, newBitmap);
-                        newBitmap.Dispose();//چون قبلا در کش ایجاد شده و دوباره ذخیره می شود باید آن را نابود کرد
+                        if (newBitmap != null)
+                        {
+                            result = new BitmapDrawable(Resources, newBitmap);
+                            newBitmap.Dispose();//چون قبلا در کش ایجاد شده و دوباره ذخیره می شود باید آن را نابود کرد
+                        }
                     }
                 }
 
@@ -213,7 +216,7 @@ namespace AldeLin.List
 
                 // If the ExifInterface constructor threw, exif is still null at this point. The
                 // default of 0 means undefined and falls through to the default case.
-                var orientation = (Android.Media.Orientation)exif.GetAttributeInt(ExifInterface.TagOrientation, 0);
+                var orientation = (Android.Media.Orientation)(exif != null ? exif.GetAttributeInt(ExifInterface.TagOrientation, 0) : 0);
                 var matrix = new Matrix();
 
                 switch (orientation)
