@@ -184,7 +184,13 @@ namespace AldeLin.List
 
         public override int GetHashCode()
         {
-            return OfflineCardId.Value + GetKeys().GetHashCode();
+            if (OfflineCardId != null)
+                return OfflineCardId.Value.GetHashCode();
+
+            int hash = 17;
+            foreach (var key in GetKeys())
+                hash = unchecked(hash * 31 + (key == null ? 0 : key.GetHashCode()));
+            return hash;
         }
 
         public bool IsMatch(OfflineCardId cardId, IList<string> keys)
