@@ -89,9 +89,9 @@ namespace AldeLin.List
 
 			AndroidLayoutHelper.ApplyCustomScrollbar(_ListView);
 			_ListView.ItemClick += OnListItemClicked;
-			// ScrollChange is subscribed only on API 21 and newer. On older versions the scroll
+			// ScrollChange is subscribed only on API 23 and newer. On older versions the scroll
 			// direction stays "up".
-			if ((int)Build.VERSION.SdkInt >= 21)
+			if ((int)Build.VERSION.SdkInt >= 23)
 			{
 				_ListView.ScrollChange += OnListViewScrollChange;
 			}
