@@ -12,20 +12,13 @@ namespace AldeLin.List
         /// <summary>
         /// A drilldown title is "prefix: first line of the parent card", where the prefix is
         /// parentName if it is given and the page name otherwise. When the prefix is hidden, only
-        /// that prefix is returned and the card is not read.
+        /// the first line of the parent card is returned.
         /// </summary>
         public static string GetTitle(AldeLin.Model.Configuration.Page page, AldeLin.Card.Card parentCard, string parentName)
         {
             if (page.HideDrilldownTitlePrefix)
             {
-                if (string.IsNullOrEmpty(parentName))
-                {
-                    return page.LocalizedName;
-                }
-                else
-                {
-                    return parentName;
-                }
+                return parentCard.FirstLine;
             }
 
             string prefix = page.LocalizedName;
