@@ -134,6 +134,7 @@ namespace AldeLin.List
             ListHeight = double.NaN;
 
             ListItemButtonCommand = new RelayCommand<ListItemRowViewModel>(OnListItemButtonCommand);
+            ListItemButtonLongCommand = new RelayCommand<ListItemRowViewModel>(OnListItemButtonLongCommand);
             _RSSISliderViewModel = new RSSISliderViewModel(OnRSSIValueChanged);
             _RFIDVisibilityViewModel = new RFIDVisibilityViewModel();
         }
