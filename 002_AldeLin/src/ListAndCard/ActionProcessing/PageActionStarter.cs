@@ -379,11 +379,11 @@ namespace AldeLin.ListAndCard.ActionProcessing
             PageActionClose pageAction = new PageActionClose(_Controllers, _ProgressView);
             // The bool result is wrapped because the generic overload requires a reference type.
             // actionAfterClose receives the value returned by Close. If the action returned no
-            // result, reading res.Value would throw.
+            // result, false is passed.
             ExecutePageAction(pageAction,
                 () => new ValueTypeWrapper<bool>(pageAction.Close(pageIndex, byDelete)),
                 true,
-                (res) => ActionHelper.Call(actionAfterClose, res.Value));
+                (res) => ActionHelper.Call(actionAfterClose, res != null && res.Value));
         }
         
         public void DeleteBlob(int cardPageIndex, CardItem cardItem, string itemCaption, bool? yesAnswered)
@@ -1061,7 +1061,10 @@ namespace AldeLin.ListAndCard.ActionProcessing
         {
             PageActionBase a = _CurrentPageAction;
             _CurrentPageAction = null;
-            _ResultListener.OnPageActionProcessed(ex, a.PageInfosManager.AllPageInfos, a.Result);
+            if (_ResultListener != null)
+            {
+                _ResultListener.OnPageActionProcessed(ex, a.PageInfosManager.AllPageInfos, a.Result);
+            }
             if (actionAfter != null)
             {
                 actionAfter();
