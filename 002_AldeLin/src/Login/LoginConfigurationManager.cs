@@ -181,11 +181,10 @@ namespace AldeLin.Login
             if (_Configurations.Keys.Any(n => n.ToLower() == lowerName))
                 return true;
             string dirName = GetDirectoryName(lowerName);
-            // Compares the trimmed directory name with the untrimmed lower-cased name, so a name
-            // with surrounding spaces goes on to the directory check.
-            if (lowerName == dirName)
+            // With no stored names there is no directory to share.
+            if (_Configurations.Count == 0)
                 return false;
-            return _Configurations.Keys.Any(n => GetDirectoryName(n) == dirName);
+            return _Configurations.Keys.Any(n => GetDirectoryName(n).ToLower() == dirName);
         }
 
         static string CheckNameLength(string name)
