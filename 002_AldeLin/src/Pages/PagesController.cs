@@ -214,7 +214,7 @@ namespace AldeLin.Pages
                 {
                     // With VisiblePagesCount = 3 and index = 4, pages 2, 3 and 4 are selected and
                     // all others are deselected.
-                    if (i <= index && (i > index - _View.VisiblePagesCount + 1))
+                    if (i <= index && (i >= index - _View.VisiblePagesCount + 1))
                     {
                         _Controllers[i].OnSelected(); // should be called at left side visible controller too
                     }
