@@ -24,11 +24,19 @@ namespace AldeLin.PushNotification
             }
             else
             {
-                // Data-only messages rely on value order: first value is the body, second is the
-                // title. An empty payload throws here.
-                var newArray = remoteMessage.Data.Values.ToList();
-                message = newArray[0];
-                title = newArray.Count > 1 ? newArray[1] : null;
+                // Data-only messages are read by their "message" and "pushData" keys; without a
+                // "message" key, the first value is the body and the second is the push data.
+                // An empty payload throws here.
+                if (remoteMessage.Data.TryGetValue("message", out message))
+                {
+                    remoteMessage.Data.TryGetValue("pushData", out title);
+                }
+                else
+                {
+                    var newArray = remoteMessage.Data.Values.ToList();
+                    message = newArray[0];
+                    title = newArray.Count > 1 ? newArray[1] : null;
+                }
             }
 
             Trace.LogError("OnMessageReceived: " + message);
