@@ -15,6 +15,7 @@ namespace AldeLin.RFID
     {
         DeviceSpecificBroadcastReceiver _BroadcastReceiver;
         bool _IsRegistered = false;
+        Context _RegisteredContext;
         ReaderSettingsDeviceSpecific _Settings;
         /// <summary>
         /// Enabling registers the receiver and disabling unregisters it, so IsEnabled also controls
@@ -103,9 +104,10 @@ namespace AldeLin.RFID
             {
                 filter.AddCategory(category);
             }
-            // The receiver is registered on the current activity, so DeInitialize must run while
-            // that same activity can still unregister it.
-            Activity.RegisterReceiver(_BroadcastReceiver, filter);
+            // The receiver is registered on the current activity, which is kept so DeInitialize
+            // unregisters it from that same activity.
+            _RegisteredContext = Activity;
+            _RegisteredContext.RegisterReceiver(_BroadcastReceiver, filter);
             _IsRegistered = true;
             DeviceName = "RFID by Intent";
         }
@@ -116,7 +118,8 @@ namespace AldeLin.RFID
             // Android rejects.
             if (!_IsRegistered)
                 return;
-            Activity.UnregisterReceiver(_BroadcastReceiver);
+            _RegisteredContext.UnregisterReceiver(_BroadcastReceiver);
+            _RegisteredContext = null;
             _IsRegistered = false;
             DeviceName = "";
         }
