@@ -61,8 +61,9 @@ namespace AldeLin.Renderer
 
         protected override void Dispose(bool disposing)
         {
-            // Control may already be null here, which would throw before base.Dispose runs.
-            Control.Click -= Control_Click;
+            // Control may already be null here, so it is checked before the handler is removed.
+            if (Control != null)
+                Control.Click -= Control_Click;
             base.Dispose(disposing);
         }
 
