@@ -25,7 +25,8 @@ namespace AldeLin.Renderer
 
         protected override void Dispose(bool disposing)
         {
-            Control.CheckedChange -= OnCheckedChange;
+            if (Control != null)
+                Control.CheckedChange -= OnCheckedChange;
             base.Dispose(disposing);
         }
 
