@@ -137,6 +137,14 @@ namespace AldeLin.Renderer
         protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
+
+            if (e.PropertyName == VisualElement.IsVisibleProperty.PropertyName && Control != null && Element != null && Element.IsVisible)
+            {
+                Control.SetFilters(new Android.Text.IInputFilter[] { new ReadonlyInputFilter() });
+
+                Control.CustomSelectionActionModeCallback = new CustomSelectionActionModeCallback();
+                Control.CustomInsertionActionModeCallback = new CustomInsertionActionModeCallback();
+            }
         }
     }
 }
