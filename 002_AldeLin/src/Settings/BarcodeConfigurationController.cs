@@ -99,8 +99,8 @@ namespace AldeLin.Settings
                                 || step == BarcodeConfigStep.ScanBarcodeSpecial
                                     ? Strings.SETTINGS_BARCODE_CONFIG_SKIP
                                     : Strings.SETTINGS_BARCODE_CONFIG_CONTINUE;
-            // The correction step hides the text box, and key events are ignored in it, so the
-            // user edits only the text already shown.
+            // The text box is read-only except in the correction step, where key events are
+            // ignored, so the user edits only the text already shown.
             bool showTextBox = step != BarcodeConfigStep.CorrectBarcodeCustom;
             _View.SetBarcodeConfigStep(step, message, buttonText, showTextBox);
             SetFocusToTextbox();
@@ -391,7 +391,7 @@ namespace AldeLin.Settings
             BarcodePostfix = tempPostfix;
             // Doubled, with a 100 ms floor. For example, a 30 ms worst gap gives 100, and a 70 ms
             // gap gives 140.
-            BarcodeMaxTimeDelta = Math.Max(GetMaxTimeDelta() * 2, 100);
+            _BarcodeMaxTimeDeltaTemp = Math.Max(GetMaxTimeDelta() * 2, 100);
             return true;
         }
 
