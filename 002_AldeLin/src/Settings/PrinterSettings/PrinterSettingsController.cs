@@ -24,6 +24,10 @@ namespace AldeLin.Settings.PrinterSettings
         /// before adding the new one.
         /// </summary>
         private string _PrinterName;
+        /// <summary>
+        /// The edited printer as it was stored, null for a new printer. Put back if save fails.
+        /// </summary>
+        private PrinterSetting _OriginalPrinter;
 
         /// <summary>
         /// ZPL label sent by the test print, so only a printer that accepts ZPL prints it.
@@ -46,6 +50,7 @@ namespace AldeLin.Settings.PrinterSettings
             if (printer != null)
             {
                 _PrinterName = printer.Name;
+                _OriginalPrinter = printer;
                 _View.SetConfiguration(printer);
             }
         }
@@ -259,6 +264,10 @@ namespace AldeLin.Settings.PrinterSettings
             catch (AlreadyExistsException)
             {
                 // The name matches another stored printer.
+                if (_OriginalPrinter != null)
+                {
+                    SessionManager.Instance.PrinterManager.Add(_OriginalPrinter);
+                }
                 MNPlatform.Inst.MessageBoxHelper.ShowError(Strings.PRINT_NAME_ALREADY_EXISTS, null, this);
                 return false;
             }
