@@ -318,6 +318,7 @@ namespace AldeLin.Settings
                             {
                                 progress.Show(Strings.ERROR_TITLE, ex.Message);
                                 isOnline = false;
+                                SessionManager.Instance.DatabaseManager.UpdateFlowFilters(new FlowFilterItem[] { flowFilter });
                                 continue;
                             }
                             else
