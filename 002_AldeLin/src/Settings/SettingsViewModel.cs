@@ -880,8 +880,8 @@ namespace AldeLin.Settings
         }
 
         /// <summary>
-        /// Like the connection texts, this needs a set list and an in-range index. Unlike them,
-        /// LogLevelIndex accepts any value, including -1.
+        /// Like the connection texts, this needs a set list and an in-range index. Like them,
+        /// LogLevelIndex ignores -1 and keeps the previous selection.
         /// </summary>
         public string LogLevelText { get => LogLevelTexts[LogLevelIndex]; }
 
@@ -901,9 +901,12 @@ namespace AldeLin.Settings
             get => _LogLevelIndex;
             set
             {
-                _LogLevelIndex = value;
-                RaisePropertyChanged(nameof(LogLevelIndex));
-                RaisePropertyChanged(nameof(LogLevelText));
+                if (value != -1)
+                {
+                    _LogLevelIndex = value;
+                    RaisePropertyChanged(nameof(LogLevelIndex));
+                    RaisePropertyChanged(nameof(LogLevelText));
+                }
             }
         }
 
