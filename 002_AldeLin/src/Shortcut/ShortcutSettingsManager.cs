@@ -487,7 +487,7 @@ namespace AldeLin.Shortcut
 
         /// <summary>
         /// The Id of a card-field action is a field name; this parses it as a CardShortcut and
-        /// throws if it is not a member name.
+        /// returns null if it is not a member name.
         /// </summary>
         public CardShortcut? GetCard(string pageName, int key)
         {
@@ -496,7 +496,8 @@ namespace AldeLin.Shortcut
             {
                 return null;
             }
-            return (CardShortcut)Enum.Parse(typeof(CardShortcut), action.Id, false);
+            CardShortcut parsed;
+            return Enum.TryParse(action.Id, out parsed) ? parsed : (CardShortcut?)null;
         }
 
         /// <summary>
@@ -669,10 +670,11 @@ namespace AldeLin.Shortcut
                         if (c < MAX_DISPLAYED_SHORTCUT)
                         {
                             Page page = SessionManager.Instance.Configuration.GetPageByName(item.Key);
-                            // First throws if the page has no field with the stored name, and page
-                            // is dereferenced without a null check, so stored card fields must
-                            // match the configuration. CheckShortcuts removes fields the
+                            // First throws if the page has no field with the stored name, so stored
+                            // card fields must match the configuration. A page missing from the
+                            // configuration is not listed. CheckShortcuts removes fields the
                             // configuration no longer has.
+                            if (page != null)
                             detail += string.Format("\n - {0}: {1}", page.LocalizedName,
                                 page.Fields.Where(w => w.Name == item.Value).Select(s => s.LocalizedName).First());
                         }
@@ -745,6 +747,7 @@ namespace AldeLin.Shortcut
                         if (c < MAX_DISPLAYED_SHORTCUT)
                         {
                             Page page = SessionManager.Instance.Configuration.GetPageByName(item.Key);
+                            if (page != null)
                             detail += string.Format("\n - {0}: {1}", page.LocalizedName,
                                 page.Fields.Where(w => w.Name == item.Value).Select(s=>s.LocalizedName).First());
                         }
