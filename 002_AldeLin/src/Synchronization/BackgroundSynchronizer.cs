@@ -302,6 +302,7 @@ namespace AldeLin.Synchronization
                 {
                     // References are copied under the lock so the Cancel calls run outside it. The
                     // worker may null the fields in the meantime.
+                    _CancelledEvent.Set();
                     synchronizer = _Synchronizer;
                     uploader = _Uploader;
                     configDownlaod = _ConfigDownloader;
@@ -635,10 +636,12 @@ namespace AldeLin.Synchronization
                 {
                     // Logout is requested only when no online call is possible and the
                     // configuration changed.
-                    this.LogoutNeeded = !ConnectionStateManager.Inst.IsOnlineCallPossible && checkConfigResult == CheckConfigResult.ErrorConfigChanged;
+                    if (!ConnectionStateManager.Inst.IsOnlineCallPossible && checkConfigResult == CheckConfigResult.ErrorConfigChanged)
+                        this.LogoutNeeded = true;
                     return true;
                 }
-                this.LogoutNeeded = !ConnectionStateManager.Inst.IsOnlineCallPossible;
+                if (!ConnectionStateManager.Inst.IsOnlineCallPossible)
+                    this.LogoutNeeded = true;
 
                 HandleCancellation();
                 _Synchronizer.SetChangeLogItems(changeLogItems);
@@ -843,7 +846,13 @@ namespace AldeLin.Synchronization
 
                 MNPlatform.Inst.BeginInvoke(() =>
                     {
-                        _SynchListener.OnSynchCancelled();
+                        lock (_Lock)
+                        {
+                            if (_SynchListener != null)
+                            {
+                                _SynchListener.OnSynchCancelled();
+                            }
+                        }
                     }
                 );
             }
