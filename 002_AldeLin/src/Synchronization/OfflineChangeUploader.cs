@@ -270,6 +270,12 @@ namespace AldeLin.Synchronization
                         }
                     }
 
+                    if (changeLogInfosOfChunk.Count > 0)
+                    {
+                        if (!UploadChunk(changeLogItems, refreshPossible, changeLogInfosOfChunk, syncNeedCount, ref somethingUploaded, ref countOfSentItems))
+                            return;
+                    }
+
                     OnUploadFinished(somethingUploaded, refreshPossible);
                 }
                 catch (Exception ex)
@@ -365,7 +371,9 @@ namespace AldeLin.Synchronization
             BeginInvoke(
                 delegate
                 {
-                    _UploadListener.OnUploadFailedUnknown(ex);
+                    var listener = _UploadListener;
+                    if (listener != null)
+                        listener.OnUploadFailedUnknown(ex);
                 });
         }
 
@@ -374,7 +382,9 @@ namespace AldeLin.Synchronization
             BeginInvoke(
                 delegate
                 {
-                    _UploadListener.OnUploadFailed(changeLogItem, ex, refreshPossible);
+                    var listener = _UploadListener;
+                    if (listener != null)
+                        listener.OnUploadFailed(changeLogItem, ex, refreshPossible);
                 });
         }
 
@@ -383,7 +393,9 @@ namespace AldeLin.Synchronization
             BeginInvoke(
                 delegate
                 {
-                    _UploadListener.OnUploadFinished(somethingUploaded, refreshPossible);
+                    var listener = _UploadListener;
+                    if (listener != null)
+                        listener.OnUploadFinished(somethingUploaded, refreshPossible);
                 });
         }
 
