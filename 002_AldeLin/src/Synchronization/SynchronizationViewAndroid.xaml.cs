@@ -11,6 +11,7 @@ using AldeLin.Utils;
 using AldeLin.Utils.UI;
 using Plugin.CurrentActivity;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Xamarin.Essentials;
@@ -29,6 +30,7 @@ namespace AldeLin.Synchronization
 		private ObservableAdapter<VisibleChangelogItemRowViewModel> _ListAdapter;
 		private ListView _ListView;
 		private ObservableCollection<VisibleChangelogItemRowViewModel> _Items;
+		private readonly Dictionary<View, (VisibleChangelogItemRowViewModel Item, PropertyChangedEventHandler Handler)> _RowHandlers = new Dictionary<View, (VisibleChangelogItemRowViewModel Item, PropertyChangedEventHandler Handler)>();
 		private readonly SynchronizationViewModel _ViewModel;
 
 		public SynchronizationViewAndroid(SynchronizationViewModel viewModel)
@@ -170,7 +172,14 @@ namespace AldeLin.Synchronization
 			UpdateSecondLine(item, convertView, _ViewModel.PageStyle.SecondLineStyle);
 			UpdateErrorLine(item, convertView);
 
-			item.PropertyChanged += (sender, e) => OnRowPropertyChanged(sender, e, convertView);
+			if (_RowHandlers.TryGetValue(convertView, out var previous))
+			{
+				previous.Item.PropertyChanged -= previous.Handler;
+			}
+
+			PropertyChangedEventHandler handler = (sender, e) => OnRowPropertyChanged(sender, e, convertView);
+			item.PropertyChanged += handler;
+			_RowHandlers[convertView] = (item, handler);
 
 			return convertView;
 		}
@@ -253,6 +262,11 @@ namespace AldeLin.Synchronization
 			// disposed view.
 			_ListView.ItemClick -= OnItemClick;
 			_ViewModel.PropertyChanged -= OnPropertyChanged;
+			foreach (var row in _RowHandlers.Values)
+			{
+				row.Item.PropertyChanged -= row.Handler;
+			}
+			_RowHandlers.Clear();
 
 			_Header.Destroy();
 			_Toolbar.Destroy();
