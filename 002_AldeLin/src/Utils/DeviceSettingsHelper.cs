@@ -545,10 +545,10 @@ namespace AldeLin.Utils
             }
 
             // Only reachable on import, since export always adds options. The dialog is not shown,
-            // and cancelAction is not called on this path.
+            // and cancelAction runs when the error message closes.
             if (options.Count == 0)
             {
-                MNPlatform.Inst.MessageBoxHelper.ShowError(Strings.DEVICE_SETTINGS_NO_SETTINGS_TO_IMPORT, null, owner);
+                MNPlatform.Inst.MessageBoxHelper.ShowError(Strings.DEVICE_SETTINGS_NO_SETTINGS_TO_IMPORT, cancelAction, owner);
                 return;
             }
 
