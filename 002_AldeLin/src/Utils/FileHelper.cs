@@ -306,15 +306,16 @@ namespace AldeLin.Utils
                 bool loginConfigIsSelected = !string.IsNullOrEmpty(loginConfigSelectedName);
                 if (loginConfigIsSelected)
                 {
-                    _LoginConfig = LoginConfigurationManager.Instance.Get(loginConfigSelectedName);
-                    if (_LoginConfig != null)
+                    LoginConfiguration selectedConfig = LoginConfigurationManager.Instance.Get(loginConfigSelectedName);
+                    if (selectedConfig != null)
                     {
+                        _LoginConfig = selectedConfig;
                         RenameCurrentConfigDir();
                     }
                     else
                     {
                         // The saved name points to a profile that no longer exists. _LoginConfig
-                        // is now null and the folders are left as they are.
+                        // keeps its value and the folders are left as they are.
                         Trace.LogInfo("LoginConfiguration probably deleted");
                     }
                     return;
