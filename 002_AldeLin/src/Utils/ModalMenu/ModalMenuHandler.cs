@@ -130,6 +130,7 @@ namespace AldeLin.Utils.ModalMenu
 				{
 					Trace.LogError("OnPopUpClosed: group");
 					Show(((MNMenuItemGroup) menuItem).Items, menuButtonPressed, null, rect);
+					_Canceled = canceled;
 				}
 				else
 				{
@@ -140,7 +141,7 @@ namespace AldeLin.Utils.ModalMenu
 				}
 			}, rect, shortcutEnabled, _GroupSignImagePath);
 
-			// Only one cancel action is kept, so a nested group menu replaces the parent's.
+			// Only one cancel action is kept; a nested group menu gets the parent's back after Show.
 			_Canceled = canceled;
 
 			var popupToAdd = new ModalMenuView(viewModel, OnClosed);
