@@ -91,7 +91,7 @@ namespace AldeLin.Utils
 				}
 			}
 
-			imageViewExpanded.SetBackground(newDrawable);
+			imageViewExpanded.SetImageDrawable(newDrawable);
 		}
 #endif
 		
@@ -150,7 +150,7 @@ namespace AldeLin.Utils
 		public static List<T> GetControls<T>(Element parent) where T : Element
 		{
 			List<T> controls = new List<T>();
-			foreach (var item in parent.Descendants())
+			foreach (var item in ((IElementController)parent).LogicalChildren)
 			{
 				if (item is T) controls.Add((T)item);
 
