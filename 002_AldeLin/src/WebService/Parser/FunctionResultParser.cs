@@ -53,8 +53,10 @@ namespace AldeLin.WebService.Parser
       {
         if (xmlReader.ReadToFollowing(functionName + "_Result"))
         {
-          while (xmlReader.Read())
+          bool advanced = false;
+          while (advanced || xmlReader.Read())
           {
+            advanced = false;
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
               if (xmlReader.Name == TAG_DATA)
@@ -85,6 +87,7 @@ namespace AldeLin.WebService.Parser
               if (xmlReader.Name == TAG_NAME)
               {
                 fileName = xmlReader.ReadElementContentAsString();
+                advanced = true;
                 if (resultFound)
                 {
                   break;
