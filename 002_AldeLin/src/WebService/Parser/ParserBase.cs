@@ -123,7 +123,7 @@ namespace AldeLin.WebService.Parser
             // For ReadMultiple_Result the records are grandchildren of the first element,
             // otherwise children. An empty Body yields an empty sequence.
             IEnumerable<XElement> xResultElements = body.Element(XName.Get("ReadMultiple_Result", GetPageXMLNamespace(pageName))) != null
-                                                       ? body.Elements().First().Elements().First().Elements()
+                                                       ? body.Elements().First().Elements().Take(1).Elements()
                                                        : body.Elements().FirstOrDefault() == null
                                                              ? body.Elements()
                                                              : body.Elements().First().Elements();
@@ -139,12 +139,13 @@ namespace AldeLin.WebService.Parser
         }
 
         /// <summary>
-        /// The records of a CreateMultiple reply are the grandchildren of its result element, as
-        /// for ReadMultiple.
+        /// The records of a CreateMultiple or UpdateMultiple reply are the grandchildren of its
+        /// result element, as for ReadMultiple.
         /// </summary>
         public static IEnumerable<XElement> GetMultipleCreateResultElements(string pageName, XElement body)
         {
-            XElement result = body.Element(XName.Get("CreateMultiple_Result", GetPageXMLNamespace(pageName)));
+            XElement result = body.Element(XName.Get("CreateMultiple_Result", GetPageXMLNamespace(pageName)))
+                              ?? body.Element(XName.Get("UpdateMultiple_Result", GetPageXMLNamespace(pageName)));
             return result == null ? Enumerable.Empty<XElement>() : result.Elements().First().Elements();
         }
 
