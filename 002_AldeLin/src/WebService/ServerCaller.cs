@@ -497,8 +497,9 @@ namespace AldeLin.WebService
           else
           {
             // The token is persisted only after the user id matches. The retry then passes through
-            // the full checks again and can renew again if the new token is rejected.
+            // the full checks again but does not renew a second time if the new token is rejected.
             _LoginSettingDatabaseManager.SaveSetting("O365Token", o365AuthResult.Token);
+            param.RetryOnO365AuthError = false;
             return CallSoapCaller(soapCallerFunction, param);
           }
         }
