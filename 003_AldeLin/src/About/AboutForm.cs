@@ -291,9 +291,12 @@ namespace AldeLin.About
             this._DeviceID.Text = deviceID;
             this._SchemeVersionLabel.Text = schemaVersion;
             // The click handlers call these delegates without a null check, so Init must run
-            // before the buttons can be pressed, and the actions passed in must not be null.
+            // before the buttons can be pressed, and the actions passed in must not be null
+            // while the buttons are shown.
             this._UrlClicked = webClicked;
             this._MailClicked = emailClicked;
+            this.btnWEB.Visible = displayWebAndEmail;
+            this.button2.Visible = displayWebAndEmail;
         }
         
         #endregion
