@@ -275,6 +275,8 @@ namespace AldeLin.About
             
             this._ServiceName.Text = serviceName;
             this._Domain.Text = domain;
+            this.lblDomain.Visible = isDomainVisible;
+            this._Domain.Visible = isDomainVisible;
         }
 
         /// <summary>
