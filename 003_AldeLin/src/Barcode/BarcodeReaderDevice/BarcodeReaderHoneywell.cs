@@ -32,8 +32,14 @@ namespace AldeLin.Barcode.BarcodeReaderDevice
         {
             if (disposing)
             {
-				// The scanner reference is dropped but the BarcodeScan handler is not removed
-				// here.
+				// The BarcodeScan handler is removed and the scanner released before the reference is dropped.
+				if (_LocalScan != null)
+				{
+					_LocalScan.BarcodeScan -= new Scanner.ScannerEventHandler(ScanMessage);
+					System.IDisposable disposableScan = ((object)_LocalScan) as System.IDisposable;
+					if (disposableScan != null)
+						disposableScan.Dispose();
+				}
 				_LocalScan = null;
             }
             base.Dispose(disposing);
