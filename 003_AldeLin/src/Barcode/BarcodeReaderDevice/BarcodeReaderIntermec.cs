@@ -7,14 +7,15 @@ namespace AldeLin.Barcode.BarcodeReaderDevice
         private bool m_isEnabled;
         private BarcodeReader m_reader;
         /// <summary>
-        /// The threaded read starts here while m_isEnabled stays false, so the first IsEnabled =
-        /// true calls ThreadedRead again.
+        /// The threaded read starts here and m_isEnabled is set to true to match it, so a later
+        /// IsEnabled = true does not call ThreadedRead again.
         /// </summary>
         public BarcodeReaderIntermec()
         {
             m_reader = new BarcodeReader();
             m_reader.BarcodeRead += reader_BarcodeRead;
             m_reader.ThreadedRead(true);
+            m_isEnabled = true;
         }
         public override bool IsEnabled
         {
