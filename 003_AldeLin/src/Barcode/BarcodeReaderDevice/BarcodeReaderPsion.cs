@@ -101,8 +101,9 @@ namespace AldeLin.Barcode.BarcodeReaderDevice
         private void OnScanComplete(object sender, ScanCompleteEventArgs e)
         {
             // Copy the data to a Global object we can use to distribute outside the Thread
-            m_tagReadText = e.Text;
-            var th = new Thread(OnTagReadThread);
+            var text = e.Text;
+            m_tagReadText = text;
+            var th = new Thread(() => OnTagRead(text, null, text));
             th.Start();
         }
 
