@@ -61,9 +61,10 @@ namespace AldeLin.Barcode
             if ((prefixPos == 0) && _BarcodedSerialData.EndsWith(_Postix))
             {
                 int postixPos = _BarcodedSerialData.LastIndexOf(_Postix);
-                // The slice starts at 0 and stops before the last postfix, so the prefix stays in
-                // the value. Example: prefix "A", postfix "#", buffer "A123#" gives "A123".
-                string tagValue = _BarcodedSerialData.Substring(prefixPos, postixPos - prefixPos);
+                // The slice starts after the prefix and stops before the last postfix, so neither
+                // stays in the value. Example: prefix "A", postfix "#", buffer "A123#" gives "123".
+                int valueStart = prefixPos + (String.IsNullOrEmpty(_Prefix) ? 0 : _Prefix.Length);
+                string tagValue = _BarcodedSerialData.Substring(valueStart, postixPos - valueStart);
                 OnTagRead(tagValue, null, tagValue);
                 _BarcodedSerialData = "";
             }
