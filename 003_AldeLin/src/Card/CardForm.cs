@@ -984,6 +984,10 @@ namespace AldeLin.Card
                         string cellTemplateId = GetExtraActionCellTemplateId(extraActionIndex);
 
                         ButtonCell standardActionCell = (ButtonCell)standardRowTemplate.CellTemplates[cellTemplateId];
+                        if (standardActionCell == null)
+                        {
+                            break;
+                        }
                         standardActionCell.ImageList = _ImageList;
                         standardActionCell.ImageIndex = imageIndex;
                         standardActionCell.Visible = true;
