@@ -140,6 +140,9 @@ namespace AldeLin.Card
                             bitmap.Save(MNPlatform.Inst.SystemFileHelper.GetFullPath(info.NewFilePath), ImageFormat.Jpeg);
                         }
                     }
+
+                    if (rotatedBitmap != originalBitmap)
+                        rotatedBitmap.Dispose();
                 }
             }
             finally
