@@ -140,7 +140,7 @@ namespace AldeLin.Controls
             // The modal menu is closed only after the item callback has run.
             var menuItemHandler = new Action<string>( ( string id ) =>
             {
-                MainMenuItemClicked( id );
+                if( MainMenuItemClicked != null ) MainMenuItemClicked( id );
                 UnregisterContextMenu();
             } );
 
