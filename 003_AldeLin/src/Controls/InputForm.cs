@@ -52,6 +52,7 @@ namespace AldeLin.Controls
         public void Init(string value, string description, bool isPassword, string checkboxLabel, bool checkboxEditable)
         {
             _NewValue.Text = value;
+            _NewValue.PasswordChar = isPassword ? '*' : '\0';
             _Description.Text = description;
         }
 
