@@ -1509,8 +1509,8 @@ namespace AldeLin.Database
 		{
 			Trace.LogInfo("ReplaceCardIdWithNew");
 			var dbHelper = CreateDatabaseHelper(_Connection);
-			// The plain table name is used here, unlike the built LastCardId name used elsewhere.
-			dbHelper.SetLastId("LastCardId", page.Name, newCardId.Value);
+			// The built LastCardId name is used here, as elsewhere.
+			dbHelper.SetLastId(BuildTableName("LastCardId"), page.Name, newCardId.Value);
 			dbHelper.RunSql(SQLScriptGenerator.Instance.GenerateUpdateCardIdSql(page, currentCardId, newCardId, _AldeLinInstanceId, _DbTypePostFix));
 			Trace.LogInfo(" {0}: {1}", page.Name, newCardId.Value.ToString());
 		}
