@@ -1117,9 +1117,9 @@ namespace AldeLin.Database
 
 			BindGroupId(groupId, cmd);
 
-            // The ParentNAVKey column is seeded from the row's own key, not from parentKey; an
+            // The ParentNAVKey column is seeded from parentKey; an
             // empty or null key stores NULL there.
-            BindParentKey(key, cmd); // Default value for ParentNAVKey is the same is the parent NAVKey value
+            BindParentKey(parentKey, cmd); // Default value for ParentNAVKey is the same is the parent NAVKey value
             BindParentCardIdWhere(parentPageName, parentCardId, cmd);
 		}
 
