@@ -79,7 +79,7 @@ namespace AldeLin.Database
                     }
                 }
             }
-            return (bool)isIdentity;
+            return isIdentity ?? false;
         }
 
         /// <summary>
