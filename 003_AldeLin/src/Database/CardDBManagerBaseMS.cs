@@ -967,7 +967,7 @@ namespace AldeLin.Database
 				BindKey(key, cmd);
 				// The old key is matched as a prefix, so all stored versions of that key are
 				// updated.
-				cmd.AddParameter(SQLScriptGenerator.GetOldKeyColumnId(), oldKeyWithoutVersion + "%%");
+				cmd.AddParameter(SQLScriptGenerator.GetOldKeyColumnId(), SQLScriptGenerator.EscapeLikeValue(oldKeyWithoutVersion) + "%%");
 
 				// execute
 				return cmd.ExecuteNonQuery() > 0;

@@ -116,7 +116,7 @@ namespace AldeLin.Database
             // brackets.
             return string.Format("ALTER TABLE {0} ADD CONSTRAINT {1} PRIMARY KEY ({2});",
                 GetTableName(page, aldeLinInstanceId, dbTypePostFix),
-                AddBracketNotation("PK_" + GetTableName(page.Name, aldeLinInstanceId, dbTypePostFix)), "CardId");
+                AddBracketNotation("PK_" + RemoveBracketNotation(GetTableName(page.Name, aldeLinInstanceId, dbTypePostFix))), "CardId");
         }
 
         public string GenerateCardInsertScript(Page page, string aldeLinInstanceId, string dbTypePostFix)
@@ -216,8 +216,9 @@ namespace AldeLin.Database
         public string GenerateUpdateSqlForKey(Page page, string aldeLinInstanceId, string dbTypePostFix)
         {
             // Finds rows by their old key through @OldNAVKey and gives them the new NAVKey. LIKE
-            // is used, so any wildcard characters in the old key value are matched as patterns.
-            return string.Format("UPDATE {0} SET {1} = {2} WHERE {1} LIKE {3}", GetTableName(page, aldeLinInstanceId, dbTypePostFix), "NAVKey", GetColumnId("NAVKey"), GetOldKeyColumnId());
+            // is used with '!' as escape character, so wildcard characters in the old key value
+            // escaped by EscapeLikeValue match only themselves.
+            return string.Format("UPDATE {0} SET {1} = {2} WHERE {1} LIKE {3} ESCAPE '!'", GetTableName(page, aldeLinInstanceId, dbTypePostFix), "NAVKey", GetColumnId("NAVKey"), GetOldKeyColumnId());
         }
 
         public string GenerateUpdateSqlForKeyByPageAndCardId(Page page, string aldeLinInstanceId, string dbTypePostFix)
@@ -242,6 +243,14 @@ namespace AldeLin.Database
         public static string GetOldKeyColumnId()
         {
             return "@OldNAVKey";
+        }
+
+        /// <summary>
+        /// Escapes the LIKE wildcards of a value for a pattern with ESCAPE '!'.
+        /// </summary>
+        public static string EscapeLikeValue(string value)
+        {
+            return value.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_").Replace("[", "![");
         }
 
         public string GetColumnId(string name, int index)
