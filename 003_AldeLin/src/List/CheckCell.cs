@@ -17,7 +17,11 @@ namespace AldeLin.List
 			this._NotSelectedImage = notSelectedImage;
 		}
 
-		public CheckCell(CheckCell cell) : base(cell) { }
+		public CheckCell(CheckCell cell) : base(cell)
+		{
+			this._SelectedImage = cell._SelectedImage;
+			this._NotSelectedImage = cell._NotSelectedImage;
+		}
 
 		public override Cell Clone()
 		{
