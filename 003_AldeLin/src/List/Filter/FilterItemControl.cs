@@ -393,7 +393,7 @@ namespace AldeLin.List.Filter
                 if (_Value.SelectionStart > removedTextIndex)
                 {
                     _Value.SelectionStart =
-                        _Value.SelectionStart - text.Length;
+                        Math.Max(removedTextIndex, _Value.SelectionStart - text.Length);
                 }
             }
         }
