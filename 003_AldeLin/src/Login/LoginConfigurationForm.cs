@@ -160,7 +160,7 @@ namespace AldeLin.Login
             }
 
             _MainPanel.ResumeLayout();
-            _ButtonPanel.ResumeLayout();
+            _ButtonPanel.ResumeElementLayout();
         }
 
         private void _btnAction_Click(object sender, UIMouseEventArgs e)
