@@ -118,7 +118,7 @@ namespace AldeLin
         {
             if (applyFont)
             {
-                ApplyFont(control);
+                ApplyFont(control, fontStyle);
             }
             control.Location = MNUserControl.GetScaledLocation(control.Location);
             control.Size = MNUserControl.GetScaledSize(control.Size);
