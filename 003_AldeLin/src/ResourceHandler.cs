@@ -33,11 +33,12 @@ namespace AldeLin
                     foreach (Resco.Controls.CommonControls.TabPage oTabpage
                         in ((Resco.Controls.CommonControls.TabControl)myControl).TabPages)
                     {
-                        // Throws if a tab page has no tag, unlike controls, whose null tags are
-                        // skipped. A missing resource key sets the caption to null instead of
-                        // keeping the designer text.
-                        oTabpage.TabItem.Text =
+                        // A tab page without a tag, or whose tag has no resource entry, keeps
+                        // its designer text.
+                        string strTab = oTabpage.Tag == null ? null :
                             AldeLin.Resources.Strings.Strings.ResourceManager.GetString(oTabpage.Tag.ToString());
+                        if (strTab != null)
+                            oTabpage.TabItem.Text = strTab;
 
                         // if Tab Page has embedded panel (usually 0)
                         if (oTabpage.Controls.Count > 0)
