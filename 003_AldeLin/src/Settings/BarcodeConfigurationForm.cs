@@ -229,9 +229,9 @@ namespace AldeLin.Settings
             // Index 1 maps to StopBits.One; index 0 (None) is rejected by SerialPort.
             _StopBitsCombo.StringData = new [] {"None", "One", "Two", "OnePointFive"};
             _StopBitsCombo.SelectedIndex = 1;  // one as default
-            // No SelectedIndex is set here, so the handshake index relies on the combo's initial
-            // selection.
+            // Index 0 maps to Handshake.None as the default selection.
             _HandshakeCombo.StringData = new [] {"None", "XOnXOff", "RequestToSend", "RequestToSendXOnXOff"};
+            _HandshakeCombo.SelectedIndex = 0;
         }
         
         private void ApplyColors()
