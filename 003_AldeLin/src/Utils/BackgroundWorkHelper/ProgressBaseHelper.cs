@@ -41,22 +41,22 @@ namespace AldeLin.Utils.BackgroundWorkHelper
                     {
                         // BeginInvoke is asynchronous. From a background thread, the form may
                         // appear or hide after the setter has returned.
-                        _InvokeControl.BeginInvoke(new Action(ProgressForm.Show));
+                        _InvokeControl.BeginInvoke(new Action(() => GetProgressForm().Show()));
                     }
                     else
                     {
-                        _InvokeControl.BeginInvoke(new Action(ProgressForm.Hide));
+                        _InvokeControl.BeginInvoke(new Action(() => GetProgressForm().Hide()));
                     }
                 }
                 else
                 {
                     if (_IsProgressVisible)
                     {
-                        ProgressForm.Show();
+                        GetProgressForm().Show();
                     }
                     else
                     {
-                        ProgressForm.Hide();
+                        GetProgressForm().Hide();
                     }
                 }
             }
@@ -72,11 +72,11 @@ namespace AldeLin.Utils.BackgroundWorkHelper
             {
                 if (_InvokeControl.InvokeRequired)
                 {
-                    _InvokeControl.BeginInvoke(new Action<string>(ProgressForm.SetMessage), value);
+                    _InvokeControl.BeginInvoke(new Action<string>(message => GetProgressForm().SetMessage(message)), value);
                 }
                 else
                 {
-                    ProgressForm.SetMessage(value);
+                    GetProgressForm().SetMessage(value);
                 }
             }
         }
@@ -273,10 +273,23 @@ namespace AldeLin.Utils.BackgroundWorkHelper
         /// One static progress form is shared by all helper instances, so visibility set by one
         /// helper affects the others.
         /// </summary>
-        static ProgressForm ProgressForm = new ProgressForm();
+        static ProgressForm ProgressForm;
+
+        /// <summary>
+        /// Creates the shared form on first use, on the thread that makes that call.
+        /// </summary>
+        private static ProgressForm GetProgressForm()
+        {
+            if (ProgressForm == null)
+            {
+                ProgressForm = new ProgressForm();
+            }
+            return ProgressForm;
+        }
+
         internal void ApplyColors()
         {
-            ProgressForm.ApplyColors();
+            GetProgressForm().ApplyColors();
         }
     }
 }
