@@ -119,8 +119,13 @@ namespace AldeLin.Utils.BackgroundWorkHelper
 
         public void SetMessage(string message)
         {
-            // BeginInvoke queues the change on the UI thread, so worker threads may call this. The
-            // form's window handle must already exist.
+            // BeginInvoke queues the change on the UI thread, so worker threads may call this. On
+            // the UI thread the text is set at once.
+            if (!this.InvokeRequired)
+            {
+                _MessageLabel.Text = message;
+                return;
+            }
             this.BeginInvoke((Action)(() =>
             {
                 _MessageLabel.Text = message;
