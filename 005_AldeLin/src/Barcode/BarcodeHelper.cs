@@ -569,6 +569,8 @@ namespace AldeLin.Barcode
                             bakResultDate = bakResultDate.AddMonths(11);
                             bakResultDate = bakResultDate.AddDays(30);
                         }
+                        else if (CheckDateFormat(format, false))
+                            bakResultDate = bakResultDate.AddDays(30);
                     }
                     else
                     {
