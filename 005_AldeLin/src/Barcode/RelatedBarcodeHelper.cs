@@ -1183,7 +1183,7 @@ namespace AldeLin.Barcode
         }
 
         /// <summary>
-        /// Returns the relation at the found index itself, not the one after it. A relation at
+        /// Returns the relation just before the found index, which the chain checks next. A relation at
         /// index 0, or one missing from the list (index -1), falls back to originalRelation.
         /// </summary>
         private static Relation GetNextRelation(List<Relation> allRelations, Relation actualRelation, Relation originalRelation)
@@ -1191,14 +1191,14 @@ namespace AldeLin.Barcode
             int i = allRelations.IndexOf(actualRelation);
             if (i > 0)
             {
-                return allRelations[i];
+                return allRelations[i - 1];
             }
 
             return originalRelation;
         }
 
         /// <summary>
-        /// A null result always reports a cancel and stops. Otherwise errors are shown unless they
+        /// A null result or an error reports a cancel, and a null result without an error stops. Errors are shown unless they
         /// are cancellations. A regex mismatch gets its own message. No match reports a download
         /// cancel (true). Several matches open the record list.
         /// </summary>
@@ -1207,7 +1207,7 @@ namespace AldeLin.Barcode
             if (ex != null || result == null)
             {
                 Utils.ActionHelper.Call(_RelatedListDownloadCanceledCallback, true);
-                if (result == null)
+                if (ex == null)
                 {
                     return;
                 }
@@ -1389,14 +1389,15 @@ namespace AldeLin.Barcode
 
         /// <summary>
         /// Runs on a worker. Regex and length failures skip that field and are only logged, so one
-        /// bad field does not stop the others. RelationsWithFilters keeps the input order, while
-        /// Results may be shorter because skipped fields leave no entry.
+        /// bad field does not stop the others. RelationsWithFilters holds the filters of each
+        /// entry in Results, in the same order, so skipped fields leave no entry in either.
         /// </summary>
         private SmartScanListDownloadingResult DownloadingListsForSmartScanning(IProgressView progressView,
             IList<KeyValuePair<BarcodeFieldInfo, Dictionary<Relation, IList<FilterCriteria>>>> fieldInfosWithFilter,
             string barcode, bool isConnectedOffline)
         {
             List<RelatedResult> results = new List<RelatedResult>();
+            List<Dictionary<Relation, IList<FilterCriteria>>> relationsWithFilters = new List<Dictionary<Relation, IList<FilterCriteria>>>();
 
             bool isOnlineCallChecked = false;
             foreach (var fieldInfoWithFilter in fieldInfosWithFilter)
@@ -1413,6 +1414,7 @@ namespace AldeLin.Barcode
                             ModalOwner = _Owner,
                             ResultCache = null
                         }));
+                    relationsWithFilters.Add(fieldInfoWithFilter.Value);
                 }
                 catch (Exceptions.RegExBarcodeException ex)
                 {
@@ -1429,7 +1431,7 @@ namespace AldeLin.Barcode
             return new SmartScanListDownloadingResult()
             {
                 Results = results,
-                RelationsWithFilters = fieldInfosWithFilter.Select(fiWf => fiWf.Value).ToList(),
+                RelationsWithFilters = relationsWithFilters,
                 IsConnectedOffline = isConnectedOffline
             };
         }
@@ -1552,14 +1554,16 @@ namespace AldeLin.Barcode
         {
             if (result.FieldInfo.OriginalRelation != null)
             {
+                int resultIndex = results.IndexOf(result);
                 ShowMoreResultFoundAndCheckRelations(results, 0, result.FieldInfo, downloadResult.RelationsWithFilters, downloadResult.IsConnectedOffline, owner,
                     delegate
                     {
+                        RelatedResult resolved = results[resultIndex];
                         fieldSelectedCallback(new FieldSelectionResult()
                         {
-                            Info = result.FieldInfo,
-                            Values = result.Values,
-                            Description = result.Description
+                            Info = resolved.FieldInfo,
+                            Values = resolved.Values,
+                            Description = resolved.Description
                         });
                     });
             }
@@ -1571,8 +1575,8 @@ namespace AldeLin.Barcode
 
         /// <summary>
         /// Walks the results by index, resolving each multi-record chained result in turn, and
-        /// calls finished after the last. relationsWithFilters is indexed in parallel, so it
-        /// assumes no field was skipped during download.
+        /// calls finished after the last. relationsWithFilters is indexed in parallel with
+        /// results.
         /// </summary>
         private static void ShowMoreResultFoundAndCheckRelations(IList<RelatedResult> results, int resultIndex, BarcodeFieldInfo fieldInfo, IList<Dictionary<Relation, IList<FilterCriteria>>> relationsWithFilters,
             bool isConnectedOffline, object owner, Action finished)
