@@ -113,10 +113,10 @@ namespace AldeLin
 
                 var destFilePath = CreateFilePath(fileName);
 
-                systemFileHelper.CopyFile(sourceFilePath, destFilePath, true);
-
                 if (sourceFilePath != null)
                 {
+                    systemFileHelper.CopyFile(sourceFilePath, destFilePath, true);
+
                     var sourceFileName = systemFileHelper.GetFileName(sourceFilePath);
                     // Both base names are stripped with the same extension, which is only set when
                     // a new random name was made above. When the stored Name is reused, extension
@@ -165,8 +165,12 @@ namespace AldeLin
                 fileInfoToBeSaved.Id = newFileId;
                 // The stored size is the local file size, which later is compared as text with the
                 // server size field.
-                var fileSize = systemFileHelper.GetFileSize(destFilePath, true);
-                fileInfoToBeSaved.Size = "" + fileSize;
+                // Without a captured file nothing was copied, so no size is stored and the next
+                // download fetches the file again.
+                if (sourceFilePath != null)
+                {
+                    fileInfoToBeSaved.Size = "" + systemFileHelper.GetFileSize(destFilePath, true);
+                }
 
                 var oldFileId = CreateOfflineFileId(card.Page, field, card.OfflineCardId);
                 _OnlineFiles[newFileId] = fileInfoToBeSaved;
@@ -206,7 +210,8 @@ namespace AldeLin
                 var isListThumbnailNeeded = true;
                 foreach (var field in fields)
                 {
-                    var sizeFieldValue = listItem.GetFieldByName(page.GetBlobSizeField(field).Name).Value;
+                    var sizeFieldItem = listItem.GetFieldByName(page.GetBlobSizeField(field).Name);
+                    var sizeFieldValue = sizeFieldItem == null ? null : sizeFieldItem.Value;
 
                     OnlineFileXml fileInfoToDelete;
                     OnlineFileXml newFileInfo;
