@@ -555,9 +555,8 @@ namespace AldeLin.Card
         {
             get
             {
-                // A negative index means no current image. An index at or past the list count
-                // throws, because nothing here keeps the index in range.
-                return CurrentCacheableImageIndex < 0 ? null : CacheableImages[CurrentCacheableImageIndex];
+                // A negative index, or an index at or past the list count, means no current image.
+                return CurrentCacheableImageIndex < 0 || CurrentCacheableImageIndex >= CacheableImages.Count ? null : CacheableImages[CurrentCacheableImageIndex];
             }
         }
 
