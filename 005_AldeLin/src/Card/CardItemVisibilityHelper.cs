@@ -189,9 +189,9 @@ namespace AldeLin.Card
         /// <param name="item">The card item to check</param>
         public bool IsCardItemBarcodeableAndEditable(CardItem item, bool itHasRegexEditableField)
         {
-            // WorkflowWizardHelper and FieldControl are dereferenced without null checks here,
-            // although the other members allow them to be null.
-            return (item.IsBarcodeableAndEditable(this.WorkflowWizardHelper.IsInProgress, this.WorkflowWizardHelper.IsFieldReadOnly(item.Field), FieldControl.Is(item.Field.Name, FCItemType.ReadOnly)))
+            // WorkflowWizardHelper and FieldControl may be null here, as in the other members.
+            // A missing one counts as not in progress and not read-only.
+            return (item.IsBarcodeableAndEditable(this.WorkflowWizardHelper != null && this.WorkflowWizardHelper.IsInProgress, this.WorkflowWizardHelper != null && this.WorkflowWizardHelper.IsFieldReadOnly(item.Field), FieldControl != null && FieldControl.Is(item.Field.Name, FCItemType.ReadOnly)))
                  || ( itHasRegexEditableField && _Card.Page.UpdateAllowed && AldeLin.Barcode.BarcodeManager.IsInitialized && AldeLin.Barcode.BarcodeManager.IsEnabled );
         }
 
