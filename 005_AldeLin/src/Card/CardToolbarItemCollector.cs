@@ -918,33 +918,32 @@ namespace AldeLin.Card
                         newMainGroupItems.Add(subItem);
                         continue;
                     }
-                    // Ids can carry an idPrefix, so these StartsWith checks match only unprefixed
-                    // ids. Prefixed items fall through every branch and are left out of the merged
-                    // list.
-                    if (item.Id.StartsWith(MENU_ID_PREFIX_BLOB_UPLOAD_GALLERY))
+                    // Ids can carry an idPrefix, so these checks look for the type id anywhere in
+                    // the id rather than only at its start.
+                    if (item.Id.Contains(MENU_ID_PREFIX_BLOB_UPLOAD_GALLERY))
                     {
                         AddCacheableImageMenuItem(newMainGroupItems, item, MENU_ID_PREFIX_BLOB_UPLOAD_GALLERY, true);
                     }
-                    else if (item.Id.StartsWith(MENU_ID_PREFIX_BLOB_UPLOAD_CAMERA))
+                    else if (item.Id.Contains(MENU_ID_PREFIX_BLOB_UPLOAD_CAMERA))
                     {
                         AddCacheableImageMenuItem(newMainGroupItems, item, MENU_ID_PREFIX_BLOB_UPLOAD_CAMERA, true);
                     }
-                    else if (item.Id.StartsWith(MENU_ID_PREFIX_BLOB_DOWNLOAD_SAVE))
+                    else if (item.Id.Contains(MENU_ID_PREFIX_BLOB_DOWNLOAD_SAVE))
                     {
                         hasBlobMenuType = true;
                         AddCacheableImageMenuItem(newMainGroupItems, item, MENU_ID_PREFIX_BLOB_DOWNLOAD_SAVE, false);
                     }
-                    else if (item.Id.StartsWith(MENU_ID_PREFIX_BLOB_DELETE))
+                    else if (item.Id.Contains(MENU_ID_PREFIX_BLOB_DELETE))
                     {
                         hasBlobMenuType = true;
                         AddCacheableImageMenuItem(newMainGroupItems, item, MENU_ID_PREFIX_BLOB_DELETE, false);
                     }
-                    else if (item.Id.StartsWith(MENU_ID_PREFIX_BLOB_DOWNLOAD_VIEW))
+                    else if (item.Id.Contains(MENU_ID_PREFIX_BLOB_DOWNLOAD_VIEW))
                     {
                         hasBlobMenuType = true;
                         AddCacheableImageMenuItem(newMainGroupItems, item, MENU_ID_PREFIX_BLOB_DOWNLOAD_VIEW, false);
                     }
-                    else if (item.Id.StartsWith(MENU_ID_PREFIX_BLOB_SEND))
+                    else if (item.Id.Contains(MENU_ID_PREFIX_BLOB_SEND))
                     {
                         hasBlobMenuType = true;
                         AddCacheableImageMenuItem(newMainGroupItems, item, MENU_ID_PREFIX_BLOB_SEND, false);
