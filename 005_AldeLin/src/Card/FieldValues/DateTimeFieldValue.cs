@@ -118,7 +118,7 @@ namespace AldeLin.Card.FieldValues
             // Normalises shorter stored forms to the full NAV_FORMAT, for example "2023-05-04
             // 10:30" becomes "2023-05-04T10:30:00.000Z", so ParseExact accepts them.
             realValue = ExtendRealValue(realValue);
-            var dt = DateTime.ParseExact(realValue, NAV_FORMAT, null);
+            var dt = DateTime.ParseExact(realValue, NAV_FORMAT, CultureInfo.InvariantCulture);
             // A literal 'Z' in the pattern does not set the kind, so the parsed value is marked
             // UTC explicitly.
             if (dt.Kind == DateTimeKind.Unspecified)
@@ -147,6 +147,8 @@ namespace AldeLin.Card.FieldValues
                 return new DateOrTimeRealObjectInfo<DateTime?>(null);
             if (DateOrTimeRealObjectHelper.IsValueType(serverFilterValue, DateOrTimeRealObjectType.Now))
                 return new DateOrTimeRealObjectInfo<DateTime?>(DateOrTimeRealObjectType.Now);
+            if (serverFilterValue == FILTER_MIN_VALUE)
+                return new DateOrTimeRealObjectInfo<DateTime?>(DateTime.MinValue);
 
             string format = GetServerFilterFormat();
             var dt = DateTime.ParseExact(serverFilterValue, format, CultureInfo.InvariantCulture);
