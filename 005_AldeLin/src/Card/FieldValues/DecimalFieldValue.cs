@@ -155,11 +155,11 @@ namespace AldeLin.Card.FieldValues
                     string firstDecimalPlaces = splittedNumber[0];
                     double secondDecimalPlaces = double.Parse("0" + CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + splittedNumber[1]);
 
-                    string firstFormatText = new string('0', _FirstDecimalPlacesNumber);
-                    string secondFormatText = new string('#', _SecondDecimalPlaceNumber);
+                    string firstFormatText = new string('0', Math.Max(0, _FirstDecimalPlacesNumber));
+                    string secondFormatText = new string('#', Math.Max(0, _SecondDecimalPlaceNumber));
                     // For example first 2 and second 4 give "0.00##", so 0.5 shows as ".50" and
                     // 0.12345 as ".1235".
-                    string formatText = "0." + firstFormatText + secondFormatText.Remove(0, _FirstDecimalPlacesNumber < _SecondDecimalPlaceNumber ? _FirstDecimalPlacesNumber : _SecondDecimalPlaceNumber);
+                    string formatText = "0." + firstFormatText + secondFormatText.Remove(0, Math.Min(firstFormatText.Length, secondFormatText.Length));
                     string newFormattedNumber = secondDecimalPlaces.ToString(formatText);
                     // Rounding the fraction can reach "1", e.g. 0.999 with two places; the integer
                     // part is then stepped one away from zero and the "1" is dropped.
@@ -167,7 +167,7 @@ namespace AldeLin.Card.FieldValues
                     {
                         // Addind it before rounding problem
                         int originalValue = (int)realObject.Value;
-                        firstDecimalPlaces = (originalValue + (originalValue >= 0 ? 1 : -1)).ToString("N0");
+                        firstDecimalPlaces = (originalValue + (realObject.Value >= 0 ? 1 : -1)).ToString("N0");
                     }
                     return firstDecimalPlaces + newFormattedNumber.Substring(1);
                 }
