@@ -110,9 +110,9 @@ namespace AldeLin.Card.FieldValues
                 }
                 else
                 {
-                    // A missing tick count with type None makes Value throw here, unlike
+                    // A missing tick count with type None gives null here, like
                     // CalculatedDateTimeValue, which returns null.
-                    return this.RealObject.RealObject.Value;
+                    return this.RealObject.RealObject;
                 }
             }
         }
