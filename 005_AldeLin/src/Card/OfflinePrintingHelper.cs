@@ -309,6 +309,10 @@ namespace AldeLin.Card
 						{
 							AddValue(result, list.Page, listItem, listItemField);
 						}
+						else if (!_StoredCards.ContainsKey(parentFieldName))
+						{
+							_StoredCards[parentFieldName] = new CardDownloader().Load(new CardLoadParam(list.Page, listItem.OfflineCardId)).Current.Card;
+						}
 					}
 					else if (parentCardItem.IsFlowFieldCard || parentCardItem.IsLookupCard)
 					{
@@ -655,7 +659,7 @@ namespace AldeLin.Card
 				double? sum = 0;
 				foreach (var listItem in listItems)
 				{
-					sum += DecimalFieldValue.RealValueToDouble(listItem.GetFieldByName(needleFieldName).Value).Value;
+					sum += DecimalFieldValue.RealValueToDouble(listItem.GetFieldByName(needleFieldName).Value) ?? 0;
 				}
 				
 				result.Append(new DecimalFieldValue(sum).GetVisible(false, false));
@@ -665,7 +669,7 @@ namespace AldeLin.Card
 				int? sum = 0;
 				foreach (var listItem in listItems)
 				{
-					sum += IntegerFieldValue.RealValueToInteger(listItem.GetFieldByName(needleFieldName).Value).Value;
+					sum += IntegerFieldValue.RealValueToInteger(listItem.GetFieldByName(needleFieldName).Value) ?? 0;
 				}
 
 				result.Append(new IntegerFieldValue(sum).GetVisible(false, false));
