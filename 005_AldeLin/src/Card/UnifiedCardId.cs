@@ -90,7 +90,12 @@ namespace AldeLin.Card
         {
             // Equal ids must hash the same, so the key is left out for offline ids, where the
             // operator ignores it.
-            return this.PageName.GetHashCode() + (CardId == null ? 0 : CardId.Value) + (this.IsOffline ? 0 : this.Key.GetHashCode());
+            if (this.IsOffline == false)
+            {
+                object uniqueId = NAVKeyHelper.GetUniqueIdFromKey(this.Key);
+                return this.PageName.GetHashCode() + (uniqueId == null ? 0 : uniqueId.GetHashCode());
+            }
+            return this.PageName.GetHashCode() + (CardId == null ? 0 : CardId.Value);
         }
 
         public static bool operator ==(UnifiedCardId x, UnifiedCardId y)
