@@ -680,7 +680,7 @@ namespace AldeLin.Card
             var reference = _Card.Page.WorkflowFieldsOfStages[(int)stage].FirstOrDefault(fv => fv.Field.Name == field.Name);
             if (reference == null || withReadOnly)
             {
-                return reference.Visibility != WFFieldVisibility.Hidden;
+                return reference == null || reference.Visibility != WFFieldVisibility.Hidden;
             }
             else
             {
