@@ -29,12 +29,12 @@ namespace AldeLin.Common.ViewModelController
 		}
 
 		/// <summary>
-		/// Hashes the exact key code, so two events equal only by case-insensitive match can hash
-		/// differently.
+		/// Hashes the upper-case form of the key code, so events equal by case-insensitive match
+		/// hash the same.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return (EventType.ToString() + KeyCode.ToString()).GetHashCode();
+			return (EventType.ToString() + ((int)char.ToUpper((char)KeyCode)).ToString()).GetHashCode();
 		}
 	}
 }
