@@ -275,7 +275,7 @@ namespace AldeLin
                         else
                         {
                             // do need for refresh if loaded before (and in case of missing record or removed upload needed) - eliminates extra download, but move to the online & offline sync 
-                            if (changeLogItem.IsUploadNeeded && loadedCard.ServerCardState == ServerCardState.NotLoaded && loadedCard.ServerCard == null)
+                            if (changeLogItem.IsUploadNeeded && loadedCard.ServerCardState == ServerCardState.Loaded && loadedCard.ServerCard == null)
                             {
                                 CheckServerCardIsDeleted(changeLogItem, loadedCard);
                             }
