@@ -234,7 +234,8 @@ namespace AldeLin
                                 _SchemaHandler.SaveMetadataInfo(metadataInfo);
                                 _SchemaHandler.SaveMetadataHash(_Config.ConfigInfo.MetadataHashOData, SessionManager.Instance.BackupDatabaseManager);
 
-                                SessionManager.Instance.ServerCaller.SetMetadataInfo(config.MetadataInfo);
+                                config = new Configuration(config.Pages, metadataInfo);
+                                SessionManager.Instance.ServerCaller.SetMetadataInfo(metadataInfo);
 
                                 _ProgressView.ProgressMessage = prevMessage;
                             }
