@@ -144,6 +144,7 @@ namespace AldeLin
                 }
 
                 bool loginSuccessful = true;
+                bool loginCompleted = false;
                 try
                 {
                     if (loginInfo.Type != LoginType.GoOnlineOrLoginOnline)
@@ -244,6 +245,7 @@ namespace AldeLin
 
                     result = FinishLogin(loginInfo, pushNotificationFieldControl, configuration, _ProgressView, _LoginConfiguration, _FileHelper, calendarOpen);
                     newConnectionMode = loginInfo.CurrentConnMode;
+                    loginCompleted = true;
                 }
                 catch (LoginModeChangedException ex)
                 {
@@ -269,7 +271,7 @@ namespace AldeLin
                     {
                         // The background sync starts after an offline login that synced data down,
                         // or after switching to offline.
-                        if (loginSuccessful && ((loginInfo.Goal == LoginGoal.LoginOffline && syncedDown) || loginInfo.Goal == LoginGoal.GoOffline))
+                        if (loginSuccessful && loginCompleted && ((loginInfo.Goal == LoginGoal.LoginOffline && syncedDown) || loginInfo.Goal == LoginGoal.GoOffline))
                         {
                             SessionManager.Instance.LogoutHandler.StartSync();
                         }
