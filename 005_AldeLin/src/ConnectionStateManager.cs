@@ -696,8 +696,8 @@ namespace AldeLin
         public void OnBackgroundSyncFinishedSuccessfully()
         {
             IsBGSyncInProgress = false;
-            // Sets the field directly, so no connection-changed event is raised here.
-            this._IsConnected = true;
+            // Goes through the property, so a connection-changed event is raised if the flag changes.
+            IsConnected = true;
 
             // The error is cleared before the status is recalculated, so the new status no longer
             // counts it as a background sync error.
