@@ -59,7 +59,7 @@ namespace AldeLin.Controls.CheckList
             _IsSort = isSort;
 
             // Focus starts on the first checked item. If nothing is checked, _FocusedRowIndex
-            // stays null, and Up or Down in OnKeyUp would then throw on .Value.
+            // stays null, and Up or Down in OnKeyUp then start from the first row.
             if (_HandleKeys && items.Count > 0)
             {
                 var checkedItem = items.FirstOrDefault(i => i.Checked);
@@ -197,19 +197,19 @@ namespace AldeLin.Controls.CheckList
                             if (globalShortcutToExecute.Value == GlobalShortcut.Up)
                             {
                                 // Focus stops at the first and last rows instead of wrapping.
-                                if (_Items.Count == 0 || _FocusedRowIndex.Value == 0)
+                                if (_Items.Count == 0 || _FocusedRowIndex.GetValueOrDefault() == 0)
                                 {
                                     return true;
                                 }
-                                newIndex = _FocusedRowIndex.Value - 1;
+                                newIndex = _FocusedRowIndex.GetValueOrDefault() - 1;
                             }
                             else
                             {
-                                if (_Items.Count == 0 || _FocusedRowIndex.Value == _Items.Count - 1)
+                                if (_Items.Count == 0 || _FocusedRowIndex.GetValueOrDefault() == _Items.Count - 1)
                                 {
                                     return true;
                                 }
-                                newIndex = _FocusedRowIndex.Value + 1;
+                                newIndex = _FocusedRowIndex.GetValueOrDefault() + 1;
                             }
                             _FocusedRowIndex = newIndex;
                             CheckListView.SetRowFocus(_FocusedRowIndex.Value);
