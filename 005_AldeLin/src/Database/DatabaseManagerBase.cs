@@ -711,8 +711,8 @@ namespace AldeLin.Database
             try
             {
                 var result = new Dictionary<UnifiedCardId, KeyValuePair<ModificationResultDataEntry, bool>>();
-                // Only the first item of the batch is marked as first. Every later item, even one
-                // that adds no entry, clears the flag.
+                // Only the first item that adds an entry is marked as first. The flag is cleared
+                // once the result holds an entry.
                 bool first = true;
                 foreach (var item in changeLogItems.Items)
                 {
@@ -798,7 +798,8 @@ namespace AldeLin.Database
                             item.CardKey, item.GroupId, item.Type, null, rfidGroupInfo, isInitiatedByOnClose);
                         }
                     }
-                    first = false;
+                    if (result.Count > 0)
+                        first = false;
                 }
 
                 var resultData = new ModificationResultData();
