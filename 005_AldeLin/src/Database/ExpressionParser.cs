@@ -72,9 +72,8 @@ namespace AldeLin.Database
                         // false.
                         parts.ValueOperatorOrder = opIndex > 0;
                         parts.Operator = parts.OperatorOriginal = op;
-                        // Replace removes every occurrence of the operator, not just the matched
-                        // one.
-                        parts.Value = ReplaceSpaces(exp.Replace(op, string.Empty), removeSpaces);
+                        // Only the matched occurrence of the operator is removed.
+                        parts.Value = ReplaceSpaces(exp.Remove(opIndex, op.Length), removeSpaces);
                         if (op == OPERATOR_BETWEEN)
                         {
                             // An open range is reported as "<=", while OperatorOriginal keeps
