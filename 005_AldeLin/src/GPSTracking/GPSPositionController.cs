@@ -86,6 +86,8 @@ namespace AldeLin.GPSTracking
                 _RefreshDisabled = true;
                 MNPlatform.Inst.BeginInvoke(() =>
                 {
+                    if (_View == null)
+                        return;
                     MNPlatform.Inst.MessageBoxHelper.ShowError(errorMessage, 
                         () => _RefreshDisabled = false);
                     StopObtainingLocation();
@@ -97,6 +99,8 @@ namespace AldeLin.GPSTracking
 
             MNPlatform.Inst.BeginInvoke(new Action(() =>
             {
+                if (_View == null)
+                    return;
                 _View.CurrentLocation = location;
                 _View.MapViewModel = new MapViewModel(location);
 
@@ -114,6 +118,7 @@ namespace AldeLin.GPSTracking
 
         public override void Destroy()
         {
+            StopObtainingLocation();
             base.Destroy();
             _View = null;
         }
