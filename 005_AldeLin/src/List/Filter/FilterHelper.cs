@@ -524,7 +524,7 @@ namespace AldeLin.List.Filter
                 }
                 // Only relations that lead to a barcode field or to further relations are
                 // followed. The recursion descends one related page per level.
-                foreach (var rel in relation.RelatedPgCodeField.GetRelations(false).Where(x => x.RelatedPgCodeField.IsBarcode || x.RelatedPgCodeField.GetRelations(false).Count() > 0))
+                foreach (var rel in relation.RelatedPgCodeField.GetRelations(false).Where(x => x.RelatedPgCodeField != null && (x.RelatedPgCodeField.IsBarcode || x.RelatedPgCodeField.GetRelations(false).Count() > 0)))
                 {
                     resultFilters.AddRange(CollectFiltersForRelations(relation.RelatedPage, rel, dict));
                 }
@@ -681,9 +681,9 @@ namespace AldeLin.List.Filter
         {
             var predefinedFilters = new List<FilterCriteria>();
             predefinedFilters.AddRange(GetCardPredefinedFilters(card, relation));
-            // Page filters of the card's page are added after the relation filters and replace any
+            // Page filters of the related page are added after the relation filters and replace any
             // on the same field.
-            AddPagePredefinedFilters(card.Page, predefinedFilters);
+            AddPagePredefinedFilters(relation.RelatedPage, predefinedFilters);
             return predefinedFilters;
         }
 
