@@ -27,14 +27,16 @@ namespace AldeLin.List.Filter
         }
 
         /// <summary>
-        /// Hashes only the first criterion's field name and real value, so it throws on an empty
-        /// list and lists differing only later share a hash.
+        /// Hashes only the first criterion's field name and real value, so an empty list gets the
+        /// seed value and lists differing only later share a hash.
         /// </summary>
         public int GetHashCode(IList<FilterCriteria> filters)
         {
             unchecked
             {
                 var hash = (int) 23;
+                if (filters.Count == 0)
+                    return hash;
                 hash = hash * 37 + filters[0].Field.Name.GetHashCode();
                 hash = (hash * 37) + filters[0].FieldValue.GetReal().GetHashCode();
                 return hash;
