@@ -252,10 +252,10 @@ namespace AldeLin.List
             GlobalShortcut? global = SessionManager.Instance.ShortcutSettingsManager.GetGlobal(key);
             if (global != null)
             {
-                // Left moves the row focus only in full-screen mode; Right always moves it. Both
+                // Left and Right move the row focus only in full-screen mode. Both
                 // are consumed even in map mode, so the key does not reach other handlers.
-                if ((_IsInFullScreenMode && global == GlobalShortcut.Left)
-                    || global == GlobalShortcut.Right)
+                if (_IsInFullScreenMode && (global == GlobalShortcut.Left
+                    || global == GlobalShortcut.Right))
                 {
                     if (!_IsMapMode)
                     {
