@@ -377,11 +377,10 @@ namespace AldeLin.List
             _Items.RemoveAt(listItem.Index);
             _Items.Insert(newListItem.Index, newListItem);
             row.IsModified = listItemField.IsModified;
-            // Row texts are taken from the old item, not from newListItem whose texts were just
-            // refreshed.
-            row.FirstLine = listItem.FirstLine;
-            row.SecondLine = listItem.SecondLine;
-            row.SetTexts(listItem.GridTexts, Page.TextFormats.ListItemGridTexts);
+            // Row texts are taken from newListItem, whose texts were just refreshed.
+            row.FirstLine = newListItem.FirstLine;
+            row.SecondLine = newListItem.SecondLine;
+            row.SetTexts(newListItem.GridTexts, Page.TextFormats.ListItemGridTexts);
         }
 
         private bool IsAnyMultiSelectedItemModified(IList<ListItem> listItems, CardItem cardItem)
