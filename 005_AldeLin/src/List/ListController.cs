@@ -372,7 +372,7 @@ namespace AldeLin.List
             {
                 if(appliedFilters != null)
                 {
-                    ApplyFilters(appliedFilters, false);
+                    ApplyFilters(appliedFilters, true);
                 }
             });
         }
