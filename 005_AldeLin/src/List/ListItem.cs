@@ -317,8 +317,8 @@ namespace AldeLin.List
 
     public override int GetHashCode()
     {
-      // Uses OfflineCardId.Value directly, so it throws when there is no card id.
-      return OfflineCardId.Value + GetKeys().GetHashCode();
+      // Equality compares the identifiers, so the identifier gives the hash.
+      return Identifier.GetHashCode();
     }
 
     public bool IsMatch(OfflineCardId cardId, List<string> keys)
@@ -368,7 +368,9 @@ namespace AldeLin.List
     public void ResetModification(Field field)
     {
       // Throws NullReferenceException when no value has that field name.
-      GetFieldByName(field.Name).ResetModification();
+      var valueToReset = GetFieldByName(field.Name);
+      if (valueToReset.IsModified)
+        valueToReset.ResetModification();
     }
 
     public void ReplaceModifiedValues(IDictionary<string, IFieldValue> modifiedValues)
