@@ -93,8 +93,11 @@ namespace AldeLin.List
 
     public override int GetHashCode()
     {
+      // A card id alone decides the match, so it alone gives the hash.
+      if (OfflineCardId != null)
+        return OfflineCardId.Value;
       // Adds the hashes of the key values, so the order of the keys does not change the hash.
-      int hash = OfflineCardId == null ? 0 : OfflineCardId.Value;
+      int hash = 0;
       if (KeyValues != null)
       {
         foreach (var keyValue in KeyValues)
