@@ -157,12 +157,12 @@ namespace AldeLin.ListAndCard.ActionProcessing
         }
 
         /// <summary>
-        /// ListItems then shares the very list of OriginalListItems, so later edits touch the
-        /// originals until CloneItems runs again.
+        /// ListItems then holds a copy of OriginalListItems sharing the same item objects, so later
+        /// item edits touch the originals until CloneItems runs again.
         /// </summary>
         public override void Reset()
         {
-            ListItems = OriginalListItems;
+            ListItems = OriginalListItems == null ? null : new List<ListItem>(OriginalListItems);
             _AreListItemsCloned = false;
             IsVisibleListItemsCalculated = false;
         }
@@ -255,9 +255,8 @@ namespace AldeLin.ListAndCard.ActionProcessing
 
         /// <summary>
         /// Replaces the contents of ListItems with per-item clones of OriginalListItems. When
-        /// ListItems is the same list as OriginalListItems (after Reset or construction sharing)
-        /// Clear would empty both, so Reset must be followed by this only when they are separate
-        /// lists.
+        /// ListItems is the same list as OriginalListItems Clear would empty both, so this must run
+        /// only when they are separate lists.
         /// </summary>
         public void CloneItems()
         {
