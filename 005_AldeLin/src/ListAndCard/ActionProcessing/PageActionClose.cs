@@ -185,6 +185,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
 					{
 						ThrowExIfOpenedByListItem(parameters.ErrorMessage);
 					}
+					error = true;
             	}
                 else if (InitParams.ProgressView.ShowYesNoQuestion(Strings.ERROR_TITLE,
                     string.Format(Strings.ERROR_ON_CLOSE_FUNCTION, cardPageInfo.Title ?? CardTitleHelper.GetTitle(cardPageInfo.Card, true), ex.Message)))
@@ -237,9 +238,9 @@ namespace AldeLin.ListAndCard.ActionProcessing
             var cardPageInfo = InitParams.PageInfosManager.GetOpenedCard(currentIndex);
             InitParams.ProgressView.ProgressMessage = Strings.PLEASE_WAIT;
 
-            var calls = IsOnCloseFunctionCallNeeded(cardPageInfo, parameters.ByDelete, parameters.IsOpenedByListItem);
+            var calls = IsOnCloseFunctionCallNeeded(cardPageInfo, parameters.ByDelete && currentIndex == parameters.Index, parameters.IsOpenedByListItem);
 
-            ModificationResult currentModRes = null;
+            ModificationResult currentModRes = modRes;
             foreach (var call in calls)
             {
                 try
