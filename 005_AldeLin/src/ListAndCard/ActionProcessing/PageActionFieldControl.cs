@@ -1630,7 +1630,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
             {
                 dispatchListPageInfo = PageInfosManager.GetOpened(cardPageInfo.Index - 1) as ListPageInfo;
                 if (dispatchListPageInfo != null && 
-                    dispatchListPageInfo.Page.RelatedPage.Name == dispatchListPageInfo.Page.Name &&
+                    dispatchListPageInfo.Page.RelatedPage.Name == cardPageInfo.Page.Name &&
                     new ListItemsManager(dispatchListPageInfo, false).Contains(cardToOpenModificationResult.Current.Card))
                 {
                     isDrilldown = true;
