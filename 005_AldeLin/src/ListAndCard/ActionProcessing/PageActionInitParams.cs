@@ -191,14 +191,17 @@ namespace AldeLin.ListAndCard.ActionProcessing
                             // Only the first modified value looks up the matching item, so one
                             // item search is done per original item and later modified values
                             // reuse it.
-                            if (oriValue.IsModified && relatedListItem == null)
+                            if (oriValue.IsModified)
                             {
-                                relatedListItem = listItemsManager.FindListItemByIdentifier(originalListItem.Identifier);
-                                // An item missing from the new list, or one edited directly on
-                                // this page, keeps its new values; the carried-over edit is
-                                // dropped.
-                                if (relatedListItem == null || listPageInfo.IsItemModifiedDirectly(relatedListItem.Identifier))
-                                    break;
+                                if (relatedListItem == null)
+                                {
+                                    relatedListItem = listItemsManager.FindListItemByIdentifier(originalListItem.Identifier);
+                                    // An item missing from the new list, or one edited directly on
+                                    // this page, keeps its new values; the carried-over edit is
+                                    // dropped.
+                                    if (relatedListItem == null || listPageInfo.IsItemModifiedDirectly(relatedListItem.Identifier))
+                                        break;
+                                }
 
                                 // Copies the pending quick-action edit into the reloaded item at
                                 // the same value position, so the user's unsaved change survives
