@@ -1040,11 +1040,10 @@ namespace AldeLin.ListAndCard.ActionProcessing
                     item.CalculateMaxPartiallyMatchedRSSI();
                 }
 
-                // The ascending order puts the candidate with the lowest RSSI first, even though
-                // the variable name says max.
+                // The descending order puts the candidate with the highest RSSI first.
                 var listItemInfoWithMaxRSSI = (from lii in p.ListItemInfos
                                                where lii.PartiallyMatchedReadItemWithMaxRSSI != null
-                                               orderby lii.PartiallyMatchedReadItemWithMaxRSSI.ReadItem.RSSI select lii).FirstOrDefault();
+                                               orderby lii.PartiallyMatchedReadItemWithMaxRSSI.ReadItem.RSSI descending select lii).FirstOrDefault();
 
                 if (listItemInfoWithMaxRSSI == null)
                 {
@@ -1261,7 +1260,10 @@ namespace AldeLin.ListAndCard.ActionProcessing
             // The new item is registered by text so that later reads of the same tag hit the fast
             // path. It is also removed from every cached partial-match list, so it cannot be
             // offered as a candidate.
-            p.IdentifiedListItemInfosByText[readItem.Text] = listItemInfo;
+            if (!string.IsNullOrEmpty(readItem.Text))
+            {
+                p.IdentifiedListItemInfosByText[readItem.Text] = listItemInfo;
+            }
 
             foreach (var filtersAndPartiallyMatchedListItems in p.IdentifiedPartiallyMatchedListsByText.Values)
             {
@@ -1350,7 +1352,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
             // are edited in place.
             if (listPageInfo.OriginalListItems.Count - 1 < listItemInfo.ListItem.Index
                 ||
-                listPageInfo.ListItems[listItemInfo.ListItem.Index] == listPageInfo.OriginalListItems[listItemInfo.ListItem.Index])
+                (object)listPageInfo.ListItems[listItemInfo.ListItem.Index] != (object)listPageInfo.OriginalListItems[listItemInfo.ListItem.Index])
             {
                 return;
             }
