@@ -129,7 +129,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
                 }
                 else
                 {
-                    card = cd.Download(page, openInfo.CurrentHierarchyItem.UnifiedCardId.Key);
+                    card = cd.Download(page, openInfo.CurrentUnifiedCardId.Key);
                 }
             }
             catch (Exception ex)
