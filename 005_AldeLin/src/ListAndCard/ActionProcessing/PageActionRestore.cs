@@ -696,8 +696,13 @@ namespace AldeLin.ListAndCard.ActionProcessing
 					}
 				}
 
-				// For SyncFailed, failedChangeLogItem must have been found on the sync page
-				// restored earlier; this line reads its Type without a null check.
+				// A SyncFailed card whose change-log entry is not on the sync page restored earlier
+				// is not restored, and the chain stops here.
+				if (state.Type == CardControllerType.SyncFailed && failedChangeLogItem == null)
+				{
+					return;
+				}
+
 				if (state.Type == CardControllerType.SyncFailed && failedChangeLogItem.Type == CLType.Creation)
 				{
 					card = new CardDownloader().Load(new CardLoadParam(page, offlineCardId)
