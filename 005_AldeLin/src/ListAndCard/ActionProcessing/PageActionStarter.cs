@@ -1877,8 +1877,8 @@ namespace AldeLin.ListAndCard.ActionProcessing
         {
             _CurrentPageActions.Remove(pageAction);
 
-            // Both are null only after shutdown. In that case the result is dropped.
-            if (_ProcessingEventsListener == null && SessionManager.Instance == null)
+            // The listener is null after Destroy. In that case the result is dropped.
+            if (_ProcessingEventsListener == null)
             {
                 Trace.LogInfo("[::] App has already been killed");
                 return;
