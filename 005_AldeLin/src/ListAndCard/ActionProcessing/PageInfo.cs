@@ -259,10 +259,9 @@ namespace AldeLin.ListAndCard.ActionProcessing
 
             clone.IsOnCloseFunctionCalled = IsOnCloseFunctionCalled;
             clone.OriginalCard = OriginalCard;
-            // Going through the FieldControl setter rather than _FieldControl can move the clone's
-            // ModificationType from NotModified to modified, depending on what base.CloneParams
-            // copied before.
-            clone.FieldControl = FieldControl;
+            // Writing _FieldControl rather than going through the FieldControl setter keeps the
+            // clone's ModificationType as base.CloneParams copied it.
+            clone._FieldControl = FieldControl;
             clone.WorkflowWizardHelper = WorkflowWizardHelper;
             clone.CloseNeeded = CloseNeeded;
             clone.AddType = AddType;
