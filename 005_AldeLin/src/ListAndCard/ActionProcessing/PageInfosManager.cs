@@ -153,6 +153,9 @@ namespace AldeLin.ListAndCard.ActionProcessing
         AllPageInfos[i - 1].Add(pageInfo);
         AllPageInfos[i].Remove(pageInfo);
       }
+
+      if (AllPageInfos[AllPageInfos.Count - 1].Count == 0)
+        AllPageInfos.RemoveAt(AllPageInfos.Count - 1);
     }
 
     public void Clear(int index)
