@@ -325,7 +325,7 @@ namespace AldeLin.Lock
                         LockResult.PasswordChanged = true;
                         _LoginConfiguration.Password = _TempPassword;
                     }
-                    _CloseDialog();
+                    _CloseDialog?.Invoke();
                 }
             });
         }
