@@ -952,8 +952,8 @@ namespace AldeLin.Login
 
             // Only one profile list dialog exists at a time. A second activation that arrives
             // while it is open reuses it, so an imported file goes to the dialog already shown. If
-            // the dialog cannot be shown, the controller is destroyed. In that case, when a stream
-            // was passed, the Import call below runs on a null controller.
+            // the dialog cannot be shown, the controller is destroyed. In that case the Import
+            // call below is skipped.
             if (_LoginListController == null)
             {
                 _LoginListController = new LoginConfigurationListController(view, _LoginConfiguration.ConfigurationName);
@@ -968,7 +968,7 @@ namespace AldeLin.Login
                 }
             }
 
-            if (loginConfigsXmlStream != null)
+            if (loginConfigsXmlStream != null && _LoginListController != null)
             {                
                 _LoginListController.Import(loginConfigsXmlStream);
             }
