@@ -56,11 +56,15 @@ namespace AldeLin.Map
         {
             if (OnScrollToPoint != null)
             {
-                // The handler runs later through BeginInvoke. It is checked for null only when
-                // scheduled, so Destroy can clear it before the call runs.
+                // The handler runs later through BeginInvoke. It is checked for null again when
+                // the call runs, since Destroy can clear it before then.
                 MNPlatform.Inst.BeginInvoke(() =>
                     {
-                        OnScrollToPoint(point);
+                        var handler = OnScrollToPoint;
+                        if (handler != null)
+                        {
+                            handler(point);
+                        }
                     });
             }
         }
