@@ -202,6 +202,7 @@ namespace AldeLin.Offline
                 return;
             }
             _Engine = null;
+            _TemplateTime = DateTime.MinValue;
             _ClassVersion.Clear();
         }
 
@@ -414,11 +415,12 @@ namespace AldeLin.Offline
                     kv.Value
                     .ReplaceBackslashWithDoubleEscaped()
                     .ReplaceNewLineWithEscaped()
-                    .ReplaceDoubleQuoteWithDoubleEscaped();
+                    .ReplaceDoubleQuoteWithDoubleEscaped()
+                    .Replace("'", "\\'");
                 var line = string.Format("{0}'{1}': '{2}',", DOWORK_TABS, kv.Key, value);
 
                 // The trailing comma is trimmed from the last entry only. Keys are not escaped;
-                // values have backslashes, newlines and double quotes escaped.
+                // values have backslashes, newlines, double quotes and single quotes escaped.
                 if (SessionManager.Instance.UserInfos.Count-1==i)
                 {
                     builder.AppendLine(line.TrimEnd(new char[]{','}));
