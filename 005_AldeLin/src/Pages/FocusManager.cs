@@ -332,7 +332,7 @@ namespace AldeLin.Pages
                         ListFocusInfo updatedFocusInfo = null;
                         if (updatedFocusesByPageIndexA != null)
                         {
-                            updatedFocusesByPageIndexA.TryGetValue(cardPageInfo.Index, out updatedFocusInfo);
+                            updatedFocusesByPageIndexA.TryGetValue(cardPageInfo.Index - 1, out updatedFocusInfo);
                         }
                         if (_OpenListItemFocusHandler.HandleCardDelayedCreationFinished(cardPageInfo, updatedFocusInfo, pageInfoListsWithoutClosed))
                         {
