@@ -423,6 +423,7 @@ namespace AldeLin.Pages
         private void CheckSynchronizationNeeded(Action finish)
         {
             AnswerStored answerStored;
+            var finishDeferred = false;
             try
             {
                 if (ConnectionStateManager.Inst.IsOffline)
@@ -434,10 +435,13 @@ namespace AldeLin.Pages
                 answerStored = DontAskOrRememberHelper.LoadSetting(DontAskOrRememberHelper.Id.ShowSyncIfThereAreOfflineChanges);
                 if (answerStored == AnswerStored.NO)
                     return;
+
+                finishDeferred = true;
             }
             finally
             {
-                finish();
+                if (!finishDeferred)
+                    finish();
             }
 
             if (answerStored == AnswerStored.YES_OR_NO)
