@@ -71,7 +71,7 @@ namespace AldeLin.Pages
                // With group 0 empty, focus moves to group 1. A group that is hidden on purpose
                // gets item 0 instead of the group header.
                if (currentRowFocusInfo.HomeItemIndex == null
-                   && homePageInfo.Groups.Count > 0)
+                   && homePageInfo.Groups.Count > 1)
                {
                   currentRowFocusInfo.HomeGroupIndex = 1;
                   if (homePageInfo.Groups[1].IsHiddenOnPurpose)
@@ -375,7 +375,8 @@ namespace AldeLin.Pages
          }
          else
          {
-            if (listPageInfo.VisibleListItems.Count == 0 || focusInfo.ListItemId == listPageInfo.VisibleListItems[listPageInfo.VisibleListItems.Count - 1].Identifier)
+            if (listPageInfo.VisibleListItems.Count == 0 || focusInfo.ListItemId == listPageInfo.VisibleListItems[listPageInfo.VisibleListItems.Count - 1].Identifier
+               || currentTmpIndex >= listPageInfo.VisibleListItems.Count - 1)
                return;
 
             newIdentifier = listPageInfo.VisibleListItems[currentTmpIndex + 1].Identifier;
@@ -389,9 +390,8 @@ namespace AldeLin.Pages
       public void HandleListRowFilterChange(ListPageInfo listPageInfo, PageInfoLists pageInfos)
       {
          var focusInfo = GetFocusInfoA(listPageInfo.Index);
-         // focusInfo is dereferenced here before the null check below, so that check only covers a
-         // null ListItemId.
-         var oldListItemId = focusInfo.ListItemId;
+         // A missing focus entry is treated like a null ListItemId.
+         var oldListItemId = focusInfo == null ? null : focusInfo.ListItemId;
          var newListItemId = oldListItemId;
          if (focusInfo == null || focusInfo.ListItemId == null)
          {
@@ -418,6 +418,12 @@ namespace AldeLin.Pages
                      .OrderBy(vli => Math.Abs(vli.Index - currentListItem.Index))
                      .First().Identifier;
             }
+         }
+
+         if (focusInfo == null)
+         {
+            focusInfo = new RowFocusInfo();
+            _FocusedInfoByPageIndexA[listPageInfo.Index] = focusInfo;
          }
 
          SetNewListItemIdAfterListChange(listPageInfo, pageInfos, focusInfo, oldListItemId, newListItemId);
@@ -1106,7 +1112,7 @@ namespace AldeLin.Pages
          if (!pageInfo.ItemGroupsDefinition.FlatInfo.Any(gi => gi.Field != null && gi.Field.Name == firstField.Name))
          {
             #region root group focus
-            if (pageInfo.ItemGroupsDefinition.FlatInfo[0].GroupId != null)
+            if (pageInfo.ItemGroupsDefinition.FlatInfo.Count > 0 && pageInfo.ItemGroupsDefinition.FlatInfo[0].GroupId != null)
             {
                newFocusInfo.CardGroupId = pageInfo.ItemGroupsDefinition.FlatInfo[0].GroupId;
             }
