@@ -174,8 +174,8 @@ namespace AldeLin.Pages
             // non-user setting like device orientation change (we were looking at 30-70, but now it's only 50-70 - we
             // need to update the currently selected page to make sure at least 50-70 is shown
             if (!isVisiblePagesCountChanged || 
-                newCurrentIndexA < newFirstVisiblePageIndexA || 
-                newCurrentIndexA > newLastVisiblePageIndexA)
+                _FocusedPageIndex.CurrentIndexA < newFirstVisiblePageIndexA || 
+                _FocusedPageIndex.CurrentIndexA > newLastVisiblePageIndexA)
             {
                 _FocusedPageIndex.CurrentIndexA = newCurrentIndexA;
             }
