@@ -262,7 +262,7 @@ namespace AldeLin.Printer
                             if (Int32.Parse(vm.SelectedQuantity) < 0)
                                 throw new FormatException();
                         }
-                        catch (FormatException)
+                        catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                         {
                             MNPlatform.Inst.MessageBoxHelper.ShowError(Strings.FORMAT_ERROR, null);
                             return false;
