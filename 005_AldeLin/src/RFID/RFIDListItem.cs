@@ -42,7 +42,7 @@ namespace AldeLin.RFID
                     return _FirstLine;
                 }
 
-                if (!string.IsNullOrEmpty(_NotPersistedFailedReason))
+                if (GetRFIDStatus() == RFIDItemStatus.Failed && !string.IsNullOrEmpty(_NotPersistedFailedReason))
                 {
                     _FirstLine = _NotPersistedFailedReason;
                     return _FirstLine;
