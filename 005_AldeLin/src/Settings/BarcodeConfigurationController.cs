@@ -213,7 +213,7 @@ namespace AldeLin.Settings
 
             // Finish scanning
             // Write values to the outgoing properties
-            BarcodeMaxTimeDelta = _BarcodeMaxTimeDeltaTemp;
+            BarcodeMaxTimeDelta = _IsSerial ? _BarcodeMaxTimeDeltaTemp : Math.Max(_BarcodeMaxTimeDeltaTemp * 2, 100);
             // Translations are published only here, so an aborted wizard leaves the public
             // properties untouched.
             BarcodeTranslations = _BarcodeTranslationsTemp;
