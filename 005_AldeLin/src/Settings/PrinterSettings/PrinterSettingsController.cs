@@ -22,6 +22,10 @@ namespace AldeLin.Settings.PrinterSettings
         /// to replace it on save.
         /// </summary>
         private string _PrinterName;
+        /// <summary>
+        /// The setting being edited, put back if saving under a new name fails.
+        /// </summary>
+        private PrinterSetting _OriginalPrinter;
 
         /// <summary>
         /// Fixed ZPL label used only by the test print.
@@ -46,6 +50,7 @@ namespace AldeLin.Settings.PrinterSettings
             if (printer != null)
             {
                 _PrinterName = printer.Name;
+                _OriginalPrinter = printer;
                 _View.SetConfiguration(printer);
             }
         }
@@ -281,7 +286,7 @@ namespace AldeLin.Settings.PrinterSettings
             }
 
             // The old entry is removed first so that saving under the same name does not count as
-            // a duplicate. If Add then fails, the old entry stays removed.
+            // a duplicate. If Add then fails, the old entry is added back.
             if (_PrinterName != null)
             {
                 SessionManager.Instance.PrinterManager.Remove(_PrinterName);
@@ -294,6 +299,10 @@ namespace AldeLin.Settings.PrinterSettings
             }
             catch (AlreadyExistsException)
             {
+                if (_PrinterName != null)
+                {
+                    SessionManager.Instance.PrinterManager.Add(_OriginalPrinter);
+                }
                 MNPlatform.Inst.MessageBoxHelper.ShowError(Strings.PRINT_NAME_ALREADY_EXISTS, null, this);
                 return false;
             }
