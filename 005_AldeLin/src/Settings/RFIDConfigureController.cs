@@ -19,6 +19,7 @@ namespace AldeLin.Settings
     {
         private IRFIDConfigureView _View;
         private RFIDScannerMode _OriginalRFIDMode;
+        private RFIDScannerMode? _TestedRFIDMode;
 
         public BarcodeSettingParam Settings { get; private set; }
 
@@ -140,6 +141,7 @@ namespace AldeLin.Settings
             }
 
             // Destroys the current reader first and sets NeedReinitAtCancel.
+            _TestedRFIDMode = mode;
             DeinitRFIDReader();
             BackgroundWorkStarter.Start(view, (progressView) =>
             {
@@ -259,10 +261,10 @@ namespace AldeLin.Settings
 
         private void ReinitOriginalRFIDMode(bool checkMode, Action finishedAction)
         {
-            // When the chosen mode equals the original, the reader started by the test already
+            // When the last tested mode equals the original, the reader started by the test already
             // runs in that mode, so only finishedAction runs. The configuration path passes false
             // because it destroyed the reader without starting another.
-            if (checkMode && _OriginalRFIDMode == this.Settings.Settings.RFIDSettings.Mode)
+            if (checkMode && _OriginalRFIDMode == _TestedRFIDMode)
             {
                 if (finishedAction != null)
                     finishedAction();
