@@ -489,7 +489,8 @@ namespace AldeLin.Shortcut
             if (action == null)
                 return null;
 
-            return (CardShortcut?)Enum.Parse(typeof(CardShortcut), action.Id);
+            CardShortcut parsed;
+            return Enum.TryParse(action.Id, out parsed) ? parsed : (CardShortcut?)null;
         }
 
         /// <summary>
@@ -670,11 +671,11 @@ namespace AldeLin.Shortcut
                     // counted, so the "..." below shows that more exist.
                     if (counter < 3)
                     {
-                        // The label comes from the session configuration and expects that page,
-                        // and a field with that name on it, to exist. Stale bindings should be
-                        // cleared by CheckShortcuts first.
+                        // The label comes from the session configuration. When that page, or a
+                        // field with that name on it, is missing, the stored names are shown.
                         var pageC = SessionManager.Instance.Configuration.GetPageByName(item.Key);
-                        strBuilder += $"\n - {pageC.LocalizedName}: {pageC.Fields.Where(w => w.Name == item.Value).Select(s => s.LocalizedName).First()}";
+                        var fieldC = pageC?.Fields.FirstOrDefault(w => w.Name == item.Value);
+                        strBuilder += $"\n - {pageC?.LocalizedName ?? item.Key}: {fieldC?.LocalizedName ?? item.Value}";
                     }
                     counter++;
                 }
@@ -732,7 +733,8 @@ namespace AldeLin.Shortcut
                     if (counter < 3)
                     {
                         var pageC = SessionManager.Instance.Configuration.GetPageByName(item.Key);
-                        strBuilder += $"\n - {pageC.LocalizedName}: {pageC.Fields.Where(w => w.Name == item.Value).Select(s => s.LocalizedName).First()}";
+                        var fieldC = pageC?.Fields.FirstOrDefault(w => w.Name == item.Value);
+                        strBuilder += $"\n - {pageC?.LocalizedName ?? item.Key}: {fieldC?.LocalizedName ?? item.Value}";
                     }
                     counter++;
                 }
