@@ -695,12 +695,14 @@ namespace AldeLin.Synchronization
                     // A failed configuration check ends the run without an error. A logout is
                     // requested only if online calls are impossible and the configuration has
                     // changed.
-                    LogoutNeeded = (ConnectionStateManager.Inst.IsOnlineCallPossible == false) && (checkConfigResult == CheckConfigResult.ErrorConfigChanged);
+                    if ((ConnectionStateManager.Inst.IsOnlineCallPossible == false) && (checkConfigResult == CheckConfigResult.ErrorConfigChanged))
+                        LogoutNeeded = true;
                     return true;
                 }
                 else
                 {
-                    LogoutNeeded = (!ConnectionStateManager.Inst.IsOnlineCallPossible);
+                    if (!ConnectionStateManager.Inst.IsOnlineCallPossible)
+                        LogoutNeeded = true;
 
                     HandleCancellation();
 
@@ -925,7 +927,7 @@ namespace AldeLin.Synchronization
                     return;
                 }
 
-                MNPlatform.Inst.BeginInvoke(() => _SynchListener.OnSynchCancelled());
+                MNPlatform.Inst.BeginInvoke(() => { lock (_Lock) { if (_SynchListener != null) _SynchListener.OnSynchCancelled(); } });
             }
         }
         #endregion
