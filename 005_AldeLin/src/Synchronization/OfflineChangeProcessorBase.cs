@@ -66,7 +66,7 @@ namespace AldeLin.Synchronization
             if (ex is CardModifiedException)
             {
                 // A concurrent edit by another user is only a warning, not an error.
-                status = CLStatus.SynchWarning;
+                status = isUploaded ? CLStatus.SynchWarningServer : CLStatus.SynchWarning;
                 errorType = CLErrorType.OtherUserHasModified;
             }
             else if (IsDeletedException(ex, card, currentType))
