@@ -1041,6 +1041,7 @@ namespace AldeLin.Synchronization
 								Trace.LogError(ex6);
 							}
 						}
+						ProcessDeferredSaveChangeLogs(changeLogItemsToSync);
 						BeginInvoke(delegate()
 						{
 							OnSynchFailed(changeLogItem, ex4);
@@ -1266,7 +1267,7 @@ namespace AldeLin.Synchronization
 			}
 			foreach (VisibleChangeLogItem visibleChangeLogItem in changeLogItems)
 			{
-				if (visibleChangeLogItem.Id != changeLogItem.Id && visibleChangeLogItem.IsForRevert && visibleChangeLogItem.CardId.Value == changeLogItem.CardId.Value && !(visibleChangeLogItem.PageName != changeLogItem.PageName))
+				if (visibleChangeLogItem.Id != changeLogItem.Id && visibleChangeLogItem.IsForRevert && visibleChangeLogItem.CardId != null && visibleChangeLogItem.CardId == changeLogItem.CardId && !(visibleChangeLogItem.PageName != changeLogItem.PageName))
 				{
 					list.Remove(visibleChangeLogItem);
 					list.Add(visibleChangeLogItem);
@@ -1360,12 +1361,12 @@ namespace AldeLin.Synchronization
 
 		private void OnSynchFailed(VisibleChangeLogItem changeLogItem, Exception ex)
 		{
-			_ResultListener.OnSynchFailed(changeLogItem, ex);
+			_ResultListener?.OnSynchFailed(changeLogItem, ex);
 		}
 
 		private void OnSynchFailedUnknown(Exception ex)
 		{
-			_ResultListener.OnSynchFailedUnknown(ex);
+			_ResultListener?.OnSynchFailedUnknown(ex);
 		}
 
 		private void OnChangeLogItemsChanged(bool refresh, bool callRefreshAfterFinished)
