@@ -228,8 +228,9 @@ namespace AldeLin.Synchronization
             // starts a fresh chunk and is then sent alone by the check below.
             if (changeLogItem.Type == CLType.BlobUpload && uploadChangeLogInfos.Count > 0)
             {
-              UploadChunk(changeLogItems, refreshPossible, uploadChangeLogInfos,
-                totalToUploadCount, ref somethingUploaded, ref count);
+              if (!UploadChunk(changeLogItems, refreshPossible, uploadChangeLogInfos,
+                    totalToUploadCount, ref somethingUploaded, ref count))
+                return;
             }
 
             uploadChangeLogInfos.Add(uploadChangeLogInfo);
@@ -347,17 +348,17 @@ namespace AldeLin.Synchronization
 
     private void OnUploadFailedUnknown(Exception ex)
     {
-      BeginInvoke(delegate { _UploadListener.OnUploadFailedUnknown(ex); });
+      BeginInvoke(delegate { _UploadListener?.OnUploadFailedUnknown(ex); });
     }
 
     private void OnUploadFailed(VisibleChangeLogItem changeLogItem, Exception ex, bool refreshPossible)
     {
-      BeginInvoke(delegate { _UploadListener.OnUploadFailed(changeLogItem, ex, refreshPossible); });
+      BeginInvoke(delegate { _UploadListener?.OnUploadFailed(changeLogItem, ex, refreshPossible); });
     }
 
     private void OnUploadFinished(bool somethingUploaded, bool refreshPossible)
     {
-      BeginInvoke(delegate { _UploadListener.OnUploadFinished(somethingUploaded, refreshPossible); });
+      BeginInvoke(delegate { _UploadListener?.OnUploadFinished(somethingUploaded, refreshPossible); });
     }
 
     private void OnThreadFinished(Exception ex)
@@ -992,7 +993,7 @@ namespace AldeLin.Synchronization
 
     private void OnRefreshStatusFinished(Exception ex, RefreshResult res)
     {
-      _UploadListener.OnStatusRefreshFinished(res.Exception, res.RefreshNeeded);
+      _UploadListener?.OnStatusRefreshFinished(res.Exception, res.RefreshNeeded);
     }
 
     /// <summary>
