@@ -904,8 +904,7 @@ namespace AldeLin.Synchronization
         /// <summary>
         /// Creation wins over everything; otherwise OtherExist when another pending change with an
         /// error, warning or unsynchronized status and a card-affecting type targets the same page
-        /// and card id. Only pending items are checked, and CardId.Value throws when either card id
-        /// is null.
+        /// and card id. Only pending items are checked, and items without a card id never match.
         /// </summary>
         private RevertableModifications CheckRevertableModificationsOnCard(ChangeLogItem changeLogItem)
         {
@@ -915,7 +914,7 @@ namespace AldeLin.Synchronization
             if (PendingOnlyChangeLogItems.Any(vcli =>
                 ((vcli.IsStatusError || vcli.IsStatusWarning || vcli.IsStatusNotSynchronized)
                 && (vcli.Type == CLType.Update || vcli.Type == CLType.Deletion || vcli.Type == CLType.BlobDeletion || vcli.Type == CLType.BlobUpload || vcli.Type == CLType.FunctionCall || vcli.Type == CLType.OnOpen || vcli.Type == CLType.OnClose))
-                && vcli.Id != changeLogItem.Id && vcli.PageName == changeLogItem.PageName && vcli.CardId.Value == changeLogItem.CardId.Value))
+                && vcli.Id != changeLogItem.Id && vcli.PageName == changeLogItem.PageName && vcli.CardId != null && vcli.CardId == changeLogItem.CardId))
                 return RevertableModifications.OtherExist;
 
             return RevertableModifications.NoOther;
