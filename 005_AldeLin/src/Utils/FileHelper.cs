@@ -460,13 +460,11 @@ namespace AldeLin.Utils
 				{
 					var existingConfig = LoginConfigurationManager.Instance.Get(selectedConfigName);
 
-					// _LoginConfig may become null here. In that case every path built from
-					// GetCurrentLoginConfigDir depends on how GetLoginConfigDir handles a null
-					// configuration.
-					_LoginConfig = existingConfig;
-
-					if (_LoginConfig != null)
+					// _LoginConfig keeps the configuration given to the constructor when the
+					// stored profile no longer exists.
+					if (existingConfig != null)
 					{
+						_LoginConfig = existingConfig;
 						RenameCurrentConfigDir();
 					}
 					else
