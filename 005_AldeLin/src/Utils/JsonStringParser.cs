@@ -255,8 +255,8 @@ namespace AldeLin.Utils
                         {
                             processingState = ProcessingState.ValueReadingObject;
                             // Nested objects are always stored, even when their name is not the
-                            // one searched; only their contents are filtered by the sub-path.
-                            result[currentName] = (object)ParseObject(reader, charIndex, level + 1, subSearchPathItems);
+                            // one searched; only a searched object's contents are filtered by the sub-path.
+                            result[currentName] = (object)ParseObject(reader, charIndex, level + 1, notSearchedValue ? null : subSearchPathItems);
                             //ignore current name, object is not compare able
                             if (breakAfterValue)
                                 return result;
@@ -270,8 +270,8 @@ namespace AldeLin.Utils
                             //array object
                             processingState = ProcessingState.ValueReadingArrayObject;
                             // values is set when '[' is seen, and arrays may only hold objects;
-                            // '[' anywhere else throws.
-                            values.Add(ParseObject(reader, charIndex, level + 1, subSearchPathItems));
+                            // '[' anywhere else outside a name or value throws.
+                            values.Add(ParseObject(reader, charIndex, level + 1, notSearchedValue ? null : subSearchPathItems));
                             if (breakAfterValue)
                             {
                                 // The array is cut off after its first object, which is enough for
@@ -288,9 +288,10 @@ namespace AldeLin.Utils
                     }
                     else if (currentChar == '}') // Closing Brace
                     {
-                        // A closing brace after a quoted value, a nested object, or the end of an
-                        // array ends this level.
-                        if (processingState == ProcessingState.ValueReadingObject ||
+                        // A closing brace after a quoted value, a nested object, the end of an
+                        // array, or where a name is expected ends this level.
+                        if (processingState == ProcessingState.NameNeeded ||
+                            processingState == ProcessingState.ValueReadingObject ||
                             processingState == ProcessingState.ValueReady)
                         {
                             //finished
@@ -317,6 +318,7 @@ namespace AldeLin.Utils
                             values = new List<Dictionary<string, object>>();
                             continue;
                         }
+                        if (AppendNameOrValue(processingState, ref currentName, currentValue, currentChar)) continue;
                         ThrowException(charIndex, currentChar);
                     }
                     else if (currentChar == ']') // Closing Brace
@@ -336,6 +338,7 @@ namespace AldeLin.Utils
                             currentValue = new StringBuilder();
                             continue;
                         }
+                        if (AppendNameOrValue(processingState, ref currentName, currentValue, currentChar)) continue;
                         ThrowException(charIndex, currentChar);
                     }
                     // The first character that is not a quote, brace or bracket after a colon
