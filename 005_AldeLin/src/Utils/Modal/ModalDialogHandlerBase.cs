@@ -153,14 +153,18 @@ namespace AldeLin.Utils.Modal
                 AldeLin.Barcode.BarcodeManager.SetBarcodeListener(null);
             }
 
-            // Runs when this dialog closes. It hands barcode input back before removing the
-            // dialog, so _Dialogs still holds this dialog as the last entry. That is why the one
-            // below it is at Count - 2.
+            // Runs when this dialog closes. Only when this dialog is on top does it hand barcode
+            // input back, before removing the dialog, so _Dialogs still holds this dialog as the
+            // last entry. That is why the one below it is at Count - 2.
             Action<bool> callback = (addNewRow) =>
             {
-                AldeLin.Barcode.BarcodeManager.SetBarcodeListener(null);
+                bool isTopMost = _Dialogs.Count == 0 || _Dialogs[_Dialogs.Count - 1].Controller == controller;
+                if (isTopMost)
+                {
+                    AldeLin.Barcode.BarcodeManager.SetBarcodeListener(null);
+                }
                 // If the dialog below does not listen, barcode input stays off.
-                if (_Dialogs.Count > 1)
+                if (isTopMost && _Dialogs.Count > 1)
                 {
                     ControllerBase previousController = _Dialogs[_Dialogs.Count - 2].Controller;
                     if (previousController is AldeLin.Barcode.IBarcodeListener)
@@ -169,7 +173,7 @@ namespace AldeLin.Utils.Modal
                             (AldeLin.Barcode.IBarcodeListener)previousController);
                     }
                 }
-                else
+                else if (isTopMost)
                 {
                     // With no dialog left below, input goes to the owner if it listens, otherwise
                     // to the pages controller.
