@@ -31,7 +31,7 @@ namespace AldeLin.Utils
         private static bool InsertShowMoreButton(IList<MNMenuItem> items, int showMoreButtonIndex)
         {
             if (showMoreButtonIndex == -1 ||
-                showMoreButtonIndex + 1 >= items.Count)
+                showMoreButtonIndex >= items.Count)
             {
                 return false;
             }
@@ -65,12 +65,11 @@ namespace AldeLin.Utils
         {
             if (currentItems == null)
             {
-                // First fill: items count as Added only if the more button was inserted, otherwise
-                // all are Changed.
+                // First fill: all items count as Added, whether or not the more button was
+                // inserted.
                 currentItems = new List<MNMenuItem>(newItems);
                 var changeType = ToolbarItemChangeType.Added;
-                if (!InsertShowMoreButton(currentItems, showMoreButtonIndex))
-                    changeType = ToolbarItemChangeType.Changed;
+                InsertShowMoreButton(currentItems, showMoreButtonIndex);
                 return currentItems.Select(i =>
                 {
                     return new ToolbarItemChangeInfo() { Item = i, ChangeType = changeType };
