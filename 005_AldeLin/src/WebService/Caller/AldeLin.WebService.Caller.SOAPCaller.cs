@@ -480,7 +480,7 @@ namespace AldeLin.WebService.Caller
 
         /// <summary>
         /// Each record is wrapped in &lt;Update&gt; inside UpdateMultiple. The reply is parsed as a
-        /// single record, without the list flag used by CreateCards.
+        /// list of records, with the same list flag used by CreateCards.
         /// </summary>
         public Data UpdateCards(Page page, List<UpdateCardInfo> updateInfos, ServerCallType callType)
         {
@@ -494,7 +494,7 @@ namespace AldeLin.WebService.Caller
             }
             envelope.Append(CreateEnvelopeEnding(METHOD_NAME_UPDATE_MULTIPLE));
             var response = CallWebService(new ServiceCallerParam(callType, CreateHttpCallParams(page.Name, null, envelope.ToString())));
-            var data = DataParser.Parse(response, page, false);
+            var data = DataParser.Parse(response, page, false, true);
             return data;
         }
 
