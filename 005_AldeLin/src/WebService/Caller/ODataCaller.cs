@@ -1820,7 +1820,7 @@ namespace AldeLin.WebService.Caller
             CreateUploadChangeLogInfoUpdateContent(null, false,
                     !cardKeyExists ? cardKey : NAVKeyHelper.GetETagFromODataKey(cardKey),
                     changeLogItem.Status, changeLogItem.ErrorType, changeLogItem.ErrorText, changeLogItem.FirstLine, changeLogItem.SecondLine,
-                    parameters.Cast<ChangeLogModifiedValue>().ToList(), stateUploadNeeded, msgWriter);
+                    parameters?.Cast<ChangeLogModifiedValue>().ToList() ?? new List<ChangeLogModifiedValue>(), stateUploadNeeded, msgWriter);
             JsonContent batchContent;
 
             if (cardKeyExists)
