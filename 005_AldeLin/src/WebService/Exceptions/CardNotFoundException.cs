@@ -186,7 +186,7 @@ namespace AldeLin.WebService.Exceptions
                 }
                 else if (card.Page.Name != PageName)
                 {
-                    DoesBelongToCardValue = true;
+                    DoesBelongToCardValue = false;
                     return DoesBelongToCardValue;
                 }
                 else if (card.OfflineCardId == null && CardId == null)
