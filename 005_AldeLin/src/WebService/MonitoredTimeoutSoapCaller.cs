@@ -93,9 +93,8 @@ namespace AldeLin.WebService
             {
                 CallNormalCallInThread(f, normalCallParameters, serverCallType);
 
-                // connectionStateMonitor is used here without a null check, so this path needs a
-                // monitor.
-                var endTime = MNPlatform.Inst.GetNow().AddSeconds(connectionStateMonitor.TimeoutSec);
+                // Without a monitor there is no timeout, and the normal call is awaited until it ends.
+                var endTime = connectionStateMonitor != null ? MNPlatform.Inst.GetNow().AddSeconds(connectionStateMonitor.TimeoutSec) : DateTime.MaxValue;
                 var isTimeout = true;
                 while (MNPlatform.Inst.GetNow() < endTime)
                 {
