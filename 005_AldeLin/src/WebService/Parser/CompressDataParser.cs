@@ -36,8 +36,10 @@ namespace AldeLin.WebService.Parser
 	            // read and the method ends by throwing NoFunctionResultException.
 	            if (xmlReader.ReadToFollowing(rooTagName))
 	            {
-	                while (xmlReader.Read())
+	                bool reread = false;
+	                while (reread || xmlReader.Read())
 	                {
+	                    reread = false;
 	                    if (xmlReader.NodeType == XmlNodeType.Element)
 	                    {
 		                    if (xmlReader.Name == TAG_RETURN_VALUE) 
@@ -76,6 +78,7 @@ namespace AldeLin.WebService.Parser
 		                    if (xmlReader.Name == TAG_COMPRESSION)
 		                    {
 			                    compressionValue = xmlReader.ReadElementContentAsString();
+			                    reread = xmlReader.NodeType == XmlNodeType.Element;
 		                    }
 	                    }
 	                }
