@@ -33,10 +33,10 @@ namespace AldeLin.WebService.Parser
                 {
                     if (element.Name.LocalName == TAG_FEATURE)
                     {
-                        // RFID is the fallback for values that cannot be mapped, so it is filtered
-                        // out below. This means an actual RFID entry is dropped as well.
+                        // RFID is the fallback for values that cannot be mapped, so an RFID result
+                        // is kept only when the value still maps to RFID under a different fallback.
                         var mnFeature = enumParser.Parse(element.Value, MNFeature.RFID);
-                        if (mnFeature != MNFeature.RFID)
+                        if (mnFeature != MNFeature.RFID || enumParser.Parse(element.Value, ~MNFeature.RFID) == MNFeature.RFID)
                         {
                             mnFeatures.Add(mnFeature);
                         }
