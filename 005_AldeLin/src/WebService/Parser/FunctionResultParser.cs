@@ -76,13 +76,15 @@ namespace AldeLin.WebService.Parser
             byte[] buffer = new byte[1024];
             string fileName = null;
             bool foundData = false;
+            bool skipRead = false;
             using (XmlReader xmlReader = XmlReader.Create(reader))
             {
                 // If the root tag is absent the loop never runs, foundData stays false, and
                 // NoFunctionResultException is thrown below.
                 if(xmlReader.ReadToFollowing(rooTagName))
-                while (xmlReader.Read())
+                while (skipRead || xmlReader.Read())
                 {
+                    skipRead = false;
                     if (xmlReader.NodeType == XmlNodeType.Element)
                     {
                         // The data tag is matched case-insensitively, while fileName below is
@@ -117,6 +119,7 @@ namespace AldeLin.WebService.Parser
                             fileName = xmlReader.ReadElementContentAsString();
                             if (foundData)
                                 break;
+                            skipRead = true;
                         }
                     }
                 }
