@@ -105,8 +105,9 @@ namespace AldeLin.WebService.Parser
                     }
 
                     List<String> paramList = new List<String>();
+                    bool isEmptyAction = xmlReader.IsEmptyElement;
 
-                    while (xmlReader.Read())
+                    while (!isEmptyAction && xmlReader.Read())
                     {
                         // The inner loop ends only at the Action end tag; end tags of nested
                         // elements are passed over.
