@@ -39,8 +39,10 @@ namespace AldeLin.WebService.Parser
                 if (!reader.ReadToFollowing(FILES_NODE))
                     return;
                 
-                while (reader.Read())
+                bool positioned = false;
+                while (positioned || reader.Read())
                 {
+                    positioned = false;
                     if (reader.NodeType != XmlNodeType.Element || reader.Name != FILE_NODE)
                         continue;
 
@@ -106,6 +108,10 @@ namespace AldeLin.WebService.Parser
                                 FunctionResultParser.ReadBlob(output, buffer, reader);
                             }
                         }
+                    }
+                    else
+                    {
+                        positioned = reader.NodeType == XmlNodeType.Element;
                     }
                 }
             }
