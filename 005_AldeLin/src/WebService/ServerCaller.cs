@@ -847,6 +847,7 @@ namespace AldeLin.WebService
                         // The token is persisted only after the user ID has been verified.
                         _LoginSettingDatabaseManager.SaveSetting("O365Token", newO365AuthResult.Token);
 
+                        param.RetryOnO365AuthError = false;
                         return CallNAVCaller(navCallerFunction, param);
                     }
                     else
@@ -900,11 +901,12 @@ namespace AldeLin.WebService
             lock (_Lock)
             {
                 ServerCallInfo serverCallInfo;
-                // If the thread has no registered call, a temporary entry is created and cancelled
-                // but not stored in the dictionary.
+                // If the thread has no registered call, a new entry is created, stored in the
+                // dictionary and cancelled, so the thread's next cancelable call is aborted.
                 if (!_ServerCallInfosByThreadId.TryGetValue(threadId, out serverCallInfo))
                 {
                     serverCallInfo = new ServerCallInfo();
+                    _ServerCallInfosByThreadId[threadId] = serverCallInfo;
 
                     Trace.LogInfo("ServerCaller::Cancel: info created");
                 }
