@@ -315,7 +315,10 @@ namespace AldeLin.Database
         }
         public void CloseDb()
         {
-            CloseManagers();
+            lock (_Lock)
+            {
+                CloseManagers();
+            }
         }
         /// <summary>
         /// Managers are disposed before the base class runs its own disposal.
