@@ -251,9 +251,9 @@ namespace AldeLin.Database
 		public void UpdateRelation(EventLoginConfigRelation rel)
 		{
 			var cmd = _Connection.CreateCommand(GetUpdateRelationSql());
-			// CardId.Value is read unconditionally, so a relation without a card id cannot go
-			// through this update.
-			cmd.Bind(SQLScriptGenerator.GetBindableColumnId(nameof(EventLoginConfigRelationRow.CardId)), rel.CardId.Value);
+			// A missing card id binds as NULL, so the CardId column is cleared rather than set to a
+			// number.
+			cmd.Bind(SQLScriptGenerator.GetBindableColumnId(nameof(EventLoginConfigRelationRow.CardId)), rel.CardId == null ? (int?)null : rel.CardId.Value);
 			cmd.Bind(SQLScriptGenerator.GetBindableColumnId(nameof(EventLoginConfigRelationRow.EventId)), rel.EventId);
 			cmd.Bind(SQLScriptGenerator.GetBindableColumnId(nameof(EventLoginConfigRelationRow.ConfigName)), rel.ConfigName);
 
