@@ -114,7 +114,10 @@ namespace AldeLin
 
                 // The copy overwrites any existing file at the destination; the source is deleted
                 // only after the index entries have been switched.
-                MNPlatform.Inst.SystemFileHelper.CopyFile(sourcePath, destinationPath, true);
+                if (sourcePath != null)
+                {
+                    MNPlatform.Inst.SystemFileHelper.CopyFile(sourcePath, destinationPath, true);
+                }
                 
                 var onlineFileId = CreateOnlineFileId(card.Page, card.GetKeys(), field);
                 var onlineFileInfo = new OnlineFileXml();
@@ -122,14 +125,19 @@ namespace AldeLin
                 onlineFileInfo.Id = onlineFileId;
                 // The size recorded here is compared with the server size on the next download; a
                 // mismatch causes the promoted file to be fetched again.
-                var size = MNPlatform.Inst.SystemFileHelper.GetFileSize(destinationPath, true);
-                onlineFileInfo.Size = string.Empty + size;
+                if (sourcePath != null)
+                {
+                    onlineFileInfo.Size = string.Empty + MNPlatform.Inst.SystemFileHelper.GetFileSize(destinationPath, true);
+                }
 
                 string offlineFileId = CreateOfflineFileId(card.Page, field, card.OfflineCardId);
 
                 _OnlineFiles[onlineFileId] = onlineFileInfo;
                 _OfflineFiles.Remove(offlineFileId);
-                MNPlatform.Inst.SystemFileHelper.DeleteFile(sourcePath);
+                if (sourcePath != null)
+                {
+                    MNPlatform.Inst.SystemFileHelper.DeleteFile(sourcePath);
+                }
 
                 this.SaveIndexFile();
             }
@@ -152,7 +160,7 @@ namespace AldeLin
                 foreach (var field in cacheableImageFields)
                 {
                     ListItemField customFileSizeField = listItem.GetFieldByName(page.GetBlobSizeField(field).Name);
-                    string size = customFileSizeField.Value;
+                    string size = customFileSizeField == null ? null : customFileSizeField.Value;
                     OnlineFileXml fileInfoToDelete, newFileInfo;
                     GetDownloadingInfo(page, field, listItem.Key, listItem.GetKeys(), false, listItem.OfflineCardId, size, out fileInfoToDelete, out newFileInfo);
 
