@@ -299,15 +299,17 @@ namespace AldeLin.Card
                 items.Add(item);
             }
 
-            // Items are indexed by Field.Index, so a filter's field index must match its position
-            // among the page fields.
+            // Items are looked up by field name, so a filter on the skipped last-modified field is
+            // ignored.
             temporaryOfflineKeySetByPredefinedFilter = false;
 
             // set filters
             var eqFilters = filterCrits.Where(f => f.SearchType == FilterSearchType.Equal);
             foreach (var filter in eqFilters)
             {
-                CardItem item = items[filter.Field.Index];
+                CardItem item = items.FirstOrDefault(i => i.Field.Name == filter.Field.Name);
+                if (item == null)
+                    continue;
                 // Filter values holding an operator are not copied, since they are no single
                 // value.
                 if ((!filter.FieldValue.ContainsOperator) && item.SetTextReal(filter.FieldValue.GetRealNullable()))
@@ -436,7 +438,7 @@ namespace AldeLin.Card
             // concatenate
             var last = last1 + number + last2;
 
-            CardItem item = items[noSeriesField.Index];
+            CardItem item = items.First(i => i.Field.Name == noSeriesField.Name);
             // The series advances only when the field accepts the value, so a rejected number is
             // not used up.
             if (item.SetTextReal(last))
