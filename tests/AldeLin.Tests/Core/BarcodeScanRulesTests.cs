@@ -82,5 +82,15 @@ namespace AldeLin.Tests.Core
             Assert.Equal("0104012345678901\u001d10ABC", BarcodeReaderHandlerEmulation.ReplaceGroupSeparators("0104012345678901###29###10ABC", toChar));
             Assert.Equal("A\u001dB###C", BarcodeReaderHandlerEmulation.ReplaceGroupSeparators("A###29###B###C", toChar));
         }
+
+        /// <summary>A barcode part mapped to a date field with a year-and-month format is the month's last day, January too.</summary>
+        [Fact]
+        public void AYearAndMonthDateIsTheLastDayOfTheMonth()
+        {
+            var date = new AldeLin.Model.Configuration.Field { Name = "Expiration_Date", Type = AldeLin.Model.Configuration.FieldType.Date };
+
+            Assert.Equal(BarcodeHelper.GetRealValue("20260228", date, "yyyyMMdd"), BarcodeHelper.GetRealValue("202602", date, "yyyyMM"));
+            Assert.Equal(BarcodeHelper.GetRealValue("20260131", date, "yyyyMMdd"), BarcodeHelper.GetRealValue("202601", date, "yyyyMM"));
+        }
     }
 }
