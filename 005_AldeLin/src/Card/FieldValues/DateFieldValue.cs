@@ -149,7 +149,7 @@ namespace AldeLin.Card.FieldValues
             if (string.IsNullOrEmpty(realValue)) return new DateOrTimeRealObjectInfo<DateTime?>(null);
             if (DateOrTimeRealObjectHelper.IsValueType(realValue, DateOrTimeRealObjectType.Now)) return new DateOrTimeRealObjectInfo<DateTime?>(DateOrTimeRealObjectType.Now);
             if (realValue == NAV_MIN_VALUE) return new DateOrTimeRealObjectInfo<DateTime?>(DateTime.MinValue);
-            return new DateOrTimeRealObjectInfo<DateTime?>(DateTime.ParseExact(realValue, NAV_FORMAT, null));
+            return new DateOrTimeRealObjectInfo<DateTime?>(DateTime.ParseExact(realValue, NAV_FORMAT, CultureInfo.InvariantCulture));
         }
         protected override DateOrTimeRealObjectInfo<DateTime?> EditableToObject(string editableValue, bool isFilter, ValidationParameterBase validationParam)
         {
@@ -174,7 +174,7 @@ namespace AldeLin.Card.FieldValues
             if (realObject != null)
             {
                 if (realObject.Type == DateOrTimeRealObjectType.Now) return "NOW";
-                if (realObject.RealObject != null) return realObject.RealObject.Value.ToString(NAV_FORMAT);
+                if (realObject.RealObject != null) return realObject.RealObject.Value.ToString(NAV_FORMAT, CultureInfo.InvariantCulture);
             }
             if (returnNull) return null;
             return string.Empty;
