@@ -40,5 +40,11 @@ namespace AldeLin.Tests.Core
             var wrong = Assert.Throws<FormatException>(() => FieldValueFactory.CreateWithEditableValue(F(FieldType.Integer), "six", limits));
             Assert.IsNotType<NumberLimitReachedException>(wrong);
         }
+        [Fact]
+        public void ANegativeAmountRoundedUpToAWholeOneKeepsItsSign()
+        {
+            // a credit of -0.999 on a field with two decimals shows as -1.00, not 1.00
+            Assert.Equal("-1.00", FieldValueFactory.CreateWithRealValue(F(FieldType.Decimal), "-0.999").GetVisible(true, false));
+        }
     }
 }
