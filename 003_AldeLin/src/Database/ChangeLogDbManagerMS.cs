@@ -122,11 +122,11 @@ namespace AldeLin.Database
 
 		private const string UPDATE_SQL_CHANGE_LOG = "UPDATE {0} SET Status = @Status, ErrorType = @ErrorType, ErrorText = @ErrorText, NAVKey = @NAVKey, FirstLine = @FirstLine, SecondLine = @SecondLine WHERE Id = @Id";
 
-		private const string UPDATE_SQL_CHANGE_LOG_KEYS = "UPDATE {0} SET NAVKey = @NAVKey1 WHERE ({1}) AND NAVKey LIKE @NAVKey2";
+		private const string UPDATE_SQL_CHANGE_LOG_KEYS = "UPDATE {0} SET NAVKey = @NAVKey1 WHERE ({1}) AND NAVKey LIKE @NAVKey2 ESCAPE '!'";
 		private const string UPDATE_SQL_CHANGE_LOG_KEYS_CARD_ID = "UPDATE {0} SET NAVKey = @NAVKey WHERE ({1}) AND CardId = @CardId AND PageName = @PageName";
 		
 		private const string UPDATE_SQL_CHANGE_LOG_PARENT_KEYS =
-			"UPDATE {0} SET ParentNAVKey = @ParentNAVKey1 WHERE ({1}) AND ParentNAVKey LIKE @ParentNAVKey2";
+			"UPDATE {0} SET ParentNAVKey = @ParentNAVKey1 WHERE ({1}) AND ParentNAVKey LIKE @ParentNAVKey2 ESCAPE '!'";
 		private const string UPDATE_SQL_CHANGE_LOG_PARENT_KEYS_CARD_ID =
 			"UPDATE {0} SET ParentNAVKey = @NAVKey WHERE ({1}) AND ParentCardId = @CardId AND ParentPageName = @PageName";
 
@@ -782,11 +782,11 @@ namespace AldeLin.Database
 				{
 					// The pattern is the key without version plus a trailing wildcard, so every
 					// stored key that begins with that prefix matches, whatever follows it.
-					BindParentKeys(newKey, currentKeyWithoutVersion + "%%", cmd);
+					BindParentKeys(newKey, SQLScriptGenerator.EscapeLikeValue(currentKeyWithoutVersion) + "%%", cmd);
 				}
 				else
 				{
-					BindKeys(newKey, currentKeyWithoutVersion + "%%", cmd);
+					BindKeys(newKey, SQLScriptGenerator.EscapeLikeValue(currentKeyWithoutVersion) + "%%", cmd);
 				}
 
 				int updated = cmd.ExecuteNonQuery();
