@@ -429,7 +429,7 @@ namespace AldeLin.Database
 			try
 			{
 				BindKey(key, 1, statement);
-				BindKey(oldKeyWithoutVersion + "%%", 2, statement);
+				BindKey(SQLScriptGenerator.EscapeLikeValue(oldKeyWithoutVersion) + "%%", 2, statement);
 				if (rowVersion.HasValue)
 				{
 					BindRowVersion(rowVersion.Value, 3, statement);

@@ -568,16 +568,16 @@ namespace AldeLin.Database
         /// </summary>
         public void SetChangeLogsKey(string currentKeyWithoutVersion, string newKey, CLStatus[] statuses, bool isParentKey)
         {
-            SQLiteCommand cmd = _Connection.CreateCommand($"UPDATE ChangeLog SET {(isParentKey ? "ParentNAVKey = @ParentNAVKey1" : "NAVKey = @NAVKey1")} WHERE ({ChangeLogDbManagerHelper.GetStatusCondition(statuses)}) AND {(isParentKey ? "ParentNAVKey LIKE @ParentNAVKey2" : "NAVKey LIKE @NAVKey2")}");
+            SQLiteCommand cmd = _Connection.CreateCommand($"UPDATE ChangeLog SET {(isParentKey ? "ParentNAVKey = @ParentNAVKey1" : "NAVKey = @NAVKey1")} WHERE ({ChangeLogDbManagerHelper.GetStatusCondition(statuses)}) AND {(isParentKey ? "ParentNAVKey LIKE @ParentNAVKey2" : "NAVKey LIKE @NAVKey2")} ESCAPE '!'");
             if (isParentKey)
             {
                 // The pattern is the prefix followed by %% for LIKE; both percent signs act as
                 // wildcards.
-                BindParentKeys(newKey, $"{currentKeyWithoutVersion}%%", cmd);
+                BindParentKeys(newKey, $"{SQLScriptGenerator.EscapeLikeValue(currentKeyWithoutVersion)}%%", cmd);
             }
             else
             {
-                BindKeys(newKey, $"{currentKeyWithoutVersion}%%", cmd);
+                BindKeys(newKey, $"{SQLScriptGenerator.EscapeLikeValue(currentKeyWithoutVersion)}%%", cmd);
             }
 
             // Throws if no row matched, so callers must only call this when at least one log is

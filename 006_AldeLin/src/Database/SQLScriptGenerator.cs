@@ -583,9 +583,9 @@ namespace AldeLin.Database
         public static string GenerateUpdateSqlForKeyAndRowVersion(Page page, bool isRowVersionUpdateNeeded)
         {
             if (isRowVersionUpdateNeeded)
-                return string.Format("UPDATE {0} SET {1} = ?, {2} = ? WHERE {1} LIKE ?", AddBracketNotation(page.Name), "NAVKey", "SystemRowVersion");
+                return string.Format("UPDATE {0} SET {1} = ?, {2} = ? WHERE {1} LIKE ? ESCAPE '!'", AddBracketNotation(page.Name), "NAVKey", "SystemRowVersion");
             else
-                return string.Format("UPDATE {0} SET {1} = ? WHERE {1} LIKE ?", AddBracketNotation(page.Name), "NAVKey");
+                return string.Format("UPDATE {0} SET {1} = ? WHERE {1} LIKE ? ESCAPE '!'", AddBracketNotation(page.Name), "NAVKey");
         }
 
         public static string GenerateUpdateSqlForKeyAndRowVersionByPageAndCardId(Page page, bool isRowVersionUpdateNeeded)
@@ -660,6 +660,14 @@ namespace AldeLin.Database
         public static string GetBindableColumnId(string colName)
         {
 			return "@" + colName;
+        }
+
+        /// <summary>
+        /// Escapes the LIKE wildcards of a value for a pattern with ESCAPE '!'.
+        /// </summary>
+        public static string EscapeLikeValue(string value)
+        {
+            return value.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_");
         }
 
 		/// <summary>
