@@ -25,7 +25,7 @@ namespace AldeLin.List.Filter
         /// </summary>
         public const string SERVER_FILTER_UNIQUE_STRING = "(*)";
         public StringBuilder ErrorMessages { get; set; }
-        protected static bool _ForceReplaceOwnFilter = true;
+        protected bool _ForceReplaceOwnFilter = true;
         private List<SavedFilter> _SavedFilters = new List<SavedFilter>();        
         private string _FilePath;
 
@@ -529,7 +529,7 @@ namespace AldeLin.List.Filter
         /// Adds the user's own criteria to filters that have OwnFilterSet true or at least one own
         /// criteria. The page is looked up once from the first such filter and reused for the rest.
         /// </summary>
-        private static void AddOwnFilter(List<SavedFilter> filterItems)
+        private void AddOwnFilter(List<SavedFilter> filterItems)
         {
             Page page = null;
 
