@@ -307,16 +307,19 @@ namespace AldeLin.Database
         /// </summary>
         public void CloseDb(bool keepConnection)
         {
-            try
+            lock (_Lock)
             {
-                CloseManagers();
-                CloseConnection();
-            }
-            catch (Exception e)
-            {
-                // Logs the failure and then rethrows it to the caller.
-                Trace.LogError(e);
-                throw;
+                try
+                {
+                    CloseManagers();
+                    CloseConnection();
+                }
+                catch (Exception e)
+                {
+                    // Logs the failure and then rethrows it to the caller.
+                    Trace.LogError(e);
+                    throw;
+                }
             }
         }
 
