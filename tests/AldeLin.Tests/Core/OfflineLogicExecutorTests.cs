@@ -80,6 +80,23 @@ namespace AldeLin.Tests.Core
             Assert.Equal("Bolt M6", log[1].ModifiedValues.Single(v => v.FieldName == "Description").NewValue);
         }
 
+        [Fact]
+        public void ABatchThatOpensWithAnOnOpenCall_StoresTheUpdateAfterIt_AsTheCurrentCard()
+        {
+            var newCard = CardCreator.CreateOfflineCard(_Page, new List<FilterCriteria>(), null);
+            newCard.GetCardItemByField("No").SetTextReal("1000");
+            var card = new OfflineLogicExecutor(null).Create(newCard, null, null, out _).Current.Card;
+            // The page's open function is recorded first; it adds no card to the result.
+            var items = new ChangeLogItems(card, CLType.OnOpen, true, null, null, null, false, null);
+            card.GetCardItemByField("Description").SetTextReal("Bolt M6");
+            items.Add(card, CLType.Update, true, false, null);
+
+            var data = _Db.ModifyCard(items, DateTime.Now, null, false);
+
+            Assert.Equal(new[] { CardModificationType.Update }, data.Current.Types);
+            Assert.Empty(data.Others);
+        }
+
         private static ChangeLogItem Update(int cardId, bool uploadNeeded, params (string field, string from, string to)[] values)
         {
             return new ChangeLogItem
