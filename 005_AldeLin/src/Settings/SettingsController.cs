@@ -470,9 +470,6 @@ namespace AldeLin.Settings
                         {
                             progress.Show(Strings.ERROR_TITLE, ex.Message);
                             canUpload = false;
-                            // continue skips UpdateFlowFilters, so the item that failed to upload
-                            // is not written locally in this run.
-                            continue;
                         }
                         else
                         {
