@@ -12,6 +12,8 @@ namespace AldeLin.Barcode
     {
         private bool _IsRegistered = false;
 
+        private Activity _RegisteredActivity;
+
         private DeviceSpecificBroadcastReceiver _BroadcastReceiver;
 
         private Activity Activity => CrossCurrentActivity.Current.Activity;
@@ -74,7 +76,9 @@ namespace AldeLin.Barcode
                 intentFilterBarcode.AddCategory(category);
             }
 
-            Activity.RegisterReceiver(_BroadcastReceiver, intentFilterBarcode);
+            // Kept, so DeInitialize unregisters from the activity the receiver was registered on.
+            _RegisteredActivity = Activity;
+            _RegisteredActivity.RegisterReceiver(_BroadcastReceiver, intentFilterBarcode);
 
             _IsRegistered = true;
         }
@@ -88,7 +92,8 @@ namespace AldeLin.Barcode
                 return;
             }
 
-            Activity.UnregisterReceiver(_BroadcastReceiver);
+            _RegisteredActivity.UnregisterReceiver(_BroadcastReceiver);
+            _RegisteredActivity = null;
 
             _IsRegistered = false;
         }
