@@ -96,6 +96,25 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: Name | Trey Research"), Screen.Dump() + string.Join(" / ", Toast.Shown));
             Assert.Contains("row: City | Chicago", Screen.Dump());
         }
+
+        /// <summary>A message whose data lists its push data before its text (Firebase keeps no order) shows the same.</summary>
+        [Fact]
+        public void AMessageWithItsDataInAnotherOrderOpensTheCardItNames()
+        {
+            LoginJobTests.AddConfiguration("ACME push order", "127.0.0.1:" + _Server.Port, "Admin#2026");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+            LogIn();
+
+            var info = new XElement("Notification", new XElement("Message", "Trey Research paid"), new XElement("HubName", HUB),
+                new XElement("HubAccessSignature", SIGNATURE), new XElement("Category", "Sales"), new XElement("FieldControl", "cao:CustomerCard:No:C00020"));
+            string pushData = Convert.ToBase64String(Encoding.UTF8.GetBytes(info.ToString()));
+            FirebaseMessagingService.Deliver<PushNotification.FirebaseNotificationService>(
+                new RemoteMessage(new Dictionary<string, string> { ["pushData"] = pushData, ["message"] = "Trey Research paid" }));
+            Assert.True(Screen.WaitForText("notification: Trey Research paid"), Screen.Dump());
+            Assert.True(Screen.WaitFor(() => PushNotification.PushNotificationHelper.IsPushNotificationExecutable), Screen.Dump());
+            Screen.Tap("Trey Research paid");
+            Assert.True(Screen.WaitForText("row: Name | Trey Research"), Screen.Dump() + string.Join(" / ", Toast.Shown));
+        }
     }
 
     /// <summary>
