@@ -192,6 +192,31 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS), Screen.Dump());
             Assert.Contains("button: Store", Screen.Dump());
         }
+
+        /// <summary>A printer renamed to the name of another is refused, and keeps its entry.</summary>
+        [Fact]
+        public void APrinterRenamedToATakenNameIsRefusedAndKept()
+        {
+            LoginJobTests.LogInToTheHomeMenu("ACME printer names", _Server.Port);
+            OpenPrinters();
+            AddNetworkPrinter("Front desk", 9100);
+            AddNetworkPrinter("Store", 9101);
+
+            Screen.Tap("Front desk");
+            Assert.True(Screen.WaitForText("title: " + Strings.PRINT_PRINTER_SETTINGS + ": Front desk"), Screen.Dump());
+            Screen.Type(Strings.PRINT_NAME, "Store");
+            Screen.Tap(Strings.MENU_SAVE);
+            Assert.True(Screen.WaitForText(Strings.PRINT_NAME_ALREADY_EXISTS), Screen.Dump());
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.CLOSE_BUTTON_TEXT);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+
+            OpenPrinters();
+            Assert.Contains("row: Front desk |", Screen.Dump());
+            Assert.Contains("row: Store |", Screen.Dump());
+        }
     
         /// <summary>
         /// A Bluetooth printer: one the host lists (its stand-in writes what it receives to a file) is found by Search,
