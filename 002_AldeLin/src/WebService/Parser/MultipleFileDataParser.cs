@@ -41,8 +41,10 @@ namespace AldeLin.WebService.Parser
                 // If the reply has no files node, nothing is written.
                 if (reader.ReadToFollowing(FILES_NODE))
                 {
-                    while (reader.Read())
+                    bool positioned = false;
+                    while (positioned || reader.Read())
                     {
+                        positioned = false;
                         if (reader.NodeType == XmlNodeType.Element &&
                             reader.Name == FILE_NODE)
                         {
@@ -112,6 +114,10 @@ namespace AldeLin.WebService.Parser
                                 }
 
 
+                            }
+                            else
+                            {
+                                positioned = reader.NodeType == XmlNodeType.Element;
                             }
                         }
                     }
