@@ -35,5 +35,13 @@ namespace AldeLin.Tests.Core
         {
             Assert.Throws<InvalidSOAPException>(() => ExchangeRateParser.Parse(Rates(("EUR", "1,25"))));
         }
+
+        [Fact]
+        public void Features_TheRfidFeatureTheServerLists_IsEnabled()
+        {
+            var features = new XElement(XName.Get("Features", NS), new XElement(XName.Get("Feature", NS), "RFID"));
+
+            Assert.Equal(new[] { AldeLin.Utils.MNFeature.RFID }, FeatureParser.Parse(features));
+        }
     }
 }
