@@ -698,10 +698,10 @@ namespace AldeLin.Utils
             }
 
             // Every category was filtered out, which can only happen on import; the message is
-            // shown and no dialog opens. Neither the ok nor the cancel action runs here.
+            // shown and no dialog opens. The cancel action runs when the message closes.
             if (settingsItems.Count == 0)
             {
-                MNPlatform.Inst.MessageBoxHelper.ShowError(Strings.DEVICE_SETTINGS_NO_SETTINGS_TO_IMPORT, null, owner);
+                MNPlatform.Inst.MessageBoxHelper.ShowError(Strings.DEVICE_SETTINGS_NO_SETTINGS_TO_IMPORT, cancelAction, owner);
                 return;
             }
 
