@@ -183,6 +183,55 @@ namespace AldeLin.Android.Tests
             }
         }
 
+        /// <summary>
+        /// Device settings exported on a Windows CE device hold only that platform's sections: the configuration
+        /// imported with them is saved, the message tells that nothing can be imported, and the editor closes.
+        /// </summary>
+        [Fact]
+        public void DeviceSettingsOfAnotherPlatformImportNothingAndTheEditorCloses()
+        {
+            string shared = null;
+            ActivityHost.ExternalIntent = (activity, intent, code) =>
+            {
+                if (intent.Action == global::Android.Content.Intent.ActionGetContent && shared != null)
+                    ActivityHost.DeliverResult(activity, code, Result.Ok, new global::Android.Content.Intent().SetData(global::Android.Net.Uri.FromFile(new Java.IO.File(shared))));
+                else
+                    return false;
+                return true;
+            };
+            try
+            {
+                AddAndEdit("ACME from CE");
+                Screen.Tap(Strings.SETTINGS_ACTIONS);
+                Screen.Tap(Strings.DEVICE_SETTINGS_EXPORT);
+                int sharedBefore = ActivityHost.Shared.Count;
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > sharedBefore), Screen.Dump());
+                shared = ActivityHost.Shared[sharedBefore].Data.Path.Substring("/files".Length);
+                Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+                // the same file as a Windows CE device writes it
+                var file = System.Xml.Linq.XDocument.Load(shared);
+                file.Root.SetAttributeValue("Type", "WinCE");
+                file.Save(shared);
+
+                Screen.Tap(Strings.MENU_IMPORT);
+                Assert.True(Screen.WaitForText("entry " + Strings.LOGIN_CONFIG_TITLE + ": [ACME from CE]"), Screen.Dump());
+                Screen.Type(Strings.LOGIN_CONFIG_TITLE, "ACME CE imported");
+                Screen.Type(Strings.LOGIN_USERNAME, "ADMIN");
+                Screen.Type(Strings.LOGIN_PASSWORD, "Admin#2026");
+                Screen.Tap(Strings.MENU_SAVE);
+                Assert.True(Screen.WaitForText(Strings.DEVICE_SETTINGS_NO_SETTINGS_TO_IMPORT), Screen.Dump());
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+
+                Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+                Assert.Contains("button: ACME CE imported", Screen.Dump());
+            }
+            finally
+            {
+                ActivityHost.ExternalIntent = null;
+            }
+        }
+
         [Fact]
         public void HelpOpensFromTheConfigurationEditor()
         {
