@@ -15,19 +15,10 @@ namespace AldeLin.List
 
         public static string GetTitle(Page page, Card.Card parentCard, string parentName, bool withoutPageName)
         {
-            // With the prefix hidden, the parent card is not used at all; the parent name, else
-            // the page name, is the title.
+            // With the prefix hidden, only the first line of the parent card is the title.
             if (page.HideDrilldownTitlePrefix)
             {
-                if (string.IsNullOrEmpty(parentName))
-                {
-                    if (withoutPageName)
-                    {
-                        return string.Empty;
-                    }
-                    return page.LocalizedName;
-                }
-                return parentName;
+                return parentCard.FirstLine;
             }
             // Otherwise parentCard must not be null. Example: page "Orders", card line "A1" gives
             // "Orders: A1", and a parent name replaces "Orders".
