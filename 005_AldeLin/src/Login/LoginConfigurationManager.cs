@@ -195,12 +195,6 @@ namespace AldeLin.Login
             }
             // check also the directory names
             string dirName = GetDirectoryName(lowerName);
-            // No characters were replaced, so the case-insensitive check above already covered the
-            // folder clash.
-            if (lowerName == dirName)
-            {
-                return false;
-            }
             return _Configurations.Keys.Any((n => GetDirectoryName(n).ToLower() == dirName));
         }
 
