@@ -45,6 +45,15 @@ namespace AldeLin.Tests.Core
         }
 
         [Fact]
+        public void ANameWithoutInvalidCharactersIsRefusedWhereAnotherNameTakesItsFolder()
+        {
+            LoginConfigurationManager.Instance.Add(Config("East/West"), "", "East/West");
+
+            // "East/West" keeps its files in "East_West", so a new "East_West" would share that folder
+            Assert.Throws<AlreadyExistsException>(() => LoginConfigurationManager.Instance.CheckName("East_West"));
+        }
+
+        [Fact]
         public void AStoredConfigurationReadBackAndRenamedDiffersOnlyInItsName()
         {
             var stored = Config("Before");
