@@ -138,28 +138,10 @@ namespace AldeLin.Android.Tests
         [Fact]
         public void ExportedDeviceSettingsReadBackThroughImport()
         {
-            // the device's share sheet and file picker: the shared file is the one picked
-            string shared = null;
-            ActivityHost.ExternalIntent = (activity, intent, code) =>
-            {
-                if (intent.Action == global::Android.Content.Intent.ActionGetContent && shared != null)
-                    ActivityHost.DeliverResult(activity, code, Result.Ok, new global::Android.Content.Intent().SetData(global::Android.Net.Uri.FromFile(new Java.IO.File(shared))));
-                else
-                    return false;
-                return true;
-            };
             try
             {
-                AddAndEdit("ACME export");
-                Screen.Tap(Strings.SETTINGS_ACTIONS);
-                Screen.Tap(Strings.DEVICE_SETTINGS_EXPORT);
-                // the host's share sheet takes the chooser and records it
-                int sharedBefore = ActivityHost.Shared.Count;
-                Screen.Tap(Strings.OK_BUTTON_TEXT);
-                Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > sharedBefore), Screen.Dump());
-                shared = ActivityHost.Shared[sharedBefore].Data.Path.Substring("/files".Length);
+                string shared = ExportDeviceSettingsToPick("ACME export");
                 Assert.EndsWith("DeviceSettings.xml", shared);
-                Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
 
                 Screen.Tap(Strings.MENU_IMPORT);
                 // the editor opens on the imported configuration
@@ -184,11 +166,10 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>
-        /// Device settings exported on a Windows CE device hold only that platform's sections: the configuration
-        /// imported with them is saved, the message tells that nothing can be imported, and the editor closes.
+        /// The configuration's device settings exported from its menu (the host's share sheet takes the chooser and
+        /// records the file); the device's file picker hands that file to the list's Import button. Returns its path.
         /// </summary>
-        [Fact]
-        public void DeviceSettingsOfAnotherPlatformImportNothingAndTheEditorCloses()
+        private string ExportDeviceSettingsToPick(string configName)
         {
             string shared = null;
             ActivityHost.ExternalIntent = (activity, intent, code) =>
@@ -199,16 +180,27 @@ namespace AldeLin.Android.Tests
                     return false;
                 return true;
             };
+            AddAndEdit(configName);
+            Screen.Tap(Strings.SETTINGS_ACTIONS);
+            Screen.Tap(Strings.DEVICE_SETTINGS_EXPORT);
+            int sharedBefore = ActivityHost.Shared.Count;
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > sharedBefore), Screen.Dump());
+            shared = ActivityHost.Shared[sharedBefore].Data.Path.Substring("/files".Length);
+            Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+            return shared;
+        }
+
+        /// <summary>
+        /// Device settings exported on a Windows CE device hold only that platform's sections: the configuration
+        /// imported with them is saved, the message tells that nothing can be imported, and the editor closes.
+        /// </summary>
+        [Fact]
+        public void DeviceSettingsOfAnotherPlatformImportNothingAndTheEditorCloses()
+        {
             try
             {
-                AddAndEdit("ACME from CE");
-                Screen.Tap(Strings.SETTINGS_ACTIONS);
-                Screen.Tap(Strings.DEVICE_SETTINGS_EXPORT);
-                int sharedBefore = ActivityHost.Shared.Count;
-                Screen.Tap(Strings.OK_BUTTON_TEXT);
-                Assert.True(Screen.WaitFor(() => ActivityHost.Shared.Count > sharedBefore), Screen.Dump());
-                shared = ActivityHost.Shared[sharedBefore].Data.Path.Substring("/files".Length);
-                Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
+                string shared = ExportDeviceSettingsToPick("ACME from CE");
                 // the same file as a Windows CE device writes it
                 var file = System.Xml.Linq.XDocument.Load(shared);
                 file.Root.SetAttributeValue("Type", "WinCE");
