@@ -467,9 +467,11 @@ namespace AldeLin.Database
 					throw SQLiteException.New(result,
 						$"Failed select key, sql = {sql}, error = {result}, error message = {SQLite3.GetErrmsg(_Connection.Handle)}");
 				}
+				// No stored row for the card gives no key, as the change log's back-fill expects;
+				// a finished statement has no column to read.
 				if (result != SQLite3.Result.Row)
 				{
-					new Exception($"No result in select key, sql = {sql}, error = {result}, error message = {string.Empty}");
+					return null;
 				}
 
 				return SQLite3.ColumnString(selectStatement, 0);
