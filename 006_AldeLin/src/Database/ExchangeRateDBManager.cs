@@ -55,7 +55,7 @@ namespace AldeLin.Database
 		{
 			// Returns null when the code has no row, because FirstOrDefault over a nullable double
 			// sequence yields null.
-			return _Connection.CreateCommand("SELECT * FROM ExchangeRate WHERE Code = ?", code).ExecuteQuery<ExchangeRateRow>().Select(ex => ex.Rate).FirstOrDefault();
+			return _Connection.CreateCommand("SELECT * FROM ExchangeRate WHERE Code = ?", code).ExecuteQuery<ExchangeRateRow>().Select(ex => (double?)ex.Rate).FirstOrDefault();
 		}
 	}
 }
