@@ -81,7 +81,7 @@ namespace AldeLin.Database
 			// rule for a lone MIN or MAX.
 			var lastPosition = _Connection.Query<GPSTrackingRow>("SELECT MAX(Time) AS Time, Longitude, Latitude, Accuracy FROM GPSTRACKING").
 				FirstOrDefault();
-			if(lastPosition == null)
+			if(lastPosition == null || !AreStoredPositions())
 			{
 				return null;
 			}
