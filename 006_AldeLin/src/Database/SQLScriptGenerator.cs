@@ -455,7 +455,26 @@ namespace AldeLin.Database
 
         public string GenerateRemovingAutoIncrementFromCardIdScript(Page page, string aldeLinInstanceId, string dbTypePostFix)
         {
-			return string.Format("ALTER TABLE {0} MODIFY COLUMN {1} INTEGER PRIMARY KEY;", GetTableName(page, aldeLinInstanceId, dbTypePostFix), "CardId");
+			// SQLite cannot alter a column definition, so the table is rebuilt without AUTOINCREMENT
+			// and the rows are copied across.
+			var tableName = GetTableName(page, aldeLinInstanceId, dbTypePostFix);
+			var oldTableName = tableName + "_Old";
+			var columns = new StringBuilder("[CardId], [NAVKey]");
+			foreach (Field field in page.Fields)
+			{
+				if (IsColumnField(field))
+				{
+					columns.AppendFormat(", {0}", AddBracketNotation(field.Name));
+				}
+			}
+			columns.Append(", [ParentPageName], [ParentCardId], [ParentFieldName], [ParentRelationNo], [MarkedForDelete]");
+			var scriptBuilder = new StringBuilder();
+			scriptBuilder.AppendFormat("ALTER TABLE {0} RENAME TO {1};\n", AddBracketNotation(tableName), AddBracketNotation(oldTableName));
+			scriptBuilder.Append(GenerateCardCreateTableScript(page, tableName));
+			scriptBuilder.AppendFormat("INSERT INTO {0} ({2}) SELECT {2} FROM {1};\n", AddBracketNotation(tableName), AddBracketNotation(oldTableName), columns);
+			scriptBuilder.AppendFormat("DROP TABLE {0};\n", AddBracketNotation(oldTableName));
+			scriptBuilder.Append(GenerateCardTableIndexScript(page, tableName));
+			return scriptBuilder.ToString();
         }
 
         private static string MakeKeyColumn()
