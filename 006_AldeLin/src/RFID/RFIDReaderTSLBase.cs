@@ -94,6 +94,9 @@ namespace AldeLin.RFID
             if (!_Helper.IsConnected())
             {
                 _Helper.Connect(ConnectedDevice.ConnectionString);
+                _Helper.OnReadItems -= OnTagsRead;
+                _Helper.StatusChanged -= OnStatusChanged;
+                _Helper.OnTagFound -= OnTagFound;
                 _Helper.OnReadItems += OnTagsRead;
                 _Helper.StatusChanged += OnStatusChanged;
                 _Helper.OnTagFound += OnTagFound;
