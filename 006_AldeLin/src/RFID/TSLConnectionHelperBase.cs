@@ -103,7 +103,7 @@ namespace AldeLin.RFID
             {
                 // Releases PairAndConnect, even when identification throws.
                 if (release)
-                    _EventWaitHandle.Set();
+                    _EventWaitHandle?.Set();
             }
 
             if (!Devices.Contains(e.Transport))
@@ -166,20 +166,22 @@ namespace AldeLin.RFID
             {
                 _OperationInventory.TranspondersReceived -= OnTranspondersRecived;
                 _OperationInventory.StateChanged -= OnStateChanged;
+                var inventory = _OperationInventory;
+                _OperationInventory = null;
                 MNPlatform.Inst.BeginInvoke(async () =>
                 {
-                    await _OperationInventory.DisableAsync();
-                    _OperationInventory = null;
+                    await inventory.DisableAsync();
                 });
 
             }
             else if (_FindTagOperation != null)
             {
                 _FindTagOperation.TagFindUpdate -= OnTagFound;
+                var findTag = _FindTagOperation;
+                _FindTagOperation = null;
                 MNPlatform.Inst.BeginInvoke(async () =>
                 {
-                    await _FindTagOperation.DisableAsync();
-                    _FindTagOperation = null;
+                    await findTag.DisableAsync();
                 });
             }
         }
