@@ -140,13 +140,13 @@ namespace AldeLin.Utils
 
             while (fi.Exists)
             {
-                // The previous counter's digits are subtracted so the old suffix is replaced, not
-                // stacked. For example, "a.pdf" becomes "a0.pdf", then "a1.pdf", and at cnt 10 the
-                // cut moves back two characters to give "a10.pdf".
-                var pos = fileName.IndexOf(".") - (cnt == 0 ? 0 : (int)Math.Floor(Math.Log10(cnt) + 1));
-                // The prefix is cut at an index taken from the bare file name but applied to the
-                // full path. The extension starts at the first dot anywhere in the full path.
-                var newFileName = fullFilePath.Substring(0, pos) + (cnt++).ToString() + fullFilePath.Substring(fullFilePath.IndexOf("."));                                                
+                // The counter goes before the first dot of the file name, or at the end when there
+                // is none. For example, "a.pdf" becomes "a0.pdf", then "a1.pdf", and at cnt 10
+                // "a10.pdf".
+                var name = Path.GetFileName(fullFilePath);
+                var pos = name.IndexOf(".") < 0 ? fullFilePath.Length : fullFilePath.Length - name.Length + name.IndexOf(".");
+                // The prefix and the extension are both cut at that position in the full path.
+                var newFileName = fullFilePath.Substring(0, pos) + (cnt++).ToString() + fullFilePath.Substring(pos);
                 fi = new FileInfo(newFileName);
             }
             using (var fs = fi.OpenWrite())
@@ -308,7 +308,7 @@ namespace AldeLin.Utils
             switch (access)
             {
                 case MNFileAccess.Read:
-                    return new FileStream(fullPath, FileMode.Open);
+                    return new FileStream(fullPath, FileMode.Open, FileAccess.Read);
                 case MNFileAccess.WriteNew:
                     // Create truncates an existing file, while Append positions at the end and
                     // creates the file if it is missing.
