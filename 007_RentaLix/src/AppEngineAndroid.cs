@@ -206,6 +206,7 @@ namespace RentaLix
                 // Any current connection is dropped first, so at most one reader is connected at a
                 // time. The disconnect event fires for the old reader before the new one connects.
                 RfidDisconnectReader();
+                readerToConnect = null;
                 if (availableReaders != null)
                 {
                     foreach (ReaderDevice reader in availableReaders)
@@ -218,10 +219,8 @@ namespace RentaLix
                             break;
                         }
                     }
-                    // This runs even when no device matched. readerToConnect then keeps its
-                    // previous value, or null, which throws here and is not caught by the handlers
-                    // below.
-                    readerToConnect.Connect();
+                    // When no device matched, readerToConnect is null and no connect is attempted.
+                    readerToConnect?.Connect();
                 }
               
             }
