@@ -309,11 +309,11 @@ namespace RentaLix
         internal void SetStartTriggerConfiguration(StartTriggerConfiguration configuration)
         {
             TriggerInfo triggerInfo = new TriggerInfo();
-            // The combination true/false (handheld without repeat) matches no branch, so
-            // TriggerType keeps the default of a new TriggerInfo.
+            // Handheld is selected whenever StartOnHandheldTrigger is true, with or without
+            // repeat monitoring.
             if (configuration.StartOnHandheldTrigger == false && configuration.RepeatMonitoring == false)
                 triggerInfo.StartTrigger.TriggerType = START_TRIGGER_TYPE.StartTriggerTypeImmediate;
-            else if (configuration.StartOnHandheldTrigger == true && configuration.RepeatMonitoring == true)
+            else if (configuration.StartOnHandheldTrigger == true)
                 triggerInfo.StartTrigger.TriggerType = START_TRIGGER_TYPE.StartTriggerTypeHandheld;
             else if (configuration.StartOnHandheldTrigger == false && configuration.RepeatMonitoring == true)
                 triggerInfo.StartTrigger.TriggerType = START_TRIGGER_TYPE.StartTriggerTypePeriodic;
@@ -517,8 +517,8 @@ namespace RentaLix
         internal void SetTagReportConfiguration(TagReportConfiguration tagReportConfiguration)
         {
             TagStorageSettings tagStorageSettings = new TagStorageSettings();
-            // Sized for all seven flags. Slots that are not used stay at default(TAG_FIELD), and
-            // those slots are still passed to SetTagFields.
+            // Sized for all seven flags. Slots that are not used are trimmed before the list
+            // is passed to SetTagFields.
             TAG_FIELD[] tagFields = new TAG_FIELD[7];
             int i = 0;
             if (tagReportConfiguration.FirstSeenTime == true)
@@ -558,6 +558,7 @@ namespace RentaLix
             }
             // Fields are written in a fixed order: first seen, last seen, PC, RSSI, phase,
             // channel, seen count.
+            Array.Resize(ref tagFields, i);
             tagStorageSettings.SetTagFields(tagFields);
             appEngineAndroid.SetTagReportConfiguration(tagStorageSettings);
         }
