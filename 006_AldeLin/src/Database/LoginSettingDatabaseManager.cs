@@ -220,13 +220,14 @@ namespace AldeLin.Database
         }
 
         /// <summary>
-        /// Unlike the setting methods, the GPS methods do not call Initialize, so they throw a
-        /// NullReferenceException if called before initialization or after CloseDb.
+        /// Unlike this method and the setting methods, the other GPS methods do not call Initialize,
+        /// so they throw a NullReferenceException if called before initialization or after CloseDb.
         /// </summary>
         public void InsertGPSTrackingPosition(GPSTrackingPosition pos)
         {
             lock (_Lock)
             {
+                Initialize();
                 _GPSTrackingDbManager.InsertPosition(pos);
             }
         }
