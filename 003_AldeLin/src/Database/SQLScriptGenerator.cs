@@ -245,14 +245,6 @@ namespace AldeLin.Database
             return "@OldNAVKey";
         }
 
-        /// <summary>
-        /// Escapes the LIKE wildcards of a value for a pattern with ESCAPE '!'.
-        /// </summary>
-        public static string EscapeLikeValue(string value)
-        {
-            return value.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_").Replace("[", "![");
-        }
-
         public string GetColumnId(string name, int index)
         {
             return GetColumnId(name) + index;

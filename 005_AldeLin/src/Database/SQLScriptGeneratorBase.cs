@@ -110,6 +110,15 @@ namespace AldeLin.Database
             return "CardId2";
         }
 
+        /// <summary>
+        /// Escapes the LIKE wildcards of a value for a pattern with ESCAPE '!'. '[' opens a set in
+        /// SQL Server CE's LIKE; in SQLite's, "![" matches a plain '[' as well.
+        /// </summary>
+        public static string EscapeLikeValue(string value)
+        {
+            return value.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_").Replace("[", "![");
+        }
+
         protected abstract string MakeOptionColumn(Field field);
 
         protected abstract string MakeBooleanColumn(Field field);

@@ -681,14 +681,6 @@ namespace AldeLin.Database
 			return "@" + colName;
         }
 
-        /// <summary>
-        /// Escapes the LIKE wildcards of a value for a pattern with ESCAPE '!'.
-        /// </summary>
-        public static string EscapeLikeValue(string value)
-        {
-            return value.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_");
-        }
-
 		/// <summary>
 		/// SQLite puts LIMIT after the query, so nothing goes before it.
 		/// </summary>
