@@ -51,7 +51,6 @@ namespace AldeLin.List.Filter
             {
                 var context = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
                 convertView = LayoutInflater.From(context).Inflate(Resource.Layout.criteriafilteritem, null);
-                needEventAttach = true;
             }
             else if (_Owners.TryGetValue(convertView, out var owner))
             {

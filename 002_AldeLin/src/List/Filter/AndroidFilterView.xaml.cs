@@ -131,13 +131,7 @@ namespace AldeLin.List.Filter
                 MNPlatform.Inst.BeginInvoke(() =>
                 {
                     // Rows from an earlier Fields value are released before the new rows are added.
-                    for (int i = 0; i < _ItemViews.Count; i++)
-                    {
-                        _ItemViews[i].RemoveEvents(_LinearLayout.GetChildAt(i));
-                        _ItemViews[i].Destroy();
-                    }
-                    _ItemViews.Clear();
-                    _LinearLayout.RemoveAllViews();
+                    ReleaseItemViews();
                     for (int index = 0; index < _Items.Count; index++)
                     {
                         FilterItemViewModel itemVm = _Items[index];
@@ -235,6 +229,26 @@ namespace AldeLin.List.Filter
                 imm.HideSoftInputFromWindow(view.WindowToken, HideSoftInputFlags.None);
         }
 
+        /// <summary>
+        /// Detaches and destroys each row and disposes its native view, then empties the layout.
+        /// </summary>
+        void ReleaseItemViews()
+        {
+            // Relies on _ItemViews holding one entry per native child, in the same order.
+            for (int index = 0; index < _LinearLayout.ChildCount; index++)
+            {
+                Android.Views.View view = _LinearLayout.GetChildAt(index);
+                if (view != null)
+                {
+                    _ItemViews[index].RemoveEvents(view);
+                    _ItemViews[index].Destroy();
+                    view.Dispose();
+                }
+            }
+            _ItemViews.Clear();
+            _LinearLayout.RemoveAllViews();
+        }
+
         void Destroy()
         {
             // Hides the keyboard using the layout's window token before the rows are released.
@@ -252,19 +266,7 @@ namespace AldeLin.List.Filter
 
             if (_LinearLayout != null)
             {
-                // Relies on _ItemViews holding one entry per native child, in the same order.
-                for (int index = 0; index < _LinearLayout.ChildCount; index++)
-                {
-                    Android.Views.View view = _LinearLayout.GetChildAt(index);
-                    if (view != null)
-                    {
-                        _ItemViews[index].RemoveEvents(view);
-                        _ItemViews[index].Destroy();
-                        view.Dispose();
-                    }
-                }
-                _ItemViews.Clear();
-                _LinearLayout.RemoveAllViews();
+                ReleaseItemViews();
             }
 
             if (_ViewModel != null)
