@@ -137,14 +137,13 @@ namespace AldeLin.Utils
             var cnt = 0;
             var bytes = Convert.FromBase64String(base64Result);
             var fi = new FileInfo(fullFilePath);
+            // The counter goes before the first dot of the file name, or at the end when there is
+            // none. For example, "a.pdf" becomes "a0.pdf", then "a1.pdf", and at cnt 10 "a10.pdf".
+            var name = Path.GetFileName(fullFilePath);
+            var pos = name.IndexOf(".") < 0 ? fullFilePath.Length : fullFilePath.Length - name.Length + name.IndexOf(".");
 
             while (fi.Exists)
             {
-                // The counter goes before the first dot of the file name, or at the end when there
-                // is none. For example, "a.pdf" becomes "a0.pdf", then "a1.pdf", and at cnt 10
-                // "a10.pdf".
-                var name = Path.GetFileName(fullFilePath);
-                var pos = name.IndexOf(".") < 0 ? fullFilePath.Length : fullFilePath.Length - name.Length + name.IndexOf(".");
                 // The prefix and the extension are both cut at that position in the full path.
                 var newFileName = fullFilePath.Substring(0, pos) + (cnt++).ToString() + fullFilePath.Substring(pos);
                 fi = new FileInfo(newFileName);
