@@ -39,11 +39,24 @@ namespace AldeLin.Android.Tests
         }
 
         /// <summary>Filter again, then the entry of the menu it shows (the saved filters, edit, the saved filters' list).</summary>
-        private static void ChooseFromFilterMenu(string entry)
+        internal static void ChooseFromFilterMenu(string entry)
         {
             TapFilterAgain();
             Assert.True(Screen.WaitForText("popup ModalMenuView", 10000), Screen.Dump());
             Screen.Tap(entry);
+        }
+
+        /// <summary>In the open filter dialog: the field typed, the filter saved under the name, then applied.</summary>
+        internal static void SaveFilterAndApply(string field, string value, string name)
+        {
+            Assert.True(Screen.WaitForText("label: " + field, 10000), Screen.Dump());
+            Screen.Type(field, value);
+            Screen.Tap("Save");
+            Assert.True(Screen.WaitForText("title: Save", 10000), Screen.Dump());
+            Screen.Type(Strings.FILTER_SAVING_DESCRIPTION, name);
+            Screen.Tap("OK");
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
+            Screen.Tap("Apply");
         }
 
         /// <summary>The rows the list shows, in order.</summary>
@@ -94,14 +107,7 @@ namespace AldeLin.Android.Tests
         {
             PagesJobTests.OpenCustomers("ACME saved filter", _Server.Port);
             Screen.Tap("Filter");
-            Assert.True(Screen.WaitForText("label: City", 10000), Screen.Dump());
-            Screen.Type("City", "chi");
-            Screen.Tap("Save");
-            Assert.True(Screen.WaitForText("title: Save", 10000), Screen.Dump());
-            Screen.Type(Strings.FILTER_SAVING_DESCRIPTION, "Chicago");
-            Screen.Tap("OK");
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
-            Screen.Tap("Apply");
+            SaveFilterAndApply("City", "chi", "Chicago");
             Assert.True(Screen.WaitFor(() => Rows().Length == 1), Screen.Dump());
 
             // the filter emptied again through the Filter button's menu, then the saved one chosen there

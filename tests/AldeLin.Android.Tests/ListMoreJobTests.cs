@@ -68,21 +68,14 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitForText("row: 1908-S London Swivel Chair, blue"), Screen.Dump());
 
             // a filter on the item number saved as "Chair"
-            ChooseFromFilterMenu(Strings.MENU_FILTER_EDIT);
-            Assert.True(Screen.WaitForText("label: No.", 10000), Screen.Dump());
-            Screen.Type("No.", "1908");
-            Screen.Tap("Save");
-            Assert.True(Screen.WaitForText("title: Save", 10000), Screen.Dump());
-            Screen.Type(Strings.FILTER_SAVING_DESCRIPTION, "Chair");
-            Screen.Tap("OK");
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
-            Screen.Tap("Apply");
+            ListJobTests.ChooseFromFilterMenu(Strings.MENU_FILTER_EDIT);
+            ListJobTests.SaveFilterAndApply("No.", "1908", "Chair");
             Assert.True(Screen.WaitFor(() => ItemRows().SequenceEqual(new[] { "row: 1908-S London Swivel Chair, blue" })), Screen.Dump());
 
             // the server's Athens filter, then "Chair" from the saved filters' list
-            ChooseFromFilterMenu("Athens" + SavedFiltersManager.SERVER_FILTER_UNIQUE_STRING);
+            ListJobTests.ChooseFromFilterMenu("Athens" + SavedFiltersManager.SERVER_FILTER_UNIQUE_STRING);
             Assert.True(Screen.WaitFor(() => ItemRows().SequenceEqual(new[] { "row: 1896-S Athens Desk", "row: 1906-S Athens Mobile Pedestal" })), Screen.Dump());
-            ChooseFromFilterMenu(Strings.MENU_SAVED_FILTERS);
+            ListJobTests.ChooseFromFilterMenu(Strings.MENU_SAVED_FILTERS);
             Assert.True(Screen.WaitForText(Strings.TITLE_SAVED_FILTER_LIST, 10000), Screen.Dump());
             Screen.Tap("Chair");
             Assert.True(Screen.WaitForText("label: No.", 10000), Screen.Dump());
@@ -90,16 +83,6 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
             Screen.Tap("Close");
             Assert.True(Screen.WaitFor(() => ItemRows().SequenceEqual(new[] { "row: 1908-S London Swivel Chair, blue" })), Screen.Dump());
-        }
-
-        /// <summary>Filter, once no dialog is open and the toolbar takes a tap again, then the entry of the menu it shows.</summary>
-        private static void ChooseFromFilterMenu(string entry)
-        {
-            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
-            System.Threading.Thread.Sleep(800);
-            Screen.Tap("Filter");
-            Assert.True(Screen.WaitForText("popup ModalMenuView", 10000), Screen.Dump());
-            Screen.Tap(entry);
         }
 
         /// <summary>The rows the Customer visits list shows, in order.</summary>
