@@ -76,6 +76,9 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => ActivityHost.Current is And.Native.Pages.PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
             LoginJobTests.WaitForTheStartUp();
             Assert.True(Screen.WaitFor(() => EntryShown() != null), string.Join("\n", ActivityHost.CalendarEvents()));
+            // an entry's link opens its card once no dialog, menu or background work is in the way (else a toast
+            // says it cannot be done now), as for a push notification
+            Assert.True(Screen.WaitFor(() => PushNotification.PushNotificationHelper.IsPushNotificationExecutable), Screen.Dump());
         }
 
         /// <summary>The card closed (after a user's pause: the last steps of its opening or update run on the UI thread,
