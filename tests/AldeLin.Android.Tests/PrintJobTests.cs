@@ -313,6 +313,9 @@ namespace AldeLin.Android.Tests
         internal static void GoOfflineAndOpen(string page, string row, string cardText)
         {
             Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
+            // the switch runs as the app's one background work: the user starts it once no work, box or menu is open
+            // (else the start is refused and nothing shows)
+            Assert.True(Screen.WaitFor(() => PushNotification.PushNotificationHelper.IsPushNotificationExecutable), Screen.Dump());
             Screen.Tap("AppMainMenu");
             Screen.Tap(Strings.MENU_GO_OFFLINE);
             Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
