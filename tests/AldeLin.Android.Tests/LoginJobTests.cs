@@ -214,15 +214,22 @@ namespace AldeLin.Android.Tests
         /// <summary>
         /// The pages' start-up work runs under their progress, which covers the screen, and a card row's edit under the
         /// row's own progress: the user waits for them (the app runs one action at a time and refuses another started
-        /// meanwhile).
+        /// meanwhile). The start-up actions run one after another, each as a work of its own that the last one's end starts
+        /// on the UI thread; a work is no longer in progress a moment before its end gets there: the app has to stay quiet
+        /// for a while.
         /// </summary>
         internal static void WaitForTheStartUp()
         {
+            var quietSince = DateTime.MaxValue;
             Assert.True(Screen.WaitFor(() =>
             {
                 string screen = Screen.Dump();
-                return !Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress
-                    && !screen.Contains("label: " + Strings.PLEASE_WAIT) && !screen.Contains("  updating");
+                if (Utils.BackgroundWorkHelper.BackgroundWorkStarter.IsInProgress || screen.Contains("label: " + Strings.PLEASE_WAIT)
+                    || screen.Contains("  updating"))
+                    quietSince = DateTime.MaxValue;
+                else if (quietSince == DateTime.MaxValue)
+                    quietSince = DateTime.UtcNow;
+                return DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(300);
             }), Screen.Dump());
         }
 

@@ -312,10 +312,9 @@ namespace AldeLin.Android.Tests
         /// <summary>Goes offline and opens the row's card from the offline Inventory page; the card shows the text.</summary>
         internal static void GoOfflineAndOpen(string page, string row, string cardText)
         {
-            Assert.True(Screen.WaitFor(() => !Screen.Dump().Contains("label: " + Strings.PLEASE_WAIT)), Screen.Dump());
-            // the switch runs as the app's one background work: the user starts it once no work, box or menu is open
-            // (else the start is refused and nothing shows)
-            Assert.True(Screen.WaitFor(() => PushNotification.PushNotificationHelper.IsPushNotificationExecutable), Screen.Dump());
+            // the switch runs as the app's one background work: the user starts it once the start-up work is over (else the
+            // start is refused and nothing shows)
+            LoginJobTests.WaitForTheStartUp();
             Screen.Tap("AppMainMenu");
             Screen.Tap(Strings.MENU_GO_OFFLINE);
             Assert.True(Screen.WaitForText(Strings.OFFLINE_DOWNLOAD_DATA_REFRESH), Screen.Dump());
