@@ -1,9 +1,9 @@
 /* Stand-in for coredll.dll, the kernel and shell library of Windows CE, for the calls that the WinCE front end
- * (003) makes: this machine is no Windows CE device. It has no HAL device id (KernelIoControl fails, so the
+ * (AldeLin.WinCE) makes: this machine is no Windows CE device. It has no HAL device id (KernelIoControl fails, so the
  * program takes its own fallback), its unique device id is derived from /etc/machine-id and the application
  * data (20 bytes, as on the device), it answers no system-parameter queries, finds no windows and loads no
  * device driver libraries, and it has no idle timer to reset.
- * Built by 003_AldeLin/AldeLin.WinCE.csproj into libcoredll.so, which Mono loads for [DllImport("coredll.dll")]. */
+ * Built by AldeLin.WinCE/AldeLin.WinCE.csproj into libcoredll.so, which Mono loads for [DllImport("coredll.dll")]. */
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>

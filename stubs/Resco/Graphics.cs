@@ -1,4 +1,4 @@
-// Stand-in for the Resco.Graphics namespace (Resco MobileForms); 003 names it in using lines only.
+// Stand-in for the Resco.Graphics namespace (Resco MobileForms); AldeLin.WinCE names it in using lines only.
 namespace Resco.Graphics
 {
     internal static class NamespaceHolder

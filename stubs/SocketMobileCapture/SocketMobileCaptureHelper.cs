@@ -1,5 +1,5 @@
 // Stand-in for the SocketMobile Capture SDK's capture helper, under the name and in the namespace that
-// 002_AldeLin's BarcodeReaderSocketMobile calls it by. The scanner is a plain stand-in: the text file that the
+// AldeLin.Android's BarcodeReaderSocketMobile calls it by. The scanner is a plain stand-in: the text file that the
 // setting (environment variable) SOCKETMOBILE_SCANNER_FILE names is the scanner. Once the capture client is
 // open the scanner arrives, each line in the file (those there at open and those appended later) is one
 // decoded scan, and closing the client removes the scanner. With no such file no scanner ever arrives.

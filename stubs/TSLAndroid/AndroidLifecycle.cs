@@ -1,5 +1,5 @@
 // Stand-in for the TSL RFID SDK's Android lifecycle interface (TechnologySolutions.Rfid.AsciiProtocol.Extensions):
-// what follows the host activity's pause and resume, as 002_AldeLin's TSLConnectionHelperAndroid does for its
+// what follows the host activity's pause and resume, as AldeLin.Android's TSLConnectionHelperAndroid does for its
 // transport manager.
 namespace TechnologySolutions.Rfid.AsciiProtocol.Extensions
 {

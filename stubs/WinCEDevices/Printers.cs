@@ -130,7 +130,7 @@ namespace ZSDK_API.Discovery
 
 namespace esmobilelabeling.domain.printing
 {
-    // 003 names this namespace in a using line only.
+    // AldeLin.WinCE names this namespace in a using line only.
     internal static class NamespaceHolder
     {
     }

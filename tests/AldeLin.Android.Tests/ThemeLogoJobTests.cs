@@ -74,7 +74,7 @@ namespace AldeLin.Android.Tests
                 new XElement(ns + "ColorRed", 200), new XElement(ns + "ColorGreen", 30), new XElement(ns + "ColorBlue", 40))));
             doc.Save(config);
             Directory.CreateDirectory(Path.Combine(_Server.DataFolder, "images"));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "003_AldeLin", "Resources", "sort.png"),
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "AldeLin.WinCE", "Resources", "sort.png"),
                 Path.Combine(_Server.DataFolder, "images", "LogoImage_Small_" + version + ".png"), true);
             _Server.Start();
         }

@@ -1,4 +1,4 @@
-// Stand-in for Java.IO (part of Mono.Android): the members the bindings and 002 use.
+// Stand-in for Java.IO (part of Mono.Android): the members the bindings and AldeLin.Android use.
 using Android.Runtime;
 
 namespace Java.IO

@@ -1,5 +1,5 @@
 // Stand-in for more of Java.Lang, Java.IO and Java.Util (part of Mono.Android): Class, String, ICharSequence, the runtime
-// exceptions, File and the streams, TimeZone and UUID, as 002 uses them.
+// exceptions, File and the streams, TimeZone and UUID, as AldeLin.Android uses them.
 using System;
 using Android.Runtime;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Java classes jcifs.dcerpc.msrpc.Msrpc* (JCIFS) behind 004's bindings: MSRPC request messages (SAMR,
+// Stand-in for the Java classes jcifs.dcerpc.msrpc.Msrpc* (JCIFS) behind Jcifs's bindings: MSRPC request messages (SAMR,
 // LSARPC, NETDFS). A constructor keeps the request's arguments; nothing here sends a message (there is no DCE/RPC pipe),
 // so a message holds no response and MsrpcDfsRootEnum has no entries.
 using System;

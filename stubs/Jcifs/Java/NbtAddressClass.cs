@@ -1,4 +1,4 @@
-// Stand-in for the Java class jcifs.netbios.NbtAddress (JCIFS) behind 004's NbtAddress binding: a NetBIOS name with its
+// Stand-in for the Java class jcifs.netbios.NbtAddress (JCIFS) behind Jcifs's NbtAddress binding: a NetBIOS name with its
 // IP address. There is no NetBIOS name service here: a name is resolved on this machine only (an IPv4 address as
 // text, "localhost" or this machine's name, at 127.0.0.1); the WINS server is the one JCIFS_NETBIOS_WINS names, if any.
 using System;

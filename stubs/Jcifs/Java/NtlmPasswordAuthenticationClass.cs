@@ -1,4 +1,4 @@
-// Stand-in for the Java class jcifs.smb.NtlmPasswordAuthentication (JCIFS) behind 004's binding: a domain, user name and
+// Stand-in for the Java class jcifs.smb.NtlmPasswordAuthentication (JCIFS) behind Jcifs's binding: a domain, user name and
 // password (or precomputed hashes for one challenge) and the NTLM hashes and responses of [MS-NLMP] 3.3 (Ntlm.cs).
 using System;
 using System.Linq;

@@ -1,5 +1,5 @@
-// Stand-in for the JCIFS binding peers that 004 derives from or takes as arguments (generated binding classes that are
-// not in 004): the managed peers of jcifs.dcerpc.*, jcifs.dcerpc.msrpc.* and jcifs.smb classes. None of their own
+// Stand-in for the JCIFS binding peers that Jcifs derives from or takes as arguments (generated binding classes that are
+// not in Jcifs): the managed peers of jcifs.dcerpc.*, jcifs.dcerpc.msrpc.* and jcifs.smb classes. None of their own
 // members is called; they wrap a Java object from JavaVM like any peer.
 using System;
 using Android.Runtime;

@@ -15,7 +15,7 @@ using Xunit;
 namespace AldeLin.Tests.Core
 {
     /// <summary>
-    /// The offline executor on an offline page without script, storing through 006's SQLite
+    /// The offline executor on an offline page without script, storing through AldeLin.X's SQLite
     /// database manager as the platform joins it.
     /// </summary>
     public class OfflineLogicExecutorTests : IDisposable
