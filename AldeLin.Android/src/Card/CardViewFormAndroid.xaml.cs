@@ -15,7 +15,6 @@ using AldeLin.Converter;
 using AldeLin.Utils;
 using Xamarin.Essentials;
 using AldeLin.List;
-using AldeLin.Style;
 using AldeLin.Utils.UI;
 using AldeLin.ViewModelController;
 using Android.Content.Res;
@@ -68,7 +67,7 @@ namespace AldeLin.Card
         /// </summary>
         private int IconSize => (int) (_ViewModel.ExtraActionIconSize * DeviceDisplay.MainDisplayInfo.Density);
         private int GroupIconSize => (int) (_ViewModel.GroupExtraActionIconSize * DeviceDisplay.MainDisplayInfo.Density);
-        public int MNPadding => ((PageStyle) _ViewModel.PageStyle).CellStyle.Padding;
+        public int MNPadding => _ViewModel.PageStyle.CellStyle.Padding;
 
         public CardViewFormAndroid(AndroidCardViewModel viewModel)
         {
@@ -283,7 +282,7 @@ namespace AldeLin.Card
                 // A top gap of GroupSeparator is added only above a group that is expanded and
                 // visible and whose previous group is not expanded. This way two adjacent open
                 // groups do not get a double gap.
-                int separator = groupItem.IsExpanded && groupItem.IsVisible && !groupItem.IsPreviousExpanded ? ((PageStyle) _ViewModel.PageStyle).GroupSeparator : 0;
+                int separator = groupItem.IsExpanded && groupItem.IsVisible && !groupItem.IsPreviousExpanded ? _ViewModel.PageStyle.GroupSeparator : 0;
                 ((LinearLayout.LayoutParams) liRowLayout.LayoutParameters).TopMargin = separator;
                 ((LinearLayout.LayoutParams) liRowLayout.LayoutParameters).BottomMargin = 0;
             }
@@ -328,7 +327,7 @@ namespace AldeLin.Card
                     tvName.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, groupItem.IsExpanded ? LinearLayout.LayoutParams.MatchParent : LinearLayout.LayoutParams.WrapContent);
                     // Collapsed titles are indented by max(6, 17 + Padding). For example, Padding
                     // 4 gives 21 and Padding -20 gives 6. Expanded titles get no indent.
-                    tvName.SetMargin(groupItem.IsExpanded ? 0 : System.Math.Max(6, 17 + ((PageStyle) _ViewModel.PageStyle).CellStyle.Padding), 0);
+                    tvName.SetMargin(groupItem.IsExpanded ? 0 : System.Math.Max(6, 17 + _ViewModel.PageStyle.CellStyle.Padding), 0);
                 }
             }
 
@@ -342,7 +341,7 @@ namespace AldeLin.Card
                 tvValue.Visibility = groupItem.IsExpanded && groupItem.IsVisible ? ViewStates.Gone : ViewStates.Visible;
                 if (initView || update)
                 {
-                    tvValue.SetMargin(System.Math.Max(6, 34 + ((PageStyle) _ViewModel.PageStyle).CellStyle.Padding), 0);
+                    tvValue.SetMargin(System.Math.Max(6, 34 + _ViewModel.PageStyle.CellStyle.Padding), 0);
                 }
             }
 
@@ -443,14 +442,14 @@ namespace AldeLin.Card
                     tlTableLayout.Tag = cardItem.Row.Index;
                     tlTableLayout.Visibility = cardItem.Row.IsCacheableImage ? ViewStates.Gone : ViewStates.Visible;
                     tlTableLayout.ContentDescription = cardItem.Name;
-                    ((LinearLayout.LayoutParams) tlTableLayout.LayoutParameters).TopMargin = cardItem.IsFirstItemInOpenedGroup ? ((PageStyle) _ViewModel.PageStyle).CellStyle.Separator : 0;
+                    ((LinearLayout.LayoutParams) tlTableLayout.LayoutParameters).TopMargin = cardItem.IsFirstItemInOpenedGroup ? _ViewModel.PageStyle.CellStyle.Separator : 0;
                     if (setMargin)
                     {
                         ((LinearLayout.LayoutParams) tlTableLayout.LayoutParameters).BottomMargin = 0;
                     }
                     else
                     {
-                        ((LinearLayout.LayoutParams) tlTableLayout.LayoutParameters).BottomMargin = cardItem.IsLastItemInOpenedGroup ? ((PageStyle) _ViewModel.PageStyle).CellStyle.Separator : 0;
+                        ((LinearLayout.LayoutParams) tlTableLayout.LayoutParameters).BottomMargin = cardItem.IsLastItemInOpenedGroup ? _ViewModel.PageStyle.CellStyle.Separator : 0;
                     }
 
                     if (initView)
@@ -465,7 +464,7 @@ namespace AldeLin.Card
                     using (LinearLayout llSeparator = convertView.FindViewById<LinearLayout>(Resource.Id.llSeparator))
                     {
                         llSeparator.SetBackgroundColor(ColorHelper.GetColor(NewColorArea.Separator));
-                        ((LinearLayout.LayoutParams) llSeparator.LayoutParameters).BottomMargin = ((PageStyle) _ViewModel.PageStyle).GroupSeparator;
+                        ((LinearLayout.LayoutParams) llSeparator.LayoutParameters).BottomMargin = _ViewModel.PageStyle.GroupSeparator;
                     }
                 }
                 else
@@ -492,7 +491,7 @@ namespace AldeLin.Card
                     ivFilter.Visibility = cardItem.IsFilter ? ViewStates.Visible : ViewStates.Gone;
                     if (initView)
                     {
-                        ivFilter.SetMargin(System.Math.Max(6, 14 + ((PageStyle) _ViewModel.PageStyle).CellStyle.Padding), 0, 14, 0);
+                        ivFilter.SetMargin(System.Math.Max(6, 14 + _ViewModel.PageStyle.CellStyle.Padding), 0, 14, 0);
                     }
                     if (cardItem.IsFilter)
                     {
@@ -518,7 +517,7 @@ namespace AldeLin.Card
                     tvNameView.SetTextColor(ColorHelper.GetColor(cardItem.NameColor));
                     if ((update || initView) && !cardItem.IsFilter)
                     {
-                        tvNameView.SetMargin(System.Math.Max(6, 19 + ((PageStyle) _ViewModel.PageStyle).CellStyle.Padding), 0, 2, MNPadding);
+                        tvNameView.SetMargin(System.Math.Max(6, 19 + _ViewModel.PageStyle.CellStyle.Padding), 0, 2, MNPadding);
                     }
 
                     if (cardItem.IsFilter)
@@ -541,7 +540,7 @@ namespace AldeLin.Card
                     tvValueView1.Selected = true;
                     if (initView)
                     {
-                        tvValueView1.SetMargin(System.Math.Max(6, 34 + ((PageStyle) _ViewModel.PageStyle).CellStyle.Padding), 0);
+                        tvValueView1.SetMargin(System.Math.Max(6, 34 + _ViewModel.PageStyle.CellStyle.Padding), 0);
                     }
                 }
 
@@ -555,7 +554,7 @@ namespace AldeLin.Card
 
                     if (initView)
                     {
-                        tvValueView2.SetMargin(System.Math.Max(6, 34 + ((PageStyle) _ViewModel.PageStyle).CellStyle.Padding), 0);
+                        tvValueView2.SetMargin(System.Math.Max(6, 34 + _ViewModel.PageStyle.CellStyle.Padding), 0);
                     }
                 }
 
@@ -725,7 +724,7 @@ namespace AldeLin.Card
                     llCacheableImageLayout.Visibility = cardItem.Row.IsCacheableImage ? ViewStates.Visible : ViewStates.Gone;
                     if (initView)
                     {
-                        ((LinearLayout.LayoutParams) llCacheableImageLayout.LayoutParameters).BottomMargin = isLastItemInGroup ? 0 : ((PageStyle) _ViewModel.PageStyle).CellStyle.Separator;
+                        ((LinearLayout.LayoutParams) llCacheableImageLayout.LayoutParameters).BottomMargin = isLastItemInGroup ? 0 : _ViewModel.PageStyle.CellStyle.Separator;
                     }
                 }
 
