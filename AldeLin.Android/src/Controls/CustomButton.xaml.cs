@@ -70,7 +70,7 @@ namespace AldeLin.Controls
             if (newValue == null)
                 return;
 
-            var parameter = newValue != null ? (object)newValue : null;
+            var parameter = newValue != null ? newValue : null;
 
             var control = bindable as CustomButton;
             if (control == null)
@@ -82,7 +82,7 @@ namespace AldeLin.Controls
 
         public object CommandParameter
         {
-            get { return (object)GetValue(CommandParameterProperty); }
+            get { return GetValue(CommandParameterProperty); }
             set { SetValue(CommandParameterProperty, value); }
         }
 

@@ -304,7 +304,7 @@ namespace AldeLin.Controls
             double newY = _IsOpened ? Y - (openedHeight - normalHeight) : Y + (openedHeight - normalHeight);
 
             _IsInProress = true;
-            var rect = new Rectangle(X, newY, Width, (int)(_IsOpened ? openedHeight : normalHeight));
+            var rect = new Rectangle(X, newY, Width, _IsOpened ? openedHeight : normalHeight);
             if (ViewModel.AnimateToolbarSizeChange != null)
             {
                 try

@@ -33,7 +33,7 @@ namespace AldeLin.WebService
             {
                 throw new NoSuchAlgorithmException("no trust manager found");
             }
-            IX509TrustManager standardTrustManager = (IX509TrustManager)trustManagers[0].JavaCast<IX509TrustManager>();
+            IX509TrustManager standardTrustManager = trustManagers[0].JavaCast<IX509TrustManager>();
             // Connections made through this factory negotiate TLS 1.2.
             SSLContext sslCtx = SSLContext.GetInstance("TLSv1.2");
             // Null key managers means no client certificate is offered; null randomness lets the

@@ -1267,7 +1267,7 @@ namespace AldeLin.Database
             }
             if (parentCardId != null)
             {
-                row.ParentCardId = (int)parentCardId.Value;
+                row.ParentCardId = parentCardId.Value;
             }
             return row;
         }

@@ -34,7 +34,7 @@ namespace AldeLin.RFID
             // The active reader is destroyed before testing, presumably so the test can connect to
             // the chosen device.
             Barcode.BarcodeManager.DestroyRFIDReader();
-            _TestClickedAction(2, (IProgressView)_View, this);
+            _TestClickedAction(2, _View, this);
         }
 
         public void OnSelectedDeviceChange(RFIDDeviceSettings selectedDevice)
