@@ -36,7 +36,8 @@ namespace AldeLin.Utils.Modal
             // Loads the template resources and the _Content host from XAML; neither exists until
             // this runs.
             InitializeComponent();
-            // The button rows and the dialog frame are built in code (ModalDialog.2, .4, .5, .6);
+            // The button rows and the dialog frame are built in code (ModalDialog.OneAndTwoButtonTemplates,
+            // .ThreeButtonsTemplate, .PopupTemplate, .ModalContentTemplate);
             // the content views and their ModalContentSelector come from the XAML.
             Resources.Add("ModalButtonsSelector", new ModalButtonsSelector
             {
