@@ -34,7 +34,7 @@ namespace AldeLin.List.Filter
         {
             unchecked
             {
-                var hash = (int) 23;
+                var hash = 23;
                 if (filters.Count == 0)
                     return hash;
                 hash = hash * 37 + filters[0].Field.Name.GetHashCode();
