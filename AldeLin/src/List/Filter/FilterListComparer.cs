@@ -17,10 +17,10 @@ namespace AldeLin.List.Filter
             if (filters1 == filters2)
                 return true;
 
-            var criteriaEquals = filters1 != null && filters2 == null ||
+            var criteriaDiffer = filters1 != null && filters2 == null ||
                                  (filters1 == null && filters2 != null) ||
                                  filters1 != null && filters2 != null && !FilterHelper.CompareFilters(filters1, filters2);
-            if (criteriaEquals)
+            if (criteriaDiffer)
                 return false;
 
             return true;
