@@ -256,7 +256,7 @@ namespace AldeLin.Utils
                             processingState = ProcessingState.ValueReadingObject;
                             // Nested objects are always stored, even when their name is not the
                             // one searched; only a searched object's contents are filtered by the sub-path.
-                            result[currentName] = (object)ParseObject(reader, charIndex, level + 1, notSearchedValue ? null : subSearchPathItems);
+                            result[currentName] = ParseObject(reader, charIndex, level + 1, notSearchedValue ? null : subSearchPathItems);
                             //ignore current name, object is not compare able
                             if (breakAfterValue)
                                 return result;
