@@ -72,7 +72,7 @@ namespace AldeLin.Settings
         private bool _OriUseYourLocationEnabled;
         private bool _OriDisableVirtualKeyboardEnabled;
         private int _OriPictureSizeWidth;
-        private int _OrPictureSizeHeight;
+        private int _OriPictureSizeHeight;
         private bool _OriCloseWindowOnEnterEscEnabled;
         private bool _OriBGSyncEnabled;
         private int _OriBGSyncInterval;
@@ -127,7 +127,7 @@ namespace AldeLin.Settings
                 _OriUseYourLocationEnabled = SessionManager.Instance.SettingsByLogin.LoadSettingBool("UseYourLocation", true),
                 _OriDisableVirtualKeyboardEnabled = SessionManager.Instance.SettingsByLogin.LoadSettingBool("DisableVirtualKeyboard", false),
                 _OriPictureSizeWidth = SessionManager.Instance.AppDataBaseManager.LoadSettingInt("SettingsPhotoSizeW", 480),
-                _OrPictureSizeHeight = SessionManager.Instance.AppDataBaseManager.LoadSettingInt("SettingsPhotoSizeH", 640),                
+                _OriPictureSizeHeight = SessionManager.Instance.AppDataBaseManager.LoadSettingInt("SettingsPhotoSizeH", 640),                
                 _OriCloseWindowOnEnterEscEnabled = SessionManager.Instance.SettingsByLogin.LoadSettingBool("CloseWindowOnEnterEsc", true),
                 _OriShortCutEnabled = SessionManager.Instance.SettingsByLogin.LoadSettingBool("ShortcutEnabled", false),
                 MNPlatform.Inst.PlatformBehavior.IsShortcutsSupported,
@@ -1359,7 +1359,7 @@ namespace AldeLin.Settings
                 SessionManager.Instance.AppDataBaseManager.SaveSetting("SettingsPhotoSizeW", _View.PictureSizeWidth);
             }
 
-            if (_View.PictureSizeHeight != _OrPictureSizeHeight)
+            if (_View.PictureSizeHeight != _OriPictureSizeHeight)
             {
                 SessionManager.Instance.AppDataBaseManager.SaveSetting("SettingsPhotoSizeH", _View.PictureSizeHeight);
             }
