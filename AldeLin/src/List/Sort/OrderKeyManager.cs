@@ -46,9 +46,9 @@ namespace AldeLin.List.Sort
                         // Online, the field may sit on any page of the same table, and the first
                         // page that has it supplies the name.
                         var pages = SessionManager.Instance.Configuration.GetPagesByTableNo(page);
-                        foreach (var pagee in pages)
+                        foreach (var tablePage in pages)
                         {
-                            var fieldItem = pagee.GetFieldByNo(int.Parse(field));
+                            var fieldItem = tablePage.GetFieldByNo(int.Parse(field));
                             if (fieldItem != null)
                             {
                                 navKeys.Add(new AldeLinKey(fieldItem.No, fieldItem.LocalizedName));
