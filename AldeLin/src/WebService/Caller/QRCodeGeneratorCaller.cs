@@ -67,7 +67,7 @@ namespace AldeLin.WebService.Caller
             using (var outputStream = MNPlatform.Inst.SystemFileHelper.OpenFile(qrCodeFilePath, MNFileAccess.WriteNew))
             {               
                 const int length = 8192;
-                var buffer = new byte[8192];
+                var buffer = new byte[length];
                 int bytesCopied;
                 while ((bytesCopied = responseStream.Read(buffer, 0, length)) > 0)
                 {
