@@ -38,7 +38,7 @@ namespace AldeLin.WinCE.Tests
             File.AppendAllText(_ScanFile, code + "\n");
         }
 
-        // (e) Item Scan on the home menu: an unknown code on the list shows the code's message; a scanned item
+        // Item Scan on the home menu: an unknown code on the list shows the code's message; a scanned item
         // reference finds its item and opens the card; a scan on the card fills its GTIN and saves it to the server.
         static void ScanOnTheListOpensTheItemAndOnTheCardFillsItsGtin(string erpData)
         {

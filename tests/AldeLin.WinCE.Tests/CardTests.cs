@@ -14,7 +14,7 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // (e) On Trey Research's card, a field of each type is edited through its editor and OK: the card's update
+        // On Trey Research's card, a field of each type is edited through its editor and OK: the card's update
         // reaches the ERP stand-in, whose data file holds the new value, and the card shows it.
         static void CardEditsReachTheServer(ErpStandIn erp)
         {
@@ -74,7 +74,7 @@ namespace AldeLin.WinCE.Tests
             CheckSaved(erp, "C00020", "Blocked", "Invoice", "Blocked | Invoice");
         }
 
-        // (f) A field with a relation opens its related list: the chosen salesperson's code fills the field.
+        // A field with a relation opens its related list: the chosen salesperson's code fills the field.
         static void CardLookupFillsTheField(ErpStandIn erp)
         {
             var dialog = OpenEditor("Salesperson Code");
@@ -86,7 +86,7 @@ namespace AldeLin.WinCE.Tests
             CheckSaved(erp, "C00020", "Salesperson_Code", "LT", "Salesperson Code | Linda Terry");
         }
 
-        // (g) A value over the field's maximum shows the limit's message in a box, keeps the editor open and is not
+        // A value over the field's maximum shows the limit's message in a box, keeps the editor open and is not
         // saved; the +/- buttons of a quantity change it by its increment.
         static void CardRefusesAValueOverItsMaximum(ErpStandIn erp)
         {

@@ -8,7 +8,7 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // (d) Delete on selected rows: two customers another client created are selected in the Customers list's
+        // Delete on selected rows: two customers another client created are selected in the Customers list's
         // multiple selection (a row's second tap takes it off again), and Delete, answered yes, deletes them at once
         // from the stand-in and the list.
         static void DeleteOnSelectedRowsDeletesThem(ErpStandIn erp)

@@ -14,7 +14,7 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // (s) The server's filters, downloaded at login (DownloadServerFilters), are offered by the Filter button of
+        // The server's filters, downloaded at login (DownloadServerFilters), are offered by the Filter button of
         // their list (Item Scan) under their name marked as the server's, and choosing one filters the list.
         static void AServerFilterIsOfferedAndApplied(ErpStandIn erp)
         {
@@ -32,7 +32,7 @@ namespace AldeLin.WinCE.Tests
             Check(rows.All(r => r.StartsWith("1896-S Athens Desk") || r.StartsWith("1906-S Athens Mobile Pedestal")), "the server filter shows the Athens items: " + string.Join(" / ", rows));
         }
 
-        // (t) A customer's card reaches the child list through its relation: the Customers of Salesperson flow
+        // A customer's card reaches the child list through its relation: the Customers of Salesperson flow
         // field drills down to the customers whose salesperson in the stand-in is the card's (PS, whom the card
         // tests left with Relecloud alone).
         static void AFlowFieldDrillsDownToTheChildList(ErpStandIn erp)
@@ -49,7 +49,7 @@ namespace AldeLin.WinCE.Tests
             Check(rows.SequenceEqual(expected), "the child list shows the salesperson's customers " + string.Join(", ", expected) + ": " + string.Join(" / ", rows));
         }
 
-        // (u) The Customer visits card tracks read state: a row opened is read (its card offers Mark as unread), and
+        // The Customer visits card tracks read state: a row opened is read (its card offers Mark as unread), and
         // the list's Unread shows only the rows not read yet.
         static void AnOpenedRowIsReadAndUnreadLeavesItOut(ErpStandIn erp)
         {
@@ -69,7 +69,7 @@ namespace AldeLin.WinCE.Tests
             RowsWhen(list, r => r.Count == 5);
         }
 
-        // (v) The list's quick action (Raise credit limit) runs on the rows chosen in multiple selection: the toolbar
+        // The list's quick action (Raise credit limit) runs on the rows chosen in multiple selection: the toolbar
         // offers it, asks, and the stand-in raises the customer's credit limit.
         static void AQuickActionRunsOnTheSelectedRows(ErpStandIn erp)
         {
@@ -86,7 +86,7 @@ namespace AldeLin.WinCE.Tests
             Console.WriteLine("  rows: " + string.Join(" / ", rows));
         }
 
-        // (w) A card's address opens as the code does: its map button hands the address to the browser, as a map
+        // A card's address opens as the code does: its map button hands the address to the browser, as a map
         // search. (The browser is a script here, put first on the program's PATH under the browser's name: it
         // writes down the address it was given.)
         static void TheCardsAddressOpensInTheBrowser(ErpStandIn erp)

@@ -13,7 +13,7 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // (e) On the Customers list, Filter opens the filter dialog; the start of a city typed in it and applied
+        // On the Customers list, Filter opens the filter dialog; the start of a city typed in it and applied
         // narrows the rows to that city's customer (the stand-in applies the ReadMultiple filter).
         static void FilterNarrowsTheCustomers()
         {
@@ -30,7 +30,7 @@ namespace AldeLin.WinCE.Tests
             Check(RowsWhen(list, r => r.Count == 5) != null, "the cleared filter shows the five customers");
         }
 
-        // (f) Sorting on the Customers list: the Name key, descending, applied: the stand-in keeps the choice for the
+        // Sorting on the Customers list: the Name key, descending, applied: the stand-in keeps the choice for the
         // user and returns the rows in that order.
         static void SortingByNameDescending(ErpStandIn erp)
         {
@@ -56,7 +56,7 @@ namespace AldeLin.WinCE.Tests
             RowsWhen(list, r => r.Count == 5 && r[0].StartsWith("C00010"));
         }
 
-        // (h) A filter saved under a name in the filter dialog is offered by the Filter button afterwards, and choosing
+        // A filter saved under a name in the filter dialog is offered by the Filter button afterwards, and choosing
         // it filters the list again.
         static void SavedFilterIsOfferedAndApplied()
         {
@@ -93,7 +93,7 @@ namespace AldeLin.WinCE.Tests
             RowsWhen(list, r => r.Count == 5);
         }
 
-        // (i) The search type chosen for a row (any match) filters by it, and the dialog offers it again for that
+        // The search type chosen for a row (any match) filters by it, and the dialog offers it again for that
         // row once the filter is gone (the last used filter options).
         static void TheLastUsedSearchTypeIsOfferedAgain(ErpStandIn erp)
         {
@@ -120,7 +120,7 @@ namespace AldeLin.WinCE.Tests
             MenuCommand(filter, "Cancel");
         }
 
-        // (j) Another user changes a customer's city on the server: Refresh shows the new city.
+        // Another user changes a customer's city on the server: Refresh shows the new city.
         static void RefreshShowsAnotherUsersChange(ErpStandIn erp)
         {
             var list = WaitFor(() => View<ListForm>());
@@ -176,7 +176,7 @@ namespace AldeLin.WinCE.Tests
             });
         }
 
-        // (g) The login downloaded the offline Items (four, in chunks of three): a first read of three, then one from
+        // The login downloaded the offline Items (four, in chunks of three): a first read of three, then one from
         // the bookmark of the last record it got, which returns the fourth and ends the download.
         static void OfflineItemsComeInChunksFromTheBookmark(ErpStandIn erp)
         {

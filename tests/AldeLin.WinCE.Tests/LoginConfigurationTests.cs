@@ -12,7 +12,7 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // (e) The login configurations job, after the list job: the user logs out, opens About from the login
+        // The login configurations job, after the list job: the user logs out, opens About from the login
         // window's header menu, renames the configuration (the list and the login form show the new name), copies it
         // to a second one, deletes the copy after its question, and the name checks refuse an empty and a taken name.
         static void LoginConfigurationsAreEditedCopiedAndDeleted()

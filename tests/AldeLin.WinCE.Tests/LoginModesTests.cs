@@ -11,7 +11,7 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // (f) Import, after the login configurations job: the configurations list's Import button opens the system's
+        // Import, after the login configurations job: the configurations list's Import button opens the system's
         // file dialog; the configuration file chosen there opens in the editor, which saves it as a new configuration.
         static void AConfigurationFileIsImported()
         {
@@ -40,7 +40,7 @@ namespace AldeLin.WinCE.Tests
             Check(LoginConfigurationManager.Instance.Get("ERP imported").Server == LoginConfigurationManager.Instance.Get("ERP renamed").Server, "the imported configuration is stored with the file's server");
         }
 
-        // (g) The last mode, after the import: the imported configuration logs in, the user goes offline and logs out;
+        // The last mode, after the import: the imported configuration logs in, the user goes offline and logs out;
         // the next login starts offline, in the mode the user left.
         static void TheNextLoginStartsInTheLastMode()
         {

@@ -18,7 +18,7 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // (p) The pages' menus: the home page's main menu opens About, which shows the version and closes; a list's
+        // The pages' menus: the home page's main menu opens About, which shows the version and closes; a list's
         // menu opens About this page and Help, which close, and adds the list to the favourites: it shows on the home
         // menu, opens the list again with its filter and is removed from the list's menu.
         static void MenusOpenAboutHelpAndFavourites()
@@ -73,7 +73,7 @@ namespace AldeLin.WinCE.Tests
             Console.WriteLine("  home rows: " + string.Join(" | ", titles));
         }
 
-        // (q) The home page's close asks to log out; the login form shows again and the ERP stand-in is told.
+        // The home page's close asks to log out; the login form shows again and the ERP stand-in is told.
         static void LogoutReturnsToTheLoginForm(ErpStandIn erp)
         {
             CloseThePagesAndLogOut();

@@ -16,7 +16,7 @@ namespace AldeLin.WinCE.Tests
 {
     static partial class Program
     {
-        // (p) The blob fields of Trey Research's card: the camera's picture is uploaded to the ERP stand-in, which stores
+        // The blob fields of Trey Research's card: the camera's picture is uploaded to the ERP stand-in, which stores
         // it in its data folder, and delete removes it; a signature drawn with the mouse is uploaded as its image.
         static void APictureAndASignatureAreUploaded(ErpStandIn erp)
         {

@@ -135,7 +135,7 @@ namespace AldeLin.WinCE.Tests
                 throw new Exception("check failed: " + what);
         }
 
-        // (a) The SQL CE database manager of a login creates a page's table, stores a card and updates it.
+        // The SQL CE database manager of a login creates a page's table, stores a card and updates it.
         static void CardIsStoredAndUpdated()
         {
             using (var form = new Form())
@@ -191,7 +191,7 @@ namespace AldeLin.WinCE.Tests
 
         static LoginConfigurationForm _Config;
 
-        // (c) A new user adds a login configuration for the ERP stand-in, with a wrong password: saving it checks
+        // A new user adds a login configuration for the ERP stand-in, with a wrong password: saving it checks
         // the login and shows the credentials error; the user does not save it anyway.
         static void WrongPasswordShowsError(int port)
         {
@@ -221,7 +221,7 @@ namespace AldeLin.WinCE.Tests
             Check(View<LoginConfigurationForm>() != null, "the configuration is not saved");
         }
 
-        // (b) The user corrects the password and saves, then logs in: the configuration downloads and the home
+        // The user corrects the password and saves, then logs in: the configuration downloads and the home
         // pages show.
         static void LoginShowsHomePages()
         {
@@ -261,7 +261,7 @@ namespace AldeLin.WinCE.Tests
             Check(titles.Count >= 2, "the home menu shows a group and its pages");
         }
 
-        // (d) After the login, Customers on the home menu lists the server's customers; a row opens its card.
+        // After the login, Customers on the home menu lists the server's customers; a row opens its card.
         static void CustomersListShowsTheRowsAndARowOpensItsCard()
         {
             TapRow(View<HomeForm>(), "TitleColId", "Customers");

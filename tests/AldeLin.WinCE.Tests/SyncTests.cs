@@ -167,7 +167,7 @@ namespace AldeLin.WinCE.Tests
             WaitFor(() => View<AldeLin.Card.ModifyControl.TextControl>() == null ? "closed" : null);
         }
 
-        // (e) From the open card's menu the user goes offline: the home pages then show the offline Items, whose
+        // From the open card's menu the user goes offline: the home pages then show the offline Items, whose
         // list and card open from the local database.
         static void GoingOfflineShowsTheOfflineItems()
         {
