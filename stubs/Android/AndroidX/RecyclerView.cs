@@ -124,7 +124,7 @@ namespace AndroidX.RecyclerView.Widget
             public int ChildCount => RecyclerView?.ChildCount ?? 0;
             public View GetChildAt(int index) => RecyclerView?.GetChildAt(index);
             public int ItemCount => RecyclerView?.GetAdapter()?.ItemCount ?? 0;
-            public void GetDecoratedBoundsWithMargins(View view, Rect outBounds) => outBounds.Set((int)view.Left, (int)view.Top, (int)view.Left + view.Width, (int)view.Top + view.Height);
+            public void GetDecoratedBoundsWithMargins(View view, Rect outBounds) => outBounds.Set(view.Left, view.Top, view.Left + view.Width, view.Top + view.Height);
         }
     }
 
