@@ -35,7 +35,7 @@ namespace AldeLin.Android.Tests
 
             Assert.True(done.Wait(5000));
             Assert.Equal(new[] { "E2801160600002084E2F5E1A", "E2801160600002084E2F5E1B" }, read.Select(i => i.Id).OrderBy(i => i));
-            Assert.Equal(new short[] { -45, -60 }, read.OrderBy(i => i.Id).Select(i => (short)i.RSSI));
+            Assert.Equal(new short[] { -45, -60 }, read.OrderBy(i => i.Id).Select(i => i.RSSI));
             reader.DeInitialize();
             Environment.SetEnvironmentVariable("ZEBRA_RFID_TAGS", null);
         }
