@@ -113,8 +113,7 @@ namespace AldeLin.Database
                 {
                     while (reader.Read())
                     {
-                        String value = reader.GetString(0);
-                        return value;
+                        return reader.GetString(0);
                     }
                 }
             }
