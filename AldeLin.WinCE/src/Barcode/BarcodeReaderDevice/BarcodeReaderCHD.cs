@@ -29,7 +29,7 @@ namespace AldeLin.Barcode.BarcodeReaderDevice
                 string tag = strScanData;
                 // Strips the three-character "]C1" prefix only from Code 128 scans, so "]C1ABC"
                 // becomes "ABC".
-                if (tag != null && (int)barType== CODE_128_TYPE  && tag.StartsWith("]C1"))
+                if (tag != null && barType== CODE_128_TYPE  && tag.StartsWith("]C1"))
                 {
                     tag = tag.Substring(3); // Strip the GS1-128 symbology identifier
                 }

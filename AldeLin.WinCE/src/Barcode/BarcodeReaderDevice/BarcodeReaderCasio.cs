@@ -87,7 +87,7 @@ namespace AldeLin.Barcode.BarcodeReaderDevice
 
                 if (msg == 0x930)
                 {
-                    if ((IntPtr)m.WParam == (IntPtr)1)
+                    if (m.WParam == (IntPtr)1)
                     {
 
                         Decode();

@@ -189,9 +189,9 @@ namespace AldeLin.Settings.PrinterSettings
                     // Handshake, StopBits and Parity are stored as list positions, so the string
                     // arrays in Init must keep their order for saved values to round-trip through
                     // GetCurrentSetting.
-                    _HandShakeCombobox.SelectedIndex = (int)printerConfig.Handshake;
-                    _StopBitsCombobox.SelectedIndex = (int)printerConfig.StopBits;
-                    _ParityCombobox.SelectedIndex = (int)printerConfig.Parity;
+                    _HandShakeCombobox.SelectedIndex = printerConfig.Handshake;
+                    _StopBitsCombobox.SelectedIndex = printerConfig.StopBits;
+                    _ParityCombobox.SelectedIndex = printerConfig.Parity;
                     _RtsCheckButton.Check = printerConfig.RtsEnable;
                     _DtrCheckButton.Check = printerConfig.DtrEnable;
                     break;
