@@ -70,8 +70,8 @@ namespace AldeLin.Database
                         rec.SetValue(11, item.CardKey);
                         // FirstLine and SecondLine are cut to 250 characters, presumably to fit
                         // the column width; longer text is lost, not rejected.
-                        rec.SetValue(12, StringHelper.Truncate(item.FirstLine, 250));
-                        rec.SetValue(13, StringHelper.Truncate(item.SecondLine, 250));
+                        rec.SetValue(12, StringHelper.Truncate(item.FirstLine, FIRST_LINE_COLUMN_LENGTH));
+                        rec.SetValue(13, StringHelper.Truncate(item.SecondLine, SECOND_LINE_COLUMN_LENGTH));
                         rec.SetValue(14, item.GroupId);
                         rec.SetValue(15, item.ParentCardKey);
 
