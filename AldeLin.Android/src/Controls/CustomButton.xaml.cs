@@ -70,7 +70,7 @@ namespace AldeLin.Controls
             if (newValue == null)
                 return;
 
-            var parameter = newValue != null ? newValue : null;
+            var parameter = newValue;
 
             var control = bindable as CustomButton;
             if (control == null)
