@@ -90,6 +90,7 @@ namespace AldeLin.Login
 
         public LoginConfigurationXml(string configurationName, LoginConfiguration loginConfiguration, string queryId) : base(loginConfiguration)
         {
+            ConfigurationName = configurationName;
             QueryId = queryId;
         }
 

@@ -54,6 +54,15 @@ namespace AldeLin.Tests.Core
         }
 
         [Fact]
+        public void AConfigurationAddedUnderAnotherNameIsReadBackUnderThatName()
+        {
+            LoginConfigurationManager.Instance.Add(Config("Draft"), "", "Warehouse");
+            LoginConfigurationManager.Instance.Load();
+
+            Assert.Equal("Warehouse", LoginConfigurationManager.Instance.Get("Warehouse")?.ConfigurationName);
+        }
+
+        [Fact]
         public void AStoredConfigurationReadBackAndRenamedDiffersOnlyInItsName()
         {
             var stored = Config("Before");
