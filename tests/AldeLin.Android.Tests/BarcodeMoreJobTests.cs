@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using AldeLin.Resources.Strings;
 using Android.App;
 using Xunit;
@@ -133,6 +136,43 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1), Screen.Dump());
             Screen.Tap(Strings.CANCEL_BUTTON_TEXT);
             Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0), Screen.Dump());
+        }
+
+        /// <summary>
+        /// A read-only text field that takes barcodes (in this test's data Item Scan's Description has the mobile type
+        /// Barcode) opens its editor read-only: a camera scan there leaves the text, as a scan of the device does.
+        /// </summary>
+        [Fact]
+        public void ACameraScanLeavesTheTextOfAReadOnlyEditor()
+        {
+            _Server.Stop();
+            string fields = Path.Combine(_Server.DataFolder, "tables", "AldeLinField.xml");
+            var doc = XDocument.Load(fields);
+            doc.Root.Elements().First(r => (string)r.Element("PageName") == "ItemScanCard" && (string)r.Element("FieldName") == "Description").SetElementValue("MobileType", "Barcode");
+            doc.Save(fields);
+            _Server.Start();
+            Environment.SetEnvironmentVariable("ZXING_CAMERA_IMAGE", BarcodeJobTests.BarcodeImage("4006381333931"));
+            LoginJobTests.LogInToTheHomeMenu("ACME camera read-only", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap("Camera");
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 0 && Barcode.BarcodeManager.IsCameraMode), Screen.Dump());
+
+            Screen.Tap("Inventory");
+            Screen.Tap("Item Scan");
+            Assert.True(Screen.WaitForText("row: 1900-S Paris Guest Chair, black"), Screen.Dump());
+            Screen.Tap("1900-S Paris Guest Chair, black");
+            Assert.True(Screen.WaitForText("row: No. | 1900-S"), Screen.Dump());
+            CardJobTests.OpenEditor("Description");
+            // the editor's camera button (an icon the host's screen does not name) runs its command
+            var editor = (Card.ModifyControl.TextEditorController)Barcode.BarcodeManager.BarcodeListener;
+            var view = (Card.ModifyControl.TextEditorViewModel)editor.TextEditorView;
+            Assert.True(view.IsReadOnly && view.IsBarcode);
+            ActivityHost.Post(() => view.BarcodeButtonCommand.Execute(null));
+            ActivityHost.RunPending();
+            Assert.True(Screen.WaitFor(() => Screen.Popups.Count == 1 && !Barcode.BarcodeManager.CameraReaderInstance.InProgress), Screen.Dump());
+            Assert.False(Screen.WaitForText("[4006381333931]", 3000), Screen.Dump());
+            Assert.Contains("editor Description: [Paris Guest Chair, black]", Screen.Dump());
         }
     }
 }

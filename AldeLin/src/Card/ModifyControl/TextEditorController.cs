@@ -41,11 +41,12 @@ namespace AldeLin.Card.ModifyControl
 
         #region IBarcodeListener
         /// <summary>
-        /// Camera scans fill the text even in read-only mode. Only device scans check _IsReadOnly.
+        /// Camera scans, as device scans, leave the text in read-only mode.
         /// </summary>
         void IBarcodeListener.OnBarcodeScannedByCamera(string barcode)
         {
             Trace.LogInfo("TextEditorController::OnBarcodeScannedByCamera: called");
+            if (_IsReadOnly) return;
             // The scanned value is fitted to the field's data length before it is shown.
             TextEditorView.Text = BarcodeHelper.ApplyDataLengthOnBarcodedValue(barcode, _Field);
         }
