@@ -152,9 +152,13 @@ namespace AldeLin.Card.FieldValues
 
             string format = GetServerFilterFormat();
             var dt = DateTime.ParseExact(serverFilterValue, format, CultureInfo.InvariantCulture);
-            // Filter text carries no zone, so the value is taken as UTC.
+            // Filter text carries no zone: ObjectToServerFilter wrote it in TIME_ZONE, so the
+            // zone's offset is taken off again to give UTC.
             if (dt.Kind == DateTimeKind.Unspecified)
+            {
                 dt = DateTime.SpecifyKind(dt, DateTimeKind.Utc);
+                dt -= MNPlatform.Inst.ConvertDateTime(dt, TIME_ZONE) - dt;
+            }
 
             return new DateOrTimeRealObjectInfo<DateTime?>(dt);
         }
