@@ -556,14 +556,15 @@ namespace AldeLin.Offline
                     // The first pass for a card field returns the new quantity itself. Later
                     // passes return only the change from the quantity stored on the first pass, or
                     // null when that quantity is unchanged, and a null skips the adjustment.
+                    bool firstPass = !_PosNegAdjustedCards.ContainsKey(CreateCardItemIdentifier(card, modifiedItem.Field));
                     double? quantityDiff = HandlePosNegRepetition(card, modifiedItem, quantity);
                     if (quantityDiff == null)
                         continue;
 
                     // Example for a Subtraction: with an original quantity of 5 and a first pass
                     // that returns 8, the value is 5 − 8 = −3. Subtracting −3 from a stock of 100
-                    // gives 103.
-                    double? value = SubtractNullableDoubles(oldQty, quantityDiff);
+                    // gives 103. A later pass that returns a change of 2 gives 0 − 2 = −2 and 105.
+                    double? value = SubtractNullableDoubles(firstPass ? oldQty : 0, quantityDiff);
                     double? destValue = destItem.GetDouble();
                     if (operation.Type == OperationType.Subtraction)
                     {

@@ -22,6 +22,8 @@ namespace AldeLin.Tests.Core
     {
         private readonly string _Dir = Path.Combine(Path.GetTempPath(), "aldelin-offline-" + Guid.NewGuid().ToString("N"));
         private readonly Page _Page = new Page("Item") { Type = PageType.Offline };
+        private readonly Page _Bin = new Page("Bin") { Type = PageType.Offline };
+        private readonly Page _Line = new Page("Line") { Type = PageType.Offline };
         private readonly IDatabaseManager _Db;
 
         private class Session : SessionManager
@@ -49,11 +51,14 @@ namespace AldeLin.Tests.Core
 
             _Page.AddField(new Field { Name = "No", Type = FieldType.Code, IsKeyField = true, Index = 0, DataLength = 20, AllRelations = new Dictionary<int, Relation>() });
             _Page.AddField(new Field { Name = "Description", Type = FieldType.Text, Index = 1, DataLength = 50, AllRelations = new Dictionary<int, Relation>() });
+            foreach (var (page, name, type) in new[] { (_Bin, "Code", FieldType.Code), (_Bin, "Inventory", FieldType.Decimal), (_Line, "No", FieldType.Code),
+                (_Line, "Bin", FieldType.Code), (_Line, "QtyToShip", FieldType.Decimal), (_Line, "QtyToInvoice", FieldType.Decimal), (_Line, "Quantity", FieldType.Decimal) })
+                page.AddField(new Field { Name = name, Type = type, IsKeyField = name == "Code" || name == "No", Index = page.Fields.Count, DataLength = 20, AllRelations = new Dictionary<int, Relation>() });
             _Db = MNPlatform.Inst.CreateDatabaseManager(DatabaseType.Live1, new LoginConfiguration());
-            _Db.CreateTableForCards(new[] { _Page });
+            _Db.CreateTableForCards(new[] { _Page, _Bin, _Line });
             // The session singleton keeps the handler of the first platform made in this process.
             var sessions = (ISingletonInstance<SessionManager>)typeof(SessionManager).GetField("_InstanceHandler", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            sessions.Instance = new Session(_Db, new Configuration(new List<Page> { _Page }, null));
+            sessions.Instance = new Session(_Db, new Configuration(new List<Page> { _Page, _Bin, _Line }, null));
         }
 
         public void Dispose()
@@ -95,6 +100,41 @@ namespace AldeLin.Tests.Core
 
             Assert.Equal(new[] { CardModificationType.Update }, data.Current.Types);
             Assert.Empty(data.Others);
+        }
+
+        private Card.Card CreateCard(Page page, params (string field, string value)[] values)
+        {
+            var card = CardCreator.CreateOfflineCard(page, new List<FilterCriteria>(), null);
+            foreach (var (field, value) in values) card.GetCardItemByField(field).SetTextReal(value);
+            return new OfflineLogicExecutor(null).Create(card, null, null, out _).Current.Card;
+        }
+
+        /// <summary>
+        /// A line's Quantity takes its Qty. to Ship and its Qty. to Invoice by lookups and moves its bin's Inventory by a
+        /// subtraction: each field edited on the line reaches the Quantity again, and the bin moves by the whole change.
+        /// </summary>
+        [Theory]
+        [InlineData("QtyToShip", "Quantity")]
+        public void AQuantityChangedAgainInOneUpdate_MovesTheRelatedStockByTheWholeChangeOnly(params string[] edited)
+        {
+            Field Of(Page page, string name) => page.GetFieldByName(name);
+            _Line.GetFieldByName("Bin").AllRelations[0] = new Relation { RelatedPage = _Bin, RelatedPgCodeField = Of(_Bin, "Code"), RelatedPgDescField = Of(_Bin, "Code"),
+                Conditions = new List<Condition>(), Filters = new List<Filter>(),
+                Operations = new List<Operation> { new Operation { Type = OperationType.Subtraction, SourceField = Of(_Line, "Quantity"), DestField = Of(_Bin, "Inventory") } } };
+            foreach (var from in new[] { "QtyToShip", "QtyToInvoice" })
+                _Line.Operations.Add(new Operation { Type = OperationType.TransferFieldsLookup, FilterType = FilterType.Field, SourceField = Of(_Line, "Quantity"), DestField = Of(_Line, from) });
+            CreateCard(_Bin, ("Code", "B1"), ("Inventory", "100"));
+            var line = CreateCard(_Line, ("No", "L1"), ("Bin", "B1"), ("Quantity", "5"));
+            Func<double?> inventory = () => _Db.GetCard(_Bin, new OfflineCardId(1), true).CreateCard(_Bin, _Bin).GetCardItemByField("Inventory").GetDouble();
+            double? before = inventory();
+
+            // 5 to 10 (Qty. to Ship), 12 (Qty. to Invoice), then 8 (the Quantity itself): the bin ends 3 up
+            var values = new Dictionary<string, string> { { "QtyToShip", "10" }, { "QtyToInvoice", "12" }, { "Quantity", "8" } };
+            foreach (var field in edited) line.GetCardItemByField(field).SetTextReal(values[field]);
+            new OfflineLogicExecutor(null).Update(line, null, null);
+
+            Assert.Equal("8", line.GetCardItemByField("Quantity").ValueModified.GetReal());
+            Assert.Equal(before + 3, inventory());
         }
 
         private static ChangeLogItem Update(int cardId, bool uploadNeeded, params (string field, string from, string to)[] values)
