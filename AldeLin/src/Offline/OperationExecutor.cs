@@ -554,7 +554,7 @@ namespace AldeLin.Offline
                     double? quantity = modifiedItem.GetDouble();
 
                     // The first pass for a card field returns the new quantity itself. Later
-                    // passes return only the change from the quantity stored on the first pass, or
+                    // passes return only the change from the quantity of the pass before, or
                     // null when that quantity is unchanged, and a null skips the adjustment.
                     bool firstPass = !_PosNegAdjustedCards.ContainsKey(CreateCardItemIdentifier(card, modifiedItem.Field));
                     double? quantityDiff = HandlePosNegRepetition(card, modifiedItem, quantity);
@@ -764,8 +764,7 @@ namespace AldeLin.Offline
             string cardItemId = CreateCardItemIdentifier(card, cardItem.Field);
 
             // The first call for a key records the quantity and returns it in full. Later calls
-            // never overwrite the stored quantity, so each diff is measured against that first
-            // value.
+            // store the new quantity too, so each diff is measured against the call before.
             if (!_PosNegAdjustedCards.ContainsKey(cardItemId))
             {
                 var item = new PosNegAdjustation() { New = quantityNew };
@@ -781,6 +780,7 @@ namespace AldeLin.Offline
             }
 
             double? diff = SubtractNullableDoubles(quantityNew, posNegAdjustation.New);
+            posNegAdjustation.New = quantityNew;
             return diff;
         }
 

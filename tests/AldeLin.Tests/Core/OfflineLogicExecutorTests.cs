@@ -115,6 +115,7 @@ namespace AldeLin.Tests.Core
         /// </summary>
         [Theory]
         [InlineData("QtyToShip", "Quantity")]
+        [InlineData("QtyToShip", "QtyToInvoice", "Quantity")]
         public void AQuantityChangedAgainInOneUpdate_MovesTheRelatedStockByTheWholeChangeOnly(params string[] edited)
         {
             Field Of(Page page, string name) => page.GetFieldByName(name);
