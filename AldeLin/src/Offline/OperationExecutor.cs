@@ -640,8 +640,10 @@ namespace AldeLin.Offline
                 }
 
                 Field field = operation.DestField;
-                var operationSourceValue = card.Items[operation.SourceField.Index].GetDouble();
-                // A missing or zero quantity would move no stock, so the operation is skipped.
+                // The quantity the card had: a change of the quantity itself is moved by
+                // MakePosNegAdjustmentByFieldChange. A missing or zero quantity would move no
+                // stock, so the operation is skipped.
+                var operationSourceValue = ((DecimalFieldValue)card.Items[operation.SourceField.Index].ValueOriginal).RealObject;
                 if (!operationSourceValue.HasValue || operationSourceValue == 0)
                 {
                     continue;

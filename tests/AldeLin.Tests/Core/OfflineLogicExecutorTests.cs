@@ -110,13 +110,10 @@ namespace AldeLin.Tests.Core
         }
 
         /// <summary>
-        /// A line's Quantity takes its Qty. to Ship and its Qty. to Invoice by lookups and moves its bin's Inventory by a
-        /// subtraction: each field edited on the line reaches the Quantity again, and the bin moves by the whole change.
+        /// A line's Quantity takes its Qty. to Ship and its Qty. to Invoice by lookups and moves its bin's Inventory (100)
+        /// by a subtraction; the line is created on the bin with a Quantity of 5.
         /// </summary>
-        [Theory]
-        [InlineData("QtyToShip", "Quantity")]
-        [InlineData("QtyToShip", "QtyToInvoice", "Quantity")]
-        public void AQuantityChangedAgainInOneUpdate_MovesTheRelatedStockByTheWholeChangeOnly(params string[] edited)
+        private Card.Card CreateLineOnABin(out Func<double?> inventory)
         {
             Field Of(Page page, string name) => page.GetFieldByName(name);
             _Line.GetFieldByName("Bin").AllRelations[0] = new Relation { RelatedPage = _Bin, RelatedPgCodeField = Of(_Bin, "Code"), RelatedPgDescField = Of(_Bin, "Code"),
@@ -125,8 +122,25 @@ namespace AldeLin.Tests.Core
             foreach (var from in new[] { "QtyToShip", "QtyToInvoice" })
                 _Line.Operations.Add(new Operation { Type = OperationType.TransferFieldsLookup, FilterType = FilterType.Field, SourceField = Of(_Line, "Quantity"), DestField = Of(_Line, from) });
             CreateCard(_Bin, ("Code", "B1"), ("Inventory", "100"));
-            var line = CreateCard(_Line, ("No", "L1"), ("Bin", "B1"), ("Quantity", "5"));
-            Func<double?> inventory = () => _Db.GetCard(_Bin, new OfflineCardId(1), true).CreateCard(_Bin, _Bin).GetCardItemByField("Inventory").GetDouble();
+            inventory = () => _Db.GetCard(_Bin, new OfflineCardId(1), true).CreateCard(_Bin, _Bin).GetCardItemByField("Inventory").GetDouble();
+            return CreateCard(_Line, ("No", "L1"), ("Bin", "B1"), ("Quantity", "5"));
+        }
+
+        [Fact]
+        public void ALineCreatedOnABinWithAQuantity_MovesTheBinByThatQuantityOnce()
+        {
+            CreateLineOnABin(out var inventory);
+
+            Assert.Equal(105, inventory());
+        }
+
+        /// <summary>Each field edited on the line reaches the Quantity again; the bin moves by the whole change only.</summary>
+        [Theory]
+        [InlineData("QtyToShip", "Quantity")]
+        [InlineData("QtyToShip", "QtyToInvoice", "Quantity")]
+        public void AQuantityChangedAgainInOneUpdate_MovesTheRelatedStockByTheWholeChangeOnly(params string[] edited)
+        {
+            var line = CreateLineOnABin(out var inventory);
             double? before = inventory();
 
             // 5 to 10 (Qty. to Ship), 12 (Qty. to Invoice), then 8 (the Quantity itself): the bin ends 3 up
