@@ -306,6 +306,12 @@ namespace AldeLin
                 notActiveLiveDbManager.InsertChangeLogs(changeLogItemsToInsert);
                 ReplayAggregateChangeLogItems(changeLogItemsToAggregate, notActiveLiveDbManager);
             }
+
+            // The next run loads only the change logs after the stored replay time.
+            if (newLastReplayTime.HasValue)
+            {
+                notActiveLiveDbManager.SaveSetting("ChangeLogLastReplayTime", newLastReplayTime.Value);
+            }
         }
         #endregion
     }
