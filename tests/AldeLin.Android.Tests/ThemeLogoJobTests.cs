@@ -50,6 +50,15 @@ namespace AldeLin.Android.Tests
             Assert.True(Screen.WaitFor(() => Screen.Dump().Contains(Logo) && ColourOf(Strings.LOGIN_BUTTON) == "colour: #FFC81E28", 5000), Screen.Dump());
         }
 
+        /// <summary>A colour of the dialog border kind shows the theme's dialog border colour, as the native lookup gives it.</summary>
+        [Fact]
+        public void TheDialogBorderKindShowsTheThemesColour()
+        {
+            Assert.True(Screen.WaitFor(() => AldeLin.Utils.UI.ColorHelper.Instance.XamarinColors != null), Screen.Dump());
+            Assert.Equal(AldeLin.Utils.UI.ColorHelper.Instance.XamarinColors[AldeLin.Utils.NewColorArea.DialogBorder],
+                AldeLin.Converter.MNColorToColorConverter.GetColorFromMNColor(AldeLin.ViewModelController.MNColor.DIALOG_BORDER));
+        }
+
         /// <summary>The title bar's logo, as the screen shows it.</summary>
         private const string Logo = "image: LogoImage_Small_1.png";
 

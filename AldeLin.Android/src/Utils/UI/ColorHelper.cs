@@ -285,9 +285,7 @@ namespace AldeLin.Utils.UI
 				case MNColorType.ButtonTitleBackground: return Instance.XamarinColors[NewColorArea.ButtonTitleBackground];
 				case MNColorType.ButtonTitleForeground: return Instance.XamarinColors[NewColorArea.ButtonTitleForeground];
 				case MNColorType.Transparent: return Color.Transparent;
-				// Border has no Xamarin.Forms mapping and always throws here, although the native
-				// overload maps it to DialogBorder.
-				case MNColorType.DialogBorder: throw new Exception("Invalid color area");
+				case MNColorType.DialogBorder: return Instance.XamarinColors[NewColorArea.DialogBorder];
 				case MNColorType.Separator: return Instance.XamarinColors[NewColorArea.Separator];
 				case MNColorType.GroupSeparator: return Instance.XamarinColors[NewColorArea.GroupSeparator];
 				case MNColorType.DisabledButtonBackground: return Instance.XamarinColors[NewColorArea.DisabledButtonBackground];
