@@ -46,7 +46,7 @@ namespace AldeLin.Card.FieldValues
         }
 
         /// <summary>
-        /// Blob values carry no state, so every clone or create returns a new empty instance.
+        /// A clone keeps whether a blob is present; every create returns a new empty instance.
         /// </summary>
         protected override FieldValueBase<string> CloneWithExpression(IList<IExpressionPart> expressionOriginalCloned, IList<IExpressionPart> expressionProcessedCloned)
         {
@@ -55,7 +55,7 @@ namespace AldeLin.Card.FieldValues
 
         protected override FieldValueBase<string> CloneWithRealObject()
         {
-            return new BlobFieldValue();
+            return new BlobFieldValue() { RealObject = RealObject };
         }
 
         public override string RealToObject(string realValue)

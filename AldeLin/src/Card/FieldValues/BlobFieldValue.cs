@@ -44,7 +44,7 @@ namespace AldeLin.Card.FieldValues
         }
         protected override FieldValueBase<string> CloneWithRealObject()
         {
-            return new BlobFieldValue();
+            return new BlobFieldValue() { RealObject = RealObject };
         }
         /// <summary>
         /// Null or empty input gives null. Any other input gives an empty string, so a non-null
