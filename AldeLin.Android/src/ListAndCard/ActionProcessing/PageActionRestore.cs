@@ -370,8 +370,13 @@ namespace AldeLin.ListAndCard.ActionProcessing
                     }
                 }
 
-                // failedChangeLogItem is dereferenced without a null check on every SyncFailed
-                // path.
+                // A SyncFailed card whose change-log entry is not on the sync page restored earlier
+                // is not restored, and the chain stops here.
+                if (state.Type == CardControllerType.SyncFailed && failedChangeLogItem == null)
+                {
+                    return;
+                }
+
                 if (state.Type == CardControllerType.SyncFailed &&
                     failedChangeLogItem.Type == CLType.Creation)
                 {
