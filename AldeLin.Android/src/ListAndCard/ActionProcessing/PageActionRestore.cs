@@ -428,7 +428,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
                 }
             }
 
-            // WorkFlowState is read without a null check, unlike the field-state guard above.
+            // A card saved without a workflow state gets stage 0 and zero counts.
             var cardInfo = new CardPageInfo(_PageIndex, state.TagName, state.Type, card,
                 currentParentHierarchyItem,
                 null, AddType.AddedExisting, state.OpenedByDefaultDrillDown, false, null,
@@ -436,7 +436,7 @@ namespace AldeLin.ListAndCard.ActionProcessing
                 state.FavoriteId.HasValue ? new FavoriteId(state.FavoriteId.Value) : null,
                 state.NavigationPossible,
                 state.SelectedCacheableImageIndex,
-                wizardsStates, state.WorkFlowState.CurrentStage, state.WorkFlowState.PreviousClickedCount, state.WorkFlowState.StageRestarted);
+                wizardsStates, state.WorkFlowState?.CurrentStage ?? 0, state.WorkFlowState?.PreviousClickedCount ?? 0, state.WorkFlowState?.StageRestarted ?? 0);
             cardInfo.PredefinedFilters = predefFilters.Cast<FilterCriteria>().ToList();
             cardInfo.FailedChangeLogItem = failedChangeLogItem;
 
