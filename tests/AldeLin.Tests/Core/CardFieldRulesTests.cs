@@ -30,10 +30,16 @@ namespace AldeLin.Tests.Core
         public void ADateTimeFilterInTheServersTimeZoneReadsBackAsTheSameTime()
         {
             // a server one hour ahead of UTC: filter text, as a saved flow filter keeps it, is written in its time
-            typeof(AldeLin.Utils.MNPlatform).GetProperty("ConvertDateTime").SetValue(AldeLin.Utils.MNPlatform.Inst, (Func<DateTime, string, DateTime>)((d, zone) => d.AddHours(1)));
-            string filter = FieldValueFactory.CreateWithRealValue(F(FieldType.DateTime), "2026-12-11T16:45:00.000Z").GetServerFilter(false, true, false);
-            Assert.Equal("12-11-2026 17:45:00.000", filter);
-            Assert.Equal("2026-12-11T16:45:00.000Z", FieldValueFactory.CreateWithServerFilterValue(F(FieldType.DateTime), filter, false).GetReal());
+            var convertDateTime = typeof(AldeLin.Utils.MNPlatform).GetProperty("ConvertDateTime");
+            var platformConversion = convertDateTime.GetValue(AldeLin.Utils.MNPlatform.Inst);
+            convertDateTime.SetValue(AldeLin.Utils.MNPlatform.Inst, (Func<DateTime, string, DateTime>)((d, zone) => d.AddHours(1)));
+            try
+            {
+                string filter = FieldValueFactory.CreateWithRealValue(F(FieldType.DateTime), "2026-12-11T16:45:00.000Z").GetServerFilter(false, true, false);
+                Assert.Equal("12-11-2026 17:45:00.000", filter);
+                Assert.Equal("2026-12-11T16:45:00.000Z", FieldValueFactory.CreateWithServerFilterValue(F(FieldType.DateTime), filter, false).GetReal());
+            }
+            finally { convertDateTime.SetValue(AldeLin.Utils.MNPlatform.Inst, platformConversion); }
         }
         [Fact]
         public void ANumberOutsideItsLimitsIsRefusedWithTheLimit()
