@@ -336,8 +336,8 @@ namespace AldeLin.Card
 				}
 			}
 
-			// In Offline mode the offline on-open logic runs here and CallOnOpenOffline below runs
-			// it again through HandleOnOpen.
+			// In Offline mode the page's online on-open function is recorded here for the upload;
+			// CallOnOpenOffline below runs the page script's OnOpen event through HandleOnOpen.
 			if (downloadingMode == DownloadingMode.Offline && param.CallOnOpenFunction)
 			{
 				new OfflineLogicExecutor(param.ProgressView).CallOnOpenFunction(theCard, param.ParentCards, param.ParentHierarchy);
