@@ -30,6 +30,13 @@ namespace AldeLin.WinCE.Tests
             TapRow(home, "TitleColId", "Customers");
             var list = WaitFor(() => View<ListForm>());
             Rows(list, "FirstLineColId");
+            // a header whose buttons are shown shows only the status icons that its flags set (here none)
+            OnUi(() =>
+            {
+                using (var header = new HeaderControl { IsButtonsVisible = true })
+                    Check(new[] { "_OfflineImage", "_BackgroundSyncInprogressImage", "_BackgroundSyncErrorImage", "_BackgroundSyncWarningImage" }
+                        .All(icon => !Field<UIElement>(header, icon).Visible), "the header shows no offline or sync icon that is not set");
+            });
             OpenMenu(list);
             ChooseMenuItem("Attention");
             ChooseMenuItem("About this page");

@@ -30,9 +30,8 @@ namespace AldeLin.Controls
             set
             {
                 _IsButtonsVisible = value;
-                // ShowHideButtons sets every icon, including the offline and sync icons, to this
-                // value. It does not update their own flags, so those getters can disagree with
-                // what is shown until they are set again.
+                // ShowHideButtons sets the menu and close buttons to this value; the offline and
+                // sync icons show only where their own flags are set as well.
                 ShowHideButtons( _IsButtonsVisible );
             }
         }
@@ -47,7 +46,7 @@ namespace AldeLin.Controls
             set
             {
                 _IsOfflineIconVisible = value;
-                // This is overridden by the next IsButtonsVisible assignment.
+                // A later IsButtonsVisible false hides the icon; true shows it as this flag says.
                 _OfflineImage.Visible = value;
             }
         }
@@ -185,10 +184,10 @@ namespace AldeLin.Controls
 
         private void ShowHideButtons( bool show )
         {
-            _OfflineImage.Visible = show;
-            _BackgroundSyncInprogressImage.Visible = show;
-            _BackgroundSyncErrorImage.Visible = show;
-            _BackgroundSyncWarningImage.Visible = show;
+            _OfflineImage.Visible = show && _IsOfflineIconVisible;
+            _BackgroundSyncInprogressImage.Visible = show && _IsBackgroundSyncInProgress;
+            _BackgroundSyncErrorImage.Visible = show && _IsBackgroundSyncError;
+            _BackgroundSyncWarningImage.Visible = show && _IsBackgroundSyncWarning;
             _CloseButton.Visible = show;
             _ImageMenuButton.Visible = show;
         }
