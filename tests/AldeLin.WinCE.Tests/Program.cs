@@ -158,6 +158,16 @@ namespace AldeLin.WinCE.Tests
 
                 Check(updated.Items.Count == 1 && updated.Items[0].Values[0] == "1000", "the stored card is read back by its id");
                 Check(updated.Items[0].Values[1] == "Bolt M6", "the update is stored");
+
+                // with a connection of its own for the ids, the ids are taken in that connection's transaction
+                var cards = Field<CardDBManagerBaseMS>(db, "_CardDBManager");
+                using (var ids = new SQLConnection(new System.Data.SqlServerCe.SqlCeConnection(Field<SQLConnection>(cards, "_Connection").RealInstance.ConnectionString)))
+                {
+                    ids.Open();
+                    typeof(DBManagerBaseMS).GetField("_NextIdConnection", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(cards, ids);
+                    var next = cards.GetNextCardIds(page, true, 2);
+                    Check(cards.GetLastCardId(page).Value == next.Value + 1, "the two ids taken are stored as the last one");
+                }
                 db.CloseDb();
             }
         }

@@ -21,6 +21,12 @@ namespace AldeLin.Database
 		private readonly LastCardIdHelper _LastCardIdHelper;
 
 		/// <summary>
+		/// The database helper that GetNextCardIds hands the id counter's reads and writes to: its
+		/// connection and its transaction.
+		/// </summary>
+		private DatabaseHelperMS _LastCardIdDbHelper;
+
+		/// <summary>
 		/// Inserts the specified data into the table of the specified page.
 		/// </summary>
 		/// <param name="page"></param>
@@ -1438,7 +1444,9 @@ namespace AldeLin.Database
 		public OfflineCardId GetNextCardIds(Page page, DatabaseHelperMS dbHelper, string dbTypePostFix, bool fillIfDoesNotExist, int countOfIds)
 		{
 			// The counter is kept per page name; with countOfIds greater than 1 a block of ids is
-			// reserved, and the returned value is the one reported by the helper.
+			// reserved, and the returned value is the one reported by the helper, which reads and
+			// writes the counter through dbHelper.
+			_LastCardIdDbHelper = dbHelper;
 			int? ret = _LastCardIdHelper.GetNextIds(BuildTableName("LastCardId", dbTypePostFix), page.Name, fillIfDoesNotExist, countOfIds);
 			// Null is passed through when no counter row exists and none was filled.
 			return ret.HasValue ? new OfflineCardId(ret.Value) : null;
@@ -1523,7 +1531,7 @@ namespace AldeLin.Database
 		/// <returns></returns>
 		int? ILastCardDbManager.GetLastId(string tableName, string key)
 		{
-			var dbHelper = CreateDatabaseHelper(_Connection);
+			var dbHelper = _LastCardIdDbHelper;
 			// The tableName argument is ignored; the built LastCardId name is always read.
 			return dbHelper.GetLastId(BuildTableName("LastCardId"), key);
 		}
@@ -1536,13 +1544,13 @@ namespace AldeLin.Database
 		/// <param name="nextId"></param>
 		void ILastCardDbManager.SetLastId(string tableName, string key, int nextId)
 		{
-			var dbHelper = CreateDatabaseHelper(_Connection);
+			var dbHelper = _LastCardIdDbHelper;
 			dbHelper.SetLastId(tableName, key, nextId);
 		}
 
 		void ILastCardDbManager.InsertLastId(string tableName, string key, int id)
 		{
-			var dbHelper = CreateDatabaseHelper(_Connection);
+			var dbHelper = _LastCardIdDbHelper;
 			dbHelper.InsertLastId(tableName, key, id);
 		}
 		#endregion
