@@ -132,10 +132,12 @@ namespace AldeLin.Pages
                 bool changeListFocusNeeded = openListItemFocusInfo.ListItemId != listItemId || openListItemFocusInfo.IsVisible != isVisible;
 
                 newListFocusInfo.OpenListItemFocusInfo = new ListOpenListItemFocusInfo(listItemId, isVisible);
-                this.HandleListUpdated(listPageInfo, newListFocusInfo);
 
+                // The old focus is removed from the stored state before that state is updated.
                 if (changeListFocusNeeded)
                     this.SetFocusToList(listPageInfo.Index, listItemId, isVisible);
+
+                this.HandleListUpdated(listPageInfo, newListFocusInfo);
             }
         }
 
