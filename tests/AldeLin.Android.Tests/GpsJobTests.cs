@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
+using AldeLin.And.Native.Pages;
 using AldeLin.Resources.Strings;
 using Android.App;
 using Android.Widget;
@@ -100,6 +101,53 @@ namespace AldeLin.Android.Tests
             Assert.Equal("No='C00040'", (string)stamp.Element("Record_Key"));
             Assert.StartsWith("47.", (string)stamp.Element("Latitude"));
             Assert.Equal("19.0402", (string)stamp.Element("Longitude"));
+        }
+
+        /// <summary>
+        /// In the automatic online/offline mode a login without the server stores the device's positions; once the
+        /// server is back, the next position the device gives starts their upload.
+        /// </summary>
+        [Fact]
+        public void PositionsStoredWithoutTheServerGoUpOnceItIsBack()
+        {
+            // a position every 5 s: the first comes after the login has opened the pages
+            _Server.Stop();
+            string config = Path.Combine(_Server.DataFolder, "config.xml");
+            var configDoc = XDocument.Load(config);
+            configDoc.Descendants().Single(e => e.Name.LocalName == "MinTimeInterval").Value = "5";
+            configDoc.Save(config);
+            _Server.Start();
+            // the first login, with no position given, switches to the automatic mode, which logs out
+            Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", null);
+            LoginJobTests.LogInToTheHomeMenu("ACME gps back", _Server.Port);
+            BarcodeJobTests.OpenSettings();
+            Screen.Tap(Strings.CONNECTION_MODE_AUTO_ONLINE_OFFLINE);
+            Screen.Tap(Strings.OK_BUTTON_TEXT);
+            Assert.True(Screen.WaitForText(Strings.AUTO_ONLINE_OFFLINE_LOGIN_NEEDED), Screen.Dump());
+            Screen.Tap(Strings.YES_BUTTON_TEXT);
+            Assert.True(Screen.WaitFor(() => ActivityHost.Current is MainActivity && Screen.Dump().Contains("button: " + Strings.LOGIN_BUTTON)), Screen.Dump());
+            File.WriteAllLines(_GpsFile, new[] { "48.1,19.0402,8" });
+            Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", _GpsFile);
+            _Server.Stop();
+            try
+            {
+                // the login without the server warns and opens the pages disconnected; the first position is stored
+                Screen.Tap(Strings.LOGIN_BUTTON);
+                Assert.True(Screen.WaitForText(Strings.ERROR_REQUEST_TIMED_OUT), Screen.Dump());
+                Screen.Tap(Strings.OK_BUTTON_TEXT);
+                Assert.True(Screen.WaitFor(() => ActivityHost.Current is PagesView && Screen.Dump().Contains("row: Sales")), Screen.Dump());
+                Assert.True(Screen.WaitFor(() => SessionManager.Instance.SettingsByLogin.GetLastGPSLocation() != null, 20000));
+                Assert.False(ConnectionStateManager.Inst.IsUploadPossible);
+            }
+            finally
+            {
+                _Server.Start();
+            }
+            Assert.True(Screen.WaitFor(() => ConnectionStateManager.Inst.IsConnected), "the monitor finds the server back");
+            // the device moves on: its next position is stored and both go up
+            File.AppendAllLines(_GpsFile, new[] { "48.11,19.0402,8" });
+            Assert.True(Screen.WaitFor(() => Coordinates().Length >= 2, 30000), string.Join("\n", _Server.Requests));
+            Assert.Contains(Coordinates(), r => (string)r.Element("Latitude") == "48.1");
         }
     }
 }

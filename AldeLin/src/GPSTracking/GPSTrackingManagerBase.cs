@@ -251,11 +251,10 @@ namespace AldeLin.GPSTracking
                 // Create / reset upload timer
                 if (!_FirstCoordinateArrived)
                 {
-                    _FirstCoordinateArrived = true;
-
                     if (ConnectionStateManager.Inst.IsUploadPossible)
                     {
                         // Create / reset upload timer
+                        _FirstCoordinateArrived = true;
 
                         MNPlatform.Inst.BeginInvoke(() =>
                         {
