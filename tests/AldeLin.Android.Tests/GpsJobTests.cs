@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using AldeLin.And.Native.Pages;
+using AldeLin.GPSTracking;
 using AldeLin.Resources.Strings;
 using Android.App;
 using Android.Widget;
@@ -148,6 +150,29 @@ namespace AldeLin.Android.Tests
             File.AppendAllLines(_GpsFile, new[] { "48.11,19.0402,8" });
             Assert.True(Screen.WaitFor(() => Coordinates().Length >= 2, 30000), string.Join("\n", _Server.Requests));
             Assert.Contains(Coordinates(), r => (string)r.Element("Latitude") == "48.1");
+        }
+
+        /// <summary>
+        /// A position the device stored and has not sent yet goes up with the next uploads, also where the offline data
+        /// holds a later position of its own (kept there as an older version of the app kept them).
+        /// </summary>
+        [Fact]
+        public void APositionNotYetSentIsKeptUntilItGoesUp()
+        {
+            // the first login, with no position given: the login's store keeps one not yet sent, the offline data a later one
+            Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", null);
+            LoginJobTests.LogInToTheHomeMenu("ACME gps kept", _Server.Port);
+            var now = DateTime.UtcNow;
+            SessionManager.Instance.SettingsByLogin.InsertGPSTrackingPosition(new GPSTrackingPosition(now.AddMinutes(-2), 19.0402, 47.3, 8));
+            var offlineData = typeof(Database.DatabaseManagerBase<object>).GetField("_GPSTrackingDbManager", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((Database.IGPSTrackingDBManager<object>)offlineData.GetValue(SessionManager.Instance.DatabaseManager))
+                .InsertPosition(new GPSTrackingPosition(now.AddMinutes(-1), 19.0402, 47.2, 8));
+
+            // the app starts again and logs in, the offline data kept, with the device's positions: all of them go up
+            Environment.SetEnvironmentVariable("ALDELIN_GPS_FILE", _GpsFile);
+            LoginJobTests.RestartAndLogInAgain();
+            Assert.True(Screen.WaitFor(() => Coordinates().Length >= 4, 30000), string.Join("\n", Coordinates().Select(r => (string)r.Element("Latitude"))));
+            Assert.Equal(new[] { "47.2", "47.3", "47.4979", "47.5079" }, Coordinates().Select(r => (string)r.Element("Latitude")).OrderBy(l => l));
         }
     }
 }

@@ -126,14 +126,17 @@ namespace AldeLin.GPSTracking
         {
             DateTime lastLoctionTime = DateTime.Now;
             IList<GPSTrackingPosition> positions;
+            bool readFromLoginDb = true;
 
             // The main database is tried once. After that, the login settings store is always
-            // used, even if the first read succeeded.
+            // used, even if the first read succeeded. Positions read from the main database are
+            // not deleted from the login settings store.
             if (!_TableInLoginDb)
             {
                 try
                 {
                     positions = SessionManager.Instance.DatabaseManager.GetGPSTrackingPositions(lastLoctionTime);
+                    readFromLoginDb = false;
                 }
                 catch (Exception)
                 {
@@ -163,7 +166,8 @@ namespace AldeLin.GPSTracking
                     GPSTrackUploader uploader = new GPSTrackUploader();
                     uploader.Upload(list);
                     // This delete by time assumes the positions come back in ascending time order.
-                    SessionManager.Instance.SettingsByLogin.DeleteGPSTrackingPositions(list.Last().Time);
+                    if (readFromLoginDb)
+                        SessionManager.Instance.SettingsByLogin.DeleteGPSTrackingPositions(list.Last().Time);
                     list.Clear();
                 }
             }
@@ -171,7 +175,8 @@ namespace AldeLin.GPSTracking
             if (list.Count > 0)
             {
                 new GPSTrackUploader().Upload(list);
-                SessionManager.Instance.SettingsByLogin.DeleteGPSTrackingPositions(list.Last().Time);
+                if (readFromLoginDb)
+                    SessionManager.Instance.SettingsByLogin.DeleteGPSTrackingPositions(list.Last().Time);
             }
         }
 
