@@ -81,6 +81,26 @@ namespace AldeLin.Android.Tests
             Assert.Contains(rows, r => (string)r.Element("Latitude") == "47.5079");
             Assert.All(rows, r => Assert.False(string.IsNullOrEmpty((string)r.Element("Device_ID"))));
         }
+
+        /// <summary>The same on a device whose time zone lies west of UTC, its clock hours behind the times stored.</summary>
+        [Fact]
+        public void PositionsOfADeviceWestOfUtcLandInTheServersCoordinates()
+        {
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                LoginJobTests.LogInToTheHomeMenu("ACME gps west", _Server.Port);
+                Assert.True(Screen.WaitFor(() => Coordinates().Length >= 2, 20000), string.Join("\n", _Server.Requests));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
         [Fact]
         public void AFunctionThatRecordsGPSShowsThePositionAndSendsItsStamp()
         {

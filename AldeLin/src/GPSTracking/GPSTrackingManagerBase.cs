@@ -124,7 +124,7 @@ namespace AldeLin.GPSTracking
 
         public void UploadAndDelete()
         {
-            DateTime lastLoctionTime = DateTime.Now;
+            DateTime lastLoctionTime = DateTime.UtcNow;
             IList<GPSTrackingPosition> positions;
             bool readFromLoginDb = true;
 
