@@ -193,6 +193,8 @@ namespace AldeLin.Android.Tests
             LoginJobTests.RestartAndLogInAgain();
             Assert.True(Screen.WaitFor(() => Coordinates().Length >= 4, 30000), string.Join("\n", Coordinates().Select(r => (string)r.Element("Latitude"))));
             Assert.Equal(new[] { "47.2", "47.3", "47.4979", "47.5079" }, Coordinates().Select(r => (string)r.Element("Latitude")).OrderBy(l => l));
+            // what went up from the offline data is gone from it
+            Assert.Empty(SessionManager.Instance.DatabaseManager.GetGPSTrackingPositions(DateTime.UtcNow));
         }
     }
 }

@@ -1924,6 +1924,19 @@ namespace AldeLin.Database
             }
         }
 
+        public void DeleteGPSTrackingPositions(DateTime to)
+        {
+            AcquireLock();
+            try
+            {
+                _GPSTrackingDbManager.DeletePositions(to);
+            }
+            finally
+            {
+                ReleaseLock();
+            }
+        }
+
         /// <summary>
         /// Replaces the whole number series table. Delete runs before insert, so an empty
         /// dictionary leaves the table empty.

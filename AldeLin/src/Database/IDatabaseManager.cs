@@ -174,6 +174,7 @@ namespace AldeLin.Database
         void UpdateUserKeySelection(UserKeySelection userKeySelection);
         void CreateUserKeySelection(UserKeySelection userKeySelection);
         IList<GPSTrackingPosition> GetGPSTrackingPositions(DateTime to);
+        void DeleteGPSTrackingPositions(DateTime to);
         void InsertNoSeries(IDictionary<string, NoSeries> noSeries);
         IDictionary<string, NoSeries> GetNoSeries();
         NoSeries GetNoSeries(string pageName);

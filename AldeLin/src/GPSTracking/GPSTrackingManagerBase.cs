@@ -129,8 +129,8 @@ namespace AldeLin.GPSTracking
             bool readFromLoginDb = true;
 
             // The main database is tried once. After that, the login settings store is always
-            // used, even if the first read succeeded. Positions read from the main database are
-            // not deleted from the login settings store.
+            // used, even if the first read succeeded. Sent positions are deleted from the store
+            // they were read from.
             if (!_TableInLoginDb)
             {
                 try
@@ -168,6 +168,8 @@ namespace AldeLin.GPSTracking
                     // This delete by time assumes the positions come back in ascending time order.
                     if (readFromLoginDb)
                         SessionManager.Instance.SettingsByLogin.DeleteGPSTrackingPositions(list.Last().Time);
+                    else
+                        SessionManager.Instance.DatabaseManager.DeleteGPSTrackingPositions(list.Last().Time);
                     list.Clear();
                 }
             }
@@ -177,6 +179,8 @@ namespace AldeLin.GPSTracking
                 new GPSTrackUploader().Upload(list);
                 if (readFromLoginDb)
                     SessionManager.Instance.SettingsByLogin.DeleteGPSTrackingPositions(list.Last().Time);
+                else
+                    SessionManager.Instance.DatabaseManager.DeleteGPSTrackingPositions(list.Last().Time);
             }
         }
 
