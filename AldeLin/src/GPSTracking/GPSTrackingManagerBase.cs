@@ -126,7 +126,7 @@ namespace AldeLin.GPSTracking
         {
             DateTime lastLoctionTime = DateTime.UtcNow;
             IList<GPSTrackingPosition> positions;
-            bool readFromLoginDb = true;
+            Action<DateTime> deleteSentPositions = to => SessionManager.Instance.SettingsByLogin.DeleteGPSTrackingPositions(to);
 
             // The main database is tried once. After that, the login settings store is always
             // used, even if the first read succeeded. Sent positions are deleted from the store
@@ -136,7 +136,7 @@ namespace AldeLin.GPSTracking
                 try
                 {
                     positions = SessionManager.Instance.DatabaseManager.GetGPSTrackingPositions(lastLoctionTime);
-                    readFromLoginDb = false;
+                    deleteSentPositions = to => SessionManager.Instance.DatabaseManager.DeleteGPSTrackingPositions(to);
                 }
                 catch (Exception)
                 {
@@ -166,10 +166,7 @@ namespace AldeLin.GPSTracking
                     GPSTrackUploader uploader = new GPSTrackUploader();
                     uploader.Upload(list);
                     // This delete by time assumes the positions come back in ascending time order.
-                    if (readFromLoginDb)
-                        SessionManager.Instance.SettingsByLogin.DeleteGPSTrackingPositions(list.Last().Time);
-                    else
-                        SessionManager.Instance.DatabaseManager.DeleteGPSTrackingPositions(list.Last().Time);
+                    deleteSentPositions(list.Last().Time);
                     list.Clear();
                 }
             }
@@ -177,10 +174,7 @@ namespace AldeLin.GPSTracking
             if (list.Count > 0)
             {
                 new GPSTrackUploader().Upload(list);
-                if (readFromLoginDb)
-                    SessionManager.Instance.SettingsByLogin.DeleteGPSTrackingPositions(list.Last().Time);
-                else
-                    SessionManager.Instance.DatabaseManager.DeleteGPSTrackingPositions(list.Last().Time);
+                deleteSentPositions(list.Last().Time);
             }
         }
 
