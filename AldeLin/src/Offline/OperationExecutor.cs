@@ -787,9 +787,8 @@ namespace AldeLin.Offline
         }
 
         /// <summary>
-        /// On the first condition that reads the modified field, the method either returns the
-        /// cleared item or returns null. Returning null ends the caller's loop even when later
-        /// fields would also match.
+        /// Returns the first relation field after lastField that a condition on the modified field
+        /// clears. A field that is already empty is passed over, so later fields are still checked.
         /// </summary>
         private CardItem ClearRelationByConditionSource(Card.Card card, CardItem modifiedItem, Field lastField, out Field currentField)
         {
@@ -823,7 +822,7 @@ namespace AldeLin.Offline
                             }
                             else
                             {
-                                return null;
+                                break;
                             }
                         }
                     }

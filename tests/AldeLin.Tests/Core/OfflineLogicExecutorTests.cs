@@ -52,7 +52,8 @@ namespace AldeLin.Tests.Core
             _Page.AddField(new Field { Name = "No", Type = FieldType.Code, IsKeyField = true, Index = 0, DataLength = 20, AllRelations = new Dictionary<int, Relation>() });
             _Page.AddField(new Field { Name = "Description", Type = FieldType.Text, Index = 1, DataLength = 50, AllRelations = new Dictionary<int, Relation>() });
             foreach (var (page, name, type) in new[] { (_Bin, "Code", FieldType.Code), (_Bin, "Inventory", FieldType.Decimal), (_Line, "No", FieldType.Code),
-                (_Line, "Bin", FieldType.Code), (_Line, "QtyToShip", FieldType.Decimal), (_Line, "QtyToInvoice", FieldType.Decimal), (_Line, "Quantity", FieldType.Decimal) })
+                (_Line, "Bin", FieldType.Code), (_Line, "QtyToShip", FieldType.Decimal), (_Line, "QtyToInvoice", FieldType.Decimal), (_Line, "Quantity", FieldType.Decimal),
+                (_Line, "Location", FieldType.Code), (_Line, "Zone", FieldType.Code) })
                 page.AddField(new Field { Name = name, Type = type, IsKeyField = name == "Code" || name == "No", Index = page.Fields.Count, DataLength = 20, AllRelations = new Dictionary<int, Relation>() });
             _Db = MNPlatform.Inst.CreateDatabaseManager(DatabaseType.Live1, new LoginConfiguration());
             _Db.CreateTableForCards(new[] { _Page, _Bin, _Line });
@@ -150,6 +151,22 @@ namespace AldeLin.Tests.Core
 
             Assert.Equal("8", line.GetCardItemByField("Quantity").ValueModified.GetReal());
             Assert.Equal(before + 3, inventory());
+        }
+
+        [Fact]
+        public void ALocationChanged_ClearsEachRelationFieldWhoseConditionReadsIt_PastOneAlreadyEmpty()
+        {
+            foreach (var name in new[] { "Bin", "Zone" })
+                _Line.GetFieldByName(name).AllRelations[0] = new Relation { RelatedPage = _Bin, RelatedPgCodeField = _Bin.GetFieldByName("Code"), RelatedPgDescField = _Bin.GetFieldByName("Code"),
+                    Conditions = new List<Condition> { new Condition { SourceField = _Line.GetFieldByName("Location"), FilterType = FilterType.Const, FilterValue = "WHITE" } },
+                    Filters = new List<Filter>(), Operations = new List<Operation>() };
+            var line = CreateCard(_Line, ("No", "L1"), ("Location", "WHITE"), ("Zone", "PICK"));
+
+            line.GetCardItemByField("Location").SetTextReal("BLUE");
+            new OfflineLogicExecutor(null).Update(line, null, null);
+
+            // The Bin before it is empty already; the Zone chosen for the old location goes all the same
+            Assert.Equal("", line.GetCardItemByField("Zone").ValueModified.GetRealNullable() ?? "");
         }
 
         private static ChangeLogItem Update(int cardId, bool uploadNeeded, params (string field, string from, string to)[] values)
