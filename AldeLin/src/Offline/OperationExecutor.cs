@@ -20,9 +20,9 @@ namespace AldeLin.Offline
     public class OperationExecutor
     {
         /// <summary>
-        /// Remembers the last quantity seen for one card field, keyed by page, offline id and field
-        /// name. Repeated passes over the same field then adjust stock only by the change since the
-        /// previous pass.
+        /// Remembers the last quantity seen for one card field, keyed by page, offline id, field
+        /// name and the relation field and stock field it moves. Repeated passes over the same field
+        /// then adjust each stock only by the change since the previous pass.
         /// </summary>
         private class PosNegAdjustation
         {
@@ -553,11 +553,12 @@ namespace AldeLin.Offline
                     double? oldQty = ((DecimalFieldValue)modifiedItem.ValueOriginal).RealObject;
                     double? quantity = modifiedItem.GetDouble();
 
-                    // The first pass for a card field returns the new quantity itself. Later
+                    // The first pass for a card field and stock field returns the new quantity itself. Later
                     // passes return only the change from the quantity of the pass before, or
                     // null when that quantity is unchanged, and a null skips the adjustment.
-                    bool firstPass = !_PosNegAdjustedCards.ContainsKey(CreateCardItemIdentifier(card, modifiedItem.Field));
-                    double? quantityDiff = HandlePosNegRepetition(card, modifiedItem, quantity);
+                    string posNegKey = CreateCardItemIdentifier(card, modifiedItem.Field) + ":" + field.Name + ":" + operation.DestField.Name;
+                    bool firstPass = !_PosNegAdjustedCards.ContainsKey(posNegKey);
+                    double? quantityDiff = HandlePosNegRepetition(posNegKey, quantity);
                     if (quantityDiff == null)
                         continue;
 
@@ -761,10 +762,8 @@ namespace AldeLin.Offline
             }
         }
 
-        private double? HandlePosNegRepetition(Card.Card card, CardItem cardItem, double? quantityNew)
+        private double? HandlePosNegRepetition(string cardItemId, double? quantityNew)
         {
-            string cardItemId = CreateCardItemIdentifier(card, cardItem.Field);
-
             // The first call for a key records the quantity and returns it in full. Later calls
             // store the new quantity too, so each diff is measured against the call before.
             if (!_PosNegAdjustedCards.ContainsKey(cardItemId))

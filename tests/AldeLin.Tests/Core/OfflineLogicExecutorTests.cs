@@ -51,7 +51,7 @@ namespace AldeLin.Tests.Core
 
             _Page.AddField(new Field { Name = "No", Type = FieldType.Code, IsKeyField = true, Index = 0, DataLength = 20, AllRelations = new Dictionary<int, Relation>() });
             _Page.AddField(new Field { Name = "Description", Type = FieldType.Text, Index = 1, DataLength = 50, AllRelations = new Dictionary<int, Relation>() });
-            foreach (var (page, name, type) in new[] { (_Bin, "Code", FieldType.Code), (_Bin, "Inventory", FieldType.Decimal), (_Line, "No", FieldType.Code),
+            foreach (var (page, name, type) in new[] { (_Bin, "Code", FieldType.Code), (_Bin, "Inventory", FieldType.Decimal), (_Bin, "Available", FieldType.Decimal), (_Line, "No", FieldType.Code),
                 (_Line, "Bin", FieldType.Code), (_Line, "QtyToShip", FieldType.Decimal), (_Line, "QtyToInvoice", FieldType.Decimal), (_Line, "Quantity", FieldType.Decimal),
                 (_Line, "Location", FieldType.Code), (_Line, "Zone", FieldType.Code) })
                 page.AddField(new Field { Name = name, Type = type, IsKeyField = name == "Code" || name == "No", Index = page.Fields.Count, DataLength = 20, AllRelations = new Dictionary<int, Relation>() });
@@ -112,27 +112,31 @@ namespace AldeLin.Tests.Core
 
         /// <summary>
         /// A line's Quantity takes its Qty. to Ship and its Qty. to Invoice by lookups and moves its bin's Inventory (100)
-        /// by a subtraction; the line is created on the bin with a Quantity of 5.
+        /// by a subtraction and its Available (100) by a negative adjustment; the line is created on the bin with a Quantity of 5.
         /// </summary>
-        private Card.Card CreateLineOnABin(out Func<double?> inventory)
+        private Card.Card CreateLineOnABin(out Func<double?> inventory, out Func<double?> available)
         {
             Field Of(Page page, string name) => page.GetFieldByName(name);
             _Line.GetFieldByName("Bin").AllRelations[0] = new Relation { RelatedPage = _Bin, RelatedPgCodeField = Of(_Bin, "Code"), RelatedPgDescField = Of(_Bin, "Code"),
                 Conditions = new List<Condition>(), Filters = new List<Filter>(),
-                Operations = new List<Operation> { new Operation { Type = OperationType.Subtraction, SourceField = Of(_Line, "Quantity"), DestField = Of(_Bin, "Inventory") } } };
+                Operations = new List<Operation> { new Operation { Type = OperationType.Subtraction, SourceField = Of(_Line, "Quantity"), DestField = Of(_Bin, "Inventory") },
+                    new Operation { Type = OperationType.NegAdjmt, SourceField = Of(_Line, "Quantity"), DestField = Of(_Bin, "Available") } } };
             foreach (var from in new[] { "QtyToShip", "QtyToInvoice" })
                 _Line.Operations.Add(new Operation { Type = OperationType.TransferFieldsLookup, FilterType = FilterType.Field, SourceField = Of(_Line, "Quantity"), DestField = Of(_Line, from) });
-            CreateCard(_Bin, ("Code", "B1"), ("Inventory", "100"));
-            inventory = () => _Db.GetCard(_Bin, new OfflineCardId(1), true).CreateCard(_Bin, _Bin).GetCardItemByField("Inventory").GetDouble();
+            CreateCard(_Bin, ("Code", "B1"), ("Inventory", "100"), ("Available", "100"));
+            Func<double?> Stored(string name) => () => _Db.GetCard(_Bin, new OfflineCardId(1), true).CreateCard(_Bin, _Bin).GetCardItemByField(name).GetDouble();
+            inventory = Stored("Inventory");
+            available = Stored("Available");
             return CreateCard(_Line, ("No", "L1"), ("Bin", "B1"), ("Quantity", "5"));
         }
 
         [Fact]
         public void ALineCreatedOnABinWithAQuantity_MovesTheBinByThatQuantityOnce()
         {
-            CreateLineOnABin(out var inventory);
+            CreateLineOnABin(out var inventory, out var available);
 
             Assert.Equal(105, inventory());
+            Assert.Equal(95, available());
         }
 
         /// <summary>Each field edited on the line reaches the Quantity again; the bin moves by the whole change only.</summary>
@@ -141,7 +145,7 @@ namespace AldeLin.Tests.Core
         [InlineData("QtyToShip", "QtyToInvoice", "Quantity")]
         public void AQuantityChangedAgainInOneUpdate_MovesTheRelatedStockByTheWholeChangeOnly(params string[] edited)
         {
-            var line = CreateLineOnABin(out var inventory);
+            var line = CreateLineOnABin(out var inventory, out _);
             double? before = inventory();
 
             // 5 to 10 (Qty. to Ship), 12 (Qty. to Invoice), then 8 (the Quantity itself): the bin ends 3 up
