@@ -284,13 +284,12 @@ namespace AldeLin.Utils
         }
 
         /// <summary>
-        /// OpenWrite does not truncate, so writing fewer bytes than the existing file leaves its
-        /// old tail in place.
+        /// Create empties an existing file first, so the file holds exactly the bytes written.
         /// </summary>
         public void Write(string filePath, byte[] bytes)
         {
             var fi = new FileInfo(GetFullPath(filePath));
-            using (var fs = fi.OpenWrite())
+            using (var fs = fi.Create())
             {
                 fs.Write(bytes, 0, bytes.Length);
             }
