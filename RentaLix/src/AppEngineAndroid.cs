@@ -759,11 +759,10 @@ namespace RentaLix
                 
                 System.Console.WriteLine("Rfid Exception SetRegulatoryConfig :" + ex.Message);
             }
-            // An OperationFailureException is still reported as "Success". Other exceptions leave
-            // "Failure".
+            // An OperationFailureException is reported as "Failure", as other exceptions are.
             if (operationFailureException != null)
             {
-                resp = "Success";
+                resp = "Failure";
             }
             
             return resp;
