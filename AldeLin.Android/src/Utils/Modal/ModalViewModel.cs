@@ -158,13 +158,13 @@ namespace AldeLin.Utils.Modal
             double defaultHeight = 740;
 
             // Only on an iOS tablet does the size change; on every other platform the dialog keeps
-            // 450 wide and 740 high, or the full screen for FULL.
+            // 450 wide and 740 high, or the full screen for FullScreen.
             if (MNPlatform.Inst.PlatformType == MNPlatformType.iOS)
             {
                 if (MNPlatform.Inst.PlatformBehavior.FullMenuOnPage)
                 {
-                    // With the full menu shown, CONTENT becomes FULL in portrait and
-                    // CONTENT_LANDSCAPE in landscape, while FULL always becomes CONTENT_LANDSCAPE.
+                    // With the full menu shown, Normal becomes FullScreen in portrait and
+                    // FullWidth in landscape, while FullScreen always becomes FullWidth.
                     if (ModalDialogSize == ModalDialogSize.Normal)
                     {
                         ModalDialogSize = ModalDialogSize.FullScreen;
