@@ -972,6 +972,15 @@ namespace AldeLin.Settings
             {
                 SessionManager.Instance.SettingsByLogin.SaveSetting("PlaySoundOnModification", _View.PlaySoundOnModificationEnabled);
             }
+            if (_View.UseYourLocationEnabled != _OriUseYourLocationEnabled)
+            {
+                SessionManager.Instance.SettingsByLogin.SaveSetting("UseYourLocation", _View.UseYourLocationEnabled);
+            }
+            if (_View.CloseWindowOnEnterEscEnabled != _OriCloseWindowOnEnterEscEnabled)
+            {
+                SessionManager.Instance.SettingsByLogin.SaveSetting("CloseWindowOnEnterEsc", _View.CloseWindowOnEnterEscEnabled);
+                SessionManager.Instance.ShortcutSettingsManager.CloseWindowOnEnterEscEnabled = _View.CloseWindowOnEnterEscEnabled;
+            }
             if (_View.ChangeLogCleanUpInterval != _OriChangeLogCleanUpInterval)
             {
                 SessionManager.Instance.SettingsByLogin.SaveSetting("ChangeLogCleanUpInterval", _View.ChangeLogCleanUpInterval);

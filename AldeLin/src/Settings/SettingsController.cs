@@ -1349,6 +1349,17 @@ namespace AldeLin.Settings
                 SessionManager.Instance.SettingsByLogin.SaveSetting("PlaySoundOnMessage", _View.PlaySoundOnMessage);
             }
 
+            if (_View.UseYourLocationEnabled != _OriUseYourLocationEnabled)
+            {
+                SessionManager.Instance.SettingsByLogin.SaveSetting("UseYourLocation", _View.UseYourLocationEnabled);
+            }
+
+            if (_View.CloseWindowOnEnterEscEnabled != _OriCloseWindowOnEnterEscEnabled)
+            {
+                SessionManager.Instance.SettingsByLogin.SaveSetting("CloseWindowOnEnterEsc", _View.CloseWindowOnEnterEscEnabled);
+                SessionManager.Instance.ShortcutSettingsManager.CloseWindowOnEnterEscEnabled = _View.CloseWindowOnEnterEscEnabled;
+            }
+
             if (Int32.Parse(_View.ChangeLogCleanUpInterval) != _OriChangeLogCleanUpInterval)
             {
                 SessionManager.Instance.SettingsByLogin.SaveSetting("ChangeLogCleanUpInterval", Int32.Parse(_View.ChangeLogCleanUpInterval));
