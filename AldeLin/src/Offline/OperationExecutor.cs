@@ -553,9 +553,10 @@ namespace AldeLin.Offline
                     double? oldQty = ((DecimalFieldValue)modifiedItem.ValueOriginal).RealObject;
                     double? quantity = modifiedItem.GetDouble();
 
-                    // The first pass for a card field and stock field returns the new quantity itself. Later
-                    // passes return only the change from the quantity of the pass before, or
-                    // null when that quantity is unchanged, and a null skips the adjustment.
+                    // The first pass for a card field and stock field returns the new quantity
+                    // itself. Later passes return only the change from the quantity of the pass
+                    // before, or null when that quantity is unchanged, and a null skips the
+                    // adjustment.
                     string posNegKey = CreateCardItemIdentifier(card, modifiedItem.Field) + ":" + field.Name + ":" + operation.DestField.Name;
                     bool firstPass = !_PosNegAdjustedCards.ContainsKey(posNegKey);
                     double? quantityDiff = HandlePosNegRepetition(posNegKey, quantity);
