@@ -763,19 +763,19 @@ namespace AldeLin.Offline
             }
         }
 
-        private double? HandlePosNegRepetition(string cardItemId, double? quantityNew)
+        private double? HandlePosNegRepetition(string posNegKey, double? quantityNew)
         {
             // The first call for a key records the quantity and returns it in full. Later calls
             // store the new quantity too, so each diff is measured against the call before.
-            if (!_PosNegAdjustedCards.ContainsKey(cardItemId))
+            if (!_PosNegAdjustedCards.ContainsKey(posNegKey))
             {
                 var item = new PosNegAdjustation() { New = quantityNew };
                 item.New = quantityNew;
-                _PosNegAdjustedCards[cardItemId] = item;
+                _PosNegAdjustedCards[posNegKey] = item;
                 return quantityNew;
             }
 
-            PosNegAdjustation posNegAdjustation = _PosNegAdjustedCards[cardItemId];
+            PosNegAdjustation posNegAdjustation = _PosNegAdjustedCards[posNegKey];
             if ((!quantityNew.HasValue && !posNegAdjustation.New.HasValue) || (quantityNew.HasValue && posNegAdjustation.New.HasValue && (quantityNew.Value == posNegAdjustation.New.Value)))
             {
                 return null;
