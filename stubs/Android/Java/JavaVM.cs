@@ -31,13 +31,26 @@ namespace Java.Interop
             }
         }
 
+        /// <summary>
+        /// A reference of an object to itself (a managed class derived from Java.Lang.Object is its own Java side). The
+        /// table holds it weakly, so the object lives as long as the program holds it; its finalizer deletes the reference.
+        /// </summary>
+        public static IntPtr NewSelfRef(object value)
+        {
+            lock (sync)
+            {
+                refs[++lastRef] = new WeakReference<object>(value);
+                return new IntPtr(lastRef);
+            }
+        }
+
         public static object Deref(IntPtr handle)
         {
             if (handle == IntPtr.Zero)
                 return null;
             lock (sync)
             {
-                if (!refs.TryGetValue(handle.ToInt64(), out object value))
+                if (!refs.TryGetValue(handle.ToInt64(), out object value) || (value is WeakReference<object> self && !self.TryGetTarget(out value)))
                     throw new InvalidOperationException("JNI: stale or deleted reference " + handle);
                 return value;
             }

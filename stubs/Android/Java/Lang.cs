@@ -19,7 +19,12 @@ namespace Java.Lang
 
         public Object()
         {
-            handle = JavaVM.NewRef(this);
+            handle = JavaVM.NewSelfRef(this);
+        }
+
+        ~Object()
+        {
+            JavaVM.DeleteRef(handle);
         }
 
         public Object(IntPtr handle, JniHandleOwnership transfer)
