@@ -35,14 +35,7 @@ namespace Java.Interop
         /// A reference of an object to itself (a managed class derived from Java.Lang.Object is its own Java side). The
         /// table holds it weakly, so the object lives as long as the program holds it; its finalizer deletes the reference.
         /// </summary>
-        public static IntPtr NewSelfRef(object value)
-        {
-            lock (sync)
-            {
-                refs[++lastRef] = new WeakReference<object>(value);
-                return new IntPtr(lastRef);
-            }
-        }
+        public static IntPtr NewSelfRef(object value) => NewRef(new WeakReference<object>(value));
 
         public static object Deref(IntPtr handle)
         {
